@@ -1,0 +1,523 @@
+using System;
+using System.Windows.Forms;
+using osu.Audio;
+using osu.GameplayElements.HitObjects;
+
+internal partial class AiModSettingsForm : BaseForm
+{
+    private void OnQuadrupleMeterChecked(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.quadrupleMeterRadio.Checked)
+      {
+        this.stepRadioC.Checked = false;
+        this.customMeterRadio.Checked = false;
+        this.meterSpin.Enabled = false;
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        // The guard stops OnMeterSpinChanged from overwriting the meter that is set on the points
+        // below.
+        this.meterSpin.Value = new Decimal(5);
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        foreach (TimingPoint point in this.copiedItems)
+          point.heg = TimeSignature.SimpleQuadruple;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnCustomMeterChecked(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.customMeterRadio.Checked)
+      {
+        this.stepRadioC.Checked = false;
+        this.quadrupleMeterRadio.Checked = false;
+        this.meterSpin.Enabled = true;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnMeterSpinChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      foreach (TimingPoint point in this.copiedItems)
+        point.heg = (TimeSignature) (int) this.meterSpin.Value;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnVelocityMinus133Checked(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.scaleRadioD.Checked)
+      {
+        this.scaleRadioC.Checked = false;
+        this.scaleRadioB.Checked = false;
+        this.customVelocityRadio.Checked = false;
+        this.scaleInput.Enabled = false;
+        // The guard stops OnVelocitySpinChanged from recomputing the beat length from the preset
+        // scale.
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.scaleInput.Value = new Decimal(-74129406, 174622, 0, false, (byte) 15);
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        foreach (TimingPoint point in this.copiedItems)
+        {
+          // Points with hvp set hold a real beat length in milliseconds, so only the other points
+          // take the negative value.
+          if (!point.hvp)
+            point.MK_9xPdQxqx6kW1NCT2piaU = -133.333333333333;
+        }
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnVelocityMinus100Checked(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.scaleRadioC.Checked)
+      {
+        this.scaleRadioD.Checked = false;
+        this.scaleRadioB.Checked = false;
+        this.customVelocityRadio.Checked = false;
+        this.scaleInput.Enabled = false;
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.scaleInput.Value = new Decimal(10, 0, 0, false, (byte) 1);
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        foreach (TimingPoint point in this.copiedItems)
+        {
+          if (!point.hvp)
+            point.MK_9xPdQxqx6kW1NCT2piaU = -100.0;
+        }
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnVelocityMinus66Checked(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.scaleRadioB.Checked)
+      {
+        this.scaleRadioD.Checked = false;
+        this.scaleRadioC.Checked = false;
+        this.customVelocityRadio.Checked = false;
+        this.scaleInput.Enabled = false;
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.scaleInput.Value = new Decimal(15, 0, 0, false, (byte) 1);
+        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        foreach (TimingPoint point in this.copiedItems)
+        {
+          if (!point.hvp)
+            point.MK_9xPdQxqx6kW1NCT2piaU = AiModSettingsForm.NegativeBeatSmall;
+        }
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnCustomVelocityChecked(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.customVelocityRadio.Checked)
+      {
+        this.scaleRadioD.Checked = false;
+        this.scaleRadioC.Checked = false;
+        this.scaleRadioB.Checked = false;
+        this.scaleInput.Enabled = true;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnVelocitySpinChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      foreach (TimingPoint point in this.copiedItems)
+      {
+        if (!point.hvp)
+          point.MK_9xPdQxqx6kW1NCT2piaU = (double) (new Decimal(-100) / this.scaleInput.Value);
+      }
+      this.RefreshSelectedRows();
+    }
+
+    private void OnDefaultSampleChecked(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.defaultSampleRadio.Checked)
+      {
+        this.customSampleRadio.Checked = false;
+        this.numberedSampleRadio.Checked = false;
+        foreach (TimingPoint point in this.copiedItems)
+          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = SkinChoice.Default;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnCustomSampleChecked(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.customSampleRadio.Checked)
+      {
+        this.defaultSampleRadio.Checked = false;
+        this.numberedSampleRadio.Checked = false;
+        foreach (TimingPoint point in this.copiedItems)
+          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = SkinChoice.Custom1;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnNumberedSampleChecked(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      if (this.numberedSampleRadio.Checked)
+      {
+        this.defaultSampleRadio.Checked = false;
+        this.customSampleRadio.Checked = false;
+        foreach (TimingPoint point in this.copiedItems)
+          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+        this.RefreshSelectedRows();
+      }
+    }
+
+    private void OnNumberedSampleChanged(object sender, EventArgs e)
+    {
+      // This handler has no guard flag and only acts while the numbered radio is checked.
+      if (!this.numberedSampleRadio.Checked)
+        return;
+      foreach (TimingPoint point in this.copiedItems)
+        point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnVolumeTrackScrolled(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      // The guard stops OnVolumeSpinChanged from running again when the spin is set here.
+      this.shiftInput.Value = (Decimal) this.volumeTrackBar.Value;
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      foreach (TimingPoint point in this.copiedItems)
+        point._kgd4QcZnjd8hjSiBSJC2wQ = this.volumeTrackBar.Value;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnVolumeSpinChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      // Clamps to 5..100 before the value is copied to the track bar. For example, 3 becomes 5.
+      this.shiftInput.Value = Math.Min(new Decimal(100), Math.Max(new Decimal(5), this.shiftInput.Value));
+      this.volumeTrackBar.Value = (int) this.shiftInput.Value;
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      foreach (TimingPoint point in this.copiedItems)
+        point._kgd4QcZnjd8hjSiBSJC2wQ = (int) this.shiftInput.Value;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnBpmSpinChanged(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      // Converts BPM to milliseconds per beat, so 120 BPM gives 60000 / 120 = 500. Only the
+      // current point changes, not every selected point.
+      this.currentPoint.MK_9xPdQxqx6kW1NCT2piaU = 60000.0 / (double) this.bpmSpin.Value;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnOffsetSpinChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      // Offset edits move only the current point, not the whole selection.
+      this.currentPoint.hef = (double) this.offsetSpin.Value;
+      this.BZZXCopBQLIDN_gRubtskPI();
+    }
+
+    private void OnOffsetSpinValidated(
+      object sender,
+      EventArgs e)
+    {
+      // On validation the offset is replaced by the current audio position, which is never below
+      // 0.
+      this.currentPoint.hef = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < 0 ? 0 : Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+      this.offsetSpin.Value = (Decimal) this.currentPoint.hef;
+      this.BZZXCopBQLIDN_gRubtskPI();
+    }
+
+    private void OnOffsetIntSpinChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      this.currentPoint.hef = (double) this.offsetIntSpin.Value;
+      this.BZZXCopBQLIDN_gRubtskPI();
+    }
+
+    private void OnOffsetIntSpinValidated(object sender, EventArgs e)
+    {
+      // Unlike the decimal spin, this one has no clamp, so a negative audio position is kept.
+      this.currentPoint.hef = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+      this.offsetIntSpin.Value = (Decimal) this.currentPoint.hef;
+      this.BZZXCopBQLIDN_gRubtskPI();
+    }
+
+    private void OnNudgeClicked(object sender, EventArgs e)
+    {
+      foreach (TimingPoint point in this.copiedItems)
+        point.hef += (int) this.nudgeSpin.Value;
+      // Resetting to 0 means a second click does nothing until a new amount is entered.
+      this.nudgeSpin.Value = 0M;
+      this.BZZXCopBQLIDN_gRubtskPI();
+    }
+
+    private void OnSampleSetSelected(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI || this.audioList.SelectedItem == null)
+        return;
+      // Every audio list item's text must be a SampleSet name, or Enum.Parse throws
+      // ArgumentException.
+      SampleSet sampleSet = (SampleSet) Enum.Parse(typeof (SampleSet), this.audioList.SelectedItem.ToString());
+      foreach (TimingPoint point in this.copiedItems)
+        point.pDWkGL6Pv1zHgV_AARIEZGY = sampleSet;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnHelpLinkClicked(
+      object sender,
+      LinkLabelLinkClickedEventArgs e)
+    {
+      GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(EndpointUrls.MatchUrl);
+    }
+
+    private void OnNormalSoundClicked(
+      object sender,
+      EventArgs e)
+    {
+      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Normal, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+    }
+
+    private void OnWhistleSoundClicked(
+      object sender,
+      EventArgs e)
+    {
+      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Whistle, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+    }
+
+    private void OnFinishSoundClicked(object sender, EventArgs e)
+    {
+      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Finish, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+    }
+
+    private void OnClapSoundClicked(object sender, EventArgs e)
+    {
+      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Clap, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+    }
+
+    private void OnKiaiCheckChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      bool flag = true;
+      foreach (TimingPoint point in this.copiedItems)
+      {
+        // Only the first selected point is checked against IsFirstItem, because flag is cleared
+        // after the first pass. That point keeps its flag; every other selected point takes the
+        // checkbox state.
+        if (flag && this.IsFirstItem(point))
+        {
+          flag = false;
+        }
+        else
+        {
+          flag = false;
+          point.hvq = this.flagCheckA.Checked;
+        }
+      }
+      // After an explicit choice the box can no longer return to the indeterminate state used for
+      // mixed selections.
+      this.flagCheckA.ThreeState = false;
+      this.RefreshSelectedRows();
+    }
+
+    private void OnInheritCheckChanged(object sender, EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI || this.currentPoint == null)
+        return;
+      foreach (TimingPoint point in this.copiedItems)
+      {
+        // Checked means the points become non-hvp points with a -100 beat length (a 1.0 scale).
+        if (this.inheritCheckBox.Checked)
+        {
+          point.hvp = false;
+          point.MK_9xPdQxqx6kW1NCT2piaU = -100.0;
+        }
+        else
+        {
+          // Look the beat length up before setting hvp. The search starts at the point itself, so
+          // setting hvp first would return this point's own -100 value.
+          point.MK_9xPdQxqx6kW1NCT2piaU = this.FindInheritedBeatLength(point);
+          point.hvp = true;
+        }
+      }
+      // After an explicit choice the box can no longer return to the indeterminate state used for
+      // mixed selections.
+      this.inheritCheckBox.ThreeState = false;
+      this.RefreshSelectedRows();
+      this.RefreshControls(true);
+    }
+
+    private void OnAddPointClicked(
+      object sender,
+      EventArgs e)
+    {
+      // Tab 1 is the timing point tab. OnPresetChanged passes the same tab-to-kind mapping to
+      // DistributeItems.
+      bool isTimingPoint = this.subTabs.SelectedIndex == 1;
+      int topIndex = this.pointList.Items.IndexOf(this.pointList.TopItem);
+      TimingPoint point;
+      if (this.pointList.SelectedIndices.Count > 0 && this.currentPoint != null)
+      {
+        double beatLength;
+        if (isTimingPoint)
+          beatLength = this.FindInheritedBeatLength(this.currentPoint);
+        else
+          beatLength = this.currentPoint.MK_9xPdQxqx6kW1NCT2piaU;
+        // Once the list has been edited, a new point goes 100 ms after the current one; otherwise
+        // it goes at the playback position. A new timing point takes the beat length of the
+        // nearest hvp point at or before the current one.
+        point = new TimingPoint(this.isDirty ? this.currentPoint.hef + 100.0 : (double) Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), beatLength, this.currentPoint.heg, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ, isTimingPoint, this.currentPoint.znhe8BEC8EyjmktOsM1iXGs);
+      }
+      else
+      {
+        // With nothing selected, the point starts at offset 0 with 500 ms per beat (120 BPM), or
+        // -100 (a 1.0 scale) for the other kind.
+        point = new TimingPoint(0.0, isTimingPoint ? 500.0 : -100.0);
+        point.hvp = isTimingPoint;
+      }
+      this.points.Add(point);
+      // Sort before IndexOf so that newIndex matches the row RebuildItems creates for the point.
+      this.points.Sort();
+      BaseForm.xn(this.pointList);
+      this.RebuildItems(false);
+      // Suppresses the handlers while the selection is set by code. LoadSelectedObjects is called
+      // explicitly further down.
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      int newIndex = this.points.IndexOf(point);
+      this.pointList.SelectedIndices.Add(newIndex);
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.EnsureLastAndItemVisible(topIndex);
+      this.EnsureItemVisible(newIndex);
+      this.pointList.Focus();
+      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      this.LoadSelectedObjects();
+      this.RefreshControls(true);
+      this.isDirty = true;
+    }
+
+    private void OnRemovePointClicked(object sender, EventArgs e)
+    {
+      if (this.pointList.SelectedIndices.Count == 0)
+        return;
+      // The row above the first removed row is selected afterwards, never below 0.
+      int num = Math.Max(this.pointList.SelectedIndices[0] - 1, 0);
+      foreach (TimingPoint point in this.copiedItems)
+        this.points.Remove(point);
+      BaseForm.xn(this.pointList);
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      foreach (ListViewItem listViewItem in this.pointList.Items)
+      {
+        if (listViewItem.Selected)
+          this.pointList.Items.Remove(listViewItem);
+      }
+      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.ApplyStripedRows();
+      // Falls back to the last row when the chosen row is gone. Nothing is selected once the list
+      // is empty.
+      if (num < this.points.Count)
+        this.pointList.SelectedIndices.Add(num);
+      else if (this.points.Count > 0)
+        this.pointList.SelectedIndices.Add(this.points.Count - 1);
+      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      this.LoadSelectedObjects();
+      this.RefreshControls(true);
+      this.EnsureItemVisible(num);
+      this.pointList.Focus();
+      this.isDirty = true;
+      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+    }
+
+    private void OnPointEdited(
+      object sender,
+      EventArgs e)
+    {
+      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+        return;
+      this.LoadSelectedObjects();
+      // Setting isDirty makes the next added point go 100 ms after the current one instead of at
+      // the playback position.
+      this.isDirty = true;
+      this.isLoaded = true;
+    }
+
+    /// <summary>
+    /// Walks back from the target, including the target, to the nearest point with hvp set and
+    /// returns its beat length. Returns 500 ms (120 BPM) if there is none, or if the target is not
+    /// in the list, since IndexOf then gives -1 and the loop never runs.
+    /// </summary>
+    private double FindInheritedBeatLength(TimingPoint target)
+    {
+      int num = this.points.IndexOf(target);
+      for (int index = num; index >= 0; --index)
+      {
+        TimingPoint point = this.points[index];
+        if (point.hvp)
+          return point.MK_9xPdQxqx6kW1NCT2piaU;
+      }
+      return 500.0;
+    }
+
+    private void OnPresetChanged(
+      object sender,
+      EventArgs e)
+    {
+      // Tab 0 shows both kinds, tab 1 only hvp points and tab 2 only the others.
+      switch (this.subTabs.SelectedIndex)
+      {
+        case 0:
+          this.DistributeItems(true, true);
+          break;
+        case 1:
+          this.DistributeItems(true, false);
+          break;
+        case 2:
+          this.DistributeItems(false, true);
+          break;
+      }
+      BaseForm.xn(this.pointList);
+      this.EnsureLastAndItemVisible(0);
+      this.RebuildItems(false);
+      if (this.pointList.Items.Count > 0)
+        this.pointList.SelectedIndices.Add(0);
+      this.LoadSelectedObjects();
+      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      this.RefreshControls(true);
+      this.subTabs.Focus();
+    }
+}

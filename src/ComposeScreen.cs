@@ -1,0 +1,333 @@
+internal partial class ComposeScreen : ScreenBase {
+    private const osu.GameplayElements.HitObjects.Osu.CurveTypes DefaultCurveType = osu.GameplayElements.HitObjects.Osu.CurveTypes.Bezier;
+
+    internal Slider Display;
+
+    private AnimatedSprite2 Label;
+
+    private AnimatedSprite2[] hitObjectBuffer;
+
+    internal System.Collections.Generic.List<HitObject> CopiedObjects;
+
+    private ComposeScreen.ComposeTool objectKind;
+
+    internal HitObject ActiveObject;
+
+    private double baseSnapDistance;
+
+    private bool isSlidingVelocity;
+
+    private Microsoft.Xna.Framework.Vector2 cursorPosition;
+
+    private Microsoft.Xna.Framework.Vector2 lastCursorPosition;
+
+    private bool isDragging;
+
+    private Microsoft.Xna.Framework.Vector2 placementOffset;
+
+    private int timeOffset;
+
+    private bool isCursorOverSlider;
+
+    private StoryboardObject hoveredTimelineObject;
+
+    private HitObject hoveredSlider;
+
+    private HitObject selectedSlider;
+
+    private bool isSelectingEnd;
+
+    private bool isNewComboPending;
+
+    private SliderObject ReferenceObject;
+
+    private bool isPlacingNewHitObject;
+
+    private Microsoft.Xna.Framework.Vector2 lastSnapPosition;
+
+    private bool isEndSnap;
+
+    private StoryboardObject snappedSliderTarget;
+
+    internal System.Collections.Generic.List<HitObject> SelectedObjects;
+
+    private SliderObject ActiveGroup;
+
+    private int activeObjectIndex;
+
+    private bool isDraggingAnchor;
+
+    private AnimatedSprite2 draggedHitObject;
+
+    private SliderObject activeCurve;
+
+    private Microsoft.Xna.Framework.Vector2 curveOriginOffset;
+
+    private bool isCurveRecalculated;
+
+    private AnimatedSprite2[] ComboLabels;
+
+    internal static System.Collections.Generic.Dictionary<HitObjectFlags2, bool> HitSoundEnabled;
+
+    private Spinner sliderPathCache;
+
+    private int dragStartTime;
+
+    private int dragEndTime;
+
+    private bool isPlacementCommitted;
+
+    private TextSprite bottomInfo;
+
+    private Microsoft.Xna.Framework.Vector2 cursorPosition2;
+
+    private Segment fadingSegment;
+
+    private AnimatedSprite2 Scoreboard;
+
+    private AnimationGroup cursorSnapper;
+
+    private TextSprite boundingStyle;
+
+    private TextSprite selectionStyle;
+
+    private ContextMenu gridSnapSettings;
+
+    private ContextMenu distanceSnapSettings;
+
+    private TextSprite footerLabel;
+
+    private bool isFinished;
+
+    internal bool IsPanelOpen;
+
+    private AnimatedSprite2 hoverOverlay;
+
+    private AnimatedSprite2 overlayArrow;
+
+    private int anchorIndex;
+
+    private Microsoft.Xna.Framework.Rectangle playfieldBounds;
+
+    private bool isSnapAdjusted;
+
+    private readonly Microsoft.Xna.Framework.Graphics.Color ghostColor = new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)20);
+
+    private readonly Microsoft.Xna.Framework.Graphics.Color guideLineColor = new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)50);
+
+    public ComposeScreen(BeatmapEditorHost host) : base(host) {
+        SelectedObjects = new System.Collections.Generic.List<HitObject>();
+    }
+
+    protected bool IsSliderPlacementActive {
+        get {
+            // activeObjectIndex is -1 when no object is being placed, so placement counts as
+            // active when a curve exists or an index is set.
+            return activeCurve != null || !(activeObjectIndex < 0);
+        }
+    }
+
+    /// <summary>
+    /// HitSoundEnabled must hold the Whistle, Finish and Clap keys, because a missing key makes the
+    /// indexer throw KeyNotFoundException.
+    /// </summary>
+    private osu.GameplayElements.HitObjects.HitObjectSoundType ActiveSoundType {
+        get {
+            osu.GameplayElements.HitObjects.HitObjectSoundType soundType = osu.GameplayElements.HitObjects.HitObjectSoundType.None;
+            if (HitSoundEnabled[HitObjectFlags2.Whistle]) {
+                soundType |= osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle;
+            }
+            if (HitSoundEnabled[HitObjectFlags2.Finish]) {
+                soundType |= osu.GameplayElements.HitObjects.HitObjectSoundType.Finish;
+            }
+            if (HitSoundEnabled[HitObjectFlags2.Clap]) {
+                soundType |= osu.GameplayElements.HitObjects.HitObjectSoundType.Clap;
+            }
+            return soundType;
+        }
+    }
+
+    protected override void PrepareContent() {
+        // With no objects there is nothing to select, so an empty level opens on the Normal tool.
+        if (Timeline.HitObjects.Count > 0) {
+            SelectTool(ComposeScreen.ComposeTool.Select);
+        }
+        else {
+            SelectTool(ComposeScreen.ComposeTool.Normal);
+        }
+        SetToggles(HitObjectFlags2.NewCombo | HitObjectFlags2.Whistle | HitObjectFlags2.Finish | HitObjectFlags2.GridSnap | HitObjectFlags2.DistSnap | HitObjectFlags2.NoteLock | HitObjectFlags2.Clap);
+        ApplySampleSet(EditorConfig.BeatDivisor);
+        SetVolume(EditorConfig.DistanceSpacing);
+    }
+
+    internal override bool IsFinished() {
+        if (KeyboardModifiers.IsControlDown && KeyboardModifiers.IsAltDown) {
+            // The next tool is capped at index 3, so scrolling past the last tool stays on it.
+            SelectTool((ComposeScreen.ComposeTool) System.Math.Min(3, (int) objectKind + 1));
+            return true;
+        }
+        if (KeyboardModifiers.IsAltDown) {
+            // Shift gives a fine step: spacing 1.0 becomes 0.99 instead of 0.9, and the result
+            // stays within 0 to 2.
+            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance - (KeyboardModifiers.IsShiftDown ? 0.01f : 0.1f), 0f, 2f));
+            return true;
+        }
+        if (KeyboardModifiers.IsControlDown) {
+            // Halving floors at 1, so 4 becomes 2 and 1 stays 1 (1 / 2 is 0 in integer division).
+            ApplySampleSet(System.Math.Max(1, Session.SavedRate / 2));
+            return true;
+        }
+        return false;
+    }
+
+    internal override bool HasPendingChanges() {
+        if (KeyboardModifiers.IsControlDown && KeyboardModifiers.IsAltDown) {
+            // The 0.1 floor truncates to 0 in the int cast, so the previous tool never goes below
+            // index 0.
+            SelectTool((ComposeScreen.ComposeTool) (int) System.Math.Max(0.1f, (float) ((int) objectKind - 1)));
+            return true;
+        }
+        if (KeyboardModifiers.IsAltDown) {
+            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance + (KeyboardModifiers.IsShiftDown ? 0.01f : 0.1f), 0f, 2f));
+            return true;
+        }
+        if (KeyboardModifiers.IsControlDown) {
+            // Doubling is capped at 16, so 16 stays 16 rather than becoming 32.
+            ApplySampleSet(System.Math.Min(16, Session.SavedRate * 2));
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Returns the hovered break only when the cursor is within 8 pixels of one of its edges, with
+    /// isEnd telling which edge. A cursor inside the break returns null.
+    /// </summary>
+    private BreakPeriod FindSliderNearTime(out bool isEnd) {
+        isEnd = false;
+        BreakPeriod breakPeriod = hoveredTimelineObject as BreakPeriod;
+        if (breakPeriod == null) {
+            return null;
+        }
+        int time = Session.TimeAtPosition((int) MouseTracker.CurrentPosition.X - 8);
+        // The start edge is checked first, so on a break short enough for both tests to pass, the
+        // start edge wins.
+        if (time <= breakPeriod.StartTime) {
+            return breakPeriod;
+        }
+        time = Session.TimeAtPosition((int) MouseTracker.CurrentPosition.X + 8);
+        if (time >= breakPeriod.EndTime) {
+            isEnd = true;
+            return breakPeriod;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Called on mouse press. Returns true when the press is taken for a drag.
+    /// </summary>
+    internal override bool IsOverlay() {
+        isPlacingNewHitObject = false;
+        isSnapAdjusted = false;
+        snappedSliderTarget = null;
+        cursorPosition = MouseTracker.ClickPosition;
+        if (isFinished && selectedSlider != null) {
+            bool isInside;
+            if (!IsPanelOpen) {
+                isInside = Session.Bounds.Contains(new Microsoft.Xna.Framework.Point(InputState.MousePosition.X, InputState.MousePosition.Y));
+            }
+            else {
+                isInside = playfieldBounds.Contains(new Microsoft.Xna.Framework.Point(InputState.MousePosition.X, InputState.MousePosition.Y));
+            }
+            if (isInside) {
+                Session.CommitEditState();
+                isSnapAdjusted = true;
+                if (isSelectingEnd) {
+                    // The offset between the click time and the slider's reference time is kept so
+                    // the drag moves relative to the grab point.
+                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - selectedSlider.StartTime + 10;
+                }
+                else {
+                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - selectedSlider.EndTime + 10;
+                }
+                return true;
+            }
+        }
+        else {
+            if (!isFinished && Session.IsPointerInBounds && activeObjectIndex < 0) {
+                BreakPeriod breakPeriod = this.FindSliderNearTime(out isEndSnap);
+                Session.SeekState = ScrollFollowTarget.Timeline;
+                // A hovered object takes priority over a break edge under the same cursor.
+                if (hoveredSlider != null) {
+                    Session.CommitEditState();
+                    isSnapAdjusted = true;
+                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - hoveredSlider.StartTime;
+                    return true;
+                }
+                if (breakPeriod != null) {
+                    Session.CommitEditState();
+                    isSnapAdjusted = true;
+                    // The offset is measured from the grabbed edge, so moving the end edge leaves
+                    // StartTime alone.
+                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - (isEndSnap ? breakPeriod.EndTime : breakPeriod.StartTime);
+                    snappedSliderTarget = breakPeriod;
+                    return true;
+                }
+                // Equal start and end times give an empty range until the mouse moves.
+                dragStartTime = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X);
+                dragEndTime = dragStartTime;
+                this.OnUnloadContent();
+                isPlacementCommitted = true;
+                return true;
+            }
+            // && binds tighter than ||, so a pause alone is enough to take the press.
+            if (hoveredSlider != null && !Session.isAutoSaveEnabled || Session.IsPaused) {
+                if (hoveredSlider != null) {
+                    Session.CommitEditState();
+                }
+                Session.SeekState = ScrollFollowTarget.Gamefield;
+                if (hoveredSlider != null && activeObjectIndex < 0) {
+                    // Keeping the grab offset stops the object from jumping so that its centre
+                    // sits under the cursor.
+                    placementOffset = GameHost.DisplayToField(MouseTracker.ClickPosition) - hoveredSlider.Position;
+                }
+                return true;
+            }
+        }
+        // Otherwise the press is claimed only while a placement is in progress.
+        return activeObjectIndex >= 0;
+    }
+
+    /// <summary>
+    /// Called on mouse release, which ends every drag state started in IsOverlay.
+    /// </summary>
+    internal override void OnLoseFocus() {
+        isDragging = false;
+        isPlacementCommitted = false;
+        activeObjectIndex = -1;
+        placementOffset = Microsoft.Xna.Framework.Vector2.Zero;
+        if (selectedSlider != null) {
+            RemoveObject(selectedSlider);
+        }
+        selectedSlider = null;
+        if (isPlacingNewHitObject) {
+            Session.ApplyDisplayMode(true);
+            if (isFinished) {
+                foreach (HitObject hitObject in SelectedObjects) {
+                    // Each selected object is snapped to its column centre and then refreshed so
+                    // the timeline shows the new position.
+                    hitObject.SetPosition(ColumnLayout.SnapToColumnCenter(hitObject.Position));
+                    Timeline.RefreshObject(hitObject);
+                }
+            }
+        }
+        // The state committed at press is popped on release unless a new object was placed.
+        if (!isPlacingNewHitObject && isSnapAdjusted) {
+            Session.PopUndoState();
+        }
+        if (isPlacingNewHitObject && Session.SeekState == ScrollFollowTarget.Gamefield) {
+            Timeline.Reorder(true);
+        }
+        base.OnLoseFocus();
+    }
+}

@@ -1,0 +1,80 @@
+using Microsoft.Xna.Framework.Graphics;
+using System;
+
+internal class FlashingRenderer : BeatmapData
+{
+    public FlashingRenderer()
+        : base()
+    {
+    }
+
+    internal override HitObjectFactory CreateFactory()
+    {
+        return new DefaultRenderState(this);
+    }
+
+    internal override void PauseChannelsUnlessMuted()
+    {
+        base.PauseChannelsUnlessMuted();
+        if (!GameplayComponent.IsAlternateMode)
+        {
+            if (Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.SecondaryChannel) || Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.PrimaryChannel))
+            {
+                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.PrimaryChannel);
+                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.SecondaryChannel);
+            }
+        }
+    }
+
+    protected override void UpdateFlashing(HitObject O)
+    {
+        base.UpdateFlashing(O);
+        if (!O.IsRemoved)
+        {
+            // && binds tighter, so a hidden cursor alone keeps objects lit; otherwise at time 1000
+            // an unfinished object starting before 1400 stays lit.
+            if (GameplayComponent.IsCursorHidden || O.EndTime > Clock<int>.GetValue(AudioEngine.CurrentTime) && O.StartTime < Clock<int>.GetValue(AudioEngine.CurrentTime) + 400)
+            {
+                // Fades only on a state change, so a running fade is not restarted on each call.
+                if (O.IsDimmed)
+                {
+                    for (int i = 0; i < O.Sprites.Count; i++)
+                    {
+                        Color colour = O.UseGrayColour ? GrayColour : O.Colour;
+
+                        // Layer 0 sprites go to white, others to the object or gray colour.
+                        O.Sprites[i].FadeColour(O.Sprites[i].Layer == 0 ? Color.White : colour, 60);
+                    }
+                }
+
+                O.IsDimmed = false;
+                return;
+            }
+            else if (!O.IsDimmed)
+            {
+                for (int i = 0; i < O.Sprites.Count; i++)
+                {
+                    Color colour = 
+                        O.UseGrayColour ? 
+                        DarkGrayColour : O.DimmedColour;
+
+                    O.Sprites[i].FadeColour(O.Sprites[i].Layer == 0 ? DimmedWhite : colour, 60);
+                }
+
+                O.IsDimmed = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Must stay above DarkGrayColour, since static initializers run in text order.
+    /// </summary>
+    static Color GrayColour = Color.Gray;
+    /// <summary>
+    /// Three quarters of Gray: 128 becomes 96 per channel, alpha opaque.
+    /// </summary>
+    static Color DarkGrayColour = new Color((byte)Math.Max(0, GrayColour.R * 0.75f),
+                                (byte)Math.Max(0, GrayColour.G * 0.75f),
+                                (byte)Math.Max(0, GrayColour.B * 0.75f),
+                                255);
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using osu_common;
+
+internal class GameplayOverlay : GameplayComponent
+{
+    private bool bookmarksChanged;
+
+    private int offTimingCount;
+
+    private double averageOffset;
+
+    private double averageWeight;
+
+    private int lastUpdateTick = -1;
+
+    private TextSprite statsText;
+
+    private TextSprite infoText;
+
+    private TextSprite beatmapText;
+
+    internal int Count100;
+
+    internal int Count50;
+
+    internal int judgedCount;
+
+    [MethodImpl (MethodImplOptions.NoInlining)]
+    public override void Update()
+    {
+        // With no hit objects there is nothing to report.
+        if (Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod == 0)
+        {
+            return;
+        }
+
+        // Render load as a ratio. Above 5.0 the stats text turns red and its flag is set.
+        double num = (double) (Camera.cxz.hYQNrUHVjqBteSGAUR_Me2U + Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.hYQNrUHVjqBteSGAUR_Me2U) / (double) (GameHost.aaa * GameHost.aaa) / 786432.0;
+        if (GameHost.IsActive2)
+        {
+            statsText.bxa = ((num > 5.0) ?
+                                          Color.Red : Color.White);
+            statsText.U3Lw0LiDNieRqXPS7WL5OTE = (num > 5.0);
+            // Elapsed time in ms, split into minutes, seconds and hundredths. Example: 83456 gives
+            // 1, 23, 45.
+            statsText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rw<string> (-1853587721), new object[]
+            {
+                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 1000 / 60,
+                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 60000 / 1000,
+                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 1000 / 10,
+                num
+            });
+        }
+
+        // The first call always refreshes. After that the text is rebuilt at most once per 200 ms
+        // bucket, and only once the clock is more than 200 past the end of the object at index
+        // cuq. Example: 1234 ms gives bucket 6.
+        if (this.lastUpdateTick == -1 || (Beatmap.cuq >= 0 && (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - Beatmap.cus[Beatmap.cuq].EndTime) > 200 && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 200 > this.lastUpdateTick))
+        {
+            this.lastUpdateTick = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 200;
+            if (GameplayComponent.PlayMode2 == PlayModes.OsuMania)
+            {
+                infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rx<string> (1593314661), new object[]
+                {
+                    GameplayComponent.ActiveMods.czv,
+                    GameplayComponent.ActiveMods.czt,
+                    GameplayComponent.ActiveMods.czw,
+                    GameplayComponent.ActiveMods.czs,
+                    GameplayComponent.ActiveMods.czu,
+                    GameplayComponent.ActiveMods.czx,
+                    (this.judgedCount > 0) ?
+                        ((float) this.offTimingCount / (float) this.judgedCount * 100f) :
+                        0f,
+                    (this.averageWeight > 0.0) ?
+                        ((int) Math.Abs (this.averageOffset / this.averageWeight)) :
+                        0,
+                    (this.averageOffset < 0.0) ?
+                        Module1.sa<string> (1357763806) :
+                        Module1.sa<string> (581099352)
+                });
+            }
+            else
+            {
+                infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.sa<string> (-1574155229), new object[]
+                {
+                    GameplayComponent.ActiveMods.czt,
+                    GameplayComponent.ActiveMods.czs,
+                    GameplayComponent.ActiveMods.czu,
+                    GameplayComponent.ActiveMods.czx,
+                    (this.judgedCount > 0) ?
+                        ((float) this.offTimingCount / (float) this.judgedCount * 100f) :
+                        0f,
+                    (this.averageWeight > 0.0) ?
+                        ((int) Math.Abs (this.averageOffset / this.averageWeight)) :
+                        0,
+                    (this.averageOffset < 0.0) ?
+                        Module1.rz<string> (976284625) :
+                        Module1.sa<string> (581099352)
+                });
+            }
+        }
+
+        base.Update ();
+    }
+
+    protected override void Dispose2(bool a)
+    {
+        // The beatmap data flag is raised only when a bookmark was added during this session.
+        if (this.bookmarksChanged)
+        {
+            BeatmapData.B4HJe0wSS8uePHIoG4Bi8Ha5LilXCJLzylEbDH2HyWfl = true;
+        }
+
+        // Automatic play is cleared on exit so it does not carry into the next screen.
+        InputState.yf0laRRIY3UTNL1dWs5YWsA = false;
+        base.Dispose2 (a);
+    }
+
+    [MethodImpl (MethodImplOptions.NoInlining)]
+    protected override void HandleKeyPress(object a, Keys b)
+   {
+       base.HandleKeyPress (a, b);
+        switch (b)
+       {
+       case Keys.A:
+            {
+                // Toggling is ignored unless aas is set, and also once the clock has reached the
+                // end of the last object.
+                if (!GameHost.aas || Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) >= Beatmap.cus[Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].EndTime)
+                {
+                    return;
+                }
+
+                InputState.yf0laRRIY3UTNL1dWs5YWsA = !InputState.yf0laRRIY3UTNL1dWs5YWsA;
+                if (InputState.yf0laRRIY3UTNL1dWs5YWsA)
+                {
+                    // Move bhx to the first frame at or after the current time, then back up two
+                    // frames, clamped at 0, so playback resumes slightly before now.
+                    while (InputState.bia.ni29lKGUAhVcECOA8lYMXlc[InputState.bhx].time < Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk))
+                    {
+                        InputState.bhx++;
+                    }
+
+                    InputState.bhx -= 2;
+                    if (InputState.bhx < 0)
+                    {
+                        InputState.bhx = 0;
+                    }
+
+                    // Objects that ended before now are marked. The loop stops at the first object
+                    // not yet ended, so later objects stay unmarked even if they ended earlier.
+                    foreach (HitObject h in Beatmap.cus)
+                    {
+                        if (h.EndTime >= Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk))
+                        {
+                            break;
+                        }
+
+                        h.dcd = true;
+                    }
+                }
+
+                NotificationManager.ShowMessage (Module1.rx<string> (-1652013527) + (InputState.yf0laRRIY3UTNL1dWs5YWsA ?
+                                                            Module1.ry<string> (1940479837) :
+                                                            Module1.rz<string> (-1205864599)), 2000);
+                return;
+            }
+       case Keys.B:
+               BeatmapData.M1BkEYnk4avgbg3DaVVbhnI.Add (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk));
+               NotificationManager.ShowMessage (Module1.rz<string> (-514743958), 1000);
+               this.bookmarksChanged = true;
+               return;
+       case Keys.F1:
+               GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx (GameMode.Edit);
+               return;
+       case Keys.F2:
+               // Store the current time before switching, so the editor opens at it; F1 leaves it
+               // untouched.
+               GameHost.m3oa_ivNJOh7UNzQAYxKFMM = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+               GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx (GameMode.Edit);
+               return;
+       }
+   }
+
+   [MethodImpl (MethodImplOptions.NoInlining)]
+   public override void Initialize()
+   {
+       base.Initialize ();
+       this.statsText = new TextSprite (Module1.rw<string> (1748009907), 10f, new Vector2 (1f, 44f), Vector2.Zero, 1f, true, Color.White, true)
+        {
+            Ashjefcy80E8RctC7KrrCmI = false,
+            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            bwo = true
+        };
+        BackgroundLayer.cbd (this.statsText);
+        // i is the stats text height scaled by _3VucJptcWY6yC9O97l3llU. infoText starts just below
+        // it, and beatmapText sits i * 9 + 6 below infoText.
+        int i = (int) (this.statsText.dz8SZphS2U6Ue74KclKMeIfzF4yY9bO1KKfZOQlHEH0l ().Y * 1f / GameHost._3VucJptcWY6yC9O97l3llU);
+        this.infoText = new TextSprite ("", 10f, new Vector2 (1f,
+            (float) (50 + i)), Vector2.Zero, 1f, true, Color.White,
+            true)
+        {
+            Ashjefcy80E8RctC7KrrCmI = false,
+            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            bwo = true
+        };
+        BackgroundLayer.cbd (this.infoText);
+        this.beatmapText = new TextSprite ("", 10f, new Vector2 (1f,
+            this.infoText.EdrDy2xFx9Hm1N5whbQYcXYKGgoSIND1MvgvTDD00967.Y + (float) (i * 9) + 6f), Vector2.Zero, 1f,
+            true, new Color ((byte) 231, (byte) 255, (byte) 208),
+            true)
+        {
+            Ashjefcy80E8RctC7KrrCmI = false,
+            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            bwo = true
+        };
+        BackgroundLayer.cbd (this.beatmapText);
+        this.beatmapText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rx<string> (1289272920), new object[]
+        {
+            BeatmapLibrary.SelectedBeatmapEntry.pRAkfOLRb8ptwcCeN4HGxZU,
+            this.Count50,
+            this.Count100,
+            BeatmapLibrary.SelectedBeatmapEntry.htw
+        });
+        TimingPoint rn = AudioEngine.hvs;
+        // With no timing point, IsCursorHidden keeps its previous value.
+        if (rn != null)
+        {
+            GameplayComponent.IsCursorHidden = rn.hvq;
+        }
+
+        if (GameplayComponent.IsCursorHidden)
+        {
+            Health.__n281a4e7afc257f25ff969b37 (GameplayComponent.IsCursorHidden);
+        }
+
+        if (this.Camera != null)
+        {
+            this.Camera.cxz.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
+            this.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
+        }
+    }
+
+    internal override void OnHitRecorded(HitObject a)
+    {
+        int num = Math.Abs (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - a.StartTime);
+        // Any hit more than 20 ms from its start time, early or late, counts as off-timing.
+        if (num > 20)
+        {
+            this.offTimingCount += 1;
+        }
+
+        // Bias-corrected exponential average: averageWeight tracks 1 - 0.95^n, so averageOffset /
+        // averageWeight is the true weighted mean even early on. After one hit 30 late:
+        // averageOffset = 1.5, averageWeight = 0.05, shown offset = 30.
+        this.averageOffset = (0.95 * this.averageOffset) + (0.05 *
+                                                                (double)
+                                                                (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - a.StartTime));
+        this.averageWeight = 1.0 - ((1.0 - this.averageWeight) * 0.95);
+        // 0.95^n falls below 0.01 at about n = 90; from then on the correction is dropped and the
+        // weight stays at 1.0.
+        if (this.averageWeight > 0.99)
+        {
+            this.averageWeight = 1.0;
+        }
+
+        this.judgedCount += 1;
+       base.OnHitRecorded (a);
+   }
+
+   protected override void OnEnterScreen()
+{
+}
+
+protected override void GAnse69Mn_jT8g2FNmpweypXiHhrJgRMTtA4urOQkX8E()
+{
+}
+}

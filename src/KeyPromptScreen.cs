@@ -1,0 +1,73 @@
+using System;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using osu;
+
+internal class KeyPromptScreen : ScoreListComponent
+{
+	/// <summary>
+	/// keyHandler receives the chosen key boxed as sender, with null event args.
+	/// </summary>
+	internal KeyPromptScreen(EventHandler keyHandler, string title)
+		: base("", true)
+	{
+		this.title = title;
+		this.keyHandler = keyHandler;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	internal override void FadeInEntries()
+	{
+		// Three lines centred on half the screen width at y 120, 240 and 360, with the title on
+		// top.
+		base.entries.Add(new TextSprite(this.title, 40f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 120f), 1f, true, Color.Orange)
+		{
+			cilr2SuzUtJkitqImP79uGs = true,
+			U3Lw0LiDNieRqXPS7WL5OTE = true,
+			bvg = new Vector2(1024f, 0f),
+			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			Anchor = Anchor.Centre
+		});
+		base.entries.Add(new TextSprite(Module1.sa<string>(2083595561), 40f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 240f), 1f, true, Color.White)
+		{
+			cilr2SuzUtJkitqImP79uGs = true,
+			bvg = new Vector2(1024f, 0f),
+			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			Anchor = Anchor.Centre
+		});
+		base.entries.Add(new TextSprite(Module1.rw<string>(738490621), 30f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 360f), 1f, true, Color.LightYellow)
+		{
+			cilr2SuzUtJkitqImP79uGs = true,
+			bvg = new Vector2(1024f, 0f),
+			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			Anchor = Anchor.Centre
+		});
+		base.FadeInEntries();
+	}
+
+	protected override void OnStateChanged(bool A_1)
+	{
+		base.OnStateChanged(A_1);
+	}
+
+	/// <summary>
+	/// The base gets the key first. If it handles the key, false is returned and the binding stays
+	/// unchanged. Otherwise the key goes to keyHandler as the sender, and then the prompt closes.
+	/// </summary>
+	internal override bool __neceb60e46b4c78cfba66789b(Keys A_1)
+	{
+		if (base.__neceb60e46b4c78cfba66789b(A_1))
+		{
+			return false;
+		}
+		this.keyHandler(A_1, null);
+		this.fA3aEzXcZBiHrOMU2bptn3I();
+		return true;
+	}
+
+	private EventHandler keyHandler;
+
+	private string title;
+}

@@ -1,0 +1,589 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using osu.Graphics.Sprites;
+using osu.Helpers;
+using osu.Ruleset;
+using osu.Ruleset.Replay;
+using osu_common;
+using osu_common.Bancho.Objects;
+using osu_common.Bancho.Requests;
+using osu.Audio;
+using osu.Configuration;
+using osu.Graphics;
+using osu.Graphics.Skinning;
+using osu.Input;
+using osu.Online.Drawable;
+using osu.Ruleset.Components.Graph;
+using osu.Ruleset.Objects;
+using osudata;
+using Configuration;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu_common.Helpers;
+using osu.GameModes.Play.Components;
+using osu.Graphics.UserInterface;
+using pButtonState = osu_common.Bancho.Objects.pButtonState;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+
+
+internal class ScorePlayfield : GameplayObject
+{
+    private AnimatedSprite2[] keySprites;
+    private SkinTexture[] pressedKeyTextures;
+    private SkinTexture[] keyTextures;
+
+    private AnimatedSprite[] lightingSprites;
+
+    private int bonusMeter;
+
+    public ScorePlayfield(GameplayComponent component) : base(component) { }
+
+    public override void Dispose()
+    {
+        pressedKeyTextures = null;
+        keyTextures = null;
+        keySprites = null;
+
+        lightingSprites = null;
+
+        base.Dispose();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    {
+        base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+
+        var inputSettings = SkinManager.coj;
+        var num = inputSettings.keyCodes.Count;
+
+        // This backdrop starts 4 units left of the first column and is 8 wider than FullWidth,
+        // matching the 4-unit widening of the two outer columns below.
+        var sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding - 4, 414), 0.805f, true, Color.Black) { isCulledOnScreen = true, Scale = new Vector2(8 + ColumnLayout.FullWidth, 66f), scaleValue = 1.6f };
+        Beatmap.cuu.AddSprite(sprite);
+
+        var num2 = ColumnLayout.ColumnPadding - 4;
+        for (int i = 0; i < num; i++)
+        {
+            Color col;
+            // Colours are looked up with a 1-based index (i + 1); a column with no entry gets
+            // black.
+            if (!inputSettings.colorsByName.TryGetValue(string.Format(Module1.ry<string>(-1252505252), i + 1), out col))
+            {
+                col = Color.Black;
+            }
+            // keyCodes entries are used as column widths here. Only the first and last columns get
+            // 4 extra, so with widths 30, 30, 30 the backgrounds are 34, 30, 34 and the edges sit
+            // 4 outside the columns on both sides.
+            var num3 = inputSettings.keyCodes[i] + ((i == 0 || i == num - 1) ? 4 : 0);
+
+            sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(num2, 0f), 0.6f, true, col) { isCulledOnScreen = true, Scale = new Vector2(num3, 414), scaleValue = 1.6f };
+            Beatmap.cuu.AddSprite(sprite);
+            num2 += num3;
+        }
+        num2 = 0;
+        // There are num + 1 column boundaries, so keyStates must hold num + 1 entries. Each entry
+        // decides whether that boundary line is drawn.
+        for (int j = 0; j < num + 1; j++)
+        {
+            sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + num2, 0), 0.61f, true, Color.White) { Opacity = 0.9f, isCulledOnScreen = true, Scale = new Vector2(0.7f, 414), scaleValue = 1.6f };
+            if (inputSettings.keyStates[j])
+            {
+                Beatmap.cuu.AddSprite(sprite);
+            }
+            // The last boundary has no column to its right, so keyCodes[num] is never read.
+            if (j < num)
+            {
+                num2 += inputSettings.keyCodes[j];
+            }
+        }
+
+        sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
+        {
+            Opacity = 0.9f,
+            isCulledOnScreen = true,
+            Scale = new Vector2(ColumnLayout.FullWidth, 0.7f),
+            scaleValue = 1.6f
+        };
+
+        if (inputSettings.C9dOHjgesKeDUlL3NI9ZbJJwSdu9Tw_0adusHo4PVFsm)
+        {
+            Beatmap.cuu.AddSprite(sprite);
+        }
+
+        // Textures come from the beatmap's own skin only when the selected beatmap is an OsuMania
+        // map.
+        var destinationSource = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.ExceptBeatmap;
+
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.sa<string>(1644645058), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
+        {
+            Opacity = 0.9f,
+            isCulledOnScreen = true
+        };
+        sprite.Scale = new Vector2((float)ColumnLayout.FullWidth / sprite.textureWidth, 0.9f);
+        sprite.scaleValue = 1.6f;
+
+        Beatmap.cuu.AddSprite(sprite);
+
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.rw<string>(-642898076), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 480), 0.9f, true, Color.White);
+        Beatmap.cuu.AddSprite(sprite);
+
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.ry<string>(-30960418), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth, 480), 0.9f, true, Color.White);
+        Beatmap.cuu.AddSprite(sprite);
+
+        keySprites = new AnimatedSprite2[ColumnLayout.ColumnCount];
+        pressedKeyTextures = new SkinTexture[ColumnLayout.ColumnCount];
+        keyTextures = new SkinTexture[ColumnLayout.ColumnCount];
+        for (int i = 0; i < ColumnLayout.ColumnCount; i++)
+        {
+            pressedKeyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i] + Module1.rz<string>(-1586440636), destinationSource);
+            keyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i], destinationSource);
+            keySprites[i] = new AnimatedSprite2(keyTextures[i], vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f + 0.2f, 480f), 0.92f, true, Color.White);
+            keySprites[i].isCulledOnScreen = true;
+            // Width * 1.6 / textureWidth makes the sprite span exactly its column at the 1.6 scale
+            // used elsewhere, e.g. width 30 with a 48-wide texture gives 1.0.
+            keySprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / keySprites[i].textureWidth, 1);
+            Beatmap.cuu.AddSprite(keySprites[i]);
+        }
+        var trackPosition = ColumnLayout.ColumnPadding + ColumnLayout.AccumulatedWidth;
+        // Columns past ColumnCount reuse sprite name index 1 and are laid out after
+        // AccumulatedWidth. ColumnSpriteNames therefore needs at least two entries.
+        for (int i = ColumnLayout.ColumnCount; i < num; i++)
+        {
+            sprite = new AnimatedSprite2(SkinManager.cpc(ColumnLayout.ColumnSpriteNames[1], destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(trackPosition + inputSettings.keyCodes[i] / 2f + 0.2f, 480), 0.92f, true, Color.White);
+            sprite.isCulledOnScreen = true;
+            sprite.Scale = new Vector2(inputSettings.keyCodes[i] * 1.6f / sprite.textureWidth, 1);
+            trackPosition += inputSettings.keyCodes[i];
+            Beatmap.cuu.AddSprite(sprite);
+        }
+
+        lightingSprites = new AnimatedSprite[ColumnLayout.ColumnCount];
+        for (int i = 0; i < ColumnLayout.ColumnCount; i++)
+        {
+            lightingSprites[i] = new AnimatedSprite(SkinManager.cpf(Module1.rx<string>(602912149), destinationSource, true), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
+            // The 140 here matches the 140 ms release fade in CheckPlayerFlag.
+            lightingSprites[i].cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / lightingSprites[i].FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg);
+            lightingSprites[i].isCulledOnScreen = true;
+            lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
+            lightingSprites[i].T8cpSWrNJEvSvIpQyXzwT8o = LoopMode.LoopForever;
+            lightingSprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / lightingSprites[i].textureWidth, 1);
+            Beatmap.cuu.AddSprite(lightingSprites[i]);
+        }
+
+        for(int i = 0; i < ColumnLayout.ColumnCount; i++)
+        {
+            var keyLabel = new TextSprite(KeyBindings.agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { U3Lw0LiDNieRqXPS7WL5OTE = true };
+            keyLabel.Anchor = Anchor.Centre;
+            // Labels stay fully visible for 500 ms and then fade to 0 over the next 3000 ms.
+            keyLabel.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 500, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 3500));
+            Beatmap.cuu.AddSprite(keyLabel);
+        }
+    }
+
+    internal override void CheckPlayerFlag()
+    {
+        if (!IsLoaded || GameplayComponent.IsAudioReset) return;
+
+        // Only changes between the two state arrays matter. Set only in the second array swaps in
+        // the pressed texture and restarts lighting at frame 0. Set only in the first restores the
+        // key texture and fades lighting out over 140 ms.
+        for (int i = 0; i < ColumnLayout.ColumnCount; i++)
+        {
+            if (!InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] && InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i])
+            {
+                keySprites[i].Texture = pressedKeyTextures[i];
+                lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
+                lightingSprites[i].Texture = lightingSprites[i].h73ErM1_4J03NPhb63s1NpBS8KwzrvRWUhLiwqJM1OeH[0];
+
+                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 10, FadeDirection.Out));
+            }
+            else if (InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] && !InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i])
+            {
+                keySprites[i].Texture = keyTextures[i];
+                lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = true;
+                lightingSprites[i].bwc();
+
+                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 140, FadeDirection.Out));
+            }
+        }
+    }
+
+    internal override void ApplyStartOffset()
+    {
+        GameplayClock.woXQDNzlbBixQk0w_rh3OoU = CalculateReplayRate();
+
+        // HalfTime is applied after the simulated rate, so it scales the final value by 0.75.
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.HalfTime))
+            GameplayClock.woXQDNzlbBixQk0w_rh3OoU *= 0.75d;
+
+        base.ApplyStartOffset();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override void ApplyMods()
+    {
+        // This spreads MaxScore across totalHitCount judgements. The operands are doubles, so a
+        // zero count gives infinity rather than an exception.
+        SpeedScale = (double)GameConstants.MaxScore / (double)(Beatmap as ManiaPlayfield).totalHitCount * ModFlags.GetScoreMultiplier(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU);
+
+        if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.SuddenDeath) && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Easy))
+        {
+            RetryCount = 2;
+        }
+
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Flashlight))
+        {
+            Storyboard = new SpriteManager3(true);
+
+            var data = ResourcesStore.ResourceManager.GetObject(Module1.sa<string>(-320328876)) as byte[];
+            var array = CryptoHelper.GetMd5ByteArray(data);
+
+            var array2 = Module1.rw<byte[]>(700624536);
+            bool isCorrupt = false;
+
+            // An MD5 digest is 16 bytes, so all of it is compared.
+            for (int i = 0; i < 16; i++)
+            {
+                if (array[i] != array2[i])
+                {
+                    isCorrupt = true;
+                    break;
+                }
+            }
+
+            // On mismatch the flag is queued and score submission is disabled. Play still
+            // continues.
+            if (isCorrupt) GameHost.aau.Add(() =>
+              {
+                  GameplayComponent.InitialMode |= CheatDetectionFlags.FlashlightChecksumIncorrect;
+                  GameplayComponent.AllowScoreSubmission = false;
+              }, true);
+
+            OverlaySprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-320328876)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield640x480, Anchor.CentreLeft, RestartTarget.Game, new Vector2(0, 220), 1, true, Color.White) { scaleValue = 1.4f };
+            Storyboard.AddSprite(OverlaySprite);
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override void __n12bcad1d6c37bfde48a409a8()
+    {
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Flashlight))
+        {
+            if (OverlaySprite.Texture == null ||
+                (GameHost.abb && !OverlaySprite.Texture.mISE3JOul0X24E3Pg3Crzvc.TbytFVdKBn6qK9Vov5EuesY) || 
+                (GameHost.aaw && OverlaySprite.Texture.yLBbdTcZFwuS2H5QHPSdoO0 == null))
+            {
+                // czr is cleared before reporting, so the notification, message and eoi call
+                // happen at most once. The overlay is skipped on every failing frame.
+                if (Score.czr)
+                {
+                    Score.czr = false;
+                    NotificationManager.ShowMessage(Module1.ry<string>(-838455186), 2000);
+                    var bMessage = new bMessage(Module1.rw<string>(-338365976), Module1.ry<string>(152324290), Module1.rw<string>(-181985072));
+                    BanchoClient.amh(RequestType.Osu_SendIrcMessagePrivate, bMessage);
+                    err.eoi();
+                }
+                return;
+            }
+
+            if (Storyboard.Sprites.Count == 0)
+            {
+                err.eoi();
+            }
+            Storyboard.DrawSprites();
+        }
+    }
+
+    internal override void ApplySpunOutRecovery()
+    {
+        base.ApplySpunOutRecovery();
+    }
+
+    internal override void JudgeCurrentHitObject()
+    {
+    }
+
+    internal override Vector2 SpawnPosition => new Vector2(0, 135);
+
+    internal override void __nabfafab3960d6ed45bbde96a()
+    {
+        base.__nabfafab3960d6ed45bbde96a();
+
+        // If hsi is zero the ratio is NaN or infinity, the comparison is false, and dab ends up
+        // false.
+        if (Score.czx + Score.czu + Score.czs == 0 && Score.czw / (float)Score.hsi < 0.1f)
+        {
+            Score.dab = true;
+        }
+        else
+        {
+            Score.dab = false;
+        }
+    }
+
+    internal override bool HasFullHealth => GameplayClock.MuQs03rhOFjkAiRAXRl30W8 >= 160f;
+    internal override bool AcceptsInput => false;
+    internal override bool IsPerfect => Score.hsi == Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod;
+
+    /// <summary>
+    /// This returns true only on a frame where some column changes state, not while a key stays
+    /// down.
+    /// </summary>
+    internal override bool IsClickHeld()
+    {
+        if (StoryboardController.WasPlaying) return false;
+        for (int i = 0; i < ColumnLayout.ColumnCount; i++)
+        {
+            if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] != InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i])
+                return true;
+        }
+
+        return false;
+    }
+
+    internal override BeatmapData CreateBeatmapData()
+    {
+        return new ManiaPlayfield();
+    }
+
+    internal override bool IsBreakTime => true;
+    internal override void CreateGameClock()
+    {
+        GameplayClock = new SkinnedScreen(Skin);
+    }
+    internal override void CreateComboCounter()
+    {
+        ComboCounter = new ComboFlashScreen(Skin);
+
+    }
+    internal override bool IsComboMilestone {
+        get {
+            // The > 99 test keeps 0 from counting, so milestones fall at 100, 200, 300 and so on.
+            return ComboCounter.TargetCount > 99 && ComboCounter.TargetCount % 100 == 0;
+        }
+    }
+    internal override bool ShowsProgressBar => false;
+    /// <summary>
+    /// The meter is clamped to 0..64 before the square root, so its factor is 0..8 and never the
+    /// NaN a negative value would give. At a full meter a 300 adds floor(8 * 32 * SpeedScale /
+    /// Points320). A miss scores 0 whatever the meter holds.
+    /// </summary>
+    internal override void ApplyJudgement(HitResult result, HitObject hitObject)
+    {
+        err.kLwQdKJ6kc8ek5NsJPhofHk();
+        var points = 0;
+        switch (result)
+        {
+            case HitResult.MissBemani:
+                bonusMeter -= 32;
+                points = 0;
+                break;
+            case HitResult.BemaniHit50:
+                bonusMeter -= 16;
+                points = 4;
+                break;
+            case HitResult.BemaniHit100:
+                bonusMeter -= 8;
+                points = 8;
+                break;
+            case HitResult.BemaniHit200:
+                bonusMeter -= 4;
+                points = 16;
+                break;
+            case HitResult.BemaniHit300:
+                bonusMeter += 1;
+                points = 32;
+                break;
+            case HitResult.BemaniHit300g:
+                bonusMeter += 2;
+                points = 32;
+                break;
+        }
+        bonusMeter = System.Math.Max(0, Math.Min(bonusMeter, 64));
+        Score.ZdqIFPwgFjY4zuO2j8SDF_A += (int)Math.Floor(Math.Sqrt(bonusMeter) * points * SpeedScale / GameConstants.Points320);
+
+        ProcessedCount++;
+        err.epa();
+        base.ApplyJudgement(result, hitObject);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override void LoadContent()
+    {
+        InputState.bia.ni29lKGUAhVcECOA8lYMXlc = new List<bReplayFrame>();
+
+        var rawReplayFrames = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+
+        // This frame at time 0 means AddKeyFrame always finds an earlier frame for any
+        // non-negative time.
+        rawReplayFrames.Add(new bReplayFrame(0, 0, 0, pButtonState.None));
+
+        for (int i = 0; i < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; i++)
+        {
+            var maniaObject = (ManiaHitObject)Beatmap.cus[i];
+
+            int keyMask = ColumnLayout.PowerOfTwo(maniaObject.GsiGD3gAinuUMJLXMGBc67I);
+
+            AddKeyFrame(rawReplayFrames, maniaObject.StartTime, keyMask);
+
+            // Frames already between start and end were built without this key, so the key is
+            // toggled into each of them before the release frame is added.
+            if (maniaObject.dih == NoteType.Long)
+            {
+                rawReplayFrames.ForEach(a => { 
+                    if (a.time <= maniaObject.StartTime) return;
+                    if (a.time >= maniaObject.EndTime) return;
+                    a.mouseX = ToggleKey((int)a.mouseX, keyMask);
+                });
+
+                AddKeyFrame(rawReplayFrames, maniaObject.EndTime, -keyMask);
+            }
+            else
+            {
+                // Short notes are released 5 ms after being pressed.
+                AddKeyFrame(rawReplayFrames, maniaObject.StartTime + 5, -keyMask);
+            }
+        }
+
+        GameplayComponent.ActiveMods.ni29lKGUAhVcECOA8lYMXlc = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+        GameplayComponent.ActiveMods.dac = Module1.rw<string>(-2084337192);
+    }
+
+    /// <summary>
+    /// A positive mask flips its bits. A negative mask only clears the bits of -mask. With n = 5: m
+    /// = 4 gives 1, m = 2 gives 7, m = -4 gives 1, m = -2 leaves 5. The first else pairs with the
+    /// inner test and the second with m &gt; 0.
+    /// </summary>
+    int ToggleKey(int n, int m)
+    {
+        if (m > 0)
+            if ((n & m) > 0)
+                n &= ~m;
+            else
+                n |= m;
+        else
+            if ((n & -m) > 0)
+                n &= ~-m;
+        return n;
+    }
+    /// <summary>
+    /// Frames must stay in time order. A frame at the same time is updated in place, so
+    /// simultaneous notes share one frame. Otherwise a new frame is inserted after the last earlier
+    /// one and copies its keys. Later frames are not changed.
+    /// </summary>
+    void AddKeyFrame(List<bReplayFrame> frame, int time, int mask)
+    {
+        var _time = time;
+        var lastFrameBeforeTime = frame.FindLastIndex(s => s.time <= _time);
+        if (lastFrameBeforeTime < 0)
+            frame.Add(new bReplayFrame(_time, ToggleKey(0, mask), 0, pButtonState.None));
+        else if (frame[lastFrameBeforeTime].time == _time) {
+            frame[lastFrameBeforeTime].mouseX = ToggleKey((int)frame[lastFrameBeforeTime].mouseX, mask);
+        } else {
+            frame.Insert(lastFrameBeforeTime + 1, new bReplayFrame(_time, ToggleKey((int)frame[lastFrameBeforeTime].mouseX, mask), 0, pButtonState.None));
+        }
+    }
+
+    /// <summary>
+    /// This simulates an all-300 run and keeps lowering the drain rate from 0.05 until no check
+    /// fails. The map needs at least one hit object, because cus[0] is read before the loop and the
+    /// count is a divisor.
+    /// </summary>
+    internal double CalculateReplayRate()
+    {
+        double rate = 0.05d;
+        double num = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 195d, 160d, 60d);
+        double num2 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 198d, 170d, 80d);
+        double num3 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 198d, 180d, 80d);
+        double num4 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 8d, 4d, 0d);
+
+
+        do
+        {
+            // Every pass starts from a fresh clock, combo and score so that passes do not build on
+            // each other.
+            MaxCombo = 0;
+            GameplayClock.OnEnter();
+            ComboCounter.TargetCount = 0;
+            GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A = 0;
+
+            double num5 = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
+            var num6 = Beatmap.cus[0].StartTime - BeatmapData.AakKqj9aKXWlOfMqfYyObnI;
+            bool flag = false;
+
+            var num7 = 0;
+            var kStorageLinkCountTotal = err.Camera.BreakPeriods.Count;
+
+            for (var j = 0; j < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; j++)
+            {
+                var hitObject = Beatmap.cus[j];
+                var num8 = num6;
+
+                var num9 = 0;
+                // Break periods must be in time order. Only the next unused one is checked, and
+                // its duration is subtracted only if it lies wholly between the previous object's
+                // end and this object's start.
+                if (kStorageLinkCountTotal > 0 && num7 < kStorageLinkCountTotal)
+                {
+                    var kStorageLink = err.Camera.BreakPeriods[num7];
+                    if (kStorageLink.StartTime >= num8 && kStorageLink.EndTime <= hitObject.StartTime)
+                    {
+                        num9 = kStorageLink.Duration;
+                        num7++;
+                    }
+                }
+
+                GameplayClock.__nd2d63da9e4ec2cf344d34a10(rate * (hitObject.StartTime - num6 - num9));
+                num6 = hitObject.EndTime;
+
+                if (GameplayClock.MuQs03rhOFjkAiRAXRl30W8 < num5) num5 = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
+
+                // Falling to num at any point abandons the pass and retries at 96% of the rate.
+                if (GameplayClock.MuQs03rhOFjkAiRAXRl30W8 <= num)
+                {
+                    flag = true;
+                    rate *= 0.96;
+                    break;
+                }
+
+                ApplyJudgement(HitResult.BemaniHit300, hitObject);
+                MaxCombo++;
+                hitObject.oUSqxF8giBFLR1Jpb74tGwg = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
+            }
+
+            // A pass that finishes below num3 retries at 94% of the rate and raises both scales by
+            // 1%.
+            if (!flag && GameplayClock.MuQs03rhOFjkAiRAXRl30W8 < num3)
+            {
+                flag = true;
+                rate *= 0.94;
+                BonusScale *= 1.01;
+                HitScale *= 1.01;
+            }
+
+            // The final huy less 200, averaged over the hit objects, is checked against num4.
+            var value = (GameplayClock.huy - 200d) / Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod;
+            if (!flag && value < num4)
+            {
+                flag = true;
+                rate *= 0.96;
+                BonusScale *= 1.02;
+                HitScale *= 1.01;
+            }
+        } while (flag);
+
+        // Count50 and Count100 receive the score and combo left by the last simulated pass.
+        if (GameHost.aas)
+        {
+            if (err is GameplayOverlay overlay)
+            {
+                overlay.Count50 = GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A;
+                overlay.Count100 = ComboCounter.TargetCount;
+            }
+        }
+
+        return rate;
+    }
+}

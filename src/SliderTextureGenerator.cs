@@ -1,0 +1,95 @@
+/// <summary>
+/// Bakes a 128×1 strip with a transparent margin, a soft shadow, a border band, then stepped bands
+/// from the outer to the inner colour.
+/// </summary>
+internal class SliderTextureGenerator : TextureGeneratorBase {
+    private const int TextureWidth = 128;
+
+    protected override Microsoft.Xna.Framework.Graphics.Texture2D CreateBorderTexture(Microsoft.Xna.Framework.Graphics.Color baseColor, Microsoft.Xna.Framework.Graphics.Color borderColor) {
+        Microsoft.Xna.Framework.Graphics.Color color;
+        Microsoft.Xna.Framework.Graphics.Color color2;
+        ComputeEdgeColors(baseColor, out color, out color2);
+        return this.BuildTexture(borderColor, color, color2);
+    }
+
+    internal static void ComputeEdgeColors(Microsoft.Xna.Framework.Graphics.Color baseColor, out Microsoft.Xna.Framework.Graphics.Color innerColor, out Microsoft.Xna.Framework.Graphics.Color outerColor) {
+        // Alpha is forced to 180 whatever baseColor carries, and both edge colours come from that
+        // copy.
+        Microsoft.Xna.Framework.Graphics.Color c = new Microsoft.Xna.Framework.Graphics.Color(baseColor.R, baseColor.G, baseColor.B, 180);
+        innerColor = ColorMath.bnn(c, 0.5f);
+        outerColor = ColorMath.bno(c, 0.1f);
+    }
+
+    private Microsoft.Xna.Framework.Graphics.Texture2D RenderGradientTexture(Microsoft.Xna.Framework.Graphics.Color shadowColor, Microsoft.Xna.Framework.Graphics.Color borderColor, Microsoft.Xna.Framework.Graphics.Color innerColor, Microsoft.Xna.Framework.Graphics.Color outerColor, float blur) {
+        // One texel high and 128 wide. Positions 0..1 span it, so 0.078125 is texel 10 and 0.1875
+        // is texel 24.
+        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(this.hLCsBAWHQNPBBT8JMFAlW6o, TextureWidth, 1, 1, Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
+        Microsoft.Xna.Framework.Graphics.VertexPositionColor[] array = new Microsoft.Xna.Framework.Graphics.VertexPositionColor[13];
+        // Two intermediate colours at 1/3 and 2/3 give four bands between outer and inner.
+        Microsoft.Xna.Framework.Graphics.Color color = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.333333343f);
+        Microsoft.Xna.Framework.Graphics.Color color2 = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.666666687f);
+        float num = 0.1875f;
+        float num2 = 1f;
+        // Band stops fall at 0.390625, 0.59375 and 0.796875.
+        float value = Microsoft.Xna.Framework.MathHelper.Lerp(num, num2, 0.25f);
+        float value2 = Microsoft.Xna.Framework.MathHelper.Lerp(num, num2, 0.5f);
+        float value3 = Microsoft.Xna.Framework.MathHelper.Lerp(num, num2, 0.75f);
+        // Each stop is a pair of vertices at ±blur, so colour changes over a ramp 2·blur wide and
+        // stays flat between stops. The first and last vertices lie outside 0..1 so the line strip
+        // covers every texel.
+        array[0] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(-0.5f, 0f, 0f), Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
+        array[1] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(0f, 0f, 0f), Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
+        array[2] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(0.078125f - blur, 0f, 0f), shadowColor);
+        array[3] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(0.078125f + blur, 0f, 0f), borderColor);
+        array[4] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(num - blur, 0f, 0f), borderColor);
+        array[5] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(num + blur, 0f, 0f), outerColor);
+        array[6] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value - blur, 0f, 0f), outerColor);
+        array[7] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value + blur, 0f, 0f), color);
+        array[8] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value2 - blur, 0f, 0f), color);
+        array[9] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value2 + blur, 0f, 0f), color2);
+        array[10] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value3 - blur, 0f, 0f), color2);
+        array[11] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value3 + blur, 0f, 0f), innerColor);
+        array[12] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(1.5f, 0f, 0f), innerColor);
+        // The current render target is saved so it can be restored after baking.
+        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D2 = (Microsoft.Xna.Framework.Graphics.RenderTarget2D)this.hLCsBAWHQNPBBT8JMFAlW6o.GetRenderTarget(0);
+        this.hLCsBAWHQNPBBT8JMFAlW6o.SetRenderTarget(0, renderTarget2D);
+        // Blending is off so colour and alpha are written as given, not mixed with the clear
+        // colour.
+        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaBlendEnable = false;
+        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.DepthBufferEnable = false;
+        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaTestEnable = false;
+        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.BlendFunction = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
+        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaBlendOperation = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
+        this.hLCsBAWHQNPBBT8JMFAlW6o.VertexDeclaration = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(this.hLCsBAWHQNPBBT8JMFAlW6o, Microsoft.Xna.Framework.Graphics.VertexPositionColor.VertexElements);
+        // Any texel left uncovered keeps this colour.
+        this.hLCsBAWHQNPBBT8JMFAlW6o.Clear(Microsoft.Xna.Framework.Graphics.Color.PaleVioletRed);
+        this.A3l36WCjwQIMHXLrFG76HuE.World = Microsoft.Xna.Framework.Matrix.Identity;
+        // x runs 0 to 1 across the target, and y 0 is the middle of the single row.
+        this.A3l36WCjwQIMHXLrFG76HuE.Projection = Microsoft.Xna.Framework.Matrix.CreateOrthographicOffCenter(0f, 1f, 1f, -1f, -1f, 1f);
+        this.A3l36WCjwQIMHXLrFG76HuE.View = Microsoft.Xna.Framework.Matrix.Identity;
+        this.A3l36WCjwQIMHXLrFG76HuE.TextureEnabled = false;
+        this.A3l36WCjwQIMHXLrFG76HuE.Texture = null;
+        this.A3l36WCjwQIMHXLrFG76HuE.VertexColorEnabled = true;
+        this.A3l36WCjwQIMHXLrFG76HuE.Begin();
+        this.A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].Begin();
+        // 13 vertices make 12 line primitives.
+        this.hLCsBAWHQNPBBT8JMFAlW6o.DrawUserPrimitives<Microsoft.Xna.Framework.Graphics.VertexPositionColor>(Microsoft.Xna.Framework.Graphics.PrimitiveType.LineStrip, array, 0, 12);
+        this.A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].End();
+        this.A3l36WCjwQIMHXLrFG76HuE.End();
+        // Resolve comes before GetTexture so the texture holds the drawn strip.
+        this.hLCsBAWHQNPBBT8JMFAlW6o.ResolveRenderTarget(0);
+        Microsoft.Xna.Framework.Graphics.Texture2D texture = renderTarget2D.GetTexture();
+        this.hLCsBAWHQNPBBT8JMFAlW6o.SetRenderTarget(0, renderTarget2D2);
+        return texture;
+    }
+
+    private Microsoft.Xna.Framework.Graphics.Texture2D BuildTexture(Microsoft.Xna.Framework.Graphics.Color borderColor, Microsoft.Xna.Framework.Graphics.Color innerColor, Microsoft.Xna.Framework.Graphics.Color outerColor) {
+        // Ramp half-width is 0.5 / aoruAy51iELrZnz4w1KCO8KqD9PgGPI6vj8rGU7NWWFt, clamped to
+        // 0.01171875..0.0625, i.e. 1.5 to 8 texels of 128. A value of 20 gives 0.025, about 3.2
+        // texels.
+        float num = global::System.Math.Min(global::System.Math.Max(0.5f / this.aoruAy51iELrZnz4w1KCO8KqD9PgGPI6vj8rGU7NWWFt, 0.0117187500f), 0.0625f);
+        // The shadow is black at alpha 64.
+        Microsoft.Xna.Framework.Graphics.Color black = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 64);
+        return this.RenderGradientTexture(black, borderColor, innerColor, outerColor, num);
+    }
+}
