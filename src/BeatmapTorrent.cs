@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using osu_common.Libraries.Osz2;
 using MonoTorrent.Common;
 
+internal delegate void MagnetHandler(BeatmapTorrent magnet);
+
 class BeatmapTorrent
 {
     private const string TrackerUrl = "http://tracker.example/announce";

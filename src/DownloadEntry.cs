@@ -14,6 +14,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
+internal delegate void ItemUpdateHandler(DownloadEntry odd);
 
 internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEntry>
 {

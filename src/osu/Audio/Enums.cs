@@ -916,8 +916,6 @@ public struct NativeDeviceInfo
 
 internal delegate void RefreshCallback();
 
-internal delegate void ItemUpdateHandler(DownloadEntry odd);
-
 internal delegate void ChangedHandler(object sender);
 
 internal delegate void ProgressHandler(double progress);
@@ -952,7 +950,5 @@ internal enum TimingSource
     Offset,
     Audio
 }
-
-internal delegate void MagnetHandler(BeatmapTorrent magnet);
 
 internal delegate void ResultHandler(bool succeeded);

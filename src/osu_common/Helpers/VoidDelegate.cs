@@ -1,0 +1,7 @@
+namespace osu_common.Helpers
+{
+    /// <summary>
+    /// A callback without arguments or result.
+    /// </summary>
+    internal delegate void VoidDelegate();
+}
