@@ -1,7 +1,7 @@
 /// <summary>
 /// The online client.
 /// </summary>
-internal static class BanchoClient
+internal static partial class BanchoClient
 {
     /// <summary>
     /// Closes the splash window once the game is up (and on every way out of it).

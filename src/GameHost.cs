@@ -8,7 +8,7 @@ using osu.Constants;
 /// The game: owns the window and the update loop, and runs one screen at a time, the one of the
 /// current GameMode.
 /// </summary>
-internal class GameHost : Game
+internal partial class GameHost : Game
 {
     internal static GameHost Instance;
 
