@@ -409,7 +409,7 @@ internal partial class AiModSettingsForm : BaseForm
 		else
 		{
 			// The changes are queued on the host rather than applied from this event handler.
-			GameHost.PendingActions.Add(ApplyChanges);
+			GameHost.Scheduler.Add(ApplyChanges);
 			Close();
 		}
 	}

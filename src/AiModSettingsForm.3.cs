@@ -22,7 +22,7 @@ internal partial class AiModSettingsForm : BaseForm
         this.meterSpin.Value = new Decimal(5);
         this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
         foreach (TimingPoint point in this.copiedItems)
-          point.heg = TimeSignature.SimpleQuadruple;
+          point.TimeSignature = TimeSignature.SimpleQuadruple;
         this.RefreshSelectedRows();
       }
     }
@@ -45,7 +45,7 @@ internal partial class AiModSettingsForm : BaseForm
       if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
         return;
       foreach (TimingPoint point in this.copiedItems)
-        point.heg = (TimeSignature) (int) this.meterSpin.Value;
+        point.TimeSignature = (TimeSignature) (int) this.meterSpin.Value;
       this.RefreshSelectedRows();
     }
 
@@ -70,8 +70,8 @@ internal partial class AiModSettingsForm : BaseForm
         {
           // Points with hvp set hold a real beat length in milliseconds, so only the other points
           // take the negative value.
-          if (!point.hvp)
-            point.MK_9xPdQxqx6kW1NCT2piaU = -133.333333333333;
+          if (!point.TimingChange)
+            point.BeatLength = -133.333333333333;
         }
         this.RefreshSelectedRows();
       }
@@ -92,8 +92,8 @@ internal partial class AiModSettingsForm : BaseForm
         this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
         foreach (TimingPoint point in this.copiedItems)
         {
-          if (!point.hvp)
-            point.MK_9xPdQxqx6kW1NCT2piaU = -100.0;
+          if (!point.TimingChange)
+            point.BeatLength = -100.0;
         }
         this.RefreshSelectedRows();
       }
@@ -114,8 +114,8 @@ internal partial class AiModSettingsForm : BaseForm
         this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
         foreach (TimingPoint point in this.copiedItems)
         {
-          if (!point.hvp)
-            point.MK_9xPdQxqx6kW1NCT2piaU = AiModSettingsForm.NegativeBeatSmall;
+          if (!point.TimingChange)
+            point.BeatLength = AiModSettingsForm.NegativeBeatSmall;
         }
         this.RefreshSelectedRows();
       }
@@ -141,8 +141,8 @@ internal partial class AiModSettingsForm : BaseForm
         return;
       foreach (TimingPoint point in this.copiedItems)
       {
-        if (!point.hvp)
-          point.MK_9xPdQxqx6kW1NCT2piaU = (double) (new Decimal(-100) / this.scaleInput.Value);
+        if (!point.TimingChange)
+          point.BeatLength = (double) (new Decimal(-100) / this.scaleInput.Value);
       }
       this.RefreshSelectedRows();
     }
@@ -156,7 +156,7 @@ internal partial class AiModSettingsForm : BaseForm
         this.customSampleRadio.Checked = false;
         this.numberedSampleRadio.Checked = false;
         foreach (TimingPoint point in this.copiedItems)
-          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = SkinChoice.Default;
+          point.CustomSamples = SkinChoice.Default;
         this.RefreshSelectedRows();
       }
     }
@@ -172,7 +172,7 @@ internal partial class AiModSettingsForm : BaseForm
         this.defaultSampleRadio.Checked = false;
         this.numberedSampleRadio.Checked = false;
         foreach (TimingPoint point in this.copiedItems)
-          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = SkinChoice.Custom1;
+          point.CustomSamples = SkinChoice.Custom1;
         this.RefreshSelectedRows();
       }
     }
@@ -188,7 +188,7 @@ internal partial class AiModSettingsForm : BaseForm
         this.defaultSampleRadio.Checked = false;
         this.customSampleRadio.Checked = false;
         foreach (TimingPoint point in this.copiedItems)
-          point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+          point.CustomSamples = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
         this.RefreshSelectedRows();
       }
     }
@@ -199,7 +199,7 @@ internal partial class AiModSettingsForm : BaseForm
       if (!this.numberedSampleRadio.Checked)
         return;
       foreach (TimingPoint point in this.copiedItems)
-        point.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+        point.CustomSamples = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
       this.RefreshSelectedRows();
     }
 
@@ -212,7 +212,7 @@ internal partial class AiModSettingsForm : BaseForm
       this.shiftInput.Value = (Decimal) this.volumeTrackBar.Value;
       this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
       foreach (TimingPoint point in this.copiedItems)
-        point._kgd4QcZnjd8hjSiBSJC2wQ = this.volumeTrackBar.Value;
+        point.Volume = this.volumeTrackBar.Value;
       this.RefreshSelectedRows();
     }
 
@@ -226,7 +226,7 @@ internal partial class AiModSettingsForm : BaseForm
       this.volumeTrackBar.Value = (int) this.shiftInput.Value;
       this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
       foreach (TimingPoint point in this.copiedItems)
-        point._kgd4QcZnjd8hjSiBSJC2wQ = (int) this.shiftInput.Value;
+        point.Volume = (int) this.shiftInput.Value;
       this.RefreshSelectedRows();
     }
 
@@ -238,7 +238,7 @@ internal partial class AiModSettingsForm : BaseForm
         return;
       // Converts BPM to milliseconds per beat, so 120 BPM gives 60000 / 120 = 500. Only the
       // current point changes, not every selected point.
-      this.currentPoint.MK_9xPdQxqx6kW1NCT2piaU = 60000.0 / (double) this.bpmSpin.Value;
+      this.currentPoint.BeatLength = 60000.0 / (double) this.bpmSpin.Value;
       this.RefreshSelectedRows();
     }
 
@@ -247,7 +247,7 @@ internal partial class AiModSettingsForm : BaseForm
       if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
         return;
       // Offset edits move only the current point, not the whole selection.
-      this.currentPoint.hef = (double) this.offsetSpin.Value;
+      this.currentPoint.Offset = (double) this.offsetSpin.Value;
       this.BZZXCopBQLIDN_gRubtskPI();
     }
 
@@ -257,8 +257,8 @@ internal partial class AiModSettingsForm : BaseForm
     {
       // On validation the offset is replaced by the current audio position, which is never below
       // 0.
-      this.currentPoint.hef = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < 0 ? 0 : Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
-      this.offsetSpin.Value = (Decimal) this.currentPoint.hef;
+      this.currentPoint.Offset = Clock<int>.Read(AudioEngine.CurrentTime) < 0 ? 0 : Clock<int>.Read(AudioEngine.CurrentTime);
+      this.offsetSpin.Value = (Decimal) this.currentPoint.Offset;
       this.BZZXCopBQLIDN_gRubtskPI();
     }
 
@@ -266,22 +266,22 @@ internal partial class AiModSettingsForm : BaseForm
     {
       if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
         return;
-      this.currentPoint.hef = (double) this.offsetIntSpin.Value;
+      this.currentPoint.Offset = (double) this.offsetIntSpin.Value;
       this.BZZXCopBQLIDN_gRubtskPI();
     }
 
     private void OnOffsetIntSpinValidated(object sender, EventArgs e)
     {
       // Unlike the decimal spin, this one has no clamp, so a negative audio position is kept.
-      this.currentPoint.hef = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
-      this.offsetIntSpin.Value = (Decimal) this.currentPoint.hef;
+      this.currentPoint.Offset = Clock<int>.Read(AudioEngine.CurrentTime);
+      this.offsetIntSpin.Value = (Decimal) this.currentPoint.Offset;
       this.BZZXCopBQLIDN_gRubtskPI();
     }
 
     private void OnNudgeClicked(object sender, EventArgs e)
     {
       foreach (TimingPoint point in this.copiedItems)
-        point.hef += (int) this.nudgeSpin.Value;
+        point.Offset += (int) this.nudgeSpin.Value;
       // Resetting to 0 means a second click does nothing until a new amount is entered.
       this.nudgeSpin.Value = 0M;
       this.BZZXCopBQLIDN_gRubtskPI();
@@ -295,7 +295,7 @@ internal partial class AiModSettingsForm : BaseForm
       // ArgumentException.
       SampleSet sampleSet = (SampleSet) Enum.Parse(typeof (SampleSet), this.audioList.SelectedItem.ToString());
       foreach (TimingPoint point in this.copiedItems)
-        point.pDWkGL6Pv1zHgV_AARIEZGY = sampleSet;
+        point.SampleSet = sampleSet;
       this.RefreshSelectedRows();
     }
 
@@ -303,31 +303,31 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       LinkLabelLinkClickedEventArgs e)
     {
-      GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(EndpointUrls.MatchUrl);
+      GameHost.OpenUrl(EndpointUrls.MatchUrl);
     }
 
     private void OnNormalSoundClicked(
       object sender,
       EventArgs e)
     {
-      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Normal, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+      AudioEngine.PlayHitSound(new HitSoundInfo(HitObjectSoundType.Normal, this.currentPoint.SampleSet, this.currentPoint.CustomSamples, this.currentPoint.Volume), 0.0f, false);
     }
 
     private void OnWhistleSoundClicked(
       object sender,
       EventArgs e)
     {
-      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Whistle, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+      AudioEngine.PlayHitSound(new HitSoundInfo(HitObjectSoundType.Whistle, this.currentPoint.SampleSet, this.currentPoint.CustomSamples, this.currentPoint.Volume), 0.0f, false);
     }
 
     private void OnFinishSoundClicked(object sender, EventArgs e)
     {
-      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Finish, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+      AudioEngine.PlayHitSound(new HitSoundInfo(HitObjectSoundType.Finish, this.currentPoint.SampleSet, this.currentPoint.CustomSamples, this.currentPoint.Volume), 0.0f, false);
     }
 
     private void OnClapSoundClicked(object sender, EventArgs e)
     {
-      AudioEngine.FnlpWMICvN2j450BIyWVN1zNoqgLPeIfrmQl4TlNdGbu(new HitSoundInfo(HitObjectSoundType.Clap, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ), 0.0f, false);
+      AudioEngine.PlayHitSound(new HitSoundInfo(HitObjectSoundType.Clap, this.currentPoint.SampleSet, this.currentPoint.CustomSamples, this.currentPoint.Volume), 0.0f, false);
     }
 
     private void OnKiaiCheckChanged(object sender, EventArgs e)
@@ -347,7 +347,7 @@ internal partial class AiModSettingsForm : BaseForm
         else
         {
           flag = false;
-          point.hvq = this.flagCheckA.Checked;
+          point.KiaiMode = this.flagCheckA.Checked;
         }
       }
       // After an explicit choice the box can no longer return to the indeterminate state used for
@@ -365,15 +365,15 @@ internal partial class AiModSettingsForm : BaseForm
         // Checked means the points become non-hvp points with a -100 beat length (a 1.0 scale).
         if (this.inheritCheckBox.Checked)
         {
-          point.hvp = false;
-          point.MK_9xPdQxqx6kW1NCT2piaU = -100.0;
+          point.TimingChange = false;
+          point.BeatLength = -100.0;
         }
         else
         {
           // Look the beat length up before setting hvp. The search starts at the point itself, so
           // setting hvp first would return this point's own -100 value.
-          point.MK_9xPdQxqx6kW1NCT2piaU = this.FindInheritedBeatLength(point);
-          point.hvp = true;
+          point.BeatLength = this.FindInheritedBeatLength(point);
+          point.TimingChange = true;
         }
       }
       // After an explicit choice the box can no longer return to the indeterminate state used for
@@ -398,18 +398,18 @@ internal partial class AiModSettingsForm : BaseForm
         if (isTimingPoint)
           beatLength = this.FindInheritedBeatLength(this.currentPoint);
         else
-          beatLength = this.currentPoint.MK_9xPdQxqx6kW1NCT2piaU;
+          beatLength = this.currentPoint.BeatLength;
         // Once the list has been edited, a new point goes 100 ms after the current one; otherwise
         // it goes at the playback position. A new timing point takes the beat length of the
         // nearest hvp point at or before the current one.
-        point = new TimingPoint(this.isDirty ? this.currentPoint.hef + 100.0 : (double) Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), beatLength, this.currentPoint.heg, this.currentPoint.pDWkGL6Pv1zHgV_AARIEZGY, this.currentPoint.aNjr0us61fzDEXXbYqNazHyLY6ddPkbHFPkh3edzfOfj, this.currentPoint._kgd4QcZnjd8hjSiBSJC2wQ, isTimingPoint, this.currentPoint.znhe8BEC8EyjmktOsM1iXGs);
+        point = new TimingPoint(this.isDirty ? this.currentPoint.Offset + 100.0 : (double) Clock<int>.Read(AudioEngine.CurrentTime), beatLength, this.currentPoint.TimeSignature, this.currentPoint.SampleSet, this.currentPoint.CustomSamples, this.currentPoint.Volume, isTimingPoint, this.currentPoint.EffectFlags);
       }
       else
       {
         // With nothing selected, the point starts at offset 0 with 500 ms per beat (120 BPM), or
         // -100 (a 1.0 scale) for the other kind.
         point = new TimingPoint(0.0, isTimingPoint ? 500.0 : -100.0);
-        point.hvp = isTimingPoint;
+        point.TimingChange = isTimingPoint;
       }
       this.points.Add(point);
       // Sort before IndexOf so that newIndex matches the row RebuildItems creates for the point.
@@ -487,8 +487,8 @@ internal partial class AiModSettingsForm : BaseForm
       for (int index = num; index >= 0; --index)
       {
         TimingPoint point = this.points[index];
-        if (point.hvp)
-          return point.MK_9xPdQxqx6kW1NCT2piaU;
+        if (point.TimingChange)
+          return point.BeatLength;
       }
       return 500.0;
     }

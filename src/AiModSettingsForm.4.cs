@@ -10,7 +10,7 @@ internal partial class AiModSettingsForm : BaseForm
         var list2 = new System.Collections.Generic.List<TimingPoint>();
         foreach (var part in this.points)
         {
-            if (part.hvp)
+            if (part.TimingChange)
             {
                 if (a)
                     list1.Add(part);
@@ -24,7 +24,7 @@ internal partial class AiModSettingsForm : BaseForm
         }
         foreach (var part in this.pointBackup)
         {
-            if (part.hvp)
+            if (part.TimingChange)
             {
                 if (a)
                     list1.Add(part);
@@ -48,7 +48,7 @@ internal partial class AiModSettingsForm : BaseForm
         if (this.currentPoint == null) return;
 
         // If hef is fractional, the cast truncates it toward zero, e.g. 1234.9 becomes 1234.
-        AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY((int)this.currentPoint.hef);
+        AudioEngine.SeekTo((int)this.currentPoint.Offset);
     }
 
     private void OnListKeyDown(object a, System.Windows.Forms.KeyEventArgs b)
@@ -113,7 +113,7 @@ internal partial class AiModSettingsForm : BaseForm
             ? this.points[0]
             : this.points.Count == 0
                 ? this.pointBackup[0]
-                : this.points[0].hef < this.pointBackup[0].hef
+                : this.points[0].Offset < this.pointBackup[0].Offset
                     ? this.points[0]
                     : this.pointBackup[0];
         // The object casts force a reference comparison, so only the exact instance counts as
@@ -239,12 +239,12 @@ internal partial class AiModSettingsForm : BaseForm
         {
             // Only points with hvp are changed. The bit operations set or clear OmitFirstBarLine
             // and leave the other effect bits untouched.
-            if (point.hvp)
+            if (point.TimingChange)
             {
                 if (this.autoScrollCheck.Checked)
-                    point.znhe8BEC8EyjmktOsM1iXGs |= TimingEffects.OmitFirstBarLine;
+                    point.EffectFlags |= TimingEffects.OmitFirstBarLine;
                 else
-                    point.znhe8BEC8EyjmktOsM1iXGs &= ~TimingEffects.OmitFirstBarLine;
+                    point.EffectFlags &= ~TimingEffects.OmitFirstBarLine;
             }
         }
         // After an explicit change, the checkbox no longer offers the indeterminate state.

@@ -217,15 +217,15 @@ internal partial class AiModSettingsForm : BaseForm
         if (useActiveIndex)
         {
             // Returning here skips the time-based lookup below.
-            pendingSelection = uninherited ? AudioEngine.ActiveTimingPointIndex : AudioEngine.ActiveInheritedPointIndex;
+            pendingSelection = uninherited ? AudioEngine.BeatTimingIndex : AudioEngine.ActiveTimingIndex;
             return;
         }
 
         // Looks 50 ahead of the current time, so a point that starts just after the playhead
         // counts as the current one.
         pendingSelection = uninherited
-            ? AudioEngine.TimingPointIndexAt(Clock<int>.Convert(AudioEngine.CurrentTime) + 50, true)
-            : AudioEngine.TimingPointIndexAt(Clock<int>.Convert(AudioEngine.CurrentTime) + 50, false);
+            ? AudioEngine.TimingPointIndexAt(Clock<int>.Read(AudioEngine.CurrentTime) + 50, true)
+            : AudioEngine.TimingPointIndexAt(Clock<int>.Read(AudioEngine.CurrentTime) + 50, false);
     }
 
     /// <summary>

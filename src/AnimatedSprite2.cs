@@ -42,7 +42,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	internal bool isInteractive;
 
-	internal FieldMode LayoutMode;
+	internal FieldType LayoutMode;
 
 	internal int textureHeight;
 
@@ -126,7 +126,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		{
 			// In the snap-right modes, Position.X counts from the right edge of the window. With a
 			// width of 800 and X of 100, the result is 700.
-			if (LayoutMode == FieldMode.StandardSnapRight || LayoutMode == FieldMode.StandardNoScaleSnapRight)
+			if (LayoutMode == FieldType.StandardSnapRight || LayoutMode == FieldType.StandardNoScaleSnapRight)
 			{
 				return new global::Microsoft.Xna.Framework.Vector2(GameHost.WindowWidth - Position.X, Position.Y);
 			}
@@ -134,23 +134,23 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		}
 	}
 
-	internal AnimatedSprite2(SkinTexture texture, FieldMode layoutMode, Anchor anchor, RestartTarget origin, int x, int y) : this(texture, layoutMode, anchor, origin, new global::Microsoft.Xna.Framework.Vector2((float)x, (float)y), 1f, false, global::Microsoft.Xna.Framework.Graphics.Color.White)
+	internal AnimatedSprite2(SkinTexture texture, FieldType layoutMode, Anchor anchor, RestartTarget origin, int x, int y) : this(texture, layoutMode, anchor, origin, new global::Microsoft.Xna.Framework.Vector2((float)x, (float)y), 1f, false, global::Microsoft.Xna.Framework.Graphics.Color.White)
 	{
 	}
 
-	internal AnimatedSprite2(SkinTexture texture, FieldMode layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position) : this(texture, layoutMode, anchor, origin, position, 1f, false, global::Microsoft.Xna.Framework.Graphics.Color.White)
+	internal AnimatedSprite2(SkinTexture texture, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position) : this(texture, layoutMode, anchor, origin, position, 1f, false, global::Microsoft.Xna.Framework.Graphics.Color.White)
 	{
 	}
 
-	internal AnimatedSprite2(SkinTexture texture, Anchor anchor, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, FieldMode.Standard, anchor, RestartTarget.Game, position, scale, flipped, colour, null)
+	internal AnimatedSprite2(SkinTexture texture, Anchor anchor, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, FieldType.Standard, anchor, RestartTarget.Game, position, scale, flipped, colour, null)
 	{
 	}
 
-	internal AnimatedSprite2(SkinTexture texture, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, FieldMode.Standard, Anchor.TopLeft, RestartTarget.Game, position, scale, flipped, colour, null)
+	internal AnimatedSprite2(SkinTexture texture, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, scale, flipped, colour, null)
 	{
 	}
 
-	internal AnimatedSprite2(SkinTexture texture, FieldMode layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, layoutMode, anchor, origin, position, scale, flipped, colour, null)
+	internal AnimatedSprite2(SkinTexture texture, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour) : this(texture, layoutMode, anchor, origin, position, scale, flipped, colour, null)
 	{
 	}
 
@@ -158,7 +158,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 	/// Size must be read before UpdateOrigin, which places the anchor from textureWidth and
 	/// textureHeight. Kind still has its default value here, so text kinds are not excluded yet.
 	/// </summary>
-	internal AnimatedSprite2(SkinTexture texture, FieldMode layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag)
+	internal AnimatedSprite2(SkinTexture texture, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag)
 	{
 		Sprite = texture;
 		Anchor = anchor;
@@ -177,7 +177,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		Tag = tag;
 	}
 
-	internal AnimatedSprite2(string textureName, FieldMode layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag) : this(SkinManager.Load(textureName, true, false, true, osu_common.SkinSource.All), layoutMode, anchor, origin, position, scale, flipped, colour, tag)
+	internal AnimatedSprite2(string textureName, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag) : this(SkinManager.Load(textureName, true, false, true, osu_common.SkinSource.All), layoutMode, anchor, origin, position, scale, flipped, colour, tag)
 	{
 	}
 

@@ -59,7 +59,7 @@ internal class BarLinePlayfield : BeatmapData
         drumRoll.PixelLength *= 1.4f;
         double distance = drumRoll.PixelLength;
         distance *= drumRoll.RepeatCount;
-        double velocity = SliderScoringPointDistance * BeatmapLibrary.SelectedBeatmapEntry.SliderTickRate;
+        double velocity = ScoringPointDistance * BeatmapLibrary.SelectedBeatmapEntry.SliderTickRate;
         double beatLength = AudioEngine.BeatLengthAt(drumRoll.StartTime, true);
         // Example: distance 280, velocity 140, beat 500 ms gives 280 / 140 * 500 = 1000 ms.
         drumRoll.EndTime = drumRoll.StartTime + (int)(distance / velocity * beatLength);
@@ -80,15 +80,15 @@ internal class BarLinePlayfield : BeatmapData
                 HitJudgementBase circle;
                 if (drumRoll.UsesDefaultSamples)
                 {
-                    circle = hitFactory.CreateHitCircle(Vector2.Zero, (int)t, false, drumRoll.SoundType, 0, SampleSet.None, SampleSet.None);
+                    circle = HitFactory.CreateHitCircle(Vector2.Zero, (int)t, false, drumRoll.SoundType, 0, SampleSet.None, SampleSet.None);
                 }
                 else
                 {
-                    circle = hitFactory.CreateHitCircle(Vector2.Zero, (int)t, false, drumRoll.SoundTypes[soundIndex], 0, SampleSet.None, SampleSet.None);
+                    circle = HitFactory.CreateHitCircle(Vector2.Zero, (int)t, false, drumRoll.SoundTypes[soundIndex], 0, SampleSet.None, SampleSet.None);
                     // Samples cycle through SoundTypes, which must be non-empty on this path.
                     soundIndex = (soundIndex + 1) % drumRoll.SoundTypes.Count;
                 }
-                AddHitObject(circle, false);
+                Add(circle, false);
             }
             // Returning skips base.ApplyHitObject, so the roll itself is not added.
             return;
@@ -101,12 +101,12 @@ internal class BarLinePlayfield : BeatmapData
     protected override void LayoutBars()
     {
         // The editor gets no scrolling transforms.
-        if (GameHost.Mode == GameMode.Edit)
+        if (GameHost.CurrentMode == GameMode.Edit)
             return;
 
         // Returning on an empty list keeps lastEndTime from indexing past the end.
-        hitObjectCount = hitObjects.Count;
-        if (hitObjectCount == 0)
+        HitObjectCount = HitObjects.Count;
+        if (HitObjectCount == 0)
             return;
 
         Vector2 centre = CentrePosition;
@@ -114,22 +114,22 @@ internal class BarLinePlayfield : BeatmapData
         double speedMultiplier = 1d;
 
         // Hidden without HardRock shortens travel and clips sprites to the narrow area.
-        bool narrowPlayfield = ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.Hidden) && !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.HardRock);
+        bool narrowPlayfield = ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Hidden) && !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock);
         if (narrowPlayfield)
         {
             travelDistance = GameHost.NarrowPlayfieldWidth - 40;
-            spriteManager.SetClipRectangle(new Rectangle(0, 0, GameHost.NarrowPlayfieldWidth, GameHost.NarrowPlayfieldHeight));
+            SpriteManager.SetClipRectangle(new Rectangle(0, 0, GameHost.NarrowPlayfieldWidth, GameHost.NarrowPlayfieldHeight));
         }
 
         // With widths 640 and 512: 1.4 * 640 / 512 = 1.75.
-        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.HardRock))
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
             speedMultiplier *= 1.4f * GameHost.PlayfieldWidth / GameHost.NarrowPlayfieldWidth;
-        else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.Easy))
+        else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
             speedMultiplier *= 0.8f;
 
-        for (int i = 0; i < hitObjectCount; i++)
+        for (int i = 0; i < HitObjectCount; i++)
         {
-            HitObject h = hitObjects[i];
+            HitObject h = HitObjects[i];
             // Each object starts at the centre; the transforms below slide it in from the right.
             h.TranslateTo(centre);
 
@@ -170,7 +170,7 @@ internal class BarLinePlayfield : BeatmapData
             }
         }
 
-        int lastEndTime = hitObjects[hitObjectCount - 1].EndTime;
+        int lastEndTime = HitObjects[HitObjectCount - 1].EndTime;
         List<TimingPoint> timingPoints = AudioEngine.TimingPoints;
         if (timingPoints == null || timingPoints.Count == 0)
             return;
@@ -190,7 +190,7 @@ internal class BarLinePlayfield : BeatmapData
 
         while (barTime < lastEndTime)
         {
-            AnimatedSprite2 barLine = new AnimatedSprite2(barLineTexture, PlayfieldLayout.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, centre, 0.0001f, false, Color.White);
+            AnimatedSprite2 barLine = new AnimatedSprite2(barLineTexture, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, centre, 0.0001f, false, Color.White);
             barLine.scaleValue = 0.88f;
 
             int barStart = (int)barTime;
@@ -203,9 +203,9 @@ internal class BarLinePlayfield : BeatmapData
             if (barStart - preempt > 0)
             {
                 // OmitFirstBarLine suppresses only the bar sitting exactly on the timing point.
-                if ((timingPoint.Effects & TimingEffects.OmitFirstBarLine) == 0 || barTime > timingPoint.Offset)
+                if ((timingPoint.EffectFlags & TimingEffects.OmitFirstBarLine) == 0 || barTime > timingPoint.Offset)
                 {
-                    spriteManager.Add(barLine);
+                    SpriteManager.Add(barLine);
                     barLine.transformations.Add(new Transformation(new Vector2(barLine.Position.X + travelDistance, barLine.Position.Y), new Vector2(barLine.Position.X, barLine.Position.Y), barStart - preempt, barStart));
                     barLine.transformations.Add(new Transformation(new Vector2(barLine.Position.X, barLine.Position.Y), new Vector2(barLine.Position.X - 300f, barLine.Position.Y), barStart, barStart + exitTime));
                 }
@@ -252,7 +252,7 @@ internal class BarLinePlayfield : BeatmapData
     protected override void InitializeSprite(AnimatedSprite2 a)
     {
         // Layout is set before base initialisation so the base step uses it.
-        a.LayoutMode = PlayfieldLayout.Gamefield512x384Wide;
+        a.LayoutMode = FieldType.Gamefield512x384Wide;
         base.InitializeSprite(a);
     }
 

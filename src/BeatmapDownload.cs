@@ -14,7 +14,7 @@ internal class BeatmapDownload : DownloadEntry
     /// set.
     /// </summary>
     public BeatmapDownload(BeatmapSet set, bool noVideo)
-        : this(set.DownloadId, set.Filename, set.Title, noVideo,
+        : this(set.SetId, set.Filename, set.Title, noVideo,
             noVideo ? set.SizeNoVideo : set.Size)
     {
         Source = set;

@@ -14,7 +14,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     internal static bool ApplyTimeInput(string input)
     {
         // Instance is nulled in Dispose, so calls made after the editor closes end here.
-        if (Instance == null || GameHost.Mode != GameMode.Edit)
+        if (Instance == null || GameHost.CurrentMode != GameMode.Edit)
         {
             NotificationManager.ShowErrorNotification("Not in edit mode.");
             return false;
@@ -137,7 +137,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     public void ClearEditorFlags()
     {
-        GameHost.IsEditorBusy = false;
+        GameHost.ModalOpen = false;
         IsSuspended = false;
     }
 
@@ -149,7 +149,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         }
         // Modified is set even when undo is disabled; only the snapshot is skipped.
         this.Modified = true;
-        if (EditorSettings.UndoDisabled)
+        if (ConfigManager.UndoDisabled)
         {
             return;
         }
@@ -172,7 +172,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     internal BeatmapItem PopUndoState()
     {
-        if (EditorSettings.UndoDisabled)
+        if (ConfigManager.UndoDisabled)
         {
             return null;
         }
@@ -275,7 +275,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             = this.Notes.VisibleElements[index];
         }
         // Runs last, after the objects and elements have been replaced.
-        this.Beatmap.UpdateCalculations();
+        this.Beatmap.Refresh(true);
     }
 
     internal void ResetHistory()
@@ -410,17 +410,17 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         this.ObjectToolPanel.Run();
         this.TimingTool.Run();
         GameHost.EditorMenu.SetPlaybackRateChecked(100);
-        GameHost.EditorMenu.SetPatternChecks(AudioEngine.ActiveChecks);
+        GameHost.EditorMenu.SetPatternChecks(AudioEngine.CurrentTimeSignature);
         GameHost.EditorMenu.ApplySnapToGridChecked(ComposeScreen.HitSoundEnabled[HitObjectFlags2.GridSnap]);
-        this.ApplyGridSize(EditorSettings.EditorGridSize, false);
+        this.ApplyGridSize(ConfigManager.EditorGridSize, false);
         this.ZoomFactor = 1f;
         base.Initialize();
         GameEvents.Click += new EventHandler(this.OnClick);
         GameEvents.PlaybackStopped += new EventHandler(this.OnPlaybackStopped);
         GameEvents.MouseUp += new EventHandler(this.OnMouseUp);
         GameEvents.MouseDown += new EventHandler(this.OnMouseDown);
-        KeyboardManager.KeyDown += new KeyboardManager.KeyEventHandler(this.OnKeyDown);
-        KeyboardManager.KeyPressed += new KeyboardManager.KeyPressHandler(this.OnKeyPressed);
+        KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyEventHandler(this.OnKeyDown);
+        KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(this.OnKeyPressed);
         GameEvents.Drag += new EventHandler(this.OnDrag);
         GameEvents.WheelUp += new EventHandler(this.OnWheelUp);
         GameEvents.WheelDown += new EventHandler(this.OnWheelDown);
@@ -440,12 +440,12 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         // A pending seek is applied once and its flag is cleared.
         if (GameHost.HasPendingSeek)
         {
-            AudioEngine.SeekTo(GameHost.PendingSeekTime);
+            AudioEngine.SeekTo(GameHost.ResumeTime);
             GameHost.HasPendingSeek = false;
         }
         this.SetVolumePercent(AudioEngine.Volume);
         NotificationManager.OnLayoutChanged(null, null);
-        GameHost.CompleteModeChange();
+        GameHost.LoadComplete();
     }
 
     private void HandleTimingPointChanged(TimingPoint timingPoint)
@@ -502,8 +502,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         {
             this.TimingTool.Shutdown();
         }
-        EditorSettings.PlaybackRate = this.SavedRate;
-        EditorSettings.EditorGridSize = this.GridSize;
+        ConfigManager.PlaybackRate = this.SavedRate;
+        ConfigManager.EditorGridSize = this.GridSize;
         this.RestoreSettings();
         // Removing a newly built delegate works because C# delegate removal matches on target and
         // method, not on the delegate instance.
@@ -515,8 +515,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         GameEvents.WheelUp -= new EventHandler(this.OnWheelUp);
         GameEvents.WheelDown -= new EventHandler(this.OnWheelDown);
         AudioEngine.TimingPointChanged -= new RequestHandler(this.HandleTimingPointChanged);
-        KeyboardManager.KeyDown -= new KeyboardManager.KeyEventHandler(this.OnKeyDown);
-        KeyboardManager.KeyPressed -= new KeyboardManager.KeyPressHandler(this.OnKeyPressed);
+        KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyEventHandler(this.OnKeyDown);
+        KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(this.OnKeyPressed);
         if (GameHost.EditorMenu != null)
         {
             GameHost.EditorMenu.Dispose();

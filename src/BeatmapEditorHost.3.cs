@@ -1,7 +1,7 @@
 internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameComponent {
 	internal void SnapCues(bool removeInvalid, bool markChanged) {
 		// With no cus, every break is cleared.
-		if (Beatmap.cus.Count == 0 && Notes.BreakPeriods.Count > 0) {
+		if (Beatmap.HitObjects.Count == 0 && Notes.BreakPeriods.Count > 0) {
 			Notes.ClearBreakPeriods();
 
 			return;
@@ -12,7 +12,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		int previousEnd = 0;
 
 		foreach (BreakPeriod breakPeriod in Notes.BreakPeriods) {
-			var startTime = Beatmap.cvt(breakPeriod);
+			var startTime = Beatmap.IndexOfObjectAfter(breakPeriod);
 			int previousIndex = startTime - 1;
 
 			int newStartTime = breakPeriod.StartTime;
@@ -22,15 +22,15 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 			if (previousIndex >= 0) {
 				// A break starts 200 ms after the end of the element before it. When previousIndex
 				// is negative, the current start is kept.
-				newStartTime = Beatmap.cus[previousIndex].EndTime + 200;
+				newStartTime = Beatmap.HitObjects[previousIndex].EndTime + 200;
 			}
 
-			if (startTime < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod) {
-				newEndTime = Beatmap.cus[startTime].StartTime - BeatmapData.AakKqj9aKXWlOfMqfYyObnI;
+			if (startTime < Beatmap.HitObjectCount) {
+				newEndTime = Beatmap.HitObjects[startTime].StartTime - BeatmapData.PreEmptTime;
 			}
 
 			if (removeInvalid) {
-				if (breakPeriod.EndTime < Beatmap.cus [0].StartTime || breakPeriod.StartTime > Beatmap.cus [Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].EndTime) {
+				if (breakPeriod.EndTime < Beatmap.HitObjects [0].StartTime || breakPeriod.StartTime > Beatmap.HitObjects [Beatmap.HitObjectCount - 1].EndTime) {
 					toRemove.Add(breakPeriod);
 				}
 			}
@@ -73,10 +73,10 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 				breakPeriod.EndTime = System.Math.Max(breakPeriod.StartTime, newEndTime);
 
 				breakPeriod.IsDisplayed = false;
-			} else if (breakPeriod.EndTime + 5000 - BeatmapData.AakKqj9aKXWlOfMqfYyObnI < newEndTime) {
+			} else if (breakPeriod.EndTime + 5000 - BeatmapData.PreEmptTime < newEndTime) {
 				// A pinned end may sit at most 5000 minus AakKqj9aKXWlOfMqfYyObnI before its
 				// snapped end; past that it is pulled forward.
-				breakPeriod.EndTime = System.Math.Max(breakPeriod.StartTime, newEndTime) - 5000 + BeatmapData.AakKqj9aKXWlOfMqfYyObnI;
+				breakPeriod.EndTime = System.Math.Max(breakPeriod.StartTime, newEndTime) - 5000 + BeatmapData.PreEmptTime;
 			}
 
 			// Breaks must last at least 50 ms, so the edge that is not pinned is moved.
@@ -106,11 +106,11 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 				Notes.RemoveElement(invalidBreak);
 			}
 
-			for (int i = 1; i < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; i++) {
+			for (int i = 1; i < Beatmap.HitObjectCount; i++) {
 				GapPair gap = new GapPair();
 
-				gap.MinimumTime = Beatmap.cus[i - 1].EndTime;
-				gap.MaximumTime = Beatmap.cus[i].StartTime;
+				gap.MinimumTime = Beatmap.HitObjects[i - 1].EndTime;
+				gap.MaximumTime = Beatmap.HitObjects[i].StartTime;
 
 				// A gap over 5000 ms with no break inside gets one at its midpoint, so cus ending
 				// at 10000 and starting at 18000 give 14000.
@@ -139,7 +139,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 		IsPaused = GameHost.adl(InputState.roJBphNsTpZrrwEH2o1AoU3T05u6yPpu6xdLhNDmYq56);
 
-		IsPointerInBounds = Bounds.Contains(new Microsoft.Xna.Framework.Point(InputState.MousePosition.X, InputState.MousePosition.Y));
+		IsPointerInBounds = Bounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
 
 		if (!IsSeekActive) {
 			SeekState = ScrollFollowTarget.None;
@@ -147,26 +147,26 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 		// This is true only while the time mod 125 is below 16, which throttles the 10000 ms jumps
 		// while the seekbar is held.
-		if (SeekState == ScrollFollowTarget.Seekbar && GameHost.xQAe1XPgLrmrVEjBhbkH_5A % 125 < 16) {
-			if (InputState.MousePosition.X < cursor.BlendMode.hqt) {
-				AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - 10000);
+		if (SeekState == ScrollFollowTarget.Seekbar && GameHost.Time % 125 < 16) {
+			if (InputManager.MousePosition.X < cursor.BlendMode.hqt) {
+				AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) - 10000);
 			}
 
-			if (InputState.MousePosition.X > cursor.BlendMode.SzIhR96NM7abbwQW8o_eFIQ) {
-				AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 10000);
+			if (InputManager.MousePosition.X > cursor.BlendMode.SzIhR96NM7abbwQW8o_eFIQ) {
+				AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) + 10000);
 			}
 		}
 
 		if (SeekState == ScrollFollowTarget.SeekbarFollow) {
-			if (GameHost.xQAe1XPgLrmrVEjBhbkH_5A % 125 < 16 || AudioEngine.PlaybackStatus == TransportState.Stopped) {
+			if (GameHost.Time % 125 < 16 || AudioEngine.PlaybackStatus == TransportState.Stopped) {
 				// Pointer X maps linearly across bounds, so a quarter of the width seeks to a
 				// quarter of p9mjrtyPYbpv5HMXnk5KNqE. While stopped, this seeks on every frame.
-				AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY((int) (AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE * ((float) (InputState.MousePosition.X - bounds.Left) / (float) bounds.Width)));
+				AudioEngine.SeekTo((int) (AudioEngine.AudioLength * ((float) (InputManager.MousePosition.X - bounds.Left) / (float) bounds.Width)));
 			}
 		}
 
 		if (GameHost.IsActive2) {
-			bool isPlaying = AudioEngine.hwe;
+			bool isPlaying = !AudioEngine.IsPaused;
 
 			// isSaveRequested stores the last hwe value, so the fade runs only when hwe changes.
 			if (isPlaying != isSaveRequested) {
@@ -177,7 +177,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 					((System.Collections.Generic.List<Transformation>)activeMenuItem.transformations).RemoveAll(PredicateCache.Instance.IsScaleTransformation);
 
-					((System.Collections.Generic.List<Transformation>)activeMenuItem.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1.6f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 160, FadeDirection.In));
+					((System.Collections.Generic.List<Transformation>)activeMenuItem.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1.6f, 1f, GameHost.Time, GameHost.Time + 160, FadeDirection.In));
 				} else {
 					activeMenuItem.FadeOut(100);
 				}
@@ -191,7 +191,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 			}
 		}
 
-		if (bounds.Contains(InputState.MousePosition)) {
+		if (bounds.Contains(InputManager.MousePosition)) {
 			// The fade starts only when idle, so hovering does not restart it every frame.
 			if (((System.Collections.Generic.List<Transformation>)primaryFader.transformations).Count == 0) {
 				primaryFader.FadeIn(200);
@@ -206,7 +206,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 			}
 
 			isBusy = false;
-		} else if (!WindowBounds.Contains(InputState.MousePosition) && primaryFader.Opacity == 1f) {
+		} else if (!WindowBounds.Contains(InputManager.MousePosition) && primaryFader.Opacity == 1f) {
 			primaryFader.FadeOut(200);
 
 			helpMenuItem.FadeOut(200);
@@ -227,26 +227,26 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		}
 
 		if (GameHost.IsActive2) {
-			if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) >= 0) {
+			if (Clock<int>.Read(AudioEngine.CurrentTime) >= 0) {
 				// For example, 75250 ms shows as +01:15:250.
-				statusTimer.Text = string.Format("+{0:00}:{1:00}:{2:000}", Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 60000, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 60000 / 1000, System.Math.Max(0, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk)) % 1000);
+				statusTimer.Text = string.Format("+{0:00}:{1:00}:{2:000}", Clock<int>.Read(AudioEngine.CurrentTime) / 60000, Clock<int>.Read(AudioEngine.CurrentTime) % 60000 / 1000, System.Math.Max(0, Clock<int>.Read(AudioEngine.CurrentTime)) % 1000);
 			} else {
 				// Negative times are negated for formatting, so -1500 shows as -00:01:500.
-				statusTimer.Text = string.Format("-{0:00}:{1:00}:{2:000}", -Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 60000, -Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 60000 / 1000, System.Math.Max(0, -Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk)) % 1000);
+				statusTimer.Text = string.Format("-{0:00}:{1:00}:{2:000}", -Clock<int>.Read(AudioEngine.CurrentTime) / 60000, -Clock<int>.Read(AudioEngine.CurrentTime) % 60000 / 1000, System.Math.Max(0, -Clock<int>.Read(AudioEngine.CurrentTime)) % 1000);
 
 				autoSaveTimer.Text = "transition off n1m3r 1s m4t3r14l";
 			}
 
-			if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < 0) {
+			if (Clock<int>.Read(AudioEngine.CurrentTime) < 0) {
 				autoSaveTimer.Text = "n1m3r: n16fu11";
-			} else if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) > AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE) {
+			} else if (Clock<int>.Read(AudioEngine.CurrentTime) > AudioEngine.AudioLength) {
 				autoSaveTimer.Text = "n1m3r: p2391m3yv3r";
 			} else {
-				autoSaveTimer.Text = string.Format("w1Dth: {0}%", (float) Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / (float) AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE * 100f);
+				autoSaveTimer.Text = string.Format("w1Dth: {0}%", (float) Clock<int>.Read(AudioEngine.CurrentTime) / (float) AudioEngine.AudioLength * 100f);
 			}
 		}
 
-		cursor.Position = new Microsoft.Xna.Framework.Vector2(bounds.Left + (float) Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / (float) AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE * bounds.Width, bounds.Top + bounds.Height / 2);
+		cursor.Position = new Microsoft.Xna.Framework.Vector2(bounds.Left + (float) Clock<int>.Read(AudioEngine.CurrentTime) / (float) AudioEngine.AudioLength * bounds.Width, bounds.Top + bounds.Height / 2);
 	}
 
 	private void ResetWindow() {
@@ -255,35 +255,35 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		// The window is centred on the current time, with scrollOffset / 2 on each side.
 		scrollOffset = (int) (6000f / HJ7BfJH9EzVsOKS0vAbKLjViHotYL6zhbT8k7VLksfcR);
 
-		WindowStart = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - scrollOffset / 2;
+		WindowStart = Clock<int>.Read(AudioEngine.CurrentTime) - scrollOffset / 2;
 
-		WindowEnd = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + scrollOffset / 2;
+		WindowEnd = Clock<int>.Read(AudioEngine.CurrentTime) + scrollOffset / 2;
 
 		cursorTicker.Update();
 	}
 
 	internal void SeekNextCue() {
-		if (AudioEngine.hfg == AudioEngine.hvv.Count - 1) {
+		if (AudioEngine.ActiveTimingIndex == AudioEngine.TimingPoints.Count - 1) {
 			return;
 		}
 
-		AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY((int) AudioEngine.hvv [AudioEngine.hfg + 1].hef);
+		AudioEngine.SeekTo((int) AudioEngine.TimingPoints [AudioEngine.ActiveTimingIndex + 1].Offset);
 	}
 
 	internal void SeekToCueStart() {
 		// If more than 1000 ms past the current entry, seek to its start. Otherwise seek to the
 		// previous entry, or stay put at the first one.
-		if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - AudioEngine.hvv [AudioEngine.hfg].hef > 1000d) {
-			AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY((int) AudioEngine.hvv [AudioEngine.hfg].hef);
+		if (Clock<int>.Read(AudioEngine.CurrentTime) - AudioEngine.TimingPoints [AudioEngine.ActiveTimingIndex].Offset > 1000d) {
+			AudioEngine.SeekTo((int) AudioEngine.TimingPoints [AudioEngine.ActiveTimingIndex].Offset);
 
 			return;
 		}
 
-		if (AudioEngine.hfg == 0) {
+		if (AudioEngine.ActiveTimingIndex == 0) {
 			return;
 		}
 
-		AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY((int) AudioEngine.hvv [AudioEngine.hfg - 1].hef);
+		AudioEngine.SeekTo((int) AudioEngine.TimingPoints [AudioEngine.ActiveTimingIndex - 1].Offset);
 	}
 
 	public override void Draw() {
@@ -298,7 +298,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		Notes.ResetOverlay();
 
 		if (Mode != EditorMode.Timing) {
-			Beatmap.C8XXpQzAcTPV7Gtu5pmrsXk();
+			Beatmap.Draw();
 		}
 
 		DrawGrid();
@@ -320,6 +320,6 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 	private float TimeToX(double time) {
 		// This is the inverse of the seekbar mapping used in Update.
-		return bounds.X + bounds.Width * ((float) time / AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE);
+		return bounds.X + bounds.Width * ((float) time / AudioEngine.AudioLength);
 	}
 }

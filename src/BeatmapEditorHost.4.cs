@@ -36,15 +36,15 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
         GameHost.LineBatch.Begin();
 
-        GameHost.LineBatch.DrawLine(new Vector2(bounds.Left, centreY), BaselineColor);
-        GameHost.LineBatch.DrawLine(new Vector2(bounds.Right, centreY), BaselineColor);
+        GameHost.LineBatch.AddVertex(new Vector2(bounds.Left, centreY), BaselineColor);
+        GameHost.LineBatch.AddVertex(new Vector2(bounds.Right, centreY), BaselineColor);
 
         // A negative preview time means none is set.
         if (BeatmapLibrary.SelectedBeatmapEntry.PreviewTime >= 0)
         {
             float previewX = TimeToX(BeatmapLibrary.SelectedBeatmapEntry.PreviewTime);
-            GameHost.LineBatch.DrawLine(new Vector2(previewX, bounds.Top), MarkerColor);
-            GameHost.LineBatch.DrawLine(new Vector2(previewX, bounds.Top + bounds.Height), MarkerColor);
+            GameHost.LineBatch.AddVertex(new Vector2(previewX, bounds.Top), MarkerColor);
+            GameHost.LineBatch.AddVertex(new Vector2(previewX, bounds.Top + bounds.Height), MarkerColor);
         }
 
         foreach (int bookmark in BeatmapData.Bookmarks)
@@ -52,8 +52,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             float bookmarkX = TimeToX(bookmark);
             // Bookmarks take the lower half and timing lines the upper half, so both stay visible
             // at the same time.
-            GameHost.LineBatch.DrawLine(new Vector2(bookmarkX, bounds.Top + bounds.Height / 2), BorderBlueColor);
-            GameHost.LineBatch.DrawLine(new Vector2(bookmarkX, bounds.Top + bounds.Height), BorderBlueColor);
+            GameHost.LineBatch.AddVertex(new Vector2(bookmarkX, bounds.Top + bounds.Height / 2), BorderBlueColor);
+            GameHost.LineBatch.AddVertex(new Vector2(bookmarkX, bounds.Top + bounds.Height), BorderBlueColor);
         }
 
         for (int i = 0; i < timingPoints.Count; i++)
@@ -62,8 +62,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             float pointX = TimeToX(point.Offset);
             // Timing changes are red; other points use the lime colour.
             Color lineColor = point.TimingChange ? DangerRedColor : LimeWarningColor;
-            GameHost.LineBatch.DrawLine(new Vector2(pointX, bounds.Top), lineColor);
-            GameHost.LineBatch.DrawLine(new Vector2(pointX, bounds.Top + bounds.Height / 2), lineColor);
+            GameHost.LineBatch.AddVertex(new Vector2(pointX, bounds.Top), lineColor);
+            GameHost.LineBatch.AddVertex(new Vector2(pointX, bounds.Top + bounds.Height / 2), lineColor);
         }
 
         GameHost.LineBatch.End();
@@ -87,15 +87,15 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             // GamefieldWidth, e.g. 512 / 7 ≈ 73.14.
             for (float x = 0f; x < GameHost.GamefieldWidth + 2; x += columnWidth)
             {
-                GameHost.LineBatch.DrawLine(new Vector2(x, 0f) + offset, GridHighlightColor);
-                GameHost.LineBatch.DrawLine(new Vector2(x, GameHost.GamefieldHeight) + offset, GridHighlightColor);
+                GameHost.LineBatch.AddVertex(new Vector2(x, 0f) + offset, GridHighlightColor);
+                GameHost.LineBatch.AddVertex(new Vector2(x, GameHost.GamefieldHeight) + offset, GridHighlightColor);
             }
 
             // Top and bottom edges close the column outline.
-            GameHost.LineBatch.DrawLine(new Vector2(0f, 0f) + offset, GridHighlightColor);
-            GameHost.LineBatch.DrawLine(new Vector2(GameHost.GamefieldWidth, 0f) + offset, GridHighlightColor);
-            GameHost.LineBatch.DrawLine(new Vector2(0f, GameHost.GamefieldHeight) + offset, GridHighlightColor);
-            GameHost.LineBatch.DrawLine(new Vector2(GameHost.GamefieldWidth, GameHost.GamefieldHeight) + offset, GridHighlightColor);
+            GameHost.LineBatch.AddVertex(new Vector2(0f, 0f) + offset, GridHighlightColor);
+            GameHost.LineBatch.AddVertex(new Vector2(GameHost.GamefieldWidth, 0f) + offset, GridHighlightColor);
+            GameHost.LineBatch.AddVertex(new Vector2(0f, GameHost.GamefieldHeight) + offset, GridHighlightColor);
+            GameHost.LineBatch.AddVertex(new Vector2(GameHost.GamefieldWidth, GameHost.GamefieldHeight) + offset, GridHighlightColor);
         }
         else
         {
@@ -110,8 +110,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                     centreDrawn = true;
                     lineColor = GridHighlightColor;
                 }
-                GameHost.LineBatch.DrawLine(new Vector2(x, 0f) + offset, lineColor);
-                GameHost.LineBatch.DrawLine(new Vector2(x, GameHost.GamefieldHeight) + offset, lineColor);
+                GameHost.LineBatch.AddVertex(new Vector2(x, 0f) + offset, lineColor);
+                GameHost.LineBatch.AddVertex(new Vector2(x, GameHost.GamefieldHeight) + offset, lineColor);
             }
 
             centreDrawn = false;
@@ -123,28 +123,28 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                     centreDrawn = true;
                     lineColor = GridHighlightColor;
                 }
-                GameHost.LineBatch.DrawLine(new Vector2(0f, y) + offset, lineColor);
-                GameHost.LineBatch.DrawLine(new Vector2(GameHost.GamefieldWidth, y) + offset, lineColor);
+                GameHost.LineBatch.AddVertex(new Vector2(0f, y) + offset, lineColor);
+                GameHost.LineBatch.AddVertex(new Vector2(GameHost.GamefieldWidth, y) + offset, lineColor);
             }
         }
 
         if (Mode == EditorMode.Design)
         {
-            int width = (int)(GameHost.WindowWidth * GameHost.DesignScale),
-                height = (int)(GameHost.WindowHeight * GameHost.DesignScale);
+            int width = (int)(GameHost.WindowWidth * GameHost.FieldScale),
+                height = (int)(GameHost.WindowHeight * GameHost.FieldScale);
             // Spare height is split 3:1, so the frame sits low; e.g. 768 high at scale 0.5 leaves
             // 384 spare, giving a top margin of 384 / 4 * 3 = 288.
-            int marginX = (GameHost.WindowWidth - width) / 2 + GameHost.WindowOffsetX, marginY = (GameHost.WindowHeight - height) / 4 * 3 + GameHost.WindowOffsetY;
+            int marginX = (GameHost.WindowWidth - width) / 2 + GameHost.OffsetX, marginY = (GameHost.WindowHeight - height) / 4 * 3 + GameHost.OffsetY;
 
             // Each pair of calls gives the two ends of one edge: top, right, bottom, left.
-            GameHost.LineBatch.DrawLine(new Vector2(marginX, marginY), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX + width, marginY), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX + width, marginY), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX + width, marginY + height), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX + width, marginY + height), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX, marginY + height), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX, marginY + height), FaintOverlayColor);
-            GameHost.LineBatch.DrawLine(new Vector2(marginX, marginY), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX, marginY), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX + width, marginY), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX + width, marginY), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX + width, marginY + height), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX + width, marginY + height), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX, marginY + height), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX, marginY + height), FaintOverlayColor);
+            GameHost.LineBatch.AddVertex(new Vector2(marginX, marginY), FaintOverlayColor);
         }
 
         GameHost.LineBatch.End();
@@ -179,13 +179,13 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                 wasInMultiplayerRoom = ChatComponent.InMultiplayerRoom;
                 if (!ChatComponent.InMultiplayerRoom) ChatComponent.SwitchMode();
                 if (!ChatComponent.IsLoaded) ChatComponent.ToggleChat();
-                GameHost.Editor.Enabled = false;
+                GameHost.EditorMenu.Enabled = false;
                 return;
             }
 
             if (ChatComponent.IsLoaded) ChatComponent.ToggleChat();
             if (!wasInMultiplayerRoom) ChatComponent.SwitchMode();
-            GameHost.Editor.Enabled = true;
+            GameHost.EditorMenu.Enabled = true;
         }
     }
 
@@ -201,7 +201,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             // Maps 25..100 onto slider x 567..633, e.g. 62 gives 37 / 75 * 66 + 567 ≈ 599.6.
             float textureX = (float)(value - 25) / 75 * 66 + 567;
             openMenuItem.MoveTo(new Vector2(textureX, 473), clear ? 300 : 80);
-            GameHost.Editor.VolumeChanged(value);
+            GameHost.EditorMenu.VolumeChanged(value);
         }
     }
 
@@ -225,11 +225,11 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         GridSize = size;
 
         // The chosen size also becomes the stored default.
-        Preferences.GridSizeDefault = GridSize;
+        ConfigManager.EditorGridSize = GridSize;
 
         // An int with no matching GridSizes name prints as its number.
         if (showNotification) NotificationManager.ShowMessage("Grid Size " + ((GridSizes)size).ToString(), 1000);
 
-        GameHost.Editor.GridSizeSet((GridSizes)size);
+        GameHost.EditorMenu.GridSizeSet((GridSizes)size);
     }
 }

@@ -45,7 +45,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		BackLayer.AddSprite(b);
 		// DPI scale relative to the 96 DPI baseline. At 144 DPI e is 1.5, so the 10pt info text
 		// becomes 15.
-		float e = Display.GetDpi(GameHost.MainForm, false) / 96f;
+		float e = Display.GetDpi(GameHost.MainWindow, false) / 96f;
 		// The label spans the whole window size, and its text is centred inside it.
 		TextSprite a = new TextSprite(GetInfoText(), 10f * e, new Microsoft.Xna.Framework.Vector2(70f, 70f), new Microsoft.Xna.Framework.Vector2((float)GameHost.WindowWidth, (float)GameHost.WindowHeight), 1f, false, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, true);
 		a.isInteractive = true;

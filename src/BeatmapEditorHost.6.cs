@@ -84,7 +84,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
 		internal bool EndsAfterLimit(HitObject a)
 		{
-			return a.EndTime > Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+			return a.EndTime > Clock<int>.Read(AudioEngine.CurrentTime);
 		}
 
 		/// <summary>
@@ -115,7 +115,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
 		internal void ResetTimedObject(HitObject a)
 		{
-			a.__n8a8e6c6f6e4b5bca3a0a4776();
+			a.ResetState();
 		}
 
 		internal bool IsAvailableStandard(BeatmapEntry a)

@@ -137,7 +137,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     {
         Selection.fys();
         ApplyDisplayMode(true);
-        Beatmap.cva(false, false, false);
+        Beatmap.Save(false, false, false);
         BeatmapLibrary.InsertBeatmap(BeatmapLibrary.SelectedBeatmapEntry);
         NotificationManager.ShowMessage(Module1.rz<string>(-1891246747), 1000);
         Modified = false;
@@ -158,25 +158,25 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                     return false;
             }
         }
-        GameHost.wrGKDSXT_fyxX9tF1exRsg4(System.IO.Path.GetFileName(BeatmapLibrary.SelectedBeatmapEntry.dnp));
+        GameHost.SetWindowTitle(System.IO.Path.GetFileName(BeatmapLibrary.SelectedBeatmapEntry.dnp));
         BeatmapEditorHost.Instance.fpm();
         SkinManager.Rfh2yli2cITCiqbV9BqdqZ31jHEkIHukJbzbKXDcTlo2();
         if (forceSkinReload)
         {
             SkinManager.iquyfdtYZhQotB7LWMs7WTuV0oUI2akgPlxllBjOxvCf();
         }
-        AudioEngine.hhp(BeatmapLibrary.SelectedBeatmapEntry, false, false);
+        AudioEngine.LoadAudio(BeatmapLibrary.SelectedBeatmapEntry, false, false);
         SetVolumePercent(100);
         bool loaded;
         try
         {
-            loaded = Beatmap.cux();
+            loaded = Beatmap.Load();
         }
         catch (HandledException)
         {
             // On a handled load failure the host switches to SelectEdit mode and Notes keeps its
             // old value.
-            GameHost.adn(GameMode.SelectEdit, true);
+            GameHost.ChangeMode(GameMode.SelectEdit, true);
             return false;
         }
         // Notes is read only after the load, because the load may replace it.
@@ -215,7 +215,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
         }
         SnapCues(false, true);
-        GameHost.yv.xW2hZeWS09hqSLVsouvFHeE();
+        GameHost.EditorMenu.xW2hZeWS09hqSLVsouvFHeE();
         // Modified is cleared only after a successful reload. Every early return leaves it
         // unchanged.
         Modified = false;
@@ -233,16 +233,16 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     {
         CloseInfoForm();
         // The flag is raised only for as long as the modal dialog is open.
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+        GameHost.ModalOpen = true;
         OptionsDialog optionsDialog = new OptionsDialog(false, isClosing);
-        optionsDialog.ShowDialog(GameHost.yw);
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+        optionsDialog.ShowDialog(GameHost.MainWindow);
+        GameHost.ModalOpen = false;
         if (!BeatmapLibrary.SelectedBeatmapEntry.afYmC3xDi9ryI96f9YsAY_CotcEFri10uBc3TLkzqICC)
         {
             SkinManager.Rfh2yli2cITCiqbV9BqdqZ31jHEkIHukJbzbKXDcTlo2();
         }
         Beatmap.bTozPJnMX6WA6fhFo5Hc4ir6nmpw_WtjAvdj6D7kqYjb();
-        Beatmap.mDuSXEwxHKQqhfTsdE3uIBg(true);
+        Beatmap.Refresh(true);
     }
 
 
@@ -250,7 +250,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     {
         // fys runs before every cva call in this class, so cva always sees the state fys leaves.
         Selection.fys();
-        return Beatmap.cva(false, false, true);
+        return Beatmap.Save(false, false, true);
     }
 
 
@@ -259,32 +259,32 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         // The mode is recorded even when the early return below is taken.
         BeatmapEditorHost.lastBeatmap = Mode;
         // With no objects there is nothing to test, so playback is not started.
-        if (Beatmap.cus.Count == 0)
+        if (Beatmap.HitObjects.Count == 0)
         {
             return;
         }
-        if (AudioEngine.PlaybackStatus == AudioStatus.Stopped)
+        if (AudioEngine.PlaybackStatus == TransportState.Stopped)
         {
             fpj();
         }
         Selection.fys();
         rcf8kkCAJzeu07H_jVQLfZsLWyeQihQDcceUcui_segu();
-        GameHost.aas = true;
-        GameHost.m3oa_ivNJOh7UNzQAYxKFMM = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+        GameHost.IsTestMode = true;
+        GameHost.ResumeTime = Clock<int>.Read(AudioEngine.CurrentTime);
         // When no object ends after the limit, the start time is reset to 0.
-        if (Beatmap.cus.FindAll(PredicateCache.Instance.EndsAfterLimit).Count == 0)
+        if (Beatmap.HitObjects.FindAll(PredicateCache.Instance.EndsAfterLimit).Count == 0)
         {
-            GameHost.m3oa_ivNJOh7UNzQAYxKFMM = 0;
+            GameHost.ResumeTime = 0;
         }
         // Play starts only if nothing changed or the changes were committed. Otherwise aas is
         // cleared again so play does not begin.
-        if (!Modified || Beatmap.cva(true, false, false))
+        if (!Modified || Beatmap.Save(true, false, false))
         {
             CloseInfoForm();
-            GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx(GameMode.Play);
+            GameHost.ChangeMode(GameMode.Play);
             return;
         }
-        GameHost.aas = false;
+        GameHost.IsTestMode = false;
     }
 
 
@@ -294,7 +294,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         if (Modified)
         {
             Selection.fys();
-            if (!Beatmap.cva(force, false, false))
+            if (!Beatmap.Save(force, false, false))
             {
                 return false;
             }
@@ -328,8 +328,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         }
         infoForm = new MapSelectionDialog();
         // The form is placed at an offset of 10, 55 from the main window's top-left corner.
-        infoForm.Location = new System.Drawing.Point(GameHost.yw.Location.X + 10, GameHost.yw.Location.Y + 55);
-        infoForm.Show(GameHost.yw);
+        infoForm.Location = new System.Drawing.Point(GameHost.MainWindow.Location.X + 10, GameHost.MainWindow.Location.Y + 55);
+        infoForm.Show(GameHost.MainWindow);
     }
 
 
@@ -337,9 +337,9 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     internal void ShowSortDialog()
     {
         CloseInfoForm();
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+        GameHost.ModalOpen = true;
         OptionsDialog optionsDialog = new OptionsDialog(true, false);
-        if (optionsDialog.ShowDialog(GameHost.yw) == System.Windows.Forms.DialogResult.OK)
+        if (optionsDialog.ShowDialog(GameHost.MainWindow) == System.Windows.Forms.DialogResult.OK)
         {
             BeatmapLibrary.Beatmaps.Sort();
             BeatmapLibrary.ScanFolder(BeatmapLibrary.SelectedBeatmapEntry.DZFCRWAQ99Y3VX4ZKojH181kLLhI3neFADOl4ARJviFt ? BeatmapLibrary.SelectedBeatmapEntry.htt : BeatmapLibrary.SelectedBeatmapEntry.PathPrefix);
@@ -350,7 +350,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             }
         }
         // The flag is cleared whether or not the dialog returned OK.
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+        GameHost.ModalOpen = false;
     }
 
 
@@ -361,18 +361,18 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg)
         {
             LoginForm loginForm = new LoginForm();
-            loginForm.ShowDialog(GameHost.yw);
+            loginForm.ShowDialog(GameHost.MainWindow);
             // Login is checked again after the dialog, so closing it without logging in blocks
             // opening.
             if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg)
             {
-                System.Windows.Forms.MessageBox.Show(GameHost.yw, Module1.rz<string>(-915942079));
+                System.Windows.Forms.MessageBox.Show(GameHost.MainWindow, Module1.rz<string>(-915942079));
                 canOpen = false;
             }
         }
-        if (Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod == 0)
+        if (Beatmap.HitObjectCount == 0)
         {
-            System.Windows.Forms.MessageBox.Show(GameHost.yw, Module1.rx<string>(1659200109));
+            System.Windows.Forms.MessageBox.Show(GameHost.MainWindow, Module1.rx<string>(1659200109));
             canOpen = false;
         }
         if (canOpen)
@@ -383,16 +383,16 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             editorWindow.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             // This branch shows the editor window modeless and returns at once. The other branch
             // blocks until the window closes.
-            if (BanchoClient.alc)
+            if (BanchoClient.IsConnected)
             {
-                editorWindow.Show(GameHost.yw);
+                editorWindow.Show(GameHost.MainWindow);
                 return;
             }
-            editorWindow.ShowDialog(GameHost.yw);
+            editorWindow.ShowDialog(GameHost.MainWindow);
             return;
         }
         // Reached only when opening was refused.
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+        GameHost.ModalOpen = false;
     }
 
 
@@ -405,21 +405,21 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             return;
         }
         ResetEditorState();
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+        GameHost.ModalOpen = true;
         SaveFileDialog saveFileDialog = new SaveFileDialog();
         saveFileDialog.RestoreDirectory = true;
         saveFileDialog.AddExtension = true;
         saveFileDialog.Filter = Module1.rz<string>(-465801463);
         saveFileDialog.DefaultExt = Module1.rz<string>(578803551);
         saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.FTSatr1oLyHpAmr2JuDHgdA);
-        DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.yw);
+        DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.MainWindow);
         if (dialogResult == DialogResult.OK)
         {
             MapPackage mapPackage = BeatmapLibrary.SelectedBeatmapEntry.dph(saveFileDialog.FileName, false);
             // Closing the package releases the output file once it has been written.
             mapPackage.Close();
         }
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+        GameHost.ModalOpen = false;
     }
 
 
@@ -433,14 +433,14 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             return;
         }
         ResetEditorState();
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+        GameHost.ModalOpen = true;
         SaveFileDialog saveFileDialog = new SaveFileDialog();
         saveFileDialog.RestoreDirectory = true;
         saveFileDialog.AddExtension = true;
         saveFileDialog.Filter = Module1.rz<string>(1850484916);
         saveFileDialog.DefaultExt = Module1.rx<string>(317306774);
         saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.FTSatr1oLyHpAmr2JuDHgdA) + Module1.rz<string>(1171541542);
-        DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.yw);
+        DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.MainWindow);
         // Cleanup runs before the zip is written and whether or not the dialog was confirmed, so a
         // cancelled export can still offer to delete files.
         BeatmapEditorHost.CleanTemporaryFiles();
@@ -455,7 +455,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             fastZip.CreateZip(saveFileDialog.FileName, BeatmapLibrary.SelectedBeatmapEntry.PathPrefix, true, Module1.rx<string>(36536015));
             System.Windows.Forms.MessageBox.Show(Module1.ry<string>(1135001449));
         }
-        GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+        GameHost.ModalOpen = false;
     }
 
 

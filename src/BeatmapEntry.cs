@@ -176,7 +176,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
     internal bool IsEditing
     {
-        get { return GameHost.aao == GameMode.Edit || GameHost.aap is GameplayOverlay; }
+        get { return GameHost.CurrentMode == GameMode.Edit || GameHost.RunningComponent is GameplayOverlay; }
     }
 
     /// <summary>
@@ -257,9 +257,9 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         BackgroundImage = null;
         Mode = PlayModes.Osu;
         DefaultSampleSet = osu.Audio.SampleSet.Normal;
-        // The shared AudioEngine.hvz value is reset here and rewritten by the format version and
+        // The shared AudioEngine.CurrentCustomSamples value is reset here and rewritten by the format version and
         // by CustomSamples. It therefore follows the last file reloaded.
-        AudioEngine.hvz = SkinChoice.Default;
+        AudioEngine.CurrentCustomSamples = SkinChoice.Default;
         IsSubmitPending = false;
 
         // Files without an ApproachRate key use OverallDifficulty instead. Once an ApproachRate
@@ -342,10 +342,10 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                         if (firstLine.IndexOf(@"osu file format v") == 0)
                         {
                             FormatVersion = int.Parse(firstLine.Remove(0, firstLine.LastIndexOf('v') + 1));
-                            AudioEngine.hvz = FormatVersion < 4 ? SkinChoice.Custom1 : SkinChoice.Default;
+                            AudioEngine.CurrentCustomSamples = FormatVersion < 4 ? SkinChoice.Custom1 : SkinChoice.Default;
                             // The 24 offset applies only to format versions below 5 opened in edit
                             // mode. It is passed into every timing point parsed below.
-                            TimingOffset = (FormatVersion < 5 && GameHost.aao == GameMode.Edit) ? 24 : 0;
+                            TimingOffset = (FormatVersion < 5 && GameHost.CurrentMode == GameMode.Edit) ? 24 : 0;
                         }
                     }
 
@@ -412,14 +412,14 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                                         AudioEngine.hep = DefaultSampleSet;
                                         break;
                                     case @"CustomSamples":
-                                        AudioEngine.hvz = value[0] == '1' ? SkinChoice.Custom1 : SkinChoice.Default;
+                                        AudioEngine.CurrentCustomSamples = value[0] == '1' ? SkinChoice.Custom1 : SkinChoice.Default;
                                         break;
                                     case @"AudioFilename":
                                         if (value.Length > 0)
                                             AudioFilename = value;
                                         break;
                                     case @"StackLeniency":
-                                        SkinVolume = Math.Max(0f, Math.Min(1f, float.Parse(value, GameHost._fvLNseTlgXDc8VS0nUg5nc)));
+                                        SkinVolume = Math.Max(0f, Math.Min(1f, float.Parse(value, GameHost.Culture)));
                                         break;
                                     case @"OverlayPosition":
                                         OverlayPosition = (osu.GameplayElements.Beatmaps.OverlayPosition)Enum.Parse(typeof(osu.GameplayElements.Beatmaps.OverlayPosition), value, true);
@@ -506,10 +506,10 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                                             ApproachRate = OverallDifficulty;
                                         break;
                                     case @"SliderMultiplier":
-                                        SliderMultiplier = Math.Max(0.4, Math.Min(3.6, Double.Parse(value, GameHost._fvLNseTlgXDc8VS0nUg5nc)));
+                                        SliderMultiplier = Math.Max(0.4, Math.Min(3.6, Double.Parse(value, GameHost.Culture)));
                                         break;
                                     case @"SliderTickRate":
-                                        SliderTickRate = Math.Max(0.5, Math.Min(8.0, Double.Parse(value, GameHost._fvLNseTlgXDc8VS0nUg5nc)));
+                                        SliderTickRate = Math.Max(0.5, Math.Min(8.0, Double.Parse(value, GameHost.Culture)));
                                         break;
                                     case @"ApproachRate":
                                         ApproachRate = Math.Min((byte)10, Math.Max((byte)0, Byte.Parse(value)));
@@ -643,7 +643,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
             }
             else
             {
-                notesDistance = (CircleSize + OverallDifficulty + HpDrainRate + Math.Max(0d, Math.Min(4d, 1000d / timingPoints[0].MK_9xPdQxqx6kW1NCT2piaU * SliderMultiplier - 1.5) * 2.5)) * 0.75;
+                notesDistance = (CircleSize + OverallDifficulty + HpDrainRate + Math.Max(0d, Math.Min(4d, 1000d / timingPoints[0].BeatLength * SliderMultiplier - 1.5) * 2.5)) * 0.75;
             }
 
             double result;
@@ -730,9 +730,9 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
             double minBeatLength = 5000;
             for (int i = 0; i < timingPoints.Count; ++i)
             {
-                if (timingPoints[i].hvp && timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU < minBeatLength)
+                if (timingPoints[i].TimingChange && timingPoints[i].BeatLength < minBeatLength)
                 {
-                    minBeatLength = timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU;
+                    minBeatLength = timingPoints[i].BeatLength;
                 }
             }
             if (minBeatLength == 0)
@@ -755,15 +755,15 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
             double maxVal = Double.MinValue;
             for (int i = 0; i < timingPoints.Count; ++i)
             {
-                if (timingPoints[i].hvp)
+                if (timingPoints[i].TimingChange)
                 {
-                    if (timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU < minVal)
+                    if (timingPoints[i].BeatLength < minVal)
                     {
-                        minVal = timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU;
+                        minVal = timingPoints[i].BeatLength;
                     }
-                    if (timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU > maxVal)
+                    if (timingPoints[i].BeatLength > maxVal)
                     {
-                        maxVal = timingPoints[i].MK_9xPdQxqx6kW1NCT2piaU;
+                        maxVal = timingPoints[i].BeatLength;
                     }
                 }
             }
@@ -1092,7 +1092,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         string url = AppConstants.RootDirectory + "web/osu-osz2-getscores.php?s=" + (fromSongSelect ? "1" : "0")
             + "&c=" + Hash
             + "&f=" + GeneralHelper.UrlEncodeParam(Path.GetFileName(FileName))
-            + "&u=" + GameHost.abf.bel.ToString()
+            + "&u=" + GameHost.LocalUser.bel.ToString()
             + "&m=" + ((int)(Mode != PlayModes.Osu ? Mode : GameplayComponent.PlayMode2)).ToString()
             + "&i=" + BeatmapSetId.ToString()
             + "&h=" + packageHash;
@@ -1103,7 +1103,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         // Only the entry that requested last is sent. A request whose delayed start finds another
         // entry pending is dropped, so quick selection changes send a single query. A forced
         // request starts with no delay.
-        GameHost.aau.Add(new VoidDelegate(delegate
+        GameHost.Scheduler.Add(new VoidDelegate(delegate
         {
             if (pendingStatusEntry != this)
             {
@@ -1185,7 +1185,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
                 ServerSetId = serverValue;
                 ServerNotes = lines[2].Replace('|', '\n');
-                ServerRating = float.Parse(lines[3], GameHost._fvLNseTlgXDc8VS0nUg5nc);
+                ServerRating = float.Parse(lines[3], GameHost.Culture);
             }
 
             if (lines.Length > 4)
@@ -1276,17 +1276,17 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
     internal void ShowBeatmapIdMessage()
     {
-        GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.FriendsUrl, BeatmapId));
+        GameHost.OpenUrl(string.Format(EndpointUrls.FriendsUrl, BeatmapId));
     }
 
     internal void ShowFavouriteMessage()
     {
-        GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.ReplaysUrl, FavouriteCount));
+        GameHost.OpenUrl(string.Format(EndpointUrls.ReplaysUrl, FavouriteCount));
     }
 
     internal void ShowRankingMessage()
     {
-        GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.UsersUrl, FavouriteCount));
+        GameHost.OpenUrl(string.Format(EndpointUrls.UsersUrl, FavouriteCount));
     }
 
     internal void ReplaceWithBackup()
@@ -1534,7 +1534,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
             if (!Folder.EndsWith(@".zip") & removeSource)
             {
-                AudioEngine.eY_8A4GoEpPKv1sj_aGp5w4();
+                AudioEngine.Unload();
                 Directory.Delete(oldFolder, true);
             }
         }
@@ -1668,7 +1668,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                 // Video and music entries stay inside the package and are never extracted, unless
                 // the condition on the next line holds.
                 if ((osu_common.Libraries.Osz2.MapPackage.IsVideoFile(name) || osu_common.Libraries.Osz2.MapPackage.IsMusicFile(name)) &&
-                    !(BanchoClient.alc && Creator == GameHost.abf.hpl))
+                    !(BanchoClient.IsConnected && Creator == GameHost.LocalUser.Username))
                     continue;
 
                 string destination = Path.Combine(ResourceFolder, name);
@@ -1710,7 +1710,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                         case ConflictPolicy.Ask:
                             using (OverwriteDialog dialog = new OverwriteDialog(destination, (int)localFile.Length, localFile.LastWriteTime, Folder + @"\" + name, file.Length, file.ModifiedTime.ToLocalTime()))
                             {
-                                if (dialog.ShowDialog(GameHost.yw) == System.Windows.Forms.DialogResult.Ignore)
+                                if (dialog.ShowDialog(GameHost.MainWindow) == System.Windows.Forms.DialogResult.Ignore)
                                     continue;
 
                                 // A Yes reply falls through and the file is written. NoToAll skips

@@ -136,7 +136,7 @@ internal static partial class BeatmapLibrary
 		}
 		IsFetchingRankings = true;
 		NotificationManager.ShowMessage(Module1.ry<string>(-51639376), 1000);
-		StringNetRequest stringNetRequest = new StringNetRequest(string.Format(EndpointUrls.ForumUrl, AccountSettings.Username, AccountSettings.PasswordHash));
+		StringNetRequest stringNetRequest = new StringNetRequest(string.Format(EndpointUrls.ForumUrl, ConfigManager.Username, ConfigManager.PasswordHash));
 		stringNetRequest.onFinish += (string result, Exception error) =>
 		{
 			foreach (string line in result.Split('\n'))
@@ -238,7 +238,7 @@ internal static partial class BeatmapLibrary
 				beatmap.IsLoaded = false;
 			});
 			BeatmapCollection.Root.Subdirectories.Clear();
-			BeatmapCollection.Root.Beatmaps.Clear();
+			BeatmapCollection.Root.Blobs.Clear();
 			BeatmapSetCount = 0;
 			UnpackedCount = 0;
 			ScanFolder(Module1.rx<string>(1155689043));
@@ -334,7 +334,7 @@ internal static partial class BeatmapLibrary
 				if (!BeatmapImportComponent.IsReady)
 				{
 					BeatmapImportComponent.Initialize(true);
-					GameMode mode = GameHost.Mode;
+					GameMode mode = GameHost.CurrentMode;
 					if (mode == GameMode.SelectEdit || mode == GameMode.SelectPlay || mode == GameMode.SelectMulti || mode == GameMode.RankingVs)
 					{
 						NotificationManager.ShowMessage(Module1.sa<string>(601706011), 2000);
@@ -348,7 +348,7 @@ internal static partial class BeatmapLibrary
 			if (!BeatmapImportComponent.IsReady)
 			{
 				BeatmapImportComponent.Initialize(true);
-				GameMode mode = GameHost.Mode;
+				GameMode mode = GameHost.CurrentMode;
 				if (mode == GameMode.SelectEdit || mode == GameMode.SelectPlay || mode == GameMode.SelectMulti || mode == GameMode.RankingVs)
 				{
 					if (ShowNotifications)
@@ -363,7 +363,7 @@ internal static partial class BeatmapLibrary
 		if (!ChangedDirectories.Contains(text))
 		{
 			BeatmapImportComponent.Initialize(true);
-			GameMode mode = GameHost.Mode;
+			GameMode mode = GameHost.CurrentMode;
 			if (mode == GameMode.SelectEdit || mode == GameMode.SelectPlay || mode == GameMode.SelectMulti || mode == GameMode.RankingVs)
 			{
 				if (ShowNotifications)
@@ -596,11 +596,11 @@ internal static partial class BeatmapLibrary
 
 	internal static double GetDifficultyScale(double difficulty)
 	{
-		if (GameHost.Mode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
+		if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
 		{
 			difficulty = Math.Max(0.0, difficulty / 2.0);
 		}
-		if (GameHost.Mode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
+		if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
 		{
 			difficulty = Math.Min(10.0, difficulty * 1.3);
 		}
@@ -612,11 +612,11 @@ internal static partial class BeatmapLibrary
 
 	internal static double ComputeApproachRate(double difficulty, double min, double mid, double max)
 	{
-		if (GameHost.Mode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
+		if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
 		{
 			difficulty = Math.Max(0.0, difficulty / 2.0);
 		}
-		if (GameHost.Mode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
+		if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
 		{
 			difficulty = Math.Min(10.0, difficulty * 1.4);
 		}
@@ -816,7 +816,7 @@ internal static partial class BeatmapLibrary
 		isInitialized = true;
 		// With the relative SongsFolder form, "Songs\x" has its last backslash at index 5, so
 		// entries in the songs folder and its direct subfolders also land on the root node.
-		BeatmapCollection.Root.Beatmaps.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf('\\') < 6));
+		BeatmapCollection.Root.Blobs.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf('\\') < 6));
 		Dictionary<string, DirectoryNode> dictionary = new Dictionary<string, DirectoryNode>();
 		foreach (BeatmapEntry current in Beatmaps)
 		{

@@ -46,7 +46,7 @@ static class BeatmapTools
     /// </summary>
     internal static void RequestBeatmapDownload(int beatmap_id, bool publish, MagnetHandler complete)
     {
-        DataNetRequest dn = new DataNetRequest(string.Format(EndpointUrls.ProfileUrl, beatmap_id, publish ? 1 : 0, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce));
+        DataNetRequest dn = new DataNetRequest(string.Format(EndpointUrls.ProfileUrl, beatmap_id, publish ? 1 : 0, ConfigManager.Username, ConfigManager.PasswordHash));
         dn.onFinish += (data, e) =>
         {
             if (data == null || e != null)
@@ -122,7 +122,7 @@ static class BeatmapTools
             // Expects "1|<32 hex chars>|<signature>". Anything else reports (null, null).
             if (string.IsNullOrEmpty(s) || s[0] != '1' || p.Length != 3 || p[1].Length != 32)
             {
-                GameHost.aau.Add(delegate { complete(null, null); });
+                GameHost.Scheduler.Add(delegate { complete(null, null); });
                 return;
             }
 
@@ -139,7 +139,7 @@ static class BeatmapTools
                 sig_bytes[i / 2] = Convert.ToByte(sig.Substring(i, 2), 16);
             }
 
-            GameHost.aau.Add(delegate
+            GameHost.Scheduler.Add(delegate
             {
                 complete(pub_bytes, sig_bytes);
             });

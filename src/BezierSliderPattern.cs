@@ -135,7 +135,7 @@ internal class BezierSliderPattern : SliderObject
 	{
 		if (UsesDefaultSamples)
 		{
-			return dck;
+			return SoundType;
 		}
 		int index = (time - StartTime) / segmentDuration;
 		if (index < SoundTypes.Count)
@@ -153,7 +153,7 @@ internal class BezierSliderPattern : SliderObject
 		{
 			GeneratedObjects.Add(new ManiaHitObject(column, startTime, GetSoundTypeAt(startTime))
 			{
-				aZqiDgCZzU9OnJojCdDxW68 = siblings
+				VolumeDivisor = siblings
 			});
 		}
 		else
@@ -162,7 +162,7 @@ internal class BezierSliderPattern : SliderObject
 			{
 				HitSoundType = GetSoundTypeAt(endTime),
 				ShouldPlayRelease = playRelease,
-				aZqiDgCZzU9OnJojCdDxW68 = siblings
+				VolumeDivisor = siblings
 			});
 		}
 	}
@@ -227,7 +227,7 @@ internal class BezierSliderPattern : SliderObject
 			// The last noteCount objects added are this chord's notes.
 			for (int index = GeneratedObjects.Count - 1; index > GeneratedObjects.Count - noteCount - 1; index--)
 			{
-				usedColumns[GeneratedObjects[index].GsiGD3gAinuUMJLXMGBc67I] = true;
+				usedColumns[GeneratedObjects[index].Column] = true;
 			}
 		}
 	}

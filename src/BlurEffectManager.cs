@@ -28,7 +28,7 @@ internal static class BlurEffectManager {
     /// Does nothing while hcq is false, so the targets stay allocated then.
     /// </summary>
     internal static void DisposeTargets() {
-        if (!Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcq) return;
+        if (!ConfigManager.BlurEnabled) return;
 
         if (captureTarget != null) captureTarget.Dispose();
         captureTarget = null;
@@ -41,11 +41,11 @@ internal static class BlurEffectManager {
     internal static bool TryInitialize() {
         // With hcq false there is nothing to set up, and this counts as success. This also holds
         // after an earlier failure has cleared hcq.
-        if (!Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcq) return true;
-        // When GameHost.abb is set, the effect is switched off with a notice before any target is
+        if (!ConfigManager.BlurEnabled) return true;
+        // When GameHost.UseOpenGl is set, the effect is switched off with a notice before any target is
         // created.
-        if (GameHost.abb) {
-            Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcq = false;
+        if (GameHost.UseOpenGl) {
+            ConfigManager.BlurEnabled = false;
             NotificationManager.ShowErrorNotification(Module1.rx<string>(-799729227));
             return false;
         }
@@ -55,14 +55,14 @@ internal static class BlurEffectManager {
             // them. The capture target matches the area drawn in ResolveAndPresent: aad wide and
             // aae + aaf high.
             if (captureTarget != null) captureTarget.Dispose();
-            captureTarget = new RenderTarget2D(GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice, GameHost.aad, GameHost.aae + GameHost.aaf, 1, SurfaceFormat.Color);
+            captureTarget = new RenderTarget2D(GameHost.GraphicsManager.GraphicsDevice, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY, 1, SurfaceFormat.Color);
             if (scratchTarget != null) scratchTarget.Dispose();
-            scratchTarget = new RenderTarget2D(GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice, 256, 256, 1, SurfaceFormat.Color);
+            scratchTarget = new RenderTarget2D(GameHost.GraphicsManager.GraphicsDevice, 256, 256, 1, SurfaceFormat.Color);
             blurEffect = GameHost.YZm3u3V3wwS0LSLIpa0dQpI.Load<Effect>(Module1.rw<string>(-1327401477));
         } catch {
             // Any failure while creating targets or loading the effect clears hcq, so later calls
             // skip setup and DisposeTargets does nothing.
-            Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcq = false;
+            ConfigManager.BlurEnabled = false;
             NotificationManager.ShowErrorNotification(Module1.rw<string>(808400744));
             return false;
         }
@@ -72,47 +72,47 @@ internal static class BlurEffectManager {
     internal static void BeginCapture() {
         // Uses the same condition as ResolveAndPresent, so every frame redirected here is resolved
         // and switched back there.
-        if ((!Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcr && !EffectEnabled)) return;
+        if ((!ConfigManager.BlurExtra && !EffectEnabled)) return;
 
-        GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice.SetRenderTarget(0, captureTarget);
-        GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice.Clear(Color.Black);
+        GameHost.GraphicsManager.GraphicsDevice.SetRenderTarget(0, captureTarget);
+        GameHost.GraphicsManager.GraphicsDevice.Clear(Color.Black);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void ResolveAndPresent() {
-        if ((!Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcr && !EffectEnabled)) return;
+        if ((!ConfigManager.BlurExtra && !EffectEnabled)) return;
 
         try {
             // The capture must be resolved and the default target set again before its texture can
             // be read and drawn.
-            GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice.ResolveRenderTarget(0);
-            GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
-            GameHost.o5S8S1cdcD3MHo_oW6o2Mzs.GraphicsDevice.Clear(Color.Black);
+            GameHost.GraphicsManager.GraphicsDevice.ResolveRenderTarget(0);
+            GameHost.GraphicsManager.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            GameHost.GraphicsManager.GraphicsDevice.Clear(Color.Black);
 
             Texture2D captureTexture = captureTarget.GetTexture();
 
             // The captured frame is drawn unchanged first, and each effect pass below draws over
             // it.
-            GameHost.zi.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-            GameHost.zi.Draw(captureTexture, new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), Color.White);
-            GameHost.zi.End();
+            GameHost.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            GameHost.SpriteBatch.Draw(captureTexture, new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), Color.White);
+            GameHost.SpriteBatch.End();
 
             EffectPass pass = blurEffect.CurrentTechnique.Passes[0];
             blurEffect.Begin();
 
             // This pass uses fixed values rather than the public fields. It sets to 0 the
             // parameter that the second pass sets to Intensity.
-            if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcr) {
+            if (ConfigManager.BlurExtra) {
                 blurEffect.Parameters[Module1.rz<string>(-779067794)].SetValue(0.004f);
                 blurEffect.Parameters[Module1.ry<string>(-47496225)].SetValue(0.15f);
                 blurEffect.Parameters[Module1.rx<string>(-419525969)].SetValue(false);
                 blurEffect.Parameters[Module1.sa<string>(1448523285)].SetValue(0);
 
-                GameHost.zi.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                GameHost.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
                 pass.Begin();
-                GameHost.zi.Draw(captureTexture, new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), Color.White);
+                GameHost.SpriteBatch.Draw(captureTexture, new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), Color.White);
                 pass.End();
-                GameHost.zi.End();
+                GameHost.SpriteBatch.End();
             }
             if (EffectEnabled) {
                 blurEffect.Parameters[Module1.rw<string>(-142775316)].SetValue(PixelSize);
@@ -121,18 +121,18 @@ internal static class BlurEffectManager {
                 blurEffect.Parameters[Module1.rx<string>(-419525969)].SetValue(UseAlphaMask);
                 // Tint colours this pass. UseAdditiveBlend adds it onto the frame instead of alpha
                 // blending.
-                GameHost.zi.Begin(UseAdditiveBlend ? SpriteBlendMode.Additive : SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                GameHost.SpriteBatch.Begin(UseAdditiveBlend ? SpriteBlendMode.Additive : SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
                 pass.Begin();
-                GameHost.zi.Draw(captureTexture, new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), new Rectangle(0, 0, GameHost.aad, GameHost.aae + GameHost.aaf), Tint);
+                GameHost.SpriteBatch.Draw(captureTexture, new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), new Rectangle(0, 0, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY), Tint);
                 pass.End();
-                GameHost.zi.End();
+                GameHost.SpriteBatch.End();
             }
 
             blurEffect.End();
         } catch {
             // A failure clears hcq and shows a notice, while hcr and EffectEnabled are left as
             // they are.
-            Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcq = false;
+            ConfigManager.BlurEnabled = false;
             NotificationManager.ShowErrorNotification(Module1.rz<string>(-854091230));
         }
     }

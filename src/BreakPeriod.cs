@@ -9,6 +9,11 @@ internal class BreakPeriod : StoryboardObject, IComparable<BreakPeriod>
         public bool IsLocked;
         public bool IsDisplayed;
 
+        internal int Length
+        {
+            get { return EndTime - StartTime; }
+        }
+
         internal BreakPeriod(int startTime, int endTime)
         {
             Kind = ElementKind.Break;

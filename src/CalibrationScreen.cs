@@ -47,8 +47,8 @@ class CalibrationScreen : DrawableGameComponent
     public override void Initialize()
     {
         KeyboardHandler.OnKeyPressed += KeyboardHandler_OnKeyPressed;
-        MouseManager.OnWheelDown += incrementScore_OnClick;
-        MouseManager.OnWheelUp += incrementScore;
+        InputManager.OnWheelDown += incrementScore_OnClick;
+        InputManager.OnWheelUp += incrementScore;
 
         #region Create Objects
 
@@ -149,7 +149,7 @@ class CalibrationScreen : DrawableGameComponent
     void StarskyMurders(bool a)
     {
         // A download that finishes after the player has left this screen does nothing.
-        if (GameHost.Mode == GameMode.OptionsOffsetWizard)
+        if (GameHost.CurrentMode == GameMode.OptionsOffsetWizard)
         {
             if (a)
             {
@@ -164,7 +164,7 @@ class CalibrationScreen : DrawableGameComponent
 
     void BeatmapLibrary_Updated(object sender, EventArgs e)
     {
-        GameHost.SetMode(GameHost.Mode, true);
+        GameHost.ChangeMode(GameHost.CurrentMode, true);
     }
 
     void incrementScore(object sender, EventArgs e)
@@ -190,7 +190,7 @@ class CalibrationScreen : DrawableGameComponent
     static void buttonBack_OnClick(object sender, EventArgs e)
     {
         AudioEngine.FromOptions = true;
-        AudioEngine.PlaySample(AudioEngine.BackSample);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         GameHost.ChangeMode(GameMode.Options);
     }
 
@@ -262,7 +262,7 @@ class CalibrationScreen : DrawableGameComponent
         if (!drawn)
         {
             drawn = true;
-            timeA = (int)(Clock<int>.Now(AudioEngine.TrackClock) - AudioEngine.AudioOffset);
+            timeA = (int)(Clock<int>.Read(AudioEngine.CurrentTime) - AudioEngine.AudioOffset);
         }
     }
 
@@ -271,14 +271,14 @@ class CalibrationScreen : DrawableGameComponent
         // These events are static, so leaving a handler attached would keep this screen receiving
         // input after disposal.
         KeyboardHandler.OnKeyPressed -= KeyboardHandler_OnKeyPressed;
-        MouseManager.OnWheelDown -= incrementScore_OnClick;
-        MouseManager.OnWheelUp -= incrementScore;
+        InputManager.OnWheelDown -= incrementScore_OnClick;
+        InputManager.OnWheelUp -= incrementScore;
         BeatmapLibrary.Updated -= BeatmapLibrary_Updated;
 
         if (beatmapOriginal != null)
         {
             BeatmapLibrary.SelectedBeatmapEntry = beatmapOriginal;
-            AudioEngine.ReloadAudio(BeatmapLibrary.SelectedBeatmapEntry, true, false);
+            AudioEngine.LoadAudio(BeatmapLibrary.SelectedBeatmapEntry, true, false);
         }
 
         spriteManager.Dispose();
@@ -304,7 +304,7 @@ class CalibrationScreen : DrawableGameComponent
         // 1000 and timeB 2000.
         if (beatLength == 0) beatLength = (AudioEngine.BeatLength / 2);
 
-        double nttp = Clock<int>.Now(AudioEngine.TrackClock) - AudioEngine.AudioOffset;
+        double nttp = Clock<int>.Read(AudioEngine.CurrentTime) - AudioEngine.AudioOffset;
         // Adding clickOffset spawns each circle two beats early, which is the time it needs to
         // reach the centre when its tick plays.
         int currentBeat = (int)((nttp + clickOffset) / beatLength);
@@ -330,7 +330,7 @@ class CalibrationScreen : DrawableGameComponent
             {
                 if (Widthify(timeDirty))
                 {
-                    AudioEngine.PlaySamplePan(AudioEngine.MetronomeSample, false);
+                    AudioEngine.PlaySample(AudioEngine.MetronomeTickSample, false);
                     flash.transformations.Add(new Transformation(Color.White, Color.Black, GameHost.Time, GameHost.Time + 80));
                 }
             }

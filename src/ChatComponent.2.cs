@@ -16,7 +16,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
   {
     this.ModeMenuField = new PlayerDotOverlay(game);
     this.Highlight = GameHost.MainRegistry;
-    this.Highlight.Add(InputState.Current.CursorSprite);
+    this.Highlight.Add(InputState.CursorSprite);
     this.MainPanel = new ScrollBar(new Microsoft.Xna.Framework.Rectangle(10, 60, GameHost.WindowWidth - 15, 259), new Microsoft.Xna.Framework.Vector2(630f, 600f), true);
     // Any panel scroll forces a redraw on the next refresh.
     this.MainPanel.Scrolled += new osu_common.Helpers.VoidDelegate(() => this.NeedsRefresh = true);
@@ -35,7 +35,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.scroller.ValueChanged += (sender, args) =>
     {
       this.Stage = (UserInfoField) sender;
-      ChatSettings.UserSortMode = this.Stage;
+      ConfigManager.UserSortMode = this.Stage;
       this.AppState = 0;
       this.MainPanel.LastTimeStamp = -1;
       this.NeedsRefresh = true;
@@ -59,10 +59,10 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       }
       this.IsActive = true;
     };
-    this.MainButtons = new ToggleButton(Module1.GetStringD<string>(1300742494), 0.8f, new Microsoft.Xna.Framework.Vector2(220f, 5f), 0.98f, ChatSettings.PrimaryToggle);
+    this.MainButtons = new ToggleButton(Module1.GetStringD<string>(1300742494), 0.8f, new Microsoft.Xna.Framework.Vector2(220f, 5f), 0.98f, ConfigManager.PrimaryToggle);
     this.MainButtons.Toggled += (sender, state) =>
     {
-      ChatSettings.PrimaryToggle = state;
+      ConfigManager.PrimaryToggle = state;
       this.IsActive = true;
       this.AppState = 0;
       this.NeedsRefresh = true;
@@ -141,7 +141,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.Highlight.Add(this.FallbackGlyph);
     // When the saved sort mode matches no option, Select returns null and the selector falls back
     // to Rank.
-    if (this.scroller.Select((object) (int) ChatSettings.UserSortMode) == null)
+    if (this.scroller.Select((object) (int) ConfigManager.UserSortMode) == null)
       this.scroller.Select((object) (int) UserInfoField.Rank);
     foreach (AnimatedSprite2 sprite in this.scroller.Sprites)
     {
@@ -195,11 +195,11 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       this.isDirty = false;
     };
     // The word list is loaded only when filtering is enabled.
-    if (ChatSettings.UseWordFilter)
+    if (ConfigManager.ChatFilter)
       WordFilter.EnsureLoaded();
     this.ChannelDirectory = new PagedItemGrid(this.Highlight, 8, new Microsoft.Xna.Framework.Vector2(46f, 334f), 0.97f, false, new Microsoft.Xna.Framework.Graphics.Color((byte) 51, (byte) 71, (byte) 157));
     this.ChannelDirectory.ValueChanged += new System.EventHandler(this.OnChannelSelected);
-    this.ChannelDirectory.AddButtonClicked += (sender, args) => GameHost.ShowScreen(new LobbyScreen());
+    this.ChannelDirectory.AddButtonClicked += (sender, args) => GameHost.ShowDialog(new LobbyScreen());
     this.ChannelDirectory.SelectionChanged += (sender, args) =>
     {
       // Senders that are not a ChatChannel are ignored. A matching channel is removed.
@@ -288,8 +288,8 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     // The tint pair and texture for this button are picked from the setting once, at construction.
     // Gray marks the off state. HeaderLabel and ButtonSprite share the previous Transformation
     // instance.
-    transformation = new Transformation(ChatSettings.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ChatSettings.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
-    this.BackSprite = new AnimatedSprite2(SkinManager.LoadTexture(ChatSettings.SecondaryTintEnabled ? Module1.GetStringD<string>(-1712664126) : Module1.GetStringB<string>(140115619)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(210f, 474f), 0.98f, true, ChatSettings.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
+    transformation = new Transformation(ConfigManager.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ConfigManager.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
+    this.BackSprite = new AnimatedSprite2(SkinManager.LoadTexture(ConfigManager.SecondaryTintEnabled ? Module1.GetStringD<string>(-1712664126) : Module1.GetStringB<string>(140115619)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(210f, 474f), 0.98f, true, ConfigManager.SecondaryTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
     this.SlidingSprites.Add(this.BackSprite);
     this.BackSprite.Opacity = 0.0f;
     this.BackSprite.LoopTransformation = transformation;
@@ -299,8 +299,8 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.BackSprite.hasAnimations = true;
     this.BackSprite.Completed += new System.EventHandler(this.ToggleSecondaryTint);
     this.Highlight.Add(this.BackSprite);
-    transformation = new Transformation(ChatSettings.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ChatSettings.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
-    this.LogoSprite = new AnimatedSprite2(SkinManager.LoadTexture(ChatSettings.OverlayTintEnabled ? Module1.GetStringA<string>(-91607664) : Module1.GetStringA<string>(-1427759265)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(150f, 474f), 0.98f, true, ChatSettings.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
+    transformation = new Transformation(ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
+    this.LogoSprite = new AnimatedSprite2(SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? Module1.GetStringA<string>(-91607664) : Module1.GetStringA<string>(-1427759265)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(150f, 474f), 0.98f, true, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
     this.SlidingSprites.Add(this.LogoSprite);
     this.LogoSprite.Opacity = 0.0f;
     this.LogoSprite.LoopTransformation = transformation;

@@ -53,7 +53,7 @@ internal partial class ChatComponent : GameComponent
 
     internal static bool IsChatAvailable
     {
-        get { return BanchoClient.Connected && !InputState.InputLocked && SavedMessages.Count > 0 && GameHost.CurrentMode == GameMode.Play; }
+        get { return BanchoClient.IsConnected && !InputState.InputLocked && SavedMessages.Count > 0 && GameHost.CurrentMode == GameMode.Play; }
     }
 
     private void OnChatRefresh(object sender, bool e)
@@ -80,7 +80,7 @@ internal partial class ChatComponent : GameComponent
         ChatChannel c = tmp;
         // Returns null when the bot channel is hidden and nobody is spectated, so callers must
         // allow for null.
-        if (c.Name == "BanchoBot" && !ClientConfig.ShowBotChannel && SpectatorManager.SpectatedUser == null)
+        if (c.Name == "BanchoBot" && !ConfigManager.ShowBotChannel && SpectatorManager.SpectatedUser == null)
             return null;
         // A name already open as a tab is treated as private unless it is being registered as a
         // channel.
@@ -124,7 +124,7 @@ internal partial class ChatComponent : GameComponent
 
         // The saved last channel is focused at most once per session, the first time it is
         // registered.
-        if (!LastChannelRestored && ClientConfig.LastChannel == channel.Name)
+        if (!LastChannelRestored && ConfigManager.LastChannel == channel.Name)
         {
             ChannelDirectory.Focus(channel);
             LastChannelRestored = true;
@@ -153,7 +153,7 @@ internal partial class ChatComponent : GameComponent
         {
             // With notify, the name is removed from the saved channel string so it is not
             // rejoined.
-            ClientConfig.SavedChannels = ClientConfig.SavedChannels.Replace(channelRemove.Name, "").Replace("#osu", "");
+            ConfigManager.SavedChannels = ConfigManager.SavedChannels.Replace(channelRemove.Name, "").Replace("#osu", "");
         }
         ChannelDirectory.Remove(channelRemove);
         // Removing the open channel moves focus to the next tab.
@@ -173,10 +173,10 @@ internal partial class ChatComponent : GameComponent
         // LastChannel is only overwritten once the saved channel has been restored, after 20000
         // ms, or when nothing is saved. This stops early joins from replacing it. Only '#'
         // channels are saved.
-        if (LastChannelRestored || GameHost.Time > 20000 || ClientConfig.LastChannel.Length == 0)
+        if (LastChannelRestored || GameHost.Time > 20000 || ConfigManager.LastChannel.Length == 0)
         {
             if (CurrentChannel.Name[0] == '#')
-                ClientConfig.LastChannel = CurrentChannel.Name;
+                ConfigManager.LastChannel = CurrentChannel.Name;
         }
         // A newly selected channel always opens at the newest messages.
         ScrollOffset = 0;
@@ -186,7 +186,7 @@ internal partial class ChatComponent : GameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void NormalizeInputText()
     {
-        StatusText = ClientConfig.StatusTemplate.Replace("1yuw", "osuyw");
+        StatusText = ConfigManager.StatusTemplate.Replace("1yuw", "osuyw");
     }
 
     private void OnGameUpdate(object sender, EventArgs e)
@@ -202,7 +202,7 @@ internal partial class ChatComponent : GameComponent
         if (IsLoaded)
             MainPanel.SetBounds(new Rectangle(10, 60, GameHost.WindowWidth - 15, 259 - ChannelDirectory.Height));
 
-        UserInfoField field = ClientConfig.DisplayField;
+        UserInfoField field = ConfigManager.UserSortMode;
         // The world map display draws the mode menu in place of the chat panel, with the panel
         // made fully transparent.
         if (field == UserInfoField.WorldMap)
@@ -275,19 +275,19 @@ internal partial class ChatComponent : GameComponent
     internal static void ToggleOverlayTint(object sender, EventArgs e)
     {
         // The flag is flipped first, and the colours and texture are derived from the new value.
-        ClientConfig.OverlayTintEnabled = !ClientConfig.OverlayTintEnabled;
-        LogoSprite.LoopTransformation = new Transformation(ClientConfig.OverlayTintEnabled ? Color.White : Color.Gray, ClientConfig.OverlayTintEnabled ? Color.White : Color.Pink, 0, 100);
-        LogoSprite.FadeColourTo(ClientConfig.OverlayTintEnabled ? Color.White : Color.Gray, 100);
-        LogoSprite.Texture = SkinManager.Load(ClientConfig.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
+        ConfigManager.OverlayTintEnabled = !ConfigManager.OverlayTintEnabled;
+        LogoSprite.LoopTransformation = new Transformation(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, ConfigManager.OverlayTintEnabled ? Color.White : Color.Pink, 0, 100);
+        LogoSprite.FadeColourTo(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, 100);
+        LogoSprite.Texture = SkinManager.Load(ConfigManager.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void ToggleSecondaryTint(object sender, EventArgs e)
     {
-        ClientConfig.SecondaryTintEnabled = !ClientConfig.SecondaryTintEnabled;
-        BackSprite.LoopTransformation = new Transformation(ClientConfig.SecondaryTintEnabled ? Color.White : Color.Gray, ClientConfig.SecondaryTintEnabled ? Color.White : Color.Pink, 0, 100);
-        BackSprite.FadeColourTo(ClientConfig.SecondaryTintEnabled ? Color.White : Color.Gray, 100);
-        BackSprite.Texture = SkinManager.Load(ClientConfig.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
+        ConfigManager.SecondaryTintEnabled = !ConfigManager.SecondaryTintEnabled;
+        BackSprite.LoopTransformation = new Transformation(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, ConfigManager.SecondaryTintEnabled ? Color.White : Color.Pink, 0, 100);
+        BackSprite.FadeColourTo(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, 100);
+        BackSprite.Texture = SkinManager.Load(ConfigManager.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
     }
 
     private static void OnToggleChatRequested(object sender, EventArgs e)
@@ -315,13 +315,13 @@ internal partial class ChatComponent : GameComponent
         }
         if (keyDown)
         {
-            if (key == KeyBindings.Get(osu.Input.Bindings.ToggleChat))
+            if (key == KeyBindings.GetKey(osu.Input.Bindings.ToggleChat))
             {
                 if (InMultiplayerRoom || IsPlayStateReady())
                     SwitchMode();
                 return true;
             }
-            if (key == KeyBindings.Get(osu.Input.Bindings.ToggleExtendedChat))
+            if (key == KeyBindings.GetKey(osu.Input.Bindings.ToggleExtendedChat))
             {
                 if (IsPlayStateReady())
                 {
@@ -341,14 +341,14 @@ internal partial class ChatComponent : GameComponent
             }
             // Ctrl with the offset bindings changes ScrollSpeed only during mania match setup. The
             // key is not consumed here, so it still reaches the checks below.
-            if (InMultiplayerRoom && MultiplayerLobbyComponent.MatchState == MultiplayerState.Setup && GameplayComponent.PlayMode2 == PlayModes.OsuMania && KeyboardModifiers.ControlPressed)
+            if (InMultiplayerRoom && MultiplayerLobbyComponent.MatchState == MultiplayerState.Setup && GameplayComponent.PlayMode2 == PlayModes.OsuMania && KeyboardHandler.ControlPressed)
             {
-                if (key == KeyBindings.Get(osu.Input.Bindings.IncreaseAudioOffset))
+                if (key == KeyBindings.GetKey(osu.Input.Bindings.IncreaseAudioOffset))
                 {
                     ColumnLayout.ScrollSpeed++;
                     NotificationManager.ShowMessage("AO:" + ColumnLayout.ScrollSpeed.ToString(), 1000);
                 }
-                else if (key == KeyBindings.Get(osu.Input.Bindings.DecreaseAudioOffset))
+                else if (key == KeyBindings.GetKey(osu.Input.Bindings.DecreaseAudioOffset))
                 {
                     ColumnLayout.ScrollSpeed--;
                     NotificationManager.ShowMessage("AO:" + ColumnLayout.ScrollSpeed.ToString(), 1000);
@@ -357,7 +357,7 @@ internal partial class ChatComponent : GameComponent
         }
         if (InMultiplayerRoom)
         {
-            if (KeyboardModifiers.AltPressed && !KeyboardModifiers.ShiftPressed && !KeyboardModifiers.ControlPressed && key >= Keys.D0 && key <= Keys.D9)
+            if (KeyboardHandler.AltPressed && !KeyboardHandler.ShiftPressed && !KeyboardHandler.ControlPressed && key >= Keys.D0 && key <= Keys.D9)
             {
                 // Alt+1..Alt+9 pick tabs 0..8 and Alt+0 picks tab 9. This runs on key up as well
                 // as key down.
@@ -370,9 +370,9 @@ internal partial class ChatComponent : GameComponent
             }
             if (keyDown)
             {
-                if (KeyboardModifiers.ControlPressed && key == Keys.Tab)
+                if (KeyboardHandler.ControlPressed && key == Keys.Tab)
                 {
-                    if (KeyboardModifiers.ShiftPressed)
+                    if (KeyboardHandler.ShiftPressed)
                         ChannelDirectory.SelectPrevious();
                     else
                         ChannelDirectory.SelectNext();

@@ -29,7 +29,7 @@ internal partial class ChatComponent : GameComponent
             else
                 cc.FadeOut(300);
 
-        foreach (AnimatedSprite2 cc in GameHost.OverlaySprites.FindSpritesByOwner(Module1.sa<string>(-1044792734)))
+        foreach (AnimatedSprite2 cc in GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.sa<string>(-1044792734)))
             if (IsLoaded && InMultiplayerRoom)
                 cc.FadeIn(300);
             else
@@ -47,14 +47,14 @@ internal partial class ChatComponent : GameComponent
         if (IsLoaded && BeatmapEditorHost.IsSuspended)
             return;
 
-        if (!InMultiplayerRoom && !BanchoClient.Connected)
+        if (!InMultiplayerRoom && !BanchoClient.IsConnected)
             return;
 
         // Outside a user request, the lobby screens keep the compact mode and only toggle the
         // chat, and only when loaded.
         if (!userRequested && InMultiplayerRoom)
         {
-            if (GameHost.ActiveComponent is MultiplayerLobbyComponent || GameHost.ActiveComponent is CurrentLobby)
+            if (GameHost.RunningComponent is MultiplayerLobbyComponent || GameHost.RunningComponent is CurrentLobby)
             {
                 if (IsLoaded)
                     ToggleChat();
@@ -105,7 +105,7 @@ internal partial class ChatComponent : GameComponent
             {
                 Glow.FadeOut(300);
                 Glow.MoveByWithEasing(new Vector2(0, 80), 400, FadeDirection.Out);
-                GameHost.NotificationArea.MoveBy(new Vector2(-10, 0), 400);
+                GameHost.ChatSprite.MoveBy(new Vector2(-10, 0), 400);
                 IsFinished = false;
             }
         }
@@ -119,7 +119,7 @@ internal partial class ChatComponent : GameComponent
     private static bool IsPlayStateReady()
     {
         // Neither playing nor in Play mode resets the mode; the result is true only while playing.
-        if (!GameHost.IsPlaying && GameHost.Mode != GameMode.Play)
+        if (!GameHost.IsPlaying && GameHost.CurrentMode != GameMode.Play)
         {
             GameHost.ResetMode();
             return false;
@@ -224,7 +224,7 @@ internal partial class ChatComponent : GameComponent
         if (cc == null)
             return;
 
-        BanchoClient.OpenPrivateChat(cc);
+        OpenPrivateChannel(cc);
     }
 
     /// <summary>
@@ -306,7 +306,7 @@ internal partial class ChatComponent : GameComponent
             {
                 SelectedBeatmap = ChatLines[lastHistory - 1];
 
-                ShadowSprite.Position = GameHost.Mode == GameMode.Edit ? TitleOffset : FooterOffset;
+                ShadowSprite.Position = GameHost.CurrentMode == GameMode.Edit ? TitleOffset : FooterOffset;
 
                 if (SelectedBeatmap != null && SelectedBeatmap.Title.Length > 0)
                 {
@@ -470,7 +470,7 @@ internal partial class ChatComponent : GameComponent
         {
             ChannelDirectory.Refresh();
 
-            string currentText = InputState.TextBox.Text;
+            string currentText = InputState.ChatBox.Text;
             if (currentText != label)
             {
                 label = currentText;
@@ -514,9 +514,9 @@ internal partial class ChatComponent : GameComponent
             height = width;
 
             // Caret index within the displayed text, never below 0.
-            width = Math.Max(0, InputState.TextBox.SelectionStart + (row == 0 ? 1 : -row));
+            width = Math.Max(0, InputState.ChatBox.SelectionStart + (row == 0 ? 1 : -row));
             // The selection is clipped to the characters after the caret.
-            int selectionLength = Math.Min(InputState.TextBox.SelectionLength,
+            int selectionLength = Math.Min(InputState.ChatBox.SelectionLength,
                                            CursorSprite.Text.Length - width);
 
             if (selectionLength > 0)
@@ -607,7 +607,7 @@ internal partial class ChatComponent : GameComponent
     {
         // While disconnected the cached state is reset to None, so a later call after reconnecting
         // sends its state again instead of being skipped as unchanged.
-        if (!BanchoClient.Connected)
+        if (!BanchoClient.IsConnected)
         {
             Receiver = bReceiveUpdates.None;
             return;

@@ -51,7 +51,7 @@ internal partial class ChatComponent : GameComponent
     /// </summary>
     private void UpdateHeaderState()
     {
-        if (!BanchoClient.Connected)
+        if (!BanchoClient.IsConnected)
         {
             // Losing the connection leaves the multiplayer room view.
             if (InMultiplayerRoom)
@@ -69,11 +69,11 @@ internal partial class ChatComponent : GameComponent
             return;
         }
 
-        if (GameHost.Mode == GameMode.Play && !InputState.ReplayMode)
+        if (GameHost.CurrentMode == GameMode.Play && !InputState.ReplayMode)
         {
             // Outside a room, the header hides while audio is stopped or failing, on the first
             // frame, in breaks, or after the end. Otherwise it shows.
-            if (!InMultiplayerRoom && (!AudioEngine.IsPlaying || GameplayComponent.IsFailing2) &&
+            if (!InMultiplayerRoom && (AudioEngine.IsPaused || GameplayComponent.IsFailing2) &&
                 (GameplayComponent.IsFirstFrame || GameplayComponent.IsBreakTime || GameplayComponent.HasEnded))
             {
                 if (HeaderLabel.isFinishedFlag && HeaderLabel.transformations.Count == 0)
@@ -114,11 +114,11 @@ internal partial class ChatComponent : GameComponent
 
         // With no dialog open, these modes and the room view show the header.
         if (GameHost.ActiveDialog == null &&
-            (InMultiplayerRoom || GameHost.Mode == GameMode.Menu || GameHost.Mode == GameMode.Rank ||
-             GameHost.Mode == GameMode.RankingVs || GameHost.Mode == GameMode.RankingTagCoop ||
-             GameHost.Mode == GameMode.RankingTeam || GameHost.Mode == GameMode.Play ||
-             GameHost.Mode == GameMode.OnlineSelection || GameHost.Mode == GameMode.Options ||
-             GameHost.Mode == GameMode.BeatmapImport))
+            (InMultiplayerRoom || GameHost.CurrentMode == GameMode.Menu || GameHost.CurrentMode == GameMode.Rank ||
+             GameHost.CurrentMode == GameMode.RankingVs || GameHost.CurrentMode == GameMode.RankingTagCoop ||
+             GameHost.CurrentMode == GameMode.RankingTeam || GameHost.CurrentMode == GameMode.Play ||
+             GameHost.CurrentMode == GameMode.OnlineSelection || GameHost.CurrentMode == GameMode.Options ||
+             GameHost.CurrentMode == GameMode.BeatmapImport))
         {
             if (!HeaderLabel.isFinishedFlag)
             {
@@ -430,7 +430,7 @@ internal partial class ChatComponent : GameComponent
                 }
             }
 
-            var songSelection = GameHost.CurrentScreen as SongSelectionComponent;
+            var songSelection = GameHost.RunningComponent as SongSelectionComponent;
             if (songSelection != null)
             {
                 BeatmapEntry beatmap = null;
@@ -446,7 +446,7 @@ internal partial class ChatComponent : GameComponent
 
             // In-game handling of the link needs bit 4 of the decoded permissions. Without it the
             // link goes to the browser.
-            if (linkType != null && ((int)Clock<Permissions>.Decode(BanchoClient.Permissions) & 4) > 0)
+            if (linkType != null && ((int)Clock<Permissions>.Read(BanchoClient.UserPermissions) & 4) > 0)
                 if (linkType == "MODE_REGULAR")
                 {
                     NotificationOverlay.ShowLinkWithHandler(LinkId.Set, int.Parse(matched.Groups[2].Value), null, command.OnOpen);
@@ -489,7 +489,7 @@ internal partial class ChatComponent : GameComponent
         if (panel == null) return;
 
         // Clicking the local user goes to its own handler instead of opening a panel.
-        if (panel == GameHost.LocalUserPanel)
+        if (panel == GameHost.LocalUser)
         {
             GameHost.OnLocalUserClicked(null, null);
             return;

@@ -39,7 +39,7 @@ internal partial class ChatComponent : GameComponent
 				ChatComponent.PendingUserIds.Remove(a.UserId);
 				BanchoClient.SendRequest(RequestType.Osu_FriendRemove, new bInt(a.UserId));
 			}
-			bool flag2 = ChatConfig.NotifyFriendChanges;
+			bool flag2 = ConfigManager.NotifyFriendChanges;
 			if (flag2)
 			{
 				bool flag3 = true;
@@ -52,7 +52,7 @@ internal partial class ChatComponent : GameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void HandleChatInput(string a, bool b)
 	{
-		bool flag = !BanchoClient.Connected;
+		bool flag = !BanchoClient.IsConnected;
 		if (!flag)
 		{
 			// Checked before the empty test and before anything is recorded in History, so text
@@ -185,7 +185,7 @@ internal partial class ChatComponent : GameComponent
 								return;
 							}
 							// Spectating is refused while editing or during active play.
-							if (GameHost.Mode == GameMode.Edit || (GameHost.Mode == GameMode.Play && GameHost.IsPlaying))
+							if (GameHost.CurrentMode == GameMode.Edit || (GameHost.CurrentMode == GameMode.Play && GameHost.IsPlaying))
 							{
 								ChatComponent.ChatLines.Add(new ColoredMessage("You can't spectate right now.", "", Color.Red));
 								return;
@@ -333,7 +333,7 @@ internal partial class ChatComponent : GameComponent
 						if (flag50)
 						{
 							BanchoClient.SendRequest(RequestType.Osu_SendIrcMessagePrivate, new bMessage(null, ChatComponent.CurrentChannel.Name, a));
-							bool logPrivateChat = ChatConfig.LogPrivateChat;
+							bool logPrivateChat = ConfigManager.LogPrivateMessages;
 							if (logPrivateChat)
 							{
 								bool flag51 = ChatComponent.CurrentChannel.Name != "#multiplayer";
@@ -363,7 +363,7 @@ internal partial class ChatComponent : GameComponent
 					}
 					// Echoed locally in every path that reaches here, including "#lobby", the self
 					// channel and the unknown-player case.
-					ChatComponent.EnqueueChatMessage(new bMessage(ChatConfig.LocalSender, ChatComponent.CurrentChannel.Name, a), true);
+					ChatComponent.EnqueueChatMessage(new bMessage(ConfigManager.Username, ChatComponent.CurrentChannel.Name, a), true);
 				}
 			}
 		}
@@ -502,7 +502,7 @@ internal partial class ChatComponent : GameComponent
 
 	private static bool LooksLikeKeyPress(string a)
 	{
-		bool flag = GameHost.Mode != GameMode.Play || InputState.ChatForced;
+		bool flag = GameHost.CurrentMode != GameMode.Play || InputState.ChatForced;
 		bool result;
 		if (flag)
 		{

@@ -46,35 +46,35 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
 
                 if (GameplayComponent.ActiveMods != null)
                 {
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Easy))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
                         mods += "EZ ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.NoFail))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.NoFail))
                         mods += "NF ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Hidden))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Hidden))
                         mods += "HD ";
                     // Perfect is tested before SuddenDeath so only one of PF or SD is shown when
                     // both flags are set. Nightcore and DoubleTime below work the same way.
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Perfect))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Perfect))
                         mods += "PF ";
-                    else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.SuddenDeath))
+                    else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SuddenDeath))
                         mods += "SD ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.HardRock))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
                         mods += "HR ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Nightcore))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Nightcore))
                         mods += "NC ";
-                    else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.DoubleTime))
+                    else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
                         mods += "DT ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.HalfTime))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
                         mods += "HT ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Flashlight))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Flashlight))
                         mods += "FL ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.SpunOut))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SpunOut))
                         mods += "SO ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Autoplay))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Autoplay))
                         mods += "AT ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Relax))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax))
                         mods += "RX ";
-                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Flags, Mods.Relax2))
+                    if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax2))
                         mods += "AP ";
                 }
 
@@ -90,7 +90,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         {
             // This reposts only when the title changed or more than 60,000 ms (1000 * 60) have
             // passed since the last post.
-            if (Title != title || GameHost.CurrentTime - frame > 1000 * 60)
+            if (Title != title || GameHost.Time - frame > 1000 * 60)
             {
                 Title = title;
                 string downloadChecker;
@@ -105,7 +105,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
 
                 HandleChatInput("SBN " + state + " | " + downloadChecker, false);
                 // This stamps the post time that the 60 second throttle above measures from.
-                frame = GameHost.CurrentTime;
+                frame = GameHost.Time;
             }
         }
     }
@@ -115,18 +115,18 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         if (History.Count == 0)
             return;
 
-        if (InputState.ChatInput.Text.Length > 0)
+        if (InputState.ChatBox.Text.Length > 0)
         {
             // Entry 0 holds the typed draft. If the box differs from it, the text is inserted at
             // the front and the index shifts so it keeps pointing at the same entry.
-            if (SelectedIndex == 0 && InputState.ChatInput.Text != History[SelectedIndex])
+            if (SelectedIndex == 0 && InputState.ChatBox.Text != History[SelectedIndex])
             {
-                History.Insert(SelectedIndex, InputState.ChatInput.Text);
+                History.Insert(SelectedIndex, InputState.ChatBox.Text);
                 SelectedIndex++;
             }
             else
             {
-                History[SelectedIndex] = InputState.ChatInput.Text;
+                History[SelectedIndex] = InputState.ChatBox.Text;
             }
         }
         else
@@ -142,33 +142,33 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         if (SelectedIndex >= History.Count) return;
 
         // SetText is called only when the text actually differs.
-        if (History[SelectedIndex] != InputState.ChatInput.Text)
-            InputState.SetText(History[SelectedIndex]);
+        if (History[SelectedIndex] != InputState.ChatBox.Text)
+            InputState.SetChatText(History[SelectedIndex]);
     }
 
     internal static void HistoryPrevious()
     {
-        if (InputState.ChatInput.Text.Length > 0)
+        if (InputState.ChatBox.Text.Length > 0)
         {
             // The Count check short-circuits before History[0] is read on an empty list.
-            if (SelectedIndex == 0 && (History.Count == 0 || InputState.ChatInput.Text != History[SelectedIndex]))
-                History.Insert(SelectedIndex, InputState.ChatInput.Text);
+            if (SelectedIndex == 0 && (History.Count == 0 || InputState.ChatBox.Text != History[SelectedIndex]))
+                History.Insert(SelectedIndex, InputState.ChatBox.Text);
             else
-                History[SelectedIndex] = InputState.ChatInput.Text;
+                History[SelectedIndex] = InputState.ChatBox.Text;
         }
 
         // At the newest entry, going back clears the box instead of moving.
         if (SelectedIndex == 0)
         {
-            InputState.SetText(String.Empty);
+            InputState.SetChatText(String.Empty);
             return;
         }
 
         SelectedIndex = Math.Max(0, SelectedIndex - 1);
         if (SelectedIndex >= History.Count) return;
 
-        if (History[SelectedIndex] != InputState.ChatInput.Text)
-            InputState.SetText(History[SelectedIndex]);
+        if (History[SelectedIndex] != InputState.ChatBox.Text)
+            InputState.SetChatText(History[SelectedIndex]);
     }
 
     public static void HandleUserPresence(bUserPresence p)
@@ -183,7 +183,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
             return;
         }
 
-        UserPanel chatter = BanchoClient.GetUser(p.userId);
+        UserPanel chatter = BanchoClient.GetUserById(p.userId);
         if (chatter != null)
         {
             chatter.ApplyPresence(p);
@@ -198,7 +198,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
             if (PendingUserIds.Contains(chatter.UserId))
             {
                 chatter.IsDirty = true;
-                ElapsedMs = GameHost.CurrentTime;
+                ElapsedMs = GameHost.Time;
 
                 // A name already in PendingAlerts is taken out of it. Otherwise the name is queued
                 // once in PendingMessages.
@@ -216,7 +216,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     public static void HandleUserStats(bUserStats s)
     {
         // Stats for a user that is not in the list are dropped. No panel is created for them.
-        UserPanel chatter = BanchoClient.GetUser(s.userId);
+        UserPanel chatter = BanchoClient.GetUserById(s.userId);
         if (chatter != null)
         {
             chatter.ApplyStats(s);
@@ -229,9 +229,9 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     {
         ChatComponent.DeferredCall h = new ChatComponent.DeferredCall();
         h.UserId = i;
-        // Removal is deferred to GameHost.ScheduledTasks, and the id is captured in its own
+        // Removal is deferred to GameHost.Scheduler, and the id is captured in its own
         // DeferredCall instance.
-        GameHost.ScheduledTasks.Add(new osu_common.Helpers.VoidDelegate(h.RemoveUser));
+        GameHost.Scheduler.Add(new osu_common.Helpers.VoidDelegate(h.RemoveUser));
     }
 
     public static void ClearUserList()
@@ -277,7 +277,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         channelNames.Clear();
         // Names are space separated. Empty tokens from repeated spaces are skipped, and for
         // duplicates only the first is kept.
-        string[] PMsChannels = ChatConfig.ChannelNames.Split(' ');
+        string[] PMsChannels = ConfigManager.ChannelNames.Split(' ');
         foreach (string s in PMsChannels)
         {
             if (s.Length > 0 && !channelNames.Contains(s))
@@ -285,7 +285,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         }
 
         ChannelTabs.Clear();
-        string[] highlightsLine = ChatConfig.TabNames.Split(' ');
+        string[] highlightsLine = ConfigManager.TabNames.Split(' ');
         foreach (string s in highlightsLine)
         {
             if (s.Length > 0 && !ChannelTabs.Contains(s))
@@ -300,7 +300,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         highlightedChannels.Clear();
         hiddenChannels.Clear();
         ignoredUsers.Clear();
-        string[] mutedLine = ChatConfig.ChannelOptions.Split(' ');
+        string[] mutedLine = ConfigManager.ChannelOptions.Split(' ');
         foreach (string s in mutedLine)
         {
             if (s.Length > 0)

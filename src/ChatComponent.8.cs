@@ -128,7 +128,7 @@ internal partial class ChatComponent : GameComponent
             UserPanel user = (UserPanel) null;
             if (!this.IsSystemSender)
             {
-                user = BanchoClient.FindUser(sender);
+                user = BanchoClient.GetUser(sender);
                 if (user != null)
                 {
                     // The set holds names with spaces written as underscores. Public lines from
@@ -434,22 +434,22 @@ internal partial class ChatComponent : GameComponent
         /// </summary>
         internal void OnOpen(object a, EventArgs b)
         {
-            GameHost.OpenTarget(this.Target);
+            GameHost.OpenUrl(this.Target);
         }
 
         internal void OnShowRequested(object a, EventArgs b)
         {
-            GameHost.OpenTarget(this.Target);
+            GameHost.OpenUrl(this.Target);
         }
 
         internal void OnConfirm(object a, EventArgs b)
         {
-            GameHost.OpenTarget(this.Target);
+            GameHost.OpenUrl(this.Target);
         }
 
         internal void OnCancel(object a, EventArgs b)
         {
-            GameHost.OpenTarget(this.Target);
+            GameHost.OpenUrl(this.Target);
         }
     }
 

@@ -73,7 +73,7 @@ internal class ComboFlashScreen : CounterBase
         // It fades from 0.8 to 0 and grows from 1 to 4 times over 200 ms.
         if (value == 0 && ComboCount > 20)
         {
-            var flash = new TextSprite2(CounterText.Text, SkinManager.ComboSkin.ComboFont, SkinManager.ComboSkin.ComboFontOverlap, FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 0.915f, true, colourWarningRed)
+            var flash = new TextSprite2(CounterText.Text, SkinManager.ComboSkin.ComboFont, SkinManager.ComboSkin.ComboFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 0.915f, true, colourWarningRed)
             {
                 Position = CounterText.Position,
                 Origin2 = Vector2.Zero

@@ -304,7 +304,7 @@ internal class CommentOverlay : DrawableGameComponent
         }
         // The speed-override button is not created while DoubleTime is active, so its handler and
         // MoveCommentsDown must allow it to be null.
-        if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.DoubleTime))
+        if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
         {
             replayModeBadge = new AnimatedSprite2(SkinManager.Load("cursor_relax"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "cursor");
             replayModeBadge.FadeInFromZero(500);
@@ -359,11 +359,11 @@ internal class CommentOverlay : DrawableGameComponent
         }
         TextSprite text = new TextSprite(format, 13f, new Vector2(320f, 460f), Vector2.Zero, 0.4f, true, Color.White, true);
         text.isLooping = true;
-        Transformation fm = new Transformation(TransformationType.Fade, 0f, 1f, GameHost.CurrentTime, GameHost.CurrentTime + 4000);
+        Transformation fm = new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time, GameHost.Time + 4000);
         text.transformations.Add(fm);
         // Scroll time grows with text width: 52 ms per unit, so a width of 500 takes 26000 ms per
         // pass.
-        fm = new Transformation(new Vector2((float)GameHost.WindowWidth, 60f), new Vector2(0f - text.GetInitialOffset().X, 60f), GameHost.CurrentTime, GameHost.CurrentTime + (int)(text.GetInitialOffset().X * 52f));
+        fm = new Transformation(new Vector2((float)GameHost.WindowWidth, 60f), new Vector2(0f - text.GetInitialOffset().X, 60f), GameHost.Time, GameHost.Time + (int)(text.GetInitialOffset().X * 52f));
         fm.Loop = true;
         text.transformations.Add(fm);
         spriteManager.AddSprite(text);
@@ -395,7 +395,7 @@ internal class CommentOverlay : DrawableGameComponent
         {
             AudioEngine.TogglePause();
             GameplayComponent.IsAudioReset = true;
-            inputStartTime = Clock<int>.Convert(AudioEngine.Time);
+            inputStartTime = Clock<int>.Read(AudioEngine.CurrentTime);
         }
     }
 
@@ -592,7 +592,7 @@ internal class CommentOverlay : DrawableGameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Update()
     {
-        if (commentInput != null && !commentInput.IsAcceptingInput && Clock<int>.Convert(AudioEngine.Time) - inputStartTime > 5000)
+        if (commentInput != null && !commentInput.IsAcceptingInput && Clock<int>.Read(AudioEngine.CurrentTime) - inputStartTime > 5000)
         {
             commentInput.Text = "Insert comment here...";
             commentInput.IsAcceptingInput = true;

@@ -8,7 +8,7 @@ internal partial class ComposeScreen : ScreenBase {
         Label = new TextSprite("", 14, new Microsoft.Xna.Framework.Vector2(600, 15), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         Label.Tag = EditorMode.Compose;
         Canvas.cbd(Label);
-        AnimatedSprite2 editButton = new AnimatedSprite2(SkinManager.cph(Module1.ry<string>(828415730)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(520, 50), 1, true, Microsoft.Xna.Framework.Graphics.Color.White, (object)EditorMode.Compose);
+        AnimatedSprite2 editButton = new AnimatedSprite2(SkinManager.cph(Module1.ry<string>(828415730)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(520, 50), 1, true, Microsoft.Xna.Framework.Graphics.Color.White, (object)EditorMode.Compose);
         editButton.hasAnimations = true;
         editButton.PendingTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.8f, 1, 0, 200);
         editButton.LoopTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.8f, 1, 0, 200);
@@ -17,15 +17,15 @@ internal partial class ComposeScreen : ScreenBase {
         Canvas.cbd(editButton);
         // The scale is the display DPI over 96. At 96 DPI it is 1, and at 144 DPI it is 1.5, which
         // makes the 10-point text 15 points.
-        float dpiScale = global::Display.bnq(GameHost.yw, false) / 96f;
-        bottomInfo = new TextSprite("", 10 * dpiScale, new Microsoft.Xna.Framework.Vector2(70, 120), new Microsoft.Xna.Framework.Vector2((float)GameHost.ekVNv78ZBrMcLiUakfYRmjkAJters3Jfg5wvF7i1jKyS, (float)GameHost.cw8Ust8eap52KGusd6ZtXxS8Melf77OwzA4h_H02NAeE), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, true);
+        float dpiScale = global::Display.bnq(GameHost.MainWindow, false) / 96f;
+        bottomInfo = new TextSprite("", 10 * dpiScale, new Microsoft.Xna.Framework.Vector2(70, 120), new Microsoft.Xna.Framework.Vector2((float)GameHost.WindowWidth, (float)GameHost.WindowHeight), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, true);
         bottomInfo.Colour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 180);
         bottomInfo.isInteractive = true;
         bottomInfo.QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false;
         bottomInfo.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre;
         bottomInfo.Ashjefcy80E8RctC7KrrCmI = false;
         Canvas.cbd(bottomInfo);
-        hitObjectBuffer = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-1327108803)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1530215909)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 200), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-65315047)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(1539819799)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite)};
+        hitObjectBuffer = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-1327108803)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1530215909)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 200), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-65315047)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(1539819799)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite)};
         // Asset names are assigned by index, so these lines must follow the constructor order of
         // hitObjectBuffer.
         hitObjectBuffer[0].assetName = Module1.rx<string>(-1150012651);
@@ -63,12 +63,12 @@ internal partial class ComposeScreen : ScreenBase {
             HitSoundEnabled.Add(HitObjectFlags2.Whistle, false);
             HitSoundEnabled.Add(HitObjectFlags2.NewCombo, false);
             HitSoundEnabled.Add(HitObjectFlags2.GridSnap, true);
-            HitSoundEnabled.Add(HitObjectFlags2.DistSnap, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.IsGviVj47yG7_s57DnKXQ3qzaboA9s9qQFMuqD6K4obY);
+            HitSoundEnabled.Add(HitObjectFlags2.DistSnap, ConfigManager.DistanceSnap);
             HitSoundEnabled.Add(HitObjectFlags2.NoteLock, false);
         }
-        GameHost.yv.gle(AudioEngine.hvx);
+        GameHost.EditorMenu.gle(AudioEngine.CurrentTimeSignature);
         cursorSnapper = new AnimationGroup(Canvas);
-        Scoreboard = new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(273785190)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 2, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
+        Scoreboard = new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(273785190)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 2, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
         Scoreboard.hasAnimations = true;
         Scoreboard.Completed += new System.EventHandler(OnEditorButtonClicked);
         // Changes to the group are forwarded with this screen as the sender and empty arguments.
@@ -76,7 +76,7 @@ internal partial class ComposeScreen : ScreenBase {
             OnScoreboardChanged(this, System.EventArgs.Empty);
         });
         Canvas.cbd(Scoreboard);
-        ComboLabels = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1878080770)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NewCombo), new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-679969460)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Whistle), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(930030336)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 180), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Finish), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(1989057827)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 220), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Clap), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(816290213)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.GridSnap), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(886005258)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.DistSnap), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-828441662)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 380), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NoteLock)};
+        ComboLabels = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1878080770)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NewCombo), new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-679969460)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Whistle), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(930030336)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 180), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Finish), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(1989057827)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 220), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Clap), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(816290213)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.GridSnap), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(886005258)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.DistSnap), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-828441662)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 380), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NoteLock)};
         foreach (AnimatedSprite2 flagButton in ComboLabels) {
             flagButton.hasAnimations = true;
             flagButton.Completed += new System.EventHandler((object sender, System.EventArgs args) => {
@@ -130,10 +130,10 @@ internal partial class ComposeScreen : ScreenBase {
         distanceSnapSettings.Changed += new System.EventHandler((object sender, System.EventArgs args) => {
             osu.Audio.SampleSet sampleSet = (osu.Audio.SampleSet)distanceSnapSettings.PendingTarget;
             if ((object)ActiveGroup != null) {
-                bool headSelected = ActiveGroup.dev.sjAm1IfXcO_1GD2qnbZ36mo;
+                bool headSelected = ActiveGroup.StartCircle.Selected;
                 // The predicate is created on first use and kept in a static field, so later menu
                 // changes reuse the same instance.
-                System.Collections.Generic.List<HitCircleWithFade> selectedCircles = ActiveGroup.del.FindAll(ComposeScreen.PredicateCache.SelectedFilterB ?? (ComposeScreen.PredicateCache.SelectedFilterB = new System.Predicate<HitCircleWithFade>(ComposeScreen.PredicateCache.Instance.IsSelectedSlider)));
+                System.Collections.Generic.List<HitCircleWithFade> selectedCircles = ActiveGroup.EndCircles.FindAll(ComposeScreen.PredicateCache.SelectedFilterB ?? (ComposeScreen.PredicateCache.SelectedFilterB = new System.Predicate<HitCircleWithFade>(ComposeScreen.PredicateCache.Instance.IsSelectedSlider)));
                 if (headSelected || selectedCircles.Count > 0) {
                     // The writes below index SampleSetsTail up to del.Count, so the array must
                     // hold del.Count + 1 entries by then. That is why this call comes before them.
@@ -145,8 +145,8 @@ internal partial class ComposeScreen : ScreenBase {
                         // is written.
                         ActiveGroup.SampleSetsTail[0] = sampleSet;
                     }
-                    for (int i = 0; i < ActiveGroup.del.Count; i++) {
-                        if (ActiveGroup.del[i].sjAm1IfXcO_1GD2qnbZ36mo) {
+                    for (int i = 0; i < ActiveGroup.EndCircles.Count; i++) {
+                        if (ActiveGroup.EndCircles[i].Selected) {
                             ActiveGroup.SampleSetsTail[i + 1] = sampleSet;
                         }
                     }
@@ -154,16 +154,16 @@ internal partial class ComposeScreen : ScreenBase {
                 }
                 // If neither the head nor any part is selected, the sample set applies to the
                 // whole group instead.
-                ActiveGroup.TsgutDEGT6x4M4d0X9Jp9e_g3aidOpc0RJY6DTsjOMDk = sampleSet;
+                ActiveGroup.SampleSetAdditions = sampleSet;
                 return;
             }
             // With no active group, the set applies to every selected object. An empty selection
             // changes nothing.
             foreach (HitObject hitObject in SelectedObjects) {
-                hitObject.TsgutDEGT6x4M4d0X9Jp9e_g3aidOpc0RJY6DTsjOMDk = sampleSet;
+                hitObject.SampleSetAdditions = sampleSet;
             }
         });
-        overlayArrow = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(Module1.rz<string>(-543064369)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(10, 70), 1, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        overlayArrow = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(Module1.rz<string>(-543064369)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(10, 70), 1, true, Microsoft.Xna.Framework.Graphics.Color.White);
         overlayArrow.scaleValue = 0.8f;
         overlayArrow.hasAnimations = true;
         overlayArrow.PendingTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.9f, 0.8f, 0, 200);
@@ -184,7 +184,7 @@ internal partial class ComposeScreen : ScreenBase {
             overlayArrow.rotation = 1.5707964f;
         });
         Canvas.cbd(overlayArrow);
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18, 60), 0.68f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
+        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18, 60), 0.68f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
         // This opacity is the value the open panel fades back to.
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0.7f;
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.isCulledOnScreen = true;

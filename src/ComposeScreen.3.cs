@@ -16,14 +16,14 @@ internal partial class ComposeScreen : ScreenBase
         // overwriting earlier ones. The first object starting after time sets the break end and
         // stops the scan. An object spanning time sets neither bound. Example: a note ends at
         // 10000, the next starts at 15000, and time is 12000. The start becomes 10200 and the end
-        // is 15000 minus BeatmapData.AakKqj9aKXWlOfMqfYyObnI.
-        foreach (HitObject hitObject in Timeline.cus)
+        // is 15000 minus BeatmapData.PreEmptTime.
+        foreach (HitObject hitObject in Timeline.HitObjects)
         {
             if (hitObject.EndTime < time)
                 range.MinComboIndex = hitObject.EndTime + 200;
             else if (hitObject.StartTime > time)
             {
-                range.MaxComboIndex = hitObject.StartTime - BeatmapData.AakKqj9aKXWlOfMqfYyObnI;
+                range.MaxComboIndex = hitObject.StartTime - BeatmapData.PreEmptTime;
                 break;
             }
         }
@@ -60,13 +60,13 @@ internal partial class ComposeScreen : ScreenBase
         if (i > 12 && i < 16) i = 16;
 
         Session.fnr = i;
-        Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.sNuqfYTHJidVDdugBpZpOZs5wcRZ1rFpZVC_GYngV9vF = i;
+        ConfigManager.BeatSnapDivisor = i;
 
-        GameHost.yv.gme(i);
+        GameHost.EditorMenu.gme(i);
 
         // Display and Label are shared. This writes them only when the flag is false, and
         // SetVolume writes them only when it is true.
-        if (!oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.SSpmf1mnhU_9IFg2l_wJl9c)
+        if (!KeyboardHandler.AltPressed)
         {
             Display.k3C2JbqgZV6wt6KH2ZdRtTHO7RlmQHIfS7PRhPOT_ghD(i);
             Label.Text = Module1.ry<string>(1637963675) + i;
@@ -80,8 +80,8 @@ internal partial class ComposeScreen : ScreenBase
         d = Math.Round(d, 2);
         baseSnapDistance = d;
 
-        Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.H1UWWx3iZKOzHmsjPhHLrzUzA0ND1rOz1rOc02aiIbJH = d;
-        if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.SSpmf1mnhU_9IFg2l_wJl9c)
+        ConfigManager.DistanceSpacing = d;
+        if (KeyboardHandler.AltPressed)
         {
             Display.k3C2JbqgZV6wt6KH2ZdRtTHO7RlmQHIfS7PRhPOT_ghD(d);
             Label.Text = string.Format(Module1.rz<string>(-1636891514), baseSnapDistance);
@@ -91,7 +91,7 @@ internal partial class ComposeScreen : ScreenBase
     private void OnTimingChanged(object sender, EventArgs e)
     {
         // Uses the current audio position as the time and shows the message when no gap fits.
-        ApplyTimingGap(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), true);
+        ApplyTimingGap(Clock<int>.Read(AudioEngine.CurrentTime), true);
     }
 
     internal void ToggleSound(HitObjectFlags2 a)
@@ -146,8 +146,8 @@ internal partial class ComposeScreen : ScreenBase
         Session.QSQktsfjzKVWeWs_2QA5pmQ();
         SelectedObjects[0].NewCombo = true;
         // The overlay's depth is stored together with the new-combo flag.
-        SelectedObjects[0].VkCEtd7CRijvJgbQRhTy9wY = overlay.depth;
-        Timeline.mDuSXEwxHKQqhfTsdE3uIBg(false);
+        SelectedObjects[0].ComboOffset = overlay.depth;
+        Timeline.Refresh(false);
         UpdateComboSelection();
     }
 
@@ -157,8 +157,8 @@ internal partial class ComposeScreen : ScreenBase
         SampleSet ss = (SampleSet)gridSnapSettings.PendingTarget;
         if (ActiveGroup != null)
         {
-            bool changePrimary = ActiveGroup.dev.sjAm1IfXcO_1GD2qnbZ36mo;
-            List<HitCircleWithFade> secondaryCombos = ActiveGroup.del.FindAll(PredicateCache.SelectedFilterA ?? (PredicateCache.SelectedFilterA = new Predicate<HitCircleWithFade>(PredicateCache.Instance.IsSelectedCircle)));
+            bool changePrimary = ActiveGroup.StartCircle.Selected;
+            List<HitCircleWithFade> secondaryCombos = ActiveGroup.EndCircles.FindAll(PredicateCache.SelectedFilterA ?? (PredicateCache.SelectedFilterA = new Predicate<HitCircleWithFade>(PredicateCache.Instance.IsSelectedCircle)));
             // When the group's head or any of its parts is selected, only those get the set, with
             // slot 0 for the head and slot i+1 for del[i]. Otherwise the whole group takes it
             // through dcl.
@@ -169,16 +169,16 @@ internal partial class ComposeScreen : ScreenBase
                 ActiveGroup.HideSliderBody();
 
                 if (changePrimary)
-                    ActiveGroup.ORexuk3pM0gt4bNwtOfpOUH1B3yFAvo2Q1hZ17ToZe7m[0] = ss;
+                    ActiveGroup.NodeSampleSets[0] = ss;
 
-                for (int i = 0; i < ActiveGroup.del.Count; i++)
-                    if (ActiveGroup.del[i].sjAm1IfXcO_1GD2qnbZ36mo)
-                        ActiveGroup.ORexuk3pM0gt4bNwtOfpOUH1B3yFAvo2Q1hZ17ToZe7m[i + 1] = ss;
+                for (int i = 0; i < ActiveGroup.EndCircles.Count; i++)
+                    if (ActiveGroup.EndCircles[i].Selected)
+                        ActiveGroup.NodeSampleSets[i + 1] = ss;
             }
             else
             {
                 ActiveGroup.PopulateSamples();
-                ActiveGroup.dcl = ss;
+                ActiveGroup.SampleSet = ss;
             }
         }
         else
@@ -188,7 +188,7 @@ internal partial class ComposeScreen : ScreenBase
                 // Sliders fill their per-part samples first, while other objects just take dcl.
                 if (hitObject is SliderObject)
                     ((SliderObject)hitObject).PopulateSamples();
-                hitObject.dcl = ss;
+                hitObject.SampleSet = ss;
             }
         }
         ApplySampleSets();
@@ -208,9 +208,9 @@ internal partial class ComposeScreen : ScreenBase
 
         switch (modifier)
         {
-            // Grid snap goes to GameHost.yv.gnh and never touches the selection.
+            // Grid snap goes to GameHost.EditorMenu.gnh and never touches the selection.
             case HitObjectFlags2.GridSnap:
-                GameHost.yv.gnh(b);
+                GameHost.EditorMenu.gnh(b);
                 break;
             // Distance snap only records the state.
             case HitObjectFlags2.DistSnap:
@@ -227,8 +227,8 @@ internal partial class ComposeScreen : ScreenBase
                     Session.QSQktsfjzKVWeWs_2QA5pmQ();
                     if (ActiveGroup != null)
                     {
-                        bool changePrimary = ActiveGroup.dev.sjAm1IfXcO_1GD2qnbZ36mo;
-                        List<HitCircleWithFade> secondaryCombos = ActiveGroup.del.FindAll(PredicateCache.SelectedFilterC ?? (PredicateCache.SelectedFilterC = new Predicate<HitCircleWithFade>(PredicateCache.Instance.IsSelectedGroup)));
+                        bool changePrimary = ActiveGroup.StartCircle.Selected;
+                        List<HitCircleWithFade> secondaryCombos = ActiveGroup.EndCircles.FindAll(PredicateCache.SelectedFilterC ?? (PredicateCache.SelectedFilterC = new Predicate<HitCircleWithFade>(PredicateCache.Instance.IsSelectedGroup)));
                         // SoundTypes uses slot 0 for the head and slot i+1 for del[i], the same
                         // layout as the sample-set slots.
                         if (changePrimary || secondaryCombos.Count > 0)
@@ -250,9 +250,9 @@ internal partial class ComposeScreen : ScreenBase
                                         break;
                                 }
                             }
-                            for (int i = 0; i < ActiveGroup.del.Count; i++)
+                            for (int i = 0; i < ActiveGroup.EndCircles.Count; i++)
                             {
-                                if (ActiveGroup.del[i].sjAm1IfXcO_1GD2qnbZ36mo)
+                                if (ActiveGroup.EndCircles[i].Selected)
                                 {
                                     switch (modifier)
                                     {
@@ -303,13 +303,13 @@ internal partial class ComposeScreen : ScreenBase
                             }
                         }
                         // Turning new combo off also resets VkCEtd7CRijvJgbQRhTy9wY to 0.
-                        // Timeline.cvw gets the object's index in Timeline.cus.
+                        // Timeline.cvw gets the object's index in Timeline.HitObjects.
                         if (modifier == HitObjectFlags2.NewCombo)
                         {
                             bool oldNewCombos = ActiveGroup.NewCombo = HitSoundEnabled[modifier];
-                            Timeline.cvw(Timeline.cus.IndexOf(ActiveGroup));
+                            Timeline.cvw(Timeline.HitObjects.IndexOf(ActiveGroup));
                             if (!oldNewCombos)
-                                ActiveGroup.VkCEtd7CRijvJgbQRhTy9wY = 0;
+                                ActiveGroup.ComboOffset = 0;
                         }
                     }
                     else
@@ -329,9 +329,9 @@ internal partial class ComposeScreen : ScreenBase
                                     break;
                                 case HitObjectFlags2.NewCombo:
                                     bool oldNewCombos = hitObject.NewCombo = HitSoundEnabled[modifier];
-                                    Timeline.cvw(Timeline.cus.IndexOf(hitObject));
+                                    Timeline.cvw(Timeline.HitObjects.IndexOf(hitObject));
                                     if (!oldNewCombos)
-                                        hitObject.VkCEtd7CRijvJgbQRhTy9wY = 0;
+                                        hitObject.ComboOffset = 0;
                                     break;
                                 case HitObjectFlags2.NewCombo | HitObjectFlags2.Whistle:
                                     break;
@@ -343,7 +343,7 @@ internal partial class ComposeScreen : ScreenBase
                     // updated.
                     if (modifier == HitObjectFlags2.NewCombo)
                     {
-                        Timeline.mDuSXEwxHKQqhfTsdE3uIBg(true);
+                        Timeline.Refresh(true);
                         UpdateComboSelection();
                     }
                 }
@@ -360,8 +360,8 @@ internal partial class ComposeScreen : ScreenBase
         // When on, the button jumps to 1 and settles at 0.9 within 100. When off, it fades from
         // its current opacity to 0.4 over the same span.
         if (HitSoundEnabled[modifier])
-            button.transformations.Add(new Transformation(TransformationType.Fade, 1, 0.9F, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100));
+            button.transformations.Add(new Transformation(TransformationType.Fade, 1, 0.9F, GameHost.Time, GameHost.Time + 100));
         else
-            button.transformations.Add(new Transformation(TransformationType.Fade, button.Opacity, 0.4F, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100));
+            button.transformations.Add(new Transformation(TransformationType.Fade, button.Opacity, 0.4F, GameHost.Time, GameHost.Time + 100));
     }
 }

@@ -63,9 +63,9 @@ internal partial class ComposeScreen : ScreenBase
 
         ApplyStatus();
 
-        int mouseX = (int)GameHost.ScreenToFieldX(InputState.MousePosition.X);
-        int mouseY = (int)GameHost.ScreenToFieldY(InputState.MousePosition.Y);
-        Vector2 precisePosition = InputState.WindowMousePosition;
+        int mouseX = (int)GameHost.ScreenToFieldX(InputManager.MousePosition.X);
+        int mouseY = (int)GameHost.ScreenToFieldY(InputManager.MousePosition.Y);
+        Vector2 precisePosition = InputManager.CursorPosition;
         lastSnapPosition = new Vector2(mouseX, mouseY);
 
         float cx = mouseX;
@@ -83,7 +83,7 @@ internal partial class ComposeScreen : ScreenBase
             // head is dragged, and the cursor is off the timeline.
             if (HitSoundEnabled[HitObjectFlags2.DistSnap] && activeCurve == null && activeObjectIndex <= 0 && !Session.IsOverTimeline)
             {
-                int time = Clock<int>.Read(AudioEngine.Time);
+                int time = Clock<int>.Read(AudioEngine.CurrentTime);
                 HitObject prevNote = null;
 
                 // The earliest selected object sets the reference time. Without a selection, the
@@ -234,7 +234,7 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         ReferenceObject.CurvePoints[activeObjectIndex] = pos;
                         ReferenceObject.Position = pos;
-                        ReferenceObject.HeadCircle.SetPosition(pos);
+                        ReferenceObject.StartCircle.SetPosition(pos);
                         isPlacingNewHitObject = true;
                     }
                 }
@@ -265,7 +265,7 @@ internal partial class ComposeScreen : ScreenBase
                     if (activeObjectIndex == 0)
                     {
                         ReferenceObject.Position = prev;
-                        ReferenceObject.HeadCircle.SetPosition(prev);
+                        ReferenceObject.StartCircle.SetPosition(prev);
                     }
                     ReferenceObject.PixelLength = 0;
                     ReferenceObject.RecalculateCurve(true);
@@ -275,7 +275,7 @@ internal partial class ComposeScreen : ScreenBase
         else if (Session.ActiveArea == ScrollFollowTarget.Timeline)
         {
             //Timeline Offset Dragging
-            dragEndTime = Session.TimeAtPosition(InputState.MousePosition.X);
+            dragEndTime = Session.TimeAtPosition(InputManager.MousePosition.X);
             if (AudioEngine.PlaybackStatus != 0)
             {
                 //Function that scrolls the timeline based on mouse movement
@@ -292,7 +292,7 @@ internal partial class ComposeScreen : ScreenBase
                     offset = (dragEndTime - Session.TimelineEndTime) / 2;
                 }
                 if (offset != 0)
-                    AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.Time) + offset);
+                    AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) + offset);
 
             }
 
@@ -304,7 +304,7 @@ internal partial class ComposeScreen : ScreenBase
                 if ((hoveredSlider.Type & HitObjectType.Slider) > 0)
                 {
                     ((SliderObject)hoveredSlider).SetRepeatsUntilLate(dragEndTime);
-                    Timeline.UpdateObjects(true);
+                    Timeline.Refresh(true);
                 }
                 else if ((hoveredSlider.Type & HitObjectType.Spinner) > 0)
                 {
@@ -343,7 +343,7 @@ internal partial class ComposeScreen : ScreenBase
                 }
                 else if (SelectedObjects.Count > 0 && hoveredSlider != null)
                 {
-                    int beats = Session.TimeAtPosition(InputState.MousePosition.X);
+                    int beats = Session.TimeAtPosition(InputManager.MousePosition.X);
 
                     if (!KeyboardHandler.ControlPressed)
                     {
@@ -383,7 +383,7 @@ internal partial class ComposeScreen : ScreenBase
                             n.SetStartTime(n.StartTime + offset);
                         }
 
-                        Timeline.UpdateObjects(true);
+                        Timeline.Refresh(true);
                     }
                 }
                 else if (snappedSliderTarget is BreakPeriod)
@@ -411,7 +411,7 @@ internal partial class ComposeScreen : ScreenBase
             //Object Dragging
             if (SelectedObjects.Count > 0)
             {
-                int beats = Session.TimeAtPosition(InputState.MousePosition.X);
+                int beats = Session.TimeAtPosition(InputManager.MousePosition.X);
 
                 if (!KeyboardHandler.ControlPressed)
                 {
@@ -462,7 +462,7 @@ internal partial class ComposeScreen : ScreenBase
                         }
                     }
 
-                    Timeline.UpdateObjects(true);
+                    Timeline.Refresh(true);
                 }
             }
         }
@@ -564,7 +564,7 @@ internal partial class ComposeScreen : ScreenBase
                 {
                     BreakPeriod section = Session.BeatmapEvents.Breaks[i];
 
-                    if (Session.TimeAtPosition(InputState.MousePosition.X) > section.StartTime && Session.TimeAtPosition(InputState.MousePosition.X) < section.EndTime)
+                    if (Session.TimeAtPosition(InputManager.MousePosition.X) > section.StartTime && Session.TimeAtPosition(InputManager.MousePosition.X) < section.EndTime)
                     {
                         selnewsection = section;
                         break;
@@ -589,7 +589,7 @@ internal partial class ComposeScreen : ScreenBase
 
                         HitObject note2 = (HitObject)note.Tag;
 
-                        bool within = Session.TimeAtPosition(InputState.MousePosition.X) > note2.StartTime && Session.TimeAtPosition(InputState.MousePosition.X) < note2.EndTime && Session.IsOverTimeline;
+                        bool within = Session.TimeAtPosition(InputManager.MousePosition.X) > note2.StartTime && Session.TimeAtPosition(InputManager.MousePosition.X) < note2.EndTime && Session.IsOverTimeline;
                         bool selected = SelectedObjects.Contains(note2);
 
                         // A sprite is hit within a fifth of its scaled width and when closer than
@@ -624,7 +624,7 @@ internal partial class ComposeScreen : ScreenBase
                     }
 
 
-                    if ((n.Type & HitObjectType.Slider) > 0 && n.IsVisible)
+                    if ((n.Type & HitObjectType.Slider) > 0 && n.IsWithinDisplayWindow)
                     {
                         SliderObject slider = n as SliderObject;
 
@@ -632,7 +632,7 @@ internal partial class ComposeScreen : ScreenBase
                         {
                             foreach (Segment sliderEvent in slider.CurveSegments)
                             {
-                                if (Vector2.Distance(GameHost.ScreenToField(precisePosition), sliderEvent.Start) < BeatmapData.HitObjectRadius)
+                                if (Vector2.Distance(GameHost.ScreenToField(precisePosition), sliderEvent.StartPosition) < BeatmapData.HitObjectRadius)
                                 {
                                     n2click = n;
                                     break;
@@ -674,10 +674,10 @@ internal partial class ComposeScreen : ScreenBase
             {
                 // The spinner preview spans 1 ms either side of the current time and is drawn at
                 // 0.4 scale. It is marked as a ghost placeholder, not a real object.
-                ActiveObject = new Spinner(Clock<int>.Read(AudioEngine.Time) - 1, Clock<int>.Read(AudioEngine.Time) + 1, ActiveSoundType);
-                for (int i = 0; i < ActiveObject.Sprites.Count; i++)
+                ActiveObject = new Spinner(Clock<int>.Read(AudioEngine.CurrentTime) - 1, Clock<int>.Read(AudioEngine.CurrentTime) + 1, ActiveSoundType);
+                for (int i = 0; i < ActiveObject.SpriteCollection.Count; i++)
                 {
-                    AnimatedSprite2 se = ActiveObject.Sprites[i];
+                    AnimatedSprite2 se = ActiveObject.SpriteCollection[i];
                     se.scaleValue = 0.4f;
                     if (se.Anchor == 0)
                         se.transformations.Clear();
@@ -707,23 +707,23 @@ internal partial class ComposeScreen : ScreenBase
                         }
                     }
 
-                    ActiveObject = new HitCircle(new Vector2(cx, cy), Clock<int>.Read(AudioEngine.Time) - 1, HitSoundEnabled[HitObjectFlags2.NewCombo] || HasLaterObject());
+                    ActiveObject = new HitCircle(new Vector2(cx, cy), Clock<int>.Read(AudioEngine.CurrentTime) - 1, HitSoundEnabled[HitObjectFlags2.NewCombo] || HasLaterObject());
                     ActiveObject.IsPlaceholder = true;
                     ActiveObject.IsGhost = true;
 
                     Timeline.Add(ActiveObject, false);
-                    Timeline.UpdateObjects(false);
+                    Timeline.Refresh(false);
                 }
                 else if (ActiveObject != null)
                 {
-                    Timeline.UpdateObjects(false);
+                    Timeline.Refresh(false);
                     ActiveObject = null;
                 }
             }
 
             // reversemouseover is only set on the timeline, where n2click is also set. The resize
             // cursor appears within 6 px of the end of a non-normal object.
-            if (reversemouseover && (n2click.Type & HitObjectType.Normal) == 0 && Math.Abs(InputState.MousePosition.X - Session.PositionAtTime(n2click.EndTime)) < 6f)
+            if (reversemouseover && (n2click.Type & HitObjectType.Normal) == 0 && Math.Abs(InputManager.MousePosition.X - Session.PositionAtTime(n2click.EndTime)) < 6f)
             {
                 CursorManager.SetCursor(Cursors.SizeWE);
                 isNewComboPending = true;
@@ -774,7 +774,7 @@ internal partial class ComposeScreen : ScreenBase
             UpdateComboSelection();
             ApplySampleSets();
 
-            GameHost.ToolPanel.SetSliderOptionsEnabled(SelectedObjects.Count == 1 && SelectedObjects[0] is SliderObject);
+            GameHost.EditorMenu.SetSliderOptionsEnabled(SelectedObjects.Count == 1 && SelectedObjects[0] is SliderObject);
         }
 
         if (SelectedObjects.Count > 0 && isDraggingAnchor)
@@ -799,9 +799,9 @@ internal partial class ComposeScreen : ScreenBase
                     // type is used.
                     if (ActiveGroup.UsesDefaultSamples)
                     {
-                        whistle &= (ActiveGroup.SoundType & HitSoundType.Whistle) > 0;
-                        finish &= (ActiveGroup.SoundType & HitSoundType.Finish) > 0;
-                        clap &= (ActiveGroup.SoundType & HitSoundType.Clap) > 0;
+                        whistle &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle) > 0;
+                        finish &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Finish) > 0;
+                        clap &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Clap) > 0;
                     }
                     else
                     {
@@ -810,20 +810,20 @@ internal partial class ComposeScreen : ScreenBase
                         {
                             HitCircle se = ActiveGroup.AllHitElements[i];
 
-                            if (se.HasCustomSample)
+                            if (se.Selected)
                             {
-                                whistle &= (ActiveGroup.SoundTypes[i] & HitSoundType.Whistle) > 0;
-                                finish &= (ActiveGroup.SoundTypes[i] & HitSoundType.Finish) > 0;
-                                clap &= (ActiveGroup.SoundTypes[i] & HitSoundType.Clap) > 0;
+                                whistle &= (ActiveGroup.SoundTypes[i] & osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle) > 0;
+                                finish &= (ActiveGroup.SoundTypes[i] & osu.GameplayElements.HitObjects.HitObjectSoundType.Finish) > 0;
+                                clap &= (ActiveGroup.SoundTypes[i] & osu.GameplayElements.HitObjects.HitObjectSoundType.Clap) > 0;
                                 count++;
                             }
                         }
 
                         if (count == 0)
                         {
-                            whistle &= (ActiveGroup.SoundType & HitSoundType.Whistle) > 0;
-                            finish &= (ActiveGroup.SoundType & HitSoundType.Finish) > 0;
-                            clap &= (ActiveGroup.SoundType & HitSoundType.Clap) > 0;
+                            whistle &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle) > 0;
+                            finish &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Finish) > 0;
+                            clap &= (ActiveGroup.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Clap) > 0;
                         }
                     }
                 }
@@ -833,9 +833,9 @@ internal partial class ComposeScreen : ScreenBase
                     foreach (HitObject p in SelectedObjects)
                     {
                         newCombo &= (p.Type & HitObjectType.NewCombo) > 0;
-                        whistle &= (p.SoundType & HitSoundType.Whistle) > 0;
-                        finish &= (p.SoundType & HitSoundType.Finish) > 0;
-                        clap &= (p.SoundType & HitSoundType.Clap) > 0;
+                        whistle &= (p.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle) > 0;
+                        finish &= (p.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Finish) > 0;
+                        clap &= (p.SoundType & osu.GameplayElements.HitObjects.HitObjectSoundType.Clap) > 0;
                     }
                 }
 
@@ -855,7 +855,7 @@ internal partial class ComposeScreen : ScreenBase
             if (isFinished)
                 curveOriginOffset.X = activeCurve.Position.X;
 
-            activeCurve.SetRepeatsUntil(Clock<int>.Read(AudioEngine.Time));
+            activeCurve.SetRepeatsUntil(Clock<int>.Read(AudioEngine.CurrentTime));
             activeCurve.SetPendingPoint(curveOriginOffset);
         }
         else if (objectKind == ComposeTool.Spinner && sliderPathCache != null)

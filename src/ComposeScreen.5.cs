@@ -29,13 +29,13 @@ internal partial class ComposeScreen : ScreenBase {
 
             str = "";
 
-            replayObject = Timeline.cus.FindLast(IsBeforeCutoff);
+            replayObject = Timeline.HitObjects.FindLast(IsBeforeCutoff);
 
             // Hold objects are left out of speed readouts on both sides.
             if (replayObject != null && !(replayObject is HoldObjectBase)) {
                 int timeOfHit = ReferenceObject.StartTime;
                 double timeDistance = timeOfHit - replayObject.EndTime;
-                double distance = BeatmapData.cvi(timeOfHit);
+                double distance = BeatmapData.SliderVelocityAt(timeOfHit);
 
                 // Speed is shown only for gaps under 3000 ms. For example, 100 units apart over a
                 // 250 ms gap with cvi returning 2 gives 1000 * 100 / (2 * 250) = 200.
@@ -51,13 +51,13 @@ internal partial class ComposeScreen : ScreenBase {
             }
             // The next object must start more than 1 ms after the reference ends. Find returns the
             // first such entry in list order.
-            replayObject2 = Timeline.cus.Find(a => a.StartTime > ReferenceObject.EndTime + 1);
+            replayObject2 = Timeline.HitObjects.Find(a => a.StartTime > ReferenceObject.EndTime + 1);
 
             if (replayObject2 != null && !(replayObject2 is HoldObjectBase)) {
                 int timeOfHit = ReferenceObject.EndTime;
                 int timeOfNext = replayObject2.StartTime;
                 int timeDistance = timeOfNext - timeOfHit;
-                double distance = BeatmapData.cvi(timeOfNext);
+                double distance = BeatmapData.SliderVelocityAt(timeOfNext);
 
                 if (timeDistance < (3000)) {
                     double speed = 1000 * (double)(replayObject2.Position - endPos).Length() / (distance * timeDistance);
@@ -81,15 +81,15 @@ internal partial class ComposeScreen : ScreenBase {
                     string str = "";
                     // Both predicate delegates are created on first use and then reused on later
                     // frames.
-                    HitObject replayObject2 = Timeline.cus.FindLast(PredicateCache.NewComboFilter ?? (PredicateCache.NewComboFilter = new Predicate<HitObject>(PredicateCache.Instance.IsEndingBeforeTime)));
+                    HitObject replayObject2 = Timeline.HitObjects.FindLast(PredicateCache.NewComboFilter ?? (PredicateCache.NewComboFilter = new Predicate<HitObject>(PredicateCache.Instance.IsEndingBeforeTime)));
 
                     if (replayObject2 != null && !(replayObject2 is HoldObjectBase))
                     {
                         // The current audio time stands in for the start of the object about to be
                         // placed.
-                        int timeOfHit2 = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+                        int timeOfHit2 = Clock<int>.Read(AudioEngine.CurrentTime);
                         int gap = timeOfHit2 - replayObject2.EndTime;
-                        double timeDistance2 = BeatmapData.cvi(timeOfHit2);
+                        double timeDistance2 = BeatmapData.SliderVelocityAt(timeOfHit2);
 
                         if (gap < (3000))
                         {
@@ -102,14 +102,14 @@ internal partial class ComposeScreen : ScreenBase {
                         str += Module1.sa<string>(-1961762828);
                     }
 
-                    HitObject replayObject4 = Timeline.cus.Find(PredicateCache.EndingFilter ?? (PredicateCache.EndingFilter = new Predicate<HitObject>(PredicateCache.Instance.IsStartingAfterTime)));
+                    HitObject replayObject4 = Timeline.HitObjects.Find(PredicateCache.EndingFilter ?? (PredicateCache.EndingFilter = new Predicate<HitObject>(PredicateCache.Instance.IsStartingAfterTime)));
 
                     if (replayObject4 != null && !(replayObject4 is HoldObjectBase))
                     {
-                        int timeOfHit = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+                        int timeOfHit = Clock<int>.Read(AudioEngine.CurrentTime);
                         int timeOfNext = replayObject4.StartTime;
                         int timeDistance = timeOfNext - timeOfHit;
-                        double distance = BeatmapData.cvi(timeOfNext);
+                        double distance = BeatmapData.SliderVelocityAt(timeOfNext);
 
                         if (timeDistance < (3000))
                         {
@@ -147,18 +147,18 @@ internal partial class ComposeScreen : ScreenBase {
                 footerLabel.Text = string.Format(Module1.rw<string>(-2034910854), filter.FirstObject.Position.X, filter.FirstObject.Position.Y);
                 string str2 = "";
                 filter.SecondObject = SelectedObjects[SelectedObjects.Count - 1];
-                int current1 = Timeline.cus.FindIndex(filter.IsFirstObject);
-                int current2 = Timeline.cus.FindIndex(filter.IsSecondObject);
+                int current1 = Timeline.HitObjects.FindIndex(filter.IsFirstObject);
+                int current2 = Timeline.HitObjects.FindIndex(filter.IsSecondObject);
 
                 // current1 > 0 guarantees a previous object and also rules out FindIndex's -1 for
                 // "not found".
                 if (current1 > 0 && !(filter.FirstObject is HoldObjectBase))
                 {
-                    HitObject previousObject = Timeline.cus[current1 - 1];
+                    HitObject previousObject = Timeline.HitObjects[current1 - 1];
                     if (!(previousObject is HoldObjectBase) ) {
                         int timeOfHit4 = filter.FirstObject.StartTime;
                         int gap = timeOfHit4 - previousObject.EndTime;
-                        double distance2 = BeatmapData.cvi(timeOfHit4);
+                        double distance2 = BeatmapData.SliderVelocityAt(timeOfHit4);
 
                         if (gap < (3000))
                         {
@@ -170,14 +170,14 @@ internal partial class ComposeScreen : ScreenBase {
 
                 // The upper bound leaves room for current2 + 1, and current2 >= 0 rules out "not
                 // found".
-                if (current2 < (Timeline.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1) && current2 >= (0) && !(filter.SecondObject is HoldObjectBase))
+                if (current2 < (Timeline.HitObjectCount - 1) && current2 >= (0) && !(filter.SecondObject is HoldObjectBase))
                 {
-                    HitObject followingObject = Timeline.cus[current2 + 1];
+                    HitObject followingObject = Timeline.HitObjects[current2 + 1];
                     if (!(followingObject is HoldObjectBase)) {
                         int endTime = filter.SecondObject.EndTime;
                         int startTime = followingObject.StartTime;
                         int gap = startTime - endTime;
-                        double distance3 = BeatmapData.cvi(startTime);
+                        double distance3 = BeatmapData.SliderVelocityAt(startTime);
 
                         if (gap < (3000))
                         {
@@ -237,9 +237,9 @@ internal partial class ComposeScreen : ScreenBase {
         // time equals it.
         int timee = -60000;
         int stackIndex = 0;
-        for (int i = 0; i < Timeline.cus.Count; i++)
+        for (int i = 0; i < Timeline.HitObjects.Count; i++)
         {
-            HitObject replayObject = Timeline.cus[i];
+            HitObject replayObject = Timeline.HitObjects[i];
             // The active object is skipped without updating timee, so stack counts carry across
             // it.
             if (replayObject != ActiveObject) {
@@ -274,20 +274,20 @@ internal partial class ComposeScreen : ScreenBase {
                     Color whiteColour = new Color((byte)255, (byte)255, (byte)255, startAlpha);
                     Color objectColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, startAlpha);
 
-                    AnimatedSprite2 startSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime + plusthing), true, objectColour, replayObject);
+                    AnimatedSprite2 startSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime + plusthing), true, objectColour, replayObject);
                     startSprite.scaleValue = 0.4f;
                     // Offsets of -1, -2 and -3 from the base time give the overlay, the number and
                     // the combo marker each a different ComputeLowTint input from the base sprite.
-                    AnimatedSprite2 startOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(177605430), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 1 + plusthing), true, whiteColour);
+                    AnimatedSprite2 startOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(177605430), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 1 + plusthing), true, whiteColour);
                     startOverlay.scaleValue = 0.4f;
-                    AnimatedSprite2 nums = new TextSprite2(replayObject.ComboNumber.ToString(), SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.jxjPpr63Ne4WQNyorHYqPzZg8PKbHkyQwxEl2DkD83pF, SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.cnz, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)(45 - 3 * stackIndex)), SpriteManager3.ComputeLowTint(replayObject.StartTime - 2 + plusthing), true, whiteColour);
+                    AnimatedSprite2 nums = new TextSprite2(replayObject.ComboNumber.ToString(), SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.jxjPpr63Ne4WQNyorHYqPzZg8PKbHkyQwxEl2DkD83pF, SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.cnz, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)(45 - 3 * stackIndex)), SpriteManager3.ComputeLowTint(replayObject.StartTime - 2 + plusthing), true, whiteColour);
                     nums.scaleValue = 0.32f;
 
-                    if (replayObject.sjAm1IfXcO_1GD2qnbZ36mo)
+                    if (replayObject.Selected)
                     {                        
                         // The new-combo marker turns red when the slider's dev entry has the flag
                         // set.
-                        AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(776391648), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 3 + plusthing), true, (slider != null && slider.dev.sjAm1IfXcO_1GD2qnbZ36mo) ? Color.Red : whiteColour);
+                        AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(776391648), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 3 + plusthing), true, (slider != null && slider.StartCircle.Selected) ? Color.Red : whiteColour);
                         newCombo.scaleValue = 0.4f;
                         Session.fnw.AddSprite(newCombo);
                     }
@@ -302,16 +302,16 @@ internal partial class ComposeScreen : ScreenBase {
 
                     Color endWhite = new Color((byte)255, (byte)255, (byte)255, endAlpha);
                     Color endColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, endAlpha);
-                    AnimatedSprite2 endSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime + plusthing), true, endColour, replayObject);
+                    AnimatedSprite2 endSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime + plusthing), true, endColour, replayObject);
                     endSprite.scaleValue = 0.4f;
-                    AnimatedSprite2 endOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-377108455), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 1 + plusthing), true, endWhite);
+                    AnimatedSprite2 endOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-377108455), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 1 + plusthing), true, endWhite);
                     endOverlay.scaleValue = 0.4f;
 
-                    if (replayObject.sjAm1IfXcO_1GD2qnbZ36mo)
+                    if (replayObject.Selected)
                     {
                         // The end combo marker takes its red from the flag on the last del entry.
                         // An empty del list leaves it in the normal colour.
-                        AnimatedSprite2 endCombo = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-276171609), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 3 + plusthing), true, (slider != null && slider.del.Count > 0 && slider.del[slider.del.Count - 1].sjAm1IfXcO_1GD2qnbZ36mo) ? Color.Red : endWhite);
+                        AnimatedSprite2 endCombo = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-276171609), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 3 + plusthing), true, (slider != null && slider.EndCircles.Count > 0 && slider.EndCircles[slider.EndCircles.Count - 1].Selected) ? Color.Red : endWhite);
                         endCombo.scaleValue = 0.4f;
                         Session.fnw.AddSprite(endCombo);
                     }
@@ -333,18 +333,18 @@ internal partial class ComposeScreen : ScreenBase {
                                 Color repeatWhite = new Color((byte)255, (byte)255, (byte)255, a);
                                 Color repeatColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, a);
                                 
-                                AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-458490286), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime + plusthing), true, repeatColour, replayObject);
+                                AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-458490286), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime + plusthing), true, repeatColour, replayObject);
                                 repeatSprite.scaleValue = 0.4f;
-                                AnimatedSprite2 repeatOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1285119269), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 1 + plusthing), true, repeatWhite);
+                                AnimatedSprite2 repeatOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1285119269), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 1 + plusthing), true, repeatWhite);
                                 repeatOverlay.scaleValue = 0.4f;
-                                AnimatedSprite2 item = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1893704321), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 2 + plusthing), true, repeatWhite);
+                                AnimatedSprite2 item = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1893704321), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 2 + plusthing), true, repeatWhite);
                                 item.scaleValue = 0.4f;
                                 Session.fnw.AddSprite(item);
 
                                 // The j < del.Count check keeps the index in range when there are
                                 // fewer del entries than repeat times.
-                                if (j < slider.del.Count && slider.del[j].sjAm1IfXcO_1GD2qnbZ36mo) {
-                                    AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-460093776), true, false, true, (osu_common.SkinSource)7), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 3 + plusthing), true, Color.Red);
+                                if (j < slider.EndCircles.Count && slider.EndCircles[j].Selected) {
+                                    AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-460093776), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 3 + plusthing), true, Color.Red);
                                     newCombo.scaleValue = 0.4f;
                                     Session.fnw.AddSprite(newCombo);
                                 }

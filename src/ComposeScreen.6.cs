@@ -36,18 +36,18 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         float startX = Session.TimeToTimelineX(hitObject.StartTime);
                         Color white = Color.White;
-                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldTypes.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime), true, white, hitObject);
+                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime), true, white, hitObject);
                         // 1.5707964 radians is a quarter turn, so the column texture is laid
                         // sideways along the timeline.
                         sprite.rotation = 1.5707964f;
                         sprite.scaleValue = 0.19f;
                         sprite.Lifetime = 0;
                         Session.TimelineSprites.AddSprite(sprite);
-                        if (hitObject.IsSelected)
+                        if (hitObject.Selected)
                         {
                             // The red copy for a selected object uses the base value plus 0.01, so
                             // the two sprites for one note never share that value.
-                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldTypes.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) + 0.01f, true, Color.Red);
+                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) + 0.01f, true, Color.Red);
                             sprite.rotation = 1.5707964f;
                             sprite.scaleValue = 0.19f;
                             Session.TimelineSprites.AddSprite(sprite);
@@ -57,14 +57,14 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         float endX = Session.TimeToTimelineX(hitObject.EndTime);
                         Color white2 = Color.White;
-                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldTypes.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime), true, white2, hitObject);
+                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime), true, white2, hitObject);
                         sprite.Lifetime = 1;
                         sprite.scaleValue = 0.19f;
                         sprite.rotation = 1.5707964f;
                         Session.TimelineSprites.AddSprite(sprite);
-                        if (hitObject.IsSelected)
+                        if (hitObject.Selected)
                         {
-                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldTypes.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime) + 0.01f, true, Color.Red);
+                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime) + 0.01f, true, Color.Red);
                             sprite.scaleValue = 0.19f;
                             sprite.rotation = 1.5707964f;
                             Session.TimelineSprites.AddSprite(sprite);
@@ -100,7 +100,7 @@ internal partial class ComposeScreen : ScreenBase
                     float xpos = Session.TimeToTimelineX(hitObject.StartTime);
                     float xpos2 = Session.TimeToTimelineX(hitObject.EndTime);
                     // The hold bar takes the start marker's value minus 0.05.
-                    AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadAnimation(ColumnLayout.ColumnTextureNames[column] + StringTable.Get<string>(-132426111))[0], FieldTypes.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(xpos, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) - 0.05f, true, Color.White, hitObject);
+                    AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadAnimation(ColumnLayout.ColumnTextureNames[column] + StringTable.Get<string>(-132426111))[0], FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(xpos, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) - 0.05f, true, Color.White, hitObject);
                     sprite.isCulledOnScreen = true;
                     // The bar is stretched along its length by the pixel distance between start
                     // and end. For example, a 94 px span gives a scale of 10.
@@ -120,7 +120,7 @@ internal partial class ComposeScreen : ScreenBase
                 segments.Clear();
                 segments.Add(new Segment(new Vector2(Session.TimeToScreenX(hitObject2.StartTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2 + offset), new Vector2(Session.TimeToScreenX(hitObject2.EndTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2 + offset)));
                 // Selected objects draw fully opaque, and others at alpha 170.
-                GameHost.Renderer.DrawLines(segments, BeatmapData.SliderTickSpacing / 8 * GameHost.WindowRatio - 1f, new Color(hitObject2.Colour.R, hitObject2.Colour.G, hitObject2.Colour.B, (byte)(hitObject2.IsSelected ? 255 : 170)), 0f, StringTable.Get<string>(889332752), true);
+                GameHost.Renderer.DrawSegments(segments, BeatmapData.SliderTickSpacing / 8 * GameHost.WindowRatio - 1f, new Color(hitObject2.Colour.R, hitObject2.Colour.G, hitObject2.Colour.B, (byte)(hitObject2.Selected ? 255 : 170)), 0f, StringTable.Get<string>(889332752), true);
             }
         }
         for (int k = 0; k < Session.EventManager.Breaks.Count; k++)
@@ -174,7 +174,7 @@ internal partial class ComposeScreen : ScreenBase
                 segments.Add(new Segment(new Vector2(Session.TimeToScreenX(breakPeriod.StartTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2), new Vector2(Session.TimeToScreenX(breakPeriod.EndTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2)));
                 segments.Add(new Segment(new Vector2(Session.TimeToScreenX(breakPeriod.EndTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2), new Vector2(Session.TimeToScreenX(leadOutTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2), 1f, color2));
                 segments.Add(new Segment(new Vector2(Session.TimeToScreenX(leadInTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2), new Vector2(Session.TimeToScreenX(breakPeriod.StartTime), Session.TimelineArea.Top + 3f * GameHost.WindowRatio + Session.TimelineArea.Height / 2), 1f, color));
-                GameHost.Renderer.DrawLines(segments, BeatmapData.SliderTickSpacing / 8 * GameHost.WindowRatio - 1f, new Color(100, 100, 100, 150), 0f, StringTable.GetAlternate<string>(-662819669), false);
+                GameHost.Renderer.DrawSegments(segments, BeatmapData.SliderTickSpacing / 8 * GameHost.WindowRatio - 1f, new Color(100, 100, 100, 150), 0f, StringTable.GetAlternate<string>(-662819669), false);
             }
         }
     }
@@ -222,15 +222,15 @@ internal partial class ComposeScreen : ScreenBase
     internal override void Shutdown()
     {
         // The editor's snapping settings are written back before the menus are closed.
-        EditorSettings.DistanceSpacing = this.baseSnapDistance;
+        ConfigManager.DistanceSpacing = this.baseSnapDistance;
         bool hasSnapFlags = ComposeScreen.HitSoundEnabled != null;
         if (hasSnapFlags)
         {
             // The distance-snap setting is only copied when the flag table exists.
-            EditorSettings.DistanceSnap = ComposeScreen.HitSoundEnabled[HitObjectFlags2.DistSnap];
+            ConfigManager.DistanceSnap = ComposeScreen.HitSoundEnabled[HitObjectFlags2.DistSnap];
         }
         // The curve type is reset to Bezier on every exit.
-        EditorSettings.CurveType = CurveTypes.Bezier;
+        ConfigManager.CurveType = CurveTypes.Bezier;
         bool hasGridMenu = this.gridSnapSettings != null;
         if (hasGridMenu)
         {
@@ -271,10 +271,10 @@ internal partial class ComposeScreen : ScreenBase
             // This gives a triangle wave with a 600 ms period. For example, at 150 ms into the
             // cycle the phase is |150 - 300| = 150, so alpha is 127. The far end always fades to
             // alpha 0.
-            int phase = Math.Abs(GameHost.CurrentTime % 600 - 300);
+            int phase = Math.Abs(GameHost.Time % 600 - 300);
             byte alpha = (byte)(255f * ((float)phase / 300f));
-            GameHost.LineBatch.AddVertex(this.fadingSegment.Start, new Color(color.R, color.G, color.B, alpha));
-            GameHost.LineBatch.AddVertex(this.fadingSegment.End, new Color(color.R, color.G, color.B, 0));
+            GameHost.LineBatch.AddVertex(this.fadingSegment.StartPosition, new Color(color.R, color.G, color.B, alpha));
+            GameHost.LineBatch.AddVertex(this.fadingSegment.EndPosition, new Color(color.R, color.G, color.B, 0));
             GameHost.LineBatch.End();
             // The segment is cleared after one draw, so it only shows on frames where it is set
             // again.
@@ -288,18 +288,18 @@ internal partial class ComposeScreen : ScreenBase
                 // A curve point equal to the one before it is drawn red rather than with the
                 // active or selected colour.
                 bool isDuplicate = i > 0 && this.ReferenceObject.CurvePoints[i] == this.ReferenceObject.CurvePoints[i - 1];
-                Vector2 vector = GameHost.FieldToDisplay(this.ReferenceObject.CurvePoints[i]);
+                Vector2 vector = GameHost.FieldToScreen(this.ReferenceObject.CurvePoints[i]);
                 // An 8 px dark square sits behind a 6 px coloured square for each control point.
-                GameHost.Renderer.DrawRectangle(vector - Vector2.One * 4f, vector + Vector2.One * 4f, ShadowColor);
-                GameHost.Renderer.DrawRectangle(vector - Vector2.One * 3f, vector + Vector2.One * 3f, isDuplicate ? RedColor : ((i == this.activeObjectIndex) ? WhiteColor : SelectedTint));
+                GameHost.Renderer.DrawBand(vector - Vector2.One * 4f, vector + Vector2.One * 4f, ShadowColor);
+                GameHost.Renderer.DrawBand(vector - Vector2.One * 3f, vector + Vector2.One * 3f, isDuplicate ? RedColor : ((i == this.activeObjectIndex) ? WhiteColor : SelectedTint));
             }
             GameHost.LineBatch.Begin();
             for (int j = 1; j < this.ReferenceObject.CurvePoints.Count; j++)
             {
                 // Each vertex takes its own colour, so only the half of a line next to the active
                 // point blends towards white.
-                GameHost.LineBatch.AddVertex(GameHost.FieldToDisplay(this.ReferenceObject.CurvePoints[j - 1]), (j - 1 == this.activeObjectIndex) ? WhiteColor : SelectedTint);
-                GameHost.LineBatch.AddVertex(GameHost.FieldToDisplay(this.ReferenceObject.CurvePoints[j]), (j == this.activeObjectIndex) ? WhiteColor : SelectedTint);
+                GameHost.LineBatch.AddVertex(GameHost.FieldToScreen(this.ReferenceObject.CurvePoints[j - 1]), (j - 1 == this.activeObjectIndex) ? WhiteColor : SelectedTint);
+                GameHost.LineBatch.AddVertex(GameHost.FieldToScreen(this.ReferenceObject.CurvePoints[j]), (j == this.activeObjectIndex) ? WhiteColor : SelectedTint);
             }
             GameHost.LineBatch.End();
         }

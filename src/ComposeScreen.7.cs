@@ -23,19 +23,19 @@ internal partial class ComposeScreen : ScreenBase
 			Color color = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180);
 			Vector2 cornerA = new Vector2(this.X7C8ab6O_XDsriddeS5nPTQ.X, this.cursorPosition.Y);
 			Vector2 cornerB = new Vector2(this.cursorPosition.X, this.X7C8ab6O_XDsriddeS5nPTQ.Y);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.cX0YwDYdMLNH12EhJesCTc0();
+			GameHost.LineBatch.Begin();
 			// Vertices go in pairs, one pair per edge: cursor to cornerA, cornerA to start, start
 			// to cornerB, cornerB to cursor.
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(this.cursorPosition, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(cornerA, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(cornerA, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(this.X7C8ab6O_XDsriddeS5nPTQ, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(this.X7C8ab6O_XDsriddeS5nPTQ, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(cornerB, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(cornerB, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(this.cursorPosition, color);
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.cep();
-			GameHost.zb.cea(this.cursorPosition, this.X7C8ab6O_XDsriddeS5nPTQ, this.ghostColor);
+			GameHost.LineBatch.AddVertex(this.cursorPosition, color);
+			GameHost.LineBatch.AddVertex(cornerA, color);
+			GameHost.LineBatch.AddVertex(cornerA, color);
+			GameHost.LineBatch.AddVertex(this.X7C8ab6O_XDsriddeS5nPTQ, color);
+			GameHost.LineBatch.AddVertex(this.X7C8ab6O_XDsriddeS5nPTQ, color);
+			GameHost.LineBatch.AddVertex(cornerB, color);
+			GameHost.LineBatch.AddVertex(cornerB, color);
+			GameHost.LineBatch.AddVertex(this.cursorPosition, color);
+			GameHost.LineBatch.End();
+			GameHost.Renderer.DrawBand(this.cursorPosition, this.X7C8ab6O_XDsriddeS5nPTQ, this.ghostColor);
 		}
 		else if (this.isPlacementCommitted && this.dragStartTime != this.dragEndTime)
 		{
@@ -45,25 +45,25 @@ internal partial class ComposeScreen : ScreenBase
 			float right = Math.Min((float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Right, this.Session.fpq(Math.Max(this.dragStartTime, this.dragEndTime)));
 			if (left != right)
 			{
-				GameHost.zb.cea(new Vector2(left, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Top), new Vector2(right, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Bottom), this.guideLineColor);
+				GameHost.Renderer.DrawBand(new Vector2(left, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Top), new Vector2(right, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Bottom), this.guideLineColor);
 			}
 		}
 		if (this.IsPanelOpen)
 		{
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.cX0YwDYdMLNH12EhJesCTc0();
+			GameHost.LineBatch.Begin();
 			float originX = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.hqt;
 			float originY = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.lGV6cETat8BI1889bfnFNTk;
 			// Guide spacing is 30 units times the scale factor, so a scale of 2 spaces the guides
 			// 60 apart.
-			float rowHeight = 30f * GameHost._3VucJptcWY6yC9O97l3llU;
+			float rowHeight = 30f * GameHost.WindowRatio;
 			// Starts at 1 and stops before the last column, so the outer edges get no guide.
 			for (int i = 1; i < ColumnLayout.ColumnCount - 1; i++)
 			{
-				GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(new Vector2(originX, originY + rowHeight * (float)i), Color.LightGray);
+				GameHost.LineBatch.AddVertex(new Vector2(originX, originY + rowHeight * (float)i), Color.LightGray);
 				// Each guide runs 20 scaled units past the area's width.
-				GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.YQwoGho5bKNEoTVU1RVE3WyeO6kK8UsxNN4TW9uvnIqX(new Vector2(originX + this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Width + 20f * GameHost._3VucJptcWY6yC9O97l3llU, originY + rowHeight * (float)i), Color.LightGray);
+				GameHost.LineBatch.AddVertex(new Vector2(originX + this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Width + 20f * GameHost.WindowRatio, originY + rowHeight * (float)i), Color.LightGray);
 			}
-			GameHost.r6_177RfL_TvbTR47X56QXgQoM2PU8J9l0bthhhcbOGi.cep();
+			GameHost.LineBatch.End();
 		}
 		base.OnExit();
 	}
@@ -72,8 +72,8 @@ internal partial class ComposeScreen : ScreenBase
 		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
 		// The outer drum keys place a clap and the inner keys place a normal hit.
 		HitCircle hit = new HitCircle(this.cursorPosition2, this.Session.fqa(), false, (!clap) ? HitObjectSoundType.Normal : HitObjectSoundType.Clap, 0);
-		this.Timeline.aTZ_fYcPstqlMMvFl72a4qQ(hit);
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(true);
+		this.Timeline.Add(hit);
+		this.Timeline.Refresh(true);
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal void ToggleMode()
@@ -91,7 +91,7 @@ internal partial class ComposeScreen : ScreenBase
 		}
 		if (pressed)
 		{
-			Bindings bindings = KeyBindings.AwFHW81CDsLa5lV93V6pyPM(key, BindingTarget.Universal);
+			Bindings bindings = KeyBindings.GetBinding(key, BindingTarget.Universal);
 			// Drum placement needs fnh and tcfE2RKoo_cXBjWy69qAV7o both set and a playback status
 			// of zero. Otherwise the drum bindings fall through to the shortcuts below.
 			if (this.Session.fnh && this.Session.tcfE2RKoo_cXBjWy69qAV7o && (int)AudioEngine.PlaybackStatus == 0)
@@ -114,7 +114,7 @@ internal partial class ComposeScreen : ScreenBase
 			}
 			// The default case returns to the base handler, so the bkf block below is never
 			// reached while bkg holds.
-			if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.bkg)
+			if (KeyboardHandler.ShiftPressed)
 			{
 				switch (key)
 				{
@@ -148,7 +148,7 @@ internal partial class ComposeScreen : ScreenBase
 				case Keys.R:
 					// With both bkg and bkf held, R calls fqc instead of picking the drum sample
 					// set.
-					if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.bkf)
+					if (KeyboardHandler.ControlPressed)
 					{
 						this.Session.fqc();
 					}
@@ -161,7 +161,7 @@ internal partial class ComposeScreen : ScreenBase
 					return base.ToblaA50_Na450bq494B3S4(key, pressed);
 				}
 			}
-			if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.bkf)
+			if (KeyboardHandler.ControlPressed)
 			{
 				switch (key)
 				{
@@ -218,7 +218,7 @@ internal partial class ComposeScreen : ScreenBase
 			}
 			// Editor bindings are checked first. Raw keys are matched only when no binding
 			// applies.
-			switch (KeyBindings.AwFHW81CDsLa5lV93V6pyPM(key, BindingTarget.Editor))
+			switch (KeyBindings.GetBinding(key, BindingTarget.Editor))
 			{
 			case Bindings.NoteLockToggle:
 				this.ToggleSound(HitObjectFlags2.NoteLock);
@@ -279,35 +279,35 @@ internal partial class ComposeScreen : ScreenBase
 	}
 	private void MoveSelectionBackward()
 	{
-		List<HitObject> list = this.Timeline.cus;
+		List<HitObject> list = this.Timeline.HitObjects;
 		// A selected object swaps with its predecessor only when the two compare equal, so the
 		// list stays sorted.
 		for (int i = 1; i < list.Count; i++)
 		{
-			if (list[i].sjAm1IfXcO_1GD2qnbZ36mo && list[i - 1].CompareTo(list[i]) == 0)
+			if (list[i].Selected && list[i - 1].CompareTo(list[i]) == 0)
 			{
 				HitObject temp = list[i];
 				list[i] = list[i - 1];
 				list[i - 1] = temp;
 			}
 		}
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(false);
+		this.Timeline.Refresh(false);
 	}
 	private void MoveSelectionForward()
 	{
-		List<HitObject> list = this.Timeline.cus;
+		List<HitObject> list = this.Timeline.HitObjects;
 		// The pass runs upward and sees a moved object again at i + 1, so it can carry the object
 		// past several equal neighbours in one call.
 		for (int i = 0; i < list.Count - 1; i++)
 		{
-			if (list[i].sjAm1IfXcO_1GD2qnbZ36mo && list[i].CompareTo(list[i + 1]) == 0)
+			if (list[i].Selected && list[i].CompareTo(list[i + 1]) == 0)
 			{
 				HitObject temp = list[i + 1];
 				list[i + 1] = list[i];
 				list[i] = temp;
 			}
 		}
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(false);
+		this.Timeline.Refresh(false);
 	}
 	internal void DeleteSelected()
 	{
@@ -320,7 +320,7 @@ internal partial class ComposeScreen : ScreenBase
 		__n8c0f7a8adbbef785d8254e26();
 		this.Timeline.y8vEMX3mRXovcXiEBAaTeac(this.SelectedObjects.ToArray());
 		this.SelectedObjects.Clear();
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(true);
+		this.Timeline.Refresh(true);
 	}
 	internal void NudgeLeft()
 	{
@@ -393,7 +393,7 @@ internal partial class ComposeScreen : ScreenBase
 				slider.RecalculateCurve(true);
 			}
 		}
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(true);
+		this.Timeline.Refresh(true);
 	}
 	internal void DuplicateSelected()
 	{
@@ -430,13 +430,13 @@ internal partial class ComposeScreen : ScreenBase
 				copy.SetStartTime(latestEnd + (current.StartTime - earliestStart));
 			}
 			list.Add(copy);
-			this.Timeline.aTZ_fYcPstqlMMvFl72a4qQ(copy);
+			this.Timeline.Add(copy);
 		}
 		this.OnUnloadContent();
 		// After this, the selection holds the copies rather than the originals.
 		this.SelectedObjects = list;
 		this.MarkAllSelected();
-		this.Timeline.mDuSXEwxHKQqhfTsdE3uIBg(false);
+		this.Timeline.Refresh(false);
 	}
 	internal void FlipHorizontal()
 	{
@@ -453,16 +453,16 @@ internal partial class ComposeScreen : ScreenBase
 				for (int i = 0; i < slider.CurvePoints.Count; i++)
 				{
 					// Mirrors across the vertical line at half the width: x becomes width - x.
-					slider.CurvePoints[i] = new Vector2(GameHost.ZU1g00_eUoGtgByNAzwSpnDZdRDmW_YHt1BrMfdtIyb3 - slider.CurvePoints[i].X, slider.CurvePoints[i].Y);
+					slider.CurvePoints[i] = new Vector2(GameHost.PlayfieldWidth - slider.CurvePoints[i].X, slider.CurvePoints[i].Y);
 				}
 				// Both dev and Position are set before the curve is rebuilt.
-				slider.dev.SetPosition(new Vector2(GameHost.ZU1g00_eUoGtgByNAzwSpnDZdRDmW_YHt1BrMfdtIyb3 - current.Position.X, current.Position.Y));
-				slider.Position = new Vector2(GameHost.ZU1g00_eUoGtgByNAzwSpnDZdRDmW_YHt1BrMfdtIyb3 - current.Position.X, current.Position.Y);
+				slider.StartCircle.SetPosition(new Vector2(GameHost.PlayfieldWidth - current.Position.X, current.Position.Y));
+				slider.Position = new Vector2(GameHost.PlayfieldWidth - current.Position.X, current.Position.Y);
 				slider.RecalculateCurve(true);
 			}
 			else
 			{
-				current.SetPosition(new Vector2(GameHost.ZU1g00_eUoGtgByNAzwSpnDZdRDmW_YHt1BrMfdtIyb3 - current.Position.X, current.Position.Y));
+				current.SetPosition(new Vector2(GameHost.PlayfieldWidth - current.Position.X, current.Position.Y));
 			}
 		}
 	}
@@ -474,7 +474,7 @@ internal partial class ComposeScreen : ScreenBase
 		}
 		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
 		// Integer division truncates the centre for odd dimensions.
-		Vector2 center = new Vector2((float)(GameHost.ZU1g00_eUoGtgByNAzwSpnDZdRDmW_YHt1BrMfdtIyb3 / 2), (float)(GameHost.zw / 2));
+		Vector2 center = new Vector2((float)(GameHost.PlayfieldWidth / 2), (float)(GameHost.PlayfieldHeight / 2));
 		foreach (HitObject current in this.SelectedObjects)
 		{
 			// Rotates about the centre: (x, y) becomes (y - cy + cx, cx - x + cy). With centre
@@ -487,7 +487,7 @@ internal partial class ComposeScreen : ScreenBase
 				{
 					slider.CurvePoints[i] = new Vector2(slider.CurvePoints[i].Y - center.Y + center.X, -(slider.CurvePoints[i].X - center.X) + center.Y);
 				}
-				slider.dev.SetPosition(rotated);
+				slider.StartCircle.SetPosition(rotated);
 				slider.Position = rotated;
 				slider.RecalculateCurve(true);
 			}

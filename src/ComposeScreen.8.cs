@@ -98,7 +98,7 @@ internal partial class ComposeScreen : ScreenBase {
         double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.BeatSnapDivisor;
         // Distance covered in one snap division: slider velocity times spacing times the division
         // length in milliseconds, divided by 1000.
-        double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.GetValue(AudioEngine.Time)) * spacing * spdMultiplier / 1000;
+        double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.Read(AudioEngine.CurrentTime)) * spacing * spdMultiplier / 1000;
 
         // The count is the most sides whose circumradius stays at or under 180, from chord = 2 *
         // radius * sin(pi / sides). With singleRev 100, asin(100 / 360) is about 0.2815 and pi /
@@ -113,7 +113,7 @@ internal partial class ComposeScreen : ScreenBase {
         }
         int itime = Session.GetCurrentTime();
         double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.BeatSnapDivisor;
-        double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.GetValue(AudioEngine.Time)) * spacing * spdMultiplier / 1000;
+        double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.Read(AudioEngine.CurrentTime)) * spacing * spdMultiplier / 1000;
         // Circumradius of a regular polygon whose side is singleRev, so neighbouring circles sit
         // singleRev apart. With 6 sides, sin(pi / 6) is 0.5 and the radius equals singleRev.
         double radius = singleRev / (2 * Math.Sin(MathHelper.Pi / sides));
@@ -285,7 +285,7 @@ internal partial class ComposeScreen : ScreenBase {
         // True only when the last object ending before the current time, other than the active
         // one, is a hold object. No match gives false.
         return Timeline.HitObjects.FindLast((HitObject p) => {
-            return p.EndTime < Clock<int>.GetValue(AudioEngine.Time) && p != ActiveObject;
+            return p.EndTime < Clock<int>.Read(AudioEngine.CurrentTime) && p != ActiveObject;
         }
         ) is HoldObjectBase;
     }

@@ -102,7 +102,7 @@ internal partial class ComposeScreen : ScreenBase
         string text = string.Empty;
         // With an empty selection the timestamp falls back to the current audio time and no combo
         // list is added.
-        int num = Clock<int>.Read(AudioEngine.Time);
+        int num = Clock<int>.Read(AudioEngine.CurrentTime);
         if (SelectedObjects.Count > 0)
         {
             text = Module1.sa<string>(292584075);
@@ -155,7 +155,7 @@ internal partial class ComposeScreen : ScreenBase
             // Offset that moves the earliest copied note to the current time, snapped to the
             // timing grid only while paused. Copied notes at 1000 and 1500 pasted at 5000 give an
             // offset of 4000, so they land at 5000 and 5500.
-            num = (AudioEngine.Paused ? Session.Timing.SnapTime(Clock<int>.Read(AudioEngine.Time)) : Clock<int>.Read(AudioEngine.Time)) - CopiedObjects[0].StartTime;
+            num = (AudioEngine.IsPaused ? Session.Timing.SnapTime(Clock<int>.Read(AudioEngine.CurrentTime)) : Clock<int>.Read(AudioEngine.CurrentTime)) - CopiedObjects[0].StartTime;
         }
         foreach (HitObject current in CopiedObjects)
         {
@@ -226,8 +226,8 @@ internal partial class ComposeScreen : ScreenBase
     private void CreateComboRow(Color color, int i, int j, bool highlight, EventHandler handler)
     {
         HighlightOverlay overlay = new HighlightOverlay(cursorSnapper, Canvas, new Point(20, 20), new Point(570, 80 + 20 * j), highlight);
-        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1518587141)), Skin.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 2f, true, new Color(color.R, color.G, color.B, 0));
-        AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(177605430)), Skin.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 3f, true, Color.TransparentWhite);
+        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1518587141)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 2f, true, new Color(color.R, color.G, color.B, 0));
+        AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(177605430)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 3f, true, Color.TransparentWhite);
         sprite.scaleValue = 0.15625f;
         sprite2.scaleValue = 0.15625f;
         Canvas.Add(sprite);
@@ -311,7 +311,7 @@ internal partial class ComposeScreen : ScreenBase
                 if (ActiveGroup.StartCircle.Selected)
                 {
                     // The start circle uses entry 0 of each list; end circle n uses entry n + 1.
-                    sampleSet = new SampleSet?(ActiveGroup.SampleSetList[0]);
+                    sampleSet = new SampleSet?(ActiveGroup.NodeSampleSets[0]);
                     sampleSet2 = new SampleSet?(ActiveGroup.SampleSetsTail[0]);
                     found = true;
                 }
@@ -321,7 +321,7 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         if (ActiveGroup.EndCircles[index].Selected)
                         {
-                            sampleSet = new SampleSet?(ActiveGroup.SampleSetList[index + 1]);
+                            sampleSet = new SampleSet?(ActiveGroup.NodeSampleSets[index + 1]);
                             sampleSet2 = new SampleSet?(ActiveGroup.SampleSetsTail[index + 1]);
                             found = true;
                             break;
@@ -334,7 +334,7 @@ internal partial class ComposeScreen : ScreenBase
                     // earlier ones were found unselected.
                     for (int i = index; i < ActiveGroup.EndCircles.Count; i++)
                     {
-                        if (ActiveGroup.SampleSetList[i + 1] != sampleSet && ActiveGroup.EndCircles[i].Selected)
+                        if (ActiveGroup.NodeSampleSets[i + 1] != sampleSet && ActiveGroup.EndCircles[i].Selected)
                         {
                             sampleSet = default;
                             break;

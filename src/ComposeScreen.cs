@@ -156,23 +156,23 @@ internal partial class ComposeScreen : ScreenBase {
             SelectTool(ComposeScreen.ComposeTool.Normal);
         }
         SetToggles(HitObjectFlags2.NewCombo | HitObjectFlags2.Whistle | HitObjectFlags2.Finish | HitObjectFlags2.GridSnap | HitObjectFlags2.DistSnap | HitObjectFlags2.NoteLock | HitObjectFlags2.Clap);
-        ApplySampleSet(EditorConfig.BeatDivisor);
-        SetVolume(EditorConfig.DistanceSpacing);
+        ApplySampleSet(ConfigManager.BeatSnapDivisor);
+        SetVolume(ConfigManager.DistanceSpacing);
     }
 
     internal override bool IsFinished() {
-        if (KeyboardModifiers.IsControlDown && KeyboardModifiers.IsAltDown) {
+        if (KeyboardHandler.ControlPressed && KeyboardHandler.AltPressed) {
             // The next tool is capped at index 3, so scrolling past the last tool stays on it.
             SelectTool((ComposeScreen.ComposeTool) System.Math.Min(3, (int) objectKind + 1));
             return true;
         }
-        if (KeyboardModifiers.IsAltDown) {
+        if (KeyboardHandler.AltPressed) {
             // Shift gives a fine step: spacing 1.0 becomes 0.99 instead of 0.9, and the result
             // stays within 0 to 2.
-            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance - (KeyboardModifiers.IsShiftDown ? 0.01f : 0.1f), 0f, 2f));
+            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance - (KeyboardHandler.ShiftPressed ? 0.01f : 0.1f), 0f, 2f));
             return true;
         }
-        if (KeyboardModifiers.IsControlDown) {
+        if (KeyboardHandler.ControlPressed) {
             // Halving floors at 1, so 4 becomes 2 and 1 stays 1 (1 / 2 is 0 in integer division).
             ApplySampleSet(System.Math.Max(1, Session.SavedRate / 2));
             return true;
@@ -181,17 +181,17 @@ internal partial class ComposeScreen : ScreenBase {
     }
 
     internal override bool HasPendingChanges() {
-        if (KeyboardModifiers.IsControlDown && KeyboardModifiers.IsAltDown) {
+        if (KeyboardHandler.ControlPressed && KeyboardHandler.AltPressed) {
             // The 0.1 floor truncates to 0 in the int cast, so the previous tool never goes below
             // index 0.
             SelectTool((ComposeScreen.ComposeTool) (int) System.Math.Max(0.1f, (float) ((int) objectKind - 1)));
             return true;
         }
-        if (KeyboardModifiers.IsAltDown) {
-            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance + (KeyboardModifiers.IsShiftDown ? 0.01f : 0.1f), 0f, 2f));
+        if (KeyboardHandler.AltPressed) {
+            SetVolume(Microsoft.Xna.Framework.MathHelper.Clamp((float) baseSnapDistance + (KeyboardHandler.ShiftPressed ? 0.01f : 0.1f), 0f, 2f));
             return true;
         }
-        if (KeyboardModifiers.IsControlDown) {
+        if (KeyboardHandler.ControlPressed) {
             // Doubling is capped at 16, so 16 stays 16 rather than becoming 32.
             ApplySampleSet(System.Math.Min(16, Session.SavedRate * 2));
             return true;
@@ -209,13 +209,13 @@ internal partial class ComposeScreen : ScreenBase {
         if (breakPeriod == null) {
             return null;
         }
-        int time = Session.TimeAtPosition((int) MouseTracker.CurrentPosition.X - 8);
+        int time = Session.TimeAtPosition((int) InputManager.CursorPosition.X - 8);
         // The start edge is checked first, so on a break short enough for both tests to pass, the
         // start edge wins.
         if (time <= breakPeriod.StartTime) {
             return breakPeriod;
         }
-        time = Session.TimeAtPosition((int) MouseTracker.CurrentPosition.X + 8);
+        time = Session.TimeAtPosition((int) InputManager.CursorPosition.X + 8);
         if (time >= breakPeriod.EndTime) {
             isEnd = true;
             return breakPeriod;
@@ -230,14 +230,14 @@ internal partial class ComposeScreen : ScreenBase {
         isPlacingNewHitObject = false;
         isSnapAdjusted = false;
         snappedSliderTarget = null;
-        cursorPosition = MouseTracker.ClickPosition;
+        cursorPosition = InputManager.ClickPosition;
         if (isFinished && selectedSlider != null) {
             bool isInside;
             if (!IsPanelOpen) {
-                isInside = Session.Bounds.Contains(new Microsoft.Xna.Framework.Point(InputState.MousePosition.X, InputState.MousePosition.Y));
+                isInside = Session.Bounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
             }
             else {
-                isInside = playfieldBounds.Contains(new Microsoft.Xna.Framework.Point(InputState.MousePosition.X, InputState.MousePosition.Y));
+                isInside = playfieldBounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
             }
             if (isInside) {
                 Session.CommitEditState();
@@ -245,10 +245,10 @@ internal partial class ComposeScreen : ScreenBase {
                 if (isSelectingEnd) {
                     // The offset between the click time and the slider's reference time is kept so
                     // the drag moves relative to the grab point.
-                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - selectedSlider.StartTime + 10;
+                    timeOffset = Session.TimeAtPosition((int) InputManager.ClickPosition.X) - selectedSlider.StartTime + 10;
                 }
                 else {
-                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - selectedSlider.EndTime + 10;
+                    timeOffset = Session.TimeAtPosition((int) InputManager.ClickPosition.X) - selectedSlider.EndTime + 10;
                 }
                 return true;
             }
@@ -261,7 +261,7 @@ internal partial class ComposeScreen : ScreenBase {
                 if (hoveredSlider != null) {
                     Session.CommitEditState();
                     isSnapAdjusted = true;
-                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - hoveredSlider.StartTime;
+                    timeOffset = Session.TimeAtPosition((int) InputManager.ClickPosition.X) - hoveredSlider.StartTime;
                     return true;
                 }
                 if (breakPeriod != null) {
@@ -269,12 +269,12 @@ internal partial class ComposeScreen : ScreenBase {
                     isSnapAdjusted = true;
                     // The offset is measured from the grabbed edge, so moving the end edge leaves
                     // StartTime alone.
-                    timeOffset = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X) - (isEndSnap ? breakPeriod.EndTime : breakPeriod.StartTime);
+                    timeOffset = Session.TimeAtPosition((int) InputManager.ClickPosition.X) - (isEndSnap ? breakPeriod.EndTime : breakPeriod.StartTime);
                     snappedSliderTarget = breakPeriod;
                     return true;
                 }
                 // Equal start and end times give an empty range until the mouse moves.
-                dragStartTime = Session.TimeAtPosition((int) MouseTracker.ClickPosition.X);
+                dragStartTime = Session.TimeAtPosition((int) InputManager.ClickPosition.X);
                 dragEndTime = dragStartTime;
                 this.OnUnloadContent();
                 isPlacementCommitted = true;
@@ -289,7 +289,7 @@ internal partial class ComposeScreen : ScreenBase {
                 if (hoveredSlider != null && activeObjectIndex < 0) {
                     // Keeping the grab offset stops the object from jumping so that its centre
                     // sits under the cursor.
-                    placementOffset = GameHost.DisplayToField(MouseTracker.ClickPosition) - hoveredSlider.Position;
+                    placementOffset = GameHost.ScreenToField(InputManager.ClickPosition) - hoveredSlider.Position;
                 }
                 return true;
             }
@@ -326,7 +326,7 @@ internal partial class ComposeScreen : ScreenBase {
             Session.PopUndoState();
         }
         if (isPlacingNewHitObject && Session.SeekState == ScrollFollowTarget.Gamefield) {
-            Timeline.Reorder(true);
+            Timeline.Sort(true);
         }
         base.OnLoseFocus();
     }

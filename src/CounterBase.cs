@@ -30,11 +30,11 @@ internal class CounterBase
   [MethodImpl(MethodImplOptions.NoInlining)]
   protected virtual void InitializeSprites()
   {
-    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.92f, true, Color.TransparentWhite);
+    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.92f, true, Color.TransparentWhite);
     // The origin comes from the measured text height: a height of 32 gives 32 * 0.625 + 9 = 29.
     this.CounterText.OriginPosition = new Vector2(0.0f, this.CounterText.MeasureText().Y * 0.625f + 9f);
     this.CounterText.Scale = 1.28f;
-    this.CounterShadow = new TextSprite2(Module1.rx<string>(-2130743421), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.91f, true, Color.TransparentWhite);
+    this.CounterShadow = new TextSprite2(Module1.rx<string>(-2130743421), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.91f, true, Color.TransparentWhite);
     this.CounterShadow.OriginPosition = new Vector2(3f, this.CounterShadow.MeasureText().Y * 0.625f + 9f);
     this.CounterShadow.Additive = true;
     this.CounterShadow.Scale = 1.28f;

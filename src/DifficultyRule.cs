@@ -227,7 +227,7 @@ internal abstract class DifficultyRule
                                 
                             report.Time = stream[0].StartTime;
                             
-                            foreach (HitObjectBase hitObject in stream)
+                            foreach (HitObject hitObject in stream)
                             {
                                 report.RelatedHitObjects.Add(hitObject);
                             }

@@ -60,8 +60,8 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
         {
             setId,
             noVideo ? Module1.rz<string>(1579691500) : "",
-            Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA,
-            Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce
+            ConfigManager.Username,
+            ConfigManager.PasswordHash
         }));
         this.DownloadRequest.onStart += new NetRequest.RequestStartHandler(this.OnRequestStart);
         this.DownloadRequest.onFinish += new FileNetRequest.RequestCompleteHandler(this.OnRequestFinish);
@@ -69,7 +69,7 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public DownloadEntry(BeatmapSet set, bool noVideo) : this(set.eir, set.hug, set.D2x02l0OK8P4XaF_4PSQciU, noVideo, noVideo ? set.ejf : set.ejg)
+    public DownloadEntry(BeatmapSet set, bool noVideo) : this(set.SetId, set.Filename, set.Title, noVideo, noVideo ? set.SizeNoVideo : set.Size)
     {
         this.Source = set;
     }
@@ -112,7 +112,7 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
         if (firstLayout)
         {
             this.Sprites = new List<AnimatedSprite2>();
-            this.Background = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X, position.Y), 0.79f, true, new Color(40, 40, 40, 150));
+            this.Background = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X, position.Y), 0.79f, true, new Color(40, 40, 40, 150));
             this.Background.isCulledOnScreen = true;
             this.Background.scaleValue = 1.6f;
             this.Background.hasAnimations = true;
@@ -125,12 +125,12 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
                 this.CancelDownload(true);
             };
             this.Background.Scale = new Vector2(BoxWidth, 18f);
-            this.Shadow = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X + 5f, position.Y + 10f), 0.8f, true, new Color(0, 0, 0, 150));
+            this.Shadow = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X + 5f, position.Y + 10f), 0.8f, true, new Color(0, 0, 0, 150));
             this.Shadow.isCulledOnScreen = true;
             this.Shadow.scaleValue = 1.6f;
             this.Shadow.LoopTransformation = new Transformation(TransformationType.Fade, 0.4f, 0.7f, 0, 600);
             this.Shadow.Scale = new Vector2(ProgressBarWidth, 5f);
-            this.ProgressBar = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X + 5f, position.Y + 10f), 0.81f, true, new Color(0, 78, 192, 255));
+            this.ProgressBar = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(position.X + 5f, position.Y + 10f), 0.81f, true, new Color(0, 78, 192, 255));
             this.ProgressBar.isCulledOnScreen = true;
             this.ProgressBar.scaleValue = 1.6f;
             this.ProgressBar.LoopTransformation = new Transformation(TransformationType.Fade, 0.4f, 0.7f, 0, 600);
@@ -262,7 +262,7 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
             dialog.AddButton(Module1.rx<string>(976165019), Color.YellowGreen, delegate(object sender, EventArgs e)
             {
             });
-            GameHost.acr(dialog);
+            GameHost.ShowDialog(dialog);
         }
         else
         {

@@ -37,7 +37,7 @@ internal class DrumRollObject : SliderObject
                          double sliderLength, List<Vector2> aPoints, List<HitObjectSoundType> aAdditions, BeatmapData beatmap, bool bigroll)
         : base(pos, type, isNewCombo, hitsound, curveType, repeatCount, sliderLength, aPoints, aAdditions, beatmap, 0)
     {
-        base.SetColour(new Color(252, 184, 6), true);
+        base.ApplyColour(new Color(252, 184, 6), true);
         isBigRoll = bigroll;
     }
 
@@ -75,7 +75,7 @@ internal class DrumRollObject : SliderObject
         {
             return new List<AnimatedSprite2>()
             {
-                spriteCircle.SpriteCollection[0],
+                StartCircle.SpriteCollection[0],
                 circle,
                 circle2
             };
@@ -127,13 +127,13 @@ internal class DrumRollObject : SliderObject
         }
     }
 
-    internal override bool CanBeHit(Vector2 cursorPos, bool flip, float dx)
+    internal override bool IsHitInputValid(Vector2 cursorPos, bool flip, float dx)
     {
         // The tap window runs from one interval before the base visible end up to TickEndTime.
-        return VisibleEndTime <= Clock<int>.Read(AudioEngine.Time) && TickEndTime >= Clock<int>.Read(AudioEngine.Time) && !isHitFinished;
+        return VisibleEndTime <= Clock<int>.Read(AudioEngine.CurrentTime) && TickEndTime >= Clock<int>.Read(AudioEngine.CurrentTime) && !isHitFinished;
     }
 
-    internal override HitResult ComputeHitResult()
+    internal override HitResult Judge()
     {
         return HitResult.Ignore;
     }
@@ -142,7 +142,7 @@ internal class DrumRollObject : SliderObject
     /// Left empty so the colour is driven only by UpdateSliderState. The constructor calls the base
     /// version directly.
     /// </summary>
-    internal override void SetColour(Color c, bool sel = true)
+    internal override void ApplyColour(Color c, bool sel = true)
     {
 
     }
@@ -183,7 +183,7 @@ internal class DrumRollObject : SliderObject
     {
     }
 
-    internal override void UpdateSliderState()
+    internal override void UpdateState()
     {
         if (GameHost.IsActive2)
         {
@@ -204,7 +204,7 @@ internal class DrumRollObject : SliderObject
             // Colours are reassigned only when the shade changes.
             if (Colour != color)
             {
-                spriteCircle.ApplyColour(Colour, true);
+                StartCircle.ApplyColour(Colour, true);
                 Colour = color;
                 circle.Colour = color;
                 circle2.Colour = color;
@@ -214,7 +214,7 @@ internal class DrumRollObject : SliderObject
             zoomtarget = Math.Max(0, zoomtarget - 0.2f);
         }
 
-        base.UpdateSliderState();
+        base.UpdateState();
         BallSprite.FlipEffects = SpriteEffects.None;
     }
 
@@ -224,8 +224,8 @@ internal class DrumRollObject : SliderObject
 
     protected override void InitializeFadeSprites()
     {
-        spriteCircle = (HitCircle)Settings.HitFactory.CreateHitCircle(Position, StartTime, false, SoundType, 0, SampleSet.None, SampleSet.None);
-        spriteCircle.ApplyColour(Colour, true);
+        StartCircle = (HitCircle)Settings.HitFactory.CreateHitCircle(Position, StartTime, false, SoundType, 0, SampleSet.None, SampleSet.None);
+        StartCircle.ApplyColour(Colour, true);
     }
 
     internal void RebuildSprites(bool force, double scale)
@@ -254,31 +254,31 @@ internal class DrumRollObject : SliderObject
             EndTime = StartTime + (int)(PixelLength / velocity * beatLength);
             PixelLength *= scale;
 
-            circle = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1669411229), true, false, true, SkinSource.All), FieldTypes.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 10), false, new Color(252, 184, 6));
+            circle = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1669411229), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 10), false, new Color(252, 184, 6));
             circle.isCulledOnScreen = true;
-            circle.Scale = new Vector2((float)PixelLength * GameHost.DisplayRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0.95f);
-            circle.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmpt, StartTime));
+            circle.Scale = new Vector2((float)PixelLength * GameHost.WindowRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0.95f);
+            circle.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmptTime, StartTime));
             circle.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, EndTime, EndTime + BeatmapData.FadeOutTime));
             Storyboard.AddSprite(circle);
             SpriteCollection.Add(circle);
-            SpawnedSprites.Add(circle);
+            DimCollection.Add(circle);
 
-            circle2 = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1726899793), true, false, true, SkinSource.All), FieldTypes.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 8), false, new Color(252, 184, 6));
+            circle2 = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1726899793), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 8), false, new Color(252, 184, 6));
             // A negative origin of the full body length places the end cap at the far end of the
             // body.
-            circle2.Origin2 = new Vector2((float)(-PixelLength) * GameHost.DisplayRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0f);
-            circle2.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmpt, StartTime));
+            circle2.Origin2 = new Vector2((float)(-PixelLength) * GameHost.WindowRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0f);
+            circle2.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmptTime, StartTime));
             circle2.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, EndTime, EndTime + BeatmapData.FadeOutTime));
             circle2.isCulledOnScreen = true;
             circle2.Scale = new Vector2(1f, 0.95f);
             Storyboard.AddSprite(circle2);
             SpriteCollection.Add(circle2);
-            SpawnedSprites.Add(circle2);
+            DimCollection.Add(circle2);
 
-            BallSprite.transformations.Add(new Transformation(spriteCircle.Position, spriteCircle.Position, StartTime - 500, EndTime));
-            BodySprite.transformations.Add(new Transformation(spriteCircle.Position, spriteCircle.Position, StartTime, EndTime));
+            BallSprite.transformations.Add(new Transformation(StartCircle.Position, StartCircle.Position, StartTime - 500, EndTime));
+            BodySprite.transformations.Add(new Transformation(StartCircle.Position, StartCircle.Position, StartTime, EndTime));
 
-            score = new TextSprite2(Module1.rw<string>(-1856211305), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, 0.9f, false, Color.White);
+            score = new TextSprite2(Module1.rw<string>(-1856211305), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, 0.9f, false, Color.White);
             score.scaleValue = 0.8f;
             score.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime, StartTime));
             score.transformations.Add(new Transformation(TransformationType.Fade, 0.6f, 0, EndTime, EndTime + 300));
@@ -298,7 +298,7 @@ internal class DrumRollObject : SliderObject
                 else
                 {
                     bool downbeat = (BeatmapLibrary.SessionState.ModSpeed == 3 || BeatmapLibrary.SessionState.ModSpeed == 6 || BeatmapLibrary.SessionState.ModSpeed == 1.5) ? index % 3 == 0 : index % 4 == 0;
-                    AnimatedSprite2 tst = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-356503091), true, false, true, SkinSource.All), FieldTypes.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, new Vector2(Position.X, Position.Y), SpriteManager3.ComputeLowTint(StartTime + 1), false, downbeat ? Color.Yellow : Color.White, this);
+                    AnimatedSprite2 tst = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-356503091), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, new Vector2(Position.X, Position.Y), SpriteManager3.ComputeLowTint(StartTime + 1), false, downbeat ? Color.Yellow : Color.White, this);
 
                     if (!downbeat)
                     {
@@ -307,13 +307,13 @@ internal class DrumRollObject : SliderObject
 
                     // Divided by the tick's own scale because the origin is in unscaled sprite
                     // units, and non-downbeat ticks are scaled to 0.8.
-                    tst.Origin2.X -= (float)(PixelLength * (float)(i - StartTime) / (EndTime - StartTime)) * GameHost.DisplayRatio / BeatmapData.SpriteRatio / tst.scaleValue * (1.0f / sizeScale);
-                    tst.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmpt, StartTime));
+                    tst.Origin2.X -= (float)(PixelLength * (float)(i - StartTime) / (EndTime - StartTime)) * GameHost.WindowRatio / BeatmapData.SpriteRatio / tst.scaleValue * (1.0f / sizeScale);
+                    tst.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmptTime, StartTime));
                     tst.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, EndTime, EndTime + BeatmapData.FadeOutTime));
                     Ticks.Add(new TickEntry((int)i, tst));
                     Storyboard.AddSprite(tst);
                     SpriteCollection.Add(tst);
-                    SpawnedSprites.Add(tst);
+                    DimCollection.Add(tst);
                     index++;
                 }
             }
@@ -328,9 +328,9 @@ internal class DrumRollObject : SliderObject
                 }
             }
 
-            for (int i = 0; i < spriteCircle.SpriteCollection.Count; i++)
+            for (int i = 0; i < StartCircle.SpriteCollection.Count; i++)
             {
-                AnimatedSprite2 k = spriteCircle.SpriteCollection[i];
+                AnimatedSprite2 k = StartCircle.SpriteCollection[i];
                 foreach (Transformation ztht in k.transformations)
                 {
                     // The head circle's fade-outs are moved to EndTime, so it stays visible for
@@ -343,7 +343,7 @@ internal class DrumRollObject : SliderObject
                 }
 
                 SpriteCollection.Add(k);
-                SpawnedSprites.Add(k);
+                DimCollection.Add(k);
                 Storyboard.AddSprite(k);
             }
         }
@@ -369,15 +369,15 @@ internal class DrumRollObject : SliderObject
             {
                 failedsince = StartTime;
             }
-            else if (Math.Abs(Clock<int>.Read(AudioEngine.Time) - (failedsince + r)) < r / 2)
+            else if (Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - (failedsince + r)) < r / 2)
             {
                 failedsince += r;
             }
-            else if (Math.Abs(Clock<int>.Read(AudioEngine.Time) - (failedsince + r * 2.0)) < r)
+            else if (Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - (failedsince + r * 2.0)) < r)
             {
                 failedsince += r * 2.0;
             }
-            else if (Math.Abs(Clock<int>.Read(AudioEngine.Time) - (failedsince + r * 4.0)) < r)
+            else if (Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - (failedsince + r * 4.0)) < r)
             {
                 failedsince += r * 4.0;
             }
@@ -394,7 +394,7 @@ internal class DrumRollObject : SliderObject
         if (!accepted)
         {
             double i = StartTime;
-            while (i < Clock<int>.Read(AudioEngine.Time))
+            while (i < Clock<int>.Read(AudioEngine.CurrentTime))
             {
                 i += r * 2;
             }
@@ -406,7 +406,7 @@ internal class DrumRollObject : SliderObject
         TickEntry thc = Ticks.Find(
             delegate(TickEntry h)
             {
-                return Math.Abs(h.Time - Clock<int>.Read(AudioEngine.Time)) < r / 2 && !h.IsHit;
+                return Math.Abs(h.Time - Clock<int>.Read(AudioEngine.CurrentTime)) < r / 2 && !h.IsHit;
             });
         if (thc == null)
         {
@@ -420,7 +420,7 @@ internal class DrumRollObject : SliderObject
 
         // Drops the previous tagged flash so rapid taps restart the fade instead of stacking.
         score.transformations.RemoveAll(delegate(Transformation a) { return a.Tag == 1; });
-        Transformation ttttt = new Transformation(TransformationType.Fade, 1f, 0.6f, Clock<int>.Read(AudioEngine.Time), Clock<int>.Read(AudioEngine.Time) + 300);
+        Transformation ttttt = new Transformation(TransformationType.Fade, 1f, 0.6f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 300);
         ttttt.Tag = 1;
         score.transformations.Add(ttttt);
 
@@ -439,7 +439,7 @@ internal class DrumRollObject : SliderObject
         get
         {
             // 0.6000000238418579 is the float 0.6 widened to double.
-            return (int)(600.0 / BeatmapData.VelocityAt(StartTime) / (0.6000000238418579) * 1000);
+            return (int)(600.0 / BeatmapData.SliderVelocityAt(StartTime) / (0.6000000238418579) * 1000);
         }
     }
 

@@ -268,7 +268,7 @@ internal class EditorMenuControl : UserControl
 		openEditorItem.Enabled = !BeatmapLibrary.SelectedBeatmapEntry.IsPackaged;
 		extractItem.Enabled = BeatmapLibrary.SelectedBeatmapEntry.IsPackaged;
 		openTitleFileItem.Enabled = BeatmapLibrary.SelectedBeatmapEntry.FileExists(BeatmapLibrary.SelectedBeatmapEntry.TitleFolder);
-		optionToggleItem.Checked = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hch;
+		optionToggleItem.Checked = ConfigManager.hch;
 		UpdateAdditionalItems();
 		// When HitSoundEnabled is null, the grid snap check keeps its previous state.
 		if (ComposeScreen.HitSoundEnabled != null)
@@ -283,14 +283,14 @@ internal class EditorMenuControl : UserControl
 	/// </summary>
 	private void OnMenuActivate(object sender, EventArgs e)
 	{
-		GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+		GameHost.ModalOpen = true;
 		// The lock check is re-read from the editor each time the menu opens.
 		lockItem.Checked = editor.isLocked;
 	}
 
 	private void OnMenuDeactivate(object sender, EventArgs e)
 	{
-		GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+		GameHost.ModalOpen = false;
 	}
 
 	/// <summary>
@@ -533,15 +533,15 @@ internal class EditorMenuControl : UserControl
 		// the user answers Yes.
 		if (6 == (int)MessageBox.Show(Module1.rx<string>(1593011870), Module1.ry<string>(-2061979603), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
-			// This is added to GameHost.aau instead of being called here. Rebuild at 526 is the
+			// This is added to GameHost.Scheduler instead of being called here. Rebuild at 526 is the
 			// one timing action on this menu that runs at once.
-			GameHost.aau.Add(new VoidDelegate(editor.ObjectToolPanel.ATP3c0hMu3OxRZQZ4Sfvz0zBZRpSCL5aJhfZQqzphkkc));
+			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.ATP3c0hMu3OxRZQZ4Sfvz0zBZRpSCL5aJhfZQqzphkkc));
 		}
 	}
 
 	private void OnAddInheritedPointClick(object sender, EventArgs e)
 	{
-		GameHost.aau.Add(new VoidDelegate(AddInheritedPoint));
+		GameHost.Scheduler.Add(new VoidDelegate(AddInheritedPoint));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -549,13 +549,13 @@ internal class EditorMenuControl : UserControl
 	{
 		if (6 == (int)MessageBox.Show(Module1.rw<string>(-1137033638), Module1.rx<string>(-250579550), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
-			GameHost.aau.Add(new VoidDelegate(editor.ObjectToolPanel.bvAwDtXSDwxQU2dMAUZ3Qnq0fkmmLxQy106UP_Xvcipm));
+			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.bvAwDtXSDwxQU2dMAUZ3Qnq0fkmmLxQy106UP_Xvcipm));
 		}
 	}
 
 	private void OnRefreshTimingClick(object sender, EventArgs e)
 	{
-		GameHost.aau.Add(new VoidDelegate(editor.ObjectToolPanel.frz));
+		GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.frz));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -563,23 +563,23 @@ internal class EditorMenuControl : UserControl
 	{
 		if (6 == (int)MessageBox.Show(Module1.rz<string>(-1992133100), Module1.sa<string>(-163542319), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
-			// This runs directly on the tool panel rather than through GameHost.aau.
+			// This runs directly on the tool panel rather than through GameHost.Scheduler.
 			this.editor.ObjectToolPanel.frj(true);
 		}
 	}
 
 	private void OnBpmClick(object sender, EventArgs e)
 	{
-		GameHost.aau.Add(new VoidDelegate(ApplyBpm));
+		GameHost.Scheduler.Add(new VoidDelegate(ApplyBpm));
 	}
 
 	private void OnResolutionClick(object sender, EventArgs e)
 	{
 		ToolStripMenuItem item = (ToolStripMenuItem)sender;
 		// The Tag was set to a Size in AddResolutionItem. The checks are refreshed afterwards so
-		// they match GameHost.aad and GameHost.aae.
+		// they match GameHost.WindowWidth and GameHost.WindowHeight.
 		Size size = (Size)item.Tag;
-		GameHost.abx(size.Width, size.Height);
+		GameHost.SetResolution(size.Width, size.Height);
 		this.RefreshResolutionChecks();
 	}
 
@@ -619,9 +619,9 @@ internal class EditorMenuControl : UserControl
 		{
 			var item = (ToolStripMenuItem)entry;
 			var size = (Size)item.Tag;
-			// An item is checked only when both GameHost.aad and GameHost.aae match its size, so
+			// An item is checked only when both GameHost.WindowWidth and GameHost.WindowHeight match its size, so
 			// at most one item is checked.
-			item.Checked = (GameHost.aad == size.Width && GameHost.aae == size.Height);
+			item.Checked = (GameHost.WindowWidth == size.Width && GameHost.WindowHeight == size.Height);
 		}
 		// The editor is null before BindController and after UnbindController or Dispose.
 		if (editor != null)
@@ -681,7 +681,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnSetPreviewPointClick(object sender, EventArgs e)
 	{
-		BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+		BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = Clock<int>.Read(AudioEngine.CurrentTime);
 		// Modified is set so the new preview time counts as an unsaved change.
 		this.editor.Modified = true;
 	}
@@ -738,7 +738,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnSettingsLinkClick(object sender, EventArgs e)
 	{
-		GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(EndpointUrls.SettingsUrl);
+		GameHost.OpenUrl(EndpointUrls.SettingsUrl);
 	}
 
 	private void OnBeatmapIdClick(object sender, EventArgs e)
@@ -763,7 +763,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnOpenFolderClick(object sender, EventArgs e)
 	{
-		GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(BeatmapLibrary.SelectedBeatmapEntry.IsPackaged ? BeatmapLibrary.SelectedBeatmapEntry.ResourceFolder : BeatmapLibrary.SelectedBeatmapEntry.Folder);
+		GameHost.OpenUrl(BeatmapLibrary.SelectedBeatmapEntry.IsPackaged ? BeatmapLibrary.SelectedBeatmapEntry.ResourceFolder : BeatmapLibrary.SelectedBeatmapEntry.Folder);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -826,10 +826,10 @@ internal class EditorMenuControl : UserControl
 
 	private void OnInfoDialogClick(object sender, EventArgs e)
 	{
-		GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
+		GameHost.ModalOpen = true;
 		var dialog = new InfoDialog();
 		dialog.ShowDialog();
-		GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+		GameHost.ModalOpen = false;
 	}
 
 	/// <summary>
@@ -871,11 +871,11 @@ internal class EditorMenuControl : UserControl
 	{
 		// The edit state is committed before any hit object changes.
 		editor.CommitEditState();
-		foreach (HitObject hitObject in editor.Beatmap.cus)
+		foreach (HitObject hitObject in editor.Beatmap.HitObjects)
 		{
-			hitObject.VkCEtd7CRijvJgbQRhTy9wY = 0;
+			hitObject.ComboOffset = 0;
 		}
-		editor.Beatmap.mDuSXEwxHKQqhfTsdE3uIBg(false);
+		editor.Beatmap.Refresh(false);
 	}
 
 	private void OnResetBreaksClick(object sender, EventArgs e)
@@ -924,7 +924,7 @@ internal class EditorMenuControl : UserControl
 		// The check is flipped and then copied to the static field. The beatmap is saved so the
 		// new value is written.
 		optionToggleItem.Checked = !optionToggleItem.Checked;
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hch = optionToggleItem.Checked;
+		ConfigManager.hch = optionToggleItem.Checked;
 		editor.SaveBeatmap(true, true);
 	}
 
@@ -954,12 +954,12 @@ internal class EditorMenuControl : UserControl
 	}
 
 	/// <summary>
-	/// The editor and GameHost.yv are cleared before components and the base control are disposed.
+	/// The editor and GameHost.EditorMenu are cleared before components and the base control are disposed.
 	/// </summary>
 	protected override void Dispose(bool disposing)
 	{
 		editor = null;
-		GameHost.yv = null;
+		GameHost.EditorMenu = null;
 		if (disposing && components != null)
 		{
 			components.Dispose();

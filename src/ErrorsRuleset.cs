@@ -40,7 +40,7 @@ internal class ErrorsRuleset : AiModRuleset
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected override void RunChecks(List<HitObjectBase> hitObjects)
+    protected override void RunChecks(List<HitObject> hitObjects)
     {
         if (BeatmapEditorHost.Instance.Notes.Track == null)
         {
@@ -53,15 +53,15 @@ internal class ErrorsRuleset : AiModRuleset
 
         for (int i = 0; i < hitObjects.Count; i++)
         {
-            HitObjectBase currentObject = hitObjects[i];
+            HitObject currentObject = hitObjects[i];
 
             // An object starting less than 10 ms after the previous one ends is flagged. Example:
             // an end at 5000 and a start at 5005. The re-check only tests that the two start times
             // differ.
             if (i > 0 && hitObjects[i].StartTime < hitObjects[i - 1].EndTime + 10)
             {
-                HitObjectBase prevObjectCached = hitObjects[i - 1];
-                HitObjectBase currentObjectCached = currentObject;
+                HitObject prevObjectCached = hitObjects[i - 1];
+                HitObject currentObjectCached = currentObject;
                 BeenCorrectedDelegate beenCorrectedDelegate = delegate
                 {
                     return prevObjectCached.StartTime != currentObjectCached.StartTime;
@@ -77,7 +77,7 @@ internal class ErrorsRuleset : AiModRuleset
             if (previousWasHold && !(currentObject is HoldObjectBase))
             {
                 HoldObjectBase cachedPrevObject = (HoldObjectBase)hitObjects[i - 1];
-                HitObjectBase cachedCurrentObject = currentObject;
+                HitObject cachedCurrentObject = currentObject;
                 // The previous hold's start time, not its end time, is compared with the current
                 // start minus HoldGap plus HoldGapLeniency.
                 if (cachedPrevObject.StartTime > cachedCurrentObject.StartTime - BeatmapData.HoldGap + BeatmapData.HoldGapLeniency)
@@ -105,7 +105,7 @@ internal class ErrorsRuleset : AiModRuleset
                 // Only sliders lasting more than 1000 ms feed longestBeatLength.
                 if (sliderObject.EndTime - 1000 > sliderObject.StartTime)
                 {
-                    longestBeatLength = Math.Max(longestBeatLength, AudioEngine.GetBeatLengthAt(sliderObject.StartTime));
+                    longestBeatLength = Math.Max(longestBeatLength, AudioEngine.BeatLengthAt(sliderObject.StartTime));
                 }
             }
         }

@@ -8,42 +8,42 @@ internal class FlashingRenderer : BeatmapData
     {
     }
 
-    internal override HitObjectFactory CreateFactory()
+    internal override HitObjectFactory CreateHitFactory()
     {
         return new DefaultRenderState(this);
     }
 
-    internal override void PauseChannelsUnlessMuted()
+    internal override void PauseChannelsWhenIdle()
     {
-        base.PauseChannelsUnlessMuted();
+        base.PauseChannelsWhenIdle();
         if (!GameplayComponent.IsAlternateMode)
         {
-            if (Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.SecondaryChannel) || Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.PrimaryChannel))
+            if (Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.WhistleSlideChannel) || Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING == Un4seen.Bass.Bass.BASS_ChannelIsActive(AudioEngine.SlideChannel))
             {
-                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.PrimaryChannel);
-                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.SecondaryChannel);
+                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.SlideChannel);
+                Un4seen.Bass.Bass.BASS_ChannelPause(AudioEngine.WhistleSlideChannel);
             }
         }
     }
 
-    protected override void UpdateFlashing(HitObject O)
+    protected override void UpdateVisibility(HitObject O)
     {
-        base.UpdateFlashing(O);
+        base.UpdateVisibility(O);
         if (!O.IsRemoved)
         {
             // && binds tighter, so a hidden cursor alone keeps objects lit; otherwise at time 1000
             // an unfinished object starting before 1400 stays lit.
-            if (GameplayComponent.IsCursorHidden || O.EndTime > Clock<int>.GetValue(AudioEngine.CurrentTime) && O.StartTime < Clock<int>.GetValue(AudioEngine.CurrentTime) + 400)
+            if (GameplayComponent.IsCursorHidden || O.EndTime > Clock<int>.Read(AudioEngine.CurrentTime) && O.StartTime < Clock<int>.Read(AudioEngine.CurrentTime) + 400)
             {
                 // Fades only on a state change, so a running fade is not restarted on each call.
                 if (O.IsDimmed)
                 {
-                    for (int i = 0; i < O.Sprites.Count; i++)
+                    for (int i = 0; i < O.SpriteCollection.Count; i++)
                     {
                         Color colour = O.UseGrayColour ? GrayColour : O.Colour;
 
                         // Layer 0 sprites go to white, others to the object or gray colour.
-                        O.Sprites[i].FadeColour(O.Sprites[i].Layer == 0 ? Color.White : colour, 60);
+                        O.SpriteCollection[i].FadeColour(O.SpriteCollection[i].Layer == 0 ? Color.White : colour, 60);
                     }
                 }
 
@@ -52,13 +52,13 @@ internal class FlashingRenderer : BeatmapData
             }
             else if (!O.IsDimmed)
             {
-                for (int i = 0; i < O.Sprites.Count; i++)
+                for (int i = 0; i < O.SpriteCollection.Count; i++)
                 {
                     Color colour = 
                         O.UseGrayColour ? 
                         DarkGrayColour : O.DimmedColour;
 
-                    O.Sprites[i].FadeColour(O.Sprites[i].Layer == 0 ? DimmedWhite : colour, 60);
+                    O.SpriteCollection[i].FadeColour(O.SpriteCollection[i].Layer == 0 ? DimmedWhite : colour, 60);
                 }
 
                 O.IsDimmed = true;

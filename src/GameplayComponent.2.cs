@@ -21,7 +21,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				if (!(this is MultiplayerRoom2))
 				{
 					// When the InputState flag is set, the threshold is 50 ms earlier.
-					if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < leadIn - (InputState.yf0laRRIY3UTNL1dWs5YWsA ? 50 : 0))
+					if (Clock<int>.Read(AudioEngine.CurrentTime) < leadIn - (InputState.ReplayMode ? 50 : 0))
 					{
 						// Auto-exit only applies when ActiveCount exceeds 6000.
 						return (this.ActiveCount > 6000);
@@ -33,17 +33,17 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private void SetupScore()
 		{
-			string text = InputState.yf0laRRIY3UTNL1dWs5YWsA ? (InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F ? SpectatorManager.SpectatedUser.hpl : InputState.bia.PlayerName) : Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA;
+			string text = InputState.ReplayMode ? (InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F ? SpectatorManager.SpectatedUser.hpl : InputState.ReplayScore.PlayerName) : ConfigManager.Username;
 			ActiveMods = ScoreFactory.CreateForModeFull(PlayMode, text, BeatmapLibrary.SelectedBeatmapEntry.BIFPliG29eaR4BLSRyglmzEMwhz7kHhBmDRE97tRawxd);
 			// Submission stays enabled only if both the factory and AllowScoreSubmission allow it.
 			ActiveMods.IsEnabled = ActiveMods.IsEnabled && (AllowScoreSubmission);
-			ActiveMods.EnabledMods = InputState.yf0laRRIY3UTNL1dWs5YWsA ? InputState.bia.EnabledMods : ModFlags.ActiveMods;
+			ActiveMods.EnabledMods = InputState.ReplayMode ? InputState.ReplayScore.EnabledMods : ModFlags.ActiveMods;
 			// These two states never submit.
-			if (InputState.yf0laRRIY3UTNL1dWs5YWsA || GameHost.aas)
+			if (InputState.ReplayMode || GameHost.IsTestMode)
 			{
 				ActiveMods.IsEnabled = false;
 			}
-			ActiveMods.x9Akx1DIATATlasoe6fsed4 = new List<Vector2>();
+			ActiveMods.HpGraph = new List<Vector2>();
 			Health.SyncScore();
 			if (Beatmap != null)
 			{
@@ -65,20 +65,20 @@ internal partial class GameplayComponent : DrawableGameComponent
 			// Pieces are joined in a fixed order, so reordering changes the string. Example of the
 			// first number: score 1000, counter 50, hvy 100, aas false, no mods gives
 			// 2000+50+500+3+0 = 2553. The third piece for a counter of 3 is sqrt(81 % 89) = 9.
-			return (ActiveMods.TotalScore * 2 + Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE + AudioEngine.hvy * 5 + (GameHost.aas ? 2 : 3) + (int)ActiveMods.EnabledMods).ToString() + Module1.rw<string>(-536886326) + ((int)(BeatmapLibrary.SelectedBeatmapEntry.htu * 4.0d * (Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE % 11 + 1))).ToString() + ((int)Math.Sqrt(Math.Pow((double)Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE, 4.0d) % 89.0d)).ToString() + ((InputState.yf0laRRIY3UTNL1dWs5YWsA && !GameHost.aas) ? Module1.sa<string>(-1356569105) : Module1.sa<string>(-183801491));
+			return (ActiveMods.TotalScore * 2 + Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE + AudioEngine.PlaybackRate * 5 + (GameHost.IsTestMode ? 2 : 3) + (int)ActiveMods.EnabledMods).ToString() + Module1.rw<string>(-536886326) + ((int)(BeatmapLibrary.SelectedBeatmapEntry.htu * 4.0d * (Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE % 11 + 1))).ToString() + ((int)Math.Sqrt(Math.Pow((double)Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE, 4.0d) % 89.0d)).ToString() + ((InputState.ReplayMode && !GameHost.IsTestMode) ? Module1.sa<string>(-1356569105) : Module1.sa<string>(-183801491));
 		}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected virtual void HandleKeyPress(Object sender, Keys key)
 		{
 			// Keys are ignored unless loading is idle.
-			if (GameHost.aam != LoadingState.Idle)
+			if (GameHost.CurrentPreviewState != LoadingState.Idle)
 			{
 				return;
 			}
-			Bindings bindings = KeyBindings.bga(key);
+			Bindings bindings = KeyBindings.GetBindingForKey(key);
 			// Skip is checked before pause, so a key bound to skip never pauses.
-			if (key == KeyBindings.bfw(Bindings.Skip))
+			if (key == KeyBindings.GetKey(Bindings.Skip))
 			{
 				enx(null, null);
 				return;
@@ -89,16 +89,16 @@ internal partial class GameplayComponent : DrawableGameComponent
 				{
 					_VPXcIGmkKoUgDRmaltNf78WHyed0Y6Q_aYpXqRaDN9h();
 				}
-				else if (!(this is MultiplayerRoom2) && (InputState.yf0laRRIY3UTNL1dWs5YWsA || ExitRequested))
+				else if (!(this is MultiplayerRoom2) && (InputState.ReplayMode || ExitRequested))
 				{
-					if (GameHost.aas)
+					if (GameHost.IsTestMode)
 					{
-						InputState.yf0laRRIY3UTNL1dWs5YWsA = false;
-						GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Edit);
+						InputState.ReplayMode = false;
+						GameHost.ChangeMode(GameMode.Edit);
 					}
 					else
 					{
-						if (InputState.yf0laRRIY3UTNL1dWs5YWsA)
+						if (InputState.ReplayMode)
 						{
 							SpectatorManager.StopSpectating(true);
 							CurrentState = GamePhase.ExitingSpectator;
@@ -108,13 +108,13 @@ internal partial class GameplayComponent : DrawableGameComponent
 					// it only sets PulseStartTime.
 					if (IsAudioReset)
 					{
-						if (GameHost.aas)
+						if (GameHost.IsTestMode)
 						{
-							GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Edit);
+							GameHost.ChangeMode(GameMode.Edit);
 						}
 						else
 						{
-							GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.SelectPlay);
+							GameHost.ChangeMode(GameMode.SelectPlay);
 						}
 					}
 					else
@@ -146,23 +146,23 @@ internal partial class GameplayComponent : DrawableGameComponent
 					}
 					// The toggle is stored only outside the spectating or replay state, so
 					// watching does not change the player's setting.
-					if (!InputState.yf0laRRIY3UTNL1dWs5YWsA)
+					if (!InputState.ReplayMode)
 					{
-						Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcl = GameContext.Reversed;
+						ConfigManager.hcl = GameContext.Reversed;
 					}
 				}
 				return;
 			}
-			if (IsAudioReset && !InputState.yf0laRRIY3UTNL1dWs5YWsA)
+			if (IsAudioReset && !InputState.ReplayMode)
 			{
 				// F1 on the after-game menu restarts Play with the current score record placed
-				// into InputState.bia and the flags set.
+				// into InputState.ReplayScore and the flags set.
 				if (ExitRequested && key == Keys.F1 && ActiveMods != null)
 				{
-					InputState.bia = ActiveMods;
-					InputState.yf0laRRIY3UTNL1dWs5YWsA = true;
+					InputState.ReplayScore = ActiveMods;
+					InputState.ReplayMode = true;
 					InputState.bic = true;
-					GameHost.adn(GameMode.Play, true);
+					GameHost.ChangeMode(GameMode.Play, true);
 					return;
 				}
 				else
@@ -233,30 +233,30 @@ internal partial class GameplayComponent : DrawableGameComponent
 			if (bindings == Bindings.IncreaseAudioOffset)
 			{
 				// In mania with this flag, the offset keys change scroll speed instead.
-				if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.bkf && PlayMode2 == PlayModes.OsuMania)
+				if (KeyboardHandler.ControlPressed && PlayMode2 == PlayModes.OsuMania)
 				{
 					AdjustPlaybackRate(1);
 				}
 				else
 				{
 					// Step is 5 ms unless the flag is set, then 1 ms.
-					AdjustAudioOffset(((!oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.SSpmf1mnhU_9IFg2l_wJl9c) ? 5 : 1));
+					AdjustAudioOffset(((!KeyboardHandler.AltPressed) ? 5 : 1));
 				}
 			}
 			else if (bindings == Bindings.DecreaseAudioOffset)
 			{
-				if (oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.bkf && PlayMode2 == PlayModes.OsuMania)
+				if (KeyboardHandler.ControlPressed && PlayMode2 == PlayModes.OsuMania)
 				{
 					AdjustPlaybackRate(-1);
 				}
 				else
 				{
-					AdjustAudioOffset(((!oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.SSpmf1mnhU_9IFg2l_wJl9c) ? (-5) : (-1)));
+					AdjustAudioOffset(((!KeyboardHandler.AltPressed) ? (-5) : (-1)));
 				}
 			}
 			else
 			{
-				if (key == Keys.F && InputState.yf0laRRIY3UTNL1dWs5YWsA && InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF && !GameHost.aas && OverlayHost.replayModeBadge != null)
+				if (key == Keys.F && InputState.ReplayMode && InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF && !GameHost.IsTestMode && OverlayHost.replayModeBadge != null)
 				{
 					OverlayHost.replayModeBadge.TriggerCompleted();
 				}
@@ -269,7 +269,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			ColumnLayout.ScrollSpeed += amount;
 			// Bar lines are rebuilt from the current audio time so they match the new speed.
 			NotificationManager.ShowMessage(Module1.sa<string>(1843209) + ColumnLayout.ScrollSpeed.ToString(), 1000);
-			((ManiaPlayfield)(object)this.Beatmap).RebuildBarLines(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), true);
+			((ManiaPlayfield)(object)this.Beatmap).RebuildBarLines(Clock<int>.Read(AudioEngine.CurrentTime), true);
 		}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -284,9 +284,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			// Offset changes are rate-limited to one per 150 ms, so holding the key does not run
 			// the value away.
-			if ((GameHost.xQAe1XPgLrmrVEjBhbkH_5A - lastOffsetChangeTime) >= 150)
+			if ((GameHost.Time - lastOffsetChangeTime) >= 150)
 			{
-				lastOffsetChangeTime = GameHost.xQAe1XPgLrmrVEjBhbkH_5A;
+				lastOffsetChangeTime = GameHost.Time;
 				BeatmapLibrary.SelectedBeatmapEntry.dnv += amount;
 				NotificationManager.ShowMessage(Module1.rw<string>(433015705) + BeatmapLibrary.SelectedBeatmapEntry.dnv.ToString() + Module1.rw<string>(-39285757), 1000);
 			}
@@ -323,19 +323,19 @@ internal partial class GameplayComponent : DrawableGameComponent
 				SkinTexture texture = SkinManager.cpd(Module1.ry<string>(-1312231370), true, false, true, SkinSource.Osu | SkinSource.Skin);
 				// Menu rows sit at ActiveEffects index SelectionIndex + 2, so entries 2 to 4 must
 				// exist for indices 0..2.
-				AnimatedSprite2 sprite = new AnimatedSprite2(texture, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-170f, ActiveEffects[SelectionIndex + 2].Position.Y), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+				AnimatedSprite2 sprite = new AnimatedSprite2(texture, FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-170f, ActiveEffects[SelectionIndex + 2].Position.Y), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 				sprite.scaleValue = 0.8f;
 				sprite.FadeInFromZero(300);
 				// Slides in from 170 px outside over 300 ms, then loops a 45 px swing out and
 				// back, 300 ms each way.
-				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X - 170f, sprite.Position.X, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, FadeDirection.Out));
+				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X - 170f, sprite.Position.X, GameHost.Time, GameHost.Time + 300, FadeDirection.Out));
 				sprite.isLooping = true;
-				Transformation transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X - 45f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 600, FadeDirection.In);
+				Transformation transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X - 45f, GameHost.Time + 300, GameHost.Time + 600, FadeDirection.In);
 				transform.bzq = true;
 				transform.bzt = 300;
 				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 1001;
 				sprite.transformations.Add(transform);
-				transform = new Transformation(TransformationType.MovementX, sprite.Position.X - 45f, sprite.Position.X, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 600, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 900, FadeDirection.Out);
+				transform = new Transformation(TransformationType.MovementX, sprite.Position.X - 45f, sprite.Position.X, GameHost.Time + 600, GameHost.Time + 900, FadeDirection.Out);
 				transform.bzq = true;
 				transform.bzt = 300;
 				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 1002;
@@ -343,18 +343,18 @@ internal partial class GameplayComponent : DrawableGameComponent
 				ComboLayer2.AddSprite(sprite);
 				FloatingSprites.Add(sprite);
 				// Mirror of the left pointer, flipped and moving in the opposite direction.
-				sprite = new AnimatedSprite2(texture, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(170f, ActiveEffects[SelectionIndex + 2].Position.Y), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+				sprite = new AnimatedSprite2(texture, FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(170f, ActiveEffects[SelectionIndex + 2].Position.Y), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 				sprite.FlipEffects = SpriteEffects.FlipHorizontally;
 				sprite.scaleValue = 0.8f;
 				sprite.FadeInFromZero(300);
-				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X + 170f, sprite.Position.X, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, FadeDirection.Out));
+				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X + 170f, sprite.Position.X, GameHost.Time, GameHost.Time + 300, FadeDirection.Out));
 				sprite.isLooping = true;
-				transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X + 45f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 600, FadeDirection.In);
+				transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X + 45f, GameHost.Time + 300, GameHost.Time + 600, FadeDirection.In);
 				transform.bzq = true;
 				transform.bzt = 300;
 				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 2001;
 				sprite.transformations.Add(transform);
-				transform = new Transformation(TransformationType.MovementX, sprite.Position.X + 45f, sprite.Position.X, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 600, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 900, FadeDirection.Out);
+				transform = new Transformation(TransformationType.MovementX, sprite.Position.X + 45f, sprite.Position.X, GameHost.Time + 600, GameHost.Time + 900, FadeDirection.Out);
 				transform.bzq = true;
 				transform.bzt = 300;
 				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 2002;
@@ -364,7 +364,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			else
 			{
-				AudioEngine.ZpASx5c_XrmYArAqjUMVyxM(AudioEngine.qlyhmyQxLwQFRqM3C4tutnlEI7qEFABOspWCbZo9vIOf);
+				AudioEngine.PlaySample(AudioEngine.SampleClick);
 				// The +3 keeps the sum non-negative, because C# % keeps the sign of the dividend.
 				// Without ExitRequested the index cycles 0..2, e.g. 0 with -1 gives (0-1+3)%3 = 2.
 				// With ExitRequested it stays in 1..2, e.g. 2 with +1 gives (4%2)+1 = 1.
@@ -373,7 +373,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				{
 					floating.transformations.RemoveAll(GameplayComponent.CDpQgFu14natgM09gHoLexw.epi ?? (GameplayComponent.CDpQgFu14natgM09gHoLexw.epi = new Predicate<Transformation>(GameplayComponent.CDpQgFu14natgM09gHoLexw.epg.epw)));
 					// Both pointers glide vertically to the newly selected row over 100 ms.
-					floating.transformations.Add(new Transformation(TransformationType.MovementY, floating.Position.Y, ActiveEffects[SelectionIndex + 2].Position.Y, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, FadeDirection.In));
+					floating.transformations.Add(new Transformation(TransformationType.MovementY, floating.Position.Y, ActiveEffects[SelectionIndex + 2].Position.Y, GameHost.Time, GameHost.Time + 100, FadeDirection.In));
 				});
 			}
 		}
@@ -389,11 +389,11 @@ internal partial class GameplayComponent : DrawableGameComponent
 			if (InputState.bhz)
 			{
 				// HalfTime values are three quarters of the normal ones: 150 for 200, 75 for 100.
-				AudioEngine.hvy = ((!ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.HalfTime)) ? 200 : 150);
+				AudioEngine.PlaybackRate = ((!ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.HalfTime)) ? 200 : 150);
 			}
 			else
 			{
-				AudioEngine.hvy = ((!ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.HalfTime)) ? 100 : 75);
+				AudioEngine.PlaybackRate = ((!ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.HalfTime)) ? 100 : 75);
 			}
 		}
 
@@ -401,7 +401,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			// Skipping and exiting only happen in Play mode, while not reset or failing, and after
 			// completion. In every other case false is returned.
-			if (GameHost.aao != GameMode.Play)
+			if (GameHost.CurrentMode != GameMode.Play)
 			{
 				return false;
 			}
@@ -417,7 +417,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			{
 				return false;
 			}
-			if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < this.ActiveCount)
+			if (Clock<int>.Read(AudioEngine.CurrentTime) < this.ActiveCount)
 			{
 				if (IsIntroPlayed)
 				{
@@ -427,9 +427,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 				{
 					return false;
 				}
-				GameHost.zDOgIRzTdwAoQyWnS080zas = 80.0d;
-				GameHost.aam = LoadingState.FadeIn;
-				AudioEngine.hgr(AudioEngine.hex);
+				GameHost.Usage = 80.0d;
+				GameHost.CurrentPreviewState = LoadingState.FadeIn;
+				AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
 				FinishFadeOutSprites();
 				bool skip = this.ShouldAutoExit;
 				if (!skip)
@@ -440,21 +440,21 @@ internal partial class GameplayComponent : DrawableGameComponent
 				}
 				// When not auto-exiting, seeks to ActiveCount plus a random offset of -80 to 89
 				// ms, since Random.Next excludes its upper bound. Otherwise it seeks to 0.
-				Int32 nextTime = !(skip) ? (ActiveCount + GameHost.qyEWx5Z5_Ts6JntTS4B83pU.Next(-80, 90)) : 0;
+				Int32 nextTime = !(skip) ? (ActiveCount + GameHost.Random.Next(-80, 90)) : 0;
 				// IsLoading is read before and after the call at 407, and it is cleared only after
 				// that call.
 				if (IsLoading)
 				{
-					AudioEngine.hih();
+					AudioEngine.Stop();
 				}
 				AudioEngine.YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
 				if (IsLoading)
 				{
 					IsLoading = false;
-					AudioEngine.PW1JVpw59K5qiSUfNm4Tq7U();
+					AudioEngine.Play();
 				}
-				AudioEngine.Sw5ESy1WsVZ1yvCuiP0mtjY(nextTime);
-				PendingKey = Clock<System.Int32>.bnv(-1);
+				AudioEngine.SeekTo(nextTime);
+				PendingKey = Clock<System.Int32>.From(-1);
 				SpectatorManager.SendReplayBundle(ReplayAction.Skip);
 				if (!skip)
 				{
@@ -466,7 +466,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			else if (end && !this.exitStarted)
 			{
 				this.exitStarted = true;
-				AudioEngine.hgr(AudioEngine.hex);
+				AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
 				_VPXcIGmkKoUgDRmaltNf78WHyed0Y6Q_aYpXqRaDN9h();
 				CurrentState = GamePhase.Exiting;
 			}

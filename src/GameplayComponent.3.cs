@@ -18,15 +18,15 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 					if (mod != osu_common.Mods.SuddenDeath || !ModFlags.ContainsFlag(ActiveMods.EnabledMods, osu_common.Mods.Perfect))
 					{
 						anyShown = true;
-						Transformation scaleIn = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 2, 1, GameHost.CurrentTime + delay, GameHost.CurrentTime + delay + 400);
+						Transformation scaleIn = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 2, 1, GameHost.Time + delay, GameHost.Time + delay + 400);
 						scaleIn.Easing = FadeDirection.In;
-						Transformation fadeIn = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0, 1, GameHost.CurrentTime + delay, GameHost.CurrentTime + delay + 400);
-						AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.LoadTexture(StringTable.Get<string>(1625565317) + mod.ToString().ToLower(), true, false, true, osu_common.SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(positionX, 94), 0.9f + depthOffset, InputState.ReplayMode, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+						Transformation fadeIn = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0, 1, GameHost.Time + delay, GameHost.Time + delay + 400);
+						AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.LoadTexture(StringTable.Get<string>(1625565317) + mod.ToString().ToLower(), true, false, true, osu_common.SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(positionX, 94), 0.9f + depthOffset, InputState.ReplayMode, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 						// Outside replay mode, icons also fade back to 0 over 5000 ms from the
 						// same start time.
 						if (!InputState.ReplayMode)
 						{
-							((System.Collections.Generic.List<Transformation>)icon.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1, 0, GameHost.CurrentTime + delay, GameHost.CurrentTime + delay + 5000));
+							((System.Collections.Generic.List<Transformation>)icon.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1, 0, GameHost.Time + delay, GameHost.Time + delay + 5000));
 						}
 						((System.Collections.Generic.List<Transformation>)icon.transformations).Add(fadeIn);
 						((System.Collections.Generic.List<Transformation>)icon.transformations).Add(scaleIn);
@@ -45,7 +45,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 			OverlayHost.MoveCommentsDown(44);
 		}
 		// The handler removes itself, so icons are added only once per subscription.
-		GameHost.ModeLoaded -= new System.EventHandler(ShowModIcons);
+		GameHost.LoadCompleted -= new System.EventHandler(ShowModIcons);
 	}
 	protected virtual void Dispose2(bool disposing)
 	{
@@ -63,7 +63,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 		if (!AudioEngine.IsRateLocked)
 		{
 			AudioEngine.PlaybackRate = 100;
-			Un4seen.Bass.Bass.BASS_ChannelSetAttribute(AudioEngine.ChannelHandle, Un4seen.Bass.BASSAttribute.BASS_ATTRIB_FREQ, AudioEngine.DefaultFrequency);
+			Un4seen.Bass.Bass.BASS_ChannelSetAttribute(AudioEngine.AudioStream, Un4seen.Bass.BASSAttribute.BASS_ATTRIB_FREQ, AudioEngine.DefaultFrequency);
 		}
 		if (Beatmap != null)
 		{
@@ -131,7 +131,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 		{
 			Health.Dispose();
 		}
-		InputState.ReplayFrame = 0;
+		InputState.ReplayFrameIndex = 0;
 		PlayMode2 = PreviousPlayMode;
 		base.Dispose(disposing);
 	}
@@ -167,7 +167,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 					ActiveMods.IsFlagged = true;
 				}
 				// A nonzero RequestedScoreVersion takes priority over the track clock value.
-				ActiveMods.Attempt = RequestedScoreVersion == 0 ? Clock<int>.GetValue(AudioEngine.CurrentTrack) : RequestedScoreVersion;
+				ActiveMods.Attempt = RequestedScoreVersion == 0 ? Clock<int>.Read(AudioEngine.CurrentTime) : RequestedScoreVersion;
 			}
 			ActiveMods.SubmissionComplete += new ChangedHandler((object state) =>
 			{

@@ -30,7 +30,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             // above 6000.
             ModIconLayer.FillFactor = Math.Max(0f, (Clock<int>.Read(AudioEngine.CurrentTime) + 1000) / 1000f);
             ScoreLayer.FillFactor = ModIconLayer.FillFactor;
-            Beatmap.SpriteLayer.FillFactor = ModIconLayer.FillFactor;
+            Beatmap.SpriteManager.FillFactor = ModIconLayer.FillFactor;
             ComboLayer.FillFactor = ModIconLayer.FillFactor;
 
             if (GameContext != null)
@@ -42,9 +42,9 @@ internal partial class GameplayComponent : DrawableGameComponent
         {
             // Fades the layers out over the second after the last hit object ends: 250 ms past its
             // EndTime gives 0.75, and 1000 ms past gives 0. This needs at least one hit object.
-            ModIconLayer.FillFactor = Math.Max(0f, (1000 + Beatmap.SortedHitObjects[Beatmap.HitObjectCount - 1].EndTime - Clock<int>.Read(AudioEngine.CurrentTime)) / 1000f);
+            ModIconLayer.FillFactor = Math.Max(0f, (1000 + Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime - Clock<int>.Read(AudioEngine.CurrentTime)) / 1000f);
             ScoreLayer.FillFactor = ModIconLayer.FillFactor;
-            Beatmap.SpriteLayer.FillFactor = ModIconLayer.FillFactor;
+            Beatmap.SpriteManager.FillFactor = ModIconLayer.FillFactor;
             ComboLayer.FillFactor = ModIconLayer.FillFactor;
 
             if (GameContext != null)
@@ -57,7 +57,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             ModIconLayer.FillFactor = 1f;
             ScoreLayer.FillFactor = 1f;
             ComboLayer.FillFactor = 1f;
-            Beatmap.SpriteLayer.FillFactor = 1f;
+            Beatmap.SpriteManager.FillFactor = 1f;
 
             if (Clock<int>.Read(AudioEngine.CurrentTime) < ActiveCount)
                 Audio.Alpha = 0.6f;
@@ -77,11 +77,11 @@ internal partial class GameplayComponent : DrawableGameComponent
             CurrentState = GamePhase.Playing;
         }
 
-        if (!InputState.IsReplay && !(this is GameplayOverlay))
+        if (!InputState.ReplayMode && !(this is GameplayOverlay))
             UpdateInput();
 
         // isScoreSaved stops the fail bundle from being sent more than once.
-        if (ExitRequested && SpectatorManager.IsSpectating && !InputState.IsReplay && !isScoreSaved)
+        if (ExitRequested && SpectatorManager.IsSpectating && !InputState.ReplayMode && !isScoreSaved)
         {
             SpectatorManager.SendReplayBundle(ReplayAction.Fail);
             isScoreSaved = true;
@@ -89,7 +89,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         IsBeatmapCompleted = Health.IsFinished && !IsAudioReset;
 
-        if (InputState.IsReplay)
+        if (InputState.ReplayMode)
         {
             if (InputState.IsSpectatorReplay)
             {
@@ -127,7 +127,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         if (GameHost.IsActive2)
         {
-            if (SpectatorManager.IsSpectating && !InputState.IsReplay && Settings.ShowSpectators || InputState.IsSpectatorReplay && SpectatorManager.FellowSpectators.Count > 0)
+            if (SpectatorManager.IsSpectating && !InputState.ReplayMode && ConfigManager.ShowSpectators || InputState.IsSpectatorReplay && SpectatorManager.FellowSpectators.Count > 0)
             {
                 List<UserPanel> spectators = InputState.IsSpectatorReplay ? SpectatorManager.FellowSpectators : SpectatorManager.Spectators;
                 string prefix = InputState.IsSpectatorReplay ? Module1.rx<string>(1705139001) : "";
@@ -190,7 +190,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             BeginFail();
             Audio.IsDisposable = true;
             if (AudioEngine.IsTrackLoaded && !ShowHitErrors)
-                AudioEngine.StopTrack();
+                AudioEngine.Stop();
         }
 
         if (IsLoading)
@@ -210,7 +210,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         if (AudioEngine.PlaybackStatus == TransportState.Stopped && !ShowHitErrors && !IsLoading && !IsStoryboardPlaying)
         {
-            AudioEngine.Start();
+            AudioEngine.Play();
             // IsStoryboardPlaying makes this start run only once.
             IsStoryboardPlaying = true;
         }
@@ -220,7 +220,7 @@ internal partial class GameplayComponent : DrawableGameComponent
         Beatmap.UpdatePreHit();
 
         // Replays without full input skip input handling entirely.
-        if (!InputState.IsReplay || InputState.HasFullInput)
+        if (!InputState.ReplayMode || InputState.HasFullInput)
         {
             Health.ApplyInput();
             HandleInput();
@@ -244,14 +244,14 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         if (Health.Stats.Current <= 0d && !ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.NoFail) && !IsPaused && !IsAutopilotEnabled)
         {
-            if (!InputState.IsReplay || InputState.CanFail)
+            if (!InputState.ReplayMode || InputState.CanFail)
             {
-                if (!GameHost.IsSuspended)
+                if (!GameHost.IsResuming)
                 {
                     // In Taiko the fail waits until the first object has ended; in other modes it
                     // waits until the first object has started.
-                    if (PlayMode2 == PlayModes.Taiko && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.SortedHitObjects[0].EndTime ||
-                        PlayMode2 != PlayModes.Taiko && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.SortedHitObjects[0].StartTime)
+                    if (PlayMode2 == PlayModes.Taiko && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.HitObjects[0].EndTime ||
+                        PlayMode2 != PlayModes.Taiko && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.HitObjects[0].StartTime)
                         TriggerFail();
                 }
             }
@@ -282,7 +282,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             AudioEngine.Play();
         }
 
-        if (!InputState.IsReplay && !GameHost.IsSuspended)
+        if (!InputState.ReplayMode && !GameHost.IsResuming)
         {
             // A PendingKey of -1 means there is no baseline yet. One is taken at the first
             // positive audio time, together with host time.
@@ -291,7 +291,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                 if (Clock<int>.Read(AudioEngine.CurrentTime) > 0)
                 {
                     PendingKey = AudioEngine.CurrentTime;
-                    queuedScore = GameHost.CurrentTime;
+                    queuedScore = GameHost.Time;
                 }
             }
             else if (Clock<int>.Read(AudioEngine.CurrentTime) - Clock<int>.Read(PendingKey) >= 1000)
@@ -306,7 +306,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                 // Audio time is scaled back by the rate: 1000 ms of audio at 1.5 expects about 667
                 // ms of host time. The allowed gap is 60 ms.
                 float comparisonTime = (Clock<int>.Read(AudioEngine.CurrentTime) - Clock<int>.Read(PendingKey)) * (1f / MapPlayRate);
-                if (Math.Abs(comparisonTime - (GameHost.CurrentTime - queuedScore)) > 60f)
+                if (Math.Abs(comparisonTime - (GameHost.Time - queuedScore)) > 60f)
                 {
                     pendingHits++;
                     // More than 5 mismatched windows in a row trigger this. Resetting the count to
@@ -337,17 +337,17 @@ internal partial class GameplayComponent : DrawableGameComponent
                     if (Clock<int>.Read(AudioEngine.CurrentTime) > 0)
                     {
                         lastSeekTime = now;
-                        lastPollTick = GameHost.CurrentTime;
+                        lastPollTick = GameHost.Time;
                     }
                 }
-                else if (Math.Abs(now - lastSeekTime - (GameHost.CurrentTime - lastPollTick)) > 2000L)
+                else if (Math.Abs(now - lastSeekTime - (GameHost.Time - lastPollTick)) > 2000L)
                 {
                     missCount++;
                     if (missCount > 4)
                         InitialMode |= CheatDetectionFlags.SpeedHackDetected;
 
                     lastSeekTime = now;
-                    lastPollTick = GameHost.CurrentTime;
+                    lastPollTick = GameHost.Time;
                 }
             }
         }
@@ -360,13 +360,13 @@ internal partial class GameplayComponent : DrawableGameComponent
                 // ahead.
                 if (hitObject.StartTime - Clock<int>.Read(AudioEngine.CurrentTime) < 12)
                 {
-                    if ((hitObject.Type & HitObjectType.Normal) > 0 && !hitObject.IsHit ||
+                    if ((hitObject.Type & HitObjectType.Normal) > 0 && !hitObject.isHitFinished ||
                         (hitObject.Type & HitObjectType.Slider) > 0 && !((SliderObject)hitObject).IsHeadHit)
                     {
                         OnAutoHit(this, null);
                         if (GameHost.IsActive2)
                         {
-                            Transformation flash = new Transformation(Color.Pink, Color.White, GameHost.CurrentTime, GameHost.CurrentTime + 150);
+                            Transformation flash = new Transformation(Color.Pink, Color.White, GameHost.Time, GameHost.Time + 150);
                             InputState.CursorSprite.Transformations.Add(flash);
                         }
                     }
@@ -390,10 +390,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         if (GameHost.CurrentPreviewState == LoadingState.Idle && !IsLoading)
         {
-            IsFrozen = (!GameHost.IsSuspended || Clock<int>.Read(AudioEngine.RawTime) > GameHost.ResumeTime)
-                && (!InputState.IsReplay || InputState.ReplayEndTime < Clock<int>.Read(AudioEngine.RawTime))
-                && (Clock<int>.Read(AudioEngine.CurrentTime) >= Beatmap.SortedHitObjects[0].StartTime - BeatmapData.IntroDuration
-                    && Clock<int>.Read(AudioEngine.CurrentTime) <= Beatmap.SortedHitObjects[Beatmap.HitObjectCount - 1].EndTime
+            IsFrozen = (!GameHost.IsResuming || Clock<int>.Read(AudioEngine.RawTime) > GameHost.ResumeTime)
+                && (!InputState.ReplayMode || InputState.ReplayEndTime < Clock<int>.Read(AudioEngine.RawTime))
+                && (Clock<int>.Read(AudioEngine.CurrentTime) >= Beatmap.HitObjects[0].StartTime - BeatmapData.IntroDuration
+                    && Clock<int>.Read(AudioEngine.CurrentTime) <= Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime
                     && lastSampleIndex < 0
                     && AudioEngine.PlaybackStatus != TransportState.Stopped)
                 && CanAcceptInput();
@@ -402,7 +402,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
             // The map completes 3000 ms after the last object ends, provided the camera has no
             // elements or its last one ends within 500 ms.
-            if (Beatmap.SortedHitObjects[Beatmap.HitObjectCount - 1].EndTime + 3000 <= Clock<int>.Read(AudioEngine.CurrentTime))
+            if (Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime + 3000 <= Clock<int>.Read(AudioEngine.CurrentTime))
             {
                 if (Camera.AllElements.Count == 0 || Camera.MaxEndTime - 500 <= Clock<int>.Read(AudioEngine.CurrentTime))
                 {
@@ -411,7 +411,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                 }
             }
 
-            if (StoryboardController.WasPlaying && StoryboardController.CurrentBreak != null && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.SortedHitObjects[0].StartTime && !IsBreakActive)
+            if (StoryboardController.WasPlaying && StoryboardController.CurrentBreak != null && Clock<int>.Read(AudioEngine.CurrentTime) > Beatmap.HitObjects[0].StartTime && !IsBreakActive)
             {
                 // A break begins only when no hit object is still pending.
                 if (Beatmap.HitObjects.Find(new Predicate<HitObject>(IsPendingHitObject)) == null)
@@ -421,7 +421,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                     IsBreakActive = true;
 
                     // The rank is shown only for breaks over 5000 ms with a combo above 5.
-                    if (StoryboardController.CurrentBreak.Length > 5000 && ActiveMods.ComboCount > 5 && !IsPaused && !IsAutopilotEnabled)
+                    if (StoryboardController.CurrentBreak.Length > 5000 && ActiveMods.CurrentCombo > 5 && !IsPaused && !IsAutopilotEnabled)
                         ShowBreakRank();
 
                     if (StoryboardController.CurrentBreak.Length > 2880 && !IsHealthDraining && !ExitRequested)
@@ -442,12 +442,12 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         // User status is refreshed at most every 3000 ms. Tag is set to -1 before the thread
         // starts, so it runs again only after Tag turns positive.
-        if (GameHost.CurrentTime - lastComboSeen > 3000)
+        if (GameHost.Time - lastComboSeen > 3000)
         {
-            lastComboSeen = GameHost.CurrentTime;
-            if (GameHost.StatusControl.Tag != null && (int)GameHost.StatusControl.Tag > 0)
+            lastComboSeen = GameHost.Time;
+            if (GameHost.MainWindow.Tag != null && (int)GameHost.MainWindow.Tag > 0)
             {
-                GameHost.StatusControl.Tag = -1;
+                GameHost.MainWindow.Tag = -1;
                 new Thread(new ThreadStart(RefreshUserStatus)).Start();
             }
         }

@@ -13,7 +13,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	protected virtual void UpdateWhenPlaying()
 	{
 		// Input is handled only in live play, never in replays.
-		if (!InputState.IsReplayMode && this.CurrentState == GamePhase.Playing)
+		if (!InputState.ReplayMode && this.CurrentState == GamePhase.Playing)
 		{
 			if (!GameplayComponent.IsAudioReset && !StoryboardController.WasPlaying && !GameplayComponent.IsCursorHidden)
 			{
@@ -77,9 +77,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 		}
 		// Flash lifetime is 300 to 999 ms.
 		int endTime = GameHost.Time + GameHost.Random.Next(300, 1000);
-		AnimatedSprite2 sprite = new AnimatedSprite2(this.DifficultyInfo, CoordinateSpace.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(InputState.CursorSprite.Position.X, InputState.CursorSprite.Position.Y) / GameHost.WindowRatio, 0.05f, false, color);
+		AnimatedSprite2 sprite = new AnimatedSprite2(this.DifficultyInfo, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(InputState.CursorSprite.Position.X, InputState.CursorSprite.Position.Y) / GameHost.WindowRatio, 0.05f, false, color);
 		// Final scale is random in [0, 2), or [0, 1.1) with reduced effects.
-		Transformation scale = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1f, (float)(GameHost.Random.NextDouble() * (GameSettings.ReducedEffects ? 1.1 : 2d)), GameHost.Time, endTime);
+		Transformation scale = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1f, (float)(GameHost.Random.NextDouble() * (ConfigManager.ReducedEffects ? 1.1 : 2d)), GameHost.Time, endTime);
 		Transformation fade = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, InputState.CursorSprite.Opacity, 0f, GameHost.Time, endTime);
 		Transformation rotation = new Transformation(osu.Graphics.Sprites.TransformationType.Rotation, (float)(GameHost.Random.NextDouble() * 4d - 2d), (float)(GameHost.Random.NextDouble() * 4d - 2d), GameHost.Time, endTime);
 		sprite.Scale = this.ParticleVelocity * 4f;
@@ -123,18 +123,18 @@ internal partial class GameplayComponent : DrawableGameComponent
 			return Module1.rx<string>(1810314489);
 		}
 		float num = 0f;
-		if (Clock<int>.Read(AudioEngine.TimeSource) > this.Beatmap.HitObjects[0].StartTime)
+		if (Clock<int>.Read(AudioEngine.CurrentTime) > this.Beatmap.HitObjects[0].StartTime)
 		{
 			// After the first object starts, progress is the elapsed share of the span from its
 			// start to the last object's end. E.g. first start 1000, last end 11000, clock 6000
 			// gives 0.5.
-			num = ((float)Clock<int>.Read(AudioEngine.TimeSource) - (float)this.Beatmap.HitObjects[0].StartTime) / (float)(this.Beatmap.HitObjects[this.Beatmap.Count - 1].EndTime - this.Beatmap.HitObjects[0].StartTime);
+			num = ((float)Clock<int>.Read(AudioEngine.CurrentTime) - (float)this.Beatmap.HitObjects[0].StartTime) / (float)(this.Beatmap.HitObjects[this.Beatmap.HitObjectCount - 1].EndTime - this.Beatmap.HitObjects[0].StartTime);
 		}
 		else
 		{
 			// Before the first object, progress runs from -1 at clock -AudioLeadIn up to 0 at the
 			// first object's start. E.g. lead-in 2000, first start 1000, clock -500 gives -0.5.
-			num = -1f + ((float)Clock<int>.Read(AudioEngine.TimeSource) + (float)BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn) / ((float)BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn + (float)this.Beatmap.HitObjects[0].StartTime);
+			num = -1f + ((float)Clock<int>.Read(AudioEngine.CurrentTime) + (float)BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn) / ((float)BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn + (float)this.Beatmap.HitObjects[0].StartTime);
 		}
 		// Maps progress to 0..20 meter cells. Negative progress becomes 0, and progress past 1
 		// gives more than 20, which is rejected below.
@@ -196,14 +196,14 @@ internal partial class GameplayComponent : DrawableGameComponent
 	protected void GoToResults()
 	{
 		// Completion is sent to spectators only from live play, not from a replay.
-		if (SpectatorManager.IsSpectating && !InputState.IsReplayMode)
+		if (SpectatorManager.IsSpectating && !InputState.ReplayMode)
 		{
 			SpectatorManager.SendReplayBundle(ReplayAction.Completion);
 		}
 		if (GameHost.IsTestMode)
 		{
 			// Test plays return to the editor with replay mode cleared.
-			InputState.IsReplayMode = false;
+			InputState.ReplayMode = false;
 			GameHost.ChangeMode(GameMode.Edit);
 		}
 		else if (GameplayComponent.ActiveMods.Rank == Rankings.F && !(this is MultiplayerRoom2))
@@ -238,7 +238,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			this.HasPendingPulse = true;
 		}
-		if (this.Health is TaikoGameplayScreen || !SkinManager.Current.AllowMilestoneEffects || !GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE || this.BeatmapState.SpriteList[0].Opacity != 1f)
+		if (this.Health is TaikoGameplayScreen || !SkinManager.Current.AllowMilestoneEffects || !GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE || this.BeatmapState.SpriteCollection[0].Opacity != 1f)
 		{
 			this.Camera.ResetForeground();
 			// The overlay is reset before the pulse when it sits in front, and after it otherwise.
@@ -251,7 +251,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// Pulse strength is the combo beyond 29 per 300, times the bar opacity, capped by
 				// a difficulty-interpolated limit. E.g. combo 179 at full opacity gives 0.5 before
 				// the cap. A combo of 29 or less gives 0, which ApplyComboPulse ignores.
-				this.ApplyComboPulse(Microsoft.Xna.Framework.MathHelper.Clamp((this.Health.ComboCounter.DisplayedCombo - 29) / 300f * this.Health.GameplayClock.BarSprite.Opacity, 0f, (float)BeatmapLibrary.InterpolateDifficulty(GameSettings.OverallDifficulty, 0.05, 0.3, 0.8)));
+				this.ApplyComboPulse(Microsoft.Xna.Framework.MathHelper.Clamp((this.Health.ComboCounter.DisplayedCombo - 29) / 300f * this.Health.GameplayClock.BarSprite.Opacity, 0f, (float)BeatmapLibrary.InterpolateDifficulty(ConfigManager.OverallDifficulty, 0.05, 0.3, 0.8)));
 			}
 			if (!BeatmapLibrary.SelectedBeatmapEntry.OverlayInFront)
 			{
@@ -268,7 +268,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// opacity.
 		this.FollowLayer.Alpha = (!GameplayComponent.IsAudioReset || this.ActiveEffects == null) ? 1f : (1f - this.ActiveEffects[0].Opacity);
 		this.FollowLayer.DrawSprites();
-		if (InputState.IsReplayMode)
+		if (InputState.ReplayMode)
 		{
 			this.OverlayHost.Draw();
 		}
@@ -302,7 +302,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private void UpdateCursorTrail()
 	{
-		if (GameSettings.EnableBlur)
+		if (ConfigManager.BlurEnabled)
 		{
 			if (GameplayComponent.IsAudioReset)
 			{
@@ -392,11 +392,11 @@ internal partial class GameplayComponent : DrawableGameComponent
 			// Recording the combo stops DrawScene from queuing the same milestone again.
 			this.LastSectionIndex = this.Health.ComboCounter.CurrentCombo;
 			this.HasPendingPulse = false;
-			this.Camera.ApproachTargetScroll(GameSettings.IntenseMilestones ? 0.8f : 0.4f);
+			this.Camera.ApproachTargetScroll(ConfigManager.IntenseMilestones ? 0.8f : 0.4f);
 			this.ShakeIntensity = 1f;
 			this.Health.SpawnSampleSprite();
 		}
-		if (GameSettings.DynamicVolume)
+		if (ConfigManager.DynamicVolume)
 		{
 			this.HitShake.Pulse(amount, this.Health.ComboCounter.CurrentCombo);
 		}
@@ -411,7 +411,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		else
 		{
 			// True only when every listed condition holds at once.
-			GameplayComponent.IsFirstFrame = (!GameplayComponent.IsLoading && !GameplayComponent.IsStoryboardPlaying && Clock<int>.Read(AudioEngine.TimeSource) >= GameplayComponent.Instance.ActiveCount && !GameplayComponent.ExitRequested && !GameplayComponent.IsAudioReset && !StoryboardController.WasPlaying && Game.IsActive && !GameplayComponent.ActiveMods.Passed && (!InputState.IsReplayMode || InputState.AllowReplayInput || GameplayComponent.IsAutopilotEnabled));
+			GameplayComponent.IsFirstFrame = (!GameplayComponent.IsLoading && !GameplayComponent.IsStoryboardPlaying && Clock<int>.Read(AudioEngine.CurrentTime) >= GameplayComponent.Instance.ActiveCount && !GameplayComponent.ExitRequested && !GameplayComponent.IsAudioReset && !StoryboardController.WasPlaying && Game.IsActive && !GameplayComponent.ActiveMods.Passed && (!InputState.ReplayMode || InputState.AllowReplayInput || GameplayComponent.IsAutopilotEnabled));
 		}
 	}
 

@@ -41,27 +41,27 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// Objects that end at or before the current audio time count as played: they are
 				// marked finished and their combo value is added, so the counter matches a
 				// straight play to this point.
-				if (Beatmap.HitObjects[i2].EndTime <= Clock<int>.Convert(AudioEngine.Time))
+				if (Beatmap.HitObjects[i2].EndTime <= Clock<int>.Read(AudioEngine.CurrentTime))
 				{
 					Beatmap.HitObjects[i2].isHitFinished = true;
 					Health.Counter.Add(Beatmap.HitObjects[i2].ComboValue);
 				}
 			}
-			IsCursorHidden = AudioEngine.ActiveTimingPoint.HidesCursor;
+			IsCursorHidden = AudioEngine.ActiveTimingPoint.KiaiMode;
 		}
 	}
     private void CreateResultScreen()
 	{
-		if (GameSettings.ProgressMode != 0 && !IsPaused && !IsAutopilotEnabled)
+		if (ConfigManager.ProgressDisplay != 0 && !IsPaused && !IsAutopilotEnabled)
 		{
-			HudOverlayMode hcw = GameSettings.ProgressMode;
+			HudOverlayMode hcw = ConfigManager.ProgressDisplay;
 			if (hcw == HudOverlayMode.Pie)
 			{
 				ProgressOverlay = new PieProgressOverlay(ScoreLayer, Health.Settings.ProgressColour);
 			}
 			else
 			{
-				ProgressOverlay = new BarProgressOverlay(ScoreLayer, GameSettings.ProgressMode);
+				ProgressOverlay = new BarProgressOverlay(ScoreLayer, ConfigManager.ProgressDisplay);
 			}
 		}
 	}
@@ -107,7 +107,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 					// Only breaks that have not ended yet and that start after the first object
 					// are queued. The queued value is the end time of the object that
 					// GetObjectIndex returns for the break.
-					if (current.EndTime > Clock<int>.Convert(AudioEngine.Time) && current.StartTime > Beatmap.HitObjects[0].StartTime)
+					if (current.EndTime > Clock<int>.Read(AudioEngine.CurrentTime) && current.StartTime > Beatmap.HitObjects[0].StartTime)
 					{
 						pendingIndices.Enqueue(Beatmap.HitObjects[Beatmap.GetObjectIndex(current)].EndTime);
 					}
@@ -305,7 +305,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		Overlay.AlignCentre = true;
 		// The overlay is added only in normal play with the setting on, or when a replay is
 		// streaming.
-		if (!InputState.ReplayMode && GameSettings.ShowOverlayText || InputState.ReplayStreaming)
+		if (!InputState.ReplayMode && ConfigManager.ShowOverlayText || InputState.ReplayStreaming)
 		{
 			CursorLayer.Add(Overlay);
 		}
@@ -313,8 +313,8 @@ internal partial class GameplayComponent : DrawableGameComponent
     private void SubscribeEvents()
 	{
 		EventManager.WindowChanged += new EventHandler(OnWindowChanged);
-		KeyboardHandler.KeyPressed += new KeyboardHandler.KeyEventHandler(HandleKeyPress);
-		GameHost.ModsChanged += new EventHandler(ShowModIcons);
+		KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyEventHandler(HandleKeyPress);
+		GameHost.LoadCompleted += new EventHandler(ShowModIcons);
 		EventManager.BeatmapLoaded += new EventHandler(OnBeatmapLoaded);
 		EventManager.SettingsChanged += new EventHandler(OnSettingsChanged);
 		AudioEngine.TimingPointChanged += new RequestHandler(OnOffsetChanged);
@@ -328,10 +328,10 @@ internal partial class GameplayComponent : DrawableGameComponent
     private void UnsubscribeEvents()
 	{
 		EventManager.WindowChanged -= new EventHandler(OnWindowChanged);
-		KeyboardHandler.KeyPressed -= new KeyboardHandler.KeyEventHandler(HandleKeyPress);
+		KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyEventHandler(HandleKeyPress);
 		EventManager.SettingsChanged -= new EventHandler(OnSettingsChanged);
 		EventManager.BeatmapLoaded -= new EventHandler(OnBeatmapLoaded);
-		GameHost.ModsChanged -= new EventHandler(ShowModIcons);
+		GameHost.LoadCompleted -= new EventHandler(ShowModIcons);
 		AudioEngine.TimingPointChanged -= new RequestHandler(OnOffsetChanged);
 		AudioEngine.PlaybackStarted -= new VoidDelegate(MarkReady);
 		// Beatmap can be null here, which is why the other handlers are removed without this
@@ -344,9 +344,9 @@ internal partial class GameplayComponent : DrawableGameComponent
     private void OnOffsetChanged(TimingPoint a)
 	{
 		// The cursor state is pushed only when it changes.
-		if (IsCursorHidden != a.HidesCursor)
+		if (IsCursorHidden != a.KiaiMode)
 		{
-			IsCursorHidden = a.HidesCursor;
+			IsCursorHidden = a.KiaiMode;
 			Health.SetCursorHidden(IsCursorHidden);
 		}
 	}
@@ -358,7 +358,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			GameHost.IsResuming = false;
 			InputState.IsSeeking = false;
-			InputState.FrameIndex = 0;
+			InputState.ReplayFrameIndex = 0;
 			InputState.ResetReplay();
 			if (!InputState.ReplayStreaming)
 			{
@@ -372,10 +372,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			// If the second frame is earlier than the first, the second takes the first's time and
 			// the first is reset to 0.
-			if (InputState.CurrentReplay.Frames.Count >= 2 && InputState.CurrentReplay.Frames[1].time < InputState.CurrentReplay.Frames[0].time)
+			if (InputState.CurrentReplay.ReplayFrames.Count >= 2 && InputState.CurrentReplay.ReplayFrames[1].time < InputState.CurrentReplay.ReplayFrames[0].time)
 			{
-				InputState.CurrentReplay.Frames[1].time = InputState.CurrentReplay.Frames[0].time;
-				InputState.CurrentReplay.Frames[0].time = 0;
+				InputState.CurrentReplay.ReplayFrames[1].time = InputState.CurrentReplay.ReplayFrames[0].time;
+				InputState.CurrentReplay.ReplayFrames[0].time = 0;
 				return;
 			}
 		}
@@ -403,7 +403,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		Audio.Opacity = 0f;
 		// The intro skip is offered only within the first 6000 ms. If the first object (plus
 		// offset) is within 6000 ms, play starts directly, 2000 ms before it.
-		if (Clock<int>.Convert(AudioEngine.Time) <= 6000)
+		if (Clock<int>.Read(AudioEngine.CurrentTime) <= 6000)
 		{
 			if (Beatmap.HitObjects[0].StartTime + BeatmapLibrary.SelectedBeatmapEntry.LocalOffset <= 6000)
 			{
@@ -412,7 +412,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			else
 			{
-				if (AudioEngine.HasTimingPoints)
+				if (AudioEngine.HasTiming)
 				{
 					// The countdown starts four beats before the first object, for example 2000 ms
 					// earlier at a beat length of 500.
@@ -436,8 +436,8 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			// Two idle frames off the field at y = -500 are added at time 0 and just before
 			// ActiveCount.
-			ActiveMods.Frames.Insert(0, new bReplayFrame(0, 256f, -500f, pButtonState.None));
-			ActiveMods.Frames.Insert(1, new bReplayFrame(ActiveCount - 1, 256f, -500f, pButtonState.None));
+			ActiveMods.ReplayFrames.Insert(0, new bReplayFrame(0, 256f, -500f, pButtonState.None));
+			ActiveMods.ReplayFrames.Insert(1, new bReplayFrame(ActiveCount - 1, 256f, -500f, pButtonState.None));
 			return;
 		}
 		if (FrameCountdown > 0)

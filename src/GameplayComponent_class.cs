@@ -20,7 +20,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	internal static bool IsIntroPlayed = false;
 
-	private Clock<int> PendingKey = Clock<int>.bnv(-1);
+	private Clock<int> PendingKey = Clock<int>.From(-1);
 
 	private long lastSeekTime = -1L;
 
@@ -43,7 +43,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// <summary>
 	/// Random.Next excludes its upper bound, so this is between 10 and 49 inclusive.
 	/// </summary>
-	private int randomDelay = GameHost.qyEWx5Z5_Ts6JntTS4B83pU.Next(10, 50);
+	private int randomDelay = GameHost.Random.Next(10, 50);
 
 	internal static bool IsFirstFrame = false;
 
@@ -59,7 +59,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private bool IsInitialized = true;
 
-	private int startupDelay = GameHost.xQAe1XPgLrmrVEjBhbkH_5A;
+	private int startupDelay = GameHost.Time;
 
 	public static TextSprite ActiveStoryboard;
 
@@ -236,7 +236,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	private List<AnimatedSprite2> FloatingSprites = new List<AnimatedSprite2>();
 
 	internal GameplayComponent()
-		: base(GameHost.yy)
+		: base(GameHost.Instance)
 	{
 		// The most recently constructed component becomes the static Instance that IsBreakTime and
 		// other static readers use.
@@ -271,7 +271,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			// True only while the audio clock is still below ActiveCount. An ActiveCount of zero
 			// or less, or no Instance, always reads as no break.
-			return Instance.ActiveCount > 0 && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < Instance.ActiveCount;
+			return Instance.ActiveCount > 0 && Clock<int>.Read(AudioEngine.CurrentTime) < Instance.ActiveCount;
 		}
 	}
 
@@ -279,7 +279,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// Every clause must hold. The last one fails only for an entry that is ServerValid but not
 	/// packaged.
 	/// </summary>
-	private bool CanSubmitScore => !InputState.yf0laRRIY3UTNL1dWs5YWsA && !GameHost.aas && Health.AcceptsInput && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.NotSubmitted && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.Pending && !BeatmapLibrary.SelectedBeatmapEntry.e3GsrT9EGlF1EoatT3gmLXoleqor2nai2gZSTCvHt_4c && ModFlags.IsRankable(ActiveMods.EnabledMods) && ActiveMods.IsEnabled && IsInitialized && (!BeatmapLibrary.SelectedBeatmapEntry.ServerValid || BeatmapLibrary.SelectedBeatmapEntry.IsPackaged);
+	private bool CanSubmitScore => !InputState.ReplayMode && !GameHost.IsTestMode && Health.AcceptsInput && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.NotSubmitted && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.Pending && !BeatmapLibrary.SelectedBeatmapEntry.e3GsrT9EGlF1EoatT3gmLXoleqor2nai2gZSTCvHt_4c && ModFlags.IsRankable(ActiveMods.EnabledMods) && ActiveMods.IsEnabled && IsInitialized && (!BeatmapLibrary.SelectedBeatmapEntry.ServerValid || BeatmapLibrary.SelectedBeatmapEntry.IsPackaged);
 
 	private bool IsFailing
 	{
@@ -287,7 +287,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			// Checked only once the clock is more than 8000 past ActiveCount, or the score has
 			// passed.
-			if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - ActiveCount > 8000 || ActiveMods.Passed)
+			if (Clock<int>.Read(AudioEngine.CurrentTime) - ActiveCount > 8000 || ActiveMods.Passed)
 			{
 				if (ActiveMods.TotalScore > 10000 && ActiveMods.IsEnabled && bestCombo > 0 && Health.ProcessedCount > 0)
 				{
@@ -317,9 +317,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 	public override void Initialize()
 	{
 		InitialMode = CheatDetectionFlags.Clean;
-		if (InputState.yf0laRRIY3UTNL1dWs5YWsA)
+		if (InputState.ReplayMode)
 		{
-			PlayMode2 = InputState.bia.PlayMode;
+			PlayMode2 = InputState.ReplayScore.PlayMode;
 		}
 		PreviousPlayMode = PlayMode2;
 		// A beatmap made for a mode other than Osu forces that mode, whatever mode was selected.
@@ -327,29 +327,29 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			PlayMode2 = BeatmapLibrary.SelectedBeatmapEntry.Mode;
 			NotificationManager.ShowMessage(Module1.rz<string>(1089068609) + PlayMode2.ToString() + Module1.sa<string>(-261510821), 1500);
-			GameHost.adm(1f, true);
+			GameHost.SetSpeed(1f, true);
 		}
-		if (!GameHost.aas && !InputState.yf0laRRIY3UTNL1dWs5YWsA)
+		if (!GameHost.IsTestMode && !InputState.ReplayMode)
 		{
-			HitSounds = new OnlineStatusComponent(GameHost.yy);
+			HitSounds = new OnlineStatusComponent(GameHost.Instance);
 		}
 		ModFlags.ResolveModConflicts();
 		bool isAutoReplay = false;
-		// Relax and Relax2 take effect only when InputState.yf0laRRIY3UTNL1dWs5YWsA is not set.
-		IsPaused = ModFlags.HasActiveMod(Mods.Relax) && !InputState.yf0laRRIY3UTNL1dWs5YWsA;
-		IsAutopilotEnabled = ModFlags.HasActiveMod(Mods.Relax2) && !InputState.yf0laRRIY3UTNL1dWs5YWsA;
-		if (GameHost.aas || (ModFlags.HasActiveMod(Mods.Autoplay) || IsAutopilotEnabled) && !InputState.yf0laRRIY3UTNL1dWs5YWsA)
+		// Relax and Relax2 take effect only when InputState.ReplayMode is not set.
+		IsPaused = ModFlags.HasActiveMod(Mods.Relax) && !InputState.ReplayMode;
+		IsAutopilotEnabled = ModFlags.HasActiveMod(Mods.Relax2) && !InputState.ReplayMode;
+		if (GameHost.IsTestMode || (ModFlags.HasActiveMod(Mods.Autoplay) || IsAutopilotEnabled) && !InputState.ReplayMode)
 		{
 			isAutoReplay = true;
 			SpectatorManager.StopSpectating(false);
 			// Under Relax2 the flag stays unset, so the player's own input still drives the play.
-			if (!GameHost.aas && !IsAutopilotEnabled)
+			if (!GameHost.IsTestMode && !IsAutopilotEnabled)
 			{
-				InputState.yf0laRRIY3UTNL1dWs5YWsA = true;
+				InputState.ReplayMode = true;
 			}
-			// Replaces InputState.bia with a fresh named score that carries the current mods.
-			InputState.bia = ScoreFactory.CreateNamed(PlayMode, Module1.ry<string>(-2061979603));
-			InputState.bia.EnabledMods = ModFlags.ActiveMods;
+			// Replaces InputState.ReplayScore with a fresh named score that carries the current mods.
+			InputState.ReplayScore = ScoreFactory.CreateNamed(PlayMode, Module1.ry<string>(-2061979603));
+			InputState.ReplayScore.EnabledMods = ModFlags.ActiveMods;
 		}
 		BackgroundLayer = new SpriteManager3(true)
 		{
@@ -417,7 +417,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// Must come after Health is created, since the beatmap is taken from the ruleset.
 		Beatmap = Health.Beatmap;
 		BeatmapLibrary.SelectedBeatmapEntry.Reload();
-		if (!InputState.yf0laRRIY3UTNL1dWs5YWsA)
+		if (!InputState.ReplayMode)
 		{
 			// Only live plays stamp ImportedTime. Replays are recorded through startedInReplay
 			// instead.
@@ -439,13 +439,13 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			audioLoadFailed = true;
 		}
-		Beatmap.cuy(false);
+		Beatmap.Load(false);
 		// An empty map or an empty hvv list returns to song select before any sprites or session
 		// state are built.
-		if (Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod == 0 || (AudioEngine.hvv != null && AudioEngine.hvv.Count == 0))
+		if (Beatmap.HitObjectCount == 0 || (AudioEngine.TimingPoints != null && AudioEngine.TimingPoints.Count == 0))
 		{
-			GameHost.ado();
-			GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.SelectPlay);
+			GameHost.LoadComplete();
+			GameHost.ChangeMode(GameMode.SelectPlay);
 			NotificationManager.ShowErrorNotification(Module1.rz<string>(-514495128));
 		}
 		else
@@ -458,10 +458,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 			Beatmap.cvy();
 			// Audio that did not come up, or failed validation in LoadPlayerState, also returns to
 			// song select.
-			if (!AudioEngine.ri9kcXcWEPPC3cxqgs0jRQKPcVVINfyWXdiueR5beiJY || audioLoadFailed)
+			if (!AudioEngine.IsTrackLoaded || audioLoadFailed)
 			{
-				GameHost.ado();
-				GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.SelectPlay);
+				GameHost.LoadComplete();
+				GameHost.ChangeMode(GameMode.SelectPlay);
 				NotificationManager.ShowErrorNotification(Module1.sa<string>(895714927));
 			}
 			else
@@ -470,42 +470,42 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// A replay with no frames cannot play. This leaves to the ranking screen when
 				// spectating, otherwise to song select. It clears the flag so the next play starts
 				// live.
-				if (!isAutoReplay && InputState.yf0laRRIY3UTNL1dWs5YWsA && !InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F && InputState.bia.ReplayFrames.Count == 0)
+				if (!isAutoReplay && InputState.ReplayMode && !InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F && InputState.ReplayScore.ReplayFrames.Count == 0)
 				{
-					GameHost.ado();
+					GameHost.LoadComplete();
 					if (SpectatorManager.SpectatedUser != null)
 					{
-						GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Rank);
+						GameHost.ChangeMode(GameMode.Rank);
 					}
 					else
 					{
-						GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.SelectPlay);
+						GameHost.ChangeMode(GameMode.SelectPlay);
 					}
-					InputState.yf0laRRIY3UTNL1dWs5YWsA = false;
+					InputState.ReplayMode = false;
 					NotificationManager.ShowErrorNotification(Module1.rx<string>(-698785283));
 				}
 				else
 				{
-					BanchoClient.YlnUQwXya8kzYYgBoxcfPOkYVYEFmGdsBNoRIn5m3CGI();
+					BanchoClient.UpdateStatus();
 					if (isAutoReplay)
 					{
 						Health.LoadContent();
 						// Under Relax2 the auto score records fresh frames as the player. Under
-						// Autoplay it becomes the score in InputState.bia.
-						if (IsAutopilotEnabled && !InputState.yf0laRRIY3UTNL1dWs5YWsA)
+						// Autoplay it becomes the score in InputState.ReplayScore.
+						if (IsAutopilotEnabled && !InputState.ReplayMode)
 						{
 							ActiveMods.ReplayFrames = new List<bReplayFrame>();
-							ActiveMods.PlayerName = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA;
+							ActiveMods.PlayerName = ConfigManager.Username;
 						}
 						else
 						{
-							InputState.bia = ActiveMods;
+							InputState.ReplayScore = ActiveMods;
 						}
 					}
 					InitializeSession();
 					ReplayPlayer = new VolumeOverlay(null);
 					CreateResultScreen();
-					if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hbt)
+					if (ConfigManager.hbt)
 					{
 						HitShake = new AudioVolumeController();
 					}
@@ -523,7 +523,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 					{
 						HitSounds.UpdateRankedToggle();
 					}
-					GameHost.wrGKDSXT_fyxX9tF1exRsg4(BeatmapLibrary.SelectedBeatmapEntry.LongTitle);
+					GameHost.SetWindowTitle(BeatmapLibrary.SelectedBeatmapEntry.LongTitle);
 					epa();
 					base.Initialize();
 					cRI2whPzyP1Db2VCHxqp9frqc27BqlBdmmOwj49e826U();
@@ -536,13 +536,13 @@ internal partial class GameplayComponent : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void AddFadeOutSprite()
 	{
-		// Shown only when the entry asks for it, not already shown, and not under GameHost.aas.
-		if (BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning && !IsIntroShown && !GameHost.aas)
+		// Shown only when the entry asks for it, not already shown, and not under GameHost.IsTestMode.
+		if (BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning && !IsIntroShown && !GameHost.IsTestMode)
 		{
-			AnimatedSprite2 warningSprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-1387652837)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 1f, false, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+			AnimatedSprite2 warningSprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-1387652837)), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 1f, false, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 			warningSprite.FadeIn(200);
 			// Holds until 5000 after the clock value read here, then fades to zero by 5400.
-			warningSprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 5000, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 5400));
+			warningSprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, GameHost.Time + 5000, GameHost.Time + 5400));
 			ComboLayer.AddSprite(warningSprite);
 			// Kept in finishedHitObjects so FinishFadeOutSprites can fade it before its own
 			// fade-out.
@@ -565,20 +565,20 @@ internal partial class GameplayComponent : DrawableGameComponent
 		bool useNightcore = ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.Nightcore);
 		// Set before the song is loaded by hhp.
 		AudioEngine.hfk = useNightcore;
-		AudioEngine.hhp(BeatmapLibrary.SelectedBeatmapEntry, false, false);
-		AudioEngine.hhm();
+		AudioEngine.LoadAudio(BeatmapLibrary.SelectedBeatmapEntry, false, false);
+		AudioEngine.ResetPlayback();
 		// DoubleTime takes precedence. HalfTime is applied only when DoubleTime is absent.
 		if (ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.DoubleTime))
 		{
 			AudioEngine.hfk = useNightcore;
-			AudioEngine.hvy = 150;
+			AudioEngine.PlaybackRate = 150;
 		}
 		else if (ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.HalfTime))
 		{
-			AudioEngine.hvy = 75;
+			AudioEngine.PlaybackRate = 75;
 		}
 		AudioEngine.hhr();
-		AudioEngine.hhv();
+		AudioEngine.ResetPosition();
 		AudioEngine.hht(100);
 	}
 }

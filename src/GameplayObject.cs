@@ -120,7 +120,7 @@ internal abstract class GameplayObject : IDisposable
     {
         get
         {
-            return GameHost.ToFieldPosition(InputState.MousePosition);
+            return GameHost.ScreenToField(InputManager.MousePosition);
         }
     }
 
@@ -145,7 +145,7 @@ internal abstract class GameplayObject : IDisposable
         get
         {
             // True once the four judgement counts add up to the beatmap's object count.
-            return Score.Count300 + Score.Count100 + Score.Count50 + Score.CountMiss == Beatmap.ObjectCount;
+            return Score.Count300 + Score.Count100 + Score.Count50 + Score.CountMiss == Beatmap.HitObjectCount;
         }
     }
 
@@ -181,12 +181,12 @@ internal abstract class GameplayObject : IDisposable
         get
         {
             // Movement under 3 units counts as still. Any larger move resets the timer.
-            if (Vector2.Distance(CursorManager.LastPosition, LastCursorPosition) < 3)
-                StillDuration += GameHost.ElapsedMilliseconds;
+            if (Vector2.Distance(InputManager.MousePosition, LastCursorPosition) < 3)
+                StillDuration += GameHost.ElapsedTime;
             else
                 StillDuration = 0;
 
-            LastCursorPosition = CursorManager.LastPosition;
+            LastCursorPosition = InputManager.MousePosition;
             // True only after more than 1000 ms without movement.
             return StillDuration > 1000;
         }
@@ -277,10 +277,10 @@ internal abstract class GameplayObject : IDisposable
         // DrainRate is set so that 200 is covered by start time plus lead-in (100 + 400 gives
         // 0.4). Otherwise, a first object after 10 s moves the offset to 10 s before it (25000
         // gives 15000), which replaces the lead-in offset.
-        if (Beatmap.AllHitObjects[0].StartTime * GameplayClock.DrainRate < LeadInThreshold)
-            GameplayClock.DrainRate = LeadInThreshold / (Beatmap.AllHitObjects[0].StartTime + BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn);
-        else if (Beatmap.AllHitObjects[0].StartTime > 10000)
-            GameplayClock.InitialOffset = Beatmap.AllHitObjects[0].StartTime - 10000;
+        if (Beatmap.HitObjects[0].StartTime * GameplayClock.DrainRate < LeadInThreshold)
+            GameplayClock.DrainRate = LeadInThreshold / (Beatmap.HitObjects[0].StartTime + BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn);
+        else if (Beatmap.HitObjects[0].StartTime > 10000)
+            GameplayClock.InitialOffset = Beatmap.HitObjects[0].StartTime - 10000;
 
         // This is applied after the adjustment above, so 0.4 becomes 0.6.
         if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
@@ -317,7 +317,7 @@ internal abstract class GameplayObject : IDisposable
                 GameHost.Scheduler.Add(new VoidDelegate(MarkChecksumFailed), true);
 
             OverlaySprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-905811833)),
-                                                FieldTypes.Gamefield640x480,
+                                                FieldType.Gamefield640x480,
                                                 Anchor.Centre,
                                                 RestartTarget.Game,
                                                 Vector2.Zero, 1, true,
@@ -325,7 +325,7 @@ internal abstract class GameplayObject : IDisposable
             Storyboard.AddSprite(OverlaySprite);
 
             ScoreDisplay = new AnimatedSprite2(GameHost.WhitePixel,
-                                               FieldTypes.StandardNoScale,
+                                               FieldType.StandardNoScale,
                                                Anchor.TopLeft,
                                                RestartTarget.Game,
                                                Vector2.Zero, 0.989f, true,
@@ -334,7 +334,7 @@ internal abstract class GameplayObject : IDisposable
             // opacity during sliders.
             ScoreDisplay.isCulledOnScreen = true;
             ScoreDisplay.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight);
-            Beatmap.Sprites.AddSprite(ScoreDisplay);
+            Beatmap.SpriteManager.AddSprite(ScoreDisplay);
         }
     }
 
@@ -360,7 +360,7 @@ internal abstract class GameplayObject : IDisposable
 
         // lastBeatmapEntry is static, so the skin reloads only when the entry changes, even across
         // instances.
-        if (GameHost.Mode == GameHost.PlayingMode && lastBeatmapEntry != BeatmapLibrary.SelectedBeatmapEntry)
+        if (GameHost.CurrentMode == GameHost.PlayingMode && lastBeatmapEntry != BeatmapLibrary.SelectedBeatmapEntry)
         {
             SkinManager.ReloadBeatmapSkin();
             lastBeatmapEntry = BeatmapLibrary.SelectedBeatmapEntry;
@@ -492,7 +492,7 @@ internal abstract class GameplayObject : IDisposable
     internal virtual void JudgeCurrentHitObject()
     {
         if (Controller.BeatmapState != null)
-            ApplyJudgement(Controller.BeatmapState.CheckTap(InputState.MousePosition), Controller.BeatmapState);
+            ApplyJudgement(Controller.BeatmapState.CheckTap(InputManager.MousePosition), Controller.BeatmapState);
     }
 
     internal virtual void OnBeforeFrame()
@@ -539,9 +539,9 @@ internal abstract class GameplayObject : IDisposable
                     hitObject.PauseSounds();
                 AudioEngine.PauseAll();
                 GameplayComponent.ExitRequested = true;
-                GameplayComponent.RequestedScoreVersion = Clock<int>.Read(AudioEngine.Time);
+                GameplayComponent.RequestedScoreVersion = Clock<int>.Read(AudioEngine.CurrentTime);
                 // Records an idle frame 5 ms ahead at the current cursor field position.
-                GameplayComponent.ActiveMods.ReplayFrames.Add(new bReplayFrame(Clock<int>.Read(AudioEngine.Time) + 5, CursorOffset.X, CursorOffset.Y, pButtonState.None));
+                GameplayComponent.ActiveMods.ReplayFrames.Add(new bReplayFrame(Clock<int>.Read(AudioEngine.CurrentTime) + 5, CursorOffset.X, CursorOffset.Y, pButtonState.None));
                 // With Perfect the game restarts instead of starting the pause loop, so
                 // pauseLoopChannel is not set.
                 if (ModFlags.ContainsFlag(Score.EnabledMods, Mods.Perfect))
@@ -562,7 +562,7 @@ internal abstract class GameplayObject : IDisposable
         if (GameplayComponent.PlayMode2 == PlayModes.OsuMania)
             return true;
 
-        foreach (HitObject hitObject in Beatmap.AllHitObjects)
+        foreach (HitObject hitObject in Beatmap.HitObjects)
             hitObject.IsFrozen = true;
         return true;
     }
@@ -583,10 +583,10 @@ internal abstract class GameplayObject : IDisposable
         if (!end)
         {
             GameplayComponent.ShowHitErrors = true;
-            AudioEngine.StopMusic();
+            AudioEngine.Stop();
             AudioEngine.PlaySample(AudioEngine.FailSample, false);
         }
-        foreach (HitObject noteToBeUnfrozen in Beatmap.AllHitObjects)
+        foreach (HitObject noteToBeUnfrozen in Beatmap.HitObjects)
             noteToBeUnfrozen.IsFrozen = false;
 
         // Decremented last. Callers check RetryCount > 0 before calling.
@@ -711,12 +711,12 @@ internal abstract class GameplayObject : IDisposable
                 SliderObject tickSlider = Controller.BeatmapState as SliderObject;
                 if (tickSlider != null)
                 {
-                    AnimatedSprite2 tickSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(686626338), true, false, true, SkinSource.All), FieldTypes.Gamefield512x384,
+                    AnimatedSprite2 tickSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(686626338), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
                                                                      Anchor.Centre,
                                                                      RestartTarget.Audio, tickSlider.BallSprite.Position, 1, false, Color.White);
                     tickSprite.MoveByWithEasing(new Vector2(0, -10), 300, FadeDirection.In);
-                    tickSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Read(AudioEngine.Time) + 300, Clock<int>.Read(AudioEngine.Time) + 360));
-                    Beatmap.Sprites.AddSprite(tickSprite);
+                    tickSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Read(AudioEngine.CurrentTime) + 300, Clock<int>.Read(AudioEngine.CurrentTime) + 360));
+                    Beatmap.SpriteManager.AddSprite(tickSprite);
                 }
                 break;
             case HitResult.SliderRepeat:
@@ -725,12 +725,12 @@ internal abstract class GameplayObject : IDisposable
                 SliderObject repeatSlider = Controller.BeatmapState as SliderObject;
                 if (repeatSlider != null)
                 {
-                    AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1555315790), true, false, true, SkinSource.All), FieldTypes.Gamefield512x384,
+                    AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1555315790), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
                                                                        Anchor.Centre,
                                                                        RestartTarget.Audio, repeatSlider.BallSprite.Position, 1, false, Color.White);
                     repeatSprite.MoveByWithEasing(new Vector2(0, -10), 300, FadeDirection.In);
-                    repeatSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Read(AudioEngine.Time) + 300, Clock<int>.Read(AudioEngine.Time) + 360));
-                    Beatmap.Sprites.AddSprite(repeatSprite);
+                    repeatSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Read(AudioEngine.CurrentTime) + 300, Clock<int>.Read(AudioEngine.CurrentTime) + 360));
+                    Beatmap.SpriteManager.AddSprite(repeatSprite);
                 }
                 break;
             case HitResult.SliderEnd:
@@ -1056,7 +1056,7 @@ internal abstract class GameplayObject : IDisposable
             if (randomobject > 0.5 || ComboCounter.TargetCount >= 100)
             {
                 Vector2 pos = new Vector2(-10, GameHost.Random.Next(0, 480));
-                AnimatedSprite2 newLight = new AnimatedSprite2(Controller.DifficultyInfo, FieldTypes.Standard,
+                AnimatedSprite2 newLight = new AnimatedSprite2(Controller.DifficultyInfo, FieldType.Standard,
                                                                Anchor.Centre,
                                                                RestartTarget.Game, pos, 0.05f, false,
                                                                Color.White);
@@ -1069,12 +1069,12 @@ internal abstract class GameplayObject : IDisposable
                 newLight.transformations.Add(f);
                 newLight.transformations.Add(r);
                 ForegroundLayer.AddSprite(newLight);
-                GameHost.ParticleTracker.Track(newLight);
+                GameHost.ParticlePhysics.AddParticle(newLight);
             }
             if (randomobject <= 0.5 || ComboCounter.TargetCount >= 100)
             {
                 Vector2 pos = new Vector2(GameHost.ScreenWidth + 10, GameHost.Random.Next(0, 480));
-                AnimatedSprite2 newLight = new AnimatedSprite2(Controller.DifficultyInfo, FieldTypes.Standard,
+                AnimatedSprite2 newLight = new AnimatedSprite2(Controller.DifficultyInfo, FieldType.Standard,
                                                                Anchor.Centre,
                                                                RestartTarget.Game, pos, 0.05f, false,
                                                                Color.White);
@@ -1088,7 +1088,7 @@ internal abstract class GameplayObject : IDisposable
                 newLight.transformations.Add(f);
                 newLight.transformations.Add(r);
                 ForegroundLayer.AddSprite(newLight);
-                GameHost.ParticleTracker.Track(newLight);
+                GameHost.ParticlePhysics.AddParticle(newLight);
             }
         }
     }
@@ -1103,7 +1103,7 @@ internal abstract class GameplayObject : IDisposable
             if (SkinManager.CurrentSkin.RandomSampleOrder)
                 SampleIndex = GameHost.Random.Next(0, SampleSprites.Length);
 
-            AnimatedSprite2 sample = new AnimatedSprite2(SampleSprites[SampleIndex], FieldTypes.Standard, Anchor.BottomLeft, RestartTarget.Game, Vector2.Zero, 1, false, Color.White);
+            AnimatedSprite2 sample = new AnimatedSprite2(SampleSprites[SampleIndex], FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, Vector2.Zero, 1, false, Color.White);
 
             // Slides in by 0.625 of the texture width over 700 ms, then fades from 200 to 1200 ms.
             Vector2 start = side > 0.5
@@ -1136,14 +1136,14 @@ internal abstract class GameplayObject : IDisposable
         // 50 pairs, started 10 ms apart over 490 ms.
         for (int i = 0; i < 50; i++)
         {
-            int time = Clock<int>.Read(AudioEngine.Time) + i * 10;
+            int time = Clock<int>.Read(AudioEngine.CurrentTime) + i * 10;
             int duration = time + GameHost.Random.Next(300, 1000);
             Transformation s = new Transformation(TransformationType.Scale, 1, (float)(GameHost.Random.NextDouble() * (ConfigManager.ReducedEffects ? 1.1 : 1.8) + 1), time, duration);
             Transformation f = new Transformation(TransformationType.Fade, 1, 0, time, duration);
             Transformation r = new Transformation(TransformationType.Rotation, (float)(GameHost.Random.NextDouble() * 4 - 2), (float)(GameHost.Random.NextDouble() * 4 - 2), time, duration);
             s.Easing = FadeDirection.In; f.Easing = FadeDirection.In; r.Easing = FadeDirection.In;
             Vector2 pos = new Vector2(30, 490);
-            AnimatedSprite2 newParticle = new AnimatedSprite2(Controller.DifficultyInfo, FieldTypes.Standard,
+            AnimatedSprite2 newParticle = new AnimatedSprite2(Controller.DifficultyInfo, FieldType.Standard,
                                                               Anchor.Centre,
                                                               RestartTarget.Audio, pos, 0.05f, false,
                                                               Color.White);
@@ -1153,10 +1153,10 @@ internal abstract class GameplayObject : IDisposable
             newParticle.transformations.Add(f);
             newParticle.transformations.Add(r);
             ForegroundLayer.AddSprite(newParticle);
-            GameHost.ParticleTracker.Track(newParticle);
+            GameHost.ParticlePhysics.AddParticle(newParticle);
 
             pos = new Vector2(GameHost.ScreenWidth - 30, 490);
-            AnimatedSprite2 newParticle2 = new AnimatedSprite2(Controller.DifficultyInfo, FieldTypes.Standard,
+            AnimatedSprite2 newParticle2 = new AnimatedSprite2(Controller.DifficultyInfo, FieldType.Standard,
                                                                Anchor.Centre,
                                                                RestartTarget.Audio, pos, 0.05f, false,
                                                                Color.White);
@@ -1167,7 +1167,7 @@ internal abstract class GameplayObject : IDisposable
             newParticle2.transformations.Add(f);
             newParticle2.transformations.Add(r);
             ForegroundLayer.AddSprite(newParticle2);
-            GameHost.ParticleTracker.Track(newParticle2);
+            GameHost.ParticlePhysics.AddParticle(newParticle2);
         }
     }
 
@@ -1184,8 +1184,8 @@ internal abstract class GameplayObject : IDisposable
         {
             int length = flashLength;
             // The flash is clipped to the object's end time. A negative result skips the object.
-            if (length + Clock<int>.Read(AudioEngine.Time) > hitobject.EndTime)
-                length = hitobject.EndTime - Clock<int>.Read(AudioEngine.Time);
+            if (length + Clock<int>.Read(AudioEngine.CurrentTime) > hitobject.EndTime)
+                length = hitobject.EndTime - Clock<int>.Read(AudioEngine.CurrentTime);
 
             if (length >= 0 && !hitobject.isHitFinished && hitobject.IsWithinDisplayWindow)
             {
@@ -1195,16 +1195,16 @@ internal abstract class GameplayObject : IDisposable
                 int s = Math.Max(25, 300 - hitobject.Colour.R - hitobject.Colour.G - hitobject.Colour.B);
                 Color spriteColour = new Color((byte)Math.Min(hitobject.Colour.R + s, 255), (byte)Math.Min(hitobject.Colour.G + s, 255), (byte)Math.Min(hitobject.Colour.B + s, 255));
 
-                if (ConfigManager.HitLighting)
+                if (ConfigManager.ShowHitLighting)
                 {
-                    AnimatedSprite2 p = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(2065990824), true, false, true, SkinSource.All), hitobject.HitSprites[0].LayoutMode, Anchor.Centre,
+                    AnimatedSprite2 p = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(2065990824), true, false, true, SkinSource.All), hitobject.SpriteCollection[0].LayoutMode, Anchor.Centre,
                                                             RestartTarget.Audio, hitobject.Position, 0, false, hitobject.Colour);
                     p.scaleValue = 1.2f;
                     // Fades in to 0.5 over 50 ms, then fades out over twice the flash length.
-                    p.transformations.Add(new Transformation(TransformationType.Fade, 0, 0.5f, Clock<int>.Read(AudioEngine.Time), Clock<int>.Read(AudioEngine.Time) + 50));
-                    p.transformations.Add(new Transformation(TransformationType.Fade, 0.5f, targetAlpha, Clock<int>.Read(AudioEngine.Time) + 50, Clock<int>.Read(AudioEngine.Time) + length * 2));
+                    p.transformations.Add(new Transformation(TransformationType.Fade, 0, 0.5f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 50));
+                    p.transformations.Add(new Transformation(TransformationType.Fade, 0.5f, targetAlpha, Clock<int>.Read(AudioEngine.CurrentTime) + 50, Clock<int>.Read(AudioEngine.CurrentTime) + length * 2));
                     p.isCulled = true;
-                    Controller.Beatmap.Sprites.AddSprite(p);
+                    Controller.Beatmap.SpriteManager.AddSprite(p);
                 }
 
                 foreach (AnimatedSprite2 pr in hitobject.RenderedSprites)
@@ -1218,8 +1218,8 @@ internal abstract class GameplayObject : IDisposable
                         p2.Colour = spriteColour;
                         // Cloned fades are removed so that only the new fade drives the copy.
                         p2.transformations.RemoveAll(u => u.Type == TransformationType.Fade);
-                        p2.transformations.Add(new Transformation(TransformationType.Fade, pr.Opacity * 0.3f, targetAlpha * pr.Opacity, Clock<int>.Read(AudioEngine.Time), Clock<int>.Read(AudioEngine.Time) + length));
-                        Controller.Beatmap.Sprites.AddSprite(p2);
+                        p2.transformations.Add(new Transformation(TransformationType.Fade, pr.Opacity * 0.3f, targetAlpha * pr.Opacity, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + length));
+                        Controller.Beatmap.SpriteManager.AddSprite(p2);
                     }
                 }
             }
@@ -1247,7 +1247,7 @@ internal abstract class GameplayObject : IDisposable
         // This finds the first unfinished object still inside the miss window. If it starts before
         // the current note, the tap shakes.
         foreach (HitObject hitObject in Beatmap.HitObjects)
-            if (hitObject.StartTime + BeatmapData.MissWindow > Clock<int>.Read(AudioEngine.Time) && !hitObject.isHitFinished)
+            if (hitObject.StartTime + BeatmapData.HitWindowMiss > Clock<int>.Read(AudioEngine.CurrentTime) && !hitObject.isHitFinished)
             {
                 if (hitObject.StartTime < currentNote.StartTime && hitObject != currentNote)
                     flag = false;
@@ -1256,7 +1256,7 @@ internal abstract class GameplayObject : IDisposable
 
         // Taps 400 ms or more from the note shake: at note 5000, time 4650 hits and time 4600
         // shakes.
-        if (!flag || Math.Abs(currentNote.StartTime - Clock<int>.Read(AudioEngine.Time)) >= 400)
+        if (!flag || Math.Abs(currentNote.StartTime - Clock<int>.Read(AudioEngine.CurrentTime)) >= 400)
             return ShakeReaction.Shake;
 
         return ShakeReaction.Hit;

@@ -33,13 +33,13 @@ internal class GameplayOverlay : GameplayComponent
     public override void Update()
     {
         // With no hit objects there is nothing to report.
-        if (Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod == 0)
+        if (Beatmap.HitObjectCount == 0)
         {
             return;
         }
 
         // Render load as a ratio. Above 5.0 the stats text turns red and its flag is set.
-        double num = (double) (Camera.cxz.hYQNrUHVjqBteSGAUR_Me2U + Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.hYQNrUHVjqBteSGAUR_Me2U) / (double) (GameHost.aaa * GameHost.aaa) / 786432.0;
+        double num = (double) (Camera.cxz.hYQNrUHVjqBteSGAUR_Me2U + Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.hYQNrUHVjqBteSGAUR_Me2U) / (double) (GameHost.SpriteRatio * GameHost.SpriteRatio) / 786432.0;
         if (GameHost.IsActive2)
         {
             statsText.bxa = ((num > 5.0) ?
@@ -49,9 +49,9 @@ internal class GameplayOverlay : GameplayComponent
             // 1, 23, 45.
             statsText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rw<string> (-1853587721), new object[]
             {
-                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 1000 / 60,
-                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 60000 / 1000,
-                Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) % 1000 / 10,
+                Clock<int>.Read (AudioEngine.CurrentTime) / 1000 / 60,
+                Clock<int>.Read (AudioEngine.CurrentTime) % 60000 / 1000,
+                Clock<int>.Read (AudioEngine.CurrentTime) % 1000 / 10,
                 num
             });
         }
@@ -59,19 +59,19 @@ internal class GameplayOverlay : GameplayComponent
         // The first call always refreshes. After that the text is rebuilt at most once per 200 ms
         // bucket, and only once the clock is more than 200 past the end of the object at index
         // cuq. Example: 1234 ms gives bucket 6.
-        if (this.lastUpdateTick == -1 || (Beatmap.cuq >= 0 && (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - Beatmap.cus[Beatmap.cuq].EndTime) > 200 && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 200 > this.lastUpdateTick))
+        if (this.lastUpdateTick == -1 || (Beatmap.currentHitObject >= 0 && (Clock<int>.Read (AudioEngine.CurrentTime) - Beatmap.HitObjects[Beatmap.currentHitObject].EndTime) > 200 && Clock<int>.Read (AudioEngine.CurrentTime) / 200 > this.lastUpdateTick))
         {
-            this.lastUpdateTick = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) / 200;
+            this.lastUpdateTick = Clock<int>.Read (AudioEngine.CurrentTime) / 200;
             if (GameplayComponent.PlayMode2 == PlayModes.OsuMania)
             {
                 infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rx<string> (1593314661), new object[]
                 {
-                    GameplayComponent.ActiveMods.czv,
-                    GameplayComponent.ActiveMods.czt,
-                    GameplayComponent.ActiveMods.czw,
-                    GameplayComponent.ActiveMods.czs,
-                    GameplayComponent.ActiveMods.czu,
-                    GameplayComponent.ActiveMods.czx,
+                    GameplayComponent.ActiveMods.CountGeki,
+                    GameplayComponent.ActiveMods.Count300,
+                    GameplayComponent.ActiveMods.CountKatu,
+                    GameplayComponent.ActiveMods.Count100,
+                    GameplayComponent.ActiveMods.Count50,
+                    GameplayComponent.ActiveMods.CountMiss,
                     (this.judgedCount > 0) ?
                         ((float) this.offTimingCount / (float) this.judgedCount * 100f) :
                         0f,
@@ -87,10 +87,10 @@ internal class GameplayOverlay : GameplayComponent
             {
                 infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.sa<string> (-1574155229), new object[]
                 {
-                    GameplayComponent.ActiveMods.czt,
-                    GameplayComponent.ActiveMods.czs,
-                    GameplayComponent.ActiveMods.czu,
-                    GameplayComponent.ActiveMods.czx,
+                    GameplayComponent.ActiveMods.Count300,
+                    GameplayComponent.ActiveMods.Count100,
+                    GameplayComponent.ActiveMods.Count50,
+                    GameplayComponent.ActiveMods.CountMiss,
                     (this.judgedCount > 0) ?
                         ((float) this.offTimingCount / (float) this.judgedCount * 100f) :
                         0f,
@@ -116,7 +116,7 @@ internal class GameplayOverlay : GameplayComponent
         }
 
         // Automatic play is cleared on exit so it does not carry into the next screen.
-        InputState.yf0laRRIY3UTNL1dWs5YWsA = false;
+        InputState.ReplayMode = false;
         base.Dispose2 (a);
     }
 
@@ -130,58 +130,58 @@ internal class GameplayOverlay : GameplayComponent
             {
                 // Toggling is ignored unless aas is set, and also once the clock has reached the
                 // end of the last object.
-                if (!GameHost.aas || Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) >= Beatmap.cus[Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].EndTime)
+                if (!GameHost.IsTestMode || Clock<int>.Read (AudioEngine.CurrentTime) >= Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime)
                 {
                     return;
                 }
 
-                InputState.yf0laRRIY3UTNL1dWs5YWsA = !InputState.yf0laRRIY3UTNL1dWs5YWsA;
-                if (InputState.yf0laRRIY3UTNL1dWs5YWsA)
+                InputState.ReplayMode = !InputState.ReplayMode;
+                if (InputState.ReplayMode)
                 {
                     // Move bhx to the first frame at or after the current time, then back up two
                     // frames, clamped at 0, so playback resumes slightly before now.
-                    while (InputState.bia.ni29lKGUAhVcECOA8lYMXlc[InputState.bhx].time < Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk))
+                    while (InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time < Clock<int>.Read (AudioEngine.CurrentTime))
                     {
-                        InputState.bhx++;
+                        InputState.ReplayFrameIndex++;
                     }
 
-                    InputState.bhx -= 2;
-                    if (InputState.bhx < 0)
+                    InputState.ReplayFrameIndex -= 2;
+                    if (InputState.ReplayFrameIndex < 0)
                     {
-                        InputState.bhx = 0;
+                        InputState.ReplayFrameIndex = 0;
                     }
 
                     // Objects that ended before now are marked. The loop stops at the first object
                     // not yet ended, so later objects stay unmarked even if they ended earlier.
-                    foreach (HitObject h in Beatmap.cus)
+                    foreach (HitObject h in Beatmap.HitObjects)
                     {
-                        if (h.EndTime >= Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk))
+                        if (h.EndTime >= Clock<int>.Read (AudioEngine.CurrentTime))
                         {
                             break;
                         }
 
-                        h.dcd = true;
+                        h.isHitFinished = true;
                     }
                 }
 
-                NotificationManager.ShowMessage (Module1.rx<string> (-1652013527) + (InputState.yf0laRRIY3UTNL1dWs5YWsA ?
+                NotificationManager.ShowMessage (Module1.rx<string> (-1652013527) + (InputState.ReplayMode ?
                                                             Module1.ry<string> (1940479837) :
                                                             Module1.rz<string> (-1205864599)), 2000);
                 return;
             }
        case Keys.B:
-               BeatmapData.M1BkEYnk4avgbg3DaVVbhnI.Add (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk));
+               BeatmapData.Bookmarks.Add (Clock<int>.Read (AudioEngine.CurrentTime));
                NotificationManager.ShowMessage (Module1.rz<string> (-514743958), 1000);
                this.bookmarksChanged = true;
                return;
        case Keys.F1:
-               GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx (GameMode.Edit);
+               GameHost.ChangeMode (GameMode.Edit);
                return;
        case Keys.F2:
                // Store the current time before switching, so the editor opens at it; F1 leaves it
                // untouched.
-               GameHost.m3oa_ivNJOh7UNzQAYxKFMM = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
-               GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx (GameMode.Edit);
+               GameHost.ResumeTime = Clock<int>.Read (AudioEngine.CurrentTime);
+               GameHost.ChangeMode (GameMode.Edit);
                return;
        }
    }
@@ -199,7 +199,7 @@ internal class GameplayOverlay : GameplayComponent
         BackgroundLayer.cbd (this.statsText);
         // i is the stats text height scaled by _3VucJptcWY6yC9O97l3llU. infoText starts just below
         // it, and beatmapText sits i * 9 + 6 below infoText.
-        int i = (int) (this.statsText.dz8SZphS2U6Ue74KclKMeIfzF4yY9bO1KKfZOQlHEH0l ().Y * 1f / GameHost._3VucJptcWY6yC9O97l3llU);
+        int i = (int) (this.statsText.dz8SZphS2U6Ue74KclKMeIfzF4yY9bO1KKfZOQlHEH0l ().Y * 1f / GameHost.WindowRatio);
         this.infoText = new TextSprite ("", 10f, new Vector2 (1f,
             (float) (50 + i)), Vector2.Zero, 1f, true, Color.White,
             true)
@@ -226,11 +226,11 @@ internal class GameplayOverlay : GameplayComponent
             this.Count100,
             BeatmapLibrary.SelectedBeatmapEntry.htw
         });
-        TimingPoint rn = AudioEngine.hvs;
+        TimingPoint rn = AudioEngine.ActiveTimingPoint;
         // With no timing point, IsCursorHidden keeps its previous value.
         if (rn != null)
         {
-            GameplayComponent.IsCursorHidden = rn.hvq;
+            GameplayComponent.IsCursorHidden = rn.KiaiMode;
         }
 
         if (GameplayComponent.IsCursorHidden)
@@ -247,7 +247,7 @@ internal class GameplayOverlay : GameplayComponent
 
     internal override void OnHitRecorded(HitObject a)
     {
-        int num = Math.Abs (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - a.StartTime);
+        int num = Math.Abs (Clock<int>.Read (AudioEngine.CurrentTime) - a.StartTime);
         // Any hit more than 20 ms from its start time, early or late, counts as off-timing.
         if (num > 20)
         {
@@ -259,7 +259,7 @@ internal class GameplayOverlay : GameplayComponent
         // averageOffset = 1.5, averageWeight = 0.05, shown offset = 30.
         this.averageOffset = (0.95 * this.averageOffset) + (0.05 *
                                                                 (double)
-                                                                (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - a.StartTime));
+                                                                (Clock<int>.Read (AudioEngine.CurrentTime) - a.StartTime));
         this.averageWeight = 1.0 - ((1.0 - this.averageWeight) * 0.95);
         // 0.95^n falls below 0.01 at about n = 90; from then on the correction is dropped and the
         // weight stays at 1.0.

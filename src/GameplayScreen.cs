@@ -87,9 +87,9 @@ internal class GameplayScreen : DrawableGameComponent
 	{
 		// Sounds and input hooks are removed before the sprites are torn down, so no callback can
 		// reach a disposed hudContainer.
-		AudioEngine.StopLoopedSample(loopedSampleChannel);
+		AudioEngine.StopChannel(loopedSampleChannel);
 		AudioEngine.StopAllLoops();
-		InputManager.OnKeyPressed -= new InputManager.KeyEventHandler(OnKeyDown);
+		KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyEventHandler(OnKeyDown);
 		GameEvents.ExitRequested -= OnExitRequested;
 		if (BeatmapLibrary.SelectedBeatmapEntry != null)
 		{
@@ -103,8 +103,8 @@ internal class GameplayScreen : DrawableGameComponent
 		{
 			resultsScreen.OnExiting();
 		}
-		GameHost.OverlaySprites.RemoveSprite(fadeOverlay);
-		GameHost.OverlaySprites.RemoveSpritesByOwner(Module1.rz<string>(1284823186));
+		GameHost.OverlaySpriteManager.RemoveSprite(fadeOverlay);
+		GameHost.OverlaySpriteManager.RemoveSpritesByOwner(Module1.rz<string>(1284823186));
 		hudContainer.Dispose();
 		base.Dispose(disposing);
 	}
@@ -457,7 +457,7 @@ internal class GameplayScreen : DrawableGameComponent
 		AddRankIndicator(delay);
 		if (score.Perfect)
 		{
-			// This sprite goes to the global GameHost.OverlaySprites instead of hudContainer, so
+			// This sprite goes to the global GameHost.OverlaySpriteManager instead of hudContainer, so
 			// disposing hudContainer does not remove it.
 			sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(47692474), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(200f, 430f), 0.99f, true, Color.TransparentWhite, Module1.rw<string>(2099803032));
 			transformation = new Transformation(TransformationType.Scale, 1.1f, 1f, animationStart + delay, animationStart + delay + 600);
@@ -466,7 +466,7 @@ internal class GameplayScreen : DrawableGameComponent
 			transformation = new Transformation(TransformationType.Fade, 0f, 1f, animationStart + delay, animationStart + delay + 600);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
-			GameHost.OverlaySprites.AddSprite(sprite);
+			GameHost.OverlaySpriteManager.AddSprite(sprite);
 			drawableList.Add(sprite);
 		}
 		// The progress trail runs for 4000 ms starting at animationStart.
@@ -555,10 +555,10 @@ internal class GameplayScreen : DrawableGameComponent
 		bool wasStreaming = InputState.ReplayStreaming;
 		InputState.ReplayMode = false;
 		InputState.ReplayStreaming = false;
-		InputState.ReplayFrame = 0;
+		InputState.ReplayFrameIndex = 0;
 		// The intro timeline starts 300 ms from now.
 		animationStart = GameHost.Time + 300;
-		InputManager.OnKeyPressed += new InputManager.KeyEventHandler(OnKeyDown);
+		KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyEventHandler(OnKeyDown);
 		GameEvents.ExitRequested += OnExitRequested;
 		spinnerSprite = new AnimatedSprite2(SkinManager.LoadFromSkin(Module1.sa<string>(738662242)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(530f, 170f), 0.05f, true, Color.White);
 		spinnerSprite.isCulled = true;
@@ -601,7 +601,7 @@ internal class GameplayScreen : DrawableGameComponent
 		CreateHud();
 		LoadScore(currentScore);
 		base.Initialize();
-		GameHost.FinishTransition();
+		GameHost.LoadComplete();
 		// A local replay that is not streamed skips the intro at once and returns, so the looped
 		// sound is never started on that path.
 		if (isRestarting && !wasStreaming)
@@ -611,7 +611,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		// The looped sound plays only when more Flags are true than false. A tie or an empty list
 		// plays nothing.
-		if (currentScore.Flags.FindAll((bool a) => a).Count > currentScore.Flags.FindAll((bool a) => !a).Count)
+		if (currentScore.EnabledMods.FindAll((bool a) => a).Count > currentScore.EnabledMods.FindAll((bool a) => !a).Count)
 		{
 			loopedSampleChannel = AudioEngine.PlayLoopedSample(AudioEngine.SampleResultsLoop, false);
 		}
@@ -844,7 +844,7 @@ internal class GameplayScreen : DrawableGameComponent
 				}
 				// Sprites placed on the shared overlay layer under this owner tag are rewound the
 				// same way, since they are not in hudContainer.
-				foreach (AnimatedSprite2 owned in GameHost.OverlaySprites.FindSpritesByOwner(Module1.rz<string>(1284823186)))
+				foreach (AnimatedSprite2 owned in GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.rz<string>(1284823186)))
 				{
 					foreach (Transformation transformation in owned.transformations)
 					{
@@ -853,7 +853,7 @@ internal class GameplayScreen : DrawableGameComponent
 					}
 				}
 			}
-			GameHost.OverlaySprites.RemoveSprite(fadeOverlay);
+			GameHost.OverlaySpriteManager.RemoveSprite(fadeOverlay);
 			// Returning false tells callers that this click was used to skip the intro, so they
 			// must not go on to replay or retry.
 			return false;
@@ -870,7 +870,7 @@ internal class GameplayScreen : DrawableGameComponent
 	}
 	protected virtual void QuitToMenu()
 	{
-		AudioEngine.PlaySample(AudioEngine.SampleBack);
+		AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
 		GameHost.ChangeMode(GameMode.SelectPlay);
 		// A pending fetch handler is detached before the score's replay data is cleared below.
 		if (retryPending)
@@ -902,7 +902,7 @@ internal class GameplayScreen : DrawableGameComponent
 			pauseOverlayVisible = false;
 			isPaused = true;
 		};
-		GameHost.ShowOverlay(resultsScreen);
+		GameHost.ShowDialog(resultsScreen);
 		pauseOverlayVisible = true;
 	}
 }

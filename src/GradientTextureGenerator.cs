@@ -10,7 +10,7 @@ internal class GradientTextureGenerator : TrailRendererBase {
     /// The accent colour supplies the gradient colours. borderColor passes through unchanged for
     /// the border band.
     /// </summary>
-    protected override p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H __nd4b62bc66e38d1c49caee52a(Color accentColor, Color borderColor) {
+    protected override GlTexture __nd4b62bc66e38d1c49caee52a(Color accentColor, Color borderColor) {
         Color end, mult;
         ComputeEdgeColors(accentColor, out end, out mult);
         return CreateTexture(borderColor, end, mult);
@@ -22,8 +22,8 @@ internal class GradientTextureGenerator : TrailRendererBase {
     /// </summary>
     internal static void ComputeEdgeColors(Color baseColor, out Color innerColor, out Color outerColor) {
         Color bgColor = new Color(baseColor.R, baseColor.G, baseColor.B, (byte)180);
-        innerColor = ColorMath.bnn(bgColor, 0.5f);
-        outerColor = ColorMath.bno(bgColor, 0.1f);
+        innerColor = ColorMath.Lighten(bgColor, 0.5f);
+        outerColor = ColorMath.Darken(bgColor, 0.1f);
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ internal class GradientTextureGenerator : TrailRendererBase {
     /// texture constructor and TextureSize must all stay at 128x1, or the copy reads outside the
     /// drawn strip.
     /// </summary>
-    private p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H RenderGradientTexture(Color shadowColor, Color borderColor, Color innerColor, Color outerColor, float feather) {
+    private GlTexture RenderGradientTexture(Color shadowColor, Color borderColor, Color innerColor, Color outerColor, float feather) {
         Gl.glPushAttrib(8192u);
         Gl.glViewport(0, 0, 128, 1);
         Gl.glDisable(2929u);
@@ -47,8 +47,8 @@ internal class GradientTextureGenerator : TrailRendererBase {
         Gl.glClear(16384u);
         // Later clears, including the one at the end, use fully transparent black.
         Gl.glClearColor(0f, 0f, 0f, 0f);
-        Color color4 = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.33333334f);
-        Color color5 = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.6666667f);
+        Color color4 = ColorMath.Blend(outerColor, innerColor, 0.33333334f);
+        Color color5 = ColorMath.Blend(outerColor, innerColor, 0.6666667f);
         float gradientStart = 0.1875f;
         float gradientEnd = 1f;
         // With these bounds the stops fall at 0.390625, 0.59375 and 0.796875.
@@ -80,25 +80,25 @@ internal class GradientTextureGenerator : TrailRendererBase {
         Gl.glVertex2f(threeQuarter + feather, 0f);
         Gl.glVertex2f(1.5f, 0f);
         Gl.glEnd();
-        p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H texture = new p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H(128, 1);
+        GlTexture texture = new GlTexture(128, 1);
         int[] textureIds = new int[1];
         Gl.glGenTextures(1, textureIds);
-        Gl.glEnable(GlConstants.ccd);
-        Gl.glBindTexture(GlConstants.ccd, textureIds[0]);
-        Gl.glTexParameteri(GlConstants.ccd, 10241u, 9729);
-        Gl.glTexParameteri(GlConstants.ccd, 10240u, 9729);
-        Gl.glCopyTexImage2D(GlConstants.ccd, 0, 6408u, 0, 0, 128, 1, 0);
-        Gl.glDisable(GlConstants.ccd);
-        texture.Tw1ZEE9piV7jOLh0U3Ja0uA(textureIds[0]);
+        Gl.glEnable(GlConstants.TextureTarget);
+        Gl.glBindTexture(GlConstants.TextureTarget, textureIds[0]);
+        Gl.glTexParameteri(GlConstants.TextureTarget, 10241u, 9729);
+        Gl.glTexParameteri(GlConstants.TextureTarget, 10240u, 9729);
+        Gl.glCopyTexImage2D(GlConstants.TextureTarget, 0, 6408u, 0, 0, 128, 1, 0);
+        Gl.glDisable(GlConstants.TextureTarget);
+        texture.SetId(textureIds[0]);
         // Restores the attribute state pushed at the start. The clear below then wipes the strip
         // from the framebuffer with the transparent clear colour.
         Gl.glPopAttrib();
-        GlConstants.qohZdo3094jhkuL03zvUkgyb91SWfpm8ztki9NtBgIi0(false);
+        GlConstants.SetupViewport(false);
         Gl.glClear(16384u);
         return texture;
     }
 
-    private p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H CreateTexture(Color borderColor, Color innerColor, Color outerColor) {
+    private GlTexture CreateTexture(Color borderColor, Color innerColor, Color outerColor) {
         // The feather is 0.5 divided by the field, clamped to 0.01171875..0.0625, which is 1.5 to
         // 8 pixels. For example, 20 gives 0.025, or 3.2 pixels. A zero field gives infinity, which
         // clamps to 0.0625.

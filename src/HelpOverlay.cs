@@ -24,9 +24,9 @@ internal class HelpOverlay : ManagedResourceBase
 
 	public HelpOverlay()
 	{
-		this.backgroundSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-646736988)), Fields.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, 0f), 0.8f, true, new Color(0, 0, 0, 128));
+		this.backgroundSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-646736988)), FieldType.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, 0f), 0.8f, true, new Color(0, 0, 0, 128));
 		this.clock.Add(this.backgroundSprite);
-		this.spinnerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1252358064)), Fields.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-100f, 11f), 1f, true, Color.White);
+		this.spinnerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1252358064)), FieldType.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-100f, 11f), 1f, true, Color.White);
 		Transformation rotation = new Transformation(TransformationType.Rotation, 0f, 6.2831855f, GameHost.Time, GameHost.Time + 1500);
 		rotation.Loop = true;
 		this.spinnerSprite.isLooping = true;
@@ -36,7 +36,7 @@ internal class HelpOverlay : ManagedResourceBase
 		this.statusText = new TextSprite(Module1.rz<string>(-668274450), 8f, new Vector2(-88f, 18f), 1f, true, Color.White);
 		this.statusText.AlwaysRender = false;
 		this.statusText.VisibleOnSongSelect = false;
-		this.statusText.LayoutMode = Fields.NativeSnapBottomCentre;
+		this.statusText.LayoutMode = FieldType.NativeSnapBottomCentre;
 		this.clock.Add(this.statusText);
 		// Must run after every sprite is added. All start transparent and 25 units above their
 		// place, so the first show fades them in and slides them down.
@@ -46,9 +46,9 @@ internal class HelpOverlay : ManagedResourceBase
 			sprite.Position.Y -= 25f;
 		});
 		// Only modifier plus F1 toggles the panel; other keys are ignored.
-		InputManager.OnKeyPressed += new InputManager.KeyEventHandler((object sender, Keys key) =>
+		KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyEventHandler((object sender, Keys key) =>
 		{
-			if (InputManager.IsModifierHeld && key == Keys.F1)
+			if (KeyboardHandler.IsModifierHeld && key == Keys.F1)
 			{
 				this.ToggleHelp();
 			}
@@ -66,11 +66,11 @@ internal class HelpOverlay : ManagedResourceBase
 				this.helpContainer.Dispose();
 			}
 			this.StatusMessage = Module1.ry<string>(-1454231756);
-			this.helpContainer = new TextContainer(Module1.rw<string>(808986682), new Vector2(-100f, 0f), new Vector2(550f, GameHost.BaseHeight + 260f * GameHost.HeightRatio), 0.8f, Color.TransparentWhite);
+			this.helpContainer = new TextContainer(Module1.rw<string>(808986682), new Vector2(-100f, 0f), new Vector2(550f, GameHost.BaseHeight + 260f * GameHost.WindowRatio), 0.8f, Color.TransparentWhite);
 			this.helpContainer.hasAnimations = true;
 			this.helpContainer.Completed += new EventHandler(this.OnHelpClicked);
 			this.helpContainer.Activated += new VoidDelegate(this.OnHelpActivated);
-			GameHost.OverlaySprites.Add(this.helpContainer);
+			GameHost.OverlaySpriteManager.Add(this.helpContainer);
 			return;
 		}
 		this.IsVisible = false;
@@ -144,7 +144,7 @@ internal class HelpOverlay : ManagedResourceBase
 
 	private void OnHelpClicked(object sender, EventArgs e)
 	{
-		GameHost.Navigate(Module1.rz<string>(-218133834));
+		GameHost.OpenUrl(Module1.rz<string>(-218133834));
 		this.IsVisible = false;
 		this.helpContainer.isFlipped = false;
 		this.helpContainer.ownsTexture = true;

@@ -23,7 +23,6 @@ using osu.Graphics.Renderers;
 using osu.Helpers;
 using osu.GameModes.Play.Rulesets.Osu;
 using osu.GameModes.Edit;
-using osu.GameplayElements.Scoring;
 using System.Linq;
 internal class HitCircle : HitJudgementBase
 {
@@ -100,9 +99,9 @@ internal class HitCircle : HitJudgementBase
 	{
 	}
 
-	protected override void OnStateChanged(bool state)
+	protected override void OnDeselected(bool state)
 	{
-		base.OnStateChanged(state);
+		base.OnDeselected(state);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -113,7 +112,7 @@ internal class HitCircle : HitJudgementBase
 		this.EndTime = b;
 		this.Type = HitObjectType.Circle;
 		this.SoundType = HitObjectSoundType.None;
-		this.SampleSetMain = SampleSet.None;
+		this.SampleSet = SampleSet.None;
 		this.SampleSetAdditions = SampleSet.None;
 		int num = this.PreEmpt;
 		if (newCombo)
@@ -133,7 +132,7 @@ internal class HitCircle : HitJudgementBase
 		{
 			this.SoundType |= HitObjectSoundType.Clap;
 		}
-		bool flag = GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.Hidden);
+		bool flag = GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Hidden);
 		Color color = Color.White;
 		// The textures are cached statically for all circles. They are reloaded when any is
 		// missing or disposed, or when a subclass asks for a different TextureName.
@@ -149,7 +148,7 @@ internal class HitCircle : HitJudgementBase
 		// ShiftTime, ApplyColour and OnJudged still touch it.
 		if (this.UseSkinFallback && !flag)
 		{
-			this.Sprites.Add(this.CircleSprite);
+			this.SpriteCollection.Add(this.CircleSprite);
 		}
 		// The ring fades in over twice FadeInTime, capped so it ends by the hit time. With b=5000,
 		// num=1200 and FadeInTime=400, it fades 3800..4600.
@@ -157,22 +156,22 @@ internal class HitCircle : HitJudgementBase
 		// It shrinks from 4x to exactly 1x at the hit time.
 		this.CircleSprite.transformations.Add(new Transformation(TransformationType.Scale, 4f, 1f, b - num, b));
 		this.BodySprite = new AnimatedSprite2(bodyTexture, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(this.StartTime), false, color);
-		this.Sprites.Add(this.BodySprite);
+		this.SpriteCollection.Add(this.BodySprite);
 		this.BodySprite.Lifetime = 1;
-		this.DimSprites.Add(this.BodySprite);
+		this.DimCollection.Add(this.BodySprite);
 		// The overlay and the number take opposite offsets of 1 or 2. OverlayAboveNumber therefore
 		// swaps their order against each other.
 		this.Arrow = new AnimatedSprite(arrowTextures, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(this.StartTime - (BeatmapData.OverlayAboveNumber ? 2 : 1)), false, Color.White);
 		this.Arrow.FrameDelay = 30d;
-		this.Sprites.Add(this.Arrow);
-		this.DimSprites.Add(this.Arrow);
+		this.SpriteCollection.Add(this.Arrow);
+		this.DimCollection.Add(this.Arrow);
 		this.ComboSprite = new TextSprite2(null, SkinManager.Current.FontHitCircle, SkinManager.Current.FontHitCircleOverlap, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(this.StartTime - (BeatmapData.OverlayAboveNumber ? 1 : 2)), false, Color.White);
 		// This matches NumberScale. OnJudged also scales the number by 0.8.
 		this.ComboSprite.scaleValue = 0.8f;
 		if (this.IsVisibleByDefault)
 		{
-			this.Sprites.Add(this.ComboSprite);
-			this.DimSprites.Add(this.ComboSprite);
+			this.SpriteCollection.Add(this.ComboSprite);
+			this.DimCollection.Add(this.ComboSprite);
 		}
 
 		Transformation tr;
@@ -191,12 +190,12 @@ internal class HitCircle : HitJudgementBase
 		this.BodySprite.transformations.Add(tr.Clone());
 		this.Arrow.transformations.Add(tr.Clone());
 		this.ComboSprite.transformations.Add(tr.Clone());
-		if (GameHost.Mode == GameMode.Edit)
+		if (GameHost.CurrentMode == GameMode.Edit)
 		{
 			// The editor label uses RestartTarget.Game, so RefreshFadeStates in subclasses leaves
 			// it alone.
 			this.LabelSprite = new AnimatedSprite2(labelTexture, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Game, this.Position, SpriteManager3.ComputeLowTint(this.StartTime - 2), true, Color.TransparentWhite);
-			this.Sprites.Add(this.LabelSprite);
+			this.SpriteCollection.Add(this.LabelSprite);
 			tr = new Transformation(TransformationType.Fade, 1f, 0f, b, b + BeatmapData.EditorFadeOutTime);
 			this.BodySprite.transformations.Add(tr.Clone());
 			this.Arrow.transformations.Add(tr.Clone());
@@ -251,7 +250,7 @@ internal class HitCircle : HitJudgementBase
 		result.ApplyColour(this.Colour, true);
 		result.ComboNumber = this.ComboNumber;
 		result.CustomSampleIndex = this.CustomSampleIndex;
-		result.SampleSetMain = this.SampleSetMain;
+		result.SampleSet = this.SampleSet;
 		result.SampleSetAdditions = this.SampleSetAdditions;
 		return result;
 	}
@@ -259,14 +258,14 @@ internal class HitCircle : HitJudgementBase
 	internal override void SetPosition(Vector2 value)
 	{
 		this.Position = value;
-		// Only drawn sprites move. A ring kept out of Sprites keeps its old position.
-		foreach (AnimatedSprite2 sprite in this.Sprites)
+		// Only drawn sprites move. A ring kept out of SpriteCollection keeps its old position.
+		foreach (AnimatedSprite2 sprite in this.SpriteCollection)
 		{
 			sprite.Position = value;
 		}
 	}
 
-	internal override void ShiftTime(int value)
+	internal override void SetStartTime(int value)
 	{
 		// The delta is taken before StartTime is overwritten. Moving from 1000 to 1250 shifts
 		// every sprite by 250.
@@ -328,31 +327,31 @@ internal class HitCircle : HitJudgementBase
 			return;
 		}
 		// When not kept, every drawn sprite stops animating.
-		foreach (AnimatedSprite2 sprite in this.Sprites)
+		foreach (AnimatedSprite2 sprite in this.SpriteCollection)
 		{
 			sprite.transformations.Clear();
 		}
 	}
 
-	internal override bool IsVisibleAtTime
+	internal override bool IsWithinDisplayWindow
 	{
 		get
 		{
 			// Visible from the start of the pre-empt through FadeOutTime plus EditorFadeOutTime
 			// after EndTime, inclusive at both ends.
-			return Clock<int>.Read(AudioEngine.AudioClock) >= this.StartTime - this.PreEmpt && !(Clock<int>.Read(AudioEngine.AudioClock) > this.EndTime + BeatmapData.FadeOutTime + BeatmapData.EditorFadeOutTime);
+			return Clock<int>.Read(AudioEngine.CurrentTime) >= this.StartTime - this.PreEmpt && !(Clock<int>.Read(AudioEngine.CurrentTime) > this.EndTime + BeatmapData.FadeOutTime + BeatmapData.EditorFadeOutTime);
 		}
 	}
 
 	internal override void ApplyColour(Color value, bool overwriteDefault = true)
 	{
 		// Setting the same colour again does nothing, unless overwriteDefault is false. In that
-		// case the sprites are recoloured but Colour and DarkColour keep their values.
+		// case the sprites are recoloured but Colour and DimmedColour keep their values.
 		if (value != this.Colour || !overwriteDefault)
 		{
 			this.BodySprite.Colour = value;
 			this.CircleSprite.Colour = value;
-			if (GameHost.Mode == GameMode.Edit)
+			if (GameHost.CurrentMode == GameMode.Edit)
 			{
 				if (this.editorColourTransform != null)
 				{
@@ -367,9 +366,9 @@ internal class HitCircle : HitJudgementBase
 			if (overwriteDefault)
 			{
 				this.Colour = value;
-				// DarkColour is 75% of each channel, for example (200,100,40) → (150,75,30). Alpha
+				// DimmedColour is 75% of each channel, for example (200,100,40) → (150,75,30). Alpha
 				// is always 255.
-				this.DarkColour = new Color((byte)Math.Max(0f, (float)value.R * 0.75f), (byte)Math.Max(0f, (float)value.G * 0.75f), (byte)Math.Max(0f, (float)value.B * 0.75f), 255);
+				this.DimmedColour = new Color((byte)Math.Max(0f, (float)value.R * 0.75f), (byte)Math.Max(0f, (float)value.G * 0.75f), (byte)Math.Max(0f, (float)value.B * 0.75f), 255);
 			}
 		}
 	}

@@ -22,7 +22,6 @@ using osu.Graphics.Renderers;
 using osu.Helpers;
 using osu.GameModes.Play.Rulesets.Osu;
 using osu.GameModes.Edit;
-using osu.GameplayElements.Scoring;
 using System.Linq;
 internal class HitCircleWithFade : HitCircle
 {
@@ -43,8 +42,8 @@ internal class HitCircleWithFade : HitCircle
 	{
 		// The approach ring and the default number are taken out of the drawn set. The number is
 		// replaced below only when hasArrow is set.
-		this.Sprites.Remove(this.CircleSprite);
-		this.Sprites.Remove(this.ComboSprite);
+		this.SpriteCollection.Remove(this.CircleSprite);
+		this.SpriteCollection.Remove(this.ComboSprite);
 		this.numberFadeIn = new Transformation(TransformationType.Fade, 0f, 1f, appearTime, appearTime + 150);
 		// Fades from 0 to 0, so the body and overlay it replaces stay invisible during this
 		// window.
@@ -63,8 +62,8 @@ internal class HitCircleWithFade : HitCircle
 			// The arrow takes the place of the combo number, with its own fade-in from appearTime.
 			this.ComboSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1464755220), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(startTime - 2), false, Color.White);
 			this.ComboSprite.transformations.Add(this.numberFadeIn);
-			this.Sprites.Add(this.ComboSprite);
-			this.DimSprites.Add(this.ComboSprite);
+			this.SpriteCollection.Add(this.ComboSprite);
+			this.DimCollection.Add(this.ComboSprite);
 		}
 		this.BodySprite.transformations.Clear();
 		this.BodySprite.transformations.Add(this.hiddenFade);
@@ -89,9 +88,9 @@ internal class HitCircleWithFade : HitCircle
 
 	internal void RefreshFadeStates()
 	{
-		for (int i = 0; i < this.Sprites.Count; i++)
+		for (int i = 0; i < this.SpriteCollection.Count; i++)
 		{
-			AnimatedSprite2 sprite = this.Sprites[i];
+			AnimatedSprite2 sprite = this.SpriteCollection[i];
 			// Sprites moved to RestartTarget.Game, such as judged ones or the editor label, keep
 			// their own animation.
 			if (sprite.Origin != RestartTarget.Game)
@@ -110,13 +109,13 @@ internal class HitCircleWithFade : HitCircle
 	internal void ApplyPlayFades()
 	{
 		// The editor keeps the instant disappearance.
-		if (GameHost.Mode == GameMode.Edit)
+		if (GameHost.CurrentMode == GameMode.Edit)
 		{
 			return;
 		}
-		for (int i = 0; i < this.Sprites.Count; i++)
+		for (int i = 0; i < this.SpriteCollection.Count; i++)
 		{
-			AnimatedSprite2 sprite = this.Sprites[i];
+			AnimatedSprite2 sprite = this.SpriteCollection[i];
 			sprite.transformations.Remove(this.instantFade);
 			sprite.transformations.Remove(this.fadeOut);
 			sprite.transformations.Remove(this.scaleUp);

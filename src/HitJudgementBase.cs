@@ -10,21 +10,21 @@ internal abstract class HitJudgementBase :
     internal override HitResult Judge()
     {
         isHitFinished = true;
-        var audioTime = AudioEngine.WqadbJmpFKLczMjf2FI1Vuk;
+        var audioTime = AudioEngine.CurrentTime;
         var time =
-            Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(
+            Clock<int>.Read(
                 audioTime);
         var offset = Math.Abs(time - StartTime);
-        if (offset < BeatmapData.Utn1BkKE9IXCTTmfA34MpRlJjHOnz5SMGVQ5gLNb2VQO)
+        if (offset < BeatmapData.HitWindow300)
             JudgedResult = HitResult.Hit300;
-        else if (offset < BeatmapData.cuh)
+        else if (offset < BeatmapData.HitWindow100)
             JudgedResult = HitResult.Hit100;
-        else if (offset < BeatmapData.vJcYiac4bJWEXX_R8UnIpjo)
+        else if (offset < BeatmapData.HitWindow50)
             JudgedResult = HitResult.Hit50;
         else
             JudgedResult = HitResult.Miss;
         if (JudgedResult > HitResult.Miss)
-            ScheduleHitSound();
+            PlayHitSound();
         OnJudged(JudgedResult > HitResult.Miss);
         return JudgedResult;
     }

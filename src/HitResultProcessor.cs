@@ -16,17 +16,17 @@ internal class HitResultProcessor : BeatmapData
         return new AutoplayHitFactory(this);
     }
 
-    protected override void ProcessHits(SliderObjectBase slider)
+    protected override void ApplyHitObject(SliderObjectBase slider)
     {
-        slider.UpdateSliderState();
+        slider.UpdateState();
         foreach (var nested in ((HitObjectContainer)slider).NestedObjects)
-            AddNestedObject(nested);
+            Add(nested);
     }
 
-    protected override void ProcessHitItems(HoldObjectBase hold)
+    protected override void ApplyHitObject(HoldObjectBase hold)
     {
         foreach (HitItem item in ((HitItemContainer)hold).Items)
-            AddNestedObject(item);
+            Add(item);
     }
 
     protected override void ResetState()
@@ -39,12 +39,12 @@ internal class HitResultProcessor : BeatmapData
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override HitResult ComputeHitResult(HitObject ho)
+    internal override HitResult ProcessHitResult(HitObject ho)
     {
         _ho = ho;
         HitResult result = ho.EvaluateHit();
         // Under Perfect, any result carrying the TickMiss bit is scored as a full miss.
-        if (GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.Perfect) && (result & HitResult.TickMiss) > 0)
+        if (GameplayComponent.ActiveMods != null && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Perfect) && (result & HitResult.TickMiss) > 0)
         {
             result = HitResult.Miss;
         }
@@ -52,13 +52,13 @@ internal class HitResultProcessor : BeatmapData
         if (result == HitResult.Miss)
             MissCount++;
 
-        int currentHitIndex = hitObjects.BinarySearch(ho);
+        int currentHitIndex = HitObjects.BinarySearch(ho);
         // BinarySearch returns the complement of the insertion point when not found; ~ turns it
         // back into an index.
         currentHitObject = currentHitIndex < 0 ? ~currentHitIndex : currentHitIndex;
         String currSessRating = String.Empty;
         // A combo ends on the last object or when the next object starts a new combo.
-        if (currentHitIndex == hitObjectCount - 1 || hitObjects[currentHitIndex + 1].NewCombo)
+        if (currentHitIndex == HitObjectCount - 1 || HitObjects[currentHitIndex + 1].NewCombo)
         {
             //This is the last hitobject in the combo
             currSessRating = MissCount == 0

@@ -29,16 +29,16 @@ internal class HoldNote : ManiaHitObject
 	public HoldNote(int column, int startTime, int endTime, HitObjectSoundType soundType) : base(column, startTime, soundType)
 	{
 		this.HitSoundType = soundType;
-		this.Type = NoteType.Long;
+		this.NoteType = NoteType.Long;
 		this.EndTime = endTime;
 		this.ShouldPlayRelease = true;
 		this.ComboTime = this.StartTime + GameConstants.Points100;
 		base.SpriteCollection[0].Texture = SkinManager.Load(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadString<string>(1561463953), SkinSource.Osu | SkinSource.Skin);
-		this.Body = new AnimatedSprite2(SkinManager.Load(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadText<string>(652538710), SkinSource.Osu | SkinSource.Skin), Fields.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.8f, false, Color.White);
+		this.Body = new AnimatedSprite2(SkinManager.Load(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadText<string>(652538710), SkinSource.Osu | SkinSource.Skin), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.8f, false, Color.White);
 		this.Body.isCulledOnScreen = true;
 		this.Body.FlipEffects = SpriteEffects.FlipVertically;
 		base.SpriteCollection.Add(this.Body);
-		this.Tail = new AnimatedSprite(SkinManager.LoadAll(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadString<string>(-831151223), SkinSource.Osu | SkinSource.Skin, true), Fields.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.795f, false, Color.White);
+		this.Tail = new AnimatedSprite(SkinManager.LoadAll(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadString<string>(-831151223), SkinSource.Osu | SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.795f, false, Color.White);
 		this.Tail.SetFrameDelay(30f);
 		this.Tail.IsPlaying = false;
 		this.Tail.isCulledOnScreen = true;
@@ -68,27 +68,27 @@ internal class HoldNote : ManiaHitObject
 		if(SkinManager.Current.LayeredHitSounds || !((this.SoundType & HitObjectSoundType.Whistle) > HitObjectSoundType.None))
 		{
 			// A loop that is already playing is left alone rather than restarted.
-			if(BASSActive.BASS_ACTIVE_PLAYING != Bass.BASS_ChannelIsActive(AudioEngine.NormalLoopChannel))
+			if(BASSActive.BASS_ACTIVE_PLAYING != Bass.BASS_ChannelIsActive(AudioEngine.SlideChannel))
 			{
-				Bass.BASS_ChannelSetAttribute(AudioEngine.NormalLoopChannel, BASSAttribute.BASS_ATTRIB_VOL, (float)AudioEngine.SampleVolume / 100f);
-				Bass.BASS_ChannelPlay(AudioEngine.NormalLoopChannel, true);
+				Bass.BASS_ChannelSetAttribute(AudioEngine.SlideChannel, BASSAttribute.BASS_ATTRIB_VOL, (float)AudioEngine.EffectVolume / 100f);
+				Bass.BASS_ChannelPlay(AudioEngine.SlideChannel, true);
 			}
 		}
-		if((this.SoundType & HitObjectSoundType.Whistle) > HitObjectSoundType.None && BASSActive.BASS_ACTIVE_PLAYING != Bass.BASS_ChannelIsActive(AudioEngine.WhistleLoopChannel))
+		if((this.SoundType & HitObjectSoundType.Whistle) > HitObjectSoundType.None && BASSActive.BASS_ACTIVE_PLAYING != Bass.BASS_ChannelIsActive(AudioEngine.WhistleSlideChannel))
 		{
-			Bass.BASS_ChannelSetAttribute(AudioEngine.WhistleLoopChannel, BASSAttribute.BASS_ATTRIB_VOL, (float)AudioEngine.SampleVolume / 100f);
-			Bass.BASS_ChannelPlay(AudioEngine.WhistleLoopChannel, true);
+			Bass.BASS_ChannelSetAttribute(AudioEngine.WhistleSlideChannel, BASSAttribute.BASS_ATTRIB_VOL, (float)AudioEngine.EffectVolume / 100f);
+			Bass.BASS_ChannelPlay(AudioEngine.WhistleSlideChannel, true);
 		}
 		// Pan follows the note's balance, damped to 40 %.
-		Bass.BASS_ChannelSetAttribute(AudioEngine.NormalLoopChannel, BASSAttribute.BASS_ATTRIB_PAN, this.Balance * 0.4f);
-		Bass.BASS_ChannelSetAttribute(AudioEngine.WhistleLoopChannel, BASSAttribute.BASS_ATTRIB_PAN, this.Balance * 0.4f);
+		Bass.BASS_ChannelSetAttribute(AudioEngine.SlideChannel, BASSAttribute.BASS_ATTRIB_PAN, this.Balance * 0.4f);
+		Bass.BASS_ChannelSetAttribute(AudioEngine.WhistleSlideChannel, BASSAttribute.BASS_ATTRIB_PAN, this.Balance * 0.4f);
 		this.PlayHitSound(true);
 	}
 
 	internal override void StopHoldSounds()
 	{
-		Bass.BASS_ChannelPause(AudioEngine.NormalLoopChannel);
-		Bass.BASS_ChannelPause(AudioEngine.WhistleLoopChannel);
+		Bass.BASS_ChannelPause(AudioEngine.SlideChannel);
+		Bass.BASS_ChannelPause(AudioEngine.WhistleSlideChannel);
 	}
 
 	internal override void PlayReleaseSound()
@@ -116,8 +116,8 @@ internal class HoldNote : ManiaHitObject
 			// Normal is added when nothing else is set, or always when layering.
 			soundType |= HitObjectSoundType.Normal;
 		}
-		SampleSet sampleSet = this.CustomSampleSet == SampleSet.None ? timingPoint.SampleSet : this.CustomSampleSet;
-		AudioEngine.PlaySample(new HitSoundInfo(soundType, sampleSet, timingPoint.CustomSamples, timingPoint.Volume / this.VolumeDivisor, sampleSet == SampleSet.None ? sampleSet : this.AdditionSampleSet), this.Balance, true);
+		SampleSet sampleSet = this.SampleSet == SampleSet.None ? timingPoint.SampleSet : this.SampleSet;
+		AudioEngine.PlayHitSound(new HitSoundInfo(soundType, sampleSet, timingPoint.CustomSamples, timingPoint.Volume / this.VolumeDivisor, sampleSet == SampleSet.None ? sampleSet : this.SampleSetAdditions), this.Balance, true);
 	}
 
 	internal HitResult CheckComboTick()
@@ -125,7 +125,7 @@ internal class HoldNote : ManiaHitObject
 		HitResult result = HitResult.Ignore;
 		// Gives at most one tick per call; each tick pushes the next one Points100 later, and
 		// ticks stop at EndTime.
-		if(Clock<int>.Get(AudioEngine.CurrentTime) > this.ComboTime && Clock<int>.Get(AudioEngine.CurrentTime) < this.EndTime && Clock<int>.Get(AudioEngine.CurrentTime) > this.StartTime)
+		if(Clock<int>.Read(AudioEngine.CurrentTime) > this.ComboTime && Clock<int>.Read(AudioEngine.CurrentTime) < this.EndTime && Clock<int>.Read(AudioEngine.CurrentTime) > this.StartTime)
 		{
 			this.ComboTime += GameConstants.Points100;
 			result = HitResult.ComboAddition;

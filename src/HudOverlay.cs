@@ -153,7 +153,7 @@ internal class HudOverlay : GameComponent
 				// is divided by the window ratio to undo scaling, then by the 134 px bar width,
 				// and capped at 1. For example, with the edge at 100, ratio 1 and the mouse at
 				// 167, that is 67 / 134 = 0.5, so the seek goes to half of AudioLength.
-				AudioEngine.SeekTo((int)(Math.Min(1f, (InputState.MousePosition.X - progressBackground.Offset.X) / GameHost.WindowRatio / 134f) * AudioEngine.AudioLength));
+				AudioEngine.SeekTo((int)(Math.Min(1f, (InputManager.MousePosition.X - progressBackground.Offset.X) / GameHost.WindowRatio / 134f) * AudioEngine.AudioLength));
 			}
 		};
 		progressBackground.isCulled = true;
@@ -171,7 +171,7 @@ internal class HudOverlay : GameComponent
 			// and F-keys work in any mode.
 			if (IsHudVisible && !KeyboardHandler.ControlPressed && !KeyboardHandler.ShiftPressed)
 			{
-				if (GameHost.Mode == GameMode.Menu)
+				if (GameHost.CurrentMode == GameMode.Menu)
 				{
 					switch (key)
 					{
@@ -256,7 +256,7 @@ internal class HudOverlay : GameComponent
 			ShowBeatmapTitle(true);
 			// ShowBeatmapTitle(true) has already flipped the pin, so the message shows the new
 			// state.
-			NotificationManager.ShowMessage(Module1.sa<string>(532410883) + (HudSettings.KeepTitleVisible ? Module1.rx<string>(797849649) : Module1.rz<string>(-2052973226)), 1000);
+			NotificationManager.ShowMessage(Module1.sa<string>(532410883) + (ConfigManager.KeepTitleVisible ? Module1.rx<string>(797849649) : Module1.rz<string>(-2052973226)), 1000);
 		}
 	}
 
@@ -303,10 +303,10 @@ internal class HudOverlay : GameComponent
 		}
 		// DialogActive is set and full screen is left before the picker window is shown. Picking
 		// itself is deferred to a pending action.
-		GameHost.DialogActive = true;
+		GameHost.ModalOpen = true;
 		if (GameHost.GraphicsManager.IsFullScreen)
 		{
-			GameHost.ToggleFullScreen();
+			GameHost.ToggleFullscreen();
 		}
 		if (beatmapPicker == null)
 		{
@@ -314,7 +314,7 @@ internal class HudOverlay : GameComponent
 			// after DisposeBeatmapSearch clears it.
 			beatmapPicker = new BeatmapPickerForm(BeatmapLibrary.Beatmaps.FindAll((BeatmapEntry entry) => entry.IsPlayable));
 		}
-		GameHost.PendingActions.Add(OnBeatmapPicked);
+		GameHost.Scheduler.Add(OnBeatmapPicked);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -421,7 +421,7 @@ internal class HudOverlay : GameComponent
 		}
 		if (togglePin)
 		{
-			HudSettings.KeepTitleVisible = !HudSettings.KeepTitleVisible;
+			ConfigManager.KeepTitleVisible = !ConfigManager.KeepTitleVisible;
 		}
 		spriteManager.RemoveSpritesByOwner(Module1.ry<string>(1699485391));
 		string text = BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle;
@@ -432,7 +432,7 @@ internal class HudOverlay : GameComponent
 			{
 				text = text.Substring(0, 54) + "...";
 			}
-			TextSprite titleSprite = new TextSprite(text, 14f, Vector2.Zero, Vector2.Zero, 0.999f, HudSettings.KeepTitleVisible, Color.White, false);
+			TextSprite titleSprite = new TextSprite(text, 14f, Vector2.Zero, Vector2.Zero, 0.999f, ConfigManager.KeepTitleVisible, Color.White, false);
 			titleSprite.LayoutMode = FieldType.StandardNoScaleSnapRight;
 			titleSprite.Tag = Module1.rx<string>(1937553560);
 			float offsetX = titleSprite.GetInitialOffset().X;
@@ -452,18 +452,18 @@ internal class HudOverlay : GameComponent
 			fadeOut.EndTime = GameHost.Time + 8000;
 			titleSprite.transformations.Add(slideIn);
 			titleSprite.transformations.Add(fadeIn);
-			if (!HudSettings.KeepTitleVisible)
+			if (!ConfigManager.KeepTitleVisible)
 			{
 				titleSprite.transformations.Add(slideOut);
 				titleSprite.transformations.Add(fadeOut);
 			}
 			titleSprite.Origin2 = new Vector2(0f, -2f);
 			spriteManager.AddSprite(titleSprite);
-			AnimatedSprite2 titleBackground = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1211378021)), FieldType.StandardSnapRight, Anchor.TopLeft, RestartTarget.Game, new Vector2(620f, 0f), 0.998f, HudSettings.KeepTitleVisible, Color.White, (object)Module1.rw<string>(137222054));
+			AnimatedSprite2 titleBackground = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1211378021)), FieldType.StandardSnapRight, Anchor.TopLeft, RestartTarget.Game, new Vector2(620f, 0f), 0.998f, ConfigManager.KeepTitleVisible, Color.White, (object)Module1.rw<string>(137222054));
 			titleBackground.Origin2 = new Vector2(100f, 0f);
 			titleBackground.transformations.Add(slideIn);
 			titleBackground.transformations.Add(fadeIn);
-			if (!HudSettings.KeepTitleVisible)
+			if (!ConfigManager.KeepTitleVisible)
 			{
 				titleBackground.transformations.Add(slideOut);
 				titleBackground.transformations.Add(fadeOut);
@@ -484,7 +484,7 @@ internal class HudOverlay : GameComponent
 				moveBack.StartTime = GameHost.Time + 7600;
 				moveBack.EndTime = GameHost.Time + 8000;
 				item.transformations.Add(moveDown);
-				if (!HudSettings.KeepTitleVisible)
+				if (!ConfigManager.KeepTitleVisible)
 				{
 					item.transformations.Add(moveBack);
 				}
@@ -505,7 +505,7 @@ internal class HudOverlay : GameComponent
 	{
 		BeatmapEntry entry = beatmapPicker.PickEntry(GameHost.MainWindow);
 		// Cleared whether or not an entry was picked. A null entry means nothing changes.
-		GameHost.DialogActive = false;
+		GameHost.ModalOpen = false;
 		if (entry != null)
 		{
 			if (BeatmapLibrary.SelectedBeatmapEntry != null)

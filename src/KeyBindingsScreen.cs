@@ -66,7 +66,7 @@ internal class KeyBindingsScreen
 				// The prompt passes the pressed key as sender, boxed, so it is unboxed here.
 				EventHandler keyHandler = delegate(object sender, EventArgs e)
 				{
-					KeyBindings.bft((Bindings)bindingIndex, (Keys)sender);
+					KeyBindings.Bind((Bindings)bindingIndex, (Keys)sender);
 				};
 				row.Completed += delegate(object sender, EventArgs e)
 				{
@@ -74,7 +74,7 @@ internal class KeyBindingsScreen
 					// The list is rebuilt when the prompt closes, so the key labels show the new
 					// binding.
 					prompt.Dismissed += new EventHandler(this.OnPromptClosed);
-					GameHost.acr(prompt);
+					GameHost.ShowDialog(prompt);
 				};
 				row.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.LeftFixed;
 				// The key label is 15 px tall and sits 2 px down at x 305, inside the right end of

@@ -22,7 +22,7 @@ internal class KeyPromptScreen : ScoreListComponent
 	{
 		// Three lines centred on half the screen width at y 120, 240 and 360, with the title on
 		// top.
-		base.entries.Add(new TextSprite(this.title, 40f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 120f), 1f, true, Color.Orange)
+		base.entries.Add(new TextSprite(this.title, 40f, new Vector2((float)(GameHost.ScaledWidth / 2), 120f), 1f, true, Color.Orange)
 		{
 			cilr2SuzUtJkitqImP79uGs = true,
 			U3Lw0LiDNieRqXPS7WL5OTE = true,
@@ -30,14 +30,14 @@ internal class KeyPromptScreen : ScoreListComponent
 			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
 			Anchor = Anchor.Centre
 		});
-		base.entries.Add(new TextSprite(Module1.sa<string>(2083595561), 40f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 240f), 1f, true, Color.White)
+		base.entries.Add(new TextSprite(Module1.sa<string>(2083595561), 40f, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 1f, true, Color.White)
 		{
 			cilr2SuzUtJkitqImP79uGs = true,
 			bvg = new Vector2(1024f, 0f),
 			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
 			Anchor = Anchor.Centre
 		});
-		base.entries.Add(new TextSprite(Module1.rw<string>(738490621), 30f, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 360f), 1f, true, Color.LightYellow)
+		base.entries.Add(new TextSprite(Module1.rw<string>(738490621), 30f, new Vector2((float)(GameHost.ScaledWidth / 2), 360f), 1f, true, Color.LightYellow)
 		{
 			cilr2SuzUtJkitqImP79uGs = true,
 			bvg = new Vector2(1024f, 0f),

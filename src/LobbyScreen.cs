@@ -170,7 +170,7 @@ internal class LobbyScreen : ScoreListComponent {
         });
         // A left click joins a channel that is not joined. A right click leaves only a channel
         // that is joined. Other buttons only refresh.
-        if (MouseManager.ClickedButton == System.Windows.Forms.MouseButtons.Left && !channel.IsJoined) {
+        if (InputManager.ClickedButton == System.Windows.Forms.MouseButtons.Left && !channel.IsJoined) {
             ChatChannel newChannel = null;
             try {
                 newChannel = ChatComponent.GetOrCreateChannel(clickedItem.Tag.ToString(), false, true);
@@ -188,10 +188,10 @@ internal class LobbyScreen : ScoreListComponent {
                 }
             }
         }
-        else if (MouseManager.ClickedButton == System.Windows.Forms.MouseButtons.Left && channel.IsJoined) {
+        else if (InputManager.ClickedButton == System.Windows.Forms.MouseButtons.Left && channel.IsJoined) {
             NotificationManager.ShowMessage(Module1.rz<string>(868710668), 1500);
         }
-        else if (MouseManager.ClickedButton == System.Windows.Forms.MouseButtons.Right) {
+        else if (InputManager.ClickedButton == System.Windows.Forms.MouseButtons.Right) {
             if (!channel.IsJoined) {
                 return;
             }

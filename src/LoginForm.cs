@@ -56,9 +56,9 @@ internal class LoginForm : BaseForm {
 	{
 		InitializeComponent();
 		BanchoClient._B0iwf8VmswclQ5POpCm9d8 += new System.EventHandler(this.BanchoClient_LoginResult);
-		this.originalUsername = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA;
-		this.originalPasswordHash = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce;
-		this.usernameTextBox.Text = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA;
+		this.originalUsername = ConfigManager.Username;
+		this.originalPasswordHash = ConfigManager.PasswordHash;
+		this.usernameTextBox.Text = ConfigManager.Username;
 		if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg) {
 			this.singleButtonMode = true;
 			this.logoutButton.Text = "\u004c\u006f\u0067X\u7980A\u234f\xffc\u272c\x00c3\u060e(\u06dbC\u04f3'\u0652B\u04c1qz\u2ee3\u25f9";
@@ -86,9 +86,9 @@ internal class LoginForm : BaseForm {
 		this.statusLabel.Text = "\u0076\u026c\u0052o\u0050\x0266\u2410\u2766\x031d\u00e2\u01d9\xf7\x0258\u0112c\u02c4\u00eb\u0103X s\xde\x005d\x0142\u1bb2\x02b4t\u2395\u1cf4\u165b\u2aa4#\u229d\u17ac^\u1660/\u0243\u1e5b\u28c3\u2ca0\u2d1b@\u2898%\u1856+\x007;\u01e2\u00ad\u02d4\u0681\x7f\"\x0295U\u2b9b\u01d8\u0501`B\u2e236\u2c41>\u2e75-";
 		this.InputEnabled = false;
 		if (this.passwordTextBox.Text != "\u0644\u2fe0S\u17ab6\u0600\u0009\u01c1q\u1f6e\u0004B\u0628\u0772~\u2b31\u003b\u1e08.W\u1f3bh\u1894\u0330\u2292nR\u06d3\u120d=\u29a7*\u2fc2+\u2601\u09dd\u2b02_g3\u0003\u20c2?" + "\u0067\u005d\u0101C\u213ax\u060aj") {
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce = CryptoHelper.GetMd5String(this.passwordTextBox.Text);
+			ConfigManager.PasswordHash = CryptoHelper.GetMd5String(this.passwordTextBox.Text);
 		}
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA = this.usernameTextBox.Text;
+		ConfigManager.Username = this.usernameTextBox.Text;
 		BanchoClient.fe_gMyPpqgvle7pfup4n7TU = 0;
 		BanchoClient.als = false;
 	}
@@ -129,8 +129,8 @@ internal class LoginForm : BaseForm {
 	private void LogoutButton_Click(object sender, System.EventArgs e)
 	{
 		BanchoClient.amd();
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA = string.Empty;
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce = string.Empty;
+		ConfigManager.Username = string.Empty;
+		ConfigManager.PasswordHash = string.Empty;
 
 		if (this.InputEnabled) {
 			base.Close();
@@ -143,7 +143,7 @@ internal class LoginForm : BaseForm {
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	private void WebLinkLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 	{
-		GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(AppConstants.RootDirectory + "\u04813&`ICC.-L\"]\u20e4B\u11d2\x05bd0\u02c7\xf7Y\x74c7\u1535C\u02f5t");
+		GameHost.OpenUrl(AppConstants.RootDirectory + "\u04813&`ICC.-L\"]\u20e4B\u11d2\x05bd0\u02c7\xf7Y\x74c7\u1535C\u02f5t");
 	}
 
 	private void UsernameTextBox_TextChanged(object sender, System.EventArgs e)
@@ -158,10 +158,10 @@ internal class LoginForm : BaseForm {
 
 	private void CancelButton_Click(object sender, System.EventArgs e)
 	{
-		if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA != this.originalUsername) {
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA = this.originalUsername;
+		if (ConfigManager.Username != this.originalUsername) {
+			ConfigManager.Username = this.originalUsername;
 		}
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hce = this.originalPasswordHash;
+		ConfigManager.PasswordHash = this.originalPasswordHash;
 		if (this.InputEnabled) {
 			base.Close();
 		}
@@ -175,8 +175,8 @@ internal class LoginForm : BaseForm {
 	{
 
 		BanchoClient._B0iwf8VmswclQ5POpCm9d8 -= new System.EventHandler(this.BanchoClient_LoginResult);
-		GameHost.abf.hpl = Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA;
-		GameHost.abf.bfk();
+		GameHost.LocalUser.Username = ConfigManager.Username;
+		GameHost.LocalUser.bfk();
 
 	}
 

@@ -20,9 +20,9 @@ internal class MainMenuComponent : DrawableGameComponent
 	public override void Initialize()
 	{
 		// This subscription must stay paired with the removal in Dispose.
-		InputManager.OnKeyPressed += new InputManager.KeyPressHandler(HandleKeyPress);
+		KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(HandleKeyPress);
 		spriteManager = new SpriteManager3(true);
-		AnimatedSprite backButton = new AnimatedSprite(SkinManager.LoadAnimation(Module1.DecryptStringD<string>(-151555215)), Fields.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 480), 0.8f, true, new Color((byte)255, (byte)255, (byte)255, (byte)153));
+		AnimatedSprite backButton = new AnimatedSprite(SkinManager.LoadAnimation(Module1.DecryptStringD<string>(-151555215)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 480), 0.8f, true, new Color((byte)255, (byte)255, (byte)255, (byte)153));
 		backButton.StartAnimation();
 		backButton.Origin2 = new Vector2(0, 146);
 		backButton.Completed += new EventHandler(OnBackClicked);
@@ -30,11 +30,11 @@ internal class MainMenuComponent : DrawableGameComponent
 		// The back button keeps looping a fade from 0.6 to 1 over 300 ms.
 		backButton.LoopTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.6f, 1, 0, 300);
 		spriteManager.AddSprite(backButton);
-		AnimatedSprite2 header = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringA<string>(-222723582), true, false, true, SkinSource.All), Fields.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
+		AnimatedSprite2 header = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringA<string>(-222723582), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
 		spriteManager.AddSprite(header);
 		// Each button sits 125 px right of and 130 px below the previous one, all shifted by
 		// WindowOffsetX.
-		taikoButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringC<string>(797102917), true, false, true, SkinSource.All), Fields.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.WindowOffsetX + 180f, 143f), 0.5f, true, Color.LightGray);
+		taikoButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringC<string>(797102917), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.OffsetX + 180f, 143f), 0.5f, true, Color.LightGray);
 		taikoButton.hasAnimations = true;
 		taikoButton.scaleValue = 0.7f;
 		taikoButton.LoopTransformation = new Transformation(Color.LightGray, Color.White, 0, 60);
@@ -43,14 +43,14 @@ internal class MainMenuComponent : DrawableGameComponent
 		taikoButton.Reset += new EventHandler(OnTaikoReset);
 		taikoButton.Completed += new EventHandler(OnTaikoClicked);
 		spriteManager.AddSprite(taikoButton);
-		catchButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringD<string>(825988923), true, false, true, SkinSource.All), Fields.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.WindowOffsetX + 305f, 273f), 0.5f, true, Color.LightGray);
+		catchButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringD<string>(825988923), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.OffsetX + 305f, 273f), 0.5f, true, Color.LightGray);
 		catchButton.hasAnimations = true;
 		catchButton.scaleValue = 0.7f;
 		catchButton.Reset += new EventHandler(OnCatchReset);
 		catchButton.LoopTransformation = new Transformation(Color.LightGray, Color.White, 0, 60);
 		catchButton.Completed += new EventHandler(OnCatchClicked);
 		spriteManager.AddSprite(catchButton);
-		maniaButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringB<string>(-1640528804), true, false, true, SkinSource.All), Fields.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.WindowOffsetX + 430f, 403f), 0.5f, true, Color.LightGray);
+		maniaButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.DecryptStringB<string>(-1640528804), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(GameHost.OffsetX + 430f, 403f), 0.5f, true, Color.LightGray);
 		maniaButton.hasAnimations = true;
 		maniaButton.scaleValue = 0.7f;
 		maniaButton.Reset += new EventHandler(OnManiaReset);
@@ -59,7 +59,7 @@ internal class MainMenuComponent : DrawableGameComponent
 		spriteManager.AddSprite(maniaButton);
 		base.Initialize();
 		// Loading is reported finished only after every sprite has been added.
-		GameHost.FinishLoading();
+		GameHost.LoadComplete();
 	}
 
 	//Event Methods
@@ -183,7 +183,7 @@ internal class MainMenuComponent : DrawableGameComponent
 		// Delegate equality compares target and method, so this new instance removes the handler
 		// added in Initialize. Otherwise key presses would keep reaching this component after
 		// disposal.
-		InputManager.OnKeyPressed -= new InputManager.KeyPressHandler(HandleKeyPress);
+		KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(HandleKeyPress);
 		spriteManager.Dispose();
 		base.Dispose(disposing);
 	}
@@ -192,7 +192,7 @@ internal class MainMenuComponent : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void Update()
 	{
-		if (AudioEngine.IsBeat)
+		if (AudioEngine.IsNewBeat)
 		{
 			for (int i = 0; i < 10; i++)
 			{

@@ -77,7 +77,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     {
         base.Initialize();
         InputState.InputLocked = false;
-        KeyboardHandler.KeyPressed += OnKeyPressed;
+        KeyboardHandler.OnKeyPressed += OnKeyPressed;
         KeyboardHandler.KeyRepeated += OnKeyRepeated;
         spriteManager = new SpriteManager3(true);
         // ShowWelcomeDialog clears FirstRun, so the dialog appears once.
@@ -165,7 +165,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         spriteManager.AddSprite(musicText);
         musicText.Completed += (sender, args) => {
             GameHost.PlayNextTrack();
-            GameHost.MusicControls.Refresh();
+            GameHost.LocalUser.ForceRefresh();
             UpdateStatusText();
         };
         musicText.hasAnimations = true;
@@ -183,9 +183,9 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         tipText.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, GameHost.Time + 12000,
             GameHost.Time + 12500));
 
-        GameHost.MusicControls.Build(new Vector2(0, 0), false, 0);
-        GameHost.MusicControls.Sprites[0].DrawDepth = 0.8f;
-        spriteManager.AddSpriteList(GameHost.MusicControls.Sprites);
+        GameHost.LocalUser.BuildSprites(new Vector2(0, 0), false, 0);
+        GameHost.LocalUser.Sprites[0].DrawDepth = 0.8f;
+        spriteManager.AddSpriteList(GameHost.LocalUser.Sprites);
 
         onlineIcon = new AnimatedSprite2(SkinManager.Load("connection"), FieldType.Standard, Anchor.Centre,
             RestartTarget.Game,
@@ -298,7 +298,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
             LoginName = name.Length == 0 ? null : name;
         }
 
-        GameHost.ScheduledTasks.Add(() => {
+        GameHost.Scheduler.Add(() => {
             if (GameHost.CurrentMode != GameMode.Menu) {
                 return;
             }
@@ -374,7 +374,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     /// </summary>
     private void UpdatePermissionIcons() {
         int time = GameHost.Time + 250;
-        if ((BanchoClient.Permission & Permissions.BAT) > 0) {
+        if ((BanchoClient.UserPermissions & Permissions.BAT) > 0) {
             onlineIcon.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, time, time + 200));
             onlineIcon.transformations.Add(new Transformation(TransformationType.Scale, 0.25f, 1.1f, time, time + 300, FadeDirection.Out));
             onlineIcon.transformations.Add(new Transformation(TransformationType.Scale, 1.1f, 0.9f, time + 300, time + 400));
@@ -385,7 +385,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
             onlineIcon.FadeOut(100);
         }
 
-        if ((BanchoClient.Permission & Permissions.Supporter) > 0) {
+        if ((BanchoClient.UserPermissions & Permissions.Supporter) > 0) {
             chatIcon.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, time, time + 200));
             chatIcon.transformations.Add(new Transformation(TransformationType.Scale, 0.25f, 1.1f, time, time + 300, FadeDirection.Out));
             chatIcon.transformations.Add(new Transformation(TransformationType.Scale, 1.1f, 0.9f, time + 300, time + 400));
@@ -406,7 +406,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     private void UpdateBackground(SkinTexture texture = null, bool reloaded = false) {
         // && binds tighter than ||. This skips when permissions are unchanged and a background
         // already exists, or whenever this screen is not the running component.
-        if (BanchoClient.Permission == lastPermissions && background != null || GameHost.RunningComponent != this) {
+        if (BanchoClient.UserPermissions == lastPermissions && background != null || GameHost.RunningComponent != this) {
             return;
         }
 
@@ -414,22 +414,22 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         // A supporter on a non-default skin has the skin background loaded off the main thread.
         // The result comes back through ScheduledTasks with reloaded set, so this branch is not
         // taken a second time.
-        if (!reloaded && (BanchoClient.Permission & Permissions.Supporter) > 0 && !SkinManager.IsDefaultSkin) {
+        if (!reloaded && (BanchoClient.UserPermissions & Permissions.Supporter) > 0 && !SkinManager.IsDefaultSkin) {
             GameHost.RunInBackground(() => {
                 texture = SkinManager.LoadFrom("", SkinSource.Skin);
-                GameHost.ScheduledTasks.Add(() => UpdateBackground(texture, true));
+                GameHost.Scheduler.Add(() => UpdateBackground(texture, true));
             });
             return;
         }
 
         // Falls back to the default background when the skin gave no texture, or when supporter
         // status was lost while it loaded.
-        if (texture == null || (BanchoClient.Permission & Permissions.Supporter) == 0) {
+        if (texture == null || (BanchoClient.UserPermissions & Permissions.Supporter) == 0) {
             GameHost.LoadingBackground = false;
             texture = SkinManager.Load("");
         }
 
-        lastPermissions = BanchoClient.Permission;
+        lastPermissions = BanchoClient.UserPermissions;
         if (texture == null) {
             return;
         }
@@ -611,7 +611,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         }
 
         // Checked after login, so a logged-in but disconnected client gets the notice.
-        if (!BanchoClient.Connected) {
+        if (!BanchoClient.IsConnected) {
             NotificationManager.ShowErrorNotification("you are disconnected form the server :(");
             return;
         }
@@ -678,7 +678,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     private void UpdateStatusText()
     {
         string text;
-        if (ConfigManager.PlayerName.Length > 0) {
+        if (ConfigManager.Username.Length > 0) {
             string elapsed;
             int remaining = GameHost.Time;
             int hours = remaining / 3600000;
@@ -708,7 +708,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     /// handler that was never added, or already removed, does nothing.
     /// </summary>
     protected override void Dispose(bool disposing) {
-        KeyboardHandler.KeyPressed -=
+        KeyboardHandler.OnKeyPressed -=
             OnKeyPressed;
         KeyboardHandler.KeyRepeated -= OnKeyRepeated;
 
@@ -821,7 +821,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
                     // Fires only when kiai starts within 500 ms of the current timing point's
                     // offset.
                     if (Math.Abs(AudioEngine.CurrentTime -
-                                 AudioEngine.CurrentTimingPoint.Offset) < 500) {
+                                 AudioEngine.ActiveTimingPoint.Offset) < 500) {
                         // Next's upper bound is exclusive, so direction is -1, 0 or 1.
                         int direction =
                             GameHost.Random.Next(-1, 2);
@@ -860,7 +860,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
                             leftStar.transformations.Add(fade);
                             leftStar.transformations.Add(rotation);
                             spriteManager.AddSprite(leftStar);
-                            GameHost.ParticlePhysics.Add(leftStar);
+                            GameHost.ParticlePhysics.AddParticle(leftStar);
 
                             origin = new Vector2(GameHost.ScaledWidth - 100,
                                 490);
@@ -877,7 +877,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
                             rightStar.transformations.Add(rotation);
                             rightStar.isTransformationEnabled = false;
                             spriteManager.AddSprite(rightStar);
-                            GameHost.ParticlePhysics.Add(rightStar);
+                            GameHost.ParticlePhysics.AddParticle(rightStar);
                         }
 
                         lastKiaiFountain = GameHost.Time;
@@ -925,7 +925,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
             // During kiai they alternate: left on even beats, right on odd beats.
             if (AudioEngine.KiaiActive ||
                 AudioEngine.BeatIndex %
-                (int) AudioEngine.TimeSignature == 0) {
+                (int) AudioEngine.CurrentTimeSignature == 0) {
                 if (GameHost.CurrentPreviewState == LoadingState.Idle) {
                     if (!AudioEngine.KiaiActive ||
                         AudioEngine.BeatIndex % 2 == 0) {
@@ -982,23 +982,23 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     /// </summary>
     private void UpdateIdleState() {
         if (!isIdle) {
-            if (InputState.MousePosition != lastMousePosition &&
+            if (InputManager.MousePosition != lastMousePosition &&
                 Microsoft.Xna.Framework.Game.IsActive) {
                 lastInteraction = GameHost.Time;
             }
         } else {
             int direction = 0;
-            if (lastMousePosition.X < InputState.MousePosition.X) {
+            if (lastMousePosition.X < InputManager.MousePosition.X) {
                 direction = 1;
-            } else if (lastMousePosition.X > InputState.MousePosition.X) {
+            } else if (lastMousePosition.X > InputManager.MousePosition.X) {
                 direction = -1;
             }
 
             // Each horizontal reversal that outweighs vertical movement decrements shakeCount. A
             // pause longer than 200 ms resets it to 5, so five quick reversals are needed.
             if (Microsoft.Xna.Framework.Game.IsActive && direction != 0 && direction != lastShakeDirection &&
-                Math.Abs(InputState.MousePosition.X - lastMousePosition.X) >
-                Math.Abs(InputState.MousePosition.Y - lastMousePosition.Y)) {
+                Math.Abs(InputManager.MousePosition.X - lastMousePosition.X) >
+                Math.Abs(InputManager.MousePosition.Y - lastMousePosition.Y)) {
                 shakeTimeout = GameHost.Time + 200;
                 lastShakeDirection = direction;
                 shakeCount--;
@@ -1021,7 +1021,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         }
 
         // Updated last, so both branches compare against the position from the previous update.
-        lastMousePosition = InputState.MousePosition;
+        lastMousePosition = InputManager.MousePosition;
     }
 
     /// <summary>
@@ -1239,15 +1239,15 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
 
     private void OnOnlineSelectionClicked(object sender, EventArgs args) {
         // Supporter-only. The D key reaches here with null arguments and relies on this check.
-        if ((BanchoClient.Permission & Permissions.Supporter) == 0) return;
+        if ((BanchoClient.UserPermissions & Permissions.Supporter) == 0) return;
         AudioEngine.KeepMusicPlaying = true;
         AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
         GameHost.ChangeMode(GameMode.OnlineSelection);
     }
 
     private void OnFullBenchmarkSelected(object sender, EventArgs args) {
-        ConfigManager.RunFullBenchmark = true;
-        ConfigManager.ShowBenchmarkPrompt = false;
+        ConfigManager.SubmitBenchmarks = true;
+        ConfigManager.AskBeforeBenchmark = false;
         RunBenchmark();
     }
 
@@ -1287,13 +1287,13 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     /// nothing, so the prompt returns next time.
     /// </summary>
     private void StartBenchmark() {
-        if (ConfigManager.ShowBenchmarkPrompt) {
+        if (ConfigManager.AskBeforeBenchmark) {
             ScoreListComponent dialog = new ScoreListComponent(
                 "Are you sure you want to skip the benchmark? (requires 60fps+)", true);
             dialog.AddButton("100% do not skip", Color.YellowGreen, OnFullBenchmarkSelected);
             dialog.AddButton("yes skip", Color.Orange, (sender, args) => {
-                ConfigManager.RunFullBenchmark = false;
-                ConfigManager.ShowBenchmarkPrompt = false;
+                ConfigManager.SubmitBenchmarks = false;
+                ConfigManager.AskBeforeBenchmark = false;
                 RunBenchmark();
             });
             dialog.AddButton("YES!!!!!!", Color.Red, (sender, args) => {
@@ -1321,7 +1321,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     }
 
     private bool IsFrameLimiterUnlimited() {
-        return ConfigManager.MenuFrameLimiter == FrameLimiter.CompletelyUnlimited ||
-               ConfigManager.GameFrameLimiter == FrameLimiter.CompletelyUnlimited;
+        return ConfigManager.BenchmarkFrameLimiter == FrameLimiter.CompletelyUnlimited ||
+               ConfigManager.FrameLimiter == FrameLimiter.CompletelyUnlimited;
     }
 }

@@ -12,7 +12,7 @@ internal class ManiaPlayfield : BeatmapData
 {
     internal ManiaPlayfield()
 	{
-		base.cuu = new SpriteManager3(true)
+		base.SpriteManager = new SpriteManager3(true)
         {
             RequireButtonHeld = false
         };
@@ -74,7 +74,7 @@ internal class ManiaPlayfield : BeatmapData
         }
     }
 
-    internal override HitObjectFactory __n6ecaa9e946588eda6ffd45c9()
+    internal override HitObjectFactory CreateHitFactory()
     {
         return new RandomHelper(this);
     }
@@ -87,14 +87,14 @@ internal class ManiaPlayfield : BeatmapData
     private int ScaleTimingWindow(int window)
     {
         if (GameplayComponent.ActiveMods != null)
-        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.HardRock))
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HardRock))
                 window = (int)(window / 1.4);
-            else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Easy))
+            else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
                 window = (int)(window * 1.4);
         if (GameplayComponent.ActiveMods != null)
-            if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.DoubleTime))
+            if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
                 window = (int)(window * 1.5);
-            else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.HalfTime))
+            else if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
                 window = (int)(window * 0.75);
         return window;
     }
@@ -104,14 +104,14 @@ internal class ManiaPlayfield : BeatmapData
     /// only hold until the first call. noteLeadTime starts from 158, which becomes 237 under
     /// DoubleTime alone.
     /// </summary>
-    internal override void ApplyTiming(bool firstFlag, bool secondFlag)
+    internal override void UpdateState(bool firstFlag, bool secondFlag)
     {
-        base.ApplyTiming(firstFlag, secondFlag);
+        base.UpdateState(firstFlag, secondFlag);
         lineLeadTime = ScaleTimingWindow(16);
-        Utn1BkKE9IXCTTmfA34MpRlJjHOnz5SMGVQ5gLNb2VQO = ScaleTimingWindow(32);
+        HitWindow300 = ScaleTimingWindow(32);
         holdLeadTime = ScaleTimingWindow(64);
-        cuh = ScaleTimingWindow(88);
-        vJcYiac4bJWEXX_R8UnIpjo = ScaleTimingWindow(120);
+        HitWindow100 = ScaleTimingWindow(88);
+        HitWindow50 = ScaleTimingWindow(120);
         noteLeadTime = ScaleTimingWindow(150 + 8);
     }
 
@@ -124,20 +124,20 @@ internal class ManiaPlayfield : BeatmapData
     {
         if (ColumnLayout.ColumnCount == 8)
             if (!SkinManager.coj.JwNV_FZSxCKKHwqLVtz6SAOO_p6yZE0gQVO9bPsB9xTp)
-                if (note.GsiGD3gAinuUMJLXMGBc67I == 0)
+                if (note.Column == 0)
                     note.dij(7);
                 else
-                    note.dij(note.GsiGD3gAinuUMJLXMGBc67I - 1);
+                    note.dij(note.Column - 1);
     }
 
     private void CountHitObject(ManiaHitObject note)
     {
-        if (note.dih == NoteType.Normal)
+        if (note.NoteType == NoteType.Normal)
         {
             normalHitCount++;
             noteWeight++;
         }
-        else if (note.dih == NoteType.Long)
+        else if (note.NoteType == NoteType.Long)
         {
             holdHitCount++;
             // A hold weighs one plus its length in whole GameConstants.Points100 units, using
@@ -151,7 +151,7 @@ internal class ManiaPlayfield : BeatmapData
         }
     }
 
-    protected override void ProcessBeatmap(HitJudgementBase judgement)
+    protected override void ApplyHitObject(HitJudgementBase judgement)
     {
         foreach (ManiaHitObject hitObject in ((kl)judgement).ONHuRqcsTh0mwKCm2aEPQMg)
         {
@@ -161,11 +161,11 @@ internal class ManiaPlayfield : BeatmapData
                 lastObjectEndTime = hitObject.EndTime;
             RemapColumn(hitObject);
             CountHitObject(hitObject);
-            aTZ_fYcPstqlMMvFl72a4qQ(hitObject);
+            Add(hitObject);
         }
     }
 
-    protected override void ProcessBeatmapWithLength(SliderObjectBase slider)
+    protected override void ApplyHitObject(SliderObjectBase slider)
     {
         foreach (ManiaHitObject hitObject in ((BezierSliderPattern)slider).GeneratedObjects)
         {
@@ -177,11 +177,11 @@ internal class ManiaPlayfield : BeatmapData
                 longestObjectLength = hitObject.EndTime - hitObject.StartTime;
             RemapColumn(hitObject);
             CountHitObject(hitObject);
-            aTZ_fYcPstqlMMvFl72a4qQ(hitObject);
+            Add(hitObject);
         }
     }
 
-    protected override void ProcessBeatmapExtended(HoldObjectBase hold)
+    protected override void ApplyHitObject(HoldObjectBase hold)
     {
         foreach (ManiaHitObject hitObject in ((ScatterPatternObject)hold).ScatterObjects)
         {
@@ -193,7 +193,7 @@ internal class ManiaPlayfield : BeatmapData
                 longestObjectLength = hitObject.EndTime - hitObject.StartTime;
             RemapColumn(hitObject);
             CountHitObject(hitObject);
-            aTZ_fYcPstqlMMvFl72a4qQ(hitObject);
+            Add(hitObject);
         }
     }
 
@@ -203,7 +203,7 @@ internal class ManiaPlayfield : BeatmapData
         // Lead margin of at least 200 plus 200, growing with the longest object. A longest object
         // of 1000 ms gives 1200. With no sized objects, longestObjectLength stays int.MinValue and
         // this gives 400. This must run after all objects are processed, as must the total below.
-        AakKqj9aKXWlOfMqfYyObnI = Math.Max(200, longestObjectLength) + 200;
+        PreEmptTime = Math.Max(200, longestObjectLength) + 200;
         totalHitCount = normalHitCount + holdHitCount + otherHitCount;
 
 		var source = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin;
@@ -217,12 +217,12 @@ internal class ManiaPlayfield : BeatmapData
 			holdEffectFrames = new SkinTexture[hitEffectFrames.Length];
             hitEffectFrames.CopyTo(holdEffectFrames, 0);
         }
-        judgementSprite = new AnimatedSprite2(null, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2((float)ColumnLayout.ColumnPadding + (float)ColumnLayout.AccumulatedWidth / 2f, 325), 0.96f, true, Color.White);
+        judgementSprite = new AnimatedSprite2(null, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2((float)ColumnLayout.ColumnPadding + (float)ColumnLayout.AccumulatedWidth / 2f, 325), 0.96f, true, Color.White);
         judgementSprite.scaleValue = 0.5f;
-        cuu.AddSprite(judgementSprite);
+        SpriteManager.AddSprite(judgementSprite);
 
         if (GameplayComponent.ActiveMods != null)
-            if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Perfect))
+            if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Perfect))
                 perfectModeActive = true;
 
         // -1 includes every object ending after time -1.
@@ -232,20 +232,20 @@ internal class ManiaPlayfield : BeatmapData
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal void RebuildBarLines(int fromTime, bool clearExisting)
     {
-        AudioEngine.hhs();
+        AudioEngine.TogglePause();
         // A rebuild clears the old bar lines and every object's transforms before anything is
         // added, because the movement pass chains onto whatever transform is last. barLines is
         // null until the first build, so the first call must pass false.
         if (clearExisting)
         {
-            cuu.RemoveSpriteList(barLines);
+            SpriteManager.RemoveSpriteList(barLines);
             barLines.ForEach(line => line.Dispose());
             barLines.Clear();
-            cus.ForEach(ResetHoldObject);
+            HitObjects.ForEach(ResetHoldObject);
         }
-        var timingPoints = AudioEngine.hvw;
+        var timingPoints = AudioEngine.BeatTimingPoints;
         var listNotesTexts = new List<TimingPoint>(timingPoints.Count);
-        var list = cus.FindAll(hitObject => hitObject.EndTime > fromTime);
+        var list = HitObjects.FindAll(hitObject => hitObject.EndTime > fromTime);
         // Section 0 is read without a further check, so an empty timing list throws here.
         if (timingPoints.Count == 0)
             throw new Exception("noNotesLeft");
@@ -256,27 +256,27 @@ internal class ManiaPlayfield : BeatmapData
             // A timing point that falls strictly inside an object is moved to 2 ms after that
             // object ends, so a section boundary never splits a note or hold. Edits go to the
             // cloned point, not to the entry in timingPoints.
-            HitObject crossingObject = list.Find(hitObject => hitObject.StartTime < point.hef && hitObject.EndTime > point.hef);
+            HitObject crossingObject = list.Find(hitObject => hitObject.StartTime < point.Offset && hitObject.EndTime > point.Offset);
             if (crossingObject != null)
-                point.hef = crossingObject.EndTime + 2;
+                point.Offset = crossingObject.EndTime + 2;
             listNotesTexts.Add(point);
         }
         int sectionIndex = 0;
         double scrollOffset = 0;
-        double firstBarTime = listNotesTexts[0].hef;
+        double firstBarTime = listNotesTexts[0].Offset;
         // Step back whole beats from the first timing point until the time is negative, then four
         // more beats, so sections and bar lines begin before time zero. Example: a point at 1000
         // with beat 300 goes 700, 400, 100, -200, then -1400. The first beat length must be
         // positive or this never ends.
         while (firstBarTime >= 0)
-            firstBarTime -= listNotesTexts[0].MK_9xPdQxqx6kW1NCT2piaU;
-        firstBarTime -= 4 * listNotesTexts[0].MK_9xPdQxqx6kW1NCT2piaU;
+            firstBarTime -= listNotesTexts[0].BeatLength;
+        firstBarTime -= 4 * listNotesTexts[0].BeatLength;
         barLines = new List<AnimatedSprite2>();
         for (; sectionIndex < listNotesTexts.Count; sectionIndex++)
         {
-            double sectionStart = sectionIndex > 0 ? listNotesTexts[sectionIndex].hef : firstBarTime;
-            double beatLength = listNotesTexts[sectionIndex].MK_9xPdQxqx6kW1NCT2piaU;
-            double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].hef;
+            double sectionStart = sectionIndex > 0 ? listNotesTexts[sectionIndex].Offset : firstBarTime;
+            double beatLength = listNotesTexts[sectionIndex].BeatLength;
+            double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].Offset;
             double sectionLength = sectionEnd - sectionStart;
             double sectionDistance = ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)sectionLength);
             for (int i = 0; i < list.Count; i++)
@@ -294,24 +294,24 @@ internal class ManiaPlayfield : BeatmapData
             // section, and repeat every beatLength times the whole part of heg (500 ms and 4 give
             // one every 2000 ms). The "- 1" keeps a line off the next section's start, which draws
             // its own. A heg whose whole part is zero or less never lets the loop end.
-            for (double lineTime = listNotesTexts[sectionIndex].hef; lineTime < sectionEnd - 1; lineTime += beatLength * (int)listNotesTexts[sectionIndex].heg)
+            for (double lineTime = listNotesTexts[sectionIndex].Offset; lineTime < sectionEnd - 1; lineTime += beatLength * (int)listNotesTexts[sectionIndex].TimeSignature)
             {
-                AnimatedSprite2 barLine = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, false, Color.White);
+                AnimatedSprite2 barLine = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, false, Color.White);
                 barLine.Opacity = 0f;
                 barLine.isCulledOnScreen = true;
                 barLine.Scale = new Vector2(ColumnLayout.AccumulatedWidth * 1.6f, 1.2f);
                 barLine.InitialPosition.Y = 400 - ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)(lineTime - sectionStart)) - (float)scrollOffset;
                 barLine.Tag = (int)lineTime;
                 barLines.Add(barLine);
-                cuu.AddSprite(barLine);
+                SpriteManager.AddSprite(barLine);
             }
             scrollOffset += sectionDistance;
         }
         for (sectionIndex = 0; sectionIndex < listNotesTexts.Count; sectionIndex++)
         {
-            double sectionStart = sectionIndex > 0 ? listNotesTexts[sectionIndex].hef : firstBarTime;
-            double beatLength = listNotesTexts[sectionIndex].MK_9xPdQxqx6kW1NCT2piaU;
-            double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].hef;
+            double sectionStart = sectionIndex > 0 ? listNotesTexts[sectionIndex].Offset : firstBarTime;
+            double beatLength = listNotesTexts[sectionIndex].BeatLength;
+            double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].Offset;
             double sectionLength = sectionEnd - sectionStart;
             double sectionDistance = ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)sectionLength);
             for (int i = 0; i < list.Count; i++)
@@ -319,13 +319,13 @@ internal class ManiaPlayfield : BeatmapData
                 var note = (ManiaHitObject)list[i];
                 if (note.EndTime <= sectionStart)
                     continue;
-                for (int j = 0; j < note.dci.Count; j++)
+                for (int j = 0; j < note.SpriteCollection.Count; j++)
                 {
                     // Each section adds one downward move of sectionDistance over sectionLength
                     // ms. The move is chained onto the sprite's last transform, so the moves form
                     // one continuous scroll. This is why a rebuild must reset transforms first.
                     int moveStart = (int)sectionStart;
-                    AnimatedSprite2 sprite = note.dci[j];
+                    AnimatedSprite2 sprite = note.SpriteCollection[j];
                     // When set, the sprite's Tag must be a boxed float; it offsets the sprite from
                     // the note's Y.
                     float moveFrom = note.Position.Y - (sprite.Tag != null ? (float)sprite.Tag : 0f);
@@ -361,33 +361,33 @@ internal class ManiaPlayfield : BeatmapData
         foreach (AnimatedSprite2 barLine in barLines)
         {
             int lineTime = (int)barLine.Tag;
-            ((List<Transformation>)barLine.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, lineTime - AakKqj9aKXWlOfMqfYyObnI - 128, lineTime - AakKqj9aKXWlOfMqfYyObnI)); 
+            ((List<Transformation>)barLine.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, lineTime - PreEmptTime - 128, lineTime - PreEmptTime)); 
             ((List<Transformation>)barLine.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, lineTime - 128, lineTime)); 
         }
-        AudioEngine.hhs(); 
+        AudioEngine.TogglePause(); 
     }
 
     internal override void FindVisibleRange() 
     {
-        // cus must stay sorted in the order BinarySearch uses, and a miss yields the complement of
-        // the insertion point. The window opens AakKqj9aKXWlOfMqfYyObnI + 20 ms before now.
-        int first = cus.BinarySearch(new PlaceholderHitObject(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk - AakKqj9aKXWlOfMqfYyObnI - 20));
+        // HitObjects must stay sorted in the order BinarySearch uses, and a miss yields the complement of
+        // the insertion point. The window opens PreEmptTime + 20 ms before now.
+        int first = HitObjects.BinarySearch(new PlaceholderHitObject(AudioEngine.CurrentTime - PreEmptTime - 20));
         if (first < 0) first = ~first;
         int last = first;
         // Scan forward to the first object starting more than 200 ms ahead. That object stays in
         // the range, and the scan stops at the last object.
-        for (; last < eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1; last++)
-            if (cus[last].StartTime > AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 200)
+        for (; last < HitObjectCount - 1; last++)
+            if (HitObjects[last].StartTime > AudioEngine.CurrentTime + 200)
                 break;
         // If first equals the count, every object lies before the window. The range is emptied and
         // its count zeroed, so UpdateHitObjects walks nothing.
-        if (first == eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod) 
+        if (first == HitObjectCount) 
         {
             cut.Clear();
             Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = 0;
             return;
         }
-        cut = cus.GetRange(first, 1 + (last - first));
+        cut = HitObjects.GetRange(first, 1 + (last - first));
         Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = cut.Count;
     }
 
@@ -407,80 +407,80 @@ internal class ManiaPlayfield : BeatmapData
             ManiaHitObject e = (ManiaHitObject)cut[index];
             // Sprites are removed once the object ended more than 20 ms ago. Clearing dii keeps
             // this from repeating.
-            if (e.EndTime < AudioEngine.WqadbJmpFKLczMjf2FI1Vuk - 20 && e.dii)
+            if (e.EndTime < AudioEngine.CurrentTime - 20 && e.dii)
             { 
                 e.dii = false;
-                cuu.RemoveSpriteList(e.dci);
-                e.dci.Clear();
+                SpriteManager.RemoveSpriteList(e.SpriteCollection);
+                e.SpriteCollection.Clear();
             }
 
-            if (!columnHandled[e.GsiGD3gAinuUMJLXMGBc67I]) 
-                if (!e.dcd && AudioEngine.WqadbJmpFKLczMjf2FI1Vuk >= e.StartTime - noteLeadTime)
+            if (!columnHandled[e.Column]) 
+                if (!e.isHitFinished && AudioEngine.CurrentTime >= e.StartTime - noteLeadTime)
                 {
-                    // Objects past EndTime by cuh are judged without input, before any key state
+                    // Objects past EndTime by HitWindow100 are judged without input, before any key state
                     // is looked at.
-                    if (AudioEngine.WqadbJmpFKLczMjf2FI1Vuk - cuh >= e.EndTime && !e.dcd)
+                    if (AudioEngine.CurrentTime - HitWindow100 >= e.EndTime && !e.isHitFinished)
                     { 
                         ProcessHitResult(e);
                     }
-                    else if (e.dih == NoteType.Long && !e.dcd && !e.PtQ2HVQHMpTxzhDuIBmkdtI && !e.AUS0KRK4Dobj17vOwW95_sA && AudioEngine.WqadbJmpFKLczMjf2FI1Vuk - vJcYiac4bJWEXX_R8UnIpjo >= e.StartTime)
+                    else if (e.NoteType == NoteType.Long && !e.isHitFinished && !e.WasPressed && !e.WasReleased && AudioEngine.CurrentTime - HitWindow50 >= e.StartTime)
                     { 
-                        // An untouched long note vJcYiac4bJWEXX_R8UnIpjo ms past its start is
+                        // An untouched long note HitWindow50 ms past its start is
                         // judged, and its column is claimed.
                         ProcessHitResult(e);
-                        columnHandled[e.GsiGD3gAinuUMJLXMGBc67I] = true;
+                        columnHandled[e.Column] = true;
                     }
-                    else if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.GsiGD3gAinuUMJLXMGBc67I] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.GsiGD3gAinuUMJLXMGBc67I])
+                    else if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column])
                     { 
-                        if (e.dih == NoteType.Normal)
+                        if (e.NoteType == NoteType.Normal)
                         {
-                            e.PtQ2HVQHMpTxzhDuIBmkdtI = true;
-                            e.bjou8Ab0lzfkXeauVvTobC8 = AudioEngine.WqadbJmpFKLczMjf2FI1Vuk;
-                            columnHandled[e.GsiGD3gAinuUMJLXMGBc67I] = true;
+                            e.WasPressed = true;
+                            e.PressTime = AudioEngine.CurrentTime;
+                            columnHandled[e.Column] = true;
                             ProcessHitResult(e);
                         }
                         else
                         {
-                            if (e.dih == NoteType.Long && !e.PtQ2HVQHMpTxzhDuIBmkdtI)
+                            if (e.NoteType == NoteType.Long && !e.WasPressed)
                             { 
                                 GameplayComponent.IsAlternateMode = true;
-                                e.bjou8Ab0lzfkXeauVvTobC8 = AudioEngine.WqadbJmpFKLczMjf2FI1Vuk;
-                                columnHandled[e.GsiGD3gAinuUMJLXMGBc67I] = true;
-                                e.PtQ2HVQHMpTxzhDuIBmkdtI = true;
-                                var holdEffect = new AnimatedSprite(holdEffectFrames, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, 
-                                    Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[e.GsiGD3gAinuUMJLXMGBc67I] + ColumnLayout.ColumnWeights[e.GsiGD3gAinuUMJLXMGBc67I] / 2f, 400),
+                                e.PressTime = AudioEngine.CurrentTime;
+                                columnHandled[e.Column] = true;
+                                e.WasPressed = true;
+                                var holdEffect = new AnimatedSprite(holdEffectFrames, FieldType.Standard, 
+                                    Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[e.Column] + ColumnLayout.ColumnWeights[e.Column] / 2f, 400),
                                     0.98f, true, Color.White); 
                                 // The argument is 140 divided by the frame count; for example, 7
                                 // frames give 20.
                                 holdEffect.cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / holdEffectFrames.Length);
 
-                                ((List<Transformation>)holdEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 10, FadeDirection.In)); 
+                                ((List<Transformation>)holdEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.In)); 
 
-                                holdEffectSprites[e.GsiGD3gAinuUMJLXMGBc67I] = holdEffect;
-                                cuu.AddSprite(holdEffect);
+                                holdEffectSprites[e.Column] = holdEffect;
+                                SpriteManager.AddSprite(holdEffect);
                                 if (TryHitNote((HoldNote)e))
-                                    e.EMZRqKQKCNgaaVjGF0oIcU9zhVxKTBuPpu1LQCmykeZJ();
+                                    e.StartHoldSounds();
                             }
                         }
                     }
-                    else if (!InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.GsiGD3gAinuUMJLXMGBc67I] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.GsiGD3gAinuUMJLXMGBc67I])
+                    else if (!InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column])
                     {
                         // A release during a started, unreleased hold records the time and judges
                         // it.
-                        if (e.dih == NoteType.Long && e.PtQ2HVQHMpTxzhDuIBmkdtI && !e.AUS0KRK4Dobj17vOwW95_sA)
+                        if (e.NoteType == NoteType.Long && e.WasPressed && !e.WasReleased)
                         { 
-                            e.AUS0KRK4Dobj17vOwW95_sA = true;
-                            e.Emyx7Y4d_Nf7XABdCZG6tIM = AudioEngine.WqadbJmpFKLczMjf2FI1Vuk;
+                            e.WasReleased = true;
+                            e.ReleaseTime = AudioEngine.CurrentTime;
                             ProcessHitResult(e);
                         }
                     }
                     else
-                        if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.GsiGD3gAinuUMJLXMGBc67I] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.GsiGD3gAinuUMJLXMGBc67I] &&
-                            e.dih == NoteType.Long && e.PtQ2HVQHMpTxzhDuIBmkdtI && !e.AUS0KRK4Dobj17vOwW95_sA)
+                        if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column] &&
+                            e.NoteType == NoteType.Long && e.WasPressed && !e.WasReleased)
                         {
                             // A hold kept down keeps claiming the column, which stops its hold
                             // effect from being faded below.
-                            columnHandled[e.GsiGD3gAinuUMJLXMGBc67I] = true;
+                            columnHandled[e.Column] = true;
                             RegisterHitResult((HoldNote)e);
                             GameplayComponent.IsAlternateMode = true;
                         }
@@ -501,11 +501,11 @@ internal class ManiaPlayfield : BeatmapData
                 // hwa * 3 / 5): hwa 100 gives 60, and hwa 5 gives 5.
                 if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i])
                 { 
-                    ManiaHitObject nextNote = (ManiaHitObject)cut.Find(hitObject => hitObject.StartTime > AudioEngine.WqadbJmpFKLczMjf2FI1Vuk && ((ManiaHitObject)hitObject).GsiGD3gAinuUMJLXMGBc67I == i);
+                    ManiaHitObject nextNote = (ManiaHitObject)cut.Find(hitObject => hitObject.StartTime > AudioEngine.CurrentTime && ((ManiaHitObject)hitObject).Column == i);
                     if (nextNote != null) 
-                        nextNote.KKk5uOXzkHmDl9y6SMRdDqdAh5X4G4c6zxWLKsMzz8Yn();
+                        nextNote.PlayHitSound();
                     else
-                        AudioEngine.cpWOMeH8zQGabWHwvkqqDV4FjQGyHKWxsGwzF0rNIR4G("lostAHitObject", Math.Max(5, AudioEngine.hwa * 3 / 5));
+                        AudioEngine.cpWOMeH8zQGabWHwvkqqDV4FjQGyHKWxsGwzF0rNIR4G("lostAHitObject", Math.Max(5, AudioEngine.EffectVolume * 3 / 5));
                 }
             }
     }
@@ -515,10 +515,10 @@ internal class ManiaPlayfield : BeatmapData
     /// </summary>
     internal HitResult RegisterHitResult(HoldNote note)
     {
-        uiCHE4LtX9gcg0UnwgYAnTRbrMnrKFkoFF_6hpubp__a = note;
-        HitResult result = note.gCGtO4LNTVoh72d2f3uL1Rw();
+        _ho = note;
+        HitResult result = note.CheckComboTick();
             if (result > HitResult.Ignore) 
-                cvm(result, string.Empty, note);
+                showResult(result, string.Empty, note);
         return result;
     }
 
@@ -528,12 +528,12 @@ internal class ManiaPlayfield : BeatmapData
     /// </summary>
     internal bool TryHitNote(HoldNote note)
     {
-        uiCHE4LtX9gcg0UnwgYAnTRbrMnrKFkoFF_6hpubp__a = note;
-        HitResult result = note.diw();
+        _ho = note;
+        HitResult result = note.Press();
             if (result < HitResult.Ignore) 
             {
-                note.Emyx7Y4d_Nf7XABdCZG6tIM = note.StartTime + 1;
-                note.AUS0KRK4Dobj17vOwW95_sA = true;
+                note.ReleaseTime = note.StartTime + 1;
+                note.WasReleased = true;
                 ProcessHitResult(note);
             }
         return result >= HitResult.Ignore;
@@ -542,11 +542,11 @@ internal class ManiaPlayfield : BeatmapData
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal override HitResult ProcessHitResult(HitObject hitObject)
     {
-        uiCHE4LtX9gcg0UnwgYAnTRbrMnrKFkoFF_6hpubp__a = hitObject;
+        _ho = hitObject;
         HitResult result = hitObject.Judge();
-        // cuq is updated before the Ignore check, so it moves even for ignored results.
-        int searchIndex = cus.BinarySearch(hitObject);
-        cuq = searchIndex < 0 ? ~searchIndex : searchIndex;
+        // currentHitObject is updated before the Ignore check, so it moves even for ignored results.
+        int searchIndex = HitObjects.BinarySearch(hitObject);
+        currentHitObject = searchIndex < 0 ? ~searchIndex : searchIndex;
         if (result == HitResult.Ignore)
             return result;
         // Perfect turns 200, 100 and 50 into a miss; 300 and 300g pass unchanged.
@@ -562,9 +562,9 @@ internal class ManiaPlayfield : BeatmapData
         // This relies on HitResult order: values above Ignore count as hits and values below as
         // misses.
         if (result > HitResult.Ignore)
-            note.dci.ForEach(AddFadeIn); 
+            note.SpriteCollection.ForEach(AddFadeIn); 
         else
-            note.dci.ForEach(FlashDimGray); 
+            note.SpriteCollection.ForEach(FlashDimGray); 
         string texturePath = "画面/多键模式/方向键/上/Rhythm-Red";
         switch (result)
         {
@@ -590,27 +590,27 @@ internal class ManiaPlayfield : BeatmapData
         // The judgement is shown for 130 ms, then fades and shrinks from 0.5 to 0.2 over 30 ms.
         judgementSprite.scaleValue = 0.5f;
 
-        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 10, FadeDirection.In));
-        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 130, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 160, FadeDirection.Out));
-        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Scale, 0.5f, 0.2f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 130, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 160, FadeDirection.Out));
+        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.In));
+        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime + 130, AudioEngine.CurrentTime + 160, FadeDirection.Out));
+        ((List<Transformation>)judgementSprite.transformations).Add(new Transformation(TransformationType.Scale, 0.5f, 0.2f, AudioEngine.CurrentTime + 130, AudioEngine.CurrentTime + 160, FadeDirection.Out));
 
-        if (note.dih == NoteType.Long && note.PtQ2HVQHMpTxzhDuIBmkdtI && holdEffectSprites[note.GsiGD3gAinuUMJLXMGBc67I] != null)
-            ((List<Transformation>)holdEffectSprites[note.GsiGD3gAinuUMJLXMGBc67I].transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 10, FadeDirection.Out));
+        if (note.NoteType == NoteType.Long && note.WasPressed && holdEffectSprites[note.Column] != null)
+            ((List<Transformation>)holdEffectSprites[note.Column].transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.Out));
         if (result > HitResult.Ignore)
         {
             GameplayComponent.Instance.__n4e57fe3e16b659882f131eef(hitObject);
-            var hitEffect = new AnimatedSprite(hitEffectFrames, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[note.GsiGD3gAinuUMJLXMGBc67I] + ColumnLayout.ColumnWeights[note.GsiGD3gAinuUMJLXMGBc67I] / 2f, 400),
+            var hitEffect = new AnimatedSprite(hitEffectFrames, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[note.Column] + ColumnLayout.ColumnWeights[note.Column] / 2f, 400),
                 0.98f, false, Color.White); 
             hitEffect.cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / hitEffectFrames.Length);
             hitEffect.T8cpSWrNJEvSvIpQyXzwT8o = LoopMode.LoopOnce;
 
-            ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 10, FadeDirection.In));
-            ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 130, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 140, FadeDirection.Out));
+            ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.In));
+            ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime + 130, AudioEngine.CurrentTime + 140, FadeDirection.Out));
 
-            cuu.AddSprite(hitEffect);
+            SpriteManager.AddSprite(hitEffect);
         }
 
-        cvm(result, string.Empty, hitObject);
+        showResult(result, string.Empty, hitObject);
 
         return result;
     }
@@ -620,11 +620,11 @@ internal class ManiaPlayfield : BeatmapData
 	/// </summary>
 	private static void ResetHoldObject(HitObject hitObject)
 	{
-		hitObject.dci.ForEach(ClearSpriteTransforms);
+		hitObject.SpriteCollection.ForEach(ClearSpriteTransforms);
 		ManiaHitObject note = (ManiaHitObject)hitObject;
-		if (note.dih == NoteType.Long)
+		if (note.NoteType == NoteType.Long)
 		{
-			note.__n6f5664e90d234795498c2d11(note.GsiGD3gAinuUMJLXMGBc67I);
+			note.UpdateDimensions(note.Column);
 		}
 	}
 
@@ -639,7 +639,7 @@ internal class ManiaPlayfield : BeatmapData
 	/// </summary>
 	private static void AddFadeIn(AnimatedSprite2 sprite)
 	{
-		((List<Transformation>)sprite.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk, AudioEngine.WqadbJmpFKLczMjf2FI1Vuk + 60)); 
+		((List<Transformation>)sprite.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 60)); 
 	}
 
 	private static void FlashDimGray(AnimatedSprite2 sprite)

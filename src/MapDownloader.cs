@@ -23,7 +23,7 @@ internal class MapDownloader : DrawableGameComponent
         GameHost.OnFirstPass += UpdateWhenFirstReady;
         GameHost.Usage = 0;
         GameHost.CurrentPreviewState = LoadingState.Idle;
-        GameHost.UploadFolderSettings();
+        GameHost.LoadComplete();
         ticker = new MessageTicker("" + BeatmapLibrary.SelectedBeatmapEntry.Folder);
     }
 
@@ -56,8 +56,8 @@ internal class MapDownloader : DrawableGameComponent
         var fileInfo = beatmap.MapPackage.GetFileInfo();
         var package = beatmap.MapPackage;
         var requestFileList = new StringNetRequest(string.Format(EndpointUrls.StatusUrl,
-                                                                 UserCredentials.Username,
-                                                                 UserCredentials.PasswordHash,
+                                                                 ConfigManager.Username,
+                                                                 ConfigManager.PasswordHash,
                                                                  beatmap.SetID));
         ticker.ShowMessage("Comparing package...");
         string files = null;
@@ -67,7 +67,7 @@ internal class MapDownloader : DrawableGameComponent
         if (files == null || files.Trim() == "" || files.StartsWith("-3"))
         {
             string displayText = @"Failed to auto-update map.";
-            GameHost.PendingActions.Add(
+            GameHost.Scheduler.Add(
                 () => NotificationManager.ShowNotification(displayText, Color.Cyan, 3000), 100);
             return;
         }
@@ -76,7 +76,7 @@ internal class MapDownloader : DrawableGameComponent
         if (filesSplit.Length < 2)
         {
             string displayText = @"Failed to auto-update map.";
-            GameHost.PendingActions.Add(
+            GameHost.Scheduler.Add(
                 () => NotificationManager.ShowNotification(displayText, Color.Cyan, 3000), 100);
             return;
         }
@@ -91,7 +91,7 @@ internal class MapDownloader : DrawableGameComponent
             if (parts.Length < 6)
             {
                 string displayText = @"Failed to auto-update map.";
-                GameHost.PendingActions.Add(
+                GameHost.Scheduler.Add(
                     () => NotificationManager.ShowNotification(displayText, Color.Cyan, 3000), 100);
                 return;
             }
@@ -118,8 +118,8 @@ internal class MapDownloader : DrawableGameComponent
 
                 ticker.ShowMessage("Downloading " + fi.Filename + "....");
                 string requestMapFile = string.Format(EndpointUrls.FavoritesUrl,
-                                                      UserCredentials.Username,
-                                                      UserCredentials.PasswordHash,
+                                                      ConfigManager.Username,
+                                                      ConfigManager.PasswordHash,
                                                       beatmap.SetID,
                                                       fi.Filename);
 
@@ -136,7 +136,7 @@ internal class MapDownloader : DrawableGameComponent
                 {
                     string displayText = string.Format(@"Connection to retrieve {0} failed.", fi.Filename);
 
-                    GameHost.PendingActions.Add
+                    GameHost.Scheduler.Add
                         (() =>
                             NotificationManager.ShowNotification(displayText, Color.Cyan, 3300)
                             );
@@ -153,8 +153,8 @@ internal class MapDownloader : DrawableGameComponent
 
         ticker.ShowMessage("Downloading package...");
         var requestData = string.Format(EndpointUrls.CommentsUrl,
-                            UserCredentials.Username, 
-                            UserCredentials.PasswordHash, 
+                            ConfigManager.Username, 
+                            ConfigManager.PasswordHash, 
                             beatmap.SetID);
 
         byte[] responseData = null; 
@@ -170,7 +170,7 @@ internal class MapDownloader : DrawableGameComponent
         {
             var displayText =
                 @"Connection failed: may not have newest package version. Check your internet connection and try again soon.";
-            GameHost.PendingActions.Add(
+            GameHost.Scheduler.Add(
                 () => { NotificationManager.ShowNotification(displayText, Color.Cyan, 3300); });
             return;
         }
@@ -189,7 +189,7 @@ internal class MapDownloader : DrawableGameComponent
             outStream.Write(responseData, 0, responseData.Length);
         }
 
-        GameHost.PendingActions.Add
+        GameHost.Scheduler.Add
             (() =>
                 {
                     BeatmapImportComponent.Initialize(true);
@@ -208,7 +208,7 @@ internal class MapDownloader : DrawableGameComponent
     private void ReturnToMode()
     {
         BeatmapLibrary.IsFetchingRankings = false;
-        GameHost.SetMode(returnMode);
+        GameHost.ChangeMode(returnMode);
     }
 
     internal static void EnablePackageUpdater() { GameHost.ChangeMode(GameMode.PackageUpdater, true); }

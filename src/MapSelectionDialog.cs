@@ -137,9 +137,9 @@ internal class MapSelectionDialog : BaseForm
     private void OkButton_Click(object sender, EventArgs e)
     {
         base.DialogResult = DialogResult.OK;
-        BeatmapEditorHost.Instance.Selection.SetDistanceSpacing((float)Settings.DistanceSpacing);
-        BeatmapEditorHost.Instance.Selection.SetBeatSnapDivisor(Settings.BeatSnapDivisor);
-        BeatmapEditorHost.Instance.ApplyGridSize(Settings.GridSize, false);
+        BeatmapEditorHost.Instance.Selection.SetDistanceSpacing((float)ConfigManager.DistanceSpacing);
+        BeatmapEditorHost.Instance.Selection.SetBeatSnapDivisor(ConfigManager.BeatSnapDivisor);
+        BeatmapEditorHost.Instance.ApplyGridSize(ConfigManager.EditorGridSize, false);
         BanchoClient.UpdateStatus();
         Close();
     }

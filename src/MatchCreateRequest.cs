@@ -35,7 +35,7 @@ class MatchCreateRequest : bMatch
             // -1 marks an empty slot, which is stored as null.
             if (slotId[i] != -1)
             {
-                UserPanel player = BanchoClient.FindUser(slotId[i]);
+                UserPanel player = BanchoClient.GetUserById(slotId[i]);
                 if (player != null)
                 {
                     slots[i] = player;

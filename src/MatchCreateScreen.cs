@@ -30,7 +30,7 @@ class MatchCreateScreen : ScoreListComponent
         entries.Add(pplayers);
 
         // The default match name starts with the user's name.
-        match_name = new TextBox2(UserConfig.Username + Module1.ry<string>(1950745722), 16, new Vector2(150, 100), 450, 0.92f);
+        match_name = new TextBox2(ConfigManager.Username + Module1.ry<string>(1950745722), 16, new Vector2(150, 100), 450, 0.92f);
         match_name.OnFontReloaded += onNameChanged;
         match_name.NotificationOnUpdateOnly = true;
         entries.AddRange(match_name.drawables);

@@ -46,7 +46,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //create everything
         Sprites = new SpriteManager3();
-        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(961909032)), FieldTypes.Standard,
+        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(961909032)), FieldType.Standard,
             Anchor.Centre, RestartTarget.Game, new Vector2(530, 170), 0.05f, true, Color.White);
         background.isCulled = true;
         background.isLooping = true;
@@ -63,12 +63,12 @@ class MatchScoreOverlay : DrawableGameComponent
         SkinTexture creatorTexture = creatorIcon;
         if (creatorIcon == null)
             creatorTexture = SkinManager.Load(Module1.rx<string>(-928478488), true, false, true, SkinSource.All);
-        AnimatedSprite2 creator = new AnimatedSprite2(creatorTexture, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+        AnimatedSprite2 creator = new AnimatedSprite2(creatorTexture, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             Vector2.Zero, 0f, true, creatorIcon != null ? Color.White : new Color(146, 148, 214));
         Sprites.AddSprite(creator);
 
         AnimatedSprite2 meSlider = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1707141051), true, false, true, SkinSource.All),
-            FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(5, 423), 0.94f, true, new Color((byte) 255, (byte) 255, (byte) 255, (byte) 178));
         // When this sprite's animation completes, the screen leaves for match setup through
         // HideSlider.
@@ -79,12 +79,12 @@ class MatchScoreOverlay : DrawableGameComponent
         Sprites.AddSprite(meSlider);
 
         AnimatedSprite2 specialBackground = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1119223536), true, false, true, SkinSource.All),
-            FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(360, 0), 0.8f, true, Color.White);
         Sprites.AddSprite(specialBackground);
 
         AnimatedSprite2 overlay = new AnimatedSprite2(GameHost.WhitePixel,
-            FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 0), 0.7f, true,
+            FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 0), 0.7f, true,
             Color.Black);
         // A single white pixel scaled to 1024 x 83 gives a black strip behind the song title and
         // version text.
@@ -158,7 +158,7 @@ class MatchScoreOverlay : DrawableGameComponent
         }
 
         AnimatedSprite2 scorebarLeft = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
-            FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(1, 97), 0.79f, true, Color.White);
         scorebarLeft.Opacity = 1;
         scorebarLeft.isCulledOnScreen = true;
@@ -167,7 +167,7 @@ class MatchScoreOverlay : DrawableGameComponent
         scorebarLeft.Scale = new Vector2(0.715f, 0.77f);
 
         AnimatedSprite2 scorebarRight = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
-            FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(361, 97), 0.79f, true, Color.White);
         scorebarRight.Opacity = 1;
         scorebarRight.isCulledOnScreen = true;
@@ -188,7 +188,7 @@ class MatchScoreOverlay : DrawableGameComponent
         base.Initialize();
 
         playMode = GameplayComponent.PlayMode2;
-        GameHost.OnLoadComplete();
+        GameHost.LoadComplete();
     }
 
     private void HideSlider(object sender, EventArgs e)
@@ -310,7 +310,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 300's
         AnimatedSprite2 count300 = new TextSprite2(string.Format(Module1.rz<string>(-8957840), set.Count300),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 135), 0.8f, true, Color.TransparentWhite);
         count300.scaleValue = 1.12f;
         Transformation count300Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -321,7 +321,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 100's
         AnimatedSprite2 count100 = new TextSprite2(string.Format(Module1.rw<string>(534976510), set.Count100),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 195), 0.8f, true, Color.TransparentWhite);
         count100.scaleValue = 1.12f;
         Transformation count100Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -332,7 +332,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 50's
         AnimatedSprite2 count50 = new TextSprite2(string.Format(Module1.ry<string>(-1796347033), set.Count50),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 255), 0.8f, true, Color.TransparentWhite);
         count50.scaleValue = 1.12f;
         Transformation count50Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -347,7 +347,7 @@ class MatchScoreOverlay : DrawableGameComponent
         {
             //COUNT GEKI
             AnimatedSprite2 countgeki = new TextSprite2(string.Format(Module1.sa<string>(-577760421), set.CountGeki),
-                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
                 new Vector2(280, 135), 0.8f, true, Color.TransparentWhite);
             countgeki.scaleValue = 1.12f;
             Transformation countgekiTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -358,7 +358,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
             //COUNT KATU
             AnimatedSprite2 countkatu = new TextSprite2(string.Format(Module1.rx<string>(-240304736), set.CountKatu),
-                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
                 new Vector2(280, 195), 0.8f, true, Color.TransparentWhite);
             countkatu.scaleValue = 1.12f;
             Transformation countkatuTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -370,7 +370,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT MISSES
         AnimatedSprite2 countmiss = new TextSprite2(string.Format(Module1.ry<string>(-1796347033), set.CountMiss),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(280, (isCatch ? 160 : 280) - 25), 0.8f, true, Color.TransparentWhite);
         countmiss.scaleValue = 1.12f;
         Transformation countmissTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -381,7 +381,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //MAX COMBO
         AnimatedSprite2 maxCombo = new TextSprite2(targetPlayer == 0 ? Module1.sa<string>(595007193) : string.Format(Module1.rw<string>(534976510), set.MaxCombo),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(15, 330), 0.8f, true, Color.TransparentWhite);
         maxCombo.scaleValue = 1.12f;
         Transformation maxComboTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -392,7 +392,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //ACCURACY
         AnimatedSprite2 accuracySprite = new TextSprite2(string.Format(Module1.rw<string>(1486152570), set.Accuracy * 100.0f),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(194, 330), 0.8f, true, Color.TransparentWhite);
         accuracySprite.scaleValue = 1.12f;
         Transformation accuracyTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -404,7 +404,7 @@ class MatchScoreOverlay : DrawableGameComponent
         //TOTAL SCORE
         string totalScoreString = string.Format(Module1.ry<string>(2094872879), set.TotalScore);
         AnimatedSprite2 totalScore = new TextSprite2(totalScoreString,
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.Centre, RestartTarget.Game,
+            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game,
             new Vector2(180, 94), 0.8f, true, Color.White);
         totalScore.scaleValue = 1.2f;
         // Starts fully transparent and fades over 2 * d, which is 800 ms when animated.
@@ -464,7 +464,7 @@ class MatchScoreOverlay : DrawableGameComponent
             if (isCatch)
             {
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(1917715522), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.Orange);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.Orange);
                 spritecast.Opacity = 0;
                 // With scale 0.65 this shrinks from 0.78 to about 0.42 over 400 ms.
                 transform = new Transformation(TransformationType.Scale, 1.2f * scale, 0.65f * scale, delay + init, delay + init + 400);
@@ -476,7 +476,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(891323392), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.91f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.91f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1.2f * scale, 0.65f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -489,7 +489,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(778788238), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.YellowGreen);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.YellowGreen);
                 spritecast.Opacity = 0;
                 transform = new Transformation(TransformationType.Scale, 1.2f * scale, 0.77f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -501,7 +501,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1752232941), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.LightBlue);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.LightBlue);
                 spritecast.Opacity = 0;
                 spritecast.rotation = 4;
                 transform = new Transformation(TransformationType.Scale, 1.15f * scale, 0.57f * scale, delay + init, delay + init + 400);
@@ -514,7 +514,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(666253084), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.LightGray);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.LightGray);
                 spritecast.Opacity = 0;
                 spritecast.rotation = 0.8f;
                 transform = new Transformation(TransformationType.Scale, 1.15f * scale, 0.57f * scale, delay + init, delay + init + 400);
@@ -526,7 +526,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(1691125495), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.91f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.91f, true, Color.TransparentWhite);
                 spritecast.rotation = 0.8f;
                 transform = new Transformation(TransformationType.Scale, 1.15f * scale, 0.57f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -537,7 +537,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(-684400963), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160) - new Vector2(20, 20), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160) - new Vector2(20, 20), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 0.9f * scale, 0.35f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -550,7 +550,7 @@ class MatchScoreOverlay : DrawableGameComponent
             else
             {
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-1366617332), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -561,7 +561,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1169198543), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -572,7 +572,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(-372982750), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -583,7 +583,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1232152096), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -594,7 +594,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(433966985), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 220), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 220), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -605,7 +605,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
 
                 spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1133021133), true, false, true, SkinSource.All),
-                    FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 280), 0.9f, true, Color.TransparentWhite);
+                    FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 280), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
                 spritecast.transformations.Add(transform);
@@ -617,7 +617,7 @@ class MatchScoreOverlay : DrawableGameComponent
             }
 
             spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(403671058), true, false, true, SkinSource.All),
-                FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(5, 312), 0.81f, true, Color.TransparentWhite);
+                FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(5, 312), 0.81f, true, Color.TransparentWhite);
             transform = new Transformation(TransformationType.Fade, 0, 1, delay + init, delay + init + 400);
             init += 400;
             transform.Easing = FadeDirection.Out;
@@ -625,7 +625,7 @@ class MatchScoreOverlay : DrawableGameComponent
             _SlideoutSprites.Add(spritecast);
 
             spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(22700915), true, false, true, SkinSource.All),
-                FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(182, 312), 0.81f, true, Color.TransparentWhite);
+                FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(182, 312), 0.81f, true, Color.TransparentWhite);
             transform = new Transformation(TransformationType.Fade, 0, 1, delay + init, delay + init + 400);
             init += 400;
             transform.Easing = FadeDirection.Out;
@@ -633,7 +633,7 @@ class MatchScoreOverlay : DrawableGameComponent
             _SlideoutSprites.Add(spritecast);
 
             spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(505626458), true, false, true, SkinSource.All),
-                FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(56, 375), 0.8f, true, Color.White);
+                FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(56, 375), 0.8f, true, Color.White);
             spritecast.scaleValue = 1.22f;
             _SlideoutSprites.Add(spritecast);
 
@@ -714,7 +714,7 @@ class MatchScoreOverlay : DrawableGameComponent
     {
         // Music is paused and the lobby gets focus before the mode switch, so the setup screen
         // takes over input and audio.
-        AudioEngine.Pause(AudioEngine.Music);
+        AudioEngine.Pause(AudioEngine.AudioStream);
         CurrentLobby.HaveFocus = true;
         GameHost.ChangeMode(GameMode.MatchSetup);
     }

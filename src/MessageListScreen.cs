@@ -38,7 +38,7 @@ internal class MessageListScreen : DrawableGameComponent
         menuContainer = new SpriteManager3(true);
 
         #region Sprites
-        AnimatedSprite2 backgroundBoxBorder = new AnimatedSprite2(SkinManager.LoadTexture(@"menu-button-background", true, false, true, SkinSource.All), Fields.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0, true, Color.White);
+        AnimatedSprite2 backgroundBoxBorder = new AnimatedSprite2(SkinManager.LoadTexture(@"menu-button-background", true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0, true, Color.White);
         resultsContainer.AddSprite(backgroundBoxBorder);
 
         statusText = new TextSprite(@"osu!rankings beta", 11, new Vector2(20, 40), 1, true, Color.YellowGreen);
@@ -54,9 +54,9 @@ internal class MessageListScreen : DrawableGameComponent
         loadingSprite = new AnimatedSprite2(SkinManager.LoadTexture(@"loading", false, false, true, SkinSource.All), new Vector2(320, 240), 1, true, Color.TransparentWhite);
         loadingSprite.Anchor = Anchor.Centre;
         loadingSprite.UpdateOrigin();
-        GameHost.OverlaySprites.AddSprite(loadingSprite);
+        GameHost.OverlaySpriteManager.AddSprite(loadingSprite);
 
-        AnimatedSprite2 dimmer = new AnimatedSprite2(GameHost.WhitePixel, Fields.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 52), 0.2f, true, new Color(0, 0, 0, 170));
+        AnimatedSprite2 dimmer = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 52), 0.2f, true, new Color(0, 0, 0, 170));
         dimmer.Scale = new Vector2(640, 380);
         dimmer.scaleValue = 1.6f;
         dimmer.isCulledOnScreen = true;
@@ -110,7 +110,7 @@ internal class MessageListScreen : DrawableGameComponent
         KeyboardHandler.OnKeyPressed += keyboardHandler_OnKeyPressed;
 
         resultsScrollBox = new ScrollBar(new Rectangle(0, 82, GameHost.WindowWidth - 4 - 120, 350), Vector2.Zero, true);
-        GameHost.Refresh();
+        GameHost.LoadComplete();
     }
 
     private void showAllToggle_OnStatusChanged(object sender, bool status)
@@ -132,7 +132,7 @@ internal class MessageListScreen : DrawableGameComponent
         menuContainer.Dispose();
         resultsScrollBox.Dispose();
         inputBox.Dispose();
-        GameHost.OverlaySprites.RemoveSprite(loadingSprite);
+        GameHost.OverlaySpriteManager.RemoveSprite(loadingSprite);
         base.Dispose(disposing);
     }
 
@@ -153,7 +153,7 @@ internal class MessageListScreen : DrawableGameComponent
     private void menuButton_OnClick(object sender, EventArgs e)
     {
         AudioEngine.AllowSampleOverlap = true;
-        AudioEngine.PlaySample(AudioEngine.BackSample);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         GameHost.ChangeMode(GameMode.Menu);
     }
 
@@ -166,7 +166,7 @@ internal class MessageListScreen : DrawableGameComponent
         if (force && userName.Length > 0)
         {
             fetchingResults = true;
-            StringNetRequest req = new StringNetRequest(string.Format(EndpointUrls.AboutUrl, UserSession.Username, UserSession.PasswordHash, mode, GeneralHelper.UrlEncodeParam(userName)));
+            StringNetRequest req = new StringNetRequest(string.Format(EndpointUrls.AboutUrl, ConfigManager.Username, ConfigManager.PasswordHash, mode, GeneralHelper.UrlEncodeParam(userName)));
             req.onFinish += (getSpecificResults_onFinish);
             NetManager.AddRequest(req);
 

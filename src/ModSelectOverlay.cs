@@ -248,7 +248,7 @@ internal class ModSelectOverlay : ScoreListComponent
                 // started on Sudden Death adds the mod and swaps to the Perfect face, only once
                 // per press. perfectSwitched stays set until Update sees the button released, so
                 // the pair cannot flip back and forth while held.
-                if (MouseHandler.LeftButtonDown && !perfectSwitched && sdButton == lastClicked)
+                if (InputManager.LeftButtonDown && !perfectSwitched && sdButton == lastClicked)
                 {
                     addMod(sdButton);
                     setPerfect(true);
@@ -468,7 +468,7 @@ internal class ModSelectOverlay : ScoreListComponent
         // Holding after a click on the Nightcore face drops Nightcore and shows Double Time again.
         // Like the other hold handlers, it fires once per press and is re-armed when Update sees
         // the button released.
-        if (MouseHandler.LeftButtonDown && !nightcoreSwitched && ncButton == lastClicked)
+        if (InputManager.LeftButtonDown && !nightcoreSwitched && ncButton == lastClicked)
         {
             removeMod(ncButton);
             setNightcore(false);
@@ -480,7 +480,7 @@ internal class ModSelectOverlay : ScoreListComponent
     {
         // Holding after a click on Double Time keeps Double Time on and swaps to the Nightcore
         // face, once per press.
-        if (MouseHandler.LeftButtonDown && !nightcoreSwitched && dtButton == lastClicked)
+        if (InputManager.LeftButtonDown && !nightcoreSwitched && dtButton == lastClicked)
         {
             addMod(dtButton);
             setNightcore(true);
@@ -522,7 +522,7 @@ internal class ModSelectOverlay : ScoreListComponent
     {
         // Holding after a click on the Perfect face drops Perfect and shows Sudden Death again,
         // once per press.
-        if (MouseHandler.LeftButtonDown && !perfectSwitched && pfButton == lastClicked)
+        if (InputManager.LeftButtonDown && !perfectSwitched && pfButton == lastClicked)
         {
             removeMod(pfButton);
             setPerfect(false);
@@ -851,7 +851,7 @@ internal class ModSelectOverlay : ScoreListComponent
     {
         // This is the only place the hold-to-switch latches are cleared, so each press of the left
         // button can switch a pair at most once.
-        if (!MouseHandler.LeftButtonDown)
+        if (!InputManager.LeftButtonDown)
         {
             nightcoreSwitched = false;
             perfectSwitched = false;
@@ -864,9 +864,9 @@ internal class ModSelectOverlay : ScoreListComponent
     {
         // When closing over song selection, its time labels are refreshed before the overlay goes
         // back.
-        if (GameHost.CurrentScreen is SongSelectionComponent)
+        if (GameHost.RunningComponent is SongSelectionComponent)
         {
-            SongSelectionComponent player = (SongSelectionComponent)GameHost.CurrentScreen;
+            SongSelectionComponent player = (SongSelectionComponent)GameHost.RunningComponent;
             player.RefreshTimeLabels();
         }
 

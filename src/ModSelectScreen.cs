@@ -186,7 +186,7 @@ internal class ModSelectScreen : GameplayScreen
 
     protected override void QuitToMenu()
     {
-        AudioEngine.PlaySample(AudioEngine.BackSample);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         // Set before the mode change so the match setup screen sees it when it opens.
         CurrentLobby.ReturnedFromGame = true;
         GameHost.ChangeMode(GameMode.MatchSetup);

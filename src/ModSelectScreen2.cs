@@ -40,7 +40,7 @@ internal class ModSelectScreen2 : GameplayScreen
 			scale.Easing = FadeDirection.In;
 			fade.Easing = FadeDirection.In;
 			// The icon starts transparent, so it stays hidden until its delayed fade begins.
-			AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1331308107) + mod.ToString().ToLower(), true, false, true, (SkinSource)7), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)positionX, 440f), 0.92f + depth, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+			AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1331308107) + mod.ToString().ToLower(), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)positionX, 440f), 0.92f + depth, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 			icon.transformations.Add(scale);
 			icon.transformations.Add(fade);
 			hudContainer.Add(icon);
@@ -73,7 +73,7 @@ internal class ModSelectScreen2 : GameplayScreen
 		currentScore.IsComplete = true;
 		LoadScore(currentScore);
 		animationStart = GameHost.Time + 300;
-		AnimatedSprite2 background = new AnimatedSprite2(GameHost.WhitePixel, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 0f), 0.7f, true, Microsoft.Xna.Framework.Graphics.Color.Black);
+		AnimatedSprite2 background = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 0f), 0.7f, true, Microsoft.Xna.Framework.Graphics.Color.Black);
 		// One white pixel scaled to 1024×83 and tinted black forms the header strip. It sits at
 		// depth 0.7, below the header text at 0.79.
 		background.Scale = new Vector2(1024f, 83f);
@@ -83,10 +83,10 @@ internal class ModSelectScreen2 : GameplayScreen
 		hudContainer.Add(text);
 		text = new TextSprite(Module1.ry<string>(310970874) + BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle, 16f, new Vector2(1f, 20f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
 		hudContainer.Add(text);
-		text = new TextSprite(Module1.rw<string>(1640240343) + currentScore.TotalScore.ToString(Module1.rw<string>(2123165886), GameHost.NumberFormat), 16f, new Vector2(1f, 34f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
+		text = new TextSprite(Module1.rw<string>(1640240343) + currentScore.TotalScore.ToString(Module1.rw<string>(2123165886), GameHost.Culture), 16f, new Vector2(1f, 34f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
 		hudContainer.Add(text);
 		// Alpha 178 is about 70%, which matches the low end of the looping 0.7–1 fade.
-		resumeSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1707141051), true, false, true, (SkinSource)7), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 430f), 0.94f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)178));
+		resumeSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1707141051), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 430f), 0.94f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)178));
 		resumeSprite.Completed += OnResumeClicked;
 		resumeSprite.hasAnimations = true;
 		resumeSprite.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 200);
@@ -105,7 +105,7 @@ internal class ModSelectScreen2 : GameplayScreen
 
 	protected override void QuitToMenu()
 	{
-		AudioEngine.Play(AudioEngine.BackSound);
+		AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
 		GameHost.ChangeMode(GameMode.MatchSetup);
 	}
 

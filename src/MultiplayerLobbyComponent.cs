@@ -73,13 +73,13 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.filterSpriteManager.Alpha = 0f;
 		// The filter panel starts at the same Y (52) as the room list it slides over.
 		this.filterSpriteManager.SetViewRect(new Rectangle(0, 52, 640, 100));
-		BanchoClient.hor += new BanchoClient.GlobalEventHandler(this.OnBanchoConnected);
-		oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.D1297P1zZX75Gh2C6pfH4oI += new oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.KeyPressHandler(this.OnKeyPress);
+		BanchoClient.Connected += new BanchoClient.GlobalEventHandler(this.OnBanchoConnected);
+		KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(this.OnKeyPress);
 		TextSprite title = new TextSprite(Module1.rw<string>(-1124473304), 24f, new Vector2(0f, 0f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
 		this.spriteManager.AddSprite(title);
 		this.statusText = new TextSprite(Module1.sa<string>(-936509877), 12f, new Vector2(4f, 23f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
 		this.spriteManager.AddSprite(this.statusText);
-		AnimatedSprite2 background = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-1788898220), true, false, true, SkinSource.All), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
+		AnimatedSprite2 background = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-1788898220), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
 		this.spriteManager.AddSprite(background);
 		TextButton button = new TextButton(Module1.sa<string>(-746229230), new Vector2(270f, 285f), new Vector2(350f, 30f), 0.92f, new Color((byte)99, (byte)139, (byte)228), new EventHandler(this.OnCreateGameClicked));
 		this.spriteManager.AddSpriteList(button.cje);
@@ -100,31 +100,31 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.sa<string>(1583764132), 1);
 		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.ry<string>(1266846341), 2);
 		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.ry<string>(1468720033), 3);
-		this.modeSelector.cln(Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdh, true);
+		this.modeSelector.cln(ConfigManager.hdh, true);
 		this.modeSelector.D1aWtItCe0IM6UVD_vFNKI7EOVvOfYVUvkdWoEHn1M7N += new EventHandler(this.OnModeChanged);
-		this.beatmapFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.ry<string>(863098957), 0.8f, new Vector2(5f, 2f), 1f, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdj);
+		this.beatmapFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.ry<string>(863098957), 0.8f, new Vector2(5f, 2f), 1f, ConfigManager.hdj);
 		// Each toggle stores its value and marks the list dirty, so the next Update filters again.
 		this.beatmapFilterToggle.hrj += delegate(object sender, bool value)
 		{
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdj = value;
+			ConfigManager.hdj = value;
 			RoomsDirty = true;
 		};
-		this.readyFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.rx<string>(1191956193), 0.8f, new Vector2(5f, 18f), 1f, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdl);
+		this.readyFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.rx<string>(1191956193), 0.8f, new Vector2(5f, 18f), 1f, ConfigManager.hdl);
 		this.readyFilterToggle.hrj += delegate(object sender, bool value)
 		{
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdl = value;
+			ConfigManager.hdl = value;
 			RoomsDirty = true;
 		};
-		this.openSlotsToggle = new ToggleButton(this.filterSpriteManager, Module1.rw<string>(1253466846), 0.8f, new Vector2(180f, 2f), 1f, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdg);
+		this.openSlotsToggle = new ToggleButton(this.filterSpriteManager, Module1.rw<string>(1253466846), 0.8f, new Vector2(180f, 2f), 1f, ConfigManager.hdg);
 		this.openSlotsToggle.hrj += delegate(object sender, bool value)
 		{
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdg = value;
+			ConfigManager.hdg = value;
 			RoomsDirty = true;
 		};
-		this.passwordFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.sa<string>(-1363696769), 0.8f, new Vector2(180f, 18f), 1f, Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh);
+		this.passwordFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.sa<string>(-1363696769), 0.8f, new Vector2(180f, 18f), 1f, ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh);
 		this.passwordFilterToggle.hrj += delegate(object sender, bool value)
 		{
-			Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh = value;
+			ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh = value;
 			RoomsDirty = true;
 		};
 		TextSprite filterLabel = new TextSprite(Module1.rx<string>(1443410190), 16f, new Vector2(360f, 3f), 1f, true, Color.White);
@@ -138,7 +138,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		// A lobby join request goes out only when the lobby is not already joined.
 		JoinLobby();
 		RoomsDirty = true;
-		GameHost.ado();
+		GameHost.LoadComplete();
 		if (!ChatComponent.InMultiplayerRoom)
 		{
 			if (ChatComponent.IsLoaded)
@@ -188,7 +188,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnCreateGameClicked(object sender, EventArgs e)
 	{
-		if (!BanchoClient.alc)
+		if (!BanchoClient.IsConnected)
 		{
 			NotificationManager.ShowErrorNotification(Module1.ry<string>(88565412));
 			return;
@@ -210,7 +210,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps[0];
 		}
 		MatchCreateScreen screen = new MatchCreateScreen();
-		GameHost.acr(screen);
+		GameHost.ShowDialog(screen);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -225,7 +225,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		lobbyJoined = true;
 		Rooms.Clear();
 		MatchState = MultiplayerState.Idle;
-		BanchoClient.amh(RequestType.Osu_LobbyJoin, null);
+		BanchoClient.SendRequest(RequestType.Osu_LobbyJoin, null);
 		ChatComponent.AddChannel(ChatComponent.GetOrCreateChannel(Module1.rx<string>(-287149491), false, true));
 	}
 
@@ -238,7 +238,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		}
 		lobbyJoined = false;
 		Rooms.Clear();
-		BanchoClient.amh(RequestType.Osu_LobbyPart, null);
+		BanchoClient.SendRequest(RequestType.Osu_LobbyPart, null);
 		// The channel is closed and the state reset only when no match is pending or active.
 		// Otherwise the match state survives leaving the lobby.
 		if (MatchState == MultiplayerState.Idle)
@@ -253,9 +253,9 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		// Going back to the menu forces NotJoined whatever state the match was in.
 		if (returnToMenu)
 		{
-			AudioEngine.hgr(AudioEngine.fxeSlGVQ2Gb8VWAIVd8FMUc);
+			AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
 			MatchState = MultiplayerState.NotJoined;
-			GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Menu);
+			GameHost.ChangeMode(GameMode.Menu);
 		}
 	}
 
@@ -263,23 +263,23 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	{
 		// Both handlers sit on static events. Without removal they would keep this disposed
 		// component alive and keep calling it.
-		oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.D1297P1zZX75Gh2C6pfH4oI -= new oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.KeyPressHandler(this.OnKeyPress);
-		BanchoClient.hor -= new BanchoClient.GlobalEventHandler(this.OnBanchoConnected);
+		KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(this.OnKeyPress);
+		BanchoClient.Connected -= new BanchoClient.GlobalEventHandler(this.OnBanchoConnected);
 		LeaveLobby(false);
 		this.spriteManager.Dispose();
 		this.filterSpriteManager.Dispose();
 		this.gameList.Dispose();
 		Rooms.Clear();
 		this.searchBox.Dispose();
-		BanchoClient.alo.ForEach(user => user.IsLoaded = false);
+		BanchoClient.Users.ForEach(user => user.IsLoaded = false);
 		base.Dispose(disposing);
 	}
 
 	private void OnBackClicked(object sender, EventArgs e)
 	{
-		AudioEngine.hft = true;
-		AudioEngine.hgr(AudioEngine.fxeSlGVQ2Gb8VWAIVd8FMUc);
-		GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Menu);
+		AudioEngine.SuppressPreview = true;
+		AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
+		GameHost.ChangeMode(GameMode.Menu);
 	}
 
 	public override void Draw()
@@ -295,9 +295,9 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	public override void Update()
 	{
 		// The mode change and the error are held back until the preview state is Idle.
-		if (!BanchoClient.ald && GameHost.CurrentPreviewState == LoadingState.Idle)
+		if (!BanchoClient.IsConnected && GameHost.CurrentPreviewState == LoadingState.Idle)
 		{
-			GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.Menu);
+			GameHost.ChangeMode(GameMode.Menu);
 			NotificationManager.ShowErrorNotification(Module1.rx<string>(-2131347748));
 		}
 		// Any state other than Idle gives 0.6 and Idle gives 0.
@@ -319,7 +319,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		if (RoomsDirty)
 		{
 			string userNames = string.Empty;
-			List<UserPanel> loadedUsers = BanchoClient.alo.FindAll(user => user.IsLoaded);
+			List<UserPanel> loadedUsers = BanchoClient.Users.FindAll(user => user.IsLoaded);
 			foreach (UserPanel user in loadedUsers)
 			{
 				userNames = string.Concat(userNames, user.Username, Module1.rz<string>(-1824434701));
@@ -416,7 +416,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 					// A negative slot id is skipped as an empty slot.
 					if (item.Match.slotId[i] >= 0)
 					{
-						UserPanel user = BanchoClient.ame(item.Match.slotId[i]);
+						UserPanel user = BanchoClient.GetUserById(item.Match.slotId[i]);
 						if (user != null && user.Username.ToLower().Contains(search))
 						{
 							found = true;
@@ -428,7 +428,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			return found;
 		}
 		// A negative stored mode, such as the -1 selector entry, means no mode filter.
-		if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdh >= 0 && (int)item.Match.playMode != Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdh)
+		if (ConfigManager.hdh >= 0 && (int)item.Match.playMode != ConfigManager.hdh)
 		{
 			return false;
 		}
@@ -443,7 +443,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			{
 				if (item.Match.slotId[j] >= 0)
 				{
-					UserPanel user = BanchoClient.ame(item.Match.slotId[j]);
+					UserPanel user = BanchoClient.GetUserById(item.Match.slotId[j]);
 					if (user != null && user.IsDirty)
 					{
 						anyReady = true;
@@ -460,7 +460,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		{
 			return false;
 		}
-		if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdj && BeatmapLibrary.FindBeatmapByHash(item.Match.beatmapChecksum) == null)
+		if (ConfigManager.hdj && BeatmapLibrary.FindBeatmapByHash(item.Match.beatmapChecksum) == null)
 		{
 			return false;
 		}
@@ -529,7 +529,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			return;
 		}
 		NotificationManager.ShowMessage(Module1.ry<string>(469654255), 1500);
-		BanchoClient.amh(RequestType.Osu_MatchJoin, new bMatchJoin(matchId, password ?? CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.gamePassword));
+		BanchoClient.SendRequest(RequestType.Osu_MatchJoin, new bMatchJoin(matchId, password ?? CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.gamePassword));
 		// The state changes only after the request has been queued.
 		MatchState = MultiplayerState.PendingJoin;
 	}
@@ -551,7 +551,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		else if (match.passwordRequired && string.IsNullOrEmpty(password))
 		{
 			MatchJoinScreen screen = new MatchJoinScreen(match);
-			GameHost.acr(screen);
+			GameHost.ShowDialog(screen);
 			return;
 		}
 		// This must be set before JoinMatch, because JoinMatch falls back to its gamePassword when
@@ -571,7 +571,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		NotificationManager.ShowMessage(Module1.sa<string>(61518956), 2000);
 		AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rw<string>(-33884497));
 		// The state returns to Idle only while the current mode is still Lobby.
-		MatchState = GameHost.aao == GameMode.Lobby ? MultiplayerState.Idle : MultiplayerState.NotJoined;
+		MatchState = GameHost.CurrentMode == GameMode.Lobby ? MultiplayerState.Idle : MultiplayerState.NotJoined;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -591,12 +591,12 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			MatchState = MultiplayerState.Setup;
 			break;
 		}
-		GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.MatchSetup);
+		GameHost.ChangeMode(GameMode.MatchSetup);
 	}
 
 	private void OnModeChanged(object sender, EventArgs e)
 	{
-		Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdh = (int)this.modeSelector.cld.ENodPT7ZYwLNFnjadDLacM4;
+		ConfigManager.hdh = (int)this.modeSelector.cld.ENodPT7ZYwLNFnjadDLacM4;
 		RoomsDirty = true;
 	}
 
@@ -618,6 +618,6 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.openSlotsToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
 		this.passwordFilterToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
 		this.beatmapFilterToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
-		this.modeSelector.cln(Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hdh, true);
+		this.modeSelector.cln(ConfigManager.hdh, true);
 	}
 }

@@ -58,8 +58,8 @@ internal static class NotificationManager
 
 			messageText.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, startTime + delay, startTime + delay + 150));
 
-			if (GameHost.SpriteManagerOverlay != null)
-				GameHost.SpriteManagerOverlay.AddSprite(messageText);
+			if (GameHost.OverlaySpriteManager != null)
+				GameHost.OverlaySpriteManager.AddSprite(messageText);
 
 			float offsetY = messageText.GetInitialOffset().Y;
 
@@ -83,8 +83,8 @@ internal static class NotificationManager
 				startTime, startTime + 200, FadeDirection.In));
 			messageBackground.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, startTime + delay, startTime + delay + 150));
 
-			if (GameHost.SpriteManagerOverlay != null)
-				GameHost.SpriteManagerOverlay.AddSprite(messageBackground);
+			if (GameHost.OverlaySpriteManager != null)
+				GameHost.OverlaySpriteManager.AddSprite(messageBackground);
 		}
 		, true);
 	}
@@ -154,7 +154,7 @@ internal static class NotificationManager
 
 		GameHost.Scheduler.Add(delegate ()
 		{
-			List<AnimatedSprite2> tasks = GameHost.SpriteManagerOverlay.FindSpritesByOwner(Module1.ry<string>(-486037227));
+			List<AnimatedSprite2> tasks = GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.ry<string>(-486037227));
 			foreach (AnimatedSprite2 t in tasks)
 			{
 				// A panel still moving is snapped to its end point first, so the next shift starts
@@ -176,7 +176,7 @@ internal static class NotificationManager
 					FadeDirection.In);
 			});
 
-			GameHost.SpriteManagerOverlay.AddSpriteList(fn.Sprites);
+			GameHost.OverlaySpriteManager.AddSpriteList(fn.Sprites);
 		}, true);
 	}
 
@@ -211,7 +211,7 @@ internal static class NotificationManager
 			// Resetting to 0 lets the next queued item show at once. The lastDequeueTime > 0 check
 			// means this fade-out runs once after panels were shown.
 			lastDequeueTime = 0;
-			foreach (AnimatedSprite2 panel in GameHost.SpriteManagerOverlay.FindSpritesByOwner(Module1.rz<string>(2052196010)))
+			foreach (AnimatedSprite2 panel in GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.rz<string>(2052196010)))
 			{
 				panel.isFlipped = false;
 				panel.FadeOut(100);
@@ -233,11 +233,11 @@ internal static class NotificationManager
 	public static DialogResult ShowMessageBox(string text, MessageBoxButtons buttons, MessageBoxIcon icon)
 	{
 		//make sure the user can see what's going on.
-		GameHost.DialogOpen = true;
+		GameHost.ModalOpen = true;
 
 		var result = MessageBox.Show(text, Module1.sa<string>(-163542319), buttons, icon);
 
-		GameHost.DialogOpen = false;
+		GameHost.ModalOpen = false;
 
 		return result;
 	}
@@ -257,7 +257,7 @@ internal static class NotificationManager
             switch (pos)
             {
                 case ScreenEdge.Top:
-                    foreach (AnimatedSprite2 panel in GameHost.SpriteManagerOverlay.FindSpritesByOwner(Module1.ry<string>(-486037227)))
+                    foreach (AnimatedSprite2 panel in GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.ry<string>(-486037227)))
                     {
                         if (panel.Position.Y > 320)
                         {
@@ -267,7 +267,7 @@ internal static class NotificationManager
                     }
                     break;
                 case ScreenEdge.Bottom:
-                    foreach (AnimatedSprite2 panel in GameHost.SpriteManagerOverlay.FindSpritesByOwner(Module1.ry<string>(-486037227)))
+                    foreach (AnimatedSprite2 panel in GameHost.OverlaySpriteManager.FindSpritesByOwner(Module1.ry<string>(-486037227)))
                     {
                         if (panel.Position.Y < 320)
                         {

@@ -59,7 +59,7 @@ internal class NotificationOverlay : GameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Initialize()
     {
-        indicator = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapRight,
+        indicator = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardSnapRight,
                 Anchor.TopLeft, RestartTarget.Game, new Vector2(2, 50f), 0.68f, true, new Color(
                     0,
                     0,
@@ -77,7 +77,7 @@ internal class NotificationOverlay : GameComponent
         TextSprite t = new TextSprite(Module1.rz<string>(-359735889), 14.0f, new Vector2(2f, 50f),
             1f, true, Color.YellowGreen)
         {
-            LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScaleSnapRight,
+            LayoutMode = FieldType.StandardNoScaleSnapRight,
             U3Lw0LiDNieRqXPS7WL5OTE = true
         };
 
@@ -86,7 +86,7 @@ internal class NotificationOverlay : GameComponent
         TextSprite t2 = new TextSprite(Module1.ry<string>(964146194), 12.0f, new Vector2(-38f, 58f),
             1f, true, Color.White)
         {
-            LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScaleSnapRight,
+            LayoutMode = FieldType.StandardNoScaleSnapRight,
             U3Lw0LiDNieRqXPS7WL5OTE = true
         };
         notificationContainer.AddSprite(t2);
@@ -106,7 +106,7 @@ internal class NotificationOverlay : GameComponent
         // The timestamp is refreshed even if the panel is already expanded, so repeated calls keep
         // it open. A click adds 2000 ms, so the panel stays 2800 ms after a click instead of 800
         // ms.
-        notificationsVisibleSince = GameHost.xQAe1XPgLrmrVEjBhbkH_5A;
+        notificationsVisibleSince = GameHost.Time;
 
         if (was_clicked)
             notificationsVisibleSince += 2000;
@@ -124,7 +124,7 @@ internal class NotificationOverlay : GameComponent
     {
         // Pulls the panel in only after notificationsVisibleSince + NOTIFICATION_FADEOUT_TIME has
         // passed, e.g. 800 ms after the last Expand(false).
-        if (!IsExpanded || notificationsVisibleSince + NOTIFICATION_FADEOUT_TIME > GameHost.xQAe1XPgLrmrVEjBhbkH_5A)
+        if (!IsExpanded || notificationsVisibleSince + NOTIFICATION_FADEOUT_TIME > GameHost.Time)
             return;
 
         notificationContainer.Sprites.ForEach(b => b.MoveToWithEasing(new Vector2(b.InitialPosition.X, b.InitialPosition.Y), 400, FadeDirection.In));
@@ -140,7 +140,7 @@ internal class NotificationOverlay : GameComponent
 
         // In OnlineSelection, y = 270 + 80 - 20 = 330, and 250 otherwise. The indicator gets y +
         // 20 and the scroll bar gets y.
-        float y = NOTIFICATION_HEIGHT + (GameHost.aao == GameMode.OnlineSelection ? 80 : 0) - 20;
+        float y = NOTIFICATION_HEIGHT + (GameHost.CurrentMode == GameMode.OnlineSelection ? 80 : 0) - 20;
 
         indicator.Scale.Y = y + 20;
 
@@ -160,17 +160,17 @@ internal class NotificationOverlay : GameComponent
     {
         // When the check on the preview channel fails, the preview is stopped, which also restores
         // audio paused for it.
-        if (ActiveSet != null && previewChannel != 0 && !AudioEngine.hii(previewChannel))
+        if (ActiveSet != null && previewChannel != 0 && !AudioEngine.IsPlaying(previewChannel))
             StopPreview();
 
-        panelVisible = GameHost.aao == GameMode.OnlineSelection || ActiveSet != null;
+        panelVisible = GameHost.CurrentMode == GameMode.OnlineSelection || ActiveSet != null;
 
         isIdle = ActiveDownloads.Count == 0 && !panelVisible;
 
         // Collapse() only calls Expand(false), so while this condition holds the panel stays out
         // and its timer is refreshed every frame. Only when it fails can CollapseIfExpired pull it
         // in.
-        if (!isIdle && (panelVisible || !GameplayComponent.IsFirstFrame && (indicator.BlendMode.cdd(afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.bkw) || afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.K6jlMvPyFzV3htfTvxDi4R9RtiCgmsOYsFJ7OnG6WhYl.X > GameHost.aad)))
+        if (!isIdle && (panelVisible || !GameplayComponent.IsFirstFrame && (indicator.BlendMode.cdd(InputManager.MousePosition) || InputManager.CursorPosition.X > GameHost.WindowWidth)))
             Collapse();
         else
             CollapseIfExpired();
@@ -211,7 +211,7 @@ internal class NotificationOverlay : GameComponent
                             {
                                 scrollBar.Track.RemoveSprite(s);
                                 GameHost.XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN.AddSprite(s);
-                                s.LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapRight;
+                                s.LayoutMode = FieldType.StandardSnapRight;
                                 s.Position = new Vector2(2, s.Position.Y + 50 + 20);
                                 s.FadeOut(2500);
                                 s.MoveToWithEasing(new Vector2(IndicatorWidth, s.Position.Y), NOTIFICATION_FADEOUT_TIME, FadeDirection.In);
@@ -273,18 +273,18 @@ internal class NotificationOverlay : GameComponent
                 1f, true, Color.Orchid
             )
             {
-                LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScaleSnapRight,
+                LayoutMode = FieldType.StandardNoScaleSnapRight,
                 U3Lw0LiDNieRqXPS7WL5OTE = true
             };
 
         Notifications.Add(textSprite);
         viewedTillElement += 12;
 
-        textSprite = new TextSprite(set.D2x02l0OK8P4XaF_4PSQciU, 12.0f, new Vector2(indicator.Position.X, 50 + viewedTillElement),
+        textSprite = new TextSprite(set.Title, 12.0f, new Vector2(indicator.Position.X, 50 + viewedTillElement),
                 1f, true, Color.White
             )
             {
-                LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScaleSnapRight,
+                LayoutMode = FieldType.StandardNoScaleSnapRight,
                 U3Lw0LiDNieRqXPS7WL5OTE = true
             };
 
@@ -294,12 +294,12 @@ internal class NotificationOverlay : GameComponent
         textSprite = new TextSprite(Module1.sa<string>(-40922775) + set.eio, 12.0f, new Vector2(indicator.Position.X, 50 + viewedTillElement),
                 1f, true, Color.White
             )
-            { LayoutMode = vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScaleSnapRight };
+            { LayoutMode = FieldType.StandardNoScaleSnapRight };
         Notifications.Add(textSprite);
 
         viewedTillElement += 14;
 
-        AnimatedSprite2 headerSprite = new AnimatedSprite2((SkinTexture)null, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardSnapRight,
+        AnimatedSprite2 headerSprite = new AnimatedSprite2((SkinTexture)null, FieldType.StandardSnapRight,
             Anchor.Centre, RestartTarget.Game, new Vector2(indicator.Position.X - 60, 50 + viewedTillElement + 48),
             1f, true, Color.TransparentWhite)
         {
@@ -310,13 +310,13 @@ internal class NotificationOverlay : GameComponent
         Notifications.Add(headerSprite);
         viewedTillElement += 100;
 
-        DataNetRequest banner = new DataNetRequest(AppConstants.AltRootDirectory + Module1.rw<string>(1105773770) + set.eir.ToString() + Module1.sa<string>(1908509293));
+        DataNetRequest banner = new DataNetRequest(AppConstants.AltRootDirectory + Module1.rw<string>(1105773770) + set.SetId.ToString() + Module1.sa<string>(1908509293));
 
         banner.onFinish += delegate (byte[] data, Exception e)
         {
             if (e != null || data.Length == 0) return;
 
-            GameHost.aau.Add(delegate
+            GameHost.Scheduler.Add(delegate
             {
                 headerSprite.Texture = SkinTexture.lCBmGvkSJzEYyeTLnk_gDaQYyrQ8AcWGEn5O10MZD7SA(data);
                 SkinManager.cpk(headerSprite.Texture);
@@ -328,11 +328,11 @@ internal class NotificationOverlay : GameComponent
                     headerSprite.FadeTo(0.6f, 500, FadeDirection.In);
 
                     headerSprite.transformations.Add(new Transformation(TransformationType.Scale,
-                        0.7f, 1.1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A,
-                        GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, FadeDirection.In));
+                        0.7f, 1.1f, GameHost.Time,
+                        GameHost.Time + 300, FadeDirection.In));
 
                     headerSprite.transformations.Add(new Transformation(TransformationType.Scale,
-                        1.1f, 1.2f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 5300));
+                        1.1f, 1.2f, GameHost.Time + 300, GameHost.Time + 5300));
                 }
             });
         };
@@ -340,14 +340,14 @@ internal class NotificationOverlay : GameComponent
         NetManager.AddRequest(banner);
 
         // No preview is fetched in Play mode.
-        if (GameHost.aao != GameMode.Play)
+        if (GameHost.CurrentMode != GameMode.Play)
         {
-            DataNetRequest preview = new DataNetRequest(AppConstants.AltRootDirectory + Module1.sa<string>(-1609793549) + set.eir.ToString() + Module1.rw<string>(1588699313));
+            DataNetRequest preview = new DataNetRequest(AppConstants.AltRootDirectory + Module1.sa<string>(-1609793549) + set.SetId.ToString() + Module1.rw<string>(1588699313));
             preview.onFinish += delegate (byte[] data, Exception e)
             {
                 if (e != null || data.Length == 0) return;
 
-                GameHost.aau.Add(delegate
+                GameHost.Scheduler.Add(delegate
                 {
                     // The preview is dropped if its set was closed or replaced before the audio
                     // arrived.
@@ -358,23 +358,23 @@ internal class NotificationOverlay : GameComponent
                     // more.
                     if (AudioEngine.PlaybackStatus == 0)
                     {
-                        AudioEngine.hhs();
+                        AudioEngine.TogglePause();
                         AudioEngine.IsReady = false;
                         pausedForPreview = true;
                     }
 
-                    previewChannel = AudioEngine.COr_Y5DkbODay5TCPyaZmDiOeeANu9OvXRZ_d0BAkZQt(data, (int)(AudioEngine.hwa * 0.8f));
+                    previewChannel = AudioEngine.COr_Y5DkbODay5TCPyaZmDiOeeANu9OvXRZ_d0BAkZQt(data, (int)(AudioEngine.EffectVolume * 0.8f));
 
                     headerSprite.FadeIn(500);
                     // The banner's own scale transforms are removed first so the preview pulse
                     // replaces them. The pulse runs 1.25 at 300 ms, then back to 1.2 by 700 ms.
                     headerSprite.transformations.RemoveAll(tr => tr.bzs == TransformationType.Scale);
                     headerSprite.transformations.Add(new Transformation(TransformationType.Scale,
-                        headerSprite.scaleValue, 1.25f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A,
-                        GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, FadeDirection.In));
+                        headerSprite.scaleValue, 1.25f, GameHost.Time,
+                        GameHost.Time + 300, FadeDirection.In));
                     headerSprite.transformations.Add(new Transformation(TransformationType.Scale,
-                        1.25f, 1.2f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300,
-                        GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 700, FadeDirection.Out));
+                        1.25f, 1.2f, GameHost.Time + 300,
+                        GameHost.Time + 700, FadeDirection.Out));
                 });
             };
             NetManager.AddRequest(preview);
@@ -420,7 +420,7 @@ internal class NotificationOverlay : GameComponent
             sprite = new TextButton(Module1.rz<string>(709472489), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
                 Color.YellowGreen, delegate
                 {
-                    GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(String.Format(EndpointUrls.RankingUrl, set.eit));
+                    GameHost.OpenUrl(String.Format(EndpointUrls.RankingUrl, set.eit));
                 }, false, true);
             Notifications.AddRange(sprite.cje);
         }
@@ -429,7 +429,7 @@ internal class NotificationOverlay : GameComponent
             sprite = new TextButton(Module1.rx<string>(-576382083), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
                 Color.YellowGreen, delegate
                 {
-                    GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(String.Format(EndpointUrls.ReplaysUrl, set.VqL0msu1ZSV2ClIUbjcwzog));
+                    GameHost.OpenUrl(String.Format(EndpointUrls.ReplaysUrl, set.SetId));
                 }, false, true);
             Notifications.AddRange(sprite.cje);
         }
@@ -439,7 +439,7 @@ internal class NotificationOverlay : GameComponent
         sprite = new TextButton(Module1.rw<string>(-1038716279), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
             Color.OrangeRed, delegate
             {
-                GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(String.Format(EndpointUrls.MessagesUrl, set.eir));
+                GameHost.OpenUrl(String.Format(EndpointUrls.MessagesUrl, set.SetId));
             }, false, true);
         Notifications.AddRange(sprite.cje);
 
@@ -495,8 +495,8 @@ internal class NotificationOverlay : GameComponent
                 pausedForPreview = false;
                 AudioEngine.IsReady = true;
 
-                if (GameHost.aao != GameMode.Play)
-                    AudioEngine.PW1JVpw59K5qiSUfNm4Tq7U();
+                if (GameHost.CurrentMode != GameMode.Play)
+                    AudioEngine.Play();
             }
         }
     }
@@ -506,15 +506,15 @@ internal class NotificationOverlay : GameComponent
     {
         // A set whose eir already has a tracked download is refused with a 2-second message. False
         // is returned and onAdded is not called.
-        if (ActiveDownloads.Find(n => n.Source.eir == set.eir) != null)
+        if (ActiveDownloads.Find(n => n.Source.SetId == set.SetId) != null)
         {
             NotificationManager.ShowMessage(Module1.sa<string>(-565139118), 2000);
             return false;
         }
 
-        // The close is queued through GameHost.aau and happens only if this set is still the one
+        // The close is queued through GameHost.Scheduler and happens only if this set is still the one
         // shown.
-        GameHost.aau.Add(delegate
+        GameHost.Scheduler.Add(delegate
         {
             if (ActiveSet == set)
                 CloseActiveSet();
@@ -547,7 +547,7 @@ internal class NotificationOverlay : GameComponent
     {
         // The link is resolved in-game only when the permission value has the 4 bit set. Otherwise
         // the web page opens directly.
-        if (((int)Clock<Permissions>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(BanchoClient.OYv6sKX0N0eiCMtNTGMwmx0) & 4) > 0)
+        if (((int)Clock<Permissions>.Read(BanchoClient.UserPermissions) & 4) > 0)
         {
             BeatmapSet.ejj(link, id.ToString(), delegate (object sender, EventArgs args)
             {
@@ -578,7 +578,7 @@ internal class NotificationOverlay : GameComponent
 
     public static void OpenLinkOrPrompt(string url, EventHandler onLinked, EventHandler fallback)
     {
-        if (((int)Clock<Permissions>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(BanchoClient.OYv6sKX0N0eiCMtNTGMwmx0) & 4) > 0)
+        if (((int)Clock<Permissions>.Read(BanchoClient.UserPermissions) & 4) > 0)
         {
             BeatmapSet.ejj((LinkId)4, url, delegate (object sender, EventArgs args)
             {
@@ -607,16 +607,16 @@ internal class NotificationOverlay : GameComponent
         switch (link)
         {
             case (LinkId)1:
-                GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.FriendsUrl, id));
+                GameHost.OpenUrl(string.Format(EndpointUrls.FriendsUrl, id));
                 break;
             case (LinkId)0:
-                GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.MessagesUrl, id));
+                GameHost.OpenUrl(string.Format(EndpointUrls.MessagesUrl, id));
                 break;
             case (LinkId)3:
-                GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.RankingUrl, id));
+                GameHost.OpenUrl(string.Format(EndpointUrls.RankingUrl, id));
                 break;
             case (LinkId)2:
-                GameHost.PesnxHjJUMWzzJF9gMYxJWuKf2FGVzq3xJXZUW0cAwXm(string.Format(EndpointUrls.ReplaysUrl, id));
+                GameHost.OpenUrl(string.Format(EndpointUrls.ReplaysUrl, id));
                 break;
         }
     }

@@ -110,7 +110,7 @@ internal class OnlineStatusComponent : GameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Initialize()
     {
-        _mainSectionsHolder = new AnimatedSprite2(GameHost.WhitePixel, FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(starting_x, start_sections), 0.68f, true,
+        _mainSectionsHolder = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(starting_x, start_sections), 0.68f, true,
             new Color(0, 0, 0, 180));
         _mainSectionsHolder.isCulledOnScreen = true;
         _mainSectionsHolder.scaleValue = 1.6f;
@@ -119,19 +119,19 @@ internal class OnlineStatusComponent : GameComponent
         var z = start_sections;
 
         var text = new TextSprite(Module1.rw<string>(1259454044), 14f, new Vector2(starting_x, z), new Vector2(120f, 20f), 0.99f, true, Color.LightBlue, true);
-        text.LayoutMode = FieldTypes.StandardNoScale;
+        text.LayoutMode = FieldType.StandardNoScale;
         text.TextShadow = true;
         _column.AddSprite(text);
         z += 9;
 
         text = new TextSprite(Module1.rx<string>(845601522), 12f, new Vector2(-68f, z), new Vector2(120f, 20f), 1f, true, Color.White, true);
-        text.LayoutMode = FieldTypes.StandardNoScale;
+        text.LayoutMode = FieldType.StandardNoScale;
         text.TextShadow = true;
         _column.AddSprite(text);
         z += 15;
 
         text = new TextSprite(Module1.rw<string>(256915393), 10f, new Vector2(-113f, z), new Vector2(120f, 20f), 1f, true, Color.White, true);
-        text.LayoutMode = FieldTypes.StandardNoScale;
+        text.LayoutMode = FieldType.StandardNoScale;
         text.TextShadow = true;
         text.TextBold = false;
         _column.AddSprite(text);
@@ -146,7 +146,7 @@ internal class OnlineStatusComponent : GameComponent
 
         z += 15;
         var fpsText = new TextSprite(Module1.sa<string>(708783689) + (!canSubmit ? Module1.rz<string>(1727514305) : string.Empty), 10f, new Vector2(-113f, z), new Vector2(120f, 20f), 1f, true, canSubmit ? Color.White : Color.DarkGray, true);
-        fpsText.LayoutMode = FieldTypes.StandardNoScale;
+        fpsText.LayoutMode = FieldType.StandardNoScale;
         fpsText.TextShadow = true;
         fpsText.TextBold = false;
         _column.AddSprite(fpsText);
@@ -259,7 +259,7 @@ internal class OnlineStatusComponent : GameComponent
             return;
 
         // 250 normally and 330 in OnlineSelection, making the holder 270 or 350 tall.
-        float height = sprites_position_x + (GameHost.Mode == GameMode.OnlineSelection ? 80 : 0) - 20;
+        float height = sprites_position_x + (GameHost.CurrentMode == GameMode.OnlineSelection ? 80 : 0) - 20;
 
         _mainSectionsHolder.Scale.Y = height + 20;
         _column.DrawSprites();
@@ -272,9 +272,9 @@ internal class OnlineStatusComponent : GameComponent
     {
         // Hysteresis: after collapsing, the cursor must leave the 120 px strip before expanding.
         // From the expanded state, only x < 2 counts.
-        bool nearEdge = MouseManager.Position.X < (isCollapsed ? ActiveFrameLimit : 2);
+        bool nearEdge = InputManager.CursorPosition.X < (isCollapsed ? ActiveFrameLimit : 2);
         // && binds before ||, so nearEdge is required for all three conditions.
-        if ((GameplayComponent.IsAudioReset || InputState.KeyboardCaptured || StoryboardController.WasPlaying && StoryboardController.CurrentBreak == null) && nearEdge)
+        if ((GameplayComponent.IsAudioReset || InputState.TextInputActive || StoryboardController.WasPlaying && StoryboardController.CurrentBreak == null) && nearEdge)
             CollapseDelayed();
         else if (!nearEdge)
             Expand();

@@ -67,7 +67,7 @@ internal class OptionsScreen : DrawableGameComponent
 
         // The pending action was stored by an earlier OptionsScreen just before it asked GameHost
         // to rebuild the mode. It runs here, before any section is built, so this instance's
-        // resolution list and toggles read the updated window size and Config.Fullscreen. It is
+        // resolution list and toggles read the updated window size and ConfigManager.Fullscreen. It is
         // cleared straight away so that it runs only once.
         if (registerResolutionChanged != null)
         {
@@ -86,10 +86,10 @@ internal class OptionsScreen : DrawableGameComponent
 
         // The volume controller is constructed while DimLevel reads 10. The user's value is
         // restored right afterwards, so only the constructor sees the override.
-        int previousDimLevel = Config.DimLevel;
-        Config.DimLevel = 10;
+        int previousDimLevel = ConfigManager.DimLevel;
+        ConfigManager.DimLevel = 10;
         volumeController = new AudioVolumeController();
-        Config.DimLevel = previousDimLevel;
+        ConfigManager.DimLevel = previousDimLevel;
 
         TextSprite versionText = new TextSprite(Module1.sa<string>(1606862508) + AppConstants.VersionTag + Module1.rz<string>(-588274414) + AppConstants.ConfigFile, 10, new Vector2(0, 52), 0.99f, true, Color.White);
         versionText.LayoutMode = FieldType.StandardNoScaleSnapRight;
@@ -153,7 +153,7 @@ internal class OptionsScreen : DrawableGameComponent
 
         TextSprite label = new TextSprite(Module1.rz<string>(1896690281), 14, new Vector2(160, y), 1, true, Color.White);
         serverSection.AddSprite(label);
-        TextBox2 ipAddressInput = new TextBox2(Config.ServerAddress, 16, new Vector2(300, y), 200, 1);
+        TextBox2 ipAddressInput = new TextBox2(ConfigManager.ServerAddress, 16, new Vector2(300, y), 200, 1);
         ipAddressInput.OnChange += delegate
         {
             string address = ipAddressInput.Box.Text;
@@ -180,14 +180,14 @@ internal class OptionsScreen : DrawableGameComponent
                 }
             }
 
-            Config.ServerAddress = address;
+            ConfigManager.ServerAddress = address;
         };
         serverSection.AddSpriteList(ipAddressInput.Sprites);
         y += spacing / 2;
 
         label = new TextSprite(Module1.rx<string>(-1960891139), 14, new Vector2(160, y), 1, true, Color.White);
         serverSection.AddSprite(label);
-        TextBox2 portInput = new TextBox2(Config.ServerPort.ToString(), 16, new Vector2(300, y), 200, 1);
+        TextBox2 portInput = new TextBox2(ConfigManager.ServerPort.ToString(), 16, new Vector2(300, y), 200, 1);
         portInput.OnChange += delegate
         {
             short port;
@@ -199,23 +199,23 @@ internal class OptionsScreen : DrawableGameComponent
                 return;
             }
 
-            Config.ServerPort = port;
+            ConfigManager.ServerPort = port;
         };
         serverSection.AddSpriteList(portInput.Sprites);
         y += spacing / 2;
 
         label = new TextSprite(Module1.rx<string>(-884958159), 14, new Vector2(160, y), 1, true, Color.White);
         serverSection.AddSprite(label);
-        TextBox2 nameInput = new TextBox2(Config.ServerName, 16, new Vector2(300, y), 200, 1);
-        nameInput.OnChange += delegate { Config.ServerName = nameInput.Box.Text; };
+        TextBox2 nameInput = new TextBox2(ConfigManager.ServerName, 16, new Vector2(300, y), 200, 1);
+        nameInput.OnChange += delegate { ConfigManager.ServerName = nameInput.Box.Text; };
         serverSection.AddSpriteList(nameInput.Sprites);
         y += spacing;
 
         TextButton button = new TextButton(Module1.sa<string>(-1453169710), new Vector2(160, y), new Vector2(260, 30), 0.9f, Color.Blue, delegate
         {
-            Config.ServerAddress = Module1.sa<string>(2045813011);
-            Config.ServerPort = 13381;
-            Config.ServerName = Module1.ry<string>(-753943756);
+            ConfigManager.ServerAddress = Module1.sa<string>(2045813011);
+            ConfigManager.ServerPort = 13381;
+            ConfigManager.ServerName = Module1.ry<string>(-753943756);
             NotificationManager.ShowMessage(Module1.rw<string>(1166767005), 3000);
         });
         serverSection.AddSpriteList(button.Sprites);
@@ -237,16 +237,16 @@ internal class OptionsScreen : DrawableGameComponent
 
         // Turning this on registers an OnlineInputHandler only if none is present, so repeated
         // toggling never stacks handlers. Turning it off changes only the flag.
-        ToggleButton onlineToggle = new ToggleButton(experimentalSection, Module1.rz<string>(-382084380), new Vector2(10, y), 0.8f, Config.OnlineInputEnabled);
+        ToggleButton onlineToggle = new ToggleButton(experimentalSection, Module1.rz<string>(-382084380), new Vector2(10, y), 0.8f, ConfigManager.OnlineInputEnabled);
         onlineToggle.StatusChanged += delegate
         {
-            Config.OnlineInputEnabled = !Config.OnlineInputEnabled;
-            if (Config.OnlineInputEnabled)
+            ConfigManager.OnlineInputEnabled = !ConfigManager.OnlineInputEnabled;
+            if (ConfigManager.OnlineInputEnabled)
             {
                 if (!InputState.Handlers.Exists(handler => handler is OnlineInputHandler))
                     InputState.AddHandler(new OnlineInputHandler());
             }
-            onlineToggle.SetChecked(Config.OnlineInputEnabled);
+            onlineToggle.SetChecked(ConfigManager.OnlineInputEnabled);
         };
         y += spacing;
 
@@ -254,7 +254,7 @@ internal class OptionsScreen : DrawableGameComponent
         {
             // The Find result is dereferenced without a null check, so a handler must be
             // registered whenever the flag is set.
-            if (!Config.OnlineInputEnabled)
+            if (!ConfigManager.OnlineInputEnabled)
                 return;
             (InputState.Handlers.Find(handler => handler is OnlineInputHandler) as OnlineInputHandler).Reset();
         });
@@ -311,9 +311,9 @@ internal class OptionsScreen : DrawableGameComponent
     {
         if (entry.SubmissionStatus == osu_common.SubmissionStatus.Pending || entry.SubmissionStatus == osu_common.SubmissionStatus.NotSubmitted)
         {
-            if (entry.Creator != Config.Username)
+            if (entry.Creator != ConfigManager.Username)
             {
-                return BeatmapLibrary.Beatmaps.FindAll(other => other.Folder == entry.Folder && (other.SubmissionStatus == osu_common.SubmissionStatus.Ranked || other.Creator == Config.Username)).Count == 0;
+                return BeatmapLibrary.Beatmaps.FindAll(other => other.Folder == entry.Folder && (other.SubmissionStatus == osu_common.SubmissionStatus.Ranked || other.Creator == ConfigManager.Username)).Count == 0;
             }
         }
         return false;
@@ -338,82 +338,82 @@ internal class OptionsScreen : DrawableGameComponent
         interfaceSection.AddSprite(sprite);
         y += spacing;
 
-        ToggleButton skipIntroToggle = new ToggleButton(interfaceSection, Messages.SkipIntro, new Vector2(10, y), 0.8f, Config.SkipIntro);
+        ToggleButton skipIntroToggle = new ToggleButton(interfaceSection, Messages.SkipIntro, new Vector2(10, y), 0.8f, ConfigManager.SkipIntro);
         skipIntroToggle.Tooltip = Messages.SkipIntroTooltip;
         skipIntroToggle.StatusChanged += delegate
         {
             ChatComponent.ToggleSecondaryTint(null, null);
-            skipIntroToggle.SetChecked(Config.SkipIntro);
+            skipIntroToggle.SetChecked(ConfigManager.SkipIntro);
         };
         y += spacing;
 
-        ToggleButton warnToggle = new ToggleButton(interfaceSection, Messages.ShowWarnings, new Vector2(10, y), 0.8f, Config.ShowWarnings);
+        ToggleButton warnToggle = new ToggleButton(interfaceSection, Messages.ShowWarnings, new Vector2(10, y), 0.8f, ConfigManager.ShowWarnings);
         warnToggle.Tooltip = Messages.ShowWarningsTooltip;
         warnToggle.StatusChanged += delegate
         {
             ChatComponent.ToggleOverlayTint(null, null);
-            warnToggle.SetChecked(Config.ShowWarnings);
+            warnToggle.SetChecked(ConfigManager.ShowWarnings);
         };
         y += spacing;
 
-        ToggleButton showFpsToggle = new ToggleButton(interfaceSection, Messages.ShowFps, new Vector2(10, y), 0.8f, Config.ShowFps);
+        ToggleButton showFpsToggle = new ToggleButton(interfaceSection, Messages.ShowFps, new Vector2(10, y), 0.8f, ConfigManager.ShowFps);
         showFpsToggle.Tooltip = Messages.ShowFpsTooltip;
         showFpsToggle.StatusChanged += delegate
         {
             // Flips the stored value instead of trusting the event argument, then forces the
             // button to show the stored state. The other toggles written in this style work the
             // same way.
-            Config.ShowFps = !Config.ShowFps;
-            showFpsToggle.SetChecked(Config.ShowFps);
+            ConfigManager.ShowFps = !ConfigManager.ShowFps;
+            showFpsToggle.SetChecked(ConfigManager.ShowFps);
         };
         y += spacing;
 
-        ToggleButton showComboToggle = new ToggleButton(interfaceSection, Messages.ShowCombo, new Vector2(10, y), 0.8f, Config.ShowCombo);
+        ToggleButton showComboToggle = new ToggleButton(interfaceSection, Messages.ShowCombo, new Vector2(10, y), 0.8f, ConfigManager.ShowCombo);
         showComboToggle.Tooltip = Messages.ShowComboTooltip;
         showComboToggle.StatusChanged += delegate
         {
-            Config.ShowCombo = !Config.ShowCombo;
-            showComboToggle.SetChecked(Config.ShowCombo);
+            ConfigManager.ShowCombo = !ConfigManager.ShowCombo;
+            showComboToggle.SetChecked(ConfigManager.ShowCombo);
         };
         y += spacing;
 
-        ToggleButton showNetworkToggle = new ToggleButton(interfaceSection, Messages.ShowNetwork, new Vector2(10, y), 0.8f, Config.ShowNetwork);
+        ToggleButton showNetworkToggle = new ToggleButton(interfaceSection, Messages.ShowNetwork, new Vector2(10, y), 0.8f, ConfigManager.ShowNetwork);
         showNetworkToggle.Tooltip = Messages.ShowNetworkTooltip;
         showNetworkToggle.StatusChanged += delegate
         {
-            Config.ShowNetwork = !Config.ShowNetwork;
-            showNetworkToggle.SetChecked(Config.ShowNetwork);
+            ConfigManager.ShowNetwork = !ConfigManager.ShowNetwork;
+            showNetworkToggle.SetChecked(ConfigManager.ShowNetwork);
         };
         y += spacing;
 
-        ToggleButton showCursorToggle = new ToggleButton(interfaceSection, Messages.ShowCursor, new Vector2(10, y), 0.8f, Config.ShowCursor);
+        ToggleButton showCursorToggle = new ToggleButton(interfaceSection, Messages.ShowCursor, new Vector2(10, y), 0.8f, ConfigManager.ShowCursor);
         showCursorToggle.Tooltip = Messages.ShowCursorTooltip;
         showCursorToggle.StatusChanged += delegate
         {
-            Config.ShowCursor = !Config.ShowCursor;
-            showCursorToggle.SetChecked(Config.ShowCursor);
+            ConfigManager.ShowCursor = !ConfigManager.ShowCursor;
+            showCursorToggle.SetChecked(ConfigManager.ShowCursor);
         };
         y += spacing;
 
-        ToggleButton toggle = new ToggleButton(interfaceSection, Messages.ShowScoreboard, new Vector2(10, y), 0.8f, Config.ShowScoreboard);
+        ToggleButton toggle = new ToggleButton(interfaceSection, Messages.ShowScoreboard, new Vector2(10, y), 0.8f, ConfigManager.ShowScoreboard);
         toggle.Tooltip = Messages.ShowScoreboardTooltip;
         // This form writes the toggle's new state directly.
-        toggle.StatusChanged += (sender, value) => Config.ShowScoreboard = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.ShowScoreboard = value;
         y += spacing;
 
-        toggle = new ToggleButton(interfaceSection, Messages.HitPreview, new Vector2(10, y), 0.8f, Config.HitPreview);
+        toggle = new ToggleButton(interfaceSection, Messages.HitPreview, new Vector2(10, y), 0.8f, ConfigManager.HitPreview);
         toggle.Tooltip = Messages.HitPreviewTooltip;
-        toggle.StatusChanged += (sender, value) => Config.HitPreview = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.HitPreview = value;
         y += spacing;
 
-        toggle = new ToggleButton(interfaceSection, Messages.ShowPreview, new Vector2(10, y), 0.8f, Config.ShowPreview);
+        toggle = new ToggleButton(interfaceSection, Messages.ShowPreview, new Vector2(10, y), 0.8f, ConfigManager.ShowPreview);
         toggle.Tooltip = Messages.ShowPreviewTooltip;
-        toggle.StatusChanged += (sender, value) => Config.ShowPreview = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.ShowPreview = value;
         y += spacing;
 
-        toggle = new ToggleButton(interfaceSection, Module1.rz<string>(593220288), new Vector2(10, y), 0.8f, Config.SubmitBenchmarks);
+        toggle = new ToggleButton(interfaceSection, Module1.rz<string>(593220288), new Vector2(10, y), 0.8f, ConfigManager.SubmitBenchmarks);
         toggle.Tooltip = Module1.sa<string>(-1088150282);
-        toggle.StatusChanged += (sender, value) => Config.SubmitBenchmarks = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.SubmitBenchmarks = value;
         y += spacing * 2;
 
         TextSprite chatTitle = new TextSprite(Messages.ChatTitle, 24, new Vector2(160, y), Vector2.Zero, 1, true, Color.White, true);
@@ -421,15 +421,15 @@ internal class OptionsScreen : DrawableGameComponent
         interfaceSection.AddSprite(chatTitle);
         y += spacing;
 
-        ToggleButton richPresenceToggle = new ToggleButton(interfaceSection, Messages.RichPresence, new Vector2(10, y), 0.8f, Config.RichPresence);
+        ToggleButton richPresenceToggle = new ToggleButton(interfaceSection, Messages.RichPresence, new Vector2(10, y), 0.8f, ConfigManager.RichPresence);
         richPresenceToggle.Tooltip = Messages.RichPresenceTooltip;
         richPresenceToggle.StatusChanged += delegate
         {
-            Config.RichPresence = !Config.RichPresence;
-            richPresenceToggle.SetChecked(Config.RichPresence);
+            ConfigManager.RichPresence = !ConfigManager.RichPresence;
+            richPresenceToggle.SetChecked(ConfigManager.RichPresence);
             // The flag is written first so that the presence update sees it. Turning it off clears
             // the presence by sending empty fields.
-            if (Config.RichPresence)
+            if (ConfigManager.RichPresence)
             {
                 ChatComponent.UpdateRichPresence(false, true);
                 return;
@@ -438,14 +438,14 @@ internal class OptionsScreen : DrawableGameComponent
         };
         y += spacing;
 
-        ToggleButton showScoreToggle = new ToggleButton(interfaceSection, Messages.ShareScoreStatus, new Vector2(10, y), 0.8f, Config.ShareScoreStatus);
+        ToggleButton showScoreToggle = new ToggleButton(interfaceSection, Messages.ShareScoreStatus, new Vector2(10, y), 0.8f, ConfigManager.ShareScoreStatus);
         showScoreToggle.Tooltip = Messages.ShareScoreStatusTooltip;
         showScoreToggle.StatusChanged += delegate
         {
-            Config.ShareScoreStatus = !Config.ShareScoreStatus;
-            showScoreToggle.SetChecked(Config.ShareScoreStatus);
+            ConfigManager.ShareScoreStatus = !ConfigManager.ShareScoreStatus;
+            showScoreToggle.SetChecked(ConfigManager.ShareScoreStatus);
             // Works like the rich presence toggle, but for the shared score status.
-            if (Config.ShareScoreStatus)
+            if (ConfigManager.ShareScoreStatus)
             {
                 ChatComponent.UpdateRichPresence(false, true);
                 return;
@@ -479,34 +479,34 @@ internal class OptionsScreen : DrawableGameComponent
         interfaceSection.AddSprite(sprite);
         y += spacing;
 
-        ToggleButton wordFilterToggle = new ToggleButton(interfaceSection, Messages.FilterWords, new Vector2(RightColumn, y), 0.8f, Config.FilterWords);
+        ToggleButton wordFilterToggle = new ToggleButton(interfaceSection, Messages.FilterWords, new Vector2(RightColumn, y), 0.8f, ConfigManager.ChatFilter);
         wordFilterToggle.Tooltip = Messages.FilterWordsTooltip;
         wordFilterToggle.StatusChanged += delegate
         {
             // The flag is set before the word filter loads, and the list is loaded only when the
             // filter is enabled.
-            Config.FilterWords = !Config.FilterWords;
-            if (Config.FilterWords)
+            ConfigManager.ChatFilter = !ConfigManager.ChatFilter;
+            if (ConfigManager.ChatFilter)
                 WordFilter.EnsureLoaded();
-            wordFilterToggle.SetChecked(Config.FilterWords);
+            wordFilterToggle.SetChecked(ConfigManager.ChatFilter);
         };
         y += spacing;
 
-        ToggleButton showAccuracyToggle = new ToggleButton(interfaceSection, Messages.ShowAccuracy, new Vector2(RightColumn, y), 0.8f, Config.ShowAccuracy);
+        ToggleButton showAccuracyToggle = new ToggleButton(interfaceSection, Messages.ShowAccuracy, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowAccuracy);
         showAccuracyToggle.Tooltip = Messages.ShowAccuracyTooltip;
         showAccuracyToggle.StatusChanged += delegate
         {
-            Config.ShowAccuracy = !Config.ShowAccuracy;
-            showAccuracyToggle.SetChecked(Config.ShowAccuracy);
+            ConfigManager.ShowAccuracy = !ConfigManager.ShowAccuracy;
+            showAccuracyToggle.SetChecked(ConfigManager.ShowAccuracy);
         };
         y += spacing;
 
-        ToggleButton showKeyOverlayToggle = new ToggleButton(interfaceSection, Module1.sa<string>(748710469), new Vector2(RightColumn, y), 0.8f, Config.ShowKeyOverlay);
+        ToggleButton showKeyOverlayToggle = new ToggleButton(interfaceSection, Module1.sa<string>(748710469), new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowKeyOverlay);
         showKeyOverlayToggle.Tooltip = Module1.ry<string>(142131999);
         showKeyOverlayToggle.StatusChanged += delegate
         {
-            Config.ShowKeyOverlay = !Config.ShowKeyOverlay;
-            showKeyOverlayToggle.SetChecked(Config.ShowKeyOverlay);
+            ConfigManager.ShowKeyOverlay = !ConfigManager.ShowKeyOverlay;
+            showKeyOverlayToggle.SetChecked(ConfigManager.ShowKeyOverlay);
         };
         y += spacing * 2;
 
@@ -514,7 +514,7 @@ internal class OptionsScreen : DrawableGameComponent
         interfaceSection.AddSprite(sprite);
         y += spacing;
 
-        highlightWordsBox = new TextBox2(Config.HighlightWords, 12, new Vector2(330, y), 300, 1);
+        highlightWordsBox = new TextBox2(ConfigManager.HighlightWords, 12, new Vector2(330, y), 300, 1);
         highlightWordsBox.Box.Lifetime = 1337;
         interfaceSection.AddSpriteList(highlightWordsBox.Sprites);
         highlightWordsBox.OnChange += (box, committed) =>
@@ -523,7 +523,7 @@ internal class OptionsScreen : DrawableGameComponent
             // words take effect.
             if (committed)
             {
-                Config.HighlightWords = highlightWordsBox.Box.Text;
+                ConfigManager.HighlightWords = highlightWordsBox.Box.Text;
                 ChatComponent.ReloadChannelLists();
             }
         };
@@ -535,14 +535,14 @@ internal class OptionsScreen : DrawableGameComponent
         interfaceSection.AddSprite(sprite);
         y += spacing;
 
-        ignoreWordsBox = new TextBox2(Config.IgnoreWords, 12, new Vector2(330, y), 300, 1);
+        ignoreWordsBox = new TextBox2(ConfigManager.IgnoreWords, 12, new Vector2(330, y), 300, 1);
         ignoreWordsBox.Box.Lifetime = 1338;
         interfaceSection.AddSpriteList(ignoreWordsBox.Sprites);
         ignoreWordsBox.OnChange += (box, committed) =>
         {
             if (committed)
             {
-                Config.IgnoreWords = ignoreWordsBox.Box.Text;
+                ConfigManager.IgnoreWords = ignoreWordsBox.Box.Text;
                 ChatComponent.ReloadChannelLists();
             }
         };
@@ -556,11 +556,11 @@ internal class OptionsScreen : DrawableGameComponent
     {
         if (value)
         {
-            Config.InputHelper = true;
+            ConfigManager.InputHelper = true;
             InputState.AddHandler(new InputHelperHandler());
             return;
         }
-        Config.InputHelper = false;
+        ConfigManager.InputHelper = false;
     }
 
     private void BuildInputSection()
@@ -578,7 +578,7 @@ internal class OptionsScreen : DrawableGameComponent
         inputSection.AddSprite(text);
         y += spacing;
 
-        sensitivitySlider = new Slider(inputSection, 0.5, 4, Config.MouseSensitivity, new Vector2(370, y), 200);
+        sensitivitySlider = new Slider(inputSection, 0.5, 4, ConfigManager.MouseSensitivity, new Vector2(370, y), 200);
         sensitivitySlider.ValueChanged += delegate { UpdateSensitivityText(); };
         sensitivityText = new TextSprite(string.Empty, 20, new Vector2(600, y), Vector2.Zero, 1, true, Color.White, true);
         sensitivityText.Anchor = Anchor.Centre;
@@ -591,21 +591,21 @@ internal class OptionsScreen : DrawableGameComponent
         inputSection.AddSprite(text);
         y += spacing;
 
-        ToggleButton toggle = new ToggleButton(inputSection, Messages.DisableWheel, new Vector2(10, y), 0.8f, Config.DisableMouseWheel);
+        ToggleButton toggle = new ToggleButton(inputSection, Messages.DisableWheel, new Vector2(10, y), 0.8f, ConfigManager.DisableMouseWheel);
         toggle.Tooltip = Messages.DisableWheelTooltip;
-        toggle.StatusChanged += (sender, value) => Config.DisableMouseWheel = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.DisableMouseWheel = value;
         y += spacing;
 
-        LockCursorToggle = new ToggleButton(inputSection, Messages.LockCursor, new Vector2(10, y), 0.8f, Config.LockCursor);
+        LockCursorToggle = new ToggleButton(inputSection, Messages.LockCursor, new Vector2(10, y), 0.8f, ConfigManager.LockCursor);
         LockCursorToggle.Tooltip = Messages.LockCursorTooltip;
-        LockCursorToggle.StatusChanged += (sender, value) => Config.LockCursor = value;
+        LockCursorToggle.StatusChanged += (sender, value) => ConfigManager.LockCursor = value;
         y += spacing;
 
-        ToggleButton rawInputToggle = new ToggleButton(inputSection, Messages.RawInput, new Vector2(10, y), 0.8f, Config.RawInput);
+        ToggleButton rawInputToggle = new ToggleButton(inputSection, Messages.RawInput, new Vector2(10, y), 0.8f, ConfigManager.RawInput);
         rawInputToggle.Tooltip = Messages.RawInputTooltip;
         rawInputToggle.StatusChanged += (sender, value) =>
         {
-            Config.RawInput = value;
+            ConfigManager.RawInput = value;
             // Start reports failure by returning false, and the button is then unchecked.
             if (value)
             {
@@ -622,14 +622,14 @@ internal class OptionsScreen : DrawableGameComponent
         };
         y += spacing;
 
-        toggle = new ToggleButton(inputSection, Messages.InputHelper, new Vector2(10, y), 0.8f, Config.InputHelper);
+        toggle = new ToggleButton(inputSection, Messages.InputHelper, new Vector2(10, y), 0.8f, ConfigManager.InputHelper);
         toggle.Tooltip = Messages.InputHelperTooltip;
         toggle.StatusChanged += OnInputHelperToggled;
         y += spacing;
 
-        toggle = new ToggleButton(inputSection, Messages.DisableMouseButtons, new Vector2(10, y), 0.8f, Config.DisableMouseButtons);
+        toggle = new ToggleButton(inputSection, Messages.DisableMouseButtons, new Vector2(10, y), 0.8f, ConfigManager.DisableMouseButtons);
         toggle.Tooltip = Messages.DisableMouseButtonsTooltip;
-        toggle.StatusChanged += (sender, value) => Config.DisableMouseButtons = value;
+        toggle.StatusChanged += (sender, value) => ConfigManager.DisableMouseButtons = value;
         y += spacing;
 
         text = new TextSprite(Messages.KeyboardTitle, 24, new Vector2(320, y), Vector2.Zero, 1, true, Color.White, true);
@@ -645,8 +645,8 @@ internal class OptionsScreen : DrawableGameComponent
         ContextMenu menu = new ContextMenu(inputSection, "", new Vector2(480, y - 63), 120, 1, false);
         menu.AddEntry(Module1.rx<string>(667588943), BemaniKeyStyle.Left);
         menu.AddEntry(Module1.rz<string>(1493501520), BemaniKeyStyle.Right);
-        menu.SetSelected(Config.KeyStyle, false);
-        menu.Changed += (sender, args) => Config.KeyStyle = (BemaniKeyStyle)sender;
+        menu.SetSelected(ConfigManager.KeyStyle, false);
+        menu.Changed += (sender, args) => ConfigManager.KeyStyle = (BemaniKeyStyle)sender;
 
         text = new TextSprite(Module1.ry<string>(-1674731229), 18, new Vector2(470, y - 45), 1, true, Color.White);
         text.Anchor = Anchor.TopRight;
@@ -705,7 +705,7 @@ internal class OptionsScreen : DrawableGameComponent
 
         // The range is -300 to 300. UpdateOffsetText is called once so the label is filled before
         // any change.
-        offsetSlider = new Slider(audioSection, -300, 300, Config.Offset, new Vector2(180, y), 200);
+        offsetSlider = new Slider(audioSection, -300, 300, ConfigManager.Offset, new Vector2(180, y), 200);
         offsetSlider.keyboardEnabled = true;
         offsetSlider.ValueChanged += UpdateOffsetText;
         offsetText = new TextSprite(string.Empty, 20, new Vector2(440, y), Vector2.Zero, 1, true, Color.White, true);
@@ -741,7 +741,7 @@ internal class OptionsScreen : DrawableGameComponent
             ScoreListComponent dialog = new ScoreListComponent(Messages.RestartRequired, true);
             dialog.AddButton(Messages.RestartNow, Color.YellowGreen, delegate
             {
-                Config.StartupMode = Module1.rx<string>(1304687651);
+                ConfigManager.StartupMode = Module1.rx<string>(1304687651);
                 GameHost.Restart();
             });
             dialog.AddButton(Messages.Cancel, Color.OrangeRed, delegate
@@ -757,7 +757,7 @@ internal class OptionsScreen : DrawableGameComponent
             ScoreListComponent dialog = new ScoreListComponent(Messages.RestartRequired, true);
             dialog.AddButton(Messages.RestartNow, Color.YellowGreen, delegate
             {
-                Config.StartupMode = Module1.sa<string>(613122135);
+                ConfigManager.StartupMode = Module1.sa<string>(613122135);
                 GameHost.Restart();
             });
             dialog.AddButton(Messages.Cancel, Color.OrangeRed, delegate
@@ -781,50 +781,50 @@ internal class OptionsScreen : DrawableGameComponent
         {
             FrameLimiter limiter = (FrameLimiter)sender;
             // In benchmark mode the choice is kept in a separate setting and applied live.
-            // Vertical sync and fixed time step both follow Config.VSyncEnabled, and ApplyChanges
+            // Vertical sync and fixed time step both follow ConfigManager.VSyncEnabled, and ApplyChanges
             // pushes them to the device.
             if (GameHost.BenchmarkMode)
             {
-                Config.BenchmarkFrameLimiter = limiter;
+                ConfigManager.BenchmarkFrameLimiter = limiter;
                 GameHost.FrameLimiterChanged = true;
-                GameHost.Graphics.SynchronizeWithVerticalRetrace = Config.VSyncEnabled;
-                GameHost.Instance.IsFixedTimeStep = Config.VSyncEnabled;
-                GameHost.Graphics.ApplyChanges();
+                GameHost.GraphicsManager.SynchronizeWithVerticalRetrace = ConfigManager.VSyncEnabled;
+                GameHost.Instance.IsFixedTimeStep = ConfigManager.VSyncEnabled;
+                GameHost.GraphicsManager.ApplyChanges();
                 return;
             }
 
-            bool wasVSync = Config.FrameLimiter == FrameLimiter.VSync || Config.FrameLimiter == FrameLimiter.LowLatencyVSync;
+            bool wasVSync = ConfigManager.FrameLimiter == FrameLimiter.VSync || ConfigManager.FrameLimiter == FrameLimiter.LowLatencyVSync;
             bool isVSync = limiter == FrameLimiter.VSync || limiter == FrameLimiter.LowLatencyVSync;
             // Moving within the vsync group (VSync ↔ LowLatencyVSync) or within the non-vsync
             // group applies at once. Crossing between the groups needs a restart. For example,
             // VSync → Limit120 opens the dialog.
             if (wasVSync == isVSync)
             {
-                Config.FrameLimiter = limiter;
+                ConfigManager.FrameLimiter = limiter;
                 return;
             }
 
             ScoreListComponent dialog = new ScoreListComponent(Messages.RestartRequired, true);
             dialog.AddButton(Messages.RestartNow, Color.YellowGreen, delegate
             {
-                // Config.FrameLimiter is written only on confirm. Cancel re-selects the stored
+                // ConfigManager.FrameLimiter is written only on confirm. Cancel re-selects the stored
                 // limiter so the menu matches what is still in effect.
-                Config.FrameLimiter = limiter;
+                ConfigManager.FrameLimiter = limiter;
                 GameHost.Restart();
             });
             dialog.AddButton(Messages.Cancel, Color.OrangeRed, delegate
             {
-                frameLimiterMenu.SetSelected(Config.FrameLimiter, true);
+                frameLimiterMenu.SetSelected(ConfigManager.FrameLimiter, true);
             });
             GameHost.ShowDialog(dialog);
         };
-        // Entries must exist before SetSelected can find Config.CurrentFrameLimiter.
+        // Entries must exist before SetSelected can find ConfigManager.CurrentFrameLimiter.
         frameLimiterMenu.AddEntry(Messages.LimiterVSync, FrameLimiter.VSync);
         frameLimiterMenu.AddEntry(Messages.LimiterLowLatencyVSync, FrameLimiter.LowLatencyVSync);
         frameLimiterMenu.AddEntry(Messages.Limiter120, FrameLimiter.Limit120);
         frameLimiterMenu.AddEntry(Messages.LimiterUnlimited, FrameLimiter.Unlimited);
         frameLimiterMenu.AddEntry(Messages.LimiterCompletelyUnlimited, FrameLimiter.CompletelyUnlimited);
-        frameLimiterMenu.SetSelected(Config.CurrentFrameLimiter, true);
+        frameLimiterMenu.SetSelected(ConfigManager.CurrentFrameLimiter, true);
 
         // Fixed position, independent of y.
         TextButton benchmarkButton = new TextButton(Module1.rx<string>(1854741936), new Vector2(8, 180), new Vector2(100, 20), 0.9f, Color.DarkGray, delegate { StartBenchmark(); });
@@ -855,14 +855,14 @@ internal class OptionsScreen : DrawableGameComponent
 
         // The mode is rebuilt first. ApplyFullscreenChange then runs from the next OptionsScreen's
         // constructor.
-        ToggleButton toggle = new ToggleButton(graphicsSection, Messages.Fullscreen, new Vector2(10, y), 0.8f, Config.Fullscreen);
+        ToggleButton toggle = new ToggleButton(graphicsSection, Messages.Fullscreen, new Vector2(10, y), 0.8f, ConfigManager.Fullscreen);
         toggle.StatusChanged += delegate
         {
             GameHost.ChangeMode(GameHost.CurrentMode, true);
             registerResolutionChanged = ApplyFullscreenChange;
         };
 
-        toggle = new ToggleButton(graphicsSection, Messages.Widescreen, new Vector2(160, y), 0.8f, Config.Widescreen);
+        toggle = new ToggleButton(graphicsSection, Messages.Widescreen, new Vector2(160, y), 0.8f, ConfigManager.Widescreen);
         toggle.Tooltip = Messages.WidescreenTooltip;
         toggle.StatusChanged += OnWidescreenToggled;
         y += spacing;
@@ -904,7 +904,7 @@ internal class OptionsScreen : DrawableGameComponent
         languageMenu.AddEntry(Module1.ry<string>(446995714), Module1.sa<string>(430316639));
         languageMenu.AddEntry(Module1.rz<string>(-606905858), Module1.rx<string>(-71963899));
         languageMenu.AddEntry(Module1.rw<string>(-465447449), Module1.rx<string>(-628063964));
-        languageMenu.SetSelected(Config.Language, true);
+        languageMenu.SetSelected(ConfigManager.Language, true);
 
         y = SectionTop;
         spacing = 35;
@@ -941,66 +941,66 @@ internal class OptionsScreen : DrawableGameComponent
         graphicsSection.AddSprite(text);
         y += spacing;
 
-        toggle = new ToggleButton(graphicsSection, Messages.BackgroundVideo, new Vector2(RightColumn, y), 0.8f, Config.ShowBackgroundVideo);
+        toggle = new ToggleButton(graphicsSection, Messages.BackgroundVideo, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowBackgroundVideo);
         toggle.Tooltip = Messages.BackgroundVideoTooltip;
         toggle.StatusChanged += OnBackgroundVideoToggled;
 
-        storyboardToggle = new ToggleButton(graphicsSection, Messages.Storyboard, new Vector2(480, y), 0.8f, Config.ShowStoryboard);
+        storyboardToggle = new ToggleButton(graphicsSection, Messages.Storyboard, new Vector2(480, y), 0.8f, ConfigManager.ShowStoryboard);
         storyboardToggle.Tooltip = Messages.StoryboardTooltip;
         storyboardToggle.StatusChanged += OnStoryboardToggled;
         y += spacing;
 
-        comboBurstToggle = new ToggleButton(graphicsSection, Messages.ComboBursts, new Vector2(RightColumn, y), 0.8f, Config.ShowComboBursts);
+        comboBurstToggle = new ToggleButton(graphicsSection, Messages.ComboBursts, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowComboBursts);
         comboBurstToggle.Tooltip = Messages.ComboBurstsTooltip;
         comboBurstToggle.StatusChanged += OnComboBurstsToggled;
 
-        blurToggle = new ToggleButton(graphicsSection, Messages.Blur, new Vector2(480, y), 0.8f, Config.BlurEnabled);
+        blurToggle = new ToggleButton(graphicsSection, Messages.Blur, new Vector2(480, y), 0.8f, ConfigManager.BlurEnabled);
         blurToggle.Tooltip = Messages.BlurTooltip;
         blurToggle.StatusChanged += (sender, value) =>
         {
             // These handlers refer to toggles created further down this method. They run only on
             // user input, which happens after the method has finished.
             lowDetailToggle.Checked = false;
-            Config.BlurEnabled = value;
+            ConfigManager.BlurEnabled = value;
             // The flag is written before TryInitialize, which presumably needs to see it. On
             // failure both the flag and the button go back to off.
             if (!BlurEffectManager.TryInitialize())
             {
-                Config.BlurEnabled = false;
+                ConfigManager.BlurEnabled = false;
                 ((ToggleButton)sender).SetChecked(false);
             }
             // blurExtraToggle stays usable only while blur is on. UpdateDetailToggles applies the
             // same rule together with low detail.
-            blurExtraToggle.Enabled = Config.BlurEnabled;
+            blurExtraToggle.Enabled = ConfigManager.BlurEnabled;
         };
         y += spacing;
 
-        volumeControlToggle = new ToggleButton(graphicsSection, Messages.VolumeControl, new Vector2(RightColumn, y), 0.8f, Config.VolumeControl);
+        volumeControlToggle = new ToggleButton(graphicsSection, Messages.VolumeControl, new Vector2(RightColumn, y), 0.8f, ConfigManager.VolumeControl);
         volumeControlToggle.Tooltip = Messages.VolumeControlTooltip;
         volumeControlToggle.StatusChanged += (sender, value) =>
         {
             lowDetailToggle.Checked = false;
-            Config.VolumeControl = value;
+            ConfigManager.VolumeControl = value;
             // TryEnable is tried only when switching on. On failure the button is unchecked.
             if (value && !volumeController.TryEnable())
                 ((ToggleButton)sender).SetChecked(false);
         };
 
-        blurExtraToggle = new ToggleButton(graphicsSection, Messages.BlurExtra, new Vector2(480, y), 0.8f, Config.BlurExtra);
-        if (!Config.BlurEnabled)
+        blurExtraToggle = new ToggleButton(graphicsSection, Messages.BlurExtra, new Vector2(480, y), 0.8f, ConfigManager.BlurExtra);
+        if (!ConfigManager.BlurEnabled)
             blurExtraToggle.Enabled = false;
         blurExtraToggle.Tooltip = Messages.BlurExtraTooltip;
         blurExtraToggle.StatusChanged += OnBlurExtraToggled;
         y += spacing;
 
-        hitLightingToggle = new ToggleButton(graphicsSection, Messages.HitLighting, new Vector2(RightColumn, y), 0.8f, Config.ShowHitLighting);
+        hitLightingToggle = new ToggleButton(graphicsSection, Messages.HitLighting, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowHitLighting);
         hitLightingToggle.Tooltip = Messages.HitLightingTooltip;
         hitLightingToggle.StatusChanged += OnHitLightingToggled;
 
-        lowDetailToggle = new ToggleButton(graphicsSection, Messages.LowDetail, new Vector2(480, y), 0.8f, Config.LowDetailMode);
+        lowDetailToggle = new ToggleButton(graphicsSection, Messages.LowDetail, new Vector2(480, y), 0.8f, ConfigManager.LowDetailMode);
         lowDetailToggle.Tooltip = Messages.LowDetailTooltip;
         // Turning low detail on unchecks every detail toggle. Turning it off restores none of
-        // them. UpdateDetailToggles must run after Config.LowDetailMode is written, because it
+        // them. UpdateDetailToggles must run after ConfigManager.LowDetailMode is written, because it
         // reads that value.
         lowDetailToggle.StatusChanged += (sender, value) =>
         {
@@ -1013,7 +1013,7 @@ internal class OptionsScreen : DrawableGameComponent
                 blurToggle.Checked = false;
                 blurExtraToggle.Checked = false;
             }
-            Config.LowDetailMode = value;
+            ConfigManager.LowDetailMode = value;
             UpdateDetailToggles();
             lowDetailToggle.SetChecked(value);
         };
@@ -1024,12 +1024,12 @@ internal class OptionsScreen : DrawableGameComponent
         graphicsSection.AddSprite(text);
 
         progressDisplayMenu = new ContextMenu(graphicsSection, string.Empty, new Vector2(480, y));
-        progressDisplayMenu.Changed += (sender, args) => Config.ProgressDisplay = (HudOverlayMode)sender;
+        progressDisplayMenu.Changed += (sender, args) => ConfigManager.ProgressDisplay = (HudOverlayMode)sender;
         progressDisplayMenu.AddEntry(Messages.ProgressPie, HudOverlayMode.Pie);
         progressDisplayMenu.AddEntry(Messages.ProgressTopRight, HudOverlayMode.TopRight);
         progressDisplayMenu.AddEntry(Messages.ProgressBottomRight, HudOverlayMode.BottomRight);
         progressDisplayMenu.AddEntry(Messages.ProgressBottom, HudOverlayMode.Bottom);
-        progressDisplayMenu.SetSelected(Config.ProgressDisplay, true);
+        progressDisplayMenu.SetSelected(ConfigManager.ProgressDisplay, true);
         // 35 * 0.75 = 26.25, which truncates to 26.
         y += (int)(spacing * 0.75f);
 
@@ -1038,10 +1038,10 @@ internal class OptionsScreen : DrawableGameComponent
         graphicsSection.AddSprite(text);
 
         screenshotFormatMenu = new ContextMenu(graphicsSection, string.Empty, new Vector2(480, y));
-        screenshotFormatMenu.Changed += (sender, args) => Config.ScreenshotFormat = (ImageFileFormat)sender;
+        screenshotFormatMenu.Changed += (sender, args) => ConfigManager.ScreenshotFormat = (ImageFileFormat)sender;
         screenshotFormatMenu.AddEntry(Messages.FormatPng, ImageFileFormat.Png);
         screenshotFormatMenu.AddEntry(Messages.FormatJpg, ImageFileFormat.Jpg);
-        screenshotFormatMenu.SetSelected(Config.ScreenshotFormat, true);
+        screenshotFormatMenu.SetSelected(ConfigManager.ScreenshotFormat, true);
     }
 
     private void OnResolutionChanged(object sender, EventArgs e)
@@ -1066,7 +1066,7 @@ internal class OptionsScreen : DrawableGameComponent
         registerResolutionChanged = delegate
         {
             GameHost.SetResolution(int.Parse(parts[0]), int.Parse(parts[1]));
-            if (Config.OnlineInputEnabled)
+            if (ConfigManager.OnlineInputEnabled)
                 (InputState.Handlers.Find(handler => handler is OnlineInputHandler) as OnlineInputHandler).Reset();
         };
     }
@@ -1133,12 +1133,12 @@ internal class OptionsScreen : DrawableGameComponent
     /// </summary>
     private void UpdateDetailToggles()
     {
-        hitLightingToggle.Enabled = !Config.LowDetailMode;
-        storyboardToggle.Enabled = !Config.LowDetailMode;
-        comboBurstToggle.Enabled = !Config.LowDetailMode;
-        volumeControlToggle.Enabled = !Config.LowDetailMode;
-        blurToggle.Enabled = !Config.LowDetailMode;
-        blurExtraToggle.Enabled = !Config.LowDetailMode && Config.BlurEnabled;
+        hitLightingToggle.Enabled = !ConfigManager.LowDetailMode;
+        storyboardToggle.Enabled = !ConfigManager.LowDetailMode;
+        comboBurstToggle.Enabled = !ConfigManager.LowDetailMode;
+        volumeControlToggle.Enabled = !ConfigManager.LowDetailMode;
+        blurToggle.Enabled = !ConfigManager.LowDetailMode;
+        blurExtraToggle.Enabled = !ConfigManager.LowDetailMode && ConfigManager.BlurEnabled;
     }
 
     /// <summary>
@@ -1151,7 +1151,7 @@ internal class OptionsScreen : DrawableGameComponent
         resolutionMenu.ClearEntries();
         Size screenSize = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Size;
 
-        if (Config.Fullscreen)
+        if (ConfigManager.Fullscreen)
         {
             // Picks the largest supported mode: wider wins, and a width tie goes to the taller
             // one. 640x480 is the floor, so an empty Resolutions list gives 640x480.
@@ -1259,13 +1259,13 @@ internal class OptionsScreen : DrawableGameComponent
     private void OnStoryboardToggled(object sender, bool value)
     {
         lowDetailToggle.Checked = false;
-        Config.ShowStoryboard = value;
+        ConfigManager.ShowStoryboard = value;
     }
 
     private void OnComboBurstsToggled(object sender, bool value)
     {
         lowDetailToggle.Checked = false;
-        Config.ShowComboBursts = value;
+        ConfigManager.ShowComboBursts = value;
     }
 
     private void OnWidescreenToggled(object sender, bool value)
@@ -1276,15 +1276,15 @@ internal class OptionsScreen : DrawableGameComponent
     private void OnSkinClicked(object sender, EventArgs e)
     {
         AudioEngine.PlaySample(AudioEngine.SampleClick);
-        GameHost.ChangeModeDirect(GameMode.OptionsSkin);
+        GameHost.ChangeMode(GameMode.OptionsSkin);
     }
 
     private void UpdateAccountText()
     {
         // Assumes Username is never null; an empty name counts as logged out.
-        if (Config.Username.Length > 0)
+        if (ConfigManager.Username.Length > 0)
         {
-            accountLabel.Text = string.Format(Messages.LoggedInAs, Config.Username);
+            accountLabel.Text = string.Format(Messages.LoggedInAs, ConfigManager.Username);
             return;
         }
         accountLabel.Text = Messages.NotLoggedIn;
@@ -1292,19 +1292,19 @@ internal class OptionsScreen : DrawableGameComponent
 
     private static void OnBackgroundVideoToggled(object sender, bool value)
     {
-        Config.ShowBackgroundVideo = value;
+        ConfigManager.ShowBackgroundVideo = value;
     }
 
     private void OnBlurExtraToggled(object sender, bool value)
     {
         lowDetailToggle.Checked = false;
-        Config.BlurExtra = value;
+        ConfigManager.BlurExtra = value;
     }
 
     private void OnHitLightingToggled(object sender, bool value)
     {
         lowDetailToggle.Checked = false;
-        Config.ShowHitLighting = value;
+        ConfigManager.ShowHitLighting = value;
     }
 
     /// <summary>
@@ -1313,7 +1313,7 @@ internal class OptionsScreen : DrawableGameComponent
     private static void OnBackClicked(object sender, EventArgs e)
     {
         AudioEngine.ResumeMusic = true;
-        AudioEngine.PlaySample(AudioEngine.SampleBack);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         GameHost.ChangeMode(GameMode.Menu);
     }
 
@@ -1385,9 +1385,9 @@ internal class OptionsScreen : DrawableGameComponent
             AudioEngine.SetEffectVolume((int)effectVolumeSlider.currentValue);
             AudioEngine.SetMusicVolume((int)musicVolumeSlider.currentValue);
             // Casting truncates toward zero, so an offset of -12.7 is stored as -12.
-            Config.Offset = (int)offsetSlider.currentValue;
+            ConfigManager.Offset = (int)offsetSlider.currentValue;
             // Rounded to one decimal place: 1.37 is stored as 1.4.
-            Config.MouseSensitivity = Math.Round(sensitivitySlider.currentValue, 1);
+            ConfigManager.MouseSensitivity = Math.Round(sensitivitySlider.currentValue, 1);
         }
         base.Update();
     }
@@ -1406,15 +1406,15 @@ internal class OptionsScreen : DrawableGameComponent
         else
             keyBindingsScreen.FadeOut();
         // The volume preview runs only while the toggle is hovered and the setting is on.
-        if (volumeControlToggle.IsHovered && Config.VolumeControl)
-            volumeController.Apply((float)BeatmapLibrary.ComputeApproachRate(Config.DimLevel, 0.05, 0.3, 0.8), 0);
+        if (volumeControlToggle.IsHovered && ConfigManager.VolumeControl)
+            volumeController.Apply((float)BeatmapLibrary.ComputeApproachRate(ConfigManager.DimLevel, 0.05, 0.3, 0.8), 0);
     }
 
     public override void Initialize()
     {
         base.Initialize();
 
-        GameHost.LoadOptionsAssets();
+        GameHost.LoadComplete();
     }
 
     /// <summary>
@@ -1423,19 +1423,19 @@ internal class OptionsScreen : DrawableGameComponent
     /// </summary>
     private void StartBenchmark()
     {
-        if (Config.AskBeforeBenchmark)
+        if (ConfigManager.AskBeforeBenchmark)
         {
             ScoreListComponent dialog = new ScoreListComponent(Module1.ry<string>(-1567708446), true);
             dialog.AddButton(Module1.rw<string>(1105187832), Color.YellowGreen, delegate
             {
-                Config.SubmitBenchmarks = true;
-                Config.AskBeforeBenchmark = false;
+                ConfigManager.SubmitBenchmarks = true;
+                ConfigManager.AskBeforeBenchmark = false;
                 RunBenchmark();
             });
             dialog.AddButton(Module1.rz<string>(1958292300), Color.Orange, delegate
             {
-                Config.SubmitBenchmarks = false;
-                Config.AskBeforeBenchmark = false;
+                ConfigManager.SubmitBenchmarks = false;
+                ConfigManager.AskBeforeBenchmark = false;
                 RunBenchmark();
             });
             dialog.AddButton(Module1.rw<string>(1346561384), Color.Red, delegate { });
@@ -1462,7 +1462,7 @@ internal class OptionsScreen : DrawableGameComponent
 
     private bool IsFrameLimitUnlimited()
     {
-        return Config.BenchmarkFrameLimiter == FrameLimiter.CompletelyUnlimited || Config.FrameLimiter == FrameLimiter.CompletelyUnlimited;
+        return ConfigManager.BenchmarkFrameLimiter == FrameLimiter.CompletelyUnlimited || ConfigManager.FrameLimiter == FrameLimiter.CompletelyUnlimited;
     }
 
     /// <summary>
@@ -1473,7 +1473,7 @@ internal class OptionsScreen : DrawableGameComponent
     private void ApplyFullscreenChange()
     {
         GameHost.ToggleFullscreen();
-        Config.Fullscreen = GameHost.Graphics.IsFullScreen;
+        ConfigManager.Fullscreen = GameHost.GraphicsManager.IsFullScreen;
         PopulateResolutions();
     }
 }

@@ -15,15 +15,15 @@ internal class ParticleManager {
             AnimatedSprite2 sprite = particles[i];
             bool expired = (sprite.transformations.Count == 0 || sprite.transformations[sprite.transformations.Count - 1].Xo17lViUtrCdBb73iD4K1CU < SpriteManager3.GetDepth(sprite)) && (!sprite.isFinishedFlag || sprite.Position.Y > 500f);
             bool notStarted = sprite.transformations.Count > 0 && sprite.transformations[0].bzr > SpriteManager3.GetDepth(sprite);
-            bool paused = sprite.Origin == RestartTarget.Audio && AudioEngine.hwb;
+            bool paused = sprite.Origin == RestartTarget.Audio && AudioEngine.IsPaused;
             if((expired | notStarted | paused)) {
                 if(expired) {
                     particles.RemoveAt(i);
                 }
             } else {
                 sprite.Scale.Y = sprite.Scale.Y + 8f * (float)GameHost.StHjeXDn7s5za5VvPiyJqiQ * (1f + sprite.Lifetime / 100f);
-                sprite.Position = sprite.Position + sprite.Scale * (float)(GameHost.aaq / 1000d);
-                if(sprite.isTransformationEnabled && sprite.LayoutMode == vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard && ((sprite.Position.X < 0f && sprite.Scale.X < 0f) || (sprite.Position.X > GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl && sprite.Scale.X > 0f))) {
+                sprite.Position = sprite.Position + sprite.Scale * (float)(GameHost.ElapsedTime / 1000d);
+                if(sprite.isTransformationEnabled && sprite.LayoutMode == FieldType.Standard && ((sprite.Position.X < 0f && sprite.Scale.X < 0f) || (sprite.Position.X > GameHost.ScaledWidth && sprite.Scale.X > 0f))) {
                     sprite.Scale.X = -sprite.Scale.X;
                 }
             }

@@ -15,7 +15,7 @@ internal class PlaybackSegmentRenderer : BeatmapData
     {
     }
 
-    internal override HitObjectFactory CreateFactory()
+    internal override HitObjectFactory CreateHitFactory()
     {
         return new DefaultRenderState(this);
     }
@@ -28,10 +28,10 @@ internal class PlaybackSegmentRenderer : BeatmapData
         base.PauseChannelsWhenIdle();
         if (!sliderActive)
         {
-            if (BASSActive.BASS_ACTIVE_PLAYING == Bass.BASS_ChannelIsActive(AudioEngine.SecondaryChannel) || BASSActive.BASS_ACTIVE_PLAYING == Bass.BASS_ChannelIsActive(AudioEngine.PrimaryChannel))
+            if (BASSActive.BASS_ACTIVE_PLAYING == Bass.BASS_ChannelIsActive(AudioEngine.WhistleSlideChannel) || BASSActive.BASS_ACTIVE_PLAYING == Bass.BASS_ChannelIsActive(AudioEngine.SlideChannel))
             {
-                Bass.BASS_ChannelPause(AudioEngine.PrimaryChannel);
-                Bass.BASS_ChannelPause(AudioEngine.SecondaryChannel);
+                Bass.BASS_ChannelPause(AudioEngine.SlideChannel);
+                Bass.BASS_ChannelPause(AudioEngine.WhistleSlideChannel);
             }
         }
     }
@@ -40,17 +40,17 @@ internal class PlaybackSegmentRenderer : BeatmapData
     {
         SliderObject Ox = O as SliderObject;
         // Inclusive at both ends.
-        if (Ox != null && (Clock<int>.GetValue(AudioEngine.CurrentTime) >= Ox.StartTime && Clock<int>.GetValue(AudioEngine.CurrentTime) <= Ox.EndTime))
+        if (Ox != null && (Clock<int>.Read(AudioEngine.CurrentTime) >= Ox.StartTime && Clock<int>.Read(AudioEngine.CurrentTime) <= Ox.EndTime))
         {
             Ox.FadeInSlider();
             sliderActive = true;
         }
 
-        if (AudioEngine.PlaybackStatus == 0 && AudioEngine.CurrentBeatLength < (float)300)
+        if (AudioEngine.PlaybackStatus == 0 && AudioEngine.BeatLength < (float)300)
         {
             // Start hits exclude spinners; end hits count for any type.
-            if ((O.StartTime <= Clock<int>.GetValue(AudioEngine.CurrentTime) && O.StartTime >= Clock<int>.GetValue(AudioEngine.ClickWindowStart) && (O.Type & ObjectType.Spinner) == 0) ||
-                    (O.EndTime <= Clock<int>.GetValue(AudioEngine.CurrentTime) && O.EndTime >= Clock<int>.GetValue(AudioEngine.ClickWindowStart)))
+            if ((O.StartTime <= Clock<int>.Read(AudioEngine.CurrentTime) && O.StartTime >= Clock<int>.Read(AudioEngine.ClickWindowStart) && (O.Type & HitObjectType.Spinner) == 0) ||
+                    (O.EndTime <= Clock<int>.Read(AudioEngine.CurrentTime) && O.EndTime >= Clock<int>.Read(AudioEngine.ClickWindowStart)))
             {
 
                 // Runs once per entry into the window.
@@ -60,7 +60,7 @@ internal class PlaybackSegmentRenderer : BeatmapData
                     O.RepeatHitsApplied = true;
                 }
             }
-            else if (O.RepeatHitsApplied && Math.Abs(O.StartTime - Clock<int>.GetValue(AudioEngine.CurrentTime)) > (float)AudioEngine.CurrentBeatLength * 4)
+            else if (O.RepeatHitsApplied && Math.Abs(O.StartTime - Clock<int>.Read(AudioEngine.CurrentTime)) > (float)AudioEngine.BeatLength * 4)
             {
                 // Cleared only beyond four beat lengths from the start, e.g. 1000 at a beat length
                 // of 250.

@@ -128,9 +128,9 @@ internal class ResultsScreen : ScoreListComponent
         if (isSubmittable)
         {
             currentY += 40;
-            GameHost.RankingPanel.Initialize(new Vector2((float)(centreX - 100), (float)currentY), false, 0);
-            GameHost.RankingPanel.Detached = false;
-            entries.AddRange((IEnumerable<AnimatedSprite2>)GameHost.RankingPanel.Sprites);
+            GameHost.LocalUser.BuildSprites(new Vector2((float)(centreX - 100), (float)currentY), false, 0);
+            GameHost.LocalUser.Detached = false;
+            entries.AddRange((IEnumerable<AnimatedSprite2>)GameHost.LocalUser.Sprites);
             // While the upload is still running, a looping status text is shown and the table is
             // built when SubmissionComplete fires. Otherwise the table is built right away through
             // the same path.
@@ -222,7 +222,7 @@ internal class ResultsScreen : ScoreListComponent
         // Otherwise ShowOnlineResults or Update shows it once results arrive.
         if (!score.IsUploading)
         {
-            GameHost.RankingPanel.Show();
+            GameHost.LocalUser.FadeIn();
             panelShown = true;
         }
         base.FadeInEntries();
@@ -245,7 +245,7 @@ internal class ResultsScreen : ScoreListComponent
             int startTime = GetRowCount();
             if (isLoaded && !panelShown)
             {
-                GameHost.RankingPanel.Show();
+                GameHost.LocalUser.FadeIn();
             }
             if (statusText != null)
             {
@@ -382,8 +382,8 @@ internal class ResultsScreen : ScoreListComponent
                 {
                     try
                     {
-                        date = DateTime.Parse(headerFields["date"], (IFormatProvider)GameHost.NumberFormat);
-                        dateText = date.ToString("dddd, MMMM d yyyy", (IFormatProvider)GameHost.NumberFormat);
+                        date = DateTime.Parse(headerFields["date"], (IFormatProvider)GameHost.Culture);
+                        dateText = date.ToString("dddd, MMMM d yyyy", (IFormatProvider)GameHost.Culture);
                     }
                     catch
                     {
@@ -465,7 +465,7 @@ internal class ResultsScreen : ScoreListComponent
                         };
                         if (currentFields["language"].Length > 0)
                         {
-                            DateTime submitted = DateTime.Parse(currentFields["submitted"], (IFormatProvider)GameHost.NumberFormat);
+                            DateTime submitted = DateTime.Parse(currentFields["submitted"], (IFormatProvider)GameHost.Culture);
                             DateTime today = DateTime.Today;
                             TimeSpan age = submitted - today;
                             int days = age.Days;
@@ -598,8 +598,8 @@ internal class ResultsScreen : ScoreListComponent
                         label.hasAnimations = true;
                         AddEntry(label);
                         columnX += 70;
-                        float accuracy = float.Parse(currentFields["accuracy"], (IFormatProvider)GameHost.NumberFormat) * 100f;
-                        float previousAccuracy = float.Parse(currentFields["last_accuracy"], (IFormatProvider)GameHost.NumberFormat) * 100f;
+                        float accuracy = float.Parse(currentFields["accuracy"], (IFormatProvider)GameHost.Culture) * 100f;
+                        float previousAccuracy = float.Parse(currentFields["last_accuracy"], (IFormatProvider)GameHost.Culture) * 100f;
                         // The sign and colour use the delta rounded to 2 places, so sub-0.005%
                         // changes count as equal. The bracket is shown only when a previous
                         // accuracy exists. Example: 0.9734 and 0.9712 become 97.34 and 97.12, a
@@ -716,7 +716,7 @@ internal class ResultsScreen : ScoreListComponent
         {
             score.SubmissionResponse = null;
         }
-        AudioEngine.PlaySample(AudioEngine.MenuBackSample);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         // The folder lists change only when the toggle differs from its starting state. An
         // untouched toggle never adds a duplicate or removes an entry.
         if (trackLastScoreToggle != null && trackLastScoreToggle.Checked != trackLastScoreInitial)
@@ -758,19 +758,19 @@ internal class ResultsScreen : ScoreListComponent
             // The ranking panel belongs to GameHost. Its sprites were added to this screen's
             // entries in the constructor and are removed here from both entries and the layer, and
             // the panel is marked detached.
-            if (GameHost.RankingPanel.Sprites != null)
+            if (GameHost.LocalUser.Sprites != null)
             {
-                GameHost.RankingPanel.Detached = true;
+                GameHost.LocalUser.Detached = true;
                 if (entries != null)
                 {
-                    foreach (AnimatedSprite2 item in GameHost.RankingPanel.Sprites)
+                    foreach (AnimatedSprite2 item in GameHost.LocalUser.Sprites)
                     {
                         entries.Remove(item);
                     }
                 }
                 if (layer != null)
                 {
-                    layer.RemoveSpriteList(GameHost.RankingPanel.Sprites);
+                    layer.RemoveSpriteList(GameHost.LocalUser.Sprites);
                 }
             }
         }
@@ -901,7 +901,7 @@ internal class ResultsScreen : ScoreListComponent
             result = result.Substring(result.IndexOf('\n') + 1);
         }
         ratingText.Text = "This score has now " + result + " stars!";
-        ShowRating(float.Parse(result, (IFormatProvider)GameHost.NumberFormat));
+        ShowRating(float.Parse(result, (IFormatProvider)GameHost.Culture));
     }
 
     public override void Update()
@@ -926,7 +926,7 @@ internal class ResultsScreen : ScoreListComponent
             }
             if (!panelShown)
             {
-                GameHost.RankingPanel.Show();
+                GameHost.LocalUser.FadeIn();
                 panelShown = true;
             }
             responsePending = false;
@@ -1071,7 +1071,7 @@ internal class ResultsScreen : ScoreListComponent
         if (array.Length > 1)
         {
             ratingText.Text = "We think that your score is ";
-            float rating = float.Parse(array[1], (IFormatProvider)GameHost.NumberFormat);
+            float rating = float.Parse(array[1], (IFormatProvider)GameHost.Culture);
             ShowRating(rating);
             ratingText.Text += Math.Round(rating, 2).ToString();
         }

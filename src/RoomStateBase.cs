@@ -146,7 +146,7 @@ internal abstract class RoomStateBase : IDisposable
 
     internal virtual void ShowRankingMode()
     {
-        GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.RankingVs);
+        GameHost.ChangeMode(GameMode.RankingVs);
         NotificationManager.OnLayoutChanged(null, null);
     }
 

@@ -49,7 +49,7 @@ internal class ScoreBattleOverlay : IDisposable
 		this.leftLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		this.leftLabel.cilr2SuzUtJkitqImP79uGs = true;
 		spriteManager.AddSprite(this.leftLabel);
-		this.rightLabel = new TextSprite(Module1.rx<string>(-1607586080), 16f, new Vector2((float)GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl, 100f), 1f, true, Color.White);
+		this.rightLabel = new TextSprite(Module1.rx<string>(-1607586080), 16f, new Vector2((float)GameHost.ScaledWidth, 100f), 1f, true, Color.White);
 		this.rightLabel.cilr2SuzUtJkitqImP79uGs = true;
 		this.rightLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		this.rightLabel.Anchor = Anchor.TopRight;
@@ -59,21 +59,21 @@ internal class ScoreBattleOverlay : IDisposable
 		this.isAccuracyScoring = (MultiplayerRoom2.eki.matchScoringType == MatchScoringTypes.Accuracy);
 		this.leftScoreBar = new ScoreCounter(spriteManager, new Vector2(0f, 120f), false, 0.7f, !this.isAccuracyScoring, this.isAccuracyScoring);
 		this.rightScoreBar = new ScoreCounter(spriteManager, new Vector2(0f, 120f), true, 0.7f, !this.isAccuracyScoring, this.isAccuracyScoring);
-		this.indicator = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1243428703), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 90f), 0.99f, true, Color.Yellow);
+		this.indicator = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1243428703), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 0.99f, true, Color.Yellow);
 		this.indicator.scaleValue = 1.2f;
 		spriteManager.AddSprite(this.indicator);
-		this.indicatorGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1652242039), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2), 90f), 1f, true, Color.Yellow);
+		this.indicatorGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1652242039), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 1f, true, Color.Yellow);
 		this.indicatorGlow.isCulled = true;
 		this.indicatorGlow.isLooping = true;
 		// Two 1000 ms scale steps, 1.2 to 1.3 and then back, make a 2000 ms pulse that repeats
 		// because the glow loops.
-		Transformation item = new Transformation(TransformationType.Scale, 1.2f, 1.3f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 1000, FadeDirection.Out)
+		Transformation item = new Transformation(TransformationType.Scale, 1.2f, 1.3f, GameHost.Time, GameHost.Time + 1000, FadeDirection.Out)
 		{
 			bzq = true,
 			bzt = 1000
 		};
 		this.indicatorGlow.transformations.Add(item);
-		item = new Transformation(TransformationType.Scale, 1.3f, 1.2f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 1000, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 2000, FadeDirection.In)
+		item = new Transformation(TransformationType.Scale, 1.3f, 1.2f, GameHost.Time + 1000, GameHost.Time + 2000, FadeDirection.In)
 		{
 			bzq = true,
 			bzt = 1000
@@ -100,7 +100,7 @@ internal class ScoreBattleOverlay : IDisposable
 			// Math.Max(1f, ...) keeps the divisor at least 1, so a team at zero accuracy cannot
 			// cause a divide by zero. Math.Min keeps the offset at or below 300 px.
 			float num3 = (num > num2) ? (-Math.Min(300f, (num / Math.Max(1f, num2) - 1f) * 300f)) : Math.Min(300f, (num2 / Math.Max(1f, num) - 1f) * 300f);
-			float xPosition = (float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2) + num3;
+			float xPosition = (float)(GameHost.ScaledWidth / 2) + num3;
 			// Marker and glow get the same target and duration, so they stay on top of each other.
 			this.indicator.MoveToWithEasing(new Vector2(xPosition, 90f), 1000, FadeDirection.In);
 			this.indicatorGlow.MoveToWithEasing(new Vector2(xPosition, 90f), 1000, FadeDirection.In);
@@ -119,7 +119,7 @@ internal class ScoreBattleOverlay : IDisposable
 		// Red 100000 gives (1.5 - 1) * 100 = 50 px left, and equal scores give 0. Math.Max(1, ...)
 		// stops a zero score from dividing by zero.
 		float num4 = flag ? (-Math.Min(300f, ((float)value / (float)Math.Max(1, value2) - 1f) * 100f)) : Math.Min(300f, ((float)value2 / (float)Math.Max(1, value) - 1f) * 100f);
-		float xposition = (float)(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl / 2) + num4;
+		float xposition = (float)(GameHost.ScaledWidth / 2) + num4;
 		this.indicator.MoveToWithEasing(new Vector2(xposition, 90f), 1000, FadeDirection.In);
 		this.indicatorGlow.MoveToWithEasing(new Vector2(xposition, 90f), 1000, FadeDirection.In);
 	}
@@ -137,7 +137,7 @@ internal class ScoreBattleOverlay : IDisposable
 			{
 				// Slots without a player still add their score. Slots with a player add it only
 				// when that player's flag is set.
-				if (slot.Player == null || slot.Player.KNZuPXnrX7TpCxBsYh3m0jY)
+				if (slot.Player == null || slot.Player.Passed)
 				{
 					result += slot.Score;
 				}
@@ -161,7 +161,7 @@ internal class ScoreBattleOverlay : IDisposable
 				// example, 0.9 and one empty slot average to 0.45.
 				if (slot.Player != null)
 				{
-					result += slot.Player.uFQyhtdsLI1G1WE2ICbL90s;
+					result += slot.Player.Accuracy;
 				}
 				num++;
 			}

@@ -19,8 +19,8 @@ internal class ScoreCounter2 : CounterBase
   /// </summary>
   protected override void InitializeSprites()
   {
-    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.9f, true, Color.TransparentWhite);
-    this.CounterShadow = new TextSprite2("", SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.91f, true, Color.TransparentWhite);
+    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.9f, true, Color.TransparentWhite);
+    this.CounterShadow = new TextSprite2("", SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.91f, true, Color.TransparentWhite);
     this.CounterShadow.Additive = true;
     if (GameplayComponent.IsPaused || GameplayComponent.IsAutopilotEnabled)
       return;

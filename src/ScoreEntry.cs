@@ -190,7 +190,7 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
             case MatchScoringTypes.Score:
                 // A total of 0 shows "--" in both modes. Accuracy 0.9876 shows as "98.76%".
                 ComboText.Text = score.TotalScore > 0
-                    ? score.TotalScore.ToString("N0", GameHost.NumberFormat)
+                    ? score.TotalScore.ToString("N0", GameHost.Culture)
                     : "--";
                 break;
             case MatchScoringTypes.Accuracy:
@@ -228,8 +228,8 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
     }
 
     internal void QueueUpdate(bScoreFrame frame) {
-        // The frame is applied later from GameHost.PendingActions, not in the caller.
-        GameHost.PendingActions.Add(() => ApplyFrame(frame));
+        // The frame is applied later from GameHost.Scheduler, not in the caller.
+        GameHost.Scheduler.Add(() => ApplyFrame(frame));
     }
 
     internal void ApplyFrame(bScoreFrame frame) {
@@ -298,30 +298,30 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
             if (reaction == "reaction-") {
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1,
                     GameHost.Time,
-                    GameHost.Time + BeatmapData.FadeIn));
+                    GameHost.Time + BeatmapData.FadeInTime));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.6f, 0.4f,
                     GameHost.Time,
-                    (int) (GameHost.Time + BeatmapData.FadeIn * 1.4)));
+                    (int) (GameHost.Time + BeatmapData.FadeInTime * 1.4)));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0,
-                    GameHost.Time + BeatmapData.PreEmpt / 2,
-                    GameHost.Time + BeatmapData.PreEmpt + BeatmapData.FadeOut));
+                    GameHost.Time + BeatmapData.PreEmptTime / 2,
+                    GameHost.Time + BeatmapData.PreEmptTime + BeatmapData.FadeOutTime));
             }
             else {
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1,
                     GameHost.Time,
-                    GameHost.Time + BeatmapData.FadeIn));
+                    GameHost.Time + BeatmapData.FadeInTime));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.2f, 0.4f,
                     GameHost.Time,
-                    (int) (GameHost.Time + BeatmapData.FadeIn * 0.8)));
+                    (int) (GameHost.Time + BeatmapData.FadeInTime * 0.8)));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.4f, 0.3f,
-                    GameHost.Time + BeatmapData.FadeIn,
-                    (int) (GameHost.Time + BeatmapData.FadeIn * 1.2)));
+                    GameHost.Time + BeatmapData.FadeInTime,
+                    (int) (GameHost.Time + BeatmapData.FadeInTime * 1.2)));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.3f, 0.35f,
-                    GameHost.Time + BeatmapData.FadeIn,
-                    (int) (GameHost.Time + BeatmapData.FadeIn * 1.4)));
+                    GameHost.Time + BeatmapData.FadeInTime,
+                    (int) (GameHost.Time + BeatmapData.FadeInTime * 1.4)));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0,
-                    GameHost.Time + BeatmapData.PreEmpt,
-                    GameHost.Time + BeatmapData.PreEmpt / 2 + BeatmapData.FadeOut));
+                    GameHost.Time + BeatmapData.PreEmptTime,
+                    GameHost.Time + BeatmapData.PreEmptTime / 2 + BeatmapData.FadeOutTime));
             }
 
             Manager.container.Add(reactionSprite);

@@ -42,7 +42,7 @@ internal partial class ScoreListComponent : GameComponent
     {
         if (!isLoaded)
             return 0;
-        return GameHost.CurrentTime;
+        return GameHost.Time;
     }
 
     internal virtual void FadeInEntries()
@@ -62,8 +62,8 @@ internal partial class ScoreListComponent : GameComponent
         {
             entries[i].transformations.ForEach(delegate (Transformation t)
             {
-                t.StartTime += GameHost.CurrentTime;
-                t.EndTime += GameHost.CurrentTime;
+                t.StartTime += GameHost.Time;
+                t.EndTime += GameHost.Time;
             });
             // Sprites with nothing queued that aren't fully transparent get a default 300 ms
             // fade-in.

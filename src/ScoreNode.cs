@@ -127,11 +127,11 @@ internal class ScoreNode
 			this.SubtitleText.isInteractive = ScoreNode.smallScreen;
 			// Integer truncation after scaling: at Ratio 1.5 the x offset is -75 for non-Osu modes
 			// and -30 for Osu.
-			this.SubtitleText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)((this.Beatmap.Mode != PlayModes.Osu ? -50 : -20) * GameHost.Ratio)), (float)((int)(39f * GameHost.Ratio)));
+			this.SubtitleText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)((this.Beatmap.Mode != PlayModes.Osu ? -50 : -20) * GameHost.WindowRatio)), (float)((int)(39f * GameHost.WindowRatio)));
 			this.Sprites.Add(this.SubtitleText);
 			this.ArtistText = new TextSprite(text, 14f, new Microsoft.Xna.Framework.Vector2(310f, 0f), Microsoft.Xna.Framework.Vector2.Zero, BeatmapCollection.CurrentDepth, true, ScoreNode.DefaultColor, false);
 			this.ArtistText.isInteractive = ScoreNode.smallScreen;
-			this.ArtistText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)(-280f * GameHost.Ratio)), (float)((int)(10f * GameHost.Ratio)));
+			this.ArtistText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)(-280f * GameHost.WindowRatio)), (float)((int)(10f * GameHost.WindowRatio)));
 			this.Sprites.Add(this.ArtistText);
 			// Rankings above 7 get no texture.
 			this.ValueSprite = new AnimatedSprite2(((int)this.Beatmap.Ranking > 7) ? null : SkinManager.Load(Module1.sa<string>(757124671) + this.Beatmap.Ranking.ToString() + Module1.rx<string>(-1723339173), true, false, true, SkinSource.All), Microsoft.Xna.Framework.Vector2.Zero, BeatmapCollection.CurrentDepth, true, Color.White);
@@ -196,7 +196,7 @@ internal class ScoreNode
 			this.BaseColor = ScoreNode.DarkBlueColor;
 			BeatmapCollection.NextDepth();
 			this.SubtitleText = new TextSprite(Module1.ry<string>(2136010013) + this.Name + Module1.sa<string>(-1891262521), 24f, new Microsoft.Xna.Framework.Vector2(300f, 0f), Microsoft.Xna.Framework.Vector2.Zero, BeatmapCollection.CurrentDepth, true, ScoreNode.DefaultColor, false);
-			this.SubtitleText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)(-20f * GameHost.Ratio)), (float)((int)(24f * GameHost.Ratio)));
+			this.SubtitleText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)(-20f * GameHost.WindowRatio)), (float)((int)(24f * GameHost.WindowRatio)));
 			this.SubtitleText.isInteractive = ScoreNode.smallScreen;
 			this.Sprites.Add(this.SubtitleText);
 		}

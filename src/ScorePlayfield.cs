@@ -61,8 +61,8 @@ internal class ScorePlayfield : GameplayObject
 
         // This backdrop starts 4 units left of the first column and is 8 wider than FullWidth,
         // matching the 4-unit widening of the two outer columns below.
-        var sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding - 4, 414), 0.805f, true, Color.Black) { isCulledOnScreen = true, Scale = new Vector2(8 + ColumnLayout.FullWidth, 66f), scaleValue = 1.6f };
-        Beatmap.cuu.AddSprite(sprite);
+        var sprite = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding - 4, 414), 0.805f, true, Color.Black) { isCulledOnScreen = true, Scale = new Vector2(8 + ColumnLayout.FullWidth, 66f), scaleValue = 1.6f };
+        Beatmap.SpriteManager.AddSprite(sprite);
 
         var num2 = ColumnLayout.ColumnPadding - 4;
         for (int i = 0; i < num; i++)
@@ -79,8 +79,8 @@ internal class ScorePlayfield : GameplayObject
             // 4 outside the columns on both sides.
             var num3 = inputSettings.keyCodes[i] + ((i == 0 || i == num - 1) ? 4 : 0);
 
-            sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(num2, 0f), 0.6f, true, col) { isCulledOnScreen = true, Scale = new Vector2(num3, 414), scaleValue = 1.6f };
-            Beatmap.cuu.AddSprite(sprite);
+            sprite = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(num2, 0f), 0.6f, true, col) { isCulledOnScreen = true, Scale = new Vector2(num3, 414), scaleValue = 1.6f };
+            Beatmap.SpriteManager.AddSprite(sprite);
             num2 += num3;
         }
         num2 = 0;
@@ -88,10 +88,10 @@ internal class ScorePlayfield : GameplayObject
         // decides whether that boundary line is drawn.
         for (int j = 0; j < num + 1; j++)
         {
-            sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + num2, 0), 0.61f, true, Color.White) { Opacity = 0.9f, isCulledOnScreen = true, Scale = new Vector2(0.7f, 414), scaleValue = 1.6f };
+            sprite = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + num2, 0), 0.61f, true, Color.White) { Opacity = 0.9f, isCulledOnScreen = true, Scale = new Vector2(0.7f, 414), scaleValue = 1.6f };
             if (inputSettings.keyStates[j])
             {
-                Beatmap.cuu.AddSprite(sprite);
+                Beatmap.SpriteManager.AddSprite(sprite);
             }
             // The last boundary has no column to its right, so keyCodes[num] is never read.
             if (j < num)
@@ -100,7 +100,7 @@ internal class ScorePlayfield : GameplayObject
             }
         }
 
-        sprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
+        sprite = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
         {
             Opacity = 0.9f,
             isCulledOnScreen = true,
@@ -110,14 +110,14 @@ internal class ScorePlayfield : GameplayObject
 
         if (inputSettings.C9dOHjgesKeDUlL3NI9ZbJJwSdu9Tw_0adusHo4PVFsm)
         {
-            Beatmap.cuu.AddSprite(sprite);
+            Beatmap.SpriteManager.AddSprite(sprite);
         }
 
         // Textures come from the beatmap's own skin only when the selected beatmap is an OsuMania
         // map.
         var destinationSource = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.ExceptBeatmap;
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.sa<string>(1644645058), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.sa<string>(1644645058), destinationSource), FieldType.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
         {
             Opacity = 0.9f,
             isCulledOnScreen = true
@@ -125,13 +125,13 @@ internal class ScorePlayfield : GameplayObject
         sprite.Scale = new Vector2((float)ColumnLayout.FullWidth / sprite.textureWidth, 0.9f);
         sprite.scaleValue = 1.6f;
 
-        Beatmap.cuu.AddSprite(sprite);
+        Beatmap.SpriteManager.AddSprite(sprite);
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.rw<string>(-642898076), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 480), 0.9f, true, Color.White);
-        Beatmap.cuu.AddSprite(sprite);
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.rw<string>(-642898076), destinationSource), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 480), 0.9f, true, Color.White);
+        Beatmap.SpriteManager.AddSprite(sprite);
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.ry<string>(-30960418), destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth, 480), 0.9f, true, Color.White);
-        Beatmap.cuu.AddSprite(sprite);
+        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.ry<string>(-30960418), destinationSource), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth, 480), 0.9f, true, Color.White);
+        Beatmap.SpriteManager.AddSprite(sprite);
 
         keySprites = new AnimatedSprite2[ColumnLayout.ColumnCount];
         pressedKeyTextures = new SkinTexture[ColumnLayout.ColumnCount];
@@ -140,36 +140,36 @@ internal class ScorePlayfield : GameplayObject
         {
             pressedKeyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i] + Module1.rz<string>(-1586440636), destinationSource);
             keyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i], destinationSource);
-            keySprites[i] = new AnimatedSprite2(keyTextures[i], vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f + 0.2f, 480f), 0.92f, true, Color.White);
+            keySprites[i] = new AnimatedSprite2(keyTextures[i], FieldType.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f + 0.2f, 480f), 0.92f, true, Color.White);
             keySprites[i].isCulledOnScreen = true;
             // Width * 1.6 / textureWidth makes the sprite span exactly its column at the 1.6 scale
             // used elsewhere, e.g. width 30 with a 48-wide texture gives 1.0.
             keySprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / keySprites[i].textureWidth, 1);
-            Beatmap.cuu.AddSprite(keySprites[i]);
+            Beatmap.SpriteManager.AddSprite(keySprites[i]);
         }
         var trackPosition = ColumnLayout.ColumnPadding + ColumnLayout.AccumulatedWidth;
         // Columns past ColumnCount reuse sprite name index 1 and are laid out after
         // AccumulatedWidth. ColumnSpriteNames therefore needs at least two entries.
         for (int i = ColumnLayout.ColumnCount; i < num; i++)
         {
-            sprite = new AnimatedSprite2(SkinManager.cpc(ColumnLayout.ColumnSpriteNames[1], destinationSource), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(trackPosition + inputSettings.keyCodes[i] / 2f + 0.2f, 480), 0.92f, true, Color.White);
+            sprite = new AnimatedSprite2(SkinManager.cpc(ColumnLayout.ColumnSpriteNames[1], destinationSource), FieldType.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(trackPosition + inputSettings.keyCodes[i] / 2f + 0.2f, 480), 0.92f, true, Color.White);
             sprite.isCulledOnScreen = true;
             sprite.Scale = new Vector2(inputSettings.keyCodes[i] * 1.6f / sprite.textureWidth, 1);
             trackPosition += inputSettings.keyCodes[i];
-            Beatmap.cuu.AddSprite(sprite);
+            Beatmap.SpriteManager.AddSprite(sprite);
         }
 
         lightingSprites = new AnimatedSprite[ColumnLayout.ColumnCount];
         for (int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            lightingSprites[i] = new AnimatedSprite(SkinManager.cpf(Module1.rx<string>(602912149), destinationSource, true), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
+            lightingSprites[i] = new AnimatedSprite(SkinManager.cpf(Module1.rx<string>(602912149), destinationSource, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
             // The 140 here matches the 140 ms release fade in CheckPlayerFlag.
             lightingSprites[i].cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / lightingSprites[i].FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg);
             lightingSprites[i].isCulledOnScreen = true;
             lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
             lightingSprites[i].T8cpSWrNJEvSvIpQyXzwT8o = LoopMode.LoopForever;
             lightingSprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / lightingSprites[i].textureWidth, 1);
-            Beatmap.cuu.AddSprite(lightingSprites[i]);
+            Beatmap.SpriteManager.AddSprite(lightingSprites[i]);
         }
 
         for(int i = 0; i < ColumnLayout.ColumnCount; i++)
@@ -177,8 +177,8 @@ internal class ScorePlayfield : GameplayObject
             var keyLabel = new TextSprite(KeyBindings.agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { U3Lw0LiDNieRqXPS7WL5OTE = true };
             keyLabel.Anchor = Anchor.Centre;
             // Labels stay fully visible for 500 ms and then fade to 0 over the next 3000 ms.
-            keyLabel.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 500, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 3500));
-            Beatmap.cuu.AddSprite(keyLabel);
+            keyLabel.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 500, GameHost.Time + 3500));
+            Beatmap.SpriteManager.AddSprite(keyLabel);
         }
     }
 
@@ -197,7 +197,7 @@ internal class ScorePlayfield : GameplayObject
                 lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
                 lightingSprites[i].Texture = lightingSprites[i].h73ErM1_4J03NPhb63s1NpBS8KwzrvRWUhLiwqJM1OeH[0];
 
-                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 10, FadeDirection.Out));
+                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 10, FadeDirection.Out));
             }
             else if (InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] && !InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i])
             {
@@ -205,18 +205,18 @@ internal class ScorePlayfield : GameplayObject
                 lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = true;
                 lightingSprites[i].bwc();
 
-                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 140, FadeDirection.Out));
+                lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 140, FadeDirection.Out));
             }
         }
     }
 
     internal override void ApplyStartOffset()
     {
-        GameplayClock.woXQDNzlbBixQk0w_rh3OoU = CalculateReplayRate();
+        GameplayClock.DrainRate = CalculateReplayRate();
 
         // HalfTime is applied after the simulated rate, so it scales the final value by 0.75.
-        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.HalfTime))
-            GameplayClock.woXQDNzlbBixQk0w_rh3OoU *= 0.75d;
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
+            GameplayClock.DrainRate *= 0.75d;
 
         base.ApplyStartOffset();
     }
@@ -226,14 +226,14 @@ internal class ScorePlayfield : GameplayObject
     {
         // This spreads MaxScore across totalHitCount judgements. The operands are doubles, so a
         // zero count gives infinity rather than an exception.
-        SpeedScale = (double)GameConstants.MaxScore / (double)(Beatmap as ManiaPlayfield).totalHitCount * ModFlags.GetScoreMultiplier(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU);
+        SpeedScale = (double)GameConstants.MaxScore / (double)(Beatmap as ManiaPlayfield).totalHitCount * ModFlags.GetScoreMultiplier(GameplayComponent.ActiveMods.EnabledMods);
 
-        if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.SuddenDeath) && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Easy))
+        if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SuddenDeath) && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
         {
             RetryCount = 2;
         }
 
-        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Flashlight))
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Flashlight))
         {
             Storyboard = new SpriteManager3(true);
 
@@ -255,13 +255,13 @@ internal class ScorePlayfield : GameplayObject
 
             // On mismatch the flag is queued and score submission is disabled. Play still
             // continues.
-            if (isCorrupt) GameHost.aau.Add(() =>
+            if (isCorrupt) GameHost.Scheduler.Add(() =>
               {
                   GameplayComponent.InitialMode |= CheatDetectionFlags.FlashlightChecksumIncorrect;
                   GameplayComponent.AllowScoreSubmission = false;
               }, true);
 
-            OverlaySprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-320328876)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield640x480, Anchor.CentreLeft, RestartTarget.Game, new Vector2(0, 220), 1, true, Color.White) { scaleValue = 1.4f };
+            OverlaySprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-320328876)), FieldType.Gamefield640x480, Anchor.CentreLeft, RestartTarget.Game, new Vector2(0, 220), 1, true, Color.White) { scaleValue = 1.4f };
             Storyboard.AddSprite(OverlaySprite);
         }
     }
@@ -269,11 +269,11 @@ internal class ScorePlayfield : GameplayObject
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal override void __n12bcad1d6c37bfde48a409a8()
     {
-        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, Mods.Flashlight))
+        if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Flashlight))
         {
             if (OverlaySprite.Texture == null ||
-                (GameHost.abb && !OverlaySprite.Texture.mISE3JOul0X24E3Pg3Crzvc.TbytFVdKBn6qK9Vov5EuesY) || 
-                (GameHost.aaw && OverlaySprite.Texture.yLBbdTcZFwuS2H5QHPSdoO0 == null))
+                (GameHost.UseOpenGl && !OverlaySprite.Texture.mISE3JOul0X24E3Pg3Crzvc.TbytFVdKBn6qK9Vov5EuesY) || 
+                (GameHost.UseDirectX && OverlaySprite.Texture.yLBbdTcZFwuS2H5QHPSdoO0 == null))
             {
                 // czr is cleared before reporting, so the notification, message and eoi call
                 // happen at most once. The overlay is skipped on every failing frame.
@@ -282,7 +282,7 @@ internal class ScorePlayfield : GameplayObject
                     Score.czr = false;
                     NotificationManager.ShowMessage(Module1.ry<string>(-838455186), 2000);
                     var bMessage = new bMessage(Module1.rw<string>(-338365976), Module1.ry<string>(152324290), Module1.rw<string>(-181985072));
-                    BanchoClient.amh(RequestType.Osu_SendIrcMessagePrivate, bMessage);
+                    BanchoClient.SendRequest(RequestType.Osu_SendIrcMessagePrivate, bMessage);
                     err.eoi();
                 }
                 return;
@@ -313,7 +313,7 @@ internal class ScorePlayfield : GameplayObject
 
         // If hsi is zero the ratio is NaN or infinity, the comparison is false, and dab ends up
         // false.
-        if (Score.czx + Score.czu + Score.czs == 0 && Score.czw / (float)Score.hsi < 0.1f)
+        if (Score.CountMiss + Score.Count50 + Score.Count100 == 0 && Score.CountKatu / (float)Score.TotalHits < 0.1f)
         {
             Score.dab = true;
         }
@@ -323,9 +323,9 @@ internal class ScorePlayfield : GameplayObject
         }
     }
 
-    internal override bool HasFullHealth => GameplayClock.MuQs03rhOFjkAiRAXRl30W8 >= 160f;
+    internal override bool HasFullHealth => GameplayClock.CurrentValue >= 160f;
     internal override bool AcceptsInput => false;
-    internal override bool IsPerfect => Score.hsi == Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod;
+    internal override bool IsPerfect => Score.TotalHits == Beatmap.HitObjectCount;
 
     /// <summary>
     /// This returns true only on a frame where some column changes state, not while a key stays
@@ -412,25 +412,25 @@ internal class ScorePlayfield : GameplayObject
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal override void LoadContent()
     {
-        InputState.bia.ni29lKGUAhVcECOA8lYMXlc = new List<bReplayFrame>();
+        InputState.ReplayScore.ReplayFrames = new List<bReplayFrame>();
 
-        var rawReplayFrames = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+        var rawReplayFrames = InputState.ReplayScore.ReplayFrames;
 
         // This frame at time 0 means AddKeyFrame always finds an earlier frame for any
         // non-negative time.
         rawReplayFrames.Add(new bReplayFrame(0, 0, 0, pButtonState.None));
 
-        for (int i = 0; i < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; i++)
+        for (int i = 0; i < Beatmap.HitObjectCount; i++)
         {
-            var maniaObject = (ManiaHitObject)Beatmap.cus[i];
+            var maniaObject = (ManiaHitObject)Beatmap.HitObjects[i];
 
-            int keyMask = ColumnLayout.PowerOfTwo(maniaObject.GsiGD3gAinuUMJLXMGBc67I);
+            int keyMask = ColumnLayout.PowerOfTwo(maniaObject.Column);
 
             AddKeyFrame(rawReplayFrames, maniaObject.StartTime, keyMask);
 
             // Frames already between start and end were built without this key, so the key is
             // toggled into each of them before the release frame is added.
-            if (maniaObject.dih == NoteType.Long)
+            if (maniaObject.NoteType == NoteType.Long)
             {
                 rawReplayFrames.ForEach(a => { 
                     if (a.time <= maniaObject.StartTime) return;
@@ -447,7 +447,7 @@ internal class ScorePlayfield : GameplayObject
             }
         }
 
-        GameplayComponent.ActiveMods.ni29lKGUAhVcECOA8lYMXlc = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+        GameplayComponent.ActiveMods.ReplayFrames = InputState.ReplayScore.ReplayFrames;
         GameplayComponent.ActiveMods.dac = Module1.rw<string>(-2084337192);
     }
 
@@ -488,7 +488,7 @@ internal class ScorePlayfield : GameplayObject
 
     /// <summary>
     /// This simulates an all-300 run and keeps lowering the drain rate from 0.05 until no check
-    /// fails. The map needs at least one hit object, because cus[0] is read before the loop and the
+    /// fails. The map needs at least one hit object, because HitObjects[0] is read before the loop and the
     /// count is a divisor.
     /// </summary>
     internal double CalculateReplayRate()
@@ -509,16 +509,16 @@ internal class ScorePlayfield : GameplayObject
             ComboCounter.TargetCount = 0;
             GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A = 0;
 
-            double num5 = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
-            var num6 = Beatmap.cus[0].StartTime - BeatmapData.AakKqj9aKXWlOfMqfYyObnI;
+            double num5 = GameplayClock.CurrentValue;
+            var num6 = Beatmap.HitObjects[0].StartTime - BeatmapData.PreEmptTime;
             bool flag = false;
 
             var num7 = 0;
             var kStorageLinkCountTotal = err.Camera.BreakPeriods.Count;
 
-            for (var j = 0; j < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; j++)
+            for (var j = 0; j < Beatmap.HitObjectCount; j++)
             {
-                var hitObject = Beatmap.cus[j];
+                var hitObject = Beatmap.HitObjects[j];
                 var num8 = num6;
 
                 var num9 = 0;
@@ -535,13 +535,13 @@ internal class ScorePlayfield : GameplayObject
                     }
                 }
 
-                GameplayClock.__nd2d63da9e4ec2cf344d34a10(rate * (hitObject.StartTime - num6 - num9));
+                GameplayClock.Decrease(rate * (hitObject.StartTime - num6 - num9));
                 num6 = hitObject.EndTime;
 
-                if (GameplayClock.MuQs03rhOFjkAiRAXRl30W8 < num5) num5 = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
+                if (GameplayClock.CurrentValue < num5) num5 = GameplayClock.CurrentValue;
 
                 // Falling to num at any point abandons the pass and retries at 96% of the rate.
-                if (GameplayClock.MuQs03rhOFjkAiRAXRl30W8 <= num)
+                if (GameplayClock.CurrentValue <= num)
                 {
                     flag = true;
                     rate *= 0.96;
@@ -550,12 +550,12 @@ internal class ScorePlayfield : GameplayObject
 
                 ApplyJudgement(HitResult.BemaniHit300, hitObject);
                 MaxCombo++;
-                hitObject.oUSqxF8giBFLR1Jpb74tGwg = GameplayClock.MuQs03rhOFjkAiRAXRl30W8;
+                hitObject.oUSqxF8giBFLR1Jpb74tGwg = GameplayClock.CurrentValue;
             }
 
             // A pass that finishes below num3 retries at 94% of the rate and raises both scales by
             // 1%.
-            if (!flag && GameplayClock.MuQs03rhOFjkAiRAXRl30W8 < num3)
+            if (!flag && GameplayClock.CurrentValue < num3)
             {
                 flag = true;
                 rate *= 0.94;
@@ -564,7 +564,7 @@ internal class ScorePlayfield : GameplayObject
             }
 
             // The final huy less 200, averaged over the hit objects, is checked against num4.
-            var value = (GameplayClock.huy - 200d) / Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod;
+            var value = (GameplayClock.huy - 200d) / Beatmap.HitObjectCount;
             if (!flag && value < num4)
             {
                 flag = true;
@@ -575,7 +575,7 @@ internal class ScorePlayfield : GameplayObject
         } while (flag);
 
         // Count50 and Count100 receive the score and combo left by the last simulated pass.
-        if (GameHost.aas)
+        if (GameHost.IsTestMode)
         {
             if (err is GameplayOverlay overlay)
             {

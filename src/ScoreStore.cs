@@ -111,9 +111,9 @@ internal class ScoreStore
             Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(),
                 @"Data\r")).Length != 0)
         {
-            GameHost.GQspNQijMg1RD0sW8_5Ym58 = true;
-            new MaintenanceForm(MigrationStep.RestoreLocalScoresFromReplays).ShowDialog((IWin32Window) GameHost.yw);
-            GameHost.GQspNQijMg1RD0sW8_5Ym58 = false;
+            GameHost.ModalOpen = true;
+            new MaintenanceForm(MigrationStep.RestoreLocalScoresFromReplays).ShowDialog((IWin32Window) GameHost.MainWindow);
+            GameHost.ModalOpen = false;
         }
         foreach (var entry in scoresByBeatmap)
         {

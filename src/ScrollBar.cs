@@ -193,7 +193,7 @@ internal class ScrollBar : GameComponent
             // Start cursor and scroll are captured once per drag, so each move is measured from
             // them and no error builds up.
             isDragging = true;
-            dragStartCursor = InputManager.CursorWindowPosition * (float)GameHost.WindowRatio;
+            dragStartCursor = InputManager.CursorPosition * (float)GameHost.WindowRatio;
             dragStartScroll = scrollPosition;
         }
 
@@ -202,7 +202,7 @@ internal class ScrollBar : GameComponent
             LastTimeStamp = GameHost.Time;
             // Thumb travel maps onto the whole scroll range. With travel 240 and range 600, each
             // unit of cursor movement scrolls 2.5.
-            ScrollTo(dragStartScroll + (InputManager.CursorWindowPosition * (float)GameHost.WindowRatio - dragStartCursor) * (contentSize.Y - (float)Bounds.Height) / ((float)Bounds.Height - thumb.Scale.Y - 4f));
+            ScrollTo(dragStartScroll + (InputManager.CursorPosition * (float)GameHost.WindowRatio - dragStartCursor) * (contentSize.Y - (float)Bounds.Height) / ((float)Bounds.Height - thumb.Scale.Y - 4f));
         }
     }
 

@@ -253,7 +253,7 @@ internal class MessageTicker : IDisposable
 		canShow = false;
 		// The work is deferred to a pending action, so the clone and the movement happen later,
 		// not inside this call.
-		GameHost.PendingActions.Add(delegate
+		GameHost.Scheduler.Add(delegate
 		{
 			AnimatedSprite2 message = textTemplate.Clone();
 			message.Text = text;

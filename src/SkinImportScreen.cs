@@ -69,7 +69,7 @@ internal class SkinImportScreen : ScoreListComponent
 
         IsMultiFrame = false;
 
-        if (DialogResult.OK == ofd.ShowDialog((IWin32Window) GameHost.Window))
+        if (DialogResult.OK == ofd.ShowDialog((IWin32Window) GameHost.MainWindow))
         {
             string input = ofd.FileName;
 
@@ -120,7 +120,7 @@ internal class SkinImportScreen : ScoreListComponent
 
             SelectedFilePath = output;
             // Processing is queued instead of called here, so it runs after the dialog has closed.
-            GameHost.PendingActions.Add(new VoidDelegate(RunBenchmark));
+            GameHost.Scheduler.Add(new VoidDelegate(RunBenchmark));
         }
     }
 
@@ -183,7 +183,7 @@ internal class SkinImportScreen : ScoreListComponent
                     // below.
                     if (iterskins.Count > 1)
                     {
-                        AnimatedSprite newSkinDolls = new AnimatedSprite(iterskins.ToArray(), Director.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White, null);
+                        AnimatedSprite newSkinDolls = new AnimatedSprite(iterskins.ToArray(), FieldType.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White, null);
 
                         // This fits the longer side into 98 px inside the 100 px cell, so a 196 px
                         // wide texture gets a scale of 0.5.
@@ -198,7 +198,7 @@ internal class SkinImportScreen : ScoreListComponent
                         // Each frame shows for twice the reference track length divided by the
                         // frame count, for example 3000 * 2 / 6 = 1000. Without a reference track
                         // it is 500.
-                        itemState.Duration = (int) (AudioEngine.TrackReferenceSong != null ? AudioEngine.TrackReferenceSong.Length*2d / iterskins.Count : 500d);
+                        itemState.Duration = (int) (AudioEngine.CurrentTrack != null ? AudioEngine.CurrentTrack.Length*2d / iterskins.Count : 500d);
 
                         newSkinDolls.SetFrameDelay(itemState.Duration);
                     }
@@ -207,7 +207,7 @@ internal class SkinImportScreen : ScoreListComponent
                 // there aren't multiple skin files 
                 if (itemState.Item == null)
                 {
-                    itemState.Item = new AnimatedSprite2(SkinManager.Load(itemState.FilePath, true, true, true, SkinSource.Beatmap), Director.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White);
+                    itemState.Item = new AnimatedSprite2(SkinManager.Load(itemState.FilePath, true, true, true, SkinSource.Beatmap), FieldType.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White);
                     itemState.Item.scaleValue = 98F / Math.Max(itemState.Item.textureWidth,
                         itemState.Item.textureHeight);
 
@@ -215,7 +215,7 @@ internal class SkinImportScreen : ScoreListComponent
                 }
 
                 // background frame
-                AnimatedSprite2 bframe = new AnimatedSprite2(GameHost.MenuBackground, Director.StandardGamefieldScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(state - 39, buttxd - 39), 0.9F, true, new Color(15,15,15,255));
+                AnimatedSprite2 bframe = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardGamefieldScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(state - 39, buttxd - 39), 0.9F, true, new Color(15,15,15,255));
                 bframe.LoopTransformation = new Transformation(bframe.Colour, new Color(50,50,50,255), 0, 100);
                 bframe.Tag = itemState.Item;
                 bframe.Completed += itemState.OnItemClicked;

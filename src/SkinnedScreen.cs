@@ -7,30 +7,30 @@ internal class SkinnedScreen : ClockControl
     {
         // Taken out of RangeReferences before disposal, so the list never holds a disposed
         // reference.
-        RangeReferences.Remove(osuScaleReference);
-        osuScaleReference.Dispose();
+        RangeReferences.Remove(Host);
+        Host.Dispose();
         osuGameplaySettingsReference.Dispose();
         osuSkinReference.Dispose();
         osuOnlineSettingsReference.Dispose();
 
         // About -π/2 radians, a quarter turn for both option references.
-        visualOptionsReference.rotation = -1.57079f;
-        audioOptionsReference.rotation = -1.57079f;
+        GameContext2.rotation = -1.57079f;
+        BarSprite.rotation = -1.57079f;
 
-        visualOptionsReference.scaleValue = 0.7f;
-        audioOptionsReference.scaleValue = 0.7f;
-        visualOptionsReference.Position = new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth + 3, 480f);
-        audioOptionsReference.Position = new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth + 10, 478f);
+        GameContext2.scaleValue = 0.7f;
+        BarSprite.scaleValue = 0.7f;
+        GameContext2.Position = new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth + 3, 480f);
+        BarSprite.Position = new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth + 10, 478f);
 
         HideToggler = false;
     }
 
-    protected override SkinTexture[] getLoadableSprites(string skinTargetName)
+    protected override SkinTexture[] GetTextureNames(string skinTargetName)
     {
         return SkinManager.LoadAllSources(skinTargetName, SkinSource.Osu | SkinSource.Skin, true);
     }
 
-    protected override SkinTexture getLoadableSprite(string skinTargetName)
+    protected override SkinTexture GetTextureName(string skinTargetName)
     {
         return SkinManager.Load(skinTargetName, SkinSource.Osu | SkinSource.Skin);
     }

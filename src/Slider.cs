@@ -41,7 +41,7 @@ internal partial class Slider : IDisposable {
       if (!isTracking) {
         // While a drag is under way the slider keeps responding even after the pointer leaves the
         // hit area. Otherwise the pointer must be inside it.
-        return HitArea.Contains(afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.bkw);
+        return HitArea.Contains(InputManager.MousePosition);
       }
       return true;
     }
@@ -87,17 +87,17 @@ internal partial class Slider : IDisposable {
     currentValue = value;
     width = length;
     tint = Color.White;
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.EtLH_SQ1j_4SoeWQBa_b958 += new EventHandler(OnMouseMove);
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.yqkB59eO7Y7pe723i4_f1pU += new EventHandler(OnMouseDown);
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.Kd17iWmLNepTIXpUANaA_r4 += new EventHandler(OnMouseUp);
-    oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.D1297P1zZX75Gh2C6pfH4oI += new oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.KeyPressHandler(OnKeyPressed);
+    InputManager.MouseMoved += new EventHandler(OnMouseMove);
+    InputManager.OnClick += new EventHandler(OnMouseDown);
+    InputManager.OnClickUp += new EventHandler(OnMouseUp);
+    KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(OnKeyPressed);
     // The track sprite has to exist before the knob is built, because KnobPosition reads
     // trackSprite.Position. KnobPosition also needs the range and width set above.
-    trackSprite = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, position, 0.9f, true, tint);
+    trackSprite = new AnimatedSprite2(GameHost.WhitePixel, position, 0.9f, true, tint);
     trackSprite.isCulledOnScreen = true;
     trackSprite.isInteractive = true;
     trackSprite.Scale = new Vector2(length * 1.6f, 1f);
-    knobSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(default(string)), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.Centre, RestartTarget.Game, KnobPosition, 1f, true, Color.White, null);
+    knobSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(default(string)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, KnobPosition, 1f, true, Color.White, null);
     knobSprite.Opacity = 0.7f;
     // The loop fades opacity between 0.7 and 1, starting from the 0.7 set just above.
     knobSprite.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 50);
@@ -133,7 +133,7 @@ internal partial class Slider : IDisposable {
       // The pointer's offset from the hit area's left edge, as a fraction of its width, maps onto
       // the range and is clamped. For example, with range 0–100, a 200 px area and the pointer 50
       // px in, the value is 25.
-      SetValue(Math.Min(maxValue, Math.Max(minValue, minValue + (double)(afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.K6jlMvPyFzV3htfTvxDi4R9RtiCgmsOYsFJ7OnG6WhYl.X - (TrackPosition.X * GameHost._3VucJptcWY6yC9O97l3llU + (applyPadding ? GameHost.aag : 0))) / (double)HitArea.Width * (maxValue - minValue))));
+      SetValue(Math.Min(maxValue, Math.Max(minValue, minValue + (double)(InputManager.CursorPosition.X - (TrackPosition.X * GameHost.WindowRatio + (applyPadding ? GameHost.OffsetX : 0))) / (double)HitArea.Width * (maxValue - minValue))));
     }
   }
 
@@ -141,7 +141,7 @@ internal partial class Slider : IDisposable {
     get {
       // A band 20 units tall starting 10 above the track's Y, scaled by the same factor as the
       // position. Padding shifts the left edge only when applyPadding is set.
-      return new Rectangle((int)(TrackPosition.X * GameHost._3VucJptcWY6yC9O97l3llU + (applyPadding ? GameHost.aag : 0)), (int)((TrackPosition.Y - 10f) * GameHost._3VucJptcWY6yC9O97l3llU + GameHost.aaf), (int)(GameHost._3VucJptcWY6yC9O97l3llU * width), (int)(GameHost._3VucJptcWY6yC9O97l3llU * 20f));
+      return new Rectangle((int)(TrackPosition.X * GameHost.WindowRatio + (applyPadding ? GameHost.OffsetX : 0)), (int)((TrackPosition.Y - 10f) * GameHost.WindowRatio + GameHost.OffsetY), (int)(GameHost.WindowRatio * width), (int)(GameHost.WindowRatio * 20f));
     }
   }
 
@@ -169,7 +169,7 @@ internal partial class Slider : IDisposable {
 
   private void OnMouseMove(object sender, EventArgs e) {
     // CanInteract stays true during a drag even when the pointer is off the track.
-    if (afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.YDdYrV1DejkRXsJa9cO3ov4 && CanInteract) {
+    if (InputManager.LeftButtonDown && CanInteract) {
       UpdateFromMouse();
     }
   }
@@ -178,10 +178,10 @@ internal partial class Slider : IDisposable {
     // This removes the four handlers the constructor added, so the slider no longer reacts to
     // input.
     StopTracking();
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.yqkB59eO7Y7pe723i4_f1pU -= new EventHandler(OnMouseDown);
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.Kd17iWmLNepTIXpUANaA_r4 -= new EventHandler(OnMouseUp);
-    afz2TavDR1WwYlqUNKkGFf2urplME2Y72v6cEJdAOgo8.EtLH_SQ1j_4SoeWQBa_b958 -= new EventHandler(OnMouseMove);
-    oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.D1297P1zZX75Gh2C6pfH4oI -= new oyHoDoaKaeBsMkOuDp7G2GwH2z8Kig_UgLsllKYgWRzh9yT62PVm1YbwuN7CI_WEWA.KeyPressHandler(OnKeyPressed);
+    InputManager.OnClick -= new EventHandler(OnMouseDown);
+    InputManager.OnClickUp -= new EventHandler(OnMouseUp);
+    InputManager.MouseMoved -= new EventHandler(OnMouseMove);
+    KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(OnKeyPressed);
   }
 
   internal void StopTracking() {

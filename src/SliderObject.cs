@@ -234,11 +234,11 @@ internal class SliderObject : SliderObjectBase
 			RepeatSampleTimes = new List<int>(RepeatSampleTimes),
 			EndTime = EndTime
 		};
-		obj.SetColour(Colour, true);
+		obj.ApplyColour(Colour, true);
 		obj.Selected = Selected;
 		obj.StackCount = StackCount;
-		obj.CustomSampleSet = CustomSampleSet;
-		obj.AdditionSampleSet = AdditionSampleSet;
+		obj.SampleSet = SampleSet;
+		obj.SampleSetAdditions = SampleSetAdditions;
 		if (NodeSampleSets != null)
 		{
 			obj.NodeSampleSets = new List<SampleSet>(NodeSampleSets);
@@ -287,13 +287,13 @@ internal class SliderObject : SliderObjectBase
 	{
 		get
 		{
-			return Clock<int>.Read(AudioEngine.TimeSource) >= StartTime - BeatmapData.PreEmpt && Clock<int>.Read(AudioEngine.TimeSource) <= EndTime + BeatmapData.FadeOut;
+			return Clock<int>.Read(AudioEngine.CurrentTime) >= StartTime - BeatmapData.PreEmptTime && Clock<int>.Read(AudioEngine.CurrentTime) <= EndTime + BeatmapData.FadeOutTime;
 		}
 	}
 
-	internal override void UpdateSliderState()
+	internal override void UpdateState()
 	{
-		if (GameHost.Mode == GameMode.Edit || IsDirty)
+		if (GameHost.CurrentMode == GameMode.Edit || IsDirty)
 		{
 			RecalculateCurve(IsDirty);
 		}
@@ -320,13 +320,13 @@ internal class SliderObject : SliderObjectBase
 		// Stops one short of the end, so the final tick is never taken as passed here.
 		for (int i = 0; i < TickTimes.Count - 1; i++)
 		{
-			if (TickTimes[i] > Clock<int>.Read(AudioEngine.TimeSource))
+			if (TickTimes[i] > Clock<int>.Read(AudioEngine.CurrentTime))
 			{
 				break;
 			}
 			num = i;
 		}
-		if (Clock<int>.Read(AudioEngine.TimeSource) >= StartTime && Clock<int>.Read(AudioEngine.TimeSource) <= EndTime && AudioEngine.PlaybackStatus == AudioStatus.Playing)
+		if (Clock<int>.Read(AudioEngine.CurrentTime) >= StartTime && Clock<int>.Read(AudioEngine.CurrentTime) <= EndTime && AudioEngine.PlaybackStatus == TransportState.Playing)
 		{
 			if (IsFadedIn)
 			{
@@ -381,7 +381,7 @@ internal class SliderObject : SliderObjectBase
 			return;
 		}
 		ReleaseRenderTarget();
-		SliderVelocity = BeatmapData.VelocityAt(StartTime);
+		SliderVelocity = BeatmapData.SliderVelocityAt(StartTime);
 		List<Segment> list = new List<Segment>();
 		if (hasPendingPoint)
 		{
@@ -432,10 +432,10 @@ internal class SliderObject : SliderObjectBase
 						if (list2.Count == 2)
 						{
 							Segment drawableCurve = new Segment(list2[0], list2[1]);
-							int num3 = Math.Max((int)drawableCurve.Length / num, 1);
+							int num3 = Math.Max((int)drawableCurve.LineLength / num, 1);
 							for (int l = 0; l < num3; l++)
 							{
-								Segment i = new Segment(drawableCurve.Start + (drawableCurve.End - drawableCurve.Start) * ((float)l / (float)num3), drawableCurve.Start + (drawableCurve.End - drawableCurve.Start) * ((float)(l + 1) / (float)num3))
+								Segment i = new Segment(drawableCurve.StartPosition + (drawableCurve.EndPosition - drawableCurve.StartPosition) * ((float)l / (float)num3), drawableCurve.StartPosition + (drawableCurve.EndPosition - drawableCurve.StartPosition) * ((float)(l + 1) / (float)num3))
 								{
 									IsStraight = true
 								};
@@ -502,10 +502,10 @@ internal class SliderObject : SliderObjectBase
 			{
 				Segment drawableCurve2 = new Segment(CurvePoints[num5 - 1], CurvePoints[num5]);
 				// Linear parts use 10 px pieces, with at least one piece per pair of points.
-				int num6 = Math.Max((int)drawableCurve2.Length / 10, 1);
+				int num6 = Math.Max((int)drawableCurve2.LineLength / 10, 1);
 				for (int num7 = 0; num7 < num6; num7++)
 				{
-					Segment item = new Segment(drawableCurve2.Start + (drawableCurve2.End - drawableCurve2.Start) * ((float)num7 / (float)num6), drawableCurve2.Start + (drawableCurve2.End - drawableCurve2.Start) * ((float)(num7 + 1) / (float)num6))
+					Segment item = new Segment(drawableCurve2.StartPosition + (drawableCurve2.EndPosition - drawableCurve2.StartPosition) * ((float)num7 / (float)num6), drawableCurve2.StartPosition + (drawableCurve2.EndPosition - drawableCurve2.StartPosition) * ((float)(num7 + 1) / (float)num6))
 					{
 						IsStraight = true
 					};
@@ -519,7 +519,7 @@ internal class SliderObject : SliderObjectBase
 		int count = list.Count;
 		for (int num9 = 0; num9 < count; num9++)
 		{
-			num8 += (double)list[num9].Length;
+			num8 += (double)list[num9].LineLength;
 		}
 		TotalCurveLength = num8;
 		int num10 = 0;
@@ -564,10 +564,10 @@ internal class SliderObject : SliderObjectBase
 			while (list.Count > 0)
 			{
 				Segment drawableCurve3 = list[list.Count - 1];
-				float num14 = Vector2.Distance(drawableCurve3.Start, drawableCurve3.End);
+				float num14 = Vector2.Distance(drawableCurve3.StartPosition, drawableCurve3.EndPosition);
 				if ((double)num14 > num13 + LengthEpsilon)
 				{
-					drawableCurve3.End = drawableCurve3.Start + Vector2.Normalize(drawableCurve3.End - drawableCurve3.Start) * (drawableCurve3.Length - (float)num13);
+					drawableCurve3.EndPosition = drawableCurve3.StartPosition + Vector2.Normalize(drawableCurve3.EndPosition - drawableCurve3.StartPosition) * (drawableCurve3.LineLength - (float)num13);
 					drawableCurve3.Recalculate();
 					break;
 				}
@@ -607,7 +607,7 @@ internal class SliderObject : SliderObjectBase
 			num8 = 0.0;
 			foreach (Segment item2 in list)
 			{
-				num8 += (double)item2.Length;
+				num8 += (double)item2.LineLength;
 				CumulativeLengths.Add(num8);
 			}
 		}
@@ -658,12 +658,12 @@ internal class SliderObject : SliderObjectBase
 		Vector2 value5 = default(Vector2);
 		double num19 = 0.0;
 		// The tail is the end of the first pass, before any repeat.
-		TailPosition = list[count - 1].End;
+		TailPosition = list[count - 1].EndPosition;
 		if (list.Count > 2)
 		{
 			// A first segment heading left flips the ball vertically. This is only done with more
 			// than two segments.
-			float num21 = (float)Math.Atan2((double)(list[0].Start.Y - list[0].End.Y), (double)(list[0].Start.X - list[0].End.X));
+			float num21 = (float)Math.Atan2((double)(list[0].StartPosition.Y - list[0].EndPosition.Y), (double)(list[0].StartPosition.X - list[0].EndPosition.X));
 			ballFlip = ((num21 >= -1.5707963267948966 && num21 <= 1.5707963267948966) ? SpriteEffects.FlipVertically : SpriteEffects.None);
 		}
 		for (int num22 = 0; num22 < RepeatCount; num22++)
@@ -676,15 +676,15 @@ internal class SliderObject : SliderObjectBase
 				Segment drawableCurve4 = list[num24];
 				if (flag3)
 				{
-					value5 = drawableCurve4.End;
-					zero = drawableCurve4.Start;
+					value5 = drawableCurve4.EndPosition;
+					zero = drawableCurve4.StartPosition;
 				}
 				else
 				{
-					value5 = drawableCurve4.Start;
-					zero = drawableCurve4.End;
+					value5 = drawableCurve4.StartPosition;
+					zero = drawableCurve4.EndPosition;
 				}
-				float num25 = Vector2.Distance(drawableCurve4.Start, drawableCurve4.End);
+				float num25 = Vector2.Distance(drawableCurve4.StartPosition, drawableCurve4.EndPosition);
 				// The time for a segment in ms is 1000 * length / velocity. Example: 10 px at 200
 				// px/s takes 50 ms.
 				double num26 = 1000f * num25 / SliderVelocity;
@@ -721,7 +721,7 @@ internal class SliderObject : SliderObjectBase
 						AnimatedSprite2 item5 = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(271757970), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, pos, SpriteManager3.ComputeLowTint(StartTime - 5), false, Color.White, this);
 						if (flag4)
 						{
-							((List<Transformation>)item5.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, StartTime - BeatmapData.TickPreEmpt, StartTime - BeatmapData.TickPreEmpt + BeatmapData.FadeIn));
+							((List<Transformation>)item5.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, StartTime - BeatmapData.TickPreEmpt, StartTime - BeatmapData.TickPreEmpt + BeatmapData.FadeInTime));
 						}
 						else
 						{
@@ -730,7 +730,7 @@ internal class SliderObject : SliderObjectBase
 						float num27 = BeatmapData.HitObjectRadius * BeatmapData.HitObjectRadius;
 						// During play, ticks within one radius of the head or tail get no sprite,
 						// but their time is still recorded.
-						if (GameHost.Mode != GameMode.Play || ((double)Vector2.DistanceSquared(pos, TailPosition) >= num27 && Vector2.DistanceSquared(pos, Position) >= num27))
+						if (GameHost.CurrentMode != GameMode.Play || ((double)Vector2.DistanceSquared(pos, TailPosition) >= num27 && Vector2.DistanceSquared(pos, Position) >= num27))
 						{
 							SpriteCollection.Add(item5);
 							list8.Add(item5);
@@ -825,7 +825,7 @@ internal class SliderObject : SliderObjectBase
 		// Snaking progress runs from 0 to 1 over the first third of the pre-empt window. Example:
 		// a pre-empt of 1200 ms reaches the full body 400 ms after the slider appears. The editor
 		// and the non-snaking setting always draw the whole body.
-		float num2 = (GameHost.Mode == GameMode.Edit || !GameConfig.SnakingSliders) ? 1f : Math.Min(1f, (float)(Clock<int>.Read(AudioEngine.TimeSource) - (StartTime - BeatmapData.PreEmpt)) / (BeatmapData.PreEmpt / 3f));
+		float num2 = (GameHost.CurrentMode == GameMode.Edit || !ConfigManager.SnakingSliders) ? 1f : Math.Min(1f, (float)(Clock<int>.Read(AudioEngine.CurrentTime) - (StartTime - BeatmapData.PreEmptTime)) / (BeatmapData.PreEmptTime / 3f));
 		if (num2 == 1f)
 		{
 			fullyRendered = true;
@@ -841,8 +841,8 @@ internal class SliderObject : SliderObjectBase
 		// The length to draw inside the last, partially drawn segment, measured from where the
 		// previous segments end.
 		float num4 = fullyRendered ? 0f : ((float)renderLength - ((num3 == 1) ? 0f : ((float)CumulativeLengths[num3 - 2])));
-		Vector2 vector = GameHost.GamefieldToDisplay(Position);
-		Vector2 end = GameHost.GamefieldToDisplay(TailPosition);
+		Vector2 vector = GameHost.FieldToScreen(Position);
+		Vector2 end = GameHost.FieldToScreen(TailPosition);
 		for (int i = renderedSegments; i < num3; i++)
 		{
 			if (!flag)
@@ -854,17 +854,17 @@ internal class SliderObject : SliderObjectBase
 			// Consecutive segments are merged into one draw segment until they span more than the
 			// threshold: 32 px for straight pieces outside the PeppySliders style, otherwise 6 px.
 			// ForceEnd boundaries, the last segment and the one before it always close a run.
-			if (Vector2.Distance(CurveSegments[num].Start, CurveSegments[i].End) > (float)num5 || flag2 || CurveSegments[i].ForceEnd || i == num3 - 2)
+			if (Vector2.Distance(CurveSegments[num].StartPosition, CurveSegments[i].EndPosition) > (float)num5 || flag2 || CurveSegments[i].ForceEnd || i == num3 - 2)
 			{
 				if (flag2 && num4 > 0f)
 				{
-					Segment drawableCurve = new Segment(CurveSegments[num].Start, CurveSegments[i].End);
-					drawableCurve.End = drawableCurve.Start + Vector2.Normalize(drawableCurve.End - drawableCurve.Start) * num4;
+					Segment drawableCurve = new Segment(CurveSegments[num].StartPosition, CurveSegments[i].EndPosition);
+					drawableCurve.EndPosition = drawableCurve.StartPosition + Vector2.Normalize(drawableCurve.EndPosition - drawableCurve.StartPosition) * num4;
 					GameHost.ScaleSegment(ref drawableCurve);
 					drawableCurve.Recalculate();
 					if (!fullyRendered)
 					{
-						end = drawableCurve.End;
+						end = drawableCurve.EndPosition;
 					}
 					list.Add(drawableCurve);
 				}
@@ -874,7 +874,7 @@ internal class SliderObject : SliderObjectBase
 				}
 				else
 				{
-					list.Add(GameHost.ScaleSegment(new Segment(CurveSegments[num].Start, CurveSegments[i].End)));
+					list.Add(GameHost.ScaleSegment(new Segment(CurveSegments[num].StartPosition, CurveSegments[i].EndPosition)));
 				}
 				flag = false;
 			}
@@ -894,30 +894,30 @@ internal class SliderObject : SliderObjectBase
 		int left = 0;
 		int top = 0;
 		// The radius used for padding is shrunk to 95% on DirectX at low render quality.
-		float num8 = BeatmapData.HitObjectRadius * GameHost.FieldRatio * ((GameHost.IsDirectX && GameHost.RenderQuality < 2) ? 0.95f : 1f);
+		float num8 = BeatmapData.HitObjectRadius * GameHost.FieldRatio * ((GameHost.UseDirectX && GameHost.RenderQuality < 2) ? 0.95f : 1f);
 		int count = list.Count;
 		if (count > 0)
 		{
-			Vector2 value = list[0].Start;
-			Vector2 value2 = list[0].Start;
+			Vector2 value = list[0].StartPosition;
+			Vector2 value2 = list[0].StartPosition;
 			for (int j = 0; j < count; j++)
 			{
 				Segment drawableCurve2 = list[j];
-				if (drawableCurve2.End.X < value.X)
+				if (drawableCurve2.EndPosition.X < value.X)
 				{
-					value.X = drawableCurve2.End.X;
+					value.X = drawableCurve2.EndPosition.X;
 				}
-				else if (drawableCurve2.End.X > value2.X)
+				else if (drawableCurve2.EndPosition.X > value2.X)
 				{
-					value2.X = drawableCurve2.End.X;
+					value2.X = drawableCurve2.EndPosition.X;
 				}
-				if (drawableCurve2.End.Y < value.Y)
+				if (drawableCurve2.EndPosition.Y < value.Y)
 				{
-					value.Y = drawableCurve2.End.Y;
+					value.Y = drawableCurve2.EndPosition.Y;
 				}
-				else if (drawableCurve2.End.Y > value2.Y)
+				else if (drawableCurve2.EndPosition.Y > value2.Y)
 				{
-					value2.Y = drawableCurve2.End.Y;
+					value2.Y = drawableCurve2.EndPosition.Y;
 				}
 			}
 			// The bounding box is padded by 1.15 radii on each side. Example: a radius of 50 adds
@@ -937,17 +937,17 @@ internal class SliderObject : SliderObjectBase
 		int num12 = top;
 		// In the editor, the body is shifted so that its box stays inside the window on every
 		// side.
-		if (GameHost.Mode == GameMode.Edit)
+		if (GameHost.CurrentMode == GameMode.Edit)
 		{
 			int num13 = 0;
-			num13 = num12 + num10 - (GameHost.WindowHeight + GameHost.ExtraHeight);
+			num13 = num12 + num10 - (GameHost.WindowHeight + GameHost.OffsetY);
 			if (num13 > 0)
 			{
 				for (int k = 0; k < count; k++)
 				{
 					Segment drawableCurve3 = list[k];
-					drawableCurve3.Start.Y -= (float)num13;
-					drawableCurve3.End.Y -= (float)num13;
+					drawableCurve3.StartPosition.Y -= (float)num13;
+					drawableCurve3.EndPosition.Y -= (float)num13;
 				}
 				num12 -= num13;
 				vector.Y -= (float)num13;
@@ -959,8 +959,8 @@ internal class SliderObject : SliderObjectBase
 				for (int l = 0; l < count; l++)
 				{
 					Segment drawableCurve4 = list[l];
-					drawableCurve4.Start.X -= (float)num13;
-					drawableCurve4.End.X -= (float)num13;
+					drawableCurve4.StartPosition.X -= (float)num13;
+					drawableCurve4.EndPosition.X -= (float)num13;
 				}
 				num11 -= num13;
 				vector.X -= (float)num13;
@@ -972,8 +972,8 @@ internal class SliderObject : SliderObjectBase
 				for (int m = 0; m < count; m++)
 				{
 					Segment drawableCurve5 = list[m];
-					drawableCurve5.Start.Y += (float)num13;
-					drawableCurve5.End.Y += (float)num13;
+					drawableCurve5.StartPosition.Y += (float)num13;
+					drawableCurve5.EndPosition.Y += (float)num13;
 				}
 				num12 += num13;
 				vector.Y += (float)num13;
@@ -985,8 +985,8 @@ internal class SliderObject : SliderObjectBase
 				for (int n = 0; n < count; n++)
 				{
 					Segment drawableCurve6 = list[n];
-					drawableCurve6.Start.X += (float)num13;
-					drawableCurve6.End.X += (float)num13;
+					drawableCurve6.StartPosition.X += (float)num13;
+					drawableCurve6.EndPosition.X += (float)num13;
 				}
 				num11 += num13;
 				vector.X += (float)num13;
@@ -1010,14 +1010,14 @@ internal class SliderObject : SliderObjectBase
 		{
 			depth = StackCount;
 		}
-		if (GameHost.IsDirectX)
+		if (GameHost.UseDirectX)
 		{
 			bool clear = false;
 			if (renderTarget == null || renderTarget.IsDisposed || RenderSprite == null || RenderSprite.Texture == null)
 			{
 				// The target covers the whole window. The sprite's offset and layout fields select
 				// the drawn box from it.
-				renderTarget = new RenderTarget2D(GameHost.GraphicsManager.GraphicsDevice, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.ExtraHeight, 1, SurfaceFormat.Color);
+				renderTarget = new RenderTarget2D(GameHost.GraphicsManager.GraphicsDevice, GameHost.WindowWidth, GameHost.WindowHeight + GameHost.OffsetY, 1, SurfaceFormat.Color);
 				clear = true;
 			}
 			GameHost.GraphicsManager.GraphicsDevice.SetRenderTarget(0, renderTarget);
@@ -1141,9 +1141,9 @@ internal class SliderObject : SliderObjectBase
 			GlConstants.RestoreViewport();
 		}
 		((List<Transformation>)RenderSprite.transformations).Clear();
-		((List<Transformation>)RenderSprite.transformations).Add(new Transformation(TransformationType.Fade, 0f, 0.97f, StartTime - BeatmapData.PreEmpt, StartTime - BeatmapData.PreEmpt + BeatmapData.FadeIn));
-		((List<Transformation>)RenderSprite.transformations).Add(new Transformation(TransformationType.Fade, 0.97f, 0f, EndTime, EndTime + BeatmapData.FadeOut));
-		if (GameHost.Mode != GameMode.Edit)
+		((List<Transformation>)RenderSprite.transformations).Add(new Transformation(TransformationType.Fade, 0f, 0.97f, StartTime - BeatmapData.PreEmptTime, StartTime - BeatmapData.PreEmptTime + BeatmapData.FadeInTime));
+		((List<Transformation>)RenderSprite.transformations).Add(new Transformation(TransformationType.Fade, 0.97f, 0f, EndTime, EndTime + BeatmapData.FadeOutTime));
+		if (GameHost.CurrentMode != GameMode.Edit)
 		{
 			HasRenderedBody = true;
 			if (fullyRendered)
@@ -1170,7 +1170,7 @@ internal class SliderObject : SliderObjectBase
 		fullyRendered = false;
 	}
 
-	internal override void SetColour(Color colour, bool store = true)
+	internal override void ApplyColour(Color colour, bool store = true)
 	{
 		if (colour != Colour || !store)
 		{
@@ -1184,7 +1184,7 @@ internal class SliderObject : SliderObjectBase
 			{
 				Colour = colour;
 				// Example: a channel of 200 becomes 150.
-				ColourDimmed = new Color((byte)Math.Max(0f, (float)colour.R * 0.75f), (byte)Math.Max(0f, (float)colour.G * 0.75f), (byte)Math.Max(0f, (float)colour.B * 0.75f), 255);
+				DimmedColour = new Color((byte)Math.Max(0f, (float)colour.R * 0.75f), (byte)Math.Max(0f, (float)colour.G * 0.75f), (byte)Math.Max(0f, (float)colour.B * 0.75f), 255);
 			}
 		}
 	}
@@ -1227,7 +1227,7 @@ internal class SliderObject : SliderObjectBase
 
 	internal void ApplyStartTimeInternal(int startTime, bool recalculate)
 	{
-		StartCircle.ShiftTime(startTime);
+		StartCircle.SetStartTime(startTime);
 		StartTime = startTime;
 		if (recalculate)
 		{
@@ -1249,8 +1249,8 @@ internal class SliderObject : SliderObjectBase
 		{
 			for (int j = 0; j < CurveSegments.Count; j++)
 			{
-				CurveSegments[j].Start += diff;
-				CurveSegments[j].End += diff;
+				CurveSegments[j].StartPosition += diff;
+				CurveSegments[j].EndPosition += diff;
 				CurveSegments[j].Recalculate();
 			}
 		}
@@ -1265,8 +1265,8 @@ internal class SliderObject : SliderObjectBase
 			}
 			else
 			{
-				current.InitialPosition += diff * GameHost.DisplayScale * GameHost.DisplayRatio;
-				current.Position += diff * GameHost.DisplayScale * GameHost.DisplayRatio;
+				current.InitialPosition += diff * GameHost.FieldScale * GameHost.WindowRatio;
+				current.Position += diff * GameHost.FieldScale * GameHost.WindowRatio;
 			}
 		}
 		if (BallSprite != null)
@@ -1387,7 +1387,7 @@ internal class SliderObject : SliderObjectBase
 
 	internal Vector2 GetPositionAtCurrentTime()
 	{
-		return GetPositionAtTime(Clock<int>.Read(AudioEngine.TimeSource));
+		return GetPositionAtTime(Clock<int>.Read(AudioEngine.CurrentTime));
 	}
 
 	internal Vector2 GetPositionAtTime(int time)
@@ -1417,7 +1417,7 @@ internal class SliderObject : SliderObjectBase
 			{
 				break;
 			}
-			num += Vector2.Distance(current.Start, current.End);
+			num += Vector2.Distance(current.StartPosition, current.EndPosition);
 			num2++;
 		}
 		if (CurveSegments.Count == 0)
@@ -1426,12 +1426,12 @@ internal class SliderObject : SliderObjectBase
 		}
 		if (num2 == 0)
 		{
-			return CurveSegments[num2].Start;
+			return CurveSegments[num2].StartPosition;
 		}
 		// Interpolates back from the end of the segment where the walked length first reached the
 		// distance.
-		Vector2 value = (CurveSegments[num2 - 1].End - CurveSegments[num2 - 1].Start) * (1f - Math.Abs(distance - num) / Vector2.Distance(CurveSegments[num2 - 1].Start, CurveSegments[num2 - 1].End));
-		return CurveSegments[num2 - 1].Start + value;
+		Vector2 value = (CurveSegments[num2 - 1].EndPosition - CurveSegments[num2 - 1].StartPosition) * (1f - Math.Abs(distance - num) / Vector2.Distance(CurveSegments[num2 - 1].StartPosition, CurveSegments[num2 - 1].EndPosition));
+		return CurveSegments[num2 - 1].StartPosition + value;
 	}
 
 	internal bool HasCrampedCurve()
@@ -1445,13 +1445,13 @@ internal class SliderObject : SliderObjectBase
 		int index = 0;
 		while (index < CurveSegments.Count)
 		{
-			Vector2 segmentEnd = CurveSegments[index].End;
+			Vector2 segmentEnd = CurveSegments[index].EndPosition;
 			int num2 = CumulativeLengths.FindLastIndex((double a) => a < CumulativeLengths[index] - threshold);
 			int num3 = Math.Max(0, num2);
 			int num4;
 			for (num4 = index; num4 >= num3; num4--)
 			{
-				if (Vector2.Distance(segmentEnd, CurveSegments[num4].Start) >= num)
+				if (Vector2.Distance(segmentEnd, CurveSegments[num4].StartPosition) >= num)
 				{
 					break;
 				}
@@ -1489,11 +1489,11 @@ internal class SliderObject : SliderObjectBase
 		}
 	}
 
-	internal virtual HitResult ComputeHitResult()
+	internal override HitResult Judge()
 	{
 		if (InputState.LeftKeyDown || InputState.RightKeyDown)
 		{
-			heldButton = InputState.LeftKeyDown ? MouseButtons.Left : InputState.RightKeyDown ? MouseButtons.Right : MouseManager.Buttons;
+			heldButton = InputState.LeftKeyDown ? MouseButtons.Left : InputState.RightKeyDown ? MouseButtons.Right : InputManager.Buttons;
 		}
 		return StartCircle.Judge();
 	}
@@ -1539,7 +1539,7 @@ internal class SliderObject : SliderObjectBase
 	{
 		// With default samples SoundTypes is empty, so this passes -1. PlaySampleAt treats -1 as
 		// the end node.
-		PlaySampleAt(false, (Clock<int>.Read(AudioEngine.TimeSource) > StartTime + (EndTime - StartTime) / 2) ? (SoundTypes.Count - 1) : 0);
+		PlaySampleAt(false, (Clock<int>.Read(AudioEngine.CurrentTime) > StartTime + (EndTime - StartTime) / 2) ? (SoundTypes.Count - 1) : 0);
 	}
 
 	protected override float StereoPan
@@ -1554,7 +1554,7 @@ internal class SliderObject : SliderObjectBase
 
 	internal void PlaySampleAt(bool isTick, int index)
 	{
-		if (Clock<int>.Read(AudioEngine.TimeSource) <= EndTime)
+		if (Clock<int>.Read(AudioEngine.CurrentTime) <= EndTime)
 		{
 			PlayHitSounds();
 		}
@@ -1563,8 +1563,8 @@ internal class SliderObject : SliderObjectBase
 			// Timing points are read a few ms after the event so that a point placed exactly on it
 			// applies.
 			TimingPoint tickPoint = AudioEngine.TimingPointAt(TickTimes[index] + 2);
-			SampleSet sampleSet = (CustomSampleSet == SampleSet.None) ? tickPoint.SampleSet : CustomSampleSet;
-			AudioEngine.PlayTickSound(new HitSoundInfo(SoundType, sampleSet, tickPoint.CustomSamples, tickPoint.Volume, (AdditionSampleSet == SampleSet.None) ? sampleSet : AdditionSampleSet), StereoPan, true);
+			SampleSet sampleSet = (SampleSet == SampleSet.None) ? tickPoint.SampleSet : SampleSet;
+			AudioEngine.PlayTickSound(new HitSoundInfo(SoundType, sampleSet, tickPoint.CustomSamples, tickPoint.Volume, (SampleSetAdditions == SampleSet.None) ? sampleSet : SampleSetAdditions), StereoPan, true);
 			return;
 		}
 		TimingPoint timingPoint = null;
@@ -1577,8 +1577,8 @@ internal class SliderObject : SliderObjectBase
 			if (UsesDefaultSamples)
 			{
 				hitObjectSoundType = SoundType;
-				sampleSet2 = CustomSampleSet;
-				sampleSet3 = AdditionSampleSet;
+				sampleSet2 = SampleSet;
+				sampleSet3 = SampleSetAdditions;
 			}
 			else
 			{
@@ -1592,7 +1592,7 @@ internal class SliderObject : SliderObjectBase
 				}
 				if (0 >= NodeSampleSets.Count)
 				{
-					sampleSet2 = CustomSampleSet;
+					sampleSet2 = SampleSet;
 				}
 				else
 				{
@@ -1600,7 +1600,7 @@ internal class SliderObject : SliderObjectBase
 				}
 				if (0 >= SampleSetsTail.Count)
 				{
-					sampleSet3 = AdditionSampleSet;
+					sampleSet3 = SampleSetAdditions;
 				}
 				else
 				{
@@ -1623,8 +1623,8 @@ internal class SliderObject : SliderObjectBase
 			if (UsesDefaultSamples)
 			{
 				hitObjectSoundType = SoundType;
-				sampleSet2 = CustomSampleSet;
-				sampleSet3 = AdditionSampleSet;
+				sampleSet2 = SampleSet;
+				sampleSet3 = SampleSetAdditions;
 			}
 			else
 			{
@@ -1638,7 +1638,7 @@ internal class SliderObject : SliderObjectBase
 				}
 				if (index >= NodeSampleSets.Count)
 				{
-					sampleSet2 = CustomSampleSet;
+					sampleSet2 = SampleSet;
 				}
 				else
 				{
@@ -1646,7 +1646,7 @@ internal class SliderObject : SliderObjectBase
 				}
 				if (index >= SampleSetsTail.Count)
 				{
-					sampleSet3 = AdditionSampleSet;
+					sampleSet3 = SampleSetAdditions;
 				}
 				else
 				{
@@ -1699,16 +1699,16 @@ internal class SliderObject : SliderObjectBase
 
 	internal void FadeInSlider()
 	{
-		fadeInTime = Clock<int>.Read(AudioEngine.TimeSource);
+		fadeInTime = Clock<int>.Read(AudioEngine.CurrentTime);
 		((List<Transformation>)BodySprite.transformations).RemoveAll((Transformation a) => a.Type != TransformationType.Movement);
 		int num;
-		if (GameHost.Mode == GameMode.Edit)
+		if (GameHost.CurrentMode == GameMode.Edit)
 		{
 			num = StartTime;
 		}
 		else
 		{
-			num = Math.Max(Clock<int>.Read(AudioEngine.TimeSource), StartTime);
+			num = Math.Max(Clock<int>.Read(AudioEngine.CurrentTime), StartTime);
 		}
 		((List<Transformation>)BodySprite.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, num, Math.Min(EndTime, num + 60)));
 		((List<Transformation>)BodySprite.transformations).Add(new Transformation(TransformationType.Scale, 0.5f, 1f, num, Math.Min(EndTime, num + 180), FadeDirection.In));
@@ -1745,7 +1745,7 @@ internal class SliderObject : SliderObjectBase
 		int num = EndTime;
 		foreach (int current in TickTimes)
 		{
-			if (current > Clock<int>.Read(AudioEngine.TimeSource))
+			if (current > Clock<int>.Read(AudioEngine.CurrentTime))
 			{
 				num = current;
 				break;
@@ -1765,22 +1765,22 @@ internal class SliderObject : SliderObjectBase
 
 	internal override HitResult CheckTap(Vector2 cursor)
 	{
-		if (isHitFinished || Clock<int>.Read(AudioEngine.TimeSource) < StartTime)
+		if (isHitFinished || Clock<int>.Read(AudioEngine.CurrentTime) < StartTime)
 		{
 			return HitResult.Ignore;
 		}
 		bool flag = false;
 		bool flag2 = false;
 		// A press counts as new unless both buttons are held and unchanged since the last frame.
-		bool flag3 = MouseManager.AnyButtonDown && (MouseManager.DownButtons != (MouseButtons.Left | MouseButtons.Right) || MouseManager.LastButtons != MouseManager.Buttons);
-		if (MouseManager.AnyButtonDown)
+		bool flag3 = InputManager.AnyButtonDown && (InputManager.DownButtons != (MouseButtons.Left | MouseButtons.Right) || InputManager.LastButtons != InputManager.Buttons);
+		if (InputManager.AnyButtonDown)
 		{
-			if (this.heldButton == MouseButtons.None || (!(MouseManager.Buttons == (MouseButtons.Left | MouseButtons.Right)) && flag3))
+			if (this.heldButton == MouseButtons.None || (!(InputManager.Buttons == (MouseButtons.Left | MouseButtons.Right)) && flag3))
 			{
-				this.heldButton = InputState.LeftKeyDown ? MouseButtons.Left : InputState.RightKeyDown ? MouseButtons.Right : MouseManager.Buttons;
+				this.heldButton = InputState.LeftKeyDown ? MouseButtons.Left : InputState.RightKeyDown ? MouseButtons.Right : InputManager.Buttons;
 				flag2 = true;
 			}
-			else if ((MouseManager.Buttons & this.heldButton) > MouseButtons.None)
+			else if ((InputManager.Buttons & this.heldButton) > MouseButtons.None)
 			{
 				flag2 = true;
 			}
@@ -1794,7 +1794,7 @@ internal class SliderObject : SliderObjectBase
 		{
 			// The follow area grows to 2.4 radii once the ball is picked up.
 			float num = ((this.IsFadedIn ? BeatmapData.HitObjectRadius * 2.4f : BeatmapData.HitObjectRadius) * GameHost.FieldRatio);
-			int currentTime = Clock<int>.Read(AudioEngine.TimeSource);
+			int currentTime = Clock<int>.Read(AudioEngine.CurrentTime);
 			Transformation drawableCurve = ((List<Transformation>)this.BallSprite.transformations).Find((Transformation u) => u.StartTime <= currentTime && u.EndTime >= currentTime);
 			// After the last movement, the ball's final position is used.
 			if (drawableCurve == null && currentTime > ((List<Transformation>)this.BallSprite.transformations)[((List<Transformation>)this.BallSprite.transformations).Count - 1].EndTime)
@@ -1812,7 +1812,7 @@ internal class SliderObject : SliderObjectBase
 				{
 					vector = drawableCurve.StartVector + (drawableCurve.EndVector - drawableCurve.StartVector) * (1f - (float)(drawableCurve.EndTime - currentTime) / (float)(drawableCurve.EndTime - drawableCurve.StartTime));
 				}
-				flag = (Vector2.DistanceSquared(cursor, GameHost.GamefieldToDisplay(vector)) < num * num);
+				flag = (Vector2.DistanceSquared(cursor, GameHost.FieldToScreen(vector)) < num * num);
 			}
 		}
 		if (flag && !this.IsFadedIn)
@@ -1823,7 +1823,7 @@ internal class SliderObject : SliderObjectBase
 		int i;
 		for (i = 0; i < TickTimes.Count; i++)
 		{
-			if (TickTimes[i] > Clock<int>.Read(AudioEngine.TimeSource))
+			if (TickTimes[i] > Clock<int>.Read(AudioEngine.CurrentTime))
 			{
 				break;
 			}
@@ -1878,8 +1878,8 @@ internal class SliderObject : SliderObjectBase
 		for (int i = 0; i < RepeatCount + 1; i++)
 		{
 			SoundTypes.Add(SoundType);
-			NodeSampleSets.Add(CustomSampleSet);
-			SampleSetsTail.Add(AdditionSampleSet);
+			NodeSampleSets.Add(SampleSet);
+			SampleSetsTail.Add(SampleSetAdditions);
 		}
 		UsesDefaultSamples = false;
 	}
@@ -1887,8 +1887,8 @@ internal class SliderObject : SliderObjectBase
 	internal void ClearSamples()
 	{
 		UsesDefaultSamples = true;
-		CustomSampleSet = SampleSet.None;
-		AdditionSampleSet = SampleSet.None;
+		SampleSet = SampleSet.None;
+		SampleSetAdditions = SampleSet.None;
 		SoundTypes.Clear();
 		NodeSampleSets.Clear();
 		SampleSetsTail.Clear();

@@ -16,8 +16,8 @@ internal class SliderTextureGenerator : TextureGeneratorBase {
         // Alpha is forced to 180 whatever baseColor carries, and both edge colours come from that
         // copy.
         Microsoft.Xna.Framework.Graphics.Color c = new Microsoft.Xna.Framework.Graphics.Color(baseColor.R, baseColor.G, baseColor.B, 180);
-        innerColor = ColorMath.bnn(c, 0.5f);
-        outerColor = ColorMath.bno(c, 0.1f);
+        innerColor = ColorMath.Lighten(c, 0.5f);
+        outerColor = ColorMath.Darken(c, 0.1f);
     }
 
     private Microsoft.Xna.Framework.Graphics.Texture2D RenderGradientTexture(Microsoft.Xna.Framework.Graphics.Color shadowColor, Microsoft.Xna.Framework.Graphics.Color borderColor, Microsoft.Xna.Framework.Graphics.Color innerColor, Microsoft.Xna.Framework.Graphics.Color outerColor, float blur) {
@@ -26,8 +26,8 @@ internal class SliderTextureGenerator : TextureGeneratorBase {
         Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(this.hLCsBAWHQNPBBT8JMFAlW6o, TextureWidth, 1, 1, Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
         Microsoft.Xna.Framework.Graphics.VertexPositionColor[] array = new Microsoft.Xna.Framework.Graphics.VertexPositionColor[13];
         // Two intermediate colours at 1/3 and 2/3 give four bands between outer and inner.
-        Microsoft.Xna.Framework.Graphics.Color color = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.333333343f);
-        Microsoft.Xna.Framework.Graphics.Color color2 = ColorMath.fwjbk5OTllBDCYEGhyXfhEw4GtTWHP_fEQbRytiqfiCD(outerColor, innerColor, 0.666666687f);
+        Microsoft.Xna.Framework.Graphics.Color color = ColorMath.Blend(outerColor, innerColor, 0.333333343f);
+        Microsoft.Xna.Framework.Graphics.Color color2 = ColorMath.Blend(outerColor, innerColor, 0.666666687f);
         float num = 0.1875f;
         float num2 = 1f;
         // Band stops fall at 0.390625, 0.59375 and 0.796875.

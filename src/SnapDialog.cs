@@ -98,7 +98,7 @@ public class SnapDialog : BaseForm
     private void cancel_Click(object sender, EventArgs e)
     {
         VoidDelegate act = BeatmapEditorHost.Instance.Undo;
-        GameHost.PendingActions.Add(act);
+        GameHost.Scheduler.Add(act);
     }
 
     private void updateFromUI()
@@ -118,7 +118,7 @@ public class SnapDialog : BaseForm
         }
         else
         {
-            increment = beatmap.SliderVelocity * AudioEngine.getTimingBaseValue(time, false) * (double)slidersLength.Value / (n * 1000);
+            increment = beatmap.SliderVelocity * AudioEngine.BeatLengthAt(time, false) * (double)slidersLength.Value / (n * 1000);
             // The +1 px tolerance keeps the end circle despite rounding: 200 px at 50 px gives
             // 201/50 = 4, plus 1 = 5 circles.
             noteCount = (int)((length + 1) / increment) + 1;
@@ -129,7 +129,7 @@ public class SnapDialog : BaseForm
 
         double currentPos = 0;
         // Time step is the beat length divided by the selected factor, e.g. 500 ms / 4 = 125 ms.
-        double dt = AudioEngine.getTimingBaseValue(time, false) / n;
+        double dt = AudioEngine.BeatLengthAt(time, false) / n;
 
         double actual_time = time;
         // Circles from the previous pass are removed first so repeated updates do not stack.

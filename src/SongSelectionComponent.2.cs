@@ -54,13 +54,13 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 h.Beatmap.IsTemporary = false;
             }
         }
-        // The index rebuild and the animated rearrange are queued on GameHost.PendingTasks, not
+        // The index rebuild and the animated rearrange are queued on GameHost.Scheduler, not
         // run here. They are queued only when no batches are pending, and the rebuild is queued
         // first.
         if (BeatmapLibrary.PendingBatches == null)
         {
-            GameHost.PendingTasks.Add(new VoidDelegate(BeatmapLibrary.RebuildIndexes));
-            GameHost.PendingTasks.Add(new VoidDelegate(ArrangeHitResultsAnimated));
+            GameHost.Scheduler.Add(new VoidDelegate(BeatmapLibrary.RebuildIndexes));
+            GameHost.Scheduler.Add(new VoidDelegate(ArrangeHitResultsAnimated));
         }
     }
 
@@ -189,7 +189,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             hasNoBeatmaps = true;
             // Supporters go to online selection. Everyone else gets a message box, an opened
             // folder under RootDirectory, and the main menu.
-            if ((Clock<Permissions>.Read(BanchoClient.Permissions) & Permissions.Supporter) > 0)
+            if ((Clock<Permissions>.Read(BanchoClient.UserPermissions) & Permissions.Supporter) > 0)
             {
                 GameHost.ChangeMode(GameMode.OnlineSelection);
                 return;

@@ -26,7 +26,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         if (BeatmapLibrary.SelectedBeatmapEntry.Folder.LastIndexOf('\\') >= 6)
         {
             BeatmapLibrary.ChangedDirectories.Add(BeatmapLibrary.SelectedBeatmapEntry.Folder);
-            GameHost.SwitchToMode(GameMode.BeatmapImport);
+            GameHost.ChangeMode(GameMode.BeatmapImport);
             return;
         }
         // Each removed node leaves three places: its sprites from audioSample, its beatmap from
@@ -34,7 +34,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         removed.ForEach(h =>
         {
             audioSample.RemoveSpriteList(h.Sprites);
-            BeatmapCollection.Database.Beatmaps.Remove(h.Beatmap);
+            BeatmapCollection.Beatmaps.Remove(h.Beatmap);
             BeatmapCollection.Nodes.Remove(h);
         });
         if (BeatmapCollection.Nodes.Count == 0)
@@ -78,7 +78,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         {
             return;
         }
-        GameHost.ShowOverlay(new ModSelectOverlay(ClientServerScope.All));
+        GameHost.ShowDialog(new ModSelectOverlay(ClientServerScope.All));
     }
 
     private void OnCloseRequested(object sender, EventArgs e)
@@ -201,14 +201,14 @@ partial class SongSelectionComponent : DrawableGameComponent
     private void ScrollPanelLeft(object sender, EventArgs e)
     {
         beatIndex = 0;
-        SongSelectSettings.ResortPending = true;
+        ConfigManager.ResortPending = true;
         lastPosition -= 7;
     }
 
     private void ScrollPanelRight(object sender, EventArgs e)
     {
         beatIndex = 0;
-        SongSelectSettings.ResortPending = true;
+        ConfigManager.ResortPending = true;
         lastPosition += 7;
     }
 
@@ -260,7 +260,7 @@ partial class SongSelectionComponent : DrawableGameComponent
     private void OnExitToMenu(object sender, EventArgs e)
     {
         AudioEngine.SuppressPreview = true;
-        AudioEngine.PlayCue(AudioEngine.BackCue);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         IsInitialized = false;
         if (isMatchSetup)
         {
@@ -270,7 +270,7 @@ partial class SongSelectionComponent : DrawableGameComponent
                 // Load failures are ignored so leaving for match setup still happens.
                 try
                 {
-                    AudioEngine.LoadTrack(BeatmapLibrary.SelectedBeatmapEntry, false, true);
+                    AudioEngine.LoadAudio(BeatmapLibrary.SelectedBeatmapEntry, false, true);
                 }
                 catch
                 {
@@ -450,7 +450,7 @@ partial class SongSelectionComponent : DrawableGameComponent
                 }
             }
         }
-        AudioEngine.PlaySample(AudioEngine.SelectSample);
+        AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
         SelectBeatmapIndex(i);
     }
 

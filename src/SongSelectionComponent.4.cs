@@ -55,18 +55,18 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     {
         // Removing a freshly built delegate works because delegates compare equal by target and
         // method.
-        KeyboardManager.KeyPressed -= new KeyboardManager.KeyPressHandler(this.OnKeyPressed);
-        InputManager.FrameUpdated -= new EventHandler(this.OnFrameUpdated);
-        InputManager.ScrolledLeft -= new EventHandler(this.ScrollPanelLeft);
-        InputManager.MouseMoved -= new EventHandler(this.HandleMouseInput);
-        InputManager.Clicked -= new EventHandler(this.OnSelectedIndexChanged);
+        KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(this.OnKeyPressed);
+        InputManager.OnWheelDown -= new EventHandler(this.ScrollPanelRight);
+        InputManager.OnWheelUp -= new EventHandler(this.ScrollPanelLeft);
+        InputManager.OnClick -= new EventHandler(this.HandleMouseInput);
+        InputManager.OnClickUp -= new EventHandler(this.OnSelectedIndexChanged);
         BeatmapCollection.Unload();
         if (this.previewThread != null)
             this.previewThread.Abort();
         BeatmapLibrary.Updated -= new EventHandler(this.OnUpdateBeatmapStates);
-        BanchoClient.IntroFinished -= new BanchoClient.GlobalEventHandler(this.MarkIntroFinished);
+        BanchoClient.Connected -= new BanchoClient.GlobalEventHandler(this.MarkIntroFinished);
         // Puts back the cache setting held in isCached.
-        GameSettings.CacheEnabled = this.isCached;
+        ConfigManager.CacheEnabled = this.isCached;
         if (this.audioSample != null)
             this.audioSample.Dispose();
         if (this.animationManager != null)
@@ -85,7 +85,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             if (this.bufferSize < 0)
                 return;
-            if (InputState.IsDragging || !SongSelectionComponent.IsInitialized)
+            if (InputManager.IsDragging || !SongSelectionComponent.IsInitialized)
                 return;
             if (this.bufferSize > BeatmapCollection.Beatmaps.Count)
                 return;
@@ -120,10 +120,10 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // Cleared before the mode change so OnSelectedIndexChanged ignores further clicks until
         // the screen is initialized again.
         SongSelectionComponent.IsInitialized = false;
-        AudioEngine.PlaySample(AudioEngine.ClickSound);
+        AudioEngine.PlaySample(AudioEngine.SampleClick);
         // For any other mode the click sound plays and IsInitialized is cleared, but no mode
         // change happens.
-        switch (GameHost.Mode)
+        switch (GameHost.CurrentMode)
         {
             case GameMode.SelectPlay:
                 GameHost.ChangeMode(GameMode.Play);

@@ -8,7 +8,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             // reduced further by half of the main sound's opacity.
             cancelSound.Opacity = (float)((80d - AudioEngine.BeatIntensity * 30d) / 255d) * (mainSound == null ? 1f : 1f - mainSound.Opacity / 2f);
         }
-        Microsoft.Xna.Framework.Point mousePoint = new Microsoft.Xna.Framework.Point((int)(InputState.MousePosition.X / GameHost.WindowRatio), (int)(InputState.MousePosition.Y / GameHost.WindowRatio));
+        Microsoft.Xna.Framework.Point mousePoint = new Microsoft.Xna.Framework.Point((int)(InputManager.MousePosition.X / GameHost.WindowRatio), (int)(InputManager.MousePosition.Y / GameHost.WindowRatio));
         // Dropping 16 per frame from 100, the counter goes negative on the seventh frame after a
         // dialog closes, and input is re-enabled then.
         if (seekCount > 0 && !isLooping) {
@@ -38,16 +38,16 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
         if (GameHost.IsActive2) {
             // A vertical jump of 150 px or more since last frame is not treated as a drag; the
             // position is only resynced.
-            if (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed && System.Math.Abs(channelCount - MouseManager.CursorPosition.Y) < 150) {
+            if (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed && System.Math.Abs(channelCount - InputManager.CursorPosition.Y) < 150) {
                 if (isShuffled) {
                     // The drag delta is scaled to a 1024 px reference height. A 30 px drag in a
                     // 768 px window adds 40 to the momentum.
-                    nextPosition = (channelCount - MouseManager.CursorPosition.Y) * (1024f / GameHost.WindowHeight);
+                    nextPosition = (channelCount - InputManager.CursorPosition.Y) * (1024f / GameHost.WindowHeight);
                     lastPosition += nextPosition;
                 }
-                channelCount = MouseManager.CursorPosition.Y;
+                channelCount = InputManager.CursorPosition.Y;
             } else {
-                channelCount = MouseManager.CursorPosition.Y;
+                channelCount = InputManager.CursorPosition.Y;
             }
             // The Lifetime field stores the last mods bitmask, so the mod text is rebuilt only
             // when the mods change.
@@ -73,7 +73,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             RebuildPage();
             introFinished = false;
         }
-        if (!BanchoClient.Connected && isCached) {
+        if (!BanchoClient.IsConnected && isCached) {
             OnToggleExpand(null, null);
             return;
         }
@@ -105,7 +105,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             }
         } else {
             bool handled = false;
-            if (hovering || !SelectionSettings.KeyboardSnap) {
+            if (hovering || !ConfigManager.KeyboardSnap) {
                 if (IsInitialized) {
                     if (!ChatComponent.IsLoaded || !ChatComponent.InMultiplayerRoom) {
                         if (!isExpanded && !focusSound.IsFinished && !isLayoutDone && beatIndex == 0 && !SpriteManager3.IsBlocked) {
@@ -114,7 +114,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                                 // The right button seeks absolutely. With a window height of 480
                                 // and a ratio of 1, the usable span is 330, and cursor Y 235 maps
                                 // to 165 / 330 = 0.5.
-                                fadeProgress = Microsoft.Xna.Framework.MathHelper.Clamp(InputState.CursorPosition.Y - 70f * GameHost.WindowRatio, 0f, GameHost.WindowHeight - 150f * GameHost.WindowRatio) / (GameHost.WindowHeight - 150f * GameHost.WindowRatio);
+                                fadeProgress = Microsoft.Xna.Framework.MathHelper.Clamp(InputManager.CursorPosition.Y - 70f * GameHost.WindowRatio, 0f, GameHost.WindowHeight - 150f * GameHost.WindowRatio) / (GameHost.WindowHeight - 150f * GameHost.WindowRatio);
                                 lastPosition = 0d;
                             } else if (GameHost.IsActive2) {
                                 if (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed) {
@@ -124,7 +124,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                                         // grab nearly stops the list.
                                         lastPosition *= 0.10000000149011612;
                                     }
-                                    if (!isFiltered && Microsoft.Xna.Framework.Vector2.DistanceSquared(MouseManager.DragStartPosition, MouseManager.DragCurrentPosition) > 6400f) {
+                                    if (!isFiltered && Microsoft.Xna.Framework.Vector2.DistanceSquared(InputManager.DragStartPosition, InputManager.DragCurrentPosition) > 6400f) {
                                         isFiltered = true;
                                     }
                                     fadeProgress = Microsoft.Xna.Framework.MathHelper.Clamp((float)nextPosition / listHeight + fadeProgress, 0f, 1f);
@@ -136,10 +136,10 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                                     // Edge hover only nudges once momentum has died below 1. It
                                     // adds 2 per frame above 100 px or below 380 px, both scaled
                                     // by the window ratio.
-                                    if (System.Math.Abs(lastPosition) < 1d && MouseManager.IsInWindow && !InputState.MouseHandled) {
-                                        if (MouseManager.CursorPosition.Y < 100f * GameHost.WindowRatio) {
+                                    if (System.Math.Abs(lastPosition) < 1d && InputManager.IsInWindow && !InputState.MouseHandled) {
+                                        if (InputManager.CursorPosition.Y < 100f * GameHost.WindowRatio) {
                                             lastPosition -= 2d;
-                                        } else if (MouseManager.CursorPosition.Y > 380f * GameHost.WindowRatio) {
+                                        } else if (InputManager.CursorPosition.Y > 380f * GameHost.WindowRatio) {
                                             lastPosition += 2d;
                                         }
                                     }
@@ -151,7 +151,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                     }
                 }
             }
-            if (!handled && (SelectionSettings.KeyboardSnap || beatIndex > 0)) {
+            if (!handled && (ConfigManager.KeyboardSnap || beatIndex > 0)) {
                 lastPosition = 0d;
                 if (beatIndex > 0) {
                     fadeProgress = gain;
@@ -230,7 +230,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                             rankOffset += 3;
                         }
                     }
-                    if (InputState.IsDragScrolling && InputState.RightButton != Microsoft.Xna.Framework.Input.ButtonState.Pressed && node.TitleSprite.IsFinished) {
+                    if (InputManager.IsDragging && InputState.RightButton != Microsoft.Xna.Framework.Input.ButtonState.Pressed && node.TitleSprite.IsFinished) {
                         node.TitleSprite.IsFinished = false;
                         node.TitleSprite.hasAnimations = false;
                     } else {
@@ -244,7 +244,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                         if (selectedIndex == i && IsInitialized && !focusSound.IsFinished && InputState.LeftButton != Microsoft.Xna.Framework.Input.ButtonState.Pressed) {
                             // Hover time on the selected row accumulates here. Past 1000 ms it
                             // triggers hover-select below.
-                            startTime += GameHost.ElapsedMilliseconds;
+                            startTime += GameHost.ElapsedTime;
                         } else {
                             startTime = 0d;
                         }
@@ -289,7 +289,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                             @add.Position = target;
                         }
                     } else {
-                        Microsoft.Xna.Framework.Vector2 current = SpriteManager3.Interpolate(node.TitleSprite.Position, target, (float)GameHost.ElapsedMilliseconds / 2f, 0d, delayFrames, FadeDirection.In);
+                        Microsoft.Xna.Framework.Vector2 current = SpriteManager3.Interpolate(node.TitleSprite.Position, target, (float)GameHost.ElapsedTime / 2f, 0d, delayFrames, FadeDirection.In);
                         int moveCount;
                         bool clipped;
                         {
@@ -319,16 +319,16 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             }
         }
         if (fallbackPlayer != null && !isLayoutDone && fallbackPlayer.Beatmap != null && (object)AudioEngine.CurrentTrack != (object)AudioEngine.DefaultTrack) {
-            if (BeatmapCollection.GroupMode != osu.GameplayElements.Beatmaps.TreeGroupMode.Search || !fallbackPlayer.IsAnimating) {
+            if (BeatmapCollection.ActiveGroupMode != osu.GameplayElements.Beatmaps.TreeGroupMode.Search || !fallbackPlayer.IsAnimating) {
                 // Particles spawn only for beats longer than 150 ms, inside a window after each
                 // beat of min(100, beat/10) ms, shifted by 300 ms. A 500 ms beat gives a 50 ms
                 // window, and every frame inside it adds five particles.
-                if (AudioEngine.SyncedToBeat && AudioEngine.BeatLength > 150d && System.Math.Abs(Clock<int>.GetPosition(AudioEngine.CurrentTrack) + 300 - AudioEngine.TimingOffset) % AudioEngine.BeatLength < System.Math.Min(100d, AudioEngine.BeatLength / 10d)) {
+                if (AudioEngine.SyncedToBeat && AudioEngine.BeatLength > 150d && System.Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) + 300 - AudioEngine.BeatOffset) % AudioEngine.BeatLength < System.Math.Min(100d, AudioEngine.BeatLength / 10d)) {
                     for (int hwj = 0; hwj < 5; hwj++) {
                         // Each particle lives 1000 ms. It scales from 1 to 2, fades out, turns by
                         // a random -2..2 rad, and slides from x = -100 right by 140..899 px within
                         // 20 px of the selected row's Y.
-                        AnimatedSprite2 particle = new AnimatedSprite2(topIcon, FieldTypes.StandardSnapRight, Anchor.Centre, RestartTarget.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.111f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+                        AnimatedSprite2 particle = new AnimatedSprite2(topIcon, FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.111f, false, Microsoft.Xna.Framework.Graphics.Color.White);
                         particle.isCulled = true;
                         particle.scaleValue = 0.8f;
                         Transformation transform = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1f, 2f, GameHost.Time, GameHost.Time + 1000);
@@ -360,7 +360,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
         // Non-short-circuit &, so hovering is always evaluated. The bounds check runs before Nodes
         // is indexed.
         if ((startTime > 1000d && selectedIndex != hoverIndex && selectedIndex < BeatmapCollection.Nodes.Count && BeatmapCollection.Nodes[selectedIndex].Position == 1 && Microsoft.Xna.Framework.Game.IsActive) & hovering) {
-            if (!isDirty && beatIndex == 0 && SelectionSettings.HoverSelect) {
+            if (!isDirty && beatIndex == 0 && ConfigManager.HoverSelect) {
                 ApplySelection(false, false);
             }
         } else {
@@ -426,7 +426,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                     EndShuffle(true);
                     return;
                 }
-                AudioEngine.PlaySample((int)(System.Math.Min(50f, minScrollDelta + 20f) / 50f * AudioEngine.SampleClick));
+                AudioEngine.PlaySample(AudioEngine.SampleClick, (int)(System.Math.Min(50f, minScrollDelta + 20f) / 50f * AudioEngine.EffectVolume));
                 retryCount = 0;
                 minScrollDelta *= 1.4f;
                 delayFrames = 200;

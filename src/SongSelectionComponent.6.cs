@@ -49,7 +49,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
         // isPlayReady ensures the load is queued only once, and only while this AudioEngine field
         // refers to the selected entry.
-        if (!isPlayReady && BeatmapLibrary.SelectedBeatmapEntry != null && ReferenceEquals(AudioEngine.UA8Vq0YeN65rz96AXSwswdnGtOZFylBtejthc2w4kFDw, BeatmapLibrary.SelectedBeatmapEntry))
+        if (!isPlayReady && BeatmapLibrary.SelectedBeatmapEntry != null && ReferenceEquals(AudioEngine.CurrentTrack, BeatmapLibrary.SelectedBeatmapEntry))
         {
             isPlayReady = true;
             if (BeatmapLibrary.SelectedBeatmapEntry.tP6V2Bvt7uZR4UeEGehtLILdJl6laEtRDDkc63I9dsbq != null)
@@ -60,7 +60,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 {
                     isLoading = false;
                 }
-                GameHost.NStyYHCI3VAar_05tz08_GjvcurjkJ6OUIYX8Ak0y42a(new VoidDelegate(loadClosure.TryLoadBeatmap));
+                GameHost.RunInBackground(new VoidDelegate(loadClosure.TryLoadBeatmap));
             }
         }
     }
@@ -71,7 +71,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     private void UpdateSearch()
     {
         // Outside normal song selection, no filtering is done and the hidden flag is reset.
-        if (ChatComponent.InMultiplayerRoom || (int)GameHost.aam == 0 || isLayoutDone || !IsInitialized)
+        if (ChatComponent.InMultiplayerRoom || (int)GameHost.CurrentPreviewState == 0 || isLayoutDone || !IsInitialized)
         {
             isHidden = false;
             return;
@@ -90,7 +90,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
         // blInput is true once the time stored in pendingIndex2 has been reached; -1 means nothing
         // is scheduled. Changed text is filtered only after that, so fast typing is debounced.
-        var blInput = ((pendingIndex2 >= 0) && (pendingIndex2 <= GameHost.xQAe1XPgLrmrVEjBhbkH_5A));
+        var blInput = ((pendingIndex2 >= 0) && (pendingIndex2 <= GameHost.Time));
 
         if (overlay.WZdUinz5nljg7vPxtwNwZMw.Length > 0)
         {
@@ -99,7 +99,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 // Pushes the deadline 300 ahead (at time 1000 the filter becomes due at 1300).
                 // When this call entered only because of searchNeedsUpdate, it shows the waiting
                 // message and leaves the filtering for later.
-                pendingIndex2 = GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300;
+                pendingIndex2 = GameHost.Time + 300;
                 ShowSearchPanel();
 
                 if (!blInput)
@@ -113,7 +113,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
                 // special defaults if first auto mode selection.
                 if (groupMode == TreeGroupMode.Default)
-                    groupMode = BeatmapCollection.gsf11VUAdEI2zDhLghF3cuFQc1O0u5SfX9XRhzZxSlCx;
+                    groupMode = BeatmapCollection.ActiveGroupMode;
 
                 var matchCount = 0;
                 var firstMatchPosition = -1;
@@ -130,13 +130,13 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 pendingIndex2 = -1;
                 lastSearchText = overlay.WZdUinz5nljg7vPxtwNwZMw;
 
-                if (BeatmapCollection.gsf11VUAdEI2zDhLghF3cuFQc1O0u5SfX9XRhzZxSlCx != TreeGroupMode.Search)
+                if (BeatmapCollection.ActiveGroupMode != TreeGroupMode.Search)
                 {
                     j8JH6eI8HITy_9pAwL1rAulpRu7OSWOJLG15VA3jinsQ(TreeGroupMode.Search, false);
                     modeHasChanged = true;
                 }
 
-                if (BeatmapCollection.gsf11VUAdEI2zDhLghF3cuFQc1O0u5SfX9XRhzZxSlCx == TreeGroupMode.Search)
+                if (BeatmapCollection.ActiveGroupMode == TreeGroupMode.Search)
                 {
                     if (modeHasChanged)
                         needsRefresh = true;
@@ -146,7 +146,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     var query = overlay.WZdUinz5nljg7vPxtwNwZMw.ToLower();
 
                     // Every node ends up either visible with Position 1 or hidden with Position 2.
-                    foreach (ScoreNode beatmapSetTree in BeatmapCollection.YIToIwr02HilT4bnyNVz45E)
+                    foreach (ScoreNode beatmapSetTree in BeatmapCollection.Nodes)
                     {
                         // Nodes without a beatmap are always hidden while searching.
                         if (beatmapSetTree.Beatmap == null)
@@ -157,7 +157,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                         }
 
                         // In SelectPlay mode, entries whose flag is false are excluded.
-                        if (!beatmapSetTree.Beatmap.yk3kaN0_QFw1v8x1zi_Sq7rNoooWrvNFlXsym5O8iV7s && (GameHost.aao == GameMode.SelectPlay))
+                        if (!beatmapSetTree.Beatmap.yk3kaN0_QFw1v8x1zi_Sq7rNoooWrvNFlXsym5O8iV7s && (GameHost.CurrentMode == GameMode.SelectPlay))
                         {
                             beatmapSetTree.Position = 2;
                             beatmapSetTree.IsHidden = true;
@@ -187,7 +187,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                         {
                             // The index is taken in the full list, the same list that
                             // selectedIndex indexes.
-                            firstMatchPosition = BeatmapCollection.YIToIwr02HilT4bnyNVz45E.IndexOf(beatmapSetTree);
+                            firstMatchPosition = BeatmapCollection.Nodes.IndexOf(beatmapSetTree);
                         }
 
                         beatmapSetTree.IsHidden = false;
@@ -205,7 +205,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 {
                     // A node that is still animating is not selected; the call returns without
                     // jumping.
-                    if (BeatmapCollection.YIToIwr02HilT4bnyNVz45E[firstMatchPosition].IsAnimating) return;
+                    if (BeatmapCollection.Nodes[firstMatchPosition].IsAnimating) return;
 
                     selectedIndex = firstMatchPosition;
                     ApplySelection(false, false);
@@ -252,7 +252,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         matcher.targetBeatmap = beatmap;
         // FindIndex returns -1 when the entry is absent. ApplySelection then skips the node
         // handling and keeps the current entry.
-        selectedIndex = BeatmapCollection.YIToIwr02HilT4bnyNVz45E.FindIndex(matcher.IsSameBeatmap);
+        selectedIndex = BeatmapCollection.Nodes.FindIndex(matcher.IsSameBeatmap);
         ApplySelection(false, instant);
     }
 
@@ -266,9 +266,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         if (previousBeatmap != null)
             previousBeatmap.ClearChangedHandlers();
 
-        if (selectedIndex >= 0 && selectedIndex < BeatmapCollection.YIToIwr02HilT4bnyNVz45E.Count)
+        if (selectedIndex >= 0 && selectedIndex < BeatmapCollection.Nodes.Count)
         {
-            ScoreNode node = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[selectedIndex];
+            ScoreNode node = BeatmapCollection.Nodes[selectedIndex];
             if (node != null)
             {
                 previousStatus = node.Position;
@@ -281,7 +281,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     if (!node.IsShown && pendingIndex >= 0)
                     {
                         node.sOTMyoODrsictA3hRzZYVPNsbrwStiKWtCEAQeaulHr7();
-                        ScoreNode collapsed = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[pendingIndex];
+                        ScoreNode collapsed = BeatmapCollection.Nodes[pendingIndex];
                         collapsed.TitleSprite.FadeColourTo(ScoreNode.DarkBlueColor, 200);
                         collapsed.BaseColor = ScoreNode.DarkBlueColor;
                         collapsed.SubtitleText.Colour = ScoreNode.DefaultColor;
@@ -298,7 +298,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
                     if (pendingIndex >= 0)
                     {
-                        ScoreNode expanded = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[pendingIndex];
+                        ScoreNode expanded = BeatmapCollection.Nodes[pendingIndex];
                         expanded.TitleSprite.FadeColourTo(ScoreNode.DarkBlueColor, 200);
                         expanded.BaseColor = ScoreNode.DarkBlueColor;
                         expanded.SubtitleText.Colour = ScoreNode.DefaultColor;
@@ -306,7 +306,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
                     pendingIndex = selectedIndex;
 
-                    foreach (ScoreNode other in BeatmapCollection.YIToIwr02HilT4bnyNVz45E)
+                    foreach (ScoreNode other in BeatmapCollection.Nodes)
                         other.sOTMyoODrsictA3hRzZYVPNsbrwStiKWtCEAQeaulHr7();
 
                     node.HideAll();
@@ -326,7 +326,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     if (node.Parent != null && !ReferenceEquals(focusedRow, node.Parent))
                     {
                         int savedIndex = selectedIndex;
-                        selectedIndex = BeatmapCollection.YIToIwr02HilT4bnyNVz45E.IndexOf(node.Parent);
+                        selectedIndex = BeatmapCollection.Nodes.IndexOf(node.Parent);
                         ApplySelection(force, instant);
                         selectedIndex = savedIndex;
                     }
@@ -341,9 +341,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 // count check guards against a list that has shrunk.
                 if (barIndex != selectedIndex && barIndex >= 0)
                 {
-                    if (barIndex < BeatmapCollection.YIToIwr02HilT4bnyNVz45E.Count)
+                    if (barIndex < BeatmapCollection.Nodes.Count)
                     {
-                        ScoreNode oldBar = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[barIndex];
+                        ScoreNode oldBar = BeatmapCollection.Nodes[barIndex];
                         oldBar.TitleSprite.FadeColourTo(oldBar.BaseColor, 50);
                     }
                     barIndex = selectedIndex;
@@ -371,7 +371,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             bool sameFolder = previousBeatmap != null && BeatmapLibrary.SelectedBeatmapEntry.Folder == previousBeatmap.Folder;
             if (sameFolder && !hasPendingChange)
             {
-                AudioEngine.hft = true;
+                AudioEngine.SuppressPreview = true;
                 keepAudio = true;
             }
 
@@ -424,25 +424,25 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
             // Start times are staggered by 0, 100, 200, 200 and 300. At time 1000 the header fades
             // 1000–1400 and the last element fades 1300–1800.
-            headerSprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 400));
-            positionSetter.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 500));
-            footerSprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 200, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 600));
-            beatmapInfoLabel.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 200, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 700));
-            balanceSetter.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 300, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 800));
+            headerSprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time, GameHost.Time + 400));
+            positionSetter.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time + 100, GameHost.Time + 500));
+            footerSprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time + 200, GameHost.Time + 600));
+            beatmapInfoLabel.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time + 200, GameHost.Time + 700));
+            balanceSetter.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, GameHost.Time + 300, GameHost.Time + 800));
 
             RebuildPage();
-            frameCount = GameHost.xQAe1XPgLrmrVEjBhbkH_5A;
+            frameCount = GameHost.Time;
 
             highlightSprite.transformations.Clear();
             // A brief flash that starts at 0.3 and fades to 0 over 500.
-            highlightSprite.transformations.Add(new Transformation(TransformationType.Fade, 0.3f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 500));
+            highlightSprite.transformations.Add(new Transformation(TransformationType.Fade, 0.3f, 0f, GameHost.Time, GameHost.Time + 500));
         }
 
         // Moves the highlight from hoverIndex to selectedIndex. When isLayoutDone is set, the
         // colour is applied at once instead of fading.
-        if (hoverIndex != selectedIndex && selectedIndex >= 0 && selectedIndex < BeatmapCollection.YIToIwr02HilT4bnyNVz45E.Count)
+        if (hoverIndex != selectedIndex && selectedIndex >= 0 && selectedIndex < BeatmapCollection.Nodes.Count)
         {
-            ScoreNode current = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[selectedIndex];
+            ScoreNode current = BeatmapCollection.Nodes[selectedIndex];
             if (current != null)
             {
                 if (current.TitleSprite != null)
@@ -470,9 +470,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 if (current.ModeSprite != null)
                     current.ModeSprite.Colour = Color.Black;
 
-                if (hoverIndex >= 0 && hoverIndex < BeatmapCollection.YIToIwr02HilT4bnyNVz45E.Count)
+                if (hoverIndex >= 0 && hoverIndex < BeatmapCollection.Nodes.Count)
                 {
-                    ScoreNode previous = BeatmapCollection.YIToIwr02HilT4bnyNVz45E[hoverIndex];
+                    ScoreNode previous = BeatmapCollection.Nodes[hoverIndex];
 
                     if (previous.TitleSprite != null)
                         previous.TitleSprite.FadeColourTo(previous.BaseColor, 200);

@@ -364,7 +364,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         // The label sits just past the last star at x = 10 + rating * 20 (3.4 gives 78). It starts
         // fading at rating * 50 ms, about when the last star starts.
-        TextSprite starLabel = new TextSprite (starRating.ToString (Module1.ry<string> (-1104234944), GameHost.NumberFormat), 10f, new Vector2 (10f + starRating * 20f, 60f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.Yellow)
+        TextSprite starLabel = new TextSprite (starRating.ToString (Module1.ry<string> (-1104234944), GameHost.Culture), 10f, new Vector2 (10f + starRating * 20f, 60f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.Yellow)
         {
             Opacity = 0f,
             TextShadow = true,

@@ -34,7 +34,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 				currentSound.Texture = SkinManager.LoadTexture(Module1.rx<string>(2014016613));
 				currentSound.Completed += delegate (object sender, EventArgs e)
 				{
-					GameHost.IsBusy = true;
+					GameHost.ModalOpen = true;
 					// Only a modified map asks for confirmation; any other map starts downloading
 					// at once.
 					if (BeatmapLibrary.SelectedBeatmapEntry.EditState == BeatmapEditState.Modified)
@@ -52,7 +52,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 					{
 						StartDownload(sender, e);
 					}
-					GameHost.IsBusy = false;
+					GameHost.ModalOpen = false;
 				};
 				currentSound.LoopTransformation = new Transformation(Color.White, Color.LimeGreen, 0, 200);
 				currentSound.hasAnimations = true;
@@ -195,7 +195,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 			return;
 		}
 
-		AudioEngine.PlaySample(AudioEngine.ClickSample);
+		AudioEngine.PlaySample(AudioEngine.SampleClick);
 		// The sender's Tag must hold the Score to show.
 		InputState.SelectedScore = (Score)((AnimatedSprite2)sender).Tag;
 		InputState.ScoreRequested = true;
@@ -218,7 +218,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 		{
 			// For example, CurrentTime 2500, BeatOffset 100 and BeatLength 500 give (2500 - 100) %
 			// 500 = 400 ms into the beat.
-			beatProgress = ((int)AudioEngine.CurrentTime - AudioEngine.BeatOffset) % (int)AudioEngine.BeatLength;
+			beatProgress = (int)(((int)AudioEngine.CurrentTime - AudioEngine.BeatOffset) % (int)AudioEngine.BeatLength);
 			beatLength = (int)AudioEngine.BeatLength;
 		}
 		// Progress wraps at every beat, so these three values restart their easing on each beat.
@@ -237,7 +237,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 		SpectatorManager.SendReplayBundle(ReplayAction.SongSelect);
 		if (!hasNoBeatmaps)
 		{
-			GameHost.RefreshState();
+			GameHost.LoadComplete();
 		}
 
 		ModFlags.ResolveModConflicts();

@@ -39,9 +39,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // This spans x 270 to 1270 and y -1000 to 1000.
         this.previewBounds = new Rectangle(270, -1000, 1000, 2000);
         // This is true only when the expanded view is on and the saved search query is non-empty.
-        this.isCached = (GameConfig.ExpandedView && GameConfig.SearchQuery.Length > 0);
-        this.canEdit = (GameHost.Mode == GameMode.SelectPlay);
-        this.isMatchSetup = (GameHost.Mode == GameMode.SelectMulti);
+        this.isCached = (ConfigManager.ExpandedView && ConfigManager.SearchQuery.Length > 0);
+        this.canEdit = (GameHost.CurrentMode == GameMode.SelectPlay);
+        this.isMatchSetup = (GameHost.CurrentMode == GameMode.SelectMulti);
         ScoreStore.EnsureLoaded();
         if (BeatmapLibrary.SelectedBeatmapEntry != null)
         {
@@ -57,14 +57,14 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // Full screen is left whenever the mode is neither SelectPlay nor SelectMulti.
         if (!this.canEdit && !this.isMatchSetup && GameHost.GraphicsManager.IsFullScreen)
         {
-            GameHost.ToggleFullScreen();
+            GameHost.ToggleFullscreen();
         }
         // The entry is replaced when it is missing, not downloaded or not available, but only in
         // SelectPlay. List.Find returns null when no beatmap matches, so the entry can end up
         // null.
         if (BeatmapLibrary.SelectedBeatmapEntry == null || (BeatmapLibrary.SelectedBeatmapEntry != null && (!BeatmapLibrary.SelectedBeatmapEntry.IsDownloaded || !BeatmapLibrary.SelectedBeatmapEntry.IsAvailable)))
         {
-            if (GameHost.Mode == GameMode.SelectPlay)
+            if (GameHost.CurrentMode == GameMode.SelectPlay)
             {
                 // The predicate delegate is created once and cached on DelegateCache, and later
                 // screens reuse it.
@@ -73,11 +73,11 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         // These are static event sources. Each handler keeps this instance reachable until it is
         // detached.
-        KeyboardHandler.KeyPressed += new KeyboardHandler.KeyPressHandler(this.OnKeyPressed);
-        MouseManager.ScrolledRight += this.ScrollPanelRight;
-        MouseManager.ScrolledLeft += this.ScrollPanelLeft;
-        MouseManager.Clicked += this.HandleMouseInput;
-        MouseManager.SelectionChanged += this.OnSelectedIndexChanged;
+        KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(this.OnKeyPressed);
+        InputManager.OnWheelDown += this.ScrollPanelRight;
+        InputManager.OnWheelUp += this.ScrollPanelLeft;
+        InputManager.OnClick += this.HandleMouseInput;
+        InputManager.OnClickUp += this.OnSelectedIndexChanged;
         BeatmapLibrary.Updated += this.OnUpdateBeatmapStates;
         BanchoClient.Connected += new BanchoClient.GlobalEventHandler(this.MarkIntroFinished);
         this.audioSample = new SpriteManager3(true)
@@ -180,19 +180,19 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 case PlayModes.CatchTheBeat:
                     // Mode artwork is centred at half the scaled width, y 240, with alpha 70 of
                     // 255 (about 27%) at depth 0.12 so it stays faint.
-                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1941184562), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidthScaled / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
+                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1941184562), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
                     this.audioSample.AddSprite(this.cancelSound);
                     break;
                 case PlayModes.Taiko:
-                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1978665554), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidthScaled / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
+                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1978665554), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
                     this.audioSample.AddSprite(this.cancelSound);
                     break;
                 case PlayModes.OsuMania:
-                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(344201172), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidthScaled / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
+                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(344201172), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
                     this.audioSample.AddSprite(this.cancelSound);
                     break;
                 default:
-                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(2084570197), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidthScaled / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
+                    this.cancelSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(2084570197), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 0.12f, true, new Color(255, 255, 255, 70));
                     this.audioSample.AddSprite(this.cancelSound);
                     break;
             }
@@ -207,8 +207,8 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 this.fadeOutSound.Completed += this.RequestFullReload;
                 this.audioSample.AddSprite(this.fadeOutSound);
                 // The mod selector appears only in play selection, not in multiplayer setup.
-                GameHost.ModSelector.Arrange(new Vector2(328f, 429f), false, 0);
-                this.audioSample.AddSpriteList(GameHost.ModSelector.SpriteList);
+                GameHost.LocalUser.BuildSprites(new Vector2(328f, 429f), false, 0);
+                this.audioSample.AddSpriteList(GameHost.LocalUser.Sprites);
             }
             this.checkedIcon = SkinManager.Load(Module1.ry<string>(1676679662));
             this.rightIcon = SkinManager.Load(Module1.ry<string>(1878553354));
@@ -217,10 +217,10 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             int buttonX = 142;
             int buttonSpacing = 18;
             // The icon and tooltip both follow ExpandedView as it is when the screen is built.
-            this.toggleButton = new AnimatedSprite2(GameConfig.ExpandedView ? this.checkedIcon : this.rightIcon, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.White);
+            this.toggleButton = new AnimatedSprite2(ConfigManager.ExpandedView ? this.checkedIcon : this.rightIcon, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.White);
             this.toggleButton.Completed += this.OnToggleExpand;
             this.toggleButton.hasAnimations = true;
-            this.toggleButton.assetName = (GameConfig.ExpandedView ? Messages.CollapseTooltip : Messages.ExpandTooltip);
+            this.toggleButton.assetName = (ConfigManager.ExpandedView ? Messages.CollapseTooltip : Messages.ExpandTooltip);
             this.toggleButton.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
             this.audioSample.AddSprite(this.toggleButton);
             buttonX += buttonSpacing;
@@ -454,21 +454,21 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             this.isPreviewPaused = status;
             this.ArrangeHitResults(false);
         };
-        this.firstOptionToggle = new ToggleButton(this.audioSample, Messages.FirstFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, GameConfig.FirstFilterOption)
+        this.firstOptionToggle = new ToggleButton(this.audioSample, Messages.FirstFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, ConfigManager.FirstFilterOption)
         {
             Tooltip = Messages.FirstFilterOptionTooltip
         };
         this.firstOptionToggle.StatusChanged += delegate(object sender, bool status)
         {
-            GameConfig.FirstFilterOption = status;
+            ConfigManager.FirstFilterOption = status;
         };
-        this.menuRowFive = new ToggleButton(this.audioSample, Messages.SecondFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, GameConfig.SecondFilterOption)
+        this.menuRowFive = new ToggleButton(this.audioSample, Messages.SecondFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, ConfigManager.SecondFilterOption)
         {
             Tooltip = Messages.SecondFilterOptionTooltip
         };
         this.menuRowFive.StatusChanged += delegate(object sender, bool status)
         {
-            GameConfig.SecondFilterOption = status;
+            ConfigManager.SecondFilterOption = status;
         };
         this.ArrangeRowsInstant();
         this.resizeSetter = new TextSprite(Messages.SearchPrompt, 13f, new Vector2(220f, 54f), Vector2.Zero, 0.81f, true, Color.White, false);

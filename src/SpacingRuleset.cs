@@ -37,13 +37,13 @@ internal class SpacingRuleset : AiModRuleset
     {
     }
 
-    protected override void ProcessObjects(List<HitObjectBase> hitObjects)
+    protected override void ProcessObjects(List<HitObject> hitObjects)
     {
         CheckSpacingConsistency(hitObjects);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void CheckSpacingConsistency(List<HitObjectBase> hitObjects)
+    private void CheckSpacingConsistency(List<HitObject> hitObjects)
     {
         if (BeatmapLibrary.SelectedBeatmapEntry.PlayMode == PlayModes.Taiko)
         {
@@ -52,15 +52,15 @@ internal class SpacingRuleset : AiModRuleset
 
         // Holds the reference speed for the current combo. Near zero means no reference yet.
         float lastDistanceThrough = 0f;
-        HitObjectBase precedingObjectToLastDistanceThrough = null;
-        HitObjectBase followingObjectToLastDistanceThrough = null;
+        HitObject precedingObjectToLastDistanceThrough = null;
+        HitObject followingObjectToLastDistanceThrough = null;
         for (int i = 0; i < hitObjects.Count; i++)
         {
             int chainIndex = i;
             bool isLastObject = i == hitObjects.Count - 1;
 
-            HitObjectBase firstObjectInChain = hitObjects[chainIndex];
-            HitObjectBase secondObjectInChain = isLastObject ? null : hitObjects[chainIndex + 1];
+            HitObject firstObjectInChain = hitObjects[chainIndex];
+            HitObject secondObjectInChain = isLastObject ? null : hitObjects[chainIndex + 1];
             // A pair is skipped when its second object starts a new combo or is a hold object. The
             // last object has no successor.
             if (!isLastObject && !secondObjectInChain.NewCombo && !(secondObjectInChain is HoldObjectBase))
@@ -80,10 +80,10 @@ internal class SpacingRuleset : AiModRuleset
                     // The preceding and following references are declared outside the loop and
                     // keep changing. The delegate needs its own copies to re-check this exact pair
                     // later.
-                    HitObjectBase cachedFirstObjectInChain = firstObjectInChain;
-                    HitObjectBase cachedSecondObjectInChain = secondObjectInChain;
-                    HitObjectBase cachedPrecedingObject = precedingObjectToLastDistanceThrough;
-                    HitObjectBase cachedFollowingObject = followingObjectToLastDistanceThrough;
+                    HitObject cachedFirstObjectInChain = firstObjectInChain;
+                    HitObject cachedSecondObjectInChain = secondObjectInChain;
+                    HitObject cachedPrecedingObject = precedingObjectToLastDistanceThrough;
+                    HitObject cachedFollowingObject = followingObjectToLastDistanceThrough;
 
                     BeenCorrectedDelegate beenCorrectedDelegate = delegate
                     {
@@ -101,7 +101,7 @@ internal class SpacingRuleset : AiModRuleset
     /// Example: 100 units over a 250 ms gap gives 0.4. A zero gap gives infinity, or NaN when the
     /// distance is also zero.
     /// </summary>
-    private static float GetMovementSpeed(HitObjectBase a, HitObjectBase b)
+    private static float GetMovementSpeed(HitObject a, HitObject b)
     {
         return Vector2.Distance(a.EndPosition, b.Position) / (b.StartTime - a.EndTime);
     }

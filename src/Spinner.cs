@@ -79,17 +79,17 @@ class Spinner : HoldObjectBase
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void InitializeSprites()
     {
-        if (GameHost.Mode == GameMode.Play)
+        if (GameHost.CurrentMode == GameMode.Play)
         {
-            glowSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgp", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 335), SpriteManager3.NormalizeTime(StartTime + 2), false, Color.White);
-            glowSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - (BeatmapData.PreEmpt / 2), StartTime));
+            glowSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgp", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 335), SpriteManager3.NormalizeTime(StartTime + 2), false, Color.White);
+            glowSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - (BeatmapData.PreEmptTime / 2), StartTime));
             // The fade-out starts at most 400 ms before the end. On shorter spinners it starts at
             // StartTime.
             glowSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, EndTime - Math.Min(400, EndTime - StartTime), EndTime));
-            spriteCollection.Add(glowSprite);
-            burstSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgq", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 115), SpriteManager3.NormalizeTime(StartTime + 3), false, Color.White);
+            SpriteCollection.Add(glowSprite);
+            burstSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgq", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 115), SpriteManager3.NormalizeTime(StartTime + 3), false, Color.White);
             burstSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 0, StartTime, EndTime));
-            spriteCollection.Add(burstSprite);
+            SpriteCollection.Add(burstSprite);
         }
     }
 
@@ -104,23 +104,23 @@ class Spinner : HoldObjectBase
 
         // SpunOut or autopilot greys the spinner in Play mode, because the spin is driven by the
         // game.
-        Color skinColour = GameHost.Mode == GameMode.Play && (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.SpunOut) || GameplayComponent.IsAutopilotEnabled) ? (Color.Gray) : (Color.White);
+        Color skinColour = GameHost.CurrentMode == GameMode.Play && (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SpunOut) || GameplayComponent.IsAutopilotEnabled) ? (Color.Gray) : (Color.White);
         SkinTexture spinWaitTexture;
-        if (GameHost.Mode == GameMode.Play && SkinManager.Config.ShowLetterbox)
+        if (GameHost.CurrentMode == GameMode.Play && SkinManager.Config.ShowLetterbox)
         {
-            AnimatedSprite2 bar = new AnimatedSprite2(GameHost.WhitePixel, SpriteField.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, 0), SpriteManager3.NormalizeTime(StartTime - 1), false, Color.Black);
+            AnimatedSprite2 bar = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, 0), SpriteManager3.NormalizeTime(StartTime - 1), false, Color.Black);
             bar.scaleValue = 1.6f;
             bar.isCulledOnScreen = true;
             bar.Scale = new Vector2(640, baseY);
-            spriteCollection.Add(bar);
+            SpriteCollection.Add(bar);
             if (GameHost.IsWidescreen)
             {
                 // The bottom bar runs from 461 to 480, the full height of the 640x480 field.
-                bar = new AnimatedSprite2(GameHost.WhitePixel, SpriteField.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, 461), SpriteManager3.NormalizeTime(StartTime - 1), false, Color.Black);
+                bar = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, 461), SpriteManager3.NormalizeTime(StartTime - 1), false, Color.Black);
                 bar.scaleValue = 1.6f;
                 bar.isCulledOnScreen = true;
                 bar.Scale = new Vector2(640, 19);
-                spriteCollection.Add(bar);
+                SpriteCollection.Add(bar);
             }
         }
 
@@ -129,42 +129,42 @@ class Spinner : HoldObjectBase
         {
             backgroundTexture = SkinManager.LoadTexture("dgr", true, false, true, SkinSource.All);
         }
-        topLeftSprite = new AnimatedSprite2(backgroundTexture, SpriteField.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, baseY), SpriteManager3.NormalizeTime(StartTime - 1), false, skinColour);
-        spriteCollection.Add(topLeftSprite);
+        topLeftSprite = new AnimatedSprite2(backgroundTexture, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, baseY), SpriteManager3.NormalizeTime(StartTime - 1), false, skinColour);
+        SpriteCollection.Add(topLeftSprite);
 
-        spinnerDisc = new AnimatedSprite2(SkinManager.LoadTexture("dgs", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime), false, skinColour);
-        spriteCollection.Add(spinnerDisc);
+        spinnerDisc = new AnimatedSprite2(SkinManager.LoadTexture("dgs", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime), false, skinColour);
+        SpriteCollection.Add(spinnerDisc);
 
-        spinnerMeter = new AnimatedSprite2(SkinManager.LoadTexture("dgt", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, baseY), SpriteManager3.NormalizeTime(StartTime + 1), false, skinColour);
+        spinnerMeter = new AnimatedSprite2(SkinManager.LoadTexture("dgt", true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, baseY), SpriteManager3.NormalizeTime(StartTime + 1), false, skinColour);
         spinnerMeter.layoutHeight = 0;
-        spriteCollection.Add(spinnerMeter);
-        if (GameHost.Mode == GameMode.Play)
+        SpriteCollection.Add(spinnerMeter);
+        if (GameHost.CurrentMode == GameMode.Play)
         {
-            hintSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgu", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(233, 445), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
-            rpmText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, SpriteField.Standard, Anchor.TopRight, RestartTarget.Audio, new Vector2(400, 448), SpriteManager3.NormalizeTime(StartTime + 4), false, skinColour);
+            hintSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgu", true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(233, 445), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
+            rpmText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, FieldType.Standard, Anchor.TopRight, RestartTarget.Audio, new Vector2(400, 448), SpriteManager3.NormalizeTime(StartTime + 4), false, skinColour);
             rpmText.scaleValue = 0.9f;
-            spriteCollection.Add(rpmText);
-            spriteCollection.Add(hintSprite);
+            SpriteCollection.Add(rpmText);
+            SpriteCollection.Add(hintSprite);
         }
 
         spinWaitTexture = SkinManager.LoadTexture("spinner-spinwait", true, true, true, SkinSource.All);
         useAlternateSprite = SkinManager.UseNewSpinner || spinWaitTexture != null;
         if (useAlternateSprite)
         {
-            scaleSprite = new AnimatedSprite2(SkinManager.LoadTexture("dhk", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime + 2), false, skinColour);
+            scaleSprite = new AnimatedSprite2(SkinManager.LoadTexture("dhk", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime + 2), false, skinColour);
         }
         else
         {
-            scaleSprite = new AnimatedSprite2(SkinManager.LoadTexture("dhk", true, false, true, SkinSource.All), SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime + 2), false,
+            scaleSprite = new AnimatedSprite2(SkinManager.LoadTexture("dhk", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 219), SpriteManager3.NormalizeTime(StartTime + 2), false,
                 SkinManager.GetColour("spinner-spinfast", true));
         }
         // Under Hidden the scale sprite is never added, although it still gets its transforms.
-        if (GameplayComponent.ActiveMods == null || !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.Hidden))
+        if (GameplayComponent.ActiveMods == null || !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Hidden))
         {
-            spriteCollection.Add(scaleSprite);
+            SpriteCollection.Add(scaleSprite);
         }
-        bonusText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, SpriteField.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 299), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
-        spriteCollection.Add(bonusText);
+        bonusText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 299), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
+        SpriteCollection.Add(bonusText);
     }
 
     public override int ComboNumber
@@ -191,12 +191,12 @@ class Spinner : HoldObjectBase
         }
     }
 
-    internal override bool IsInDrawWindow
+    internal override bool IsWithinDisplayWindow
     {
         get
         {
             // Visible from PreEmpt before StartTime through EndTime, inclusive at both ends.
-            return (Clock<int>.Get(AudioEngine.Time) >= StartTime - BeatmapData.PreEmpt && Clock<int>.Get(AudioEngine.Time) <= EndTime);
+            return (Clock<int>.Read(AudioEngine.CurrentTime) >= StartTime - BeatmapData.PreEmptTime && Clock<int>.Read(AudioEngine.CurrentTime) <= EndTime);
         }
     }
 
@@ -211,13 +211,13 @@ class Spinner : HoldObjectBase
     {
         get
         {
-            return new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmpt, StartTime);
+            return new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmptTime, StartTime);
         }
     }
 
     protected virtual void RefreshTransforms()
     {
-        foreach (AnimatedSprite2 s in spriteCollection)
+        foreach (AnimatedSprite2 s in SpriteCollection)
         {
             // Sprites with Lifetime -5 keep their own transformations.
             if (s.Lifetime != -5)
@@ -244,11 +244,11 @@ class Spinner : HoldObjectBase
         if (rpmText != null)
         {
             // The rpm text and the hint slide up 50 units into place while the spinner fades in.
-            rpmText.transformations.Add(new Transformation(rpmText.Position + new Vector2(0, 50), rpmText.Position, StartTime - BeatmapData.PreEmpt, StartTime, FadeDirection.In));
+            rpmText.transformations.Add(new Transformation(rpmText.Position + new Vector2(0, 50), rpmText.Position, StartTime - BeatmapData.PreEmptTime, StartTime, FadeDirection.In));
         }
         if (hintSprite != null)
         {
-            hintSprite.transformations.Add(new Transformation(hintSprite.Position + new Vector2(0, 50), hintSprite.Position, StartTime - BeatmapData.PreEmpt, StartTime, FadeDirection.In));
+            hintSprite.transformations.Add(new Transformation(hintSprite.Position + new Vector2(0, 50), hintSprite.Position, StartTime - BeatmapData.PreEmptTime, StartTime, FadeDirection.In));
         }
         spinStep = 0;
         // Example: a 3000 ms spinner with a ratio of 3 needs 9 counted steps.
@@ -258,14 +258,14 @@ class Spinner : HoldObjectBase
         acceleration = 0.00008 + Math.Max(0, (5000 - (EndTime - StartTime)) / 1000.0 / 2000.0);
     }
 
-    internal override void OnReset()
+    internal override void ResetState()
     {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void UpdateSpinner()
+    internal override void UpdateState()
     {
-        if (isHitFinished || !InputState.GameActive || Clock<int>.Get(AudioEngine.Time) < StartTime)
+        if (isHitFinished || !InputState.GameActive || Clock<int>.Read(AudioEngine.CurrentTime) < StartTime)
             return;
 
         updateCount++;
@@ -281,14 +281,14 @@ class Spinner : HoldObjectBase
         // The argument is the percentage of required rotations, for example 5 of 20 gives 25.
         UpdateMeter((int)((float)rotationCount / requiredSpins * 100));
 
-        if (GameHost.Mode == GameMode.Edit)
+        if (GameHost.CurrentMode == GameMode.Edit)
         {
             // In Edit mode the disc animates through requiredSpins half-turns and spinStep follows
             // the clock, not the input.
             rotationTransform.EndValue = (float)(requiredSpins * Math.PI);
-            spinStep = (int)((Clock<int>.Get(AudioEngine.Time) - StartTime) / 1000f * BeatmapData.SpinnerRotationRatio);
+            spinStep = (int)((Clock<int>.Read(AudioEngine.CurrentTime) - StartTime) / 1000f * BeatmapData.SpinnerRotationRatio);
         }
-        else if (Clock<int>.Get(AudioEngine.Time) < EndTime && Clock<int>.Get(AudioEngine.Time) > StartTime && !GameplayComponent.ShowHitErrors)
+        else if (Clock<int>.Read(AudioEngine.CurrentTime) < EndTime && Clock<int>.Read(AudioEngine.CurrentTime) > StartTime && !GameplayComponent.ShowHitErrors)
         {
             if (spinnerDisc.transformations.Contains(rotationTransform))
                 spinnerDisc.transformations.Remove(rotationTransform);
@@ -297,7 +297,7 @@ class Spinner : HoldObjectBase
             double step = acceleration * FrameLength;
             // Autopilot applies in every mode. SpunOut applies only in Play. Either one pins the
             // velocity at 0.03.
-            if (GameHost.Mode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.SpunOut) || GameplayComponent.IsAutopilotEnabled)
+            if (GameHost.CurrentMode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SpunOut) || GameplayComponent.IsAutopilotEnabled)
             {
                 spinVelocity = 0.03;
             }
@@ -322,16 +322,16 @@ class Spinner : HoldObjectBase
             }
             else
             {
-                PauseSpinSound();
+                PauseSounds();
             }
 
             // spinStep counts half-turns of the disc. DoubleTime scales the count by 1.5 and
             // HalfTime by 0.75.
-            if (GameHost.Mode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.DoubleTime))
+            if (GameHost.CurrentMode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
             {
                 spinStep = (int)(spinnerDisc.rotation / (Math.PI) * 1.5);
             }
-            else if (GameHost.Mode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Value, Mods.HalfTime))
+            else if (GameHost.CurrentMode == GameMode.Play && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
             {
                 spinStep = (int)(spinnerDisc.rotation / (Math.PI) * 0.75);
             }
@@ -352,9 +352,9 @@ class Spinner : HoldObjectBase
                 glowSprite.FadeOut(100);
 
                 burstSprite.transformations.Clear();
-                burstSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, Clock<int>.Get(AudioEngine.Time), Math.Min(EndTime, Clock<int>.Get(AudioEngine.Time) + 400), FadeDirection.In));
-                burstSprite.transformations.Add(new Transformation(TransformationType.Scale, 2f, 0.8f, Clock<int>.Get(AudioEngine.Time), Math.Min(EndTime, Clock<int>.Get(AudioEngine.Time) + 240), FadeDirection.In));
-                burstSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.8f, 1f, Math.Min(EndTime, Clock<int>.Get(AudioEngine.Time) + 240), Math.Min(EndTime, Clock<int>.Get(AudioEngine.Time) + 400), FadeDirection.None));
+                burstSprite.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, Clock<int>.Read(AudioEngine.CurrentTime), Math.Min(EndTime, Clock<int>.Read(AudioEngine.CurrentTime) + 400), FadeDirection.In));
+                burstSprite.transformations.Add(new Transformation(TransformationType.Scale, 2f, 0.8f, Clock<int>.Read(AudioEngine.CurrentTime), Math.Min(EndTime, Clock<int>.Read(AudioEngine.CurrentTime) + 240), FadeDirection.In));
+                burstSprite.transformations.Add(new Transformation(TransformationType.Scale, 0.8f, 1f, Math.Min(EndTime, Clock<int>.Read(AudioEngine.CurrentTime) + 240), Math.Min(EndTime, Clock<int>.Read(AudioEngine.CurrentTime) + 400), FadeDirection.None));
                 burstSprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0, EndTime - 50, EndTime));
             }
         }
@@ -362,7 +362,7 @@ class Spinner : HoldObjectBase
         // The glow goes out on the first rotation counted more than 500 ms after the start.
         if (rotationCount > 0 && !glowFaded)
         {
-            if (glowSprite != null && Clock<int>.Get(AudioEngine.Time) > StartTime + 500)
+            if (glowSprite != null && Clock<int>.Read(AudioEngine.CurrentTime) > StartTime + 500)
             {
                 glowSprite.FadeOut(300);
                 glowFaded = true;
@@ -385,7 +385,7 @@ class Spinner : HoldObjectBase
         Bass.BASS_ChannelSetAttribute(AudioEngine.SpinnerChannel, BASSAttribute.BASS_ATTRIB_VOL, AudioEngine.Volume / 100.0f);
     }
 
-    internal override void PauseSpinSound()
+    internal override void PauseSounds()
     {
         Bass.BASS_ChannelPause(AudioEngine.SpinnerChannel);
     }
@@ -415,13 +415,13 @@ class Spinner : HoldObjectBase
         }
     }
 
-    internal override void SetTint(Color color, bool feed = true)
+    internal override void ApplyColour(Color color, bool feed = true)
     {
     }
 
-    internal override HitResult ResolveHitResult()
+    internal override HitResult EvaluateHit()
     {
-        PauseSpinSound();
+        PauseSounds();
         isHitFinished = true;
         HitResult returnType = HitResult.Miss;
 
@@ -442,17 +442,17 @@ class Spinner : HoldObjectBase
 
         if ((int)returnType > 0)
         {
-            ScheduleHitSound();
+            PlayHitSound();
         }
 
         return returnType;
     }
 
-    internal override HitObject CreateCopy()
+    internal override HitObject Clone()
     {
         // The new spinner rebuilds its own sprites. Only sample settings are copied, not spin
         // progress.
-        HitObject copy = new Spinner(StartTime, EndTime, soundType);
+        HitObject copy = new Spinner(StartTime, EndTime, SoundType);
 
         copy.SampleSet = SampleSet;
         copy.NewCombo = NewCombo;
@@ -461,17 +461,17 @@ class Spinner : HoldObjectBase
         return copy;
     }
 
-    internal override void ShowSpinnerHighlight()
+    internal override void FadeLabelIn()
     {
         spinnerDisc.Colour = Color.BlueViolet;
     }
 
-    internal override void ClearSpinnerHighlight()
+    internal override void FadeLabelOut()
     {
         spinnerDisc.Colour = Color.White;
     }
 
-    internal override void ShiftStartTime(int time)
+    internal override void SetStartTime(int time)
     {
         // Both ends move by the same offset, so the length and requiredSpins stay the same.
         int offset = time - StartTime;
@@ -483,7 +483,7 @@ class Spinner : HoldObjectBase
     {
     }
 
-    internal override HitResult HandleCursorInput(Vector2 mousePosition)
+    internal override HitResult CheckTap(Vector2 mousePosition)
     {
         if (!InputState.GameActive)
             return HitResult.Ignore;
@@ -528,7 +528,7 @@ class Spinner : HoldObjectBase
             // movement always counts.
             if (!GameplayComponent.IsPaused
                 && ((InputState.LeftButton == ButtonState.Released && InputState.RightButton == ButtonState.Released)
-                    || (Clock<int>.Get(AudioEngine.Time) < StartTime || Clock<int>.Get(AudioEngine.Time) > EndTime)))
+                    || (Clock<int>.Read(AudioEngine.CurrentTime) < StartTime || Clock<int>.Read(AudioEngine.CurrentTime) > EndTime)))
             {
                 du = 0;
             }
@@ -538,11 +538,11 @@ class Spinner : HoldObjectBase
                 // If the cursor is farther out than 333 * WindowRatio, it is pulled back along the
                 // same direction onto that circle. This only happens in windowed mode with the
                 // cursor unlocked.
-                if (distance > GameHost.WindowRatio * 666f / 2f && !InputState.CursorLocked && !GameHost.GraphicsManager.IsFullScreen)
+                if (distance > GameHost.WindowRatio * 666f / 2f && !ConfigManager.LockCursor && !GameHost.GraphicsManager.IsFullScreen)
                 {
                     Vector2 cursorTarget = spinnerDisc.Offset + diff * (float)(GameHost.WindowRatio * 666f / 2f / distance);
                     CursorManager.Target = cursorTarget;
-                    CursorManager.LastPosition = new Point((int)cursorTarget.X, (int)cursorTarget.Y);
+                    InputManager.MousePosition = new Point((int)cursorTarget.X, (int)cursorTarget.Y);
                     Mouse.SetPosition((int)cursorTarget.X, (int)cursorTarget.Y);
                 }
             }
@@ -586,8 +586,8 @@ class Spinner : HoldObjectBase
 
                 bonusText.Text = (1000 * (rotationCount - (requiredSpins + 3)) / 2).ToString();
                 bonusText.transformations.Clear();
-                bonusText.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Get(AudioEngine.Time), Clock<int>.Get(AudioEngine.Time) + 800));
-                bonusText.transformations.Add(new Transformation(TransformationType.Scale, 1.28f, 2.0f, Clock<int>.Get(AudioEngine.Time), Clock<int>.Get(AudioEngine.Time) + 800));
+                bonusText.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 800));
+                bonusText.transformations.Add(new Transformation(TransformationType.Scale, 1.28f, 2.0f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 800));
                 bonusText.transformations[0].Easing = FadeDirection.In;
                 bonusText.transformations[1].Easing = FadeDirection.In;
                 // Hides the bonus text 800 ms after the spinner ends.

@@ -59,8 +59,8 @@ internal class SpriteManager3 : IDisposable
 
         Sprites = new List<AnimatedSprite2>();
 
-        MouseManager.OnClick += MouseClicked;
-        MouseManager.OnDoubleClick += MouseDoubleClicked;
+        InputManager.OnClick += MouseClicked;
+        InputManager.OnDoubleClick += MouseDoubleClicked;
 
         UseHostOffset = !ignoreOffset;
 
@@ -157,8 +157,8 @@ internal class SpriteManager3 : IDisposable
         // The click is dropped unless every gate passes. Only then does the hovered sprite fire
         // TriggerCompleted and ClickHandled get set.
         if (!RequireButtonHeld
-            || MouseManager.RightButton == ButtonState.Pressed
-            || (!doubleClick && !MouseManager.IsHolding && (GameHost.CurrentMode != GameMode.Play || InputState.IsPaused || InputState.IsBlocked)
+            || InputState.RightButton == ButtonState.Pressed
+            || (!doubleClick && !InputManager.IsHolding && (GameHost.CurrentMode != GameMode.Play || InputState.IsPaused || InputState.IsBlocked)
                 || (ClickHandled || (!ActiveSprite.hasAnimations && !ActiveSprite.isReversed ||
                                      (!ActiveSprite.isFinishedFlag || doubleClick && !ActiveSprite.isReversed)))))
         {
@@ -293,8 +293,8 @@ internal class SpriteManager3 : IDisposable
 
         // The mouse and host events are static, so without unsubscribing they would keep this
         // manager reachable and still handling clicks.
-        MouseManager.OnClick -= MouseClicked;
-        MouseManager.OnDoubleClick -= MouseDoubleClicked;
+        InputManager.OnClick -= MouseClicked;
+        InputManager.OnDoubleClick -= MouseDoubleClicked;
         GameHost.TexturesReloaded -= HandleTextureReset;
     }
 
@@ -1093,12 +1093,12 @@ internal class SpriteManager3 : IDisposable
 
                                 break;
                             case FieldType.Gamefield512x384Wide:
-                                scaleFactor *= BeatmapData.GamefieldSpriteRatio;
+                                scaleFactor *= BeatmapData.SpriteRatio;
 
                                 GameHost.GamefieldToScreenWide(ref sprite.Offset);
                                 break;
                             case FieldType.Gamefield512x384:
-                                scaleFactor *= BeatmapData.GamefieldSpriteRatio;
+                                scaleFactor *= BeatmapData.SpriteRatio;
                                 GameHost.GamefieldToScreen(ref sprite.Offset);
                                 break;
                             case FieldType.Gamefield640x480:
@@ -1469,19 +1469,19 @@ internal class SpriteManager3 : IDisposable
                 // Detached sprites are hit-tested as a circle around Offset. Example: depth 64 and
                 // WindowRatio 1.5 give a radius of 48 pixels.
                 float r = sprite.depth * GameHost.WindowRatio / 2f;
-                if (MouseManager.IsCursorVisible)
+                if (InputManager.IsCursorVisible)
                 {
                     // A sprite takes the hover if it is the first hit this pass or was added
                     // earlier (lower sequenceDuration) than the current holder. Sprites that opted
                     // out with a negative sequenceDuration therefore win over all numbered ones.
                     if (!hoverFound || sprite.sequenceDuration < hoveredOrder)
                     {
-                        if (!sprite.isDetached && sprite.BlendMode.Contains(MouseManager.CursorPoint) ||
-                            sprite.isDetached && Vector2.DistanceSquared(MouseManager.CursorPosition, sprite.Offset) < r * r)
+                        if (!sprite.isDetached && sprite.BlendMode.Contains(InputManager.CursorPosition) ||
+                            sprite.isDetached && Vector2.DistanceSquared(InputManager.CursorPosition, sprite.Offset) < r * r)
                         {
                             // When clip offsets apply, the cursor must also be inside the clip
                             // area, so parts outside the view cannot be hovered.
-                            if (!ApplyClipOffset || ClipRect.Contains(MouseManager.CursorPoint))
+                            if (!ApplyClipOffset || ClipRect.Contains(InputManager.CursorPosition))
                             {
                                 if (ActiveSprite != null)
                                 {

@@ -106,17 +106,17 @@ partial class StoryboardController : System.IDisposable
         this.beatmapData = beatmapData;
 
         CurrentColour = new Color(163, 162, 255);
-        ColourSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1565041336), true, false, true, SkinSource.All), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, Vector2.Zero, 0, true, CurrentColour, "sb/ranking-clear-passing");
+        ColourSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1565041336), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, Vector2.Zero, 0, true, CurrentColour, "sb/ranking-clear-passing");
 
-        topLetterbox = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 0), 0.9f, true, Color.TransparentBlack);
+        topLetterbox = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 0), 0.9f, true, Color.TransparentBlack);
         topLetterbox.isCulledOnScreen = true;
         // Each bar is an eighth of the height; the bottom one starts at seven eighths, so 480
         // gives bars 60 tall with the bottom one at 420.
-        topLetterbox.Scale = new Vector2(GameHost.aad, GameHost.aae * 0.125f);
+        topLetterbox.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight * 0.125f);
 
-        bottomLetterbox = new AnimatedSprite2(GameHost.pagNlDePZnlZ32DLx41c18A, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, (float)(GameHost.MMfozGyFVHhpb10xjUTysgRdaIqyb7ySLre1uHYznj7L * .875)), 0.9f, true, Color.TransparentBlack);
+        bottomLetterbox = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, (float)(GameHost.BaseHeight * .875)), 0.9f, true, Color.TransparentBlack);
         bottomLetterbox.isCulledOnScreen = true;
-        bottomLetterbox.Scale = new Vector2(GameHost.aad, GameHost.aae * 0.125f);
+        bottomLetterbox.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight * 0.125f);
 
         // Same reset call ReloadElements makes before re-registering elements.
         LUyW3tRl0ud77aBkhqDcMqo();
@@ -173,7 +173,7 @@ partial class StoryboardController : System.IDisposable
                 if (Background != null && element.FilePath == Background.FilePath)
                 {
                     BackgroundReplaced = true;
-                    if (GameHost.aao == GameMode.Edit)
+                    if (GameHost.CurrentMode == GameMode.Edit)
                     {
                         if (Background.Container != null)
                             Background.Container.isClipped = true;
@@ -283,20 +283,20 @@ partial class StoryboardController : System.IDisposable
                     {
                         SkinTexture texture = SkinManager.cpc(path, SkinSource.Beatmap);
                         AnimatedSprite2 sprite = null;
-                        Vector2 size = new Vector2(GameHost.aab / 2, GameHost.MMfozGyFVHhpb10xjUTysgRdaIqyb7ySLre1uHYznj7L / 2);
+                        Vector2 size = new Vector2(GameHost.BaseWidth / 2, GameHost.BaseHeight / 2);
                         // A missing texture in play mode only clears the entry flag, and the
                         // sprite stays null.
-                        if (texture == null && GameHost.aao == GameMode.Play && !GameHost.aas)
+                        if (texture == null && GameHost.CurrentMode == GameMode.Play && !GameHost.IsTestMode)
                             BeatmapLibrary.SelectedBeatmapEntry.A6TvUGoYs9inZTYleLxX_4hn7EmWbJLV06ExTXxfY35F = false;
                         else
-                            sprite = new AnimatedSprite2(texture, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield640x480, Anchor.Centre, RestartTarget.Audio, size);
+                            sprite = new AnimatedSprite2(texture, FieldType.Gamefield640x480, Anchor.Centre, RestartTarget.Audio, size);
 
                         // Spans from far before the start to the end of the audio, so it is shown
                         // for the whole map.
-                        StoryboardObject backgroundElement = new StoryboardSprite(sprite, path, -100000, 1000 * AudioEngine.p9mjrtyPYbpv5HMXnk5KNqE);
+                        StoryboardObject backgroundElement = new StoryboardSprite(sprite, path, -100000, 1000 * AudioEngine.AudioLength);
 
                         // Scales the texture to fit aab: 640 over a 1280-wide texture gives 0.5.
-                        backgroundElement.Container.scaleValue = (float)GameHost.aab / backgroundElement.Container.textureWidth;
+                        backgroundElement.Container.scaleValue = (float)GameHost.BaseWidth / backgroundElement.Container.textureWidth;
                         backgroundElement.Container.isFlipped = true;
                         backgroundElement.Container.yot2bIcGYNQiqV_o8c2dyns = backgroundDepth;
                         backgroundElement.Kind = ElementKind.Background;
@@ -324,12 +324,12 @@ partial class StoryboardController : System.IDisposable
                         VideoElement video = null;
                         // A failed video load only shows a notification. The element is still
                         // registered with no video.
-                        if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.eMGs2F9moR84hpTQ0Ti9BxA && (GameHost.aao != GameMode.Edit || Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hch) && !ModFlags.TouchDevice)
+                        if (ConfigManager.ShowBackgroundVideo && (GameHost.CurrentMode != GameMode.Edit || ConfigManager.hch) && !ModFlags.TouchDevice)
                         {
                             try
                             {
                                 video = new VideoElement(path, time);
-                                video.scaleValue = (float)GameHost.aab / video.layoutWidth;
+                                video.scaleValue = (float)GameHost.BaseWidth / video.layoutWidth;
 
                                 Videos.Add(video);
                             }
@@ -422,13 +422,13 @@ partial class StoryboardController : System.IDisposable
     {
         bool breakCurrent = false;
 
-        if (beatmapData.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod > 0)
+        if (beatmapData.HitObjectCount > 0)
         {
             // else-if lets at most one of the two flags change per frame. The first object counts
             // as begun one lead-in time before its start.
-            if (beforeFirstObject && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) > beatmapData.cus[0].StartTime - BeatmapData.AakKqj9aKXWlOfMqfYyObnI)
+            if (beforeFirstObject && Clock<int>.Read(AudioEngine.CurrentTime) > beatmapData.HitObjects[0].StartTime - BeatmapData.PreEmptTime)
                 beforeFirstObject = false;
-            else if (!afterLastObject && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) > beatmapData.cus[beatmapData.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].EndTime)
+            else if (!afterLastObject && Clock<int>.Read(AudioEngine.CurrentTime) > beatmapData.HitObjects[beatmapData.HitObjectCount - 1].EndTime)
                 afterLastObject = true;
         }
         else
@@ -439,14 +439,14 @@ partial class StoryboardController : System.IDisposable
         }
 
         // In play, the time before the first object and after the last counts as a break.
-        if (GameHost.aao == GameMode.Play && (beforeFirstObject || afterLastObject))
+        if (GameHost.CurrentMode == GameMode.Play && (beforeFirstObject || afterLastObject))
             breakCurrent = true;
 
         for (int i = 0; i < BreakPeriods.Count; i++)
         {
             BreakPeriod breakPeriod = BreakPeriods[i];
 
-            if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) >= breakPeriod.StartTime && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) <= breakPeriod.EndTime)
+            if (Clock<int>.Read(AudioEngine.CurrentTime) >= breakPeriod.StartTime && Clock<int>.Read(AudioEngine.CurrentTime) <= breakPeriod.EndTime)
             {
                 breakCurrent = true;
                 CurrentBreak = breakPeriod;
@@ -456,7 +456,7 @@ partial class StoryboardController : System.IDisposable
 
         // isFailing follows GameplayComponent.HasStarted. The layers and samples below are only
         // switched when it changes.
-        if (GameHost.aao == GameMode.Play && GameplayComponent.HasStarted != isFailing)
+        if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.HasStarted != isFailing)
         {
             isFailing = GameplayComponent.HasStarted;
             if (isFailing)
@@ -508,7 +508,7 @@ partial class StoryboardController : System.IDisposable
 
         // Queues the clear message only when a break ends, because WasPlaying holds last frame's
         // break state.
-        if (GameHost.aao == GameMode.Play && breakCurrent != WasPlaying && !breakCurrent)
+        if (GameHost.CurrentMode == GameMode.Play && breakCurrent != WasPlaying && !breakCurrent)
             NotificationManager.QueueClearMessage();
 
         WasPlaying = breakCurrent;
@@ -534,11 +534,11 @@ partial class StoryboardController : System.IDisposable
             // opacity.
             this.backgroundOpacity = 1 - video.Opacity;
             video.bzl();
-            double d = Math.Abs(video.bzh.hrx - (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.PGIuA5NSONldt8BCmhPGcH0of8Au2bPBYJV9QWjK2CjI) - video.XQb3G6z_2vFxiBjzkbSY1IY));
+            double d = Math.Abs(video.bzh.hrx - (Clock<int>.Read(AudioEngine.CurrentTime) - video.XQb3G6z_2vFxiBjzkbSY1IY));
 
-            // The drift allowed before seeking is 250 ms scaled by AudioEngine.hvy as a
+            // The drift allowed before seeking is 250 ms scaled by AudioEngine.PlaybackRate as a
             // percentage: 100 gives 250 ms, 150 gives 375 ms.
-            if (d > 250 * AudioEngine.hvy / 100f)
+            if (d > 250 * AudioEngine.PlaybackRate / 100f)
             {
                 // The pending-seek flag is used by the first video that needs a seek and then
                 // cleared.
@@ -581,7 +581,7 @@ partial class StoryboardController : System.IDisposable
 
     private void UpdateDim()
     {
-        if ((GameHost.aao == GameMode.Play && GameplayComponent.PlayMode2 == PlayModes.Taiko) || !GameHost.IsActive2)
+        if ((GameHost.CurrentMode == GameMode.Play && GameplayComponent.PlayMode2 == PlayModes.Taiko) || !GameHost.IsActive2)
             return;
 
         // Above MaxDim + 4 it drops 4 per frame, and this takes priority even during a break.
@@ -596,7 +596,7 @@ partial class StoryboardController : System.IDisposable
 
             // topLetterbox.Lifetime is used as a 0/1 flag for whether the bars are shown, so each
             // fade runs only once per change.
-            if (GameHost.aao == GameMode.Play && topLetterbox.Lifetime == 1 && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
+            if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 1 && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
             {
                 topLetterbox.FadeOut(200);
                 bottomLetterbox.FadeOut(200);
@@ -612,7 +612,7 @@ partial class StoryboardController : System.IDisposable
                 else
                     currentDim++;
 
-                if (GameHost.aao == GameMode.Play && topLetterbox.Lifetime == 0 && !afterLastObject && !beforeFirstObject && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
+                if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 0 && !afterLastObject && !beforeFirstObject && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
                 {
                     topLetterbox.FadeIn(200);
                     bottomLetterbox.FadeIn(200);
@@ -630,7 +630,7 @@ partial class StoryboardController : System.IDisposable
     {
         // The editor keeps its own element order. Breaks are always put in start order, because
         // ProcessEvents depends on it.
-        if (GameHost.aao != GameMode.Edit)
+        if (GameHost.CurrentMode != GameMode.Edit)
             AllElements.Sort();
 
         BreakPeriods.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
@@ -701,10 +701,10 @@ partial class StoryboardController : System.IDisposable
         {
             // Takes the first break that starts after now, which is only the next break while
             // BreakPeriods is sorted by start time.
-            BreakPeriod breakEvent = BreakPeriods.Find(e => e.StartTime > Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk));
+            BreakPeriod breakEvent = BreakPeriods.Find(e => e.StartTime > Clock<int>.Read(AudioEngine.CurrentTime));
             // Outside the editor, and when aas is false, loading may run ahead only until the next
             // break ends. Otherwise there is no limit.
-            int yieldBeforeTime = GameHost.aao != GameMode.Edit && !GameHost.aas && breakEvent != null ? breakEvent.EndTime : int.MaxValue;
+            int yieldBeforeTime = GameHost.CurrentMode != GameMode.Edit && !GameHost.IsTestMode && breakEvent != null ? breakEvent.EndTime : int.MaxValue;
             // isLoading is static, so a load still in progress blocks every instance until the
             // delegate clears it. A forced call ignores it.
             if (isLoading && !force) return;
@@ -751,7 +751,7 @@ partial class StoryboardController : System.IDisposable
                     {
                         isLoading = true;
 
-                        bool implicitSkip = GameHost.ady(delegate
+                        bool implicitSkip = GameHost.RunInBackground(delegate
                         {
                             try
                             {

@@ -144,7 +144,7 @@ internal abstract class StoryboardObject : IComparable<StoryboardObject>
             internal void OnHitObjectHit(HitObject hitObject)
             {
                 // Only hits with a positive HitValue fire.
-                if (hitObject.HitValue > 0)
+                if (hitObject.ScoreValue > 0)
                 {
                     Fire();
                 }
@@ -201,7 +201,7 @@ internal abstract class StoryboardObject : IComparable<StoryboardObject>
                 // between start and end, inclusive.
                 if (Event.TriggerEndTime != 0)
                 {
-                    int now = Clock<int>.Get(AudioEngine.Time);
+                    int now = Clock<int>.Read(AudioEngine.CurrentTime);
                     if (now < Event.TriggerStartTime || now > Event.TriggerEndTime)
                     {
                         return;
@@ -210,7 +210,7 @@ internal abstract class StoryboardObject : IComparable<StoryboardObject>
                 // Transformations from this event's last firing are removed first, so repeated
                 // firings do not stack.
                 Owner.RemoveTransformations(Event);
-                Event.LastTriggerTime = Clock<int>.Get(AudioEngine.Time);
+                Event.LastTriggerTime = Clock<int>.Read(AudioEngine.CurrentTime);
                 Owner.Container.AddTriggerTransformations(Event);
             }
         }

@@ -34,11 +34,11 @@ internal class StyleRuleset : AiModRuleset
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected override void RunLengthChecks(List<HitObjectBase> hitObjects)
+    protected override void RunLengthChecks(List<HitObject> hitObjects)
     {
         for (int i = 0; i < hitObjects.Count; i++)
         {
-            HitObjectBase currentObject = hitObjects[i];
+            HitObject currentObject = hitObjects[i];
 
             // Every object past combo number 24 gets its own report. A 30-object combo yields six.
             if (currentObject.ComboNumber > 24)
@@ -69,7 +69,7 @@ internal class StyleRuleset : AiModRuleset
             }
         }
 
-        List<TimingPoint> list = AudioEngine.ControlPoints;
+        List<TimingPoint> list = AudioEngine.TimingPoints;
         int kiaiSectionCount = 0;
         int kiaiLength = 0;
         for (int j = 0; j < list.Count; j++)

@@ -113,9 +113,9 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		get
 		{
-			// This counts TaikoLargeHit objects and compares that count with Score.hsi.
-			int num = Beatmap.cus.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderPredicate ?? (TaikoGameplayScreen.DelegateCache.IsSliderPredicate = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsLargeHit))).Count;
-			return num == Score.hsi;
+			// This counts TaikoLargeHit objects and compares that count with Score.TotalHits.
+			int num = Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderPredicate ?? (TaikoGameplayScreen.DelegateCache.IsSliderPredicate = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsLargeHit))).Count;
+			return num == Score.TotalHits;
 		}
 	}
 
@@ -123,7 +123,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		get
 		{
-			return base.IsCursorStill || InputState.yf0laRRIY3UTNL1dWs5YWsA;
+			return base.IsCursorStill || InputState.ReplayMode;
 		}
 	}
 
@@ -145,15 +145,15 @@ internal class TaikoGameplayScreen : GameplayObject
 	}
 
 	/// <summary>
-	/// True during the second half of each period of 2·AudioEngine.hvt / a, measured from
-	/// AudioEngine.hvu. For example, with hvt = 500 and a = 1 the period is 1000 and the result is
+	/// True during the second half of each period of 2·AudioEngine.BeatLength / a, measured from
+	/// AudioEngine.BeatOffset. For example, with hvt = 500 and a = 1 the period is 1000 and the result is
 	/// true for remainders 500–999. With a = 2 the period is 500 and the result is true from 250
 	/// on.
 	/// </summary>
 	internal static bool RollSwapChance(int a)
 	{
-		double hvt = AudioEngine.hvt;
-		return (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - AudioEngine.hvu) % (hvt * 2.0 / (double)a) >= hvt / (double)a;
+		double hvt = AudioEngine.BeatLength;
+		return (Clock<int>.Read(AudioEngine.CurrentTime) - AudioEngine.BeatOffset) % (hvt * 2.0 / (double)a) >= hvt / (double)a;
 	}
 
 	/// <summary>
@@ -231,7 +231,7 @@ internal class TaikoGameplayScreen : GameplayObject
 
 	/// <summary>
 	/// Keeps tiling the scrolling background. While the newest tile's right edge, in screen pixels,
-	/// is at or left of GameHost.aad, a clone is placed starting at that edge. The loop adds as
+	/// is at or left of GameHost.WindowWidth, a clone is placed starting at that edge. The loop adds as
 	/// many tiles as it takes in a single frame. Every tile's movement must be transformations[0].
 	/// </summary>
 	private void ExtendScrollingBackground()
@@ -242,8 +242,8 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		while (true)
 		{
-			float num = (scrollingSprite.Position.X + (float)scrollingSprite.layoutWidth * scrollingSprite.scaleValue * 0.625f) * GameHost._3VucJptcWY6yC9O97l3llU;
-			if (num <= GameHost.aad)
+			float num = (scrollingSprite.Position.X + (float)scrollingSprite.layoutWidth * scrollingSprite.scaleValue * 0.625f) * GameHost.WindowRatio;
+			if (num <= GameHost.WindowWidth)
 			{
 				AnimatedSprite2 previous = scrollingSprite;
 				scrollingSprite = scrollingSprite.Clone();
@@ -252,14 +252,14 @@ internal class TaikoGameplayScreen : GameplayObject
 				// that it moves at the same speed. For example, if the previous tile moved 0 →
 				// −1400 over 34400 ms and startX is 700, the clone covers −2100 and gets 2100 /
 				// 1400 · 34400 = 51600 ms.
-				float startX = num / GameHost._3VucJptcWY6yC9O97l3llU;
+				float startX = num / GameHost.WindowRatio;
 				float endX = ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].bzn.X;
 				scrollingSprite.Position.X = startX;
 				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].FtUP2xJoERnTeRvQlJrzf1c.X = startX;
 				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].bzn.X = endX;
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].bzr = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU = (int)(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + (endX - startX) / (((System.Collections.Generic.List<Transformation>)previous.transformations)[0].bzn.X - ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].FtUP2xJoERnTeRvQlJrzf1c.X) * (float)((System.Collections.Generic.List<Transformation>)previous.transformations)[0].Q0X3HQNXbRpJaDDDPLO0hAw);
-				ScoreManager.ComboLayer.AddSprite(scrollingSprite);
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].bzr = Clock<int>.Read(AudioEngine.CurrentTime);
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU = (int)(Clock<int>.Read(AudioEngine.CurrentTime) + (endX - startX) / (((System.Collections.Generic.List<Transformation>)previous.transformations)[0].bzn.X - ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].FtUP2xJoERnTeRvQlJrzf1c.X) * (float)((System.Collections.Generic.List<Transformation>)previous.transformations)[0].Q0X3HQNXbRpJaDDDPLO0hAw);
+				Controller.ComboLayer.AddSprite(scrollingSprite);
 				continue;
 			}
 			break;
@@ -281,7 +281,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	}
 
 	/// <summary>
-	/// Large hits with DoFzj6UMmQBdsUPX5QMAp1g &gt; 0 and tickable drum rolls launch a flying copy
+	/// Large hits with ScoreValue &gt; 0 and tickable drum rolls launch a flying copy
 	/// of their body and arrow. After that, the drum side flashes for whichever input flags are
 	/// set.
 	/// </summary>
@@ -293,7 +293,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		bool innerRight = false;
 		bool outerLeft = false;
 		bool outerRight = false;
-		if ((largeHit != null && largeHit.DoFzj6UMmQBdsUPX5QMAp1g > 0) || (drumRoll != null && drumRoll.IsTickable))
+		if ((largeHit != null && largeHit.ScoreValue > 0) || (drumRoll != null && drumRoll.IsTickable))
 		{
 			SkinTexture bodyTexture;
 			SkinTexture arrowTexture;
@@ -301,25 +301,25 @@ internal class TaikoGameplayScreen : GameplayObject
 			{
 				bodyTexture = largeHit.BodySprite.Texture;
 				arrowTexture = largeHit.Arrow.Texture;
-				BeatmapData.ftjh8Hzi_lwXnlOkKYMVjsebUiKcmVMNP7zW6o1XaGAv(largeHit.dck);
+				BeatmapData.RecordHitSound(largeHit.SoundType);
 			}
 			else
 			{
-				bodyTexture = drumRoll.dev.BodySprite.Texture;
-				arrowTexture = drumRoll.dev.Arrow.Texture;
+				bodyTexture = drumRoll.StartCircle.BodySprite.Texture;
+				arrowTexture = drumRoll.StartCircle.Arrow.Texture;
 			}
 			// Depth falls slightly as the value grows. A return of 0.4, for example, gives 1 −
 			// 0.03·0.4/0.8 = 0.985.
 			float by = 1f - 0.03f * SpriteManager3.ComputeLowTint(a?.StartTime ?? 0.1f) / 0.8f;
-			AnimatedSprite2 sprite = new AnimatedSprite2(bodyTexture, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by, true, a != null ? a.Colour : new Microsoft.Xna.Framework.Graphics.Color((byte)252, (byte)184, (byte)6));
-			sprite.scaleValue = a?.dci[0].scaleValue ?? 0.7f;
+			AnimatedSprite2 sprite = new AnimatedSprite2(bodyTexture, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by, true, a != null ? a.Colour : new Microsoft.Xna.Framework.Graphics.Color((byte)252, (byte)184, (byte)6));
+			sprite.scaleValue = a?.SpriteCollection[0].scaleValue ?? 0.7f;
 			Skin.AddSprite(sprite);
 			sprite.InitialPosition.X = GameHost.adf(GameplayClock.huz);
 			sprite.Lifetime = 169;
 			flyingNotes.Add(sprite);
 			// The arrow sits 0.0001 deeper than the body so the pair always layers the same way.
-			sprite = new AnimatedSprite2(arrowTexture, vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-			sprite.scaleValue = a?.dci[0].scaleValue ?? 0.7f;
+			sprite = new AnimatedSprite2(arrowTexture, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+			sprite.scaleValue = a?.SpriteCollection[0].scaleValue ?? 0.7f;
 			sprite.InitialPosition.X = GameHost.adf(GameplayClock.huz);
 			sprite.Lifetime = 169;
 			Skin.AddSprite(sprite);
@@ -329,7 +329,7 @@ internal class TaikoGameplayScreen : GameplayObject
 			if (GameplayComponent.IsCursorHidden)
 			{
 				((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).RemoveAll(TaikoGameplayScreen.DelegateCache.IsScaleTransform ?? (TaikoGameplayScreen.DelegateCache.IsScaleTransform = new System.Predicate<Transformation>(TaikoGameplayScreen.DelegateCache.Instance.IsScaleType)));
-				((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.85f, 0.7f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 80, FadeDirection.In));
+				((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.85f, 0.7f, GameHost.Time, GameHost.Time + 80, FadeDirection.In));
 			}
 		}
 		// While GameplayComponent.IsPaused, the current key flags are saved. Any pressed side is
@@ -352,34 +352,34 @@ internal class TaikoGameplayScreen : GameplayObject
 			// Each flash clears its old transformations so a repeat press restarts it. The fade-in
 			// takes time in proportion to the remaining opacity: at opacity 0.5 it takes 40 ms, at
 			// 0 it takes 80 ms. The flash then fades out between +100 and +150 ms.
-			AudioEngine.hib(AudioEngine.RdqrXLdks_1orIEQ4ZVA24E, AudioEngine.hwd);
+			AudioEngine.PlaySample(AudioEngine.RdqrXLdks_1orIEQ4ZVA24E, AudioEngine.EffectVolume);
 			if (InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9)
 			{
 				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Clear();
-				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerLeftFlash.Opacity, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + (int)((1f - innerLeftFlash.Opacity) * 80f), FadeDirection.In));
-				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 150));
+				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerLeftFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - innerLeftFlash.Opacity) * 80f), FadeDirection.In));
+				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 100, GameHost.Time + 150));
 			}
 			if (InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv)
 			{
 				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Clear();
-				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerRightFlash.Opacity, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + (int)((1f - innerRightFlash.Opacity) * 80f), FadeDirection.In));
-				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 150));
+				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerRightFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - innerRightFlash.Opacity) * 80f), FadeDirection.In));
+				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 100, GameHost.Time + 150));
 			}
 		}
 		if (InputState.bid || InputState.bif)
 		{
-			AudioEngine.hib(AudioEngine.EjA3MuMHvrkkGLInIj26RfQ, AudioEngine.hwd);
+			AudioEngine.PlaySample(AudioEngine.EjA3MuMHvrkkGLInIj26RfQ, AudioEngine.EffectVolume);
 			if (InputState.bid)
 			{
 				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Clear();
-				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, outerLeftFlash.Opacity, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + (int)((1f - outerLeftFlash.Opacity) * 80f), FadeDirection.In));
-				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 150));
+				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, outerLeftFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - outerLeftFlash.Opacity) * 80f), FadeDirection.In));
+				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 100, GameHost.Time + 150));
 			}
 			if (InputState.bif)
 			{
 				((System.Collections.Generic.List<Transformation>)outerRightFlash.transformations).Clear();
-				((System.Collections.Generic.List<Transformation>)outerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, outerRightFlash.Opacity, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + (int)((1f - outerRightFlash.Opacity) * 80f), FadeDirection.In));
-				((System.Collections.Generic.List<Transformation>)outerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 100, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 150));
+				((System.Collections.Generic.List<Transformation>)outerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, outerRightFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - outerRightFlash.Opacity) * 80f), FadeDirection.In));
+				((System.Collections.Generic.List<Transformation>)outerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 100, GameHost.Time + 150));
 			}
 		}
 		// Nothing was saved in this case, so there is nothing to restore.
@@ -402,11 +402,11 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		// The scale is inversely proportional to the number of TaikoLargeHit objects. For example,
 		// 500 of them with a rate of 0.75 give 200 / (0.36·500·0.75) ≈ 1.48.
-		HitScale = 200.0 / (0.36 * (double)Beatmap.cus.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderNotDrum ?? (TaikoGameplayScreen.DelegateCache.IsSliderNotDrum = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsSliderSwell))).Count * BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 0.5, 0.75, 0.9800000190734863));
+		HitScale = 200.0 / (0.36 * (double)Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderNotDrum ?? (TaikoGameplayScreen.DelegateCache.IsSliderNotDrum = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsSliderSwell))).Count * BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 0.5, 0.75, 0.9800000190734863));
 		BonusScale = 0.0;
 		// Everything except drum rolls counts toward the maximum combo.
-		MaxCombo = Beatmap.cus.FindAll(TaikoGameplayScreen.DelegateCache.IsNonSliderNote ?? (TaikoGameplayScreen.DelegateCache.IsNonSliderNote = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsNotSpinner))).Count;
-		Beatmap.cus.ForEach(TaikoGameplayScreen.DelegateCache.ResetSliderScale ?? (TaikoGameplayScreen.DelegateCache.ResetSliderScale = new System.Action<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.ResetSliderDuration)));
+		MaxCombo = Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsNonSliderNote ?? (TaikoGameplayScreen.DelegateCache.IsNonSliderNote = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsNotSpinner))).Count;
+		Beatmap.HitObjects.ForEach(TaikoGameplayScreen.DelegateCache.ResetSliderScale ?? (TaikoGameplayScreen.DelegateCache.ResetSliderScale = new System.Action<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.ResetSliderDuration)));
 		base.ApplyStartOffset();
 	}
 
@@ -427,10 +427,10 @@ internal class TaikoGameplayScreen : GameplayObject
 
 	internal override void __nabfafab3960d6ed45bbde96a()
 	{
-		Score.KNZuPXnrX7TpCxBsYh3m0jY = GameplayClock.MuQs03rhOFjkAiRAXRl30W8 > 100.0;
-		if (!Score.KNZuPXnrX7TpCxBsYh3m0jY && !ModFlags.ContainsFlag(Score.Iy3o00VhZMrIgBmMZsnFKnU, osu_common.Mods.NoFail | osu_common.Mods.Relax) && !GameHost.aas)
+		Score.Passed = GameplayClock.CurrentValue > 100.0;
+		if (!Score.Passed && !ModFlags.ContainsFlag(Score.EnabledMods, osu_common.Mods.NoFail | osu_common.Mods.Relax) && !GameHost.IsTestMode)
 		{
-			GameplayClock.TFzxmEjVfF_8yv8Gchv1EmvvzaJhXPCIu08WpOxrNB1U(0.0);
+			GameplayClock.SetCurrent(0.0);
 		}
 		else
 		{
@@ -448,12 +448,12 @@ internal class TaikoGameplayScreen : GameplayObject
 	/// </summary>
 	internal override bool HandlePause(bool a)
 	{
-		if ((firstHitCircle != null && !firstHitCircle.isHitFinished) || (!Beatmap.cus[Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].isHitFinished && !ModFlags.ContainsFlag(Score.Iy3o00VhZMrIgBmMZsnFKnU, osu_common.Mods.SuddenDeath)))
+		if ((firstHitCircle != null && !firstHitCircle.isHitFinished) || (!Beatmap.HitObjects[Beatmap.HitObjectCount - 1].isHitFinished && !ModFlags.ContainsFlag(Score.EnabledMods, osu_common.Mods.SuddenDeath)))
 		{
 			return false;
 		}
-		bool num = Score.hsi > 0 && Score.Y2FxXUOUsxtBu9zQVtILgCWATzsBexqmMNGtTbXU7tEd == 0;
-		num = (((Score.xgRTJLhAYX3TX0bBqpY1SJI < 100.0 && !ModFlags.ContainsFlag(Score.Iy3o00VhZMrIgBmMZsnFKnU, osu_common.Mods.NoFail)) || num) ? true : false);
+		bool num = Score.TotalHits > 0 && Score.CountMiss == 0;
+		num = (((Score.Hp < 100.0 && !ModFlags.ContainsFlag(Score.EnabledMods, osu_common.Mods.NoFail)) || num) ? true : false);
 		if (num && base.HandlePause(a))
 		{
 			return true;
@@ -463,7 +463,7 @@ internal class TaikoGameplayScreen : GameplayObject
 
 	internal override void __n12bcad1d6c37bfde48a409a8()
 	{
-		if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, osu_common.Mods.Flashlight))
+		if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, osu_common.Mods.Flashlight))
 		{
 			OverlaySprite.Position = new Microsoft.Xna.Framework.Vector2(208f, 208f);
 		}
@@ -475,7 +475,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		get
 		{
 			// Health above 0.8 counts as full.
-			return Score.uFQyhtdsLI1G1WE2ICbL90s > 0.8f;
+			return Score.Accuracy > 0.8f;
 		}
 	}
 
@@ -489,13 +489,13 @@ internal class TaikoGameplayScreen : GameplayObject
 		base.__n0285bca7f1e4b18a8df1adbe();
 		// This runs after the base call. It finds the first object whose Type has bit 1 set. The
 		// result stays null when there is none, and HandlePause accepts a null.
-		firstHitCircle = Beatmap.cus.Find(TaikoGameplayScreen.DelegateCache.IsFirstSwell ?? (TaikoGameplayScreen.DelegateCache.IsFirstSwell = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsDrumHit)));
+		firstHitCircle = Beatmap.HitObjects.Find(TaikoGameplayScreen.DelegateCache.IsFirstSwell ?? (TaikoGameplayScreen.DelegateCache.IsFirstSwell = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsDrumHit)));
 	}
 
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	internal override void ShowSkinWarning()
 	{
-		if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.PWo48zx7JDg7VUIJ_dK4HWUfvNrHzVhwdETso4gRoNIA)
+		if (ConfigManager.PWo48zx7JDg7VUIJ_dK4HWUfvNrHzVhwdETso4gRoNIA)
 		{
 			SkinManager.cpl(Module1.ry<string>(821851432));
 		}
@@ -512,7 +512,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		{
 			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Clear();
 			kiaiGlow.FadeIn(100);
-			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.1f, 0.7f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 120, FadeDirection.In));
+			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.1f, 0.7f, GameHost.Time, GameHost.Time + 120, FadeDirection.In));
 			layerSprite.Texture = SkinManager.cpd(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 			mascot.eso(ScoreStatus.Kiai, false);
 		}
@@ -531,79 +531,79 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		// layerSprite is reassigned several times. Only the one created at the later assignment
 		// stays referenced, and that is the sprite OnIntroStart retextures.
-		Beatmap.cuu.Kasged6C0Ulp0HVK3RygRsuHlVGtBCOkLYuyLbCN91pd = false;
+		Beatmap.SpriteManager.Kasged6C0Ulp0HVK3RygRsuHlVGtBCOkLYuyLbCN91pd = false;
 		mascot = new MascotSprite();
 		mascot.__n249e5513a4f2e8cff5c7075a();
 		mascot.DPhlJlYIUx506mvCdMtYjBo = new Microsoft.Xna.Framework.Vector2(0f, 160f);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-648770933), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)180));
+		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-648770933), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)180));
 		layerSprite.scaleValue = 0.73f;
-		Beatmap.cuu.AddSprite(layerSprite);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1634596831), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)120));
+		Beatmap.SpriteManager.AddSprite(layerSprite);
+		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1634596831), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)120));
 		layerSprite.scaleValue = 0.7f;
-		Beatmap.cuu.AddSprite(layerSprite);
-		kiaiGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(-767635797), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.02f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)228, (byte)0, (byte)0));
+		Beatmap.SpriteManager.AddSprite(layerSprite);
+		kiaiGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(-767635797), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.02f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)228, (byte)0, (byte)0));
 		kiaiGlow.scaleValue = 0.7f;
-		Beatmap.cuu.AddSprite(kiaiGlow);
-		barLeftSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(1053232399), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0f, 135f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-		Beatmap.cuu.AddSprite(barLeftSprite);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-1577974331), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(113f, 135f), 0f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-		if (GameHost.aaj)
+		Beatmap.SpriteManager.AddSprite(kiaiGlow);
+		barLeftSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(1053232399), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0f, 135f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+		Beatmap.SpriteManager.AddSprite(barLeftSprite);
+		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-1577974331), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(113f, 135f), 0f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+		if (GameHost.IsWidescreen)
 		{
 			layerSprite.isCulledOnScreen = true;
-			layerSprite.Scale = new Microsoft.Xna.Framework.Vector2(1f + (float)(2 * GameHost.aag) / GameHost.fVW8Id_Y93peEmnFxdlalFZ9e7KBuI89MkZSmq0TS7Xg / (float)layerSprite.Texture.Is1v0ssVlcG8YS90phFuXNk, 1f);
-			if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.Iy3o00VhZMrIgBmMZsnFKnU, osu_common.Mods.Hidden))
+			layerSprite.Scale = new Microsoft.Xna.Framework.Vector2(1f + (float)(2 * GameHost.OffsetX) / GameHost.SpriteRatio / (float)layerSprite.Texture.Is1v0ssVlcG8YS90phFuXNk, 1f);
+			if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, osu_common.Mods.Hidden))
 			{
-				AnimatedSprite2 coverSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1358852182), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(GameHost.PPnmVa4p5fW9MKhlFHBrFUZAsGv9z684lno2gvI1yOXl - (float)(2 * GameHost.aag) / GameHost._3VucJptcWY6yC9O97l3llU, 135f), 0.1f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)0, (byte)0, (byte)0, byte.MaxValue));
+				AnimatedSprite2 coverSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1358852182), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(GameHost.ScaledWidth - (float)(2 * GameHost.OffsetX) / GameHost.WindowRatio, 135f), 0.1f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)0, (byte)0, (byte)0, byte.MaxValue));
 				// The width spans 2·aag screen pixels converted to layout units. The +1 makes up
 				// for the truncating int cast.
-				coverSprite.layoutWidth = (int)((float)(2 * GameHost.aag) / GameHost.fVW8Id_Y93peEmnFxdlalFZ9e7KBuI89MkZSmq0TS7Xg) + 1;
-				ScoreManager.ComboLayer.AddSprite(coverSprite);
+				coverSprite.layoutWidth = (int)((float)(2 * GameHost.OffsetX) / GameHost.SpriteRatio) + 1;
+				Controller.ComboLayer.AddSprite(coverSprite);
 			}
 		}
-		Beatmap.cuu.AddSprite(layerSprite);
-		innerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1174278672), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
-		Beatmap.cuu.AddSprite(innerLeftFlash);
+		Beatmap.SpriteManager.AddSprite(layerSprite);
+		innerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1174278672), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		Beatmap.SpriteManager.AddSprite(innerLeftFlash);
 		TextSprite keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerLeft), 18f, new Microsoft.Xna.Framework.Vector2(25f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		// Key labels show the current bindings and fade out over 5 seconds.
 		keyLabel.FadeOut(5000);
-		Beatmap.cuu.AddSprite(keyLabel);
-		innerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1905583296), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(54f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		Beatmap.SpriteManager.AddSprite(keyLabel);
+		innerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1905583296), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(54f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		innerRightFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
-		Beatmap.cuu.AddSprite(innerRightFlash);
+		Beatmap.SpriteManager.AddSprite(innerRightFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerRight), 18f, new Microsoft.Xna.Framework.Vector2(64f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		keyLabel.FadeOut(5000);
-		Beatmap.cuu.AddSprite(keyLabel);
-		outerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-560667071), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		Beatmap.SpriteManager.AddSprite(keyLabel);
+		outerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-560667071), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		outerLeftFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
-		Beatmap.cuu.AddSprite(outerLeftFlash);
+		Beatmap.SpriteManager.AddSprite(outerLeftFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterLeft), 18f, new Microsoft.Xna.Framework.Vector2(8f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		keyLabel.FadeOut(5000);
-		Beatmap.cuu.AddSprite(keyLabel);
-		outerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(198215289), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(53f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
-		Beatmap.cuu.AddSprite(outerRightFlash);
+		Beatmap.SpriteManager.AddSprite(keyLabel);
+		outerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(198215289), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(53f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		Beatmap.SpriteManager.AddSprite(outerRightFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterRight), 18f, new Microsoft.Xna.Framework.Vector2(75f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
 		keyLabel.FadeOut(5000);
-		Beatmap.cuu.AddSprite(keyLabel);
-		if (!ScoreManager.Camera.cyg)
+		Beatmap.SpriteManager.AddSprite(keyLabel);
+		if (!Controller.Camera.cyg)
 		{
 			// The view starts at y = 135, which matches PlayfieldOffsetY, and its 345-pixel height
 			// reaches down to 480.
-			ScoreManager.Camera.cxz.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
-			ScoreManager.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
+			Controller.Camera.cxz.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
+			Controller.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
 		}
-		if (!ScoreManager.Camera.cyg || ScoreManager.Camera.cxz.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV + ScoreManager.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV < 10)
+		if (!Controller.Camera.cyg || Controller.Camera.cxz.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV + Controller.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV < 10)
 		{
-			scrollingSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-624225635), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(0f, 0f), 0f, false, Microsoft.Xna.Framework.Graphics.Color.White);
-			ScoreManager.ComboLayer.AddSprite(scrollingSprite);
+			scrollingSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-624225635), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(0f, 0f), 0f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+			Controller.ComboLayer.AddSprite(scrollingSprite);
 			scrollingSprite.scaleValue = 1.4f;
-			((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations).Add(new Transformation(Microsoft.Xna.Framework.Vector2.Zero, new Microsoft.Xna.Framework.Vector2(-1400f, 0f), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk), Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 34400));
+			((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations).Add(new Transformation(Microsoft.Xna.Framework.Vector2.Zero, new Microsoft.Xna.Framework.Vector2(-1400f, 0f), Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 34400));
 			scrollingSprites.Add(scrollingSprite);
 		}
-		if (Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.hcv)
+		if (ConfigManager.hcv)
 		{
 			SampleSprites = SkinManager.cpe(Module1.rw<string>(2063879844));
 		}
@@ -620,7 +620,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		// default(HitResult) is skipped; any other result reports whether it was a hit.
 		if (a != default(HitResult))
 		{
-			ScoreManager.eot(a != HitResult.Miss);
+			Controller.eot(a != HitResult.Miss);
 		}
 		base.ApplyJudgement(a, b);
 	}
@@ -653,10 +653,10 @@ internal class TaikoGameplayScreen : GameplayObject
 		if (SampleSprites != null && SampleSprites.Length != 0)
 		{
 			AnimatedSprite2 sampleSprite = new AnimatedSprite2(SampleSprites[SampleIndex], Anchor.BottomCentre, new Microsoft.Xna.Framework.Vector2(54f, 140f), 0.05f, false, Microsoft.Xna.Framework.Graphics.Color.White);
-			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 200));
-			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.6f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 800, FadeDirection.In));
-			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 1600, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 1900, FadeDirection.Out));
-			ScoreManager.ComboLayer.AddSprite(sampleSprite);
+			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, GameHost.Time, GameHost.Time + 200));
+			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.6f, 1f, GameHost.Time, GameHost.Time + 800, FadeDirection.In));
+			((System.Collections.Generic.List<Transformation>)sampleSprite.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 1600, GameHost.Time + 1900, FadeDirection.Out));
+			Controller.ComboLayer.AddSprite(sampleSprite);
 			SampleIndex = (SampleIndex + 1) % SampleSprites.Length;
 		}
 		SpawnBackgroundSparks();
@@ -682,12 +682,12 @@ internal class TaikoGameplayScreen : GameplayObject
 			AnimatedSprite2 copy = h.Clone();
 			copy.yot2bIcGYNQiqV_o8c2dyns += 0.0001f;
 			copy.FadeInFromZero(200);
-			((System.Collections.Generic.List<Transformation>)h.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 200, Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) + 200));
+			((System.Collections.Generic.List<Transformation>)h.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Read(AudioEngine.CurrentTime) + 200, Clock<int>.Read(AudioEngine.CurrentTime) + 200));
 			copy.Texture = (passed ? passTexture : failTexture);
 			fadedSprites.Add(copy);
 		}));
 		System.Console.WriteLine(Module1.rz<string>(1586907570), fadedSprites.Count, scrollingSprites.Count, passed);
-		ScoreManager.ComboLayer.AddSpriteList(fadedSprites);
+		Controller.ComboLayer.AddSpriteList(fadedSprites);
 		// The clones replace the list. scrollingSprite then points at the last clone, so later
 		// tiling copies the new texture. With an empty list, scrollingSprite is left unchanged.
 		scrollingSprites = fadedSprites;
@@ -699,30 +699,30 @@ internal class TaikoGameplayScreen : GameplayObject
 	}
 
 	/// <summary>
-	/// Builds the automatic-play input sequence from Beatmap.cus, which must hold at least one
+	/// Builds the automatic-play input sequence from Beatmap.HitObjects, which must hold at least one
 	/// object because the second frame reads index 0. `flag` alternates the hand from one note to
 	/// the next and is shared with drum-roll ticks.
 	/// </summary>
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	internal override void LoadContent()
 	{
-		InputState.bia.ni29lKGUAhVcECOA8lYMXlc = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>();
-		System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+		InputState.ReplayScore.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>();
+		System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.ReplayScore.ReplayFrames;
 		bool flag = true;
 		// Two idle frames at the screen centre open the sequence: one far before the song and one
 		// 1 second before the first object.
 		frames.Add(new osu_common.Bancho.Objects.bReplayFrame(-100000, 320f, 240f, osu_common.Bancho.Objects.pButtonState.None));
-		frames.Add(new osu_common.Bancho.Objects.bReplayFrame(Beatmap.cus[0].StartTime - 1000, 320f, 240f, osu_common.Bancho.Objects.pButtonState.None));
-		for (int i = 0; i < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; i++)
+		frames.Add(new osu_common.Bancho.Objects.bReplayFrame(Beatmap.HitObjects[0].StartTime - 1000, 320f, 240f, osu_common.Bancho.Objects.pButtonState.None));
+		for (int i = 0; i < Beatmap.HitObjectCount; i++)
 		{
-			HitObject hitObject = Beatmap.cus[i];
+			HitObject hitObject = Beatmap.HitObjects[i];
 			SpinnerHitObject spinner = hitObject as SpinnerHitObject;
 			osu_common.Bancho.Objects.pButtonState pButtonState;
 			if (spinner != null)
 			{
 				int i2 = 0;
 				int num = 0;
-				int num2 = spinner.W7GFfe9BiSkZtaMc7mzif__2BT3DCKZgx0FnwxP2SCZh + 1;
+				int num2 = spinner.requiredSpins + 1;
 				int j;
 				// Spinner-type objects get a press every 85 ms, cycling through Left1, Right1,
 				// Left2, Right2. This stops at EndTime or after
@@ -772,11 +772,11 @@ internal class TaikoGameplayScreen : GameplayObject
 			{
 				// Bits 2 or 8 of dck select the Right buttons, and bit 4 presses both buttons of a
 				// side at once. Otherwise the button alternates with `flag`.
-				if (((int)hitObject.dck & 2) > 0 || ((int)hitObject.dck & 8) > 0)
+				if (((int)hitObject.SoundType & 2) > 0 || ((int)hitObject.SoundType & 8) > 0)
 				{
-					pButtonState = (((int)hitObject.dck & 4) > 0) ? (osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2) : (flag ? osu_common.Bancho.Objects.pButtonState.Right1 : osu_common.Bancho.Objects.pButtonState.Right2);
+					pButtonState = (((int)hitObject.SoundType & 4) > 0) ? (osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2) : (flag ? osu_common.Bancho.Objects.pButtonState.Right1 : osu_common.Bancho.Objects.pButtonState.Right2);
 				}
-				else if (((int)hitObject.dck & 4) > 0)
+				else if (((int)hitObject.SoundType & 4) > 0)
 				{
 					pButtonState = osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2;
 				}
@@ -789,9 +789,9 @@ internal class TaikoGameplayScreen : GameplayObject
 			// Every object is followed by a release 1 ms after it ends. When the next object
 			// starts more than 1 second later, a further idle frame is added 1 second before it.
 			frames.Add(new osu_common.Bancho.Objects.bReplayFrame(hitObject.EndTime + 1, hitObject.EndPosition.X, hitObject.EndPosition.Y, osu_common.Bancho.Objects.pButtonState.None));
-			if (i < Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1)
+			if (i < Beatmap.HitObjectCount - 1)
 			{
-				int startTime = Beatmap.cus[i + 1].StartTime - 1000;
+				int startTime = Beatmap.HitObjects[i + 1].StartTime - 1000;
 				if (startTime > hitObject.EndTime)
 				{
 					frames.Add(new osu_common.Bancho.Objects.bReplayFrame(startTime, hitObject.EndPosition.X, hitObject.EndPosition.Y, osu_common.Bancho.Objects.pButtonState.None));
@@ -800,18 +800,18 @@ internal class TaikoGameplayScreen : GameplayObject
 			flag = !flag;
 		}
 		// ActiveMods receives the same list instance, not a copy.
-		GameplayComponent.ActiveMods.ni29lKGUAhVcECOA8lYMXlc = InputState.bia.ni29lKGUAhVcECOA8lYMXlc;
+		GameplayComponent.ActiveMods.ReplayFrames = InputState.ReplayScore.ReplayFrames;
 		GameplayComponent.ActiveMods.dac = Module1.ry<string>(-1633594095);
 		// This runs last: every frame's cursor is set to (−150, −150), overriding the object
 		// positions used above.
-		InputState.bia.ni29lKGUAhVcECOA8lYMXlc.ForEach(TaikoGameplayScreen.DelegateCache.ResetReplayPosition ?? (TaikoGameplayScreen.DelegateCache.ResetReplayPosition = new System.Action<osu_common.Bancho.Objects.bReplayFrame>(TaikoGameplayScreen.DelegateCache.Instance.ResetReplayCursor)));
+		InputState.ReplayScore.ReplayFrames.ForEach(TaikoGameplayScreen.DelegateCache.ResetReplayPosition ?? (TaikoGameplayScreen.DelegateCache.ResetReplayPosition = new System.Action<osu_common.Bancho.Objects.bReplayFrame>(TaikoGameplayScreen.DelegateCache.Instance.ResetReplayCursor)));
 	}
 
 	private void SetNoteAnimationFrame(HitObject a)
 	{
 		if (a is DrumRollObject drumRoll)
 		{
-			drumRoll.dev.Arrow.DYTJz2l4NAVXrWPvAOURtefasnW7eZVvX1s_v5KRtpGh = noteAnimationFrame;
+			drumRoll.StartCircle.Arrow.DYTJz2l4NAVXrWPvAOURtefasnW7eZVvX1s_v5KRtpGh = noteAnimationFrame;
 		}
 		else if (a is TaikoLargeHit largeHit)
 		{
@@ -849,7 +849,7 @@ internal class TaikoGameplayScreen : GameplayObject
 
 		internal bool IsEarlySprite(AnimatedSprite2 sprite)
 		{
-			return ((System.Collections.Generic.List<Transformation>)sprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU < Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+			return ((System.Collections.Generic.List<Transformation>)sprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU < Clock<int>.Read(AudioEngine.CurrentTime);
 		}
 
 		internal bool IsSpriteVisible(AnimatedSprite2 sprite)

@@ -46,7 +46,7 @@ internal class TaikoLargeHit : HitCircle
         IsCentreHit = ((int)SoundType & (~0b100 & ~0b1)) == 0;
 
         if (!FirstDrum)
-            foreach (AnimatedSprite2 circle in sprites)
+            foreach (AnimatedSprite2 circle in SpriteCollection)
                 circle.scaleValue *= 0.65f;
 
         if (IsCentreHit)
@@ -55,7 +55,7 @@ internal class TaikoLargeHit : HitCircle
 
         Arrow.Visible = false;
 
-        sprites.ForEach(x => x.LayoutMode = FieldType.Gamefield512x384Wide);
+        SpriteCollection.ForEach(x => x.LayoutMode = FieldType.Gamefield512x384Wide);
         flashingDrums = hasFlashingDrums;
     }
 
@@ -77,7 +77,7 @@ internal class TaikoLargeHit : HitCircle
         if (((int)SoundType & 0b100) > 0)
         {
             TimingPoint timingPoint = AudioEngine.TimingPointAt(StartTime + 5);
-            AudioEngine.PlaySample(new HitSoundInfo(IsCentreHit ? osu.GameplayElements.HitObjects.HitObjectSoundType.Finish : osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle,
+            AudioEngine.PlayHitSound(new HitSoundInfo(IsCentreHit ? osu.GameplayElements.HitObjects.HitObjectSoundType.Finish : osu.GameplayElements.HitObjects.HitObjectSoundType.Whistle,
                                                     timingPoint.SampleSet,
                                                     timingPoint.CustomSamples,
                                                     timingPoint.Volume), StereoPan, true);
@@ -122,7 +122,7 @@ internal class TaikoLargeHit : HitCircle
         // A wrong-side strike before the main hit is accepted inside the miss window, so that
         // Judge grades it Miss.
         if (diagonalAuthoring && !mainHit)
-            return Math.Abs(StartTime - Clock<int>.Read(AudioEngine.Time)) <= BeatmapData.HitWindowMiss && !isHitFinished;
+            return Math.Abs(StartTime - Clock<int>.Read(AudioEngine.CurrentTime)) <= BeatmapData.HitWindowMiss && !isHitFinished;
 
         secondHitValid = mainHit && FirstDrum;
         bool RotationKeyDown = (InputState.LeftCentrePressed || InputState.RightCentrePressed);
@@ -137,11 +137,11 @@ internal class TaikoLargeHit : HitCircle
             }
             else if (!(InputState.LeftRimDown && InputState.RightRimDown))
                 secondHitValid = false;
-            secondHitValid = secondHitValid && Clock<int>.Read(AudioEngine.Time) - mainHitTime < 30; // last condition
+            secondHitValid = secondHitValid && Clock<int>.Read(AudioEngine.CurrentTime) - mainHitTime < 30; // last condition
         }
 
         // A main hit must fall inside the miss window. A valid second hit skips that window check.
-        return (Math.Abs(StartTime - Clock<int>.Read(AudioEngine.Time)) <= BeatmapData.HitWindowMiss && !mainHit || secondHitValid) && isCorrectKey && !isHitFinished;
+        return (Math.Abs(StartTime - Clock<int>.Read(AudioEngine.CurrentTime)) <= BeatmapData.HitWindowMiss && !mainHit || secondHitValid) && isCorrectKey && !isHitFinished;
     }
 
     private bool FirstDrum
@@ -161,7 +161,7 @@ internal class TaikoLargeHit : HitCircle
 
     internal override HitResult Judge()
     {
-        int num = Math.Abs(Clock<int>.Read(AudioEngine.Time) - StartTime);
+        int num = Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - StartTime);
 
         if (num < BeatmapData.HitWindow300 && (diagonalAuthoring == false))
         {
@@ -189,7 +189,7 @@ internal class TaikoLargeHit : HitCircle
                 {
                     mainHit = true;
                     mainHitValue = JudgedResult;
-                    mainHitTime = Clock<int>.Read(AudioEngine.Time);
+                    mainHitTime = Clock<int>.Read(AudioEngine.CurrentTime);
                     JudgedResult |= HitResult.TaikoLargeHitFirst;
                 }
             }
@@ -209,7 +209,7 @@ internal class TaikoLargeHit : HitCircle
             {
                 isHitFinished = true;
                 isDrumrollActive = false;
-                if (Clock<int>.Read(AudioEngine.Time) - mainHitTime < 30 && previousHitWithLeft != hitWithLeft)
+                if (Clock<int>.Read(AudioEngine.CurrentTime) - mainHitTime < 30 && previousHitWithLeft != hitWithLeft)
                 {
                     IsMarkedFinished = true;
                     return mainHitValue | HitResult.TaikoLargeHitSecond;
@@ -228,7 +228,7 @@ internal class TaikoLargeHit : HitCircle
         base.OnJudged(false);
     }
 
-    protected override int HitDelay
+    protected override int BeatDuration
     {
         // At 120 BPM: 600 / 120 = 5, then / 0.6 ≈ 8.33, then × 1000 ≈ 8333.
         get { return (int)(600d / BeatmapData.BpmAt(StartTime) / 0.6000000238418579 * 1000.0); }

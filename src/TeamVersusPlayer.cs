@@ -41,7 +41,7 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     private bool IsPlayerTurnNow {
         get {
-            return IsPlayerTurnAt(Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk));
+            return IsPlayerTurnAt(Clock<int>.Read(AudioEngine.CurrentTime));
         }
     }
 
@@ -59,7 +59,7 @@ internal class TeamVersusPlayer : RoomStateBase {
 
             // Returns the owner tag of the first object in cut that has not yet ended. Returns -1
             // if there is none or while the storyboard was playing.
-            var current = Room.Beatmap.cut.Find(hitObject => hitObject.EndTime >= Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk));
+            var current = Room.Beatmap.cut.Find(hitObject => hitObject.EndTime >= Clock<int>.Read(AudioEngine.CurrentTime));
             if (current == null) {
                 return -1;
             }
@@ -69,10 +69,10 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     public override void Dispose() {
-        InputState.baT042lONBTukYPFmUZ4tZE.Colour = Color.White;
+        InputState.CursorSprite.Colour = Color.White;
         // Restores the value the constructor set to false.
         InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF = true;
-        InputState.yf0laRRIY3UTNL1dWs5YWsA = false;
+        InputState.ReplayMode = false;
         ResetHitObjectAnimations();
         slotDisplay.ezh(null);
         base.Dispose();
@@ -81,11 +81,11 @@ internal class TeamVersusPlayer : RoomStateBase {
     internal override void OnEnd() {
         Room.dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL();
         if (MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc) {
-            GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.RankingTeam);
+            GameHost.ChangeMode(GameMode.RankingTeam);
             NotificationManager.OnLayoutChanged(null, null);
             return;
         }
-        GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.MatchSetup);
+        GameHost.ChangeMode(GameMode.MatchSetup);
     }
 
     private bool IsPlayerTurnAt(int time) {
@@ -99,7 +99,7 @@ internal class TeamVersusPlayer : RoomStateBase {
 
         // Past the end of the last entry of cus, it is always the local player's turn. This check
         // reads the audio clock rather than time.
-        if (Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) > Room.Beatmap.cus[Room.Beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod - 1].EndTime) {
+        if (Clock<int>.Read(AudioEngine.CurrentTime) > Room.Beatmap.HitObjects[Room.Beatmap.HitObjectCount - 1].EndTime) {
             return true;
         }
 
@@ -119,7 +119,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         }
 
         if (MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc) {
-            GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.RankingTeam);
+            GameHost.ChangeMode(GameMode.RankingTeam);
             Room.dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL();
             NotificationManager.OnLayoutChanged(null, null);
             return;
@@ -153,7 +153,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         var previous100 = teamScore.Count100;
         var previous50 = teamScore.Count50;
         var previousMiss = teamScore.CountMiss;
-        teamScore.x9Akx1DIATATlasoe6fsed4 = GameplayComponent.ActiveMods.x9Akx1DIATATlasoe6fsed4;
+        teamScore.HpGraph = GameplayComponent.ActiveMods.HpGraph;
         teamScore.ResetStats();
         foreach (var slot in teamSlots) {
             var player = Room.ekk[slot].Player;
@@ -201,9 +201,9 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     private void AdjustCircleHit(HitResult result) {
-        var frames = InputState.bia.ReplayFrames;
+        var frames = InputState.ReplayScore.ReplayFrames;
         // Stops at Count - 3, so index + 1 is always a valid frame.
-        for (int index = InputState.bhx + 1; index < frames.Count - 2; index++) {
+        for (int index = InputState.ReplayFrameIndex + 1; index < frames.Count - 2; index++) {
             var previous = frames[index - 1];
             var current = frames[index];
             var next = frames[index + 1];
@@ -220,11 +220,11 @@ internal class TeamVersusPlayer : RoomStateBase {
                     switch (result) {
                         case HitResult.Hit50:
                             {
-                                // Moves the press earlier by 1.1 × BeatmapData.cuh, e.g. 100
+                                // Moves the press earlier by 1.1 × BeatmapData.HitWindow100, e.g. 100
                                 // becomes 110. It only moves if the gap to the previous frame is
                                 // larger than that, so frames stay in time order. Otherwise the
                                 // scan goes on.
-                                var shift50 = (int)(BeatmapData.cuh * 1.1f);
+                                var shift50 = (int)(BeatmapData.HitWindow100 * 1.1f);
                                 if (current.time - previous.time > shift50) {
                                     current.time -= shift50;
                                     return;
@@ -233,7 +233,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                             }
                         case HitResult.Hit100:
                             {
-                                var shift100 = (int)(BeatmapData.Utn1BkKE9IXCTTmfA34MpRlJjHOnz5SMGVQ5gLNb2VQO * 1.1f);
+                                var shift100 = (int)(BeatmapData.HitWindow300 * 1.1f);
                                 if (current.time - previous.time > shift100) {
                                     current.time -= shift100;
                                     return;
@@ -247,8 +247,8 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     private void AdjustSliderHit(HitResult result) {
-        List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.bia.ReplayFrames;
-        int index = InputState.bhx + 1;
+        List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.ReplayScore.ReplayFrames;
+        int index = InputState.ReplayFrameIndex + 1;
         int count = frames.Count;
         if (index > count - 1) {
             return;
@@ -271,7 +271,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                 startFilter.startTime = frames[index].time;
                 // A press is matched only to an object in cus whose StartTime equals the frame
                 // time exactly. Any other press is skipped.
-                SliderObject slider = Room.Beatmap.cus.Find(startFilter.MatchesStartTime) as SliderObject;
+                SliderObject slider = Room.Beatmap.HitObjects.Find(startFilter.MatchesStartTime) as SliderObject;
                 if (slider == null) {
                     index++;
                     continue;
@@ -328,9 +328,9 @@ internal class TeamVersusPlayer : RoomStateBase {
 
                 var releasingStart = true;
                 // The first drop comes from releasing the start of the press until
-                // min(TickTimes[0], BeatmapData.vJcYiac4bJWEXX_R8UnIpjo) after it. Each later drop
+                // min(TickTimes[0], BeatmapData.HitWindow50) after it. Each later drop
                 // releases the frame pair that spans a tick.
-                var startReleaseEnd = filter.currentFrame.time + System.Math.Min(slider.TickTimes[0], BeatmapData.vJcYiac4bJWEXX_R8UnIpjo);
+                var startReleaseEnd = filter.currentFrame.time + System.Math.Min(slider.TickTimes[0], BeatmapData.HitWindow50);
                 while (filter.currentFrame.time <= slider.EndTime && ticksToDrop > 0) {
                     if (releasingStart) {
                         if (filter.currentFrame.time < startReleaseEnd) {
@@ -368,7 +368,7 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     internal override void Start() {
-        InputState.bia = ScoreFactory.CreateNamed(GameplayComponent.PlayMode2, Module1.sa<string>(-163542319));
+        InputState.ReplayScore = ScoreFactory.CreateNamed(GameplayComponent.PlayMode2, Module1.sa<string>(-163542319));
         Room.Health.__na8f1e7ca7d9f428bd9f5db28();
         GameplayComponent.ActiveMods.IsEnabled = false;
         base.Start();
@@ -398,8 +398,8 @@ internal class TeamVersusPlayer : RoomStateBase {
         if ((useLobbyColour = CurrentLobby.flh != Color.TransparentWhite) && SkinManager.hrs != SliderStyle.PeppySliders) {
             SkinManager.con.hru = CurrentLobby.flh;
         }
-        for (int i = 0; i < beatmap.eAUqGRQbwFhk2XQV93QvD5JgWGq24iFwBJBc84Y8Vlod; i++) {
-            var hitObject = beatmap.cus[i];
+        for (int i = 0; i < beatmap.HitObjectCount; i++) {
+            var hitObject = beatmap.HitObjects[i];
             // firstCombo stays true until the first non-shared object. So that object starts a
             // turn even without NewCombo, and turnIndex is never -1 when teamSlots is indexed.
             bool newTurn = hitObject.NewCombo | firstCombo;
@@ -414,10 +414,10 @@ internal class TeamVersusPlayer : RoomStateBase {
                     firstCombo = false;
                 }
                 if (shared || teamSlots[turnIndex] == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT) {
-                    // The window opens BeatmapData.vJcYiac4bJWEXX_R8UnIpjo before the object, but
+                    // The window opens BeatmapData.HitWindow50 before the object, but
                     // never before the previous object ends. With a start of 5000, a previous end
                     // of 4900 and a lead of 200, the result is max(4800, 4901) = 4901.
-                    int windowStart = i > 0 ? System.Math.Max(hitObject.StartTime - BeatmapData.vJcYiac4bJWEXX_R8UnIpjo, beatmap.cus[i - 1].EndTime + 1) : hitObject.StartTime - BeatmapData.vJcYiac4bJWEXX_R8UnIpjo;
+                    int windowStart = i > 0 ? System.Math.Max(hitObject.StartTime - BeatmapData.HitWindow50, beatmap.HitObjects[i - 1].EndTime + 1) : hitObject.StartTime - BeatmapData.HitWindow50;
                     int windowEnd = hitObject.EndTime;
                     window = new BreakPeriod(windowStart, windowEnd);
                     turnWindows.Add(window);
@@ -431,10 +431,10 @@ internal class TeamVersusPlayer : RoomStateBase {
                 if (window != null) {
                     // The window is kept open through every object of the turn, ending
                     // vJcYiac4bJWEXX_R8UnIpjo after the last one.
-                    window.SetEndTime(hitObject.EndTime + BeatmapData.vJcYiac4bJWEXX_R8UnIpjo);
+                    window.SetEndTime(hitObject.EndTime + BeatmapData.HitWindow50);
                 }
                 if (useLobbyColour) {
-                    hitObject.SetColour(CurrentLobby.flh, true);
+                    hitObject.ApplyColour(CurrentLobby.flh, true);
                     hitObject.Nd3dt52dXM4m4bgDETVk5EUzes8eOtmckrX8lK6HTGdf = true;
                 }
             } else {
@@ -474,64 +474,64 @@ internal class TeamVersusPlayer : RoomStateBase {
         // Once yf0laRRIY3UTNL1dWs5YWsA is set and health is not draining, no switch happens until
         // vJcYiac4bJWEXX_R8UnIpjo after autoplayStartTime. This keeps the switch from flipping
         // straight back.
-        if (InputState.yf0laRRIY3UTNL1dWs5YWsA && !Room.IsHealthDraining && Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) < autoplayStartTime + BeatmapData.vJcYiac4bJWEXX_R8UnIpjo) {
+        if (InputState.ReplayMode && !Room.IsHealthDraining && Clock<int>.Read(AudioEngine.CurrentTime) < autoplayStartTime + BeatmapData.HitWindow50) {
             return;
         }
         int slot = ActiveSlot;
         bool playerTurn = slot == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT || IsPlayerTurnNow;
         // yf0laRRIY3UTNL1dWs5YWsA is kept equal to !playerTurn. The display refreshes when it
         // disagrees or when the active slot changes.
-        if (shownSlot != slot || InputState.yf0laRRIY3UTNL1dWs5YWsA == playerTurn) {
+        if (shownSlot != slot || InputState.ReplayMode == playerTurn) {
             shownSlot = slot;
             UpdateStatusText();
-            InputState.baT042lONBTukYPFmUZ4tZE.FadeColourTo(playerTurn ? Color.White : Color.Gray, 50);
+            InputState.CursorSprite.FadeColourTo(playerTurn ? Color.White : Color.Gray, 50);
             if (slot == -2) {
                 slotDisplay.o44wiC9wI4qZzWpHM8O96Z_9NqMKnDRCayyIEQp2Kocp();
             } else {
                 slotDisplay.ezh(slot == -1 ? null : Room.ekk[slot]);
             }
-            if (InputState.yf0laRRIY3UTNL1dWs5YWsA == playerTurn) {
-                InputState.yf0laRRIY3UTNL1dWs5YWsA = !playerTurn;
+            if (InputState.ReplayMode == playerTurn) {
+                InputState.ReplayMode = !playerTurn;
                 Room.epa();
-                if (InputState.yf0laRRIY3UTNL1dWs5YWsA) {
+                if (InputState.ReplayMode) {
                     var filter = new TargetTimeFilter();
-                    autoplayStartTime = Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+                    autoplayStartTime = Clock<int>.Read(AudioEngine.CurrentTime);
                     // Targets the next unfinished object of the shown slot,
                     // vJcYiac4bJWEXX_R8UnIpjo ahead of its start. If there is none, it targets
                     // now.
-                    var nextObject = Room.Beatmap.cut.Find(hitObject => hitObject.StartTime >= Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk) - BeatmapData.vJcYiac4bJWEXX_R8UnIpjo && hitObject.ZmRbsgY5p_6SSCweN6GuztA == shownSlot && !hitObject.dcd);
-                    filter.targetTime = nextObject != null ? nextObject.StartTime - BeatmapData.vJcYiac4bJWEXX_R8UnIpjo : Clock<int>.Y4kzQbENN8A6GTzDqJ2e_Cwnl32URHXFZPvcV_z2flBY(AudioEngine.WqadbJmpFKLczMjf2FI1Vuk);
+                    var nextObject = Room.Beatmap.cut.Find(hitObject => hitObject.StartTime >= Clock<int>.Read(AudioEngine.CurrentTime) - BeatmapData.HitWindow50 && hitObject.ZmRbsgY5p_6SSCweN6GuztA == shownSlot && !hitObject.isHitFinished);
+                    filter.targetTime = nextObject != null ? nextObject.StartTime - BeatmapData.HitWindow50 : Clock<int>.Read(AudioEngine.CurrentTime);
                     // Moves bhx to the first frame at or after the target, or to the last frame.
-                    while (InputState.bhx < InputState.bia.ReplayFrames.Count - 1 && InputState.bia.ReplayFrames[InputState.bhx].time < filter.targetTime) {
-                        InputState.bhx++;
+                    while (InputState.ReplayFrameIndex < InputState.ReplayScore.ReplayFrames.Count - 1 && InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time < filter.targetTime) {
+                        InputState.ReplayFrameIndex++;
                     }
                     // Moves back to where the current press or release run began, but not before
                     // the target.
-                    if (InputState.bia.ReplayFrames[InputState.bhx].mouseLeft) {
-                        while (InputState.bia.ReplayFrames[InputState.bhx].time > filter.targetTime && InputState.bia.ReplayFrames[InputState.bhx - 1].mouseLeft) {
-                            InputState.bhx--;
+                    if (InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].mouseLeft) {
+                        while (InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time > filter.targetTime && InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex - 1].mouseLeft) {
+                            InputState.ReplayFrameIndex--;
                         }
                     } else {
-                        while (InputState.bia.ReplayFrames[InputState.bhx].time > filter.targetTime && !InputState.bia.ReplayFrames[InputState.bhx].mouseLeft) {
-                            InputState.bhx--;
+                        while (InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time > filter.targetTime && !InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].mouseLeft) {
+                            InputState.ReplayFrameIndex--;
                         }
                     }
-                    filter.targetTime = InputState.bia.ReplayFrames[InputState.bhx].time;
+                    filter.targetTime = InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time;
                     nextObject = Room.Beatmap.cut.Find(filter.MatchesTargetTime);
                     // If the frame lands exactly on another slot's object, playback starts one
                     // frame later.
                     if (nextObject != null && nextObject.ZmRbsgY5p_6SSCweN6GuztA != shownSlot) {
-                        InputState.bhx++;
+                        InputState.ReplayFrameIndex++;
                     }
 
-                    var anchor = InputState.bia.ReplayFrames[InputState.bhx];
+                    var anchor = InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex];
                     // The release frame sits 1 before the anchor, so playback resumes with the
                     // button up. The same instance is inserted twice.
                     var release = new osu_common.Bancho.Objects.bReplayFrame(anchor.time - 1, anchor.mouseX, anchor.mouseY, pButtonState.None);
-                    InputState.bia.ReplayFrames.Insert(InputState.bhx, release);
-                    InputState.bia.ReplayFrames.Insert(InputState.bhx, release);
+                    InputState.ReplayScore.ReplayFrames.Insert(InputState.ReplayFrameIndex, release);
+                    InputState.ReplayScore.ReplayFrames.Insert(InputState.ReplayFrameIndex, release);
                 } else {
-                    InputState.wFEB9h9ya0ZZvwstsymO4GZHioi7tgnrQ7q2271KCw1c();
+                    InputState.ResetReplay();
                 }
             }
         }
@@ -558,14 +558,14 @@ internal class TeamVersusPlayer : RoomStateBase {
             GameplayComponent.GameContext.SetFocusedItem(Room.ModeWatcher);
         } else {
             // Reported when the local slot has no entry.
-            BanchoClient.amj(new System.Exception(Module1.rw<string>(959966326)), GameHost.abf.bel.ToString());
+            BanchoClient.SendMessage(new System.Exception(Module1.rw<string>(959966326)), GameHost.LocalUser.bel.ToString());
         }
         slotDisplay.ezh(null);
         GameplayComponent.GameContext.LayoutItems(false);
     }
 
     internal override void ShowRankingMode() {
-        GameHost.YgbKlYc8UxO11ackFpm2fobqXljyPspcvhEOtxIgw8w7(GameMode.RankingTagCoop);
+        GameHost.ChangeMode(GameMode.RankingTagCoop);
         NotificationManager.OnLayoutChanged(null, null);
     }
 
@@ -589,8 +589,8 @@ internal class TeamVersusPlayer : RoomStateBase {
 
         internal bool IsUnclaimedInWindow(HitObject hitObject) {
             if (hitObject.ZmRbsgY5p_6SSCweN6GuztA == owner.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT || hitObject.ZmRbsgY5p_6SSCweN6GuztA == -2) {
-                if (hitObject.EndTime <= window.EndTime + BeatmapData.vJcYiac4bJWEXX_R8UnIpjo) {
-                    return !hitObject.dcd;
+                if (hitObject.EndTime <= window.EndTime + BeatmapData.HitWindow50) {
+                    return !hitObject.isHitFinished;
                 }
             }
             return false;

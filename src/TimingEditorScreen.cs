@@ -134,7 +134,7 @@ internal class TimingEditorScreen : ScreenBase
                 {
                     if (matchedEnd)
                     {
-                        matches[0].ValidateState((int)time);
+                        matches[0].SetEndTime((int)time);
                     }
                     else
                     {
@@ -144,7 +144,7 @@ internal class TimingEditorScreen : ScreenBase
                 time += step;
             }
         }
-        Timeline.Invalidate(true);
+        Timeline.Refresh(true);
         Timeline.RefreshTimingSections(false);
     }
     
@@ -161,7 +161,7 @@ internal class TimingEditorScreen : ScreenBase
             {
                 hitObject.SetStartTime(SnapTimeToGrid((int)hitObject.StartTime) + (int)((double)beats * step));
             }
-            Timeline.Invalidate(true);
+            Timeline.Refresh(true);
         }
     }
 
@@ -251,7 +251,7 @@ internal class TimingEditorScreen : ScreenBase
         }
         else
         {
-            AudioEngine.TogglePlayback();
+            AudioEngine.TogglePause();
         }
         tapTimes.Clear();
         AudioEngine.UpdateTimingPoints(true);
@@ -264,9 +264,9 @@ internal class TimingEditorScreen : ScreenBase
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void TapTempo()
     {
-        if (AudioEngine.PlaybackStatus != AudioStates.Playing)
+        if (AudioEngine.PlaybackStatus != TransportState.Playing)
         {
-            AudioEngine.TogglePlayback();
+            AudioEngine.TogglePause();
         }
         // Mutes the next three metronome beats so the ticks do not mix with the taps being made.
         metronomeSkipCount = 3;
@@ -528,7 +528,7 @@ internal class TimingEditorScreen : ScreenBase
         if (AudioEngine.BeatTimingIndex != lastTimingIndex)
         {
             lastTimingIndex = AudioEngine.BeatTimingIndex;
-            GameHost.Toolbar.SetTimeSignature(AudioEngine.CurrentTimeSignature);
+            GameHost.EditorMenu.SetTimeSignature(AudioEngine.CurrentTimeSignature);
         }
     }
     
@@ -567,12 +567,12 @@ internal class TimingEditorScreen : ScreenBase
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnStart()
     {
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(462302520)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(120f, 85f), 0f, true, Color.White, EditorMode.Timing));
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1629960884)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(450f, 0f), 0f, true, Color.White, EditorMode.Timing));
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(462302520)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(120f, 85f), 0f, true, Color.White, EditorMode.Timing));
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1629960884)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(450f, 0f), 0f, true, Color.White, EditorMode.Timing));
         int row = 120;
         int rowHeight = 30;
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1027912242)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1027912242)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -582,7 +582,7 @@ internal class TimingEditorScreen : ScreenBase
             IncreaseBeatLength();
         };
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(1278180015)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(1278180015)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -613,15 +613,15 @@ internal class TimingEditorScreen : ScreenBase
         hintText.Tag = EditorMode.Timing;
         Canvas.AddSprite(hintText);
         row += (int)((double)rowHeight * 1.2);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(743515990)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(743515990)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.Completed += OnOffsetDecreaseClick;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.assetName = Module1.TextW<string>(751229394);
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-1049510040)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-1049510040)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -644,7 +644,7 @@ internal class TimingEditorScreen : ScreenBase
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1564015165)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(455f, 146f), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1564015165)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(455f, 146f), 0.9f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(TransformationType.Scale, 1f, 1.1f, 0, 200);
         button.Completed += delegate(object sender, EventArgs args)
@@ -667,8 +667,8 @@ internal class TimingEditorScreen : ScreenBase
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(499814238)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(499814238)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -686,7 +686,7 @@ internal class TimingEditorScreen : ScreenBase
             hasPendingSettingChange = true;
         };
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1720921865)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1720921865)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -714,14 +714,14 @@ internal class TimingEditorScreen : ScreenBase
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1568010652)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1568010652)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.hasAnimations = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.Completed += OnTickRateDecreaseClick;
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(-597465721)), FieldTypes.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(-597465721)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -742,15 +742,15 @@ internal class TimingEditorScreen : ScreenBase
         Canvas.AddSprite(tickRateLabel);
         beatMarkers = new AnimatedSprite2[]
         {
-            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(512f, 4f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(568457980)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(543f, 7f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(574f, 7f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(987466572)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(605f, 7f), 0.9f, true, Color.White)
+            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(512f, 4f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(568457980)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(543f, 7f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(574f, 7f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(987466572)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(605f, 7f), 0.9f, true, Color.White)
         };
         beatMarkers[0].Scale = new Vector2(1f, 1.15f);
         beatMarkers[0].isCulledOnScreen = true;
         Canvas.AddSpritesWithOwner(beatMarkers, EditorMode.Timing);
-        AnimatedSprite2 tapButton = new AnimatedSprite2(SkinManager.Load(Module1.TextY<string>(-442920510)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(514f, 28f), 0.99f, true, Color.White, EditorMode.Timing);
+        AnimatedSprite2 tapButton = new AnimatedSprite2(SkinManager.Load(Module1.TextY<string>(-442920510)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(514f, 28f), 0.99f, true, Color.White, EditorMode.Timing);
         tapButton.assetName = Module1.TextS<string>(896143773);
         tapButton.hasAnimations = true;
         tapButton.PendingTransformation = new Transformation(TransformationType.Fade, 1f, 0.8f, 0, 200);
@@ -768,7 +768,7 @@ internal class TimingEditorScreen : ScreenBase
         tapGlow.isClipped = true;
         tapGlow.Alpha = 1f;
         Canvas.AddSprite(tapGlow);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1600937228)), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(455f, 4f), 1f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1600937228)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(455f, 4f), 1f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.PendingTransformation = new Transformation(TransformationType.Fade, 1f, 0.8f, 0, 200);
         button.Completed += OnResetClick;
@@ -805,7 +805,7 @@ internal class TimingEditorScreen : ScreenBase
         float width = beats * speed;
         Vector2 halfWidth = new Vector2(width * 0.5f, 0f);
         segments.Add(new Segment(GameHost.ToScreen(centre - halfWidth), GameHost.ToScreen(centre + halfWidth)));
-        GameHost.LineRenderer.Draw(segments, BeatmapData.LineWidth * GameHost.WindowRatio, lineColour, 0f, Module1.TextY<string>(478014151), true);
+        GameHost.Renderer.DrawSegments(segments, BeatmapData.LineWidth * GameHost.WindowRatio, lineColour, 0f, Module1.TextY<string>(478014151), true);
         segments.Clear();
         Vector2 marker = centre - halfWidth;
         Vector2 tickStep = new Vector2((float)BeatmapData.TickInterval / velocity, 0f);
@@ -815,9 +815,9 @@ internal class TimingEditorScreen : ScreenBase
             segments.Add(new Segment(GameHost.ToScreen(tick), GameHost.ToScreen(tick)));
             tick += tickStep;
         }
-        GameHost.LineRenderer.Draw(segments, BeatmapData.LineWidth * 0.2f * BeatmapData.ScaleFactor, Color.White, 0f, Module1.TextW<string>(-929239522), true);
+        GameHost.Renderer.DrawSegments(segments, BeatmapData.LineWidth * 0.2f * BeatmapData.ScaleFactor, Color.White, 0f, Module1.TextW<string>(-929239522), true);
         segments.Clear();
-        double beatOffset = AudioEngine.TimingOffsetAt(Clock<int>.Read(AudioEngine.CurrentTime));
+        double beatOffset = AudioEngine.BeatOffsetAt(Clock<int>.Read(AudioEngine.CurrentTime));
         double progress = (double)(Clock<int>.Read(AudioEngine.CurrentTime) - beatOffset) / AudioEngine.BeatLengthAt((double)Clock<int>.Read(AudioEngine.CurrentTime), false);
         progress *= (double)speed;
         progress %= (double)(width * 2f);
@@ -835,7 +835,7 @@ internal class TimingEditorScreen : ScreenBase
         }
         marker += new Vector2((float)progress, 0f);
         segments.Add(new Segment(GameHost.ToScreen(marker), GameHost.ToScreen(marker)));
-        GameHost.LineRenderer.Draw(segments, BeatmapData.LineWidth * GameHost.WindowRatio, markerColour, 0f, Module1.TextZ<string>(889332752), true);
+        GameHost.Renderer.DrawSegments(segments, BeatmapData.LineWidth * GameHost.WindowRatio, markerColour, 0f, Module1.TextZ<string>(889332752), true);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -862,7 +862,7 @@ internal class TimingEditorScreen : ScreenBase
                     // 2.0. A non-negative value shows as 1.0.
                     caption = string.Format(Module1.TextS<string>(-1387223991), (point.BeatLength < 0.0) ? Math.Round(-100.0 / point.BeatLength, 1) : 1.0, point.Offset / 1000.0);
                 }
-                AnimatedSprite2 marker = new AnimatedSprite2(SkinManager.LoadFrom(Module1.TextY<string>(387232799), true, false, true, SkinSource.All), FieldTypes.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(position, (float)(Session.HandleSize + (double)Session.TimelineHeight - 37f)), SpriteManager3.ComputeLowTint((int)point.Offset), true, point.TimingChange ? white : new Color(180, 210, 254, alpha), null);
+                AnimatedSprite2 marker = new AnimatedSprite2(SkinManager.LoadFrom(Module1.TextY<string>(387232799), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(position, (float)(Session.HandleSize + (double)Session.TimelineHeight - 37f)), SpriteManager3.ComputeLowTint((int)point.Offset), true, point.TimingChange ? white : new Color(180, 210, 254, alpha), null);
                 marker.hasAnimations = true;
                 double seekTime = point.Offset;
                 // Before C# 5 a foreach variable is shared by all iterations. Copying the offset
@@ -886,7 +886,7 @@ internal class TimingEditorScreen : ScreenBase
     
     internal override void Resume()
     {
-        GameHost.ApplyScale(1f, false);
+        GameHost.SetViewScale(1f, false);
         Session.ResetView();
         Session.DefaultZoomLevel = 5;
         Session.DefaultBeatLength = 200;
@@ -1000,7 +1000,7 @@ internal class TimingEditorScreen : ScreenBase
         }
         // A tick plays when the beat index moves forward by exactly one or moves back, as after a
         // seek. Jumps of more than one beat forward play nothing.
-        if ((lastBeatIndex == beatIndex - 1 || lastBeatIndex > beatIndex) && AudioEngine.PlaybackStatus == AudioStates.Playing && playTickSounds)
+        if ((lastBeatIndex == beatIndex - 1 || lastBeatIndex > beatIndex) && AudioEngine.PlaybackStatus == TransportState.Playing && playTickSounds)
         {
             // The skip set by TapTempo is used up one beat at a time.
             if (metronomeSkipCount > 0)
@@ -1040,7 +1040,7 @@ internal class TimingEditorScreen : ScreenBase
                 Bass.BASS_ChannelPlay(tickChannel, true);
             }
         }
-        else if (subdivisionPassed && AudioEngine.PlaybackStatus == AudioStates.Playing && playTickSounds && KeyboardHandler.ControlPressed)
+        else if (subdivisionPassed && AudioEngine.PlaybackStatus == TransportState.Playing && playTickSounds && KeyboardHandler.ControlPressed)
         {
             Bass.BASS_ChannelSetAttribute(tickChannel, BASSAttribute.BASS_ATTRIB_VOL, (float)Math.Max(0, (int)((double)AudioEngine.EffectVolume * 0.8)) / 100f);
             Bass.BASS_ChannelPlay(tickChannel, true);
@@ -1068,12 +1068,12 @@ internal class TimingEditorScreen : ScreenBase
     /// </summary>
     internal void OpenTimingEditor(TimingSource source, bool fullDialog)
     {
-        GameHost.DialogOpen = true;
+        GameHost.ModalOpen = true;
         selectionStartTime = AudioEngine.BeatOffset;
         pendingBeatLength = AudioEngine.BeatLength;
         AiModSettingsForm dialog = new AiModSettingsForm(Session, source, fullDialog, Session.Mode == EditorMode.Timing);
-        dialog.ShowDialog((System.Windows.Forms.IWin32Window)GameHost.MainForm);
-        GameHost.DialogOpen = false;
+        dialog.ShowDialog((System.Windows.Forms.IWin32Window)GameHost.MainWindow);
+        GameHost.ModalOpen = false;
         AudioEngine.UpdateTimingPoints(true);
         Timeline.RefreshTimingSections(false);
         // Outside the timing mode this screen's LoadContent is called once here, so pending
@@ -1227,14 +1227,14 @@ internal class TimingEditorScreen : ScreenBase
     /// </summary>
     private void ApplyPendingChanges()
     {
-        if (MouseHandler.LeftButton == ButtonState.Released)
+        if (InputState.LeftButton == ButtonState.Released)
         {
             bool objectsChanged = hasPendingBeatChange || hasPendingOffsetNudge;
             if (hasPendingSettingChange)
             {
                 Session.Modified = true;
                 Timeline.UpdateSliderVelocity(false);
-                Timeline.RecalculateObjects(false, true);
+                Timeline.UpdateState(false, true);
             }
             if (hasPendingOffsetNudge)
             {
@@ -1284,7 +1284,7 @@ internal class TimingEditorScreen : ScreenBase
             }
             if (objectsChanged)
             {
-                Timeline.Invalidate(true);
+                Timeline.Refresh(true);
             }
             // All flags are cleared even if none were set, so forceMoveNotes lasts for one release
             // only.
@@ -1332,7 +1332,7 @@ internal class TimingEditorScreen : ScreenBase
             return;
         }
         AudioEngine.CurrentTimeSignature = signature;
-        GameHost.Toolbar.SetTimeSignature(signature);
+        GameHost.EditorMenu.SetTimeSignature(signature);
     }
 
     internal void ResetSliderSpeeds()
@@ -1370,7 +1370,7 @@ internal class TimingEditorScreen : ScreenBase
             {
                 TimingPoint active = AudioEngine.ActiveTimingPoint;
                 point.SampleSet = active.SampleSet;
-                point.Meter = active.Meter;
+                point.TimeSignature = active.TimeSignature;
                 point.CustomSamples = AudioEngine.CurrentCustomSamples;
             }
             AudioEngine.TimingPoints.Add(point);
@@ -1412,7 +1412,7 @@ internal class TimingEditorScreen : ScreenBase
             }
             else if (parent != null)
             {
-                point.Meter = parent.Meter;
+                point.TimeSignature = parent.TimeSignature;
             }
         }
     }

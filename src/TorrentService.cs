@@ -225,7 +225,7 @@ internal static class TorrentService
     {
       if (beatmap == null)
       {
-        GameHost.aau.Add(delegate { callback(false, ""); });
+        GameHost.Scheduler.Add(delegate { callback(false, ""); });
         return;
       }
       // Three outcomes: hashes from the server that differ from the local package trigger a fresh
@@ -243,10 +243,10 @@ internal static class TorrentService
               {
                 if (downloaded != null && AddBeatmapTorrent(downloaded, bodyHash) != null)
                 {
-                  GameHost.aau.Add(delegate { callback(true, downloaded.FileName); });
+                  GameHost.Scheduler.Add(delegate { callback(true, downloaded.FileName); });
                   return;
                 }
-                GameHost.aau.Add(delegate { callback(false, ""); });
+                GameHost.Scheduler.Add(delegate { callback(false, ""); });
               });
             });
             return;
@@ -255,15 +255,15 @@ internal static class TorrentService
         if (beatmap == null || bodyHash == null)
         {
           ReportStatus(Module1.sa<string>(-68657098));
-          GameHost.aau.Add(delegate { callback(false, ""); });
+          GameHost.Scheduler.Add(delegate { callback(false, ""); });
           return;
         }
         if (beatmap != null && bodyHash != null && AddBeatmapTorrent(beatmap, bodyHash) != null)
         {
-          GameHost.aau.Add(delegate { callback(true, beatmap.FileName); });
+          GameHost.Scheduler.Add(delegate { callback(true, beatmap.FileName); });
           return;
         }
-        GameHost.aau.Add(delegate { callback(false, ""); });
+        GameHost.Scheduler.Add(delegate { callback(false, ""); });
       });
     });
   }
@@ -542,8 +542,8 @@ internal static class TorrentService
     }
     catch (Exception ex)
     {
-      BanchoClient.amj(ex, Module1.rz<string>(-58646825));
-      GameHost.aau.Add(delegate { NotificationManager.ShowMessage(Module1.sa<string>(-2002547300), 2000); });
+      BanchoClient.SendMessage(ex, Module1.rz<string>(-58646825));
+      GameHost.Scheduler.Add(delegate { NotificationManager.ShowMessage(Module1.sa<string>(-2002547300), 2000); });
       // Cleared before calling Shutdown, which waits for this field to become null. Otherwise
       // Shutdown, running on this same thread, would spin forever.
       loopThread = null;
@@ -575,7 +575,7 @@ internal static class TorrentService
     log.AddFirst(message);
     // Display time grows with message length: a 20-character message shows for 20 * 80 + 1000 =
     // 2600 ms.
-    GameHost.aau.Add(delegate { NotificationManager.ShowNotification(message, Color.Cyan, message.Length * 80 + 1000); });
+    GameHost.Scheduler.Add(delegate { NotificationManager.ShowNotification(message, Color.Cyan, message.Length * 80 + 1000); });
   }
 
   internal static void Shutdown()

@@ -155,7 +155,7 @@ internal class TorrentStatusTracker
 		default:
 			_d.Snapshot = this.FindSnapshot(name);
 			_d.Snapshot.State = hasStarted;
-			GameHost.aau.Add(new osu_common.Helpers.VoidDelegate(_d.RaiseStateChanged));
+			GameHost.Scheduler.Add(new osu_common.Helpers.VoidDelegate(_d.RaiseStateChanged));
 			break;
 		}
 	}

@@ -24,15 +24,15 @@ internal class TrailAnimator
         score = e;
         startTime = a;
         duration = b;
-        if (e.x9Akx1DIATATlasoe6fsed4 != null && e.x9Akx1DIATATlasoe6fsed4.Count > 0)
+        if (e.HpGraph != null && e.HpGraph.Count > 0)
         {
             // First and last X are read before thinning, so the thinned points still span the same
             // width of h.
-            float firstX = e.x9Akx1DIATATlasoe6fsed4[0].X;
-            float lastX = e.x9Akx1DIATATlasoe6fsed4[e.x9Akx1DIATATlasoe6fsed4.Count - 1].X;
+            float firstX = e.HpGraph[0].X;
+            float lastX = e.HpGraph[e.HpGraph.Count - 1].X;
             float scale = (float)h.Width / (lastX - firstX);
             List<Vector2> list = new List<Vector2>();
-            list.AddRange(e.x9Akx1DIATATlasoe6fsed4);
+            list.AddRange(e.HpGraph);
             // Each pass drops every second sample, counting back from the last, so 250 samples
             // become 125 and then 62.
             while (list.Count > 100)
@@ -45,18 +45,18 @@ internal class TrailAnimator
             Vector2[] points = list.ToArray();
             for (int i = 0; i < points.Length; i++)
             {
-                points[i].X = GameHost._3VucJptcWY6yC9O97l3llU * ((points[i].X - firstX) * scale + (float)h.X) + GameHost.aag;
+                points[i].X = GameHost.WindowRatio * ((points[i].X - firstX) * scale + (float)h.X) + GameHost.OffsetX;
                 // Read before Y is overwritten below; each segment takes the colour of its end
                 // point.
                 bool isHigh = points[i].Y > 0.5;
                 // Flipped because screen Y grows downward, so higher values sit nearer the top of
                 // h.
-                points[i].Y = GameHost._3VucJptcWY6yC9O97l3llU * ((1f - points[i].Y) * (float)h.Height + (float)h.Y);
+                points[i].Y = GameHost.WindowRatio * ((1f - points[i].Y) * (float)h.Height + (float)h.Y);
                 if (i > 0)
                 {
                     Segment segment = new Segment(points[i - 1], points[i], 1f, (!isHigh) ? Color.Red : Color.YellowGreen);
                     segments.Add(segment);
-                    totalLength += segment.aj7bBELY5AjQgQMcC9oVyyA;
+                    totalLength += segment.LineLength;
                 }
             }
         }
@@ -65,7 +65,7 @@ internal class TrailAnimator
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     internal void Draw()
     {
-        int elapsed = GameHost.xQAe1XPgLrmrVEjBhbkH_5A - startTime;
+        int elapsed = GameHost.Time - startTime;
         if (segments.Count > 0)
         {
             // Once every segment fits and the duration has passed, the last visibleSegments list
@@ -81,15 +81,15 @@ internal class TrailAnimator
                 {
                     // Whole segments are added while they fit; the first that doesn't is cut to
                     // the leftover length along its direction.
-                    if (!((double)segments[i].aj7bBELY5AjQgQMcC9oVyyA < remaining))
+                    if (!((double)segments[i].LineLength < remaining))
                     {
                         List<Segment> list = visibleSegments;
-                        Vector2 ceg = segments[i].ceg;
-                        list.Add(new Segment(ceg, ceg + Vector2.Normalize(segments[i].bdu2Epe9tVq6zbUCJWnByKk - segments[i].ceg) * (float)remaining, 0f, segments[i].XK5c6v7Poa48iTpQSWbWKCI));
+                        Vector2 start = segments[i].StartPosition;
+                        list.Add(new Segment(start, start + Vector2.Normalize(segments[i].EndPosition - segments[i].StartPosition) * (float)remaining, 0f, segments[i].ColourOuter));
                         break;
                     }
                     visibleSegments.Add(segments[i]);
-                    remaining -= segments[i++].aj7bBELY5AjQgQMcC9oVyyA;
+                    remaining -= segments[i++].LineLength;
                     if (i == segments.Count)
                     {
                         break;
@@ -103,7 +103,7 @@ internal class TrailAnimator
         }
         if (visibleSegments.Count >= 1)
         {
-            GameHost.zb.cec(visibleSegments, 2f, Color.Green, 0f, Module1.rx<string>(135365442), true);
+            GameHost.Renderer.DrawSegments(visibleSegments, 2f, Color.Green, 0f, Module1.rx<string>(135365442), true);
         }
     }
 }

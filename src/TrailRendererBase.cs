@@ -24,11 +24,11 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
 
     private int capVertexCount;
 
-    protected p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H[] SegmentTextures;
+    protected GlTexture[] SegmentTextures;
 
-    protected p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H StartCapTexture;
+    protected GlTexture StartCapTexture;
 
-    protected p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H EndCapTexture;
+    protected GlTexture EndCapTexture;
 
     private Microsoft.Xna.Framework.Vector3[] capVertices;
 
@@ -46,7 +46,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
 
     private float bodyWidth = 64f;
 
-    protected abstract p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H __nd4b62bc66e38d1c49caee52a(Microsoft.Xna.Framework.Graphics.Color p0, Microsoft.Xna.Framework.Graphics.Color p1);
+    protected abstract GlTexture __nd4b62bc66e38d1c49caee52a(Microsoft.Xna.Framework.Graphics.Color p0, Microsoft.Xna.Framework.Graphics.Color p1);
 
     protected abstract System.Drawing.Size TextureSize {
         get;
@@ -172,20 +172,20 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         int num = this.colors.Count;
         // With no colours, a single transparent-black texture is kept so index 0 still exists.
         if (num == 0) {
-            this.SegmentTextures = new p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H[1];
+            this.SegmentTextures = new GlTexture[1];
             this.SegmentTextures[0] = this.__nd4b62bc66e38d1c49caee52a(Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, this.tintColor);
             return;
         }
         if (this.SegmentTextures != null) {
-            p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H[] array = this.SegmentTextures;
+            GlTexture[] array = this.SegmentTextures;
             for (int i = 0; i < array.Length; i++) {
-                p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H texture = array[i];
+                GlTexture texture = array[i];
                 if (texture != null) {
                     texture.Dispose();
                 }
             }
         }
-        this.SegmentTextures = new p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H[num];
+        this.SegmentTextures = new GlTexture[num];
         for (int j = 0; j < num; j++) {
             this.SegmentTextures[j] = this.__nd4b62bc66e38d1c49caee52a(this.colors[j], this.tintColor);
         }
@@ -241,7 +241,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
     public void DrawSpriteGradient(System.Collections.Generic.List<Segment> segments, Segment previous, float width, Microsoft.Xna.Framework.Graphics.Color color, Microsoft.Xna.Framework.Graphics.Color tint) {
         // A fresh texture is created and disposed within each call, so this path pays for a
         // texture build on every draw.
-        p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H texture = this.__nd4b62bc66e38d1c49caee52a(color, tint);
+        GlTexture texture = this.__nd4b62bc66e38d1c49caee52a(color, tint);
         this.DrawSegments(segments, width, texture, previous);
         texture.Dispose();
     }
@@ -282,7 +282,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         // GL_TEXTURE_2D (3553) takes normalised coordinates, so this stops one texel short of 1
         // (width 128 gives 0.9921875). Any other target is addressed in texels, so the width
         // itself is used.
-        osu.Graphics.OpenGl.Gl.glTexCoord2f((GlConstants.ccd == 3553u) ? (1f - 1f / (float) this.TextureSize.Width) : ((float) this.TextureSize.Width), 0f);
+        osu.Graphics.OpenGl.Gl.glTexCoord2f((GlConstants.TextureTarget == 3553u) ? (1f - 1f / (float) this.TextureSize.Width) : ((float) this.TextureSize.Width), 0f);
         osu.Graphics.OpenGl.Gl.glVertex3f(-0.0003f, 0.0001f, 1f);
         osu.Graphics.OpenGl.Gl.glVertex3f(1.00030005f, 0.0001f, 1f);
         osu.Graphics.OpenGl.Gl.glTexCoord2f(0f, 0f);
@@ -299,7 +299,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         // points at z 0 with coordinate 0, matching the body profile. It draws segmentCount
         // triangles from segmentCount + 1 rim points.
         osu.Graphics.OpenGl.Gl.glBegin(6u);
-        osu.Graphics.OpenGl.Gl.glTexCoord2f((GlConstants.ccd == 3553u) ? (1f - 1f / (float) this.TextureSize.Width) : ((float) this.TextureSize.Width), 0f);
+        osu.Graphics.OpenGl.Gl.glTexCoord2f((GlConstants.TextureTarget == 3553u) ? (1f - 1f / (float) this.TextureSize.Width) : ((float) this.TextureSize.Width), 0f);
         osu.Graphics.OpenGl.Gl.glVertex3f(0f, 0f, 1f);
         osu.Graphics.OpenGl.Gl.glTexCoord2f(0f, 0f);
         for (int i = 0; i <= segmentCount; i++) {
@@ -309,7 +309,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         osu.Graphics.OpenGl.Gl.glEnd();
     }
 
-    private void DrawSegments(System.Collections.Generic.List<Segment> segments, float width, p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H texture, Segment previous) {
+    private void DrawSegments(System.Collections.Generic.List<Segment> segments, float width, GlTexture texture, Segment previous) {
         // Only enable flags (GL_ENABLE_BIT) are saved here and restored by glPopAttrib below.
         // Culling is off because the cap matrices mirror geometry with negative scales, which
         // flips winding. Depth test with GL_LEQUAL lets the raised centre win where bodies and
@@ -320,15 +320,15 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         osu.Graphics.OpenGl.Gl.glEnable(2929u);
         osu.Graphics.OpenGl.Gl.glDepthMask(1);
         osu.Graphics.OpenGl.Gl.glDepthFunc(515u);
-        osu.Graphics.OpenGl.Gl.glEnable(GlConstants.ccd);
+        osu.Graphics.OpenGl.Gl.glEnable(GlConstants.TextureTarget);
         osu.Graphics.OpenGl.Gl.glColor3ub(255, 255, 255);
         // Modelview is replaced per segment and reset to identity afterwards.
         osu.Graphics.OpenGl.Gl.glMatrixMode(5888u);
         osu.Graphics.OpenGl.Gl.glLoadIdentity();
-        osu.Graphics.OpenGl.Gl.glBindTexture(GlConstants.ccd, texture.vmftRKFQyXc4FHDSx0ALddo);
+        osu.Graphics.OpenGl.Gl.glBindTexture(GlConstants.TextureTarget, texture.vmftRKFQyXc4FHDSx0ALddo);
         // Linear min and mag filtering (9729) smooths the edge-to-centre ramp.
-        osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.ccd, 10241u, 9729);
-        osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.ccd, 10240u, 9729);
+        osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.TextureTarget, 10241u, 9729);
+        osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.TextureTarget, 10240u, 9729);
         // segments must be non-empty, because the last call reads segments[count - 1]. Each
         // segment is drawn with its successor for the join, and the last gets null and therefore a
         // full end cap.
@@ -343,9 +343,9 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
     }
 
     private void DrawSegment(Segment previous, Segment current, Segment next, float width) {
-        // Body is scaled along x by current.aj7bBELY5AjQgQMcC9oVyyA and across to ±width, then
-        // placed by current.MRDEXwkdicJ1_EHw2i4gxjko3lZ5xGbBxH64X7Nh2bKh().
-        osu.Graphics.OpenGl.Gl.glLoadMatrixf(GraphicsHelpers.MatrixToArray(new Microsoft.Xna.Framework.Matrix(current.aj7bBELY5AjQgQMcC9oVyyA, 0f, 0f, 0f, 0f, width, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f) * current.MRDEXwkdicJ1_EHw2i4gxjko3lZ5xGbBxH64X7Nh2bKh()));
+        // Body is scaled along x by current.LineLength and across to ±width, then
+        // placed by current.CalculateVectorTransformation().
+        osu.Graphics.OpenGl.Gl.glLoadMatrixf(GraphicsHelpers.MatrixToArray(new Microsoft.Xna.Framework.Matrix(current.LineLength, 0f, 0f, 0f, 0f, width, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f) * current.CalculateVectorTransformation()));
         this.DrawBody();
         bool flag;
         int num;
@@ -356,7 +356,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         } else {
             // Turn angle to the next segment, wrapped into [-pi, pi] so a crossing of the ±pi
             // boundary reads as a small turn rather than nearly a full circle.
-            float num2 = next.v8vi7bPNNV19vOA0yqTl0EU - current.v8vi7bPNNV19vOA0yqTl0EU;
+            float num2 = next.AbsoluteAngleStart - current.AbsoluteAngleStart;
             if ((double) num2 > 3.1415926535897931) {
                 num2 -= 6.28318548f;
             }
@@ -391,20 +391,20 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         }
         this.DrawCap(num);
         bool flag2 = false;
-        // A start cap is drawn when there is no previous segment or when current.ceg differs from
-        // previous.bdu2Epe9tVq6zbUCJWnByKk.
+        // A start cap is drawn when there is no previous segment or when current.StartPosition differs from
+        // previous.EndPosition.
         if (previous == null) {
             flag2 = true;
         }
         else {
-            if (current.ceg != previous.bdu2Epe9tVq6zbUCJWnByKk) {
+            if (current.StartPosition != previous.EndPosition) {
                 flag2 = true;
             }
         }
         if (flag2) {
             // Negating both axes turns the half circle 180° so it points back from the segment's
             // start.
-            osu.Graphics.OpenGl.Gl.glLoadMatrixf(GraphicsHelpers.MatrixToArray(new Microsoft.Xna.Framework.Matrix(-width, 0f, 0f, 0f, 0f, -width, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f) * current.MRDEXwkdicJ1_EHw2i4gxjko3lZ5xGbBxH64X7Nh2bKh()));
+            osu.Graphics.OpenGl.Gl.glLoadMatrixf(GraphicsHelpers.MatrixToArray(new Microsoft.Xna.Framework.Matrix(-width, 0f, 0f, 0f, 0f, -width, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f) * current.CalculateVectorTransformation()));
             this.DrawCap(this.maxCapSegments);
         }
     }
@@ -424,9 +424,9 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
             if (this.SegmentTextures == null) {
                 return;
             }
-            p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H[] array = this.SegmentTextures;
+            GlTexture[] array = this.SegmentTextures;
             for (int i = 0; i < array.Length; i++) {
-                p_Cog2ZDP0sdos9ONjCY7U2UlKnkrcLTTURoYJeQet3H texture = array[i];
+                GlTexture texture = array[i];
                 this.DisposeIfNotNull(texture);
             }
             this.DisposeIfNotNull(this.StartCapTexture);

@@ -38,13 +38,13 @@ internal class UnsnapRuleset : AiModRuleset
     {
     }
 
-    protected override void CheckObjects(List<HitObjectBase> hitObjects)
+    protected override void CheckObjects(List<HitObject> hitObjects)
     {
         CheckUnsnappedObjects(hitObjects);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void CheckUnsnappedObjects(List<HitObjectBase> hitObjects)
+    private void CheckUnsnappedObjects(List<HitObject> hitObjects)
     {
         for (int objectIndex = 0; objectIndex < hitObjects.Count; objectIndex++)
         {
@@ -63,7 +63,7 @@ internal class UnsnapRuleset : AiModRuleset
         }
     }
 
-    private bool IsUnsnapped(HitObjectBase currentObject)
+    private bool IsUnsnapped(HitObject currentObject)
     {
         int eighthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.SnapTime(currentObject.StartTime, 8, currentObject.StartTime);
         int sixthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.SnapTime(currentObject.StartTime, 6, currentObject.StartTime);

@@ -523,7 +523,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		// arrives.
 		UserPanel.BarHeightUpdater updater = new UserPanel.BarHeightUpdater();
 		updater.Scale = size;
-		bool isSelf = this.UserId == GameHost.abf.UserId;
+		bool isSelf = this.UserId == GameHost.LocalUser.UserId;
 		// Your own avatar uses a different URL template and passes 0 instead of 500. With no
 		// avatar extension, no URL is given.
 		updater.Bar = new AvatarSprite((this.AvatarType != AvatarExtension.None) ? string.Format(isSelf ? EndpointUrls.ReportUrl : EndpointUrls.ReplayDownloadUrl, new object[]
@@ -544,7 +544,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			return false;
 		}
 		dynamicSprite.Anchor = Anchor.Centre;
-		dynamicSprite.hqg = string.Format((this.UserId == GameHost.abf.UserId) ? EndpointUrls.ReportUrl : EndpointUrls.ReplayDownloadUrl, new object[]
+		dynamicSprite.hqg = string.Format((this.UserId == GameHost.LocalUser.UserId) ? EndpointUrls.ReportUrl : EndpointUrls.ReplayDownloadUrl, new object[]
 		{
 			this.AvatarFileName
 		});
@@ -644,9 +644,9 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 					this.PerformanceText.Text = "Requesting user";
 				}
 			}
-			if (this.Username == Ev9TsVIDEQ8e6M7pKjEvIVGIUpjeEno7l_3KdaFXEsPe.ocYvofLYbMmgpsMQ3j6HyDA)
+			if (this.Username == ConfigManager.Username)
 			{
-				BanchoClient.amh(RequestType.Osu_RequestStatusUpdate, null);
+				BanchoClient.SendRequest(RequestType.Osu_RequestStatusUpdate, null);
 			}
 		}
 		else
@@ -728,7 +728,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			if (this.rankedScore != previousRankedScore)
 			{
 				bool flag2 = previousRankedScore < this.rankedScore;
-				TextSprite scorePopup = new TextSprite(((!flag2) ? "" : "-") + (this.rankedScore - previousRankedScore).ToString("#,0", GameHost._fvLNseTlgXDc8VS0nUg5nc), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, Color.YellowGreen, true)
+				TextSprite scorePopup = new TextSprite(((!flag2) ? "" : "-") + (this.rankedScore - previousRankedScore).ToString("#,0", GameHost.Culture), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, Color.YellowGreen, true)
 				{
 					E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true,
 					Tag = this
@@ -880,11 +880,11 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 				text = "mrph";
 				num /= 1000f;
 			}
-			string arg = ((double)(num % 1f) == 0.0) ? num.ToString("#,0", GameHost._fvLNseTlgXDc8VS0nUg5nc) : num.ToString("#,0.0", GameHost._fvLNseTlgXDc8VS0nUg5nc);
+			string arg = ((double)(num % 1f) == 0.0) ? num.ToString("#,0", GameHost.Culture) : num.ToString("#,0.0", GameHost.Culture);
 			arg += text;
 			// The "Rank" slot holds the whole part of LevelProgress, not GlobalRank. " (*)" marks
 			// a non-detailed panel.
-			this.statsText = string.Format(GameHost._fvLNseTlgXDc8VS0nUg5nc, "Ranked Score: {0} | Acc: {1:N2}% | Plays: {2} | Rank: #{3} | PP: {4}" + ((!this.isDetailed) ? " (*)" : ""), new object[]
+			this.statsText = string.Format(GameHost.Culture, "Ranked Score: {0} | Acc: {1:N2}% | Plays: {2} | Rank: #{3} | PP: {4}" + ((!this.isDetailed) ? " (*)" : ""), new object[]
 			{
 				arg,
 				this.Accuracy,
@@ -895,7 +895,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		}
 		else if (this.rankedScore > 0L)
 		{
-			this.statsText = string.Format(GameHost._fvLNseTlgXDc8VS0nUg5nc, "Ranked Score: {0:#,0} | Acc: {1:N2}% | Plays: {2} | Rank: #{3}" + ((!this.isDetailed) ? " (*)" : ""), new object[]
+			this.statsText = string.Format(GameHost.Culture, "Ranked Score: {0:#,0} | Acc: {1:N2}% | Plays: {2} | Rank: #{3}" + ((!this.isDetailed) ? " (*)" : ""), new object[]
 			{
 				this.rankedScore,
 				this.Accuracy,
@@ -938,8 +938,8 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		// so the info stays up for about four seconds.
 		this.PerformanceText.FadeOut(100);
 		this.infoTextSprite.FadeIn(100);
-		this.infoTextSprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 4000, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 5000));
-		this.PerformanceText.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 4000, GameHost.xQAe1XPgLrmrVEjBhbkH_5A + 5000));
+		this.infoTextSprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 4000, GameHost.Time + 5000));
+		this.PerformanceText.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, GameHost.Time + 4000, GameHost.Time + 5000));
 	}
 
 	internal bool BuildSprites(Vector2 position, bool detailed, int order)
@@ -953,9 +953,9 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			// Each panel gets its own depth band 0.0001 apart. Its layers use steps of 1e-6 up to
 			// 4e-6 above the base, so neighbouring panels never interleave.
 			float index = 0.92f + (float)order * 0.0001f;
-			this.Panel = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/cursormiddle"), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, position, index, true, new Color(this.backgroundColour.R, this.backgroundColour.G, this.backgroundColour.B, (byte)(this.IsShown ? 200 : 0)));
+			this.Panel = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/cursormiddle"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index, true, new Color(this.backgroundColour.R, this.backgroundColour.G, this.backgroundColour.B, (byte)(this.IsShown ? 200 : 0)));
 			this.Sprites.Add(this.Panel);
-			this.coverSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/usercover"), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, position, index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)));
+			this.coverSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/usercover"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)));
 			this.Sprites.Add(this.coverSprite);
 			this.nameText = new TextSprite(this.Username, 14f, position + new Vector2(50f, 1f), Vector2.Zero, index + 3E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)), true);
 			this.Sprites.Add(this.nameText);
@@ -970,7 +970,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			this.rankTextSprite.Anchor = Anchor.TopRight;
 			this.rankTextSprite.E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true;
 			this.Sprites.Add(this.rankTextSprite);
-			this.modeIcon = new AnimatedSprite2(this.GetModeIcon(), vWlrar3NMK3gQiyaQf_O6QLufX6b38lFBOL6M5wI04mT.Standard, Anchor.TopLeft, RestartTarget.Game, position + new Vector2(178f, 2f), index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 70 : 0)))
+			this.modeIcon = new AnimatedSprite2(this.GetModeIcon(), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position + new Vector2(178f, 2f), index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 70 : 0)))
 			{
 				Lifetime = 1
 			};

@@ -26,8 +26,8 @@ internal class VolumeOverlay
         // These are static events, so UnbindEvents must run or this overlay keeps reacting and
         // stays referenced.
         KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(OnKeyPressed);
-        MouseManager.OnWheelUp += OnWheelUp;
-        MouseManager.OnWheelDown += OnWheelDown;
+        InputManager.OnWheelUp += OnWheelUp;
+        InputManager.OnWheelDown += OnWheelDown;
         volumeBackground = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-522888476), false, false, true, SkinSource.All), new Vector2(0f, -80f), 0.99f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
         volumeBackground.LayoutMode = FieldType.StandardSnapCentreRight;
         volumeFill = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(544279880), false, false, true, SkinSource.All), new Vector2(0f, 55f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
@@ -41,30 +41,30 @@ internal class VolumeOverlay
     {
         // Because && binds tighter than ||, an active chat blocks the wheel in every mode, but the
         // setting blocks it only in Play.
-        if (GameHost.Mode == GameMode.Play && GameConfig.DisableMouseWheel || ChatComponent.IsChatActive)
+        if (GameHost.CurrentMode == GameMode.Play && ConfigManager.DisableMouseWheel || ChatComponent.IsChatActive)
         {
             return;
         }
         // Volume moves in steps of 5 and is clamped to 0..100.
-        AudioEngine.SetVolume(Math.Max(0, AudioEngine.Volume - 5));
-        RefreshVolumeBars(AudioEngine.Volume);
+        AudioEngine.SetMasterVolume(Math.Max(0, AudioEngine.MasterVolume - 5));
+        RefreshVolumeBars(AudioEngine.MasterVolume);
     }
 
     private void OnWheelUp(object sender, EventArgs e)
     {
-        if (GameHost.Mode == GameMode.Play && GameConfig.DisableMouseWheel || ChatComponent.IsChatActive)
+        if (GameHost.CurrentMode == GameMode.Play && ConfigManager.DisableMouseWheel || ChatComponent.IsChatActive)
         {
             return;
         }
-        AudioEngine.SetVolume(Math.Min(100, AudioEngine.Volume + 5));
-        RefreshVolumeBars(AudioEngine.Volume);
+        AudioEngine.SetMasterVolume(Math.Min(100, AudioEngine.MasterVolume + 5));
+        RefreshVolumeBars(AudioEngine.MasterVolume);
     }
 
     internal void UnbindEvents()
     {
         KeyboardHandler.OnKeyPressed -= new KeyboardHandler.KeyPressHandler(OnKeyPressed);
-        MouseManager.OnWheelUp -= OnWheelUp;
-        MouseManager.OnWheelDown -= OnWheelDown;
+        InputManager.OnWheelUp -= OnWheelUp;
+        InputManager.OnWheelDown -= OnWheelDown;
     }
 
     private void OnKeyPressed(object sender, Keys key, bool repeat)
@@ -80,14 +80,14 @@ internal class VolumeOverlay
         {
             if (bindings2 == osu.Input.Bindings.VolumeDecrease)
             {
-                AudioEngine.SetVolume(Math.Max(0, AudioEngine.Volume - 5));
-                RefreshVolumeBars(AudioEngine.Volume);
+                AudioEngine.SetMasterVolume(Math.Max(0, AudioEngine.MasterVolume - 5));
+                RefreshVolumeBars(AudioEngine.MasterVolume);
             }
         }
         else
         {
-            AudioEngine.SetVolume(Math.Min(100, AudioEngine.Volume + 5));
-            RefreshVolumeBars(AudioEngine.Volume);
+            AudioEngine.SetMasterVolume(Math.Min(100, AudioEngine.MasterVolume + 5));
+            RefreshVolumeBars(AudioEngine.MasterVolume);
         }
     }
 

@@ -68,7 +68,7 @@ internal static class WordFilter {
         // FilterText masks nothing.
         if (!System.IO.File.Exists(Module1.rz<string>(-256640872)))
         {
-            ChatSettings.FilterEnabled = false;
+            ConfigManager.ChatFilter = false;
             NotificationManager.ShowNotification(Module1.rz<string>(1984622071), Microsoft.Xna.Framework.Graphics.Color.Red, 5000);
             words = new string[0];
         }

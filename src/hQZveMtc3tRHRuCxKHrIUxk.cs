@@ -170,7 +170,7 @@ internal static class SpectatorManager
     {
         // A remote stop during play leaves replay mode. It goes to song selection when there is no
         // target, otherwise to the menu.
-        if (remote && GameHost.Mode == GameMode.Play)
+        if (remote && GameHost.CurrentMode == GameMode.Play)
         {
             InputState.ReplayMode = false;
             if (SpectatedUser == null)
@@ -220,7 +220,7 @@ internal static class SpectatorManager
             startedWatching = true;
             FellowSpectators.Clear();
 
-            if (GameHost.Mode == GameMode.Edit || GameHost.Mode == GameMode.Play)
+            if (GameHost.CurrentMode == GameMode.Edit || GameHost.CurrentMode == GameMode.Play)
             {
                 GameHost.ChangeMode(GameMode.Menu, true);
             }
@@ -300,7 +300,7 @@ internal static class SpectatorManager
                 missingBeatmap = true;
                 InputState.ReplayMode = false;
 
-                if (GameHost.Mode == GameMode.Play)
+                if (GameHost.CurrentMode == GameMode.Play)
                 {
                     GameHost.ChangeMode(GameMode.Menu, true);
                 }
@@ -362,7 +362,7 @@ internal class PlayerDotOverlay : DrawableGameComponent
         Particles.DrawSprites();
         foreach (PlacementInfo row in georankRows)
         {
-            GameHost.DotRenderer.Draw(row.Position.X, row.Position.Y,
+            GameHost.Renderer.DrawPoint(row.Position.X, row.Position.Y,
                  new Color(255, 0, 0, (byte)(Particles.Alpha * 100 * Math.Min(2, 1 + (8 * row.Layer / 100.0F)))));
         }
         base.Draw();
@@ -392,8 +392,8 @@ internal class PlayerDotOverlay : DrawableGameComponent
         {
             // Longitude -180..180 maps to x 42..597 and latitude 90..-90 maps to y 62..341 before
             // scaling by sizeFactor. The equator lands at 62 + 90 * 1.55 = 201.5.
-            PlacementInfo row = new PlacementInfo(new Vector2(((user.Longitude + 180) * leftScale + leftOffset) * GameHost.sizeFactor,
-                ((-user.Latitude + 90) * topScale + topOffset) * GameHost.sizeFactor + GameHost.GlobalYOffset), 0);
+            PlacementInfo row = new PlacementInfo(new Vector2(((user.Longitude + 180) * leftScale + leftOffset) * GameHost.WindowRatio,
+                ((-user.Latitude + 90) * topScale + topOffset) * GameHost.WindowRatio + GameHost.OffsetY), 0);
             // CHUNKING_FACTOR is compared with the squared distance, so users closer than 2 units
             // join the first dot found and raise its Layer.
             PlacementInfo otherRow = georankRows.Find(delegate (PlacementInfo b) { return Vector2.DistanceSquared(b.Position, row.Position) < CHUNKING_FACTOR; });

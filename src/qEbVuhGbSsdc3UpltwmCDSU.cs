@@ -62,10 +62,10 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
         : base(game)
     {
         this.returnMode = returnMode;
-        GameHost.IhpFZ93fD__MREpMFhR9kpzHHKtXr5LpET1zZ68quN4r += OnImportTriggered;
-        GameHost.zDOgIRzTdwAoQyWnS080zas = 0;
-        GameHost.aam = LoadingState.Idle;
-        GameHost.ado();
+        GameHost.OnFirstPass += OnImportTriggered;
+        GameHost.Usage = 0;
+        GameHost.CurrentPreviewState = LoadingState.Idle;
+        GameHost.LoadComplete();
 
         messageTicker = new MessageTicker(Module1.ry<string>(1204956655));
 
@@ -83,7 +83,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
     void OnImportTriggered(object sender, EventArgs e)
     {
         // Unsubscribing first means a repeated trigger cannot start a second import thread.
-        GameHost.IhpFZ93fD__MREpMFhR9kpzHHKtXr5LpET1zZ68quN4r -= OnImportTriggered;
+        GameHost.OnFirstPass -= OnImportTriggered;
 
         Thread importThread = new Thread(RunImport);
         // A background thread does not keep the process alive on exit.
@@ -135,7 +135,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
 
                 pendingImport = true;
             }
-            else if (BeatmapLibrary.SelectedBeatmapEntry != null && (object)BeatmapLibrary.SelectedBeatmapEntry != (object)AudioEngine.UA8Vq0YeN65rz96AXSwswdnGtOZFylBtejthc2w4kFDw)
+            else if (BeatmapLibrary.SelectedBeatmapEntry != null && (object)BeatmapLibrary.SelectedBeatmapEntry != (object)AudioEngine.CurrentTrack)
             {
                 pendingImport = true;
             }
@@ -157,18 +157,18 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
             dialogWip.AddButton(Messages.xjdGtR7CJBYvIhNeIq_2EXOED1A7qE4etOhuEQCMlEAp, Color.YellowGreen, delegate { result = true; awaitingConfirmation = false; });
             dialogWip.AddButton(Messages.hjr, Color.OrangeRed, delegate { result = false; awaitingConfirmation = false; });
 
-            // The dialog is handed to GameHost.aau instead of being shown from this background
+            // The dialog is handed to GameHost.Scheduler instead of being shown from this background
             // thread.
-            GameHost.aau.Add(delegate { GameHost.acr(dialogWip); });
+            GameHost.Scheduler.Add(delegate { GameHost.ShowDialog(dialogWip); });
 
             //wait for input.
-            while (awaitingConfirmation && GameHost.aao == GameMode.BeatmapImport)
+            while (awaitingConfirmation && GameHost.CurrentMode == GameMode.BeatmapImport)
                 Thread.Sleep(50);
 
             // A declined or abandoned prompt returns to the previous screen without scanning.
             if (!result)
             {
-                GameHost.aau.Add(ExitImport);
+                GameHost.Scheduler.Add(ExitImport);
                 BeatmapLibrary.BEBath5x71Bh54xy1YJjULWwUf_LRi5buUUZXruse1hW -= messageTicker.ShowMessage;
 
                 return;
@@ -183,7 +183,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
             BeatmapLibrary.BeatmapCount = oldFileCount;
 
         //clean up.
-        GameHost.aau.Add(ExitImport);
+        GameHost.Scheduler.Add(ExitImport);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -390,7 +390,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
     }
 
     /// <summary>
-    /// This runs through GameHost.aau, after the import thread has finished its work.
+    /// This runs through GameHost.Scheduler, after the import thread has finished its work.
     /// </summary>
     void ExitImport()
     {
@@ -399,7 +399,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
         // Clearing ready makes IsReady report false until Initialize runs again.
         ready = false;
 
-        GameHost.SfsKPilTlkjWZe9K2H79N8VyIzuXNGOImPTkuUyRHlGx(returnMode);
+        GameHost.ChangeMode(returnMode);
     }
 
     public static void BeginImport(bool askConfirmation)
@@ -408,7 +408,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
         pendingImport = true;
         // The callback is cached in a static field. The flags are set before it is queued, so the
         // import screen sees them when it starts.
-        GameHost.aau.Add(ImportCallbacks.completedCallback ?? (ImportCallbacks.completedCallback = ImportCallbacks.Instance.ResumeImport));
+        GameHost.Scheduler.Add(ImportCallbacks.completedCallback ?? (ImportCallbacks.completedCallback = ImportCallbacks.Instance.ResumeImport));
     }
 
     [Serializable]
@@ -429,7 +429,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
 
         internal void ResumeImport()
         {
-            GameHost.adn(GameMode.BeatmapImport, true);
+            GameHost.ChangeMode(GameMode.BeatmapImport, true);
         }
     }
 }

@@ -760,7 +760,7 @@ internal enum MultiplayerState
 /// Standard is 3, Native is 12 and NativeSnapBottomCentre is 15. Inserting a member renumbers all
 /// that follow.
 /// </summary>
-internal enum FieldLayout
+internal enum FieldType
 {
     /// <summary>
     /// 640x480; 554x405 playable area (4:3)

@@ -1,0 +1,272 @@
+using System;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
+
+/// <summary>
+/// Reads the mouse and the keyboard once a frame (Update) and raises the mouse's events: click,
+/// click up, double click, drag, end of drag, wheel and movement. Positions are window pixels;
+/// screens turn them into their own coordinates through GameHost.
+/// </summary>
+internal static class InputManager
+{
+    /// <summary>
+    /// A cursor position in whole pixels that reads as a Point or as a Vector2.
+    /// </summary>
+    internal struct MousePoint : IEquatable<MousePoint>
+    {
+        internal int X;
+        internal int Y;
+
+        internal MousePoint(int x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public static implicit operator Point(MousePoint p)
+        {
+            return new Point(p.X, p.Y);
+        }
+
+        public static implicit operator Vector2(MousePoint p)
+        {
+            return new Vector2(p.X, p.Y);
+        }
+
+        public static implicit operator MousePoint(Point p)
+        {
+            return new MousePoint(p.X, p.Y);
+        }
+
+        public static bool operator ==(MousePoint a, MousePoint b)
+        {
+            return a.X == b.X && a.Y == b.Y;
+        }
+
+        public static bool operator !=(MousePoint a, MousePoint b)
+        {
+            return !(a == b);
+        }
+
+        public bool Equals(MousePoint other)
+        {
+            return this == other;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is MousePoint && this == (MousePoint)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return X * 65536 + Y;
+        }
+    }
+
+    /// <summary>
+    /// Two clicks of the same button within this many milliseconds make a double click.
+    /// </summary>
+    private const int DoubleClickTime = 300;
+
+    /// <summary>
+    /// A held button becomes a drag once the cursor has moved this many pixels.
+    /// </summary>
+    private const float DragThreshold = 4;
+
+    internal static event EventHandler OnClick;
+    internal static event EventHandler OnClickUp;
+    internal static event EventHandler OnDoubleClick;
+    internal static event EventHandler OnDrag;
+    internal static event EventHandler OnEndDrag;
+    internal static event EventHandler OnWheelUp;
+    internal static event EventHandler OnWheelDown;
+    internal static event EventHandler MouseMoved;
+
+    /// <summary>
+    /// Raised at the end of every Update, after all the other events of the frame.
+    /// </summary>
+    internal static event EventHandler FrameUpdated;
+
+    /// <summary>
+    /// The cursor in window pixels.
+    /// </summary>
+    internal static Vector2 CursorPosition;
+
+    /// <summary>
+    /// The cursor in whole window pixels. Setting it moves the position the game works with until
+    /// the next frame reads the mouse again.
+    /// </summary>
+    internal static MousePoint MousePosition;
+
+    /// <summary>
+    /// Where the cursor was when a button last went down.
+    /// </summary>
+    internal static Vector2 ClickPosition;
+
+    internal static Vector2 DragStartPosition;
+    internal static Vector2 DragCurrentPosition;
+
+    /// <summary>
+    /// The buttons held now, the frame before, and those that went down this frame.
+    /// </summary>
+    internal static MouseButtons Buttons;
+    internal static MouseButtons LastButtons;
+    internal static MouseButtons DownButtons;
+
+    /// <summary>
+    /// The button of the last click.
+    /// </summary>
+    internal static MouseButtons ClickedButton;
+
+    internal static bool LeftButtonDown;
+
+    /// <summary>
+    /// Set while a held button has moved the cursor far enough to count as a drag.
+    /// </summary>
+    internal static bool IsDragging;
+
+    /// <summary>
+    /// A handler of the wheel sets this to keep the wheel event from the handlers after it; it is
+    /// cleared every frame.
+    /// </summary>
+    internal static bool WheelHandled;
+
+    /// <summary>
+    /// Whether input may count as a hit: the game's window has the focus.
+    /// </summary>
+    internal static bool HitAllowed;
+
+    internal static bool IsInWindow;
+
+    internal static bool AnyButtonDown
+    {
+        get { return Buttons != MouseButtons.None; }
+    }
+
+    /// <summary>
+    /// A button is held (a click that has not been let go yet).
+    /// </summary>
+    internal static bool IsHolding
+    {
+        get { return Buttons != MouseButtons.None && LastButtons != MouseButtons.None; }
+    }
+
+    internal static bool IsCursorVisible
+    {
+        get { return IsInWindow; }
+    }
+
+    private static int lastWheel;
+    private static bool firstFrame = true;
+    private static long lastClickTime = -DoubleClickTime;
+    private static MouseButtons lastClickButton;
+    private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
+    /// <summary>
+    /// Reads the mouse and the keyboard and raises their events. GameHost calls it once a frame,
+    /// before the screens update.
+    /// </summary>
+    internal static void Update()
+    {
+        MouseState mouse = Mouse.GetState();
+        Vector2 position = new Vector2(mouse.X, mouse.Y);
+        bool moved = position != CursorPosition;
+        CursorPosition = position;
+        MousePosition = new MousePoint(mouse.X, mouse.Y);
+
+        Microsoft.Xna.Framework.Rectangle client = GameHost.Instance.Window.ClientBounds;
+        IsInWindow = mouse.X >= 0 && mouse.Y >= 0 && mouse.X < client.Width && mouse.Y < client.Height;
+        HitAllowed = Game.IsActive;
+
+        LastButtons = Buttons;
+        Buttons = MouseButtons.None;
+        if (mouse.LeftButton == ButtonState.Pressed)
+            Buttons |= MouseButtons.Left;
+        if (mouse.RightButton == ButtonState.Pressed)
+            Buttons |= MouseButtons.Right;
+        if (mouse.MiddleButton == ButtonState.Pressed)
+            Buttons |= MouseButtons.Middle;
+        if (mouse.XButton1 == ButtonState.Pressed)
+            Buttons |= MouseButtons.XButton1;
+        if (mouse.XButton2 == ButtonState.Pressed)
+            Buttons |= MouseButtons.XButton2;
+        DownButtons = Buttons & ~LastButtons;
+        MouseButtons upButtons = LastButtons & ~Buttons;
+        LeftButtonDown = (Buttons & MouseButtons.Left) != 0;
+
+        int wheelDelta = firstFrame ? 0 : mouse.ScrollWheelValue - lastWheel;
+        lastWheel = mouse.ScrollWheelValue;
+        firstFrame = false;
+        WheelHandled = false;
+
+        KeyboardHandler.Update();
+
+        if (moved)
+            Raise(MouseMoved);
+
+        if (DownButtons != MouseButtons.None)
+        {
+            ClickedButton = (DownButtons & MouseButtons.Left) != 0 ? MouseButtons.Left
+                : (DownButtons & MouseButtons.Right) != 0 ? MouseButtons.Right : DownButtons;
+            ClickPosition = position;
+            DragStartPosition = position;
+            DragCurrentPosition = position;
+            long now = clock.ElapsedMilliseconds;
+            bool doubleClick = ClickedButton == lastClickButton && now - lastClickTime < DoubleClickTime;
+            lastClickTime = doubleClick ? -DoubleClickTime : now;
+            lastClickButton = ClickedButton;
+            Raise(OnClick);
+            if (doubleClick)
+                Raise(OnDoubleClick);
+        }
+        else if (Buttons != MouseButtons.None)
+        {
+            DragCurrentPosition = position;
+            if (!IsDragging && Vector2.Distance(DragStartPosition, position) >= DragThreshold)
+                IsDragging = true;
+            if (IsDragging && moved)
+                Raise(OnDrag);
+        }
+
+        if (upButtons != MouseButtons.None && Buttons == MouseButtons.None)
+        {
+            Raise(OnClickUp);
+            if (IsDragging)
+            {
+                IsDragging = false;
+                Raise(OnEndDrag);
+            }
+        }
+
+        // One event per notch of 120.
+        for (int notches = wheelDelta / 120; notches != 0; notches -= Math.Sign(notches))
+            RaiseWheel(notches > 0 ? OnWheelUp : OnWheelDown);
+
+        Raise(FrameUpdated);
+    }
+
+    private static void Raise(EventHandler handler)
+    {
+        if (handler != null)
+            handler(null, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The wheel goes to its handlers in the order they subscribed, until one sets WheelHandled.
+    /// </summary>
+    private static void RaiseWheel(EventHandler handler)
+    {
+        WheelHandled = false;
+        if (handler == null)
+            return;
+        foreach (EventHandler h in handler.GetInvocationList())
+        {
+            h(null, EventArgs.Empty);
+            if (WheelHandled)
+                break;
+        }
+    }
+}

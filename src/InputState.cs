@@ -1,0 +1,414 @@
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using osu.Input;
+using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+
+/// <summary>
+/// The input of play as the game sees it: the two buttons (a mouse button or its bound key), the
+/// drum and column keys, the replay being watched, and the text typed into the chat box.
+/// </summary>
+internal static class InputState
+{
+    /// <summary>
+    /// The text being typed, with its caret and selection.
+    /// </summary>
+    internal sealed class TextInput
+    {
+        internal string Text = "";
+        internal int SelectionStart;
+        internal int SelectionLength;
+
+        /// <summary>
+        /// Whether Caps Lock is on, and the game time it last changed at.
+        /// </summary>
+        internal bool CapsLock;
+        internal int CapsLockTime;
+
+        internal void Type(Keys key, bool shift)
+        {
+            ClampSelection();
+            switch (key)
+            {
+                case Keys.Back:
+                    if (SelectionLength > 0)
+                        DeleteSelection();
+                    else if (SelectionStart > 0)
+                    {
+                        Text = Text.Remove(SelectionStart - 1, 1);
+                        SelectionStart--;
+                    }
+                    return;
+                case Keys.Delete:
+                    if (SelectionLength > 0)
+                        DeleteSelection();
+                    else if (SelectionStart < Text.Length)
+                        Text = Text.Remove(SelectionStart, 1);
+                    return;
+                case Keys.Left:
+                    SelectionStart = System.Math.Max(0, SelectionStart - 1);
+                    SelectionLength = 0;
+                    return;
+                case Keys.Right:
+                    SelectionStart = System.Math.Min(Text.Length, SelectionStart + SelectionLength + 1);
+                    SelectionLength = 0;
+                    return;
+                case Keys.Home:
+                    SelectionStart = 0;
+                    SelectionLength = 0;
+                    return;
+                case Keys.End:
+                    SelectionStart = Text.Length;
+                    SelectionLength = 0;
+                    return;
+            }
+
+            char c = ToChar(key, shift, CapsLock);
+            if (c == '\0')
+                return;
+            DeleteSelection();
+            Text = Text.Insert(SelectionStart, c.ToString());
+            SelectionStart++;
+        }
+
+        private void DeleteSelection()
+        {
+            Text = Text.Remove(SelectionStart, SelectionLength);
+            SelectionLength = 0;
+        }
+
+        private void ClampSelection()
+        {
+            SelectionStart = System.Math.Max(0, System.Math.Min(SelectionStart, Text.Length));
+            SelectionLength = System.Math.Max(0, System.Math.Min(SelectionLength, Text.Length - SelectionStart));
+        }
+    }
+
+    internal static readonly TextInput ChatBox = new TextInput();
+
+    /// <summary>
+    /// Every character typed since the last Clear.
+    /// </summary>
+    internal static readonly StringBuilder TypedCharacters = new StringBuilder();
+
+    internal static readonly List<InputHandler> Handlers = new List<InputHandler>();
+
+    /// <summary>
+    /// The cursor sprite of play.
+    /// </summary>
+    internal static AnimatedSprite2 CursorSprite;
+
+    /// <summary>
+    /// The field the chat overlay's sprites are laid out in.
+    /// </summary>
+    internal static FieldType DefaultMode = FieldType.Standard;
+
+    #region Replay
+
+    /// <summary>
+    /// The play on screen is a replay (or autoplay), not the player's own input.
+    /// </summary>
+    internal static bool ReplayMode;
+
+    internal static Score ReplayScore;
+    internal static Score CurrentReplay;
+    internal static Score CurrentScore;
+    internal static Score SelectedScore;
+    internal static bool ScoreRequested;
+
+    /// <summary>
+    /// The frame of the replay that playback has reached.
+    /// </summary>
+    internal static int ReplayFrameIndex;
+
+    internal static int ReplayStartTime;
+    internal static int ReplayEndTime;
+    internal static bool ReplayEnded;
+    internal static bool ReplayStreaming;
+    internal static int BufferTime;
+    internal static bool AllowReplayInput;
+    internal static bool HasFullInput;
+    internal static bool CanFail;
+    internal static bool IsSeeking;
+    internal static bool IsSpectating;
+    internal static bool IsSpectatorReplay;
+    internal static bool SpeedOverride;
+    internal static bool uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F;
+    internal static bool NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF;
+
+    /// <summary>
+    /// Playback starts again from the replay's first frame.
+    /// </summary>
+    internal static void ResetReplay()
+    {
+        ReplayFrameIndex = 0;
+        ReplayEnded = false;
+    }
+
+    #endregion
+
+    #region State of play
+
+    internal static bool IsPaused;
+    internal static bool IsHostPaused;
+    internal static bool IsBlocked;
+    internal static bool IsOnline;
+    internal static bool IsSilent;
+    internal static bool IsChatCompact;
+    internal static bool ChatForced;
+    internal static bool InputLocked;
+    internal static bool KeyboardDisabled;
+    internal static bool MouseButtonsDisabled;
+    internal static bool MouseHandled;
+    internal static bool LeftButtonPressed;
+    internal static bool RightButtonPressed;
+    internal static int LastButton;
+    internal static bool UseModKeyCount;
+    internal static bool DeTWBTB7m4K0RNox_wFxHR0;
+    internal static bool Dp39tDR091528ZBpLQwD4nY;
+    internal static bool WkVPg5JymtgGvATjpAhzeaeB2sAfx1IjZF8JdCELm1S8;
+    internal static bool bie;
+    internal static bool bht;
+    internal static bool bhz;
+    internal static bool bic;
+    internal static bool roJBphNsTpZrrwEH2o1AoU3T05u6yPpu6xdLhNDmYq56;
+
+    /// <summary>
+    /// The drum parts hit by the last large hit: the centre (kAwl…, k2eL…) and the rim (bid,
+    /// bif), left and right.
+    /// </summary>
+    internal static bool kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9;
+    internal static bool k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv;
+    internal static bool bid;
+    internal static bool bif;
+
+    /// <summary>
+    /// The column keys of the key mode, this frame (vywX…) and the frame before (qZCd…), in the
+    /// order of ColumnLayout.ColumnKeys.
+    /// </summary>
+    internal static bool[] vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267 = new bool[0];
+    internal static bool[] qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF = new bool[0];
+
+    internal static bool GameActive
+    {
+        get { return Game.IsActive; }
+    }
+
+    /// <summary>
+    /// The chat box has the keyboard: keys type into it.
+    /// </summary>
+    internal static bool TextInputActive
+    {
+        get { return ChatComponent.IsChatActive; }
+    }
+
+    #endregion
+
+    #region Buttons and keys
+
+    /// <summary>
+    /// A button is down when its mouse button is (unless the mouse buttons are disabled in play)
+    /// or its bound key is.
+    /// </summary>
+    internal static ButtonState LeftButton
+    {
+        get { return State(MouseDown(MouseButtons.Left, InputManager.Buttons) || LeftKeyDown); }
+    }
+
+    internal static ButtonState RightButton
+    {
+        get { return State(MouseDown(MouseButtons.Right, InputManager.Buttons) || RightKeyDown); }
+    }
+
+    internal static ButtonState LastLeftButton
+    {
+        get { return State(MouseDown(MouseButtons.Left, InputManager.LastButtons) || KeyboardHandler.WasKeyDown(KeyBindings.GetKey(Bindings.OsuLeft))); }
+    }
+
+    internal static ButtonState LastRightButton
+    {
+        get { return State(MouseDown(MouseButtons.Right, InputManager.LastButtons) || KeyboardHandler.WasKeyDown(KeyBindings.GetKey(Bindings.OsuRight))); }
+    }
+
+    internal static bool LeftKeyDown
+    {
+        get { return KeyDown(Bindings.OsuLeft); }
+    }
+
+    internal static bool RightKeyDown
+    {
+        get { return KeyDown(Bindings.OsuRight); }
+    }
+
+    internal static bool LeftCentreDown
+    {
+        get { return KeyDown(Bindings.TaikoInnerLeft); }
+    }
+
+    internal static bool RightCentreDown
+    {
+        get { return KeyDown(Bindings.TaikoInnerRight); }
+    }
+
+    internal static bool LeftRimDown
+    {
+        get { return KeyDown(Bindings.TaikoOuterLeft); }
+    }
+
+    internal static bool RightRimDown
+    {
+        get { return KeyDown(Bindings.TaikoOuterRight); }
+    }
+
+    internal static bool LeftCentrePressed
+    {
+        get { return KeyPressed(Bindings.TaikoInnerLeft); }
+    }
+
+    internal static bool RightCentrePressed
+    {
+        get { return KeyPressed(Bindings.TaikoInnerRight); }
+    }
+
+    internal static bool LeftRimPressed
+    {
+        get { return KeyPressed(Bindings.TaikoOuterLeft); }
+    }
+
+    internal static bool RightRimPressed
+    {
+        get { return KeyPressed(Bindings.TaikoOuterRight); }
+    }
+
+    private static bool MouseDown(MouseButtons button, MouseButtons buttons)
+    {
+        if (ConfigManager.DisableMouseButtons && GameHost.CurrentMode == GameMode.Play)
+            return false;
+        return (buttons & button) != 0;
+    }
+
+    private static bool KeyDown(Bindings binding)
+    {
+        Keys key = KeyBindings.GetKey(binding);
+        return key != Keys.None && KeyboardHandler.IsKeyDown(key);
+    }
+
+    private static bool KeyPressed(Bindings binding)
+    {
+        Keys key = KeyBindings.GetKey(binding);
+        return key != Keys.None && KeyboardHandler.IsKeyDown(key) && !KeyboardHandler.WasKeyDown(key);
+    }
+
+    private static ButtonState State(bool down)
+    {
+        return down ? ButtonState.Pressed : ButtonState.Released;
+    }
+
+    #endregion
+
+    static InputState()
+    {
+        InputManager.FrameUpdated += OnFrameUpdated;
+        KeyboardHandler.OnKeyPressed += new KeyboardHandler.KeyPressHandler(OnKeyPressed);
+    }
+
+    internal static void AddHandler(InputHandler handler)
+    {
+        Handlers.Add(handler);
+    }
+
+    internal static void SetChatText(string text)
+    {
+        ChatBox.Text = text ?? "";
+        ChatBox.SelectionStart = ChatBox.Text.Length;
+        ChatBox.SelectionLength = 0;
+    }
+
+    private static void OnFrameUpdated(object sender, System.EventArgs e)
+    {
+        foreach (InputHandler handler in Handlers.ToArray())
+            handler.Update();
+
+        Keys[] columns = ColumnLayout.ColumnKeys;
+        if (vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267.Length != columns.Length)
+        {
+            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267 = new bool[columns.Length];
+            qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF = new bool[columns.Length];
+        }
+        for (int i = 0; i < columns.Length; i++)
+        {
+            qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] = vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i];
+            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] = columns[i] != Keys.None && KeyboardHandler.IsKeyDown(columns[i]);
+        }
+
+        bool capsLock = CapsLockOn();
+        if (capsLock != ChatBox.CapsLock)
+        {
+            ChatBox.CapsLock = capsLock;
+            ChatBox.CapsLockTime = GameHost.Time;
+        }
+    }
+
+    private static void OnKeyPressed(object sender, Keys key, bool first)
+    {
+        bool shift = KeyboardHandler.ShiftPressed;
+        char c = ToChar(key, shift, ChatBox.CapsLock);
+        if (c != '\0')
+            TypedCharacters.Append(c);
+        if (TextInputActive && !KeyboardHandler.ControlPressed && !KeyboardHandler.AltPressed)
+            ChatBox.Type(key, shift);
+    }
+
+    private static bool CapsLockOn()
+    {
+        try
+        {
+            return Control.IsKeyLocked(System.Windows.Forms.Keys.CapsLock);
+        }
+        catch (System.NotImplementedException)
+        {
+            return false;
+        }
+    }
+
+    private const string ShiftedDigits = ")!@#$%^&*(";
+
+    /// <summary>
+    /// The character a key types on a US keyboard, or '\0'.
+    /// </summary>
+    private static char ToChar(Keys key, bool shift, bool capsLock)
+    {
+        if (key >= Keys.A && key <= Keys.Z)
+        {
+            char letter = (char)('a' + (key - Keys.A));
+            return shift != capsLock ? char.ToUpperInvariant(letter) : letter;
+        }
+        if (key >= Keys.D0 && key <= Keys.D9)
+            return shift ? ShiftedDigits[key - Keys.D0] : (char)('0' + (key - Keys.D0));
+        if (key >= Keys.NumPad0 && key <= Keys.NumPad9)
+            return (char)('0' + (key - Keys.NumPad0));
+        switch (key)
+        {
+            case Keys.Space: return ' ';
+            case Keys.OemSemicolon: return shift ? ':' : ';';
+            case Keys.OemPlus: return shift ? '+' : '=';
+            case Keys.OemComma: return shift ? '<' : ',';
+            case Keys.OemMinus: return shift ? '_' : '-';
+            case Keys.OemPeriod: return shift ? '>' : '.';
+            case Keys.OemQuestion: return shift ? '?' : '/';
+            case Keys.OemTilde: return shift ? '~' : '`';
+            case Keys.OemOpenBrackets: return shift ? '{' : '[';
+            case Keys.OemCloseBrackets: return shift ? '}' : ']';
+            case Keys.OemPipe: return shift ? '|' : '\\';
+            case Keys.OemQuotes: return shift ? '"' : '\'';
+            case Keys.Multiply: return '*';
+            case Keys.Add: return '+';
+            case Keys.Subtract: return '-';
+            case Keys.Decimal: return '.';
+            case Keys.Divide: return '/';
+            default: return '\0';
+        }
+    }
+}
