@@ -26,7 +26,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	internal float scaleValue;
 
-	internal float baseScale;
+	internal float DrawDepth;
 
 	internal bool isHidden;
 
@@ -72,7 +72,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	internal bool isFinishedFlag;
 
-	internal global::System.Collections.Generic.List<Trigger> Triggers;
+	internal global::System.Collections.Generic.List<TriggerEvent> Triggers;
 
 	internal global::Microsoft.Xna.Framework.Vector2 Origin2;
 
@@ -80,7 +80,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	internal int depth;
 
-	internal BlendType BlendMode;
+	internal FloatRectangle BlendMode;
 
 	internal bool isScreenSpace;
 
@@ -112,7 +112,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	public float Opacity;
 
-	public global::Microsoft.Xna.Framework.Graphics.SpriteEffects Effects;
+	public global::Microsoft.Xna.Framework.Graphics.SpriteEffects DrawEffects;
 
 	internal const int ColourMarker = 51458;
 
@@ -168,7 +168,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		Position = position;
 		InitialPosition = Position;
 		scaleValue = 1f;
-		baseScale = scale;
+		DrawDepth = scale;
 		isFlipped = flipped;
 		LayoutMode = layoutMode;
 		// Opacity starts from the colour's alpha, so an alpha of 255 gives 1 and 0 gives 0.
@@ -177,7 +177,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		Tag = tag;
 	}
 
-	internal AnimatedSprite2(string textureName, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag) : this(SkinManager.Load(textureName, true, false, true, osu_common.SkinSource.All), layoutMode, anchor, origin, position, scale, flipped, colour, tag)
+	internal AnimatedSprite2(string textureName, FieldType layoutMode, Anchor anchor, RestartTarget origin, global::Microsoft.Xna.Framework.Vector2 position, float scale, bool flipped, global::Microsoft.Xna.Framework.Graphics.Color colour, object tag) : this(SkinManager.LoadTexture(textureName, true, false, true, osu_common.SkinSource.All), layoutMode, anchor, origin, position, scale, flipped, colour, tag)
 	{
 	}
 
@@ -196,6 +196,24 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		get
 		{
 			return finished;
+		}
+		set
+		{
+			finished = value;
+			EventHandler handler = value ? Reset : Updated;
+			if (handler != null)
+			{
+				handler(this, null);
+			}
+		}
+	}
+
+	internal bool IsAnimating
+	{
+		get
+		{
+			int time = SpriteManager3.GetDepth(this);
+			return ((global::System.Collections.Generic.List<Transformation>)transformations).Exists((Transformation t) => t.EndTime > time);
 		}
 	}
 
@@ -238,6 +256,10 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 			Sprite = value;
 			UpdateTextureSize();
 			UpdateOrigin();
+			if (LoadStateChanged != null)
+			{
+				LoadStateChanged(value != null, null);
+			}
 		}
 	}
 
@@ -251,11 +273,11 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 
 	/// <summary>
 	/// Both sprites must have at least one transformation, because index 0 is read without a count
-	/// check. The order is by that first entry's Time1.
+	/// check. The order is by that first entry's StartTime.
 	/// </summary>
 	public int CompareTo(AnimatedSprite2 other)
 	{
-		return ((global::System.Collections.Generic.List<Transformation>)transformations)[0].Time1.CompareTo(((global::System.Collections.Generic.List<Transformation>)other.transformations)[0].Time1);
+		return ((global::System.Collections.Generic.List<Transformation>)transformations)[0].StartTime.CompareTo(((global::System.Collections.Generic.List<Transformation>)other.transformations)[0].StartTime);
 	}
 
 	~AnimatedSprite2()
@@ -267,6 +289,26 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 	{
 		GC.SuppressFinalize(this);
 		Dispose(false);
+	}
+
+	/// <summary>
+	/// Releases an owned texture and reports the unload. From the finalizer (finalizing) nothing
+	/// is touched.
+	/// </summary>
+	protected virtual void Dispose(bool finalizing)
+	{
+		if (finalizing || Sprite == null)
+		{
+			return;
+		}
+		if (ownsTexture)
+		{
+			Sprite.Dispose();
+		}
+		if (LoadStateChanged != null)
+		{
+			LoadStateChanged(false, null);
+		}
 	}
 
 	/// <summary>
@@ -313,8 +355,8 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 			}
 			transformation.StartColour = Colour;
 			int duration = LoopTransformation.Duration;
-			transformation.Time1 = startTime;
-			transformation.Time2 = startTime + duration;
+			transformation.StartTime = startTime;
+			transformation.EndTime = startTime + duration;
 			transformation.TagNumeric = 1;
 			((global::System.Collections.Generic.List<Transformation>)transformations).Add(transformation);
 		}
@@ -354,10 +396,10 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 					matcher.template.StartColour = Colour;
 					first = false;
 				}
-				// Pending times are offsets from the base. A Time1 of 200 with a base of 1000
+				// Pending times are offsets from the base. A StartTime of 200 with a base of 1000
 				// becomes 1200.
-				matcher.template.Time1 += startTime;
-				matcher.template.Time2 += startTime;
+				matcher.template.StartTime += startTime;
+				matcher.template.EndTime += startTime;
 				matcher.template.TagNumeric = 1;
 				((global::System.Collections.Generic.List<Transformation>)transformations).Add(matcher.template);
 			}
@@ -383,7 +425,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 					global::System.Threading.Monitor.Exit(syncLock);
 				}
 			}
-			Transformation transformation = LoopTransformation.Copy();
+			Transformation transformation = LoopTransformation.Clone();
 			transformation.StartVector = Position;
 			switch (LoopTransformation.Type)
 			{
@@ -399,8 +441,8 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 			}
 			transformation.StartColour = Colour;
 			int duration = LoopTransformation.Duration;
-			transformation.Time1 = startTime;
-			transformation.Time2 = startTime + duration;
+			transformation.StartTime = startTime;
+			transformation.EndTime = startTime + duration;
 			transformation.TagNumeric = 1;
 			((global::System.Collections.Generic.List<Transformation>)transformations).Add(transformation);
 		}
@@ -435,8 +477,8 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 					copy.StartColour = Colour;
 					first = false;
 				}
-				copy.Time1 += startTime;
-				copy.Time2 += startTime;
+				copy.StartTime += startTime;
+				copy.EndTime += startTime;
 				copy.TagNumeric = 1;
 				((global::System.Collections.Generic.List<Transformation>)transformations).Add(copy);
 			}
@@ -513,13 +555,13 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 			return;
 		}
 		((global::System.Collections.Generic.List<Transformation>)transformations).RemoveAll((Transformation t) => t.FromTrigger);
-		foreach (Trigger trigger in Triggers)
+		foreach (TriggerEvent trigger in Triggers)
 		{
 			AddTriggerTransformations(trigger);
 		}
 	}
 
-	internal void AddTriggerTransformations(Trigger trigger)
+	internal void AddTriggerTransformations(TriggerEvent trigger)
 	{
 		global::System.Collections.Generic.List<Transformation> list = trigger.GetTransformations();
 		if (list == null)
@@ -545,7 +587,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		if (count == 1)
 		{
 			Transformation existing = ((global::System.Collections.Generic.List<Transformation>)transformations)[0];
-			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == 1f && existing.Time2 - existing.Time1 == duration)
+			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == 1f && existing.EndTime - existing.StartTime == duration)
 			{
 				return;
 			}
@@ -598,7 +640,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		if (count == 1)
 		{
 			Transformation existing = ((global::System.Collections.Generic.List<Transformation>)transformations)[0];
-			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == 0f && existing.Time2 - existing.Time1 == duration)
+			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == 0f && existing.EndTime - existing.StartTime == duration)
 			{
 				return;
 			}
@@ -712,8 +754,8 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		}
 		foreach (Transformation transformation in (global::System.Collections.Generic.List<Transformation>)transformations)
 		{
-			transformation.Time1 += offset;
-			transformation.Time2 += offset;
+			transformation.StartTime += offset;
+			transformation.EndTime += offset;
 		}
 	}
 
@@ -730,9 +772,9 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		}
 		if (PendingTransformation != null)
 		{
-			int duration = PendingTransformation.Time2 - PendingTransformation.Time1;
-			PendingTransformation.Time1 = GameHost.Time;
-			PendingTransformation.Time2 = GameHost.Time + duration;
+			int duration = PendingTransformation.EndTime - PendingTransformation.StartTime;
+			PendingTransformation.StartTime = GameHost.Time;
+			PendingTransformation.EndTime = GameHost.Time + duration;
 			if (!((global::System.Collections.Generic.List<Transformation>)transformations).Contains(PendingTransformation))
 			{
 				((global::System.Collections.Generic.List<Transformation>)transformations).Add(PendingTransformation);
@@ -745,6 +787,12 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 	internal event global::System.EventHandler Reset;
 
 	internal event global::System.EventHandler Updated;
+
+	/// <summary>
+	/// Raised when the texture is set or released; the sender is the new state as a boxed bool
+	/// (false: no texture any more).
+	/// </summary>
+	internal event global::System.EventHandler LoadStateChanged;
 
 	internal void FadeColourTo(global::Microsoft.Xna.Framework.Graphics.Color colour, int duration)
 	{
@@ -812,7 +860,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 	public virtual AnimatedSprite2 Clone()
 	{
 		// The constructor sets InitialPosition. The current Position is copied over it below.
-		AnimatedSprite2 clone = new AnimatedSprite2(Texture, LayoutMode, Anchor, Origin, InitialPosition, baseScale, isFlipped, Colour, Tag);
+		AnimatedSprite2 clone = new AnimatedSprite2(Texture, LayoutMode, Anchor, Origin, InitialPosition, DrawDepth, isFlipped, Colour, Tag);
 		clone.Origin2 = Origin2;
 		clone.Position = Position;
 		clone.offsetX = offsetX;
@@ -833,10 +881,10 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		}
 		if (Triggers != null)
 		{
-			clone.Triggers = new global::System.Collections.Generic.List<Trigger>(Triggers.Count);
-			foreach (Trigger trigger in Triggers)
+			clone.Triggers = new global::System.Collections.Generic.List<TriggerEvent>(Triggers.Count);
+			foreach (TriggerEvent trigger in Triggers)
 			{
-				((global::System.Collections.Generic.List<Trigger>)clone.Triggers).Add(trigger.Clone());
+				((global::System.Collections.Generic.List<TriggerEvent>)clone.Triggers).Add(trigger.Clone());
 			}
 		}
 		return clone;
@@ -847,7 +895,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 		if (((global::System.Collections.Generic.List<Transformation>)transformations).Count == 1)
 		{
 			Transformation existing = ((global::System.Collections.Generic.List<Transformation>)transformations)[0];
-			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == opacity && existing.Time2 - existing.Time1 == duration)
+			if (existing.Type == global::osu.Graphics.Sprites.TransformationType.Fade && existing.EndFloat == opacity && existing.EndTime - existing.StartTime == duration)
 			{
 				return;
 			}

@@ -72,7 +72,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             for (int i = 0; i < this.frameCount; i++)
             {
                 string path = FilePath.Replace("<INDEX>", i.ToString() + "_");
-                SkinManager.Touch(path);
+                SkinManager.AddReference(path);
                 framePaths[i] = path;
             }
 
@@ -89,7 +89,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
                 {
                     for (int i = 0; i < this.frameCount; i++)
                     {
-                        SkinManager.Release(framePaths[i]);
+                        SkinManager.RemoveReference(framePaths[i]);
                     }
                 }
             };
@@ -131,7 +131,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
                 textures = new SkinTexture[frameCount];
                 for (int i = 0; i < frameCount; i++)
                 {
-                    textures[i] = SkinManager.GetStoryboardTexture(framePaths[i], true, false, true, osu_common.SkinSource.All);
+                    textures[i] = SkinManager.LoadTexture(framePaths[i], true, false, true, osu_common.SkinSource.All);
                 }
             }
 

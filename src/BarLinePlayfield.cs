@@ -118,7 +118,7 @@ internal class BarLinePlayfield : BeatmapData
         if (narrowPlayfield)
         {
             travelDistance = GameHost.NarrowPlayfieldWidth - 40;
-            SpriteManager.SetClipRectangle(new Rectangle(0, 0, GameHost.NarrowPlayfieldWidth, GameHost.NarrowPlayfieldHeight));
+            SpriteManager.SetViewRect(new Rectangle(0, 0, GameHost.NarrowPlayfieldWidth, GameHost.NarrowPlayfieldHeight));
         }
 
         // With widths 640 and 512: 1.4 * 640 / 512 = 1.75.
@@ -205,7 +205,7 @@ internal class BarLinePlayfield : BeatmapData
                 // OmitFirstBarLine suppresses only the bar sitting exactly on the timing point.
                 if ((timingPoint.EffectFlags & TimingEffects.OmitFirstBarLine) == 0 || barTime > timingPoint.Offset)
                 {
-                    SpriteManager.Add(barLine);
+                    SpriteManager.AddSprite(barLine);
                     barLine.transformations.Add(new Transformation(new Vector2(barLine.Position.X + travelDistance, barLine.Position.Y), new Vector2(barLine.Position.X, barLine.Position.Y), barStart - preempt, barStart));
                     barLine.transformations.Add(new Transformation(new Vector2(barLine.Position.X, barLine.Position.Y), new Vector2(barLine.Position.X - 300f, barLine.Position.Y), barStart, barStart + exitTime));
                 }

@@ -731,7 +731,7 @@ internal partial class BeatmapData : IDisposable
     /// </summary>
     protected virtual SkinTexture[] LoadSampleSets(string name)
     {
-        return SkinManager.LoadAll(name);
+        return SkinManager.LoadAnimation(name);
     }
 
     protected virtual void InitializeSprite(AnimatedSprite2 sprite)

@@ -148,11 +148,11 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		// This is true only while the time mod 125 is below 16, which throttles the 10000 ms jumps
 		// while the seekbar is held.
 		if (SeekState == ScrollFollowTarget.Seekbar && GameHost.Time % 125 < 16) {
-			if (InputManager.MousePosition.X < cursor.BlendMode.hqt) {
+			if (InputManager.MousePosition.X < cursor.BlendMode.Left) {
 				AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) - 10000);
 			}
 
-			if (InputManager.MousePosition.X > cursor.BlendMode.SzIhR96NM7abbwQW8o_eFIQ) {
+			if (InputManager.MousePosition.X > cursor.BlendMode.Right) {
 				AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) + 10000);
 			}
 		}

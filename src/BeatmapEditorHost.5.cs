@@ -98,7 +98,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		// This one instance is shared as the loop fade by all four rate buttons below, from half
 		// to full opacity over 100.
 		Transformation h = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, 0, 100);
-		h.Direction = FadeDirection.In;
+		h.Easing = FadeDirection.In;
 		// Alpha 128 draws the rate buttons at about half opacity at rest.
 		b = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(-1823473292)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(555f, 470f), 1f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)128), (object)null);
 		b.hasAnimations = true;
@@ -132,11 +132,11 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		// Assigning h rebinds the variable to a new object. The rate buttons keep the fade
 		// instance they were given, and the playback buttons get this scale loop instead.
 		h = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1f, 1.2f, 0, 100);
-		h.Direction = FadeDirection.In;
+		h.Easing = FadeDirection.In;
 		// k and h are likewise single instances shared by all four playback buttons below.
 		// Changing one after assignment would affect every button holding it.
 		Transformation k = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 1.1f, 1.2f, 0, 100);
-		k.Direction = FadeDirection.In;
+		k.Easing = FadeDirection.In;
 		// On play, pause, stop and the option button, the pending scale runs 1.1 to 1.2 and the
 		// loop runs 1 to 1.2, both over 100.
 		b = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1988393665)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(395f, 470f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White, (object)null);

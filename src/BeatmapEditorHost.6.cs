@@ -110,7 +110,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
 		internal bool IsScaleTransformation(Transformation a)
 		{
-			return a.bzs == osu.Graphics.Sprites.TransformationType.Scale;
+			return a.Type == osu.Graphics.Sprites.TransformationType.Scale;
 		}
 
 		internal void ResetTimedObject(HitObject a)

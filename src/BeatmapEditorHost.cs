@@ -160,7 +160,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         }
         GameHost.SetWindowTitle(System.IO.Path.GetFileName(BeatmapLibrary.SelectedBeatmapEntry.dnp));
         BeatmapEditorHost.Instance.fpm();
-        SkinManager.Rfh2yli2cITCiqbV9BqdqZ31jHEkIHukJbzbKXDcTlo2();
+        SkinManager.ReloadBeatmapSkin();
         if (forceSkinReload)
         {
             SkinManager.iquyfdtYZhQotB7LWMs7WTuV0oUI2akgPlxllBjOxvCf();
@@ -239,7 +239,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         GameHost.ModalOpen = false;
         if (!BeatmapLibrary.SelectedBeatmapEntry.afYmC3xDi9ryI96f9YsAY_CotcEFri10uBc3TLkzqICC)
         {
-            SkinManager.Rfh2yli2cITCiqbV9BqdqZ31jHEkIHukJbzbKXDcTlo2();
+            SkinManager.ReloadBeatmapSkin();
         }
         Beatmap.bTozPJnMX6WA6fhFo5Hc4ir6nmpw_WtjAvdj6D7kqYjb();
         Beatmap.Refresh(true);

@@ -117,7 +117,7 @@ internal class BeatmapSet : IDisposable
             rowPosition = position;
             string text = gKr27eUk3c_gATQKpSxTiM0 + " - " + Title + " (" + eio + ")";
             row = new TextButton(text, position, new Vector2(600, 26), 0.9f, AY18id6QmTQqi7cGPva3BYb0gFMmPgZDGsW16hs29vWb ? Color.YellowGreen : Color.LightBlue, OnRowClicked);
-            resultsContainer.AddRange(row.ButtonContainer);
+            resultsContainer.AddRange(row.Buttons);
             return true;
         }
         Vector2 delta = position - rowPosition;

@@ -57,7 +57,7 @@ class CalibrationScreen : DrawableGameComponent
         MenuButtons menuButtons = new MenuButtons(new EventHandler(buttonBack_OnClick));
         spriteManager.AddSpriteList(menuButtons.Buttons);
 
-        background = new AnimatedSprite2(SkinManager.Load(@"Menu/Backgrounds/menu-background", true, false, true, SkinSource.All),
+        background = new AnimatedSprite2(SkinManager.LoadTexture(@"Menu/Backgrounds/menu-background", true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0, true, new Color(25, 25, 25));
         spriteManager.AddSprite(background);
 
@@ -68,7 +68,7 @@ class CalibrationScreen : DrawableGameComponent
         title.Anchor = Anchor.TopCentre;
         spriteManager.AddSprite(title);
 
-        flash = new AnimatedSprite2(SkinManager.Load(@"lighting", true, false, true, SkinSource.All),
+        flash = new AnimatedSprite2(SkinManager.LoadTexture(@"lighting", true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(320, 240), 0.8F, true, Color.White);
         flash.isCulledOnScreen = true;
         flash.Scale = new Vector2(.1f, 2);
@@ -85,7 +85,7 @@ class CalibrationScreen : DrawableGameComponent
 
         #region Buttons
         buttonAccurate = new ToggleButton(spriteManager, "Accurate", new Vector2(50, 80), .8f, false);
-        buttonAccurate.OnStatusChanged += delegate(object sender, bool status)
+        buttonAccurate.ValueChanged += delegate(object sender, bool status)
         {
             accurate = true;
             drawn = false;
@@ -95,12 +95,12 @@ class CalibrationScreen : DrawableGameComponent
         buttonBack = new ToggleButton(spriteManager, "Back", new Vector2(50, 60), .8f, false);
         // Checking Back clears Fast, and the Fast handler clears Back, so at most one of them is
         // set at a time.
-        buttonBack.OnStatusChanged += delegate(object sender, bool status)
+        buttonBack.ValueChanged += delegate(object sender, bool status)
         {
             if (status)
             {
                 buttonAccurate.Disable();
-                buttonFast.SetStatus(false);
+                buttonFast.SetToggleState(false);
             }
             else
             {
@@ -113,7 +113,7 @@ class CalibrationScreen : DrawableGameComponent
         };
 
         buttonFast = new ToggleButton(spriteManager, "Fast", new Vector2(150, 60), .8f, false);
-        buttonFast.OnStatusChanged += new StatusChangedHandler(buttonFast_OnStatusChanged);
+        buttonFast.ValueChanged += new StatusChangedHandler(buttonFast_OnStatusChanged);
 
         buttonAccurate.Enable();
         #endregion
@@ -196,7 +196,7 @@ class CalibrationScreen : DrawableGameComponent
 
     void buttonFast_OnStatusChanged(object sender, bool status)
     {
-        buttonBack.SetStatus(false);
+        buttonBack.SetToggleState(false);
         buttonAccurate.Enable();
 
         accurate = true;
@@ -241,7 +241,7 @@ class CalibrationScreen : DrawableGameComponent
     void CreateCircle()
     {
         int timeMs = GameHost.Time;
-        AnimatedSprite2 c = new AnimatedSprite2(SkinManager.Load(@"Play/osu/hitcircle", true, false, true, SkinSource.All), FieldType.Standard,
+        AnimatedSprite2 c = new AnimatedSprite2(SkinManager.LoadTexture(@"Play/osu/hitcircle", true, false, true, SkinSource.All), FieldType.Standard,
             Anchor.Centre, RestartTarget.Game, new Vector2(PLAYFIELD_CENTRE, 240), 0.8f, true, Color.White);
 
         c.transformations.Add(new Transformation(TransformationType.Fade, 0.0f, 1, timeMs, timeMs + 300));
@@ -371,11 +371,11 @@ class CalibrationScreen : DrawableGameComponent
     private bool Widthify(int time)
     {
         int fine = 2;
-        if (buttonFast.Checked)
+        if (buttonFast.IsOn)
         {
             fine = 1;
         }
-        else if (buttonBack.Checked)
+        else if (buttonBack.IsOn)
         {
             fine = 4;
         }
@@ -383,7 +383,7 @@ class CalibrationScreen : DrawableGameComponent
         int announce = 0;
         // With Back and Accurate both checked, the pattern shifts by two: indices 2, 6, 10 instead
         // of 0, 4, 8.
-        if (buttonBack.Checked && buttonAccurate.Checked)
+        if (buttonBack.IsOn && buttonAccurate.IsOn)
         {
             announce = 2;
         }

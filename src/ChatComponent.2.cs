@@ -16,7 +16,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
   {
     this.ModeMenuField = new PlayerDotOverlay(game);
     this.Highlight = GameHost.MainRegistry;
-    this.Highlight.Add(InputState.CursorSprite);
+    this.Highlight.AddSprite(InputState.CursorSprite);
     this.MainPanel = new ScrollBar(new Microsoft.Xna.Framework.Rectangle(10, 60, GameHost.WindowWidth - 15, 259), new Microsoft.Xna.Framework.Vector2(630f, 600f), true);
     // Any panel scroll forces a redraw on the next refresh.
     this.MainPanel.Scrolled += new osu_common.Helpers.VoidDelegate(() => this.NeedsRefresh = true);
@@ -60,24 +60,24 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       this.IsActive = true;
     };
     this.MainButtons = new ToggleButton(Module1.GetStringD<string>(1300742494), 0.8f, new Microsoft.Xna.Framework.Vector2(220f, 5f), 0.98f, ConfigManager.PrimaryToggle);
-    this.MainButtons.Toggled += (sender, state) =>
+    this.MainButtons.ValueChanged += (sender, state) =>
     {
       ConfigManager.PrimaryToggle = state;
       this.IsActive = true;
       this.AppState = 0;
       this.NeedsRefresh = true;
     };
-    this.Highlight.AddRange(this.MainButtons.Sprites);
-    foreach (AnimatedSprite2 sprite in this.MainButtons.Sprites)
+    this.Highlight.AddSpriteList(this.MainButtons.Items);
+    foreach (AnimatedSprite2 sprite in this.MainButtons.Items)
     {
       sprite.Opacity = 0.0f;
       sprite.Tag = Module1.GetStringA<string>(-2035842747);
       sprite.isActive = true;
     }
     this.Tooltips = new ToggleButton(Module1.GetStringE<string>(693522727), 0.8f, new Microsoft.Xna.Framework.Vector2(330f, 5f), 0.98f, false);
-    this.Tooltips.Toggled += (sender, state) => this.TooltipsEnabled = state;
-    this.Highlight.AddRange(this.Tooltips.Sprites);
-    foreach (AnimatedSprite2 sprite in this.Tooltips.Sprites)
+    this.Tooltips.ValueChanged += (sender, state) => this.TooltipsEnabled = state;
+    this.Highlight.AddSpriteList(this.Tooltips.Items);
+    foreach (AnimatedSprite2 sprite in this.Tooltips.Items)
     {
       sprite.Opacity = 0.0f;
       sprite.assetName = Module1.GetStringA<string>(-421943277);
@@ -90,13 +90,13 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     label.Anchor = Anchor.TopRight;
     label.Tag = Module1.GetStringB<string>(16520232);
     label.Opacity = 0.0f;
-    this.Highlight.Add(label);
+    this.Highlight.AddSprite(label);
     this.Clock = new TextBox2("", 12, new Microsoft.Xna.Framework.Vector2(220f, 25f), 100f, 0.98f);
     // The text box accepts at most 14 characters. Each selection change triggers a refresh.
     this.Clock.MaxLength = 14;
     this.Clock.SelectionChanged += new TextBox2.SelectionChangedHandler((sender, state) => this.NeedsRefresh = true);
     this.Clock.Sprites.ForEach(ChatComponent.ChannelComparer.ResetItem ?? (ChatComponent.ChannelComparer.ResetItem = new System.Action<AnimatedSprite2>(ChatComponent.ChannelComparer.Instance.ResetItemState)));
-    this.Highlight.AddRange(this.Clock.Sprites);
+    this.Highlight.AddSpriteList(this.Clock.Sprites);
     this.Highlighted = new AnimatedSprite2(SkinManager.LoadTexture(Module1.GetStringE<string>(188584645)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(340f, 32f))
     {
       isFlipped = true
@@ -135,10 +135,10 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.FallbackGlyph.Completed += new System.EventHandler(this.OnModeItemClicked);
     this.FallbackGlyph.Tag = Module1.GetStringD<string>(-1044792734);
     this.FallbackGlyph.Lifetime = 3;
-    this.Highlight.Add(this.Highlighted);
-    this.Highlight.Add(this.AlternateGlyph);
-    this.Highlight.Add(this.Glyph);
-    this.Highlight.Add(this.FallbackGlyph);
+    this.Highlight.AddSprite(this.Highlighted);
+    this.Highlight.AddSprite(this.AlternateGlyph);
+    this.Highlight.AddSprite(this.Glyph);
+    this.Highlight.AddSprite(this.FallbackGlyph);
     // When the saved sort mode matches no option, Select returns null and the selector falls back
     // to Rank.
     if (this.scroller.Select((object) (int) ConfigManager.UserSortMode) == null)
@@ -229,25 +229,25 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       this.CursorSprite.Completed += new System.EventHandler(this.OnLabelClicked);
       this.MessageLabels[i] = this.CursorSprite;
       this.CursorSprite.Opacity = 0.0f;
-      this.Highlight.Add(this.CursorSprite);
+      this.Highlight.AddSprite(this.CursorSprite);
       this.CursorSprite = new TextSprite("", 12f, new Microsoft.Xna.Framework.Vector2(2f, (float) (334 + i * 12)), 0.97f, true, Microsoft.Xna.Framework.Graphics.Color.White);
       this.SlidingSprites.Add(this.CursorSprite);
       this.Fragments[i] = this.CursorSprite;
       this.CursorSprite.Opacity = 0.0f;
-      this.Highlight.Add(this.CursorSprite);
+      this.Highlight.AddSprite(this.CursorSprite);
       this.LabelColors[i] = Microsoft.Xna.Framework.Graphics.Color.White;
     }
     // CursorSprite serves as a scratch field in the loop above. After this line it holds this
     // footer text sprite.
     this.CursorSprite = new TextSprite("", 12f, new Microsoft.Xna.Framework.Vector2(3f, 465f), 0.97f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.SlidingSprites.Add(this.CursorSprite);
-    this.Highlight.Add(this.CursorSprite);
+    this.Highlight.AddSprite(this.CursorSprite);
     this.CursorSprite.Opacity = 0.0f;
     this.DividerSprite = new AnimatedSprite2(GameHost.WhitePixel, new Microsoft.Xna.Framework.Vector2(0.0f, 320f), 0.961f, true, new Microsoft.Xna.Framework.Graphics.Color((byte) 200, (byte) 200, (byte) 200, (byte) 50));
     this.SlidingSprites.Add(this.DividerSprite);
     this.DividerSprite.isCulledOnScreen = true;
     this.DividerSprite.Scale = new Microsoft.Xna.Framework.Vector2((float) GameHost.ScreenWidth, 22f);
-    this.Highlight.Add(this.DividerSprite);
+    this.Highlight.AddSprite(this.DividerSprite);
     this.DividerSprite.Opacity = 0.0f;
     this.Banner = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(11f, 467f), 0.974f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.SlidingSprites.Add(this.Banner);
@@ -255,19 +255,19 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.Banner.isCulledOnScreen = true;
     this.Banner.Scale = new Microsoft.Xna.Framework.Vector2(2f, 18f);
     this.Banner.Opacity = 0.0f;
-    this.Highlight.Add(this.Banner);
+    this.Highlight.AddSprite(this.Banner);
     this.shadow = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0.0f, 320f), 0.974f, true, new Microsoft.Xna.Framework.Graphics.Color((byte) 255, (byte) 255, (byte) 255, (byte) 100));
     this.SlidingSprites.Add(this.shadow);
     this.shadow.isCulledOnScreen = true;
     this.shadow.Scale = new Microsoft.Xna.Framework.Vector2(0.0f, 32f);
-    this.Highlight.Add(this.shadow);
+    this.Highlight.AddSprite(this.shadow);
     this.CloseSprite = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0.0f, 320f), 0.96f, true, new Microsoft.Xna.Framework.Graphics.Color((byte) 0, (byte) 0, (byte) 0, (byte) 210));
     this.SlidingSprites.Add(this.CloseSprite);
     this.CloseSprite.Opacity = 0.0f;
     this.CloseSprite.isCulledOnScreen = true;
     // The overlay is the window width by 160, both times 1.6, so its height is 256.
     this.CloseSprite.Scale = new Microsoft.Xna.Framework.Vector2((float) GameHost.WindowWidth, 160f) * 1.6f;
-    this.Highlight.Add(this.CloseSprite);
+    this.Highlight.AddSprite(this.CloseSprite);
     Transformation transformation = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
     this.HeaderLabel = new AnimatedSprite2(SkinManager.LoadTexture(Module1.GetStringA<string>(-717220394)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(30f, 474f), 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.HeaderLabel.LoopTransformation = transformation;
@@ -276,7 +276,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.HeaderLabel.assetName = Module1.GetStringD<string>(-1188447783);
     this.HeaderLabel.hasAnimations = true;
     this.HeaderLabel.Completed += new System.EventHandler(this.OnToggleChatRequested);
-    this.Highlight.Add(this.HeaderLabel);
+    this.Highlight.AddSprite(this.HeaderLabel);
     this.ButtonSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.GetStringA<string>(1148133073)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(90f, 474f), 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.ButtonSprite.LoopTransformation = transformation;
     this.ButtonSprite.Lifetime = 12;
@@ -284,7 +284,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.ButtonSprite.assetName = Module1.GetStringA<string>(-1810682622);
     this.ButtonSprite.hasAnimations = true;
     this.ButtonSprite.Completed += new System.EventHandler(this.OnGameUpdate);
-    this.Highlight.Add(this.ButtonSprite);
+    this.Highlight.AddSprite(this.ButtonSprite);
     // The tint pair and texture for this button are picked from the setting once, at construction.
     // Gray marks the off state. HeaderLabel and ButtonSprite share the previous Transformation
     // instance.
@@ -298,7 +298,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.BackSprite.isActive = true;
     this.BackSprite.hasAnimations = true;
     this.BackSprite.Completed += new System.EventHandler(this.ToggleSecondaryTint);
-    this.Highlight.Add(this.BackSprite);
+    this.Highlight.AddSprite(this.BackSprite);
     transformation = new Transformation(ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
     this.LogoSprite = new AnimatedSprite2(SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? Module1.GetStringA<string>(-91607664) : Module1.GetStringA<string>(-1427759265)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(150f, 474f), 0.98f, true, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
     this.SlidingSprites.Add(this.LogoSprite);
@@ -309,7 +309,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.LogoSprite.assetName = Module1.GetStringC<string>(-1344978354);
     this.LogoSprite.hasAnimations = true;
     this.LogoSprite.Completed += new System.EventHandler(this.ToggleOverlayTint);
-    this.Highlight.Add(this.LogoSprite);
+    this.Highlight.AddSprite(this.LogoSprite);
     // Shifts only the sprites added to SlidingSprites so far down by 80 pixels. They start below
     // their InitialPosition, and sprites added after this loop are not shifted.
     foreach (AnimatedSprite2 sprite in this.SlidingSprites)
@@ -318,7 +318,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     {
       Opacity = 0.0f
     };
-    this.Highlight.Add(this.Divider);
+    this.Highlight.AddSprite(this.Divider);
     this.Divider.isCulledOnScreen = true;
     this.Divider.Lifetime = 12;
     // Scaled by 1.6, the 320 height becomes 512.
@@ -329,7 +329,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       Opacity = 0.0f,
       Lifetime = 12
     };
-    this.Highlight.Add(this.outline);
+    this.Highlight.AddSprite(this.outline);
     // The field is overwritten here. The first outline text stays in the registry, but only this
     // second sprite remains reachable through the field.
     this.outline = new TextSprite(Module1.GetStringC<string>(540296513), 16f, new Microsoft.Xna.Framework.Vector2(4f, 26f), 0.955f, true, new Microsoft.Xna.Framework.Graphics.Color((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue))
@@ -338,7 +338,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       Opacity = 0.0f,
       Lifetime = 12
     };
-    this.Highlight.Add(this.outline);
+    this.Highlight.AddSprite(this.outline);
     this.ShadowSprite = new TextSprite("", 12f, this.FooterOffset, 0.975f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     // Text is bounded to the window width and one 13.5-pixel line at the footer offset, y 467.
     this.ShadowSprite.TextBounds = new Microsoft.Xna.Framework.Vector2((float) GameHost.WindowWidth, 13.5f);
@@ -346,14 +346,14 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.ShadowSprite.TextAlignment = HorizontalAnchor.LeftFixed;
     this.ShadowSprite.BackgroundColour = Microsoft.Xna.Framework.Graphics.Color.Black;
     this.ShadowSprite.Opacity = 0.0f;
-    this.Highlight.Add(this.ShadowSprite);
+    this.Highlight.AddSprite(this.ShadowSprite);
     this.Glow = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardSnapRight, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 336f), 0.999f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.Glow.isCulledOnScreen = true;
     this.Glow.Opacity = 0.0f;
     this.Glow.hasAnimations = true;
     this.Glow.LoopTransformation = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 0);
     this.Glow.scaleValue = 1.6f;
-    this.Highlight.Add(this.Glow);
+    this.Highlight.AddSprite(this.Glow);
     this.Backdrop = new Overlay(this.Highlight, new Microsoft.Xna.Framework.Vector2(2f, 466f), InputState.DefaultMode);
     this.Backdrop.IsVisible = false;
     // Runs after every sprite exists, since layout may touch any of them.

@@ -208,11 +208,11 @@ internal partial class ChatComponent : GameComponent
         if (field == UserInfoField.WorldMap)
         {
             ModeMenuField.Layer.Alpha = outline.Opacity;
-            MainPanel.Layer.Alpha = 0f;
+            MainPanel.Track.Alpha = 0f;
             ModeMenuField.Draw();
             return;
         }
-        MainPanel.Layer.Alpha = outline.Opacity;
+        MainPanel.Track.Alpha = outline.Opacity;
         MainPanel.DrawContent();
     }
 
@@ -278,7 +278,7 @@ internal partial class ChatComponent : GameComponent
         ConfigManager.OverlayTintEnabled = !ConfigManager.OverlayTintEnabled;
         LogoSprite.LoopTransformation = new Transformation(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, ConfigManager.OverlayTintEnabled ? Color.White : Color.Pink, 0, 100);
         LogoSprite.FadeColourTo(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, 100);
-        LogoSprite.Texture = SkinManager.Load(ConfigManager.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
+        LogoSprite.Texture = SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -287,7 +287,7 @@ internal partial class ChatComponent : GameComponent
         ConfigManager.SecondaryTintEnabled = !ConfigManager.SecondaryTintEnabled;
         BackSprite.LoopTransformation = new Transformation(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, ConfigManager.SecondaryTintEnabled ? Color.White : Color.Pink, 0, 100);
         BackSprite.FadeColourTo(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, 100);
-        BackSprite.Texture = SkinManager.Load(ConfigManager.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
+        BackSprite.Texture = SkinManager.LoadTexture(ConfigManager.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
     }
 
     private static void OnToggleChatRequested(object sender, EventArgs e)

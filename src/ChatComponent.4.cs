@@ -327,7 +327,7 @@ internal partial class ChatComponent : GameComponent
 
             // True within 10 s of the last panel interaction; while true the list is neither
             // re-sorted nor laid out again.
-            bool longerUpdateAllowed = MainPanel.LastInteraction > 0 && !(GameHost.Time - MainPanel.LastInteraction > 10000);
+            bool longerUpdateAllowed = MainPanel.LastTimeStamp > 0 && !(GameHost.Time - MainPanel.LastTimeStamp > 10000);
             // Panels are 205 pixels wide; this rounds the width down to a multiple of 205, and an
             // exact multiple loses one panel. Widths 1024 and 1025 both give 820, four panels per
             // row.
@@ -414,8 +414,8 @@ internal partial class ChatComponent : GameComponent
                             u.Panel.isActive = true;
                             u.Panel.Completed += OnLabelClicked;
                             u.Panel.Tag = u;
-                            u.Container = MainPanel.UserSprites;
-                            MainPanel.UserSprites.AddSpriteList(u.Sprites);
+                            u.Container = MainPanel.Track;
+                            MainPanel.Track.AddSpriteList(u.Sprites);
 
                             if (IsLoaded && InMultiplayerRoom)
                             {

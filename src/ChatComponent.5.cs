@@ -261,7 +261,7 @@ internal partial class ChatComponent : GameComponent
                         // Shift the link right by the measured width of the text before it, minus
                         // 3 px, truncated to whole pixels.
                         if (mIndex > 0)
-                            inputSubPos.X = (int) (inputSubPos.X + txt.SizeOfSubstring(0, Math.Max(0, mIndex)).X - 3f);
+                            inputSubPos.X = (int) (inputSubPos.X + txt.MeasureText(0, Math.Max(0, mIndex)).X - 3f);
 
                         var linkText = new TextSprite(clickHandler.LinkTarget, 12f, sprText.Position + inputSubPos, 0.98f, true, Color.White);
 
@@ -303,7 +303,7 @@ internal partial class ChatComponent : GameComponent
                         if (channelHandler.Channel != null)
                         {
                             if (mIndex > 0)
-                                inputPosition.X = (int)(inputPosition.X + txt.SizeOfSubstring(0, Math.Max(0, mIndex)).X - 3f);
+                                inputPosition.X = (int)(inputPosition.X + txt.MeasureText(0, Math.Max(0, mIndex)).X - 3f);
 
                             var channelText = new TextSprite(channelHandler.ChannelName, 12f, sprText.Position + inputPosition, 0.98f, true, Color.White);
 

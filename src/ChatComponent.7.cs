@@ -240,7 +240,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         // references them afterwards.
         foreach (UserPanel user in BanchoClient.Users)
             if (user.Sprites != null)
-                MainPanel.Track.Remove(user.Sprites);
+                MainPanel.Track.RemoveSpriteList(user.Sprites);
 
         BanchoClient.Users.Clear();
         // Users and UserIndex are cleared together so the two stay consistent.

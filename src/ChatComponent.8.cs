@@ -411,13 +411,13 @@ internal partial class ChatComponent : GameComponent
         internal void OnShow(object a, EventArgs b)
         {
             this.Toggle.Mode = 1;
-            this.Toggle.Refresh();
+            this.Toggle.RefreshTexture();
         }
 
         internal void OnHide(object a, EventArgs b)
         {
             this.Toggle.Mode = 0;
-            this.Toggle.Refresh();
+            this.Toggle.RefreshTexture();
         }
     }
 

@@ -154,12 +154,12 @@ internal class ClockControl
 
     protected virtual SkinTexture GetTextureName(string name)
     {
-        return SkinManager.Load(name, SkinSource.Osu | SkinSource.Skin);
+        return SkinManager.LoadTexture(name, SkinSource.Osu | SkinSource.Skin);
     }
 
     protected virtual SkinTexture[] GetTextureNames(string name)
     {
-        return SkinManager.LoadAllSources(name, SkinSource.Osu | SkinSource.Skin, true);
+        return SkinManager.LoadAnimation(name, SkinSource.Osu | SkinSource.Skin, true);
     }
 
     internal void Increase(double amount)

@@ -13,11 +13,11 @@ internal class ComboCounter : CounterBase
     // layout.
     this.CounterText.Position = new Vector2(53f, 211f);
     this.CounterText.InitialPosition = new Vector2(53f, 211f);
-    this.CounterText.OriginPosition = Vector2.Zero;
+    this.CounterText.Origin2 = Vector2.Zero;
     this.CounterShadow.Position = new Vector2(53f, 211f);
-    this.CounterShadow.OriginPosition = Vector2.Zero;
-    this.CounterText.Scale = 0.8f;
-    this.CounterShadow.Scale = 0.8f;
+    this.CounterShadow.Origin2 = Vector2.Zero;
+    this.CounterText.scaleValue = 0.8f;
+    this.CounterShadow.scaleValue = 0.8f;
     this.CounterText.Origin = Anchor.BottomCentre;
   }
 
@@ -42,10 +42,10 @@ internal class ComboCounter : CounterBase
   {
     ++this.ComboCount;
     this.CounterText.Text = this.CounterShadow.Text;
-    this.CounterText.Transformations.RemoveAll(t => t.TagNumeric == 1);
+    this.CounterText.transformations.RemoveAll(t => t.TagNumeric == 1);
     Transformation stretch = new Transformation(TransformationType.VectorScale, new Vector2(1f, 1.4f), new Vector2(1f, 1f), GameHost.Time, GameHost.Time + 300);
     stretch.Easing = FadeDirection.In;
     stretch.TagNumeric = 1;
-    this.CounterText.Transformations.Add(stretch);
+    this.CounterText.transformations.Add(stretch);
   }
 }

@@ -58,11 +58,11 @@ internal class ComboFlashScreen : CounterBase
         CounterText.Text = CounterShadow.Text;
         // Only the earlier pulse (tag 1) is dropped, so rapid hits restart the pulse without
         // stacking scales. The colour fade is untagged and stays.
-        CounterText.transformations.RemoveAll(t => t.Tag == 1);
+        CounterText.transformations.RemoveAll(t => t.TagNumeric == 1);
         // Vertical stretch from 1.4 back to 1 over 300 ms; the width stays 1.
         Transformation change = new Transformation(TransformationType.VectorScale, new Vector2(1, 1.4f), new Vector2(1, 1), GameHost.Time, GameHost.Time + 300);
         change.Easing = FadeDirection.In;
-        change.Tag = 1;
+        change.TagNumeric = 1;
         CounterText.transformations.Add(change);
     }
 
@@ -73,7 +73,7 @@ internal class ComboFlashScreen : CounterBase
         // It fades from 0.8 to 0 and grows from 1 to 4 times over 200 ms.
         if (value == 0 && ComboCount > 20)
         {
-            var flash = new TextSprite2(CounterText.Text, SkinManager.ComboSkin.ComboFont, SkinManager.ComboSkin.ComboFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 0.915f, true, colourWarningRed)
+            var flash = new TextSprite2(CounterText.Text, SkinManager.Current.ComboFont, SkinManager.Current.ComboFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 0.915f, true, colourWarningRed)
             {
                 Position = CounterText.Position,
                 Origin2 = Vector2.Zero

@@ -104,11 +104,11 @@ internal class CommentOverlay : DrawableGameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SubscribeEvents()
     {
-        panelTop = new AnimatedSprite2(SkinManager.Load("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f), 0.95f, true, Color.TransparentWhite, "cursor");
+        panelTop = new AnimatedSprite2(SkinManager.LoadTexture("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f), 0.95f, true, Color.TransparentWhite, "cursor");
         panelTop.layoutHeight = 52;
         overlaySprites.Add(panelTop);
         spriteManager.AddSprite(panelTop);
-        panelStretch = new AnimatedSprite2(SkinManager.Load("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f), 0.95f, true, Color.TransparentWhite, "cursor_flip");
+        panelStretch = new AnimatedSprite2(SkinManager.LoadTexture("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f), 0.95f, true, Color.TransparentWhite, "cursor_flip");
         panelStretch.layoutHeight = 1;
         panelStretch.offsetY = 52;
         panelStretch.isCulledOnScreen = true;
@@ -116,7 +116,7 @@ internal class CommentOverlay : DrawableGameComponent
         panelStretch.Position.Y += 32.5f;
         overlaySprites.Add(panelStretch);
         spriteManager.AddSprite(panelStretch);
-        panelBottom = new AnimatedSprite2(SkinManager.Load("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f + 32.5f), 0.95f, true, Color.TransparentWhite, "cursor");
+        panelBottom = new AnimatedSprite2(SkinManager.LoadTexture("Click to add a comment at the current time!"), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(70f, commentToggleButton.Position.Y - 24f + 32.5f), 0.95f, true, Color.TransparentWhite, "cursor");
         panelBottom.layoutHeight = 49;
         panelBottom.offsetY = 53;
         overlaySprites.Add(panelBottom);
@@ -138,34 +138,34 @@ internal class CommentOverlay : DrawableGameComponent
         spriteManager.AddSpriteList(commentInput.Sprites);
 
         mapTargetButton = new ToggleButton(spriteManager, "Add Map Comment", 0.7f, new Vector2(panelTop.SnappedPosition.X - 250f, panelTop.SnappedPosition.Y + 7f), 1f, false);
-        mapTargetButton.ToggleChanged += OnTargetChanged;
-        mapTargetButton.SetActive(true);
+        mapTargetButton.ValueChanged += OnTargetChanged;
+        mapTargetButton.SetToggleState(true);
         mapTargetButton.SoundName = "radio.song";
-        overlaySprites.AddRange(mapTargetButton.Sprites);
-        spriteManager.AddSpriteList(mapTargetButton.Sprites);
+        overlaySprites.AddRange(mapTargetButton.Items);
+        spriteManager.AddSpriteList(mapTargetButton.Items);
 
         songTargetButton = new ToggleButton(spriteManager, "Add Song Comment", 0.7f, new Vector2(panelTop.SnappedPosition.X - 170f, panelTop.SnappedPosition.Y + 7f), 1f, false);
-        songTargetButton.ToggleChanged += OnTargetChanged;
+        songTargetButton.ValueChanged += OnTargetChanged;
         songTargetButton.SoundName = "radio.game";
-        songTargetButton.SetActive(true);
-        overlaySprites.AddRange(songTargetButton.Sprites);
-        spriteManager.AddSpriteList(songTargetButton.Sprites);
+        songTargetButton.SetToggleState(true);
+        overlaySprites.AddRange(songTargetButton.Items);
+        spriteManager.AddSpriteList(songTargetButton.Items);
 
         replayTargetButton = new ToggleButton(spriteManager, "Add Replay Comment", 0.7f, new Vector2(panelTop.SnappedPosition.X - 90f, panelTop.SnappedPosition.Y + 7f), 1f, false);
         replayTargetButton.SoundName = "generic_startall";
-        replayTargetButton.ToggleChanged += OnTargetChanged;
-        replayTargetButton.SetActive(true);
+        replayTargetButton.ValueChanged += OnTargetChanged;
+        replayTargetButton.SetToggleState(true);
         // The replay button is always created so the handlers can use it without null checks, but
         // its sprites are only drawn and faded in touristic mode.
         if (InputState.CurrentScore.touristicMode) {
-            overlaySprites.AddRange(replayTargetButton.Sprites);
-            spriteManager.AddSpriteList(replayTargetButton.Sprites);
+            overlaySprites.AddRange(replayTargetButton.Items);
+            spriteManager.AddSpriteList(replayTargetButton.Items);
         }
 
         showCommentsButton = new ToggleButton(spriteManager, "Add bottom comment", 0.7f, new Vector2(panelBottom.SnappedPosition.X - 250f, panelBottom.SnappedPosition.Y + 8f), 1f, ConfigManager.ShowComments);
         // Turning comments on also triggers the one-time fetch when the setting was off at
         // startup.
-        showCommentsButton.ToggleChanged += delegate (object a, bool b)
+        showCommentsButton.ValueChanged += delegate (object a, bool b)
         {
             bool allowCommenting = b;
             receieveQueuedCommentThings();
@@ -174,9 +174,9 @@ internal class CommentOverlay : DrawableGameComponent
                 e.isClipped = !allowCommenting;
             });
         };
-        showCommentsButton.SetActive(true);
-        overlaySprites.AddRange(showCommentsButton.Sprites);
-        spriteManager.AddSpriteList(showCommentsButton.Sprites);
+        showCommentsButton.SetToggleState(true);
+        overlaySprites.AddRange(showCommentsButton.Items);
+        spriteManager.AddSpriteList(showCommentsButton.Items);
 
         if (ConfigManager.ShowComments) {
             receieveQueuedCommentThings();
@@ -222,9 +222,9 @@ internal class CommentOverlay : DrawableGameComponent
         }
         // All three buttons are re-set from commentTarget, so at most one stays checked, even when
         // the click itself toggled a button.
-        replayTargetButton.SetChecked(commentTarget == CommentTargets.Replay);
-        songTargetButton.SetChecked(commentTarget == CommentTargets.Song);
-        mapTargetButton.SetChecked(commentTarget == CommentTargets.Map);
+        replayTargetButton.SetToggleState(commentTarget == CommentTargets.Replay);
+        songTargetButton.SetToggleState(commentTarget == CommentTargets.Song);
+        mapTargetButton.SetToggleState(commentTarget == CommentTargets.Map);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -294,7 +294,7 @@ internal class CommentOverlay : DrawableGameComponent
         if (HasOnlineBeatmap) {
             // The side buttons stack at x=40 from y=85 in steps of 20, and absent buttons leave no
             // gap. With an online beatmap and no DoubleTime they sit at 85, 105 and 125.
-            commentToggleButton = new AnimatedSprite2(SkinManager.Load("circle-warn-small"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "cursor");
+            commentToggleButton = new AnimatedSprite2(SkinManager.LoadTexture("circle-warn-small"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "cursor");
             commentToggleButton.FadeInFromZero(500);
             commentToggleButton.LoopTransformation = e;
             commentToggleButton.hasAnimations = true;
@@ -306,7 +306,7 @@ internal class CommentOverlay : DrawableGameComponent
         // MoveCommentsDown must allow it to be null.
         if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.DoubleTime))
         {
-            replayModeBadge = new AnimatedSprite2(SkinManager.Load("cursor_relax"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "cursor");
+            replayModeBadge = new AnimatedSprite2(SkinManager.LoadTexture("cursor_relax"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "cursor");
             replayModeBadge.FadeInFromZero(500);
             replayModeBadge.LoopTransformation = e;
             replayModeBadge.hasAnimations = true;
@@ -314,7 +314,7 @@ internal class CommentOverlay : DrawableGameComponent
             spriteManager.AddSprite(replayModeBadge);
             num += 20;
         }
-        stopSpectatingButton = new AnimatedSprite2(SkinManager.Load("cursor_stop"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "short-stop-stretched");
+        stopSpectatingButton = new AnimatedSprite2(SkinManager.LoadTexture("cursor_stop"), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, num), 1f, true, Color.White, "short-stop-stretched");
         stopSpectatingButton.FadeInFromZero(500);
         stopSpectatingButton.LoopTransformation = e;
         stopSpectatingButton.hasAnimations = true;
@@ -337,14 +337,14 @@ internal class CommentOverlay : DrawableGameComponent
             overlaySprites.ForEach(delegate (AnimatedSprite2 h) {
                 h.FadeIn(100);
             });
-            commentToggleButton.Texture = SkinManager.Load("circle-info-on");
+            commentToggleButton.Texture = SkinManager.LoadTexture("circle-info-on");
         }
         else
         {
             overlaySprites.ForEach(delegate (AnimatedSprite2 i) {
                 i.FadeOut(100);
             });
-            commentToggleButton.Texture = SkinManager.Load("circle-info-off");
+            commentToggleButton.Texture = SkinManager.LoadTexture("circle-info-off");
         }
     }
 
@@ -375,10 +375,10 @@ internal class CommentOverlay : DrawableGameComponent
         gameplay.ToggleSpeedOverride();
         if (InputState.SpeedOverride)
         {
-            replayModeBadge.Texture = SkinManager.Load("cursor_relax-off");
+            replayModeBadge.Texture = SkinManager.LoadTexture("cursor_relax-off");
             return;
         }
-        replayModeBadge.Texture = SkinManager.Load("cursor_relax");
+        replayModeBadge.Texture = SkinManager.LoadTexture("cursor_relax");
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,17 +4,17 @@ internal partial class ComposeScreen : ScreenBase {
         Display = new Slider(Canvas, 1, 16, 1, new Microsoft.Xna.Framework.Vector2(450, 25), 140);
         draggedHitObject = new TextSprite(Module1.rx<string>(-965955547), 14, new Microsoft.Xna.Framework.Vector2(440, 0), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         draggedHitObject.Tag = EditorMode.Compose;
-        Canvas.cbd(draggedHitObject);
+        Canvas.AddSprite(draggedHitObject);
         Label = new TextSprite("", 14, new Microsoft.Xna.Framework.Vector2(600, 15), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         Label.Tag = EditorMode.Compose;
-        Canvas.cbd(Label);
-        AnimatedSprite2 editButton = new AnimatedSprite2(SkinManager.cph(Module1.ry<string>(828415730)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(520, 50), 1, true, Microsoft.Xna.Framework.Graphics.Color.White, (object)EditorMode.Compose);
+        Canvas.AddSprite(Label);
+        AnimatedSprite2 editButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(828415730)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(520, 50), 1, true, Microsoft.Xna.Framework.Graphics.Color.White, (object)EditorMode.Compose);
         editButton.hasAnimations = true;
         editButton.PendingTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.8f, 1, 0, 200);
         editButton.LoopTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.8f, 1, 0, 200);
         editButton.Completed += new System.EventHandler(OnTimingChanged);
         editButton.assetName = Module1.sa<string>(501674638);
-        Canvas.cbd(editButton);
+        Canvas.AddSprite(editButton);
         // The scale is the display DPI over 96. At 96 DPI it is 1, and at 144 DPI it is 1.5, which
         // makes the 10-point text 15 points.
         float dpiScale = global::Display.bnq(GameHost.MainWindow, false) / 96f;
@@ -22,10 +22,10 @@ internal partial class ComposeScreen : ScreenBase {
         bottomInfo.Colour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 180);
         bottomInfo.isInteractive = true;
         bottomInfo.QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false;
-        bottomInfo.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre;
-        bottomInfo.Ashjefcy80E8RctC7KrrCmI = false;
-        Canvas.cbd(bottomInfo);
-        hitObjectBuffer = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-1327108803)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1530215909)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 200), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-65315047)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(1539819799)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite)};
+        bottomInfo.TextAlignment = HorizontalAnchor.Centre;
+        bottomInfo.Multiline = false;
+        Canvas.AddSprite(bottomInfo);
+        hitObjectBuffer = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1327108803)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1530215909)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 200), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-65315047)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1539819799)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite)};
         // Asset names are assigned by index, so these lines must follow the constructor order of
         // hitObjectBuffer.
         hitObjectBuffer[0].assetName = Module1.rx<string>(-1150012651);
@@ -51,7 +51,7 @@ internal partial class ComposeScreen : ScreenBase {
                     }
                 }
             });
-            Canvas.cbd(toolButton);
+            Canvas.AddSprite(toolButton);
         }
         // The dictionary is built only when none exists, so a later start of this screen keeps the
         // earlier toggle states. Fresh defaults are grid snap on, distance snap from the stored
@@ -68,15 +68,15 @@ internal partial class ComposeScreen : ScreenBase {
         }
         GameHost.EditorMenu.gle(AudioEngine.CurrentTimeSignature);
         cursorSnapper = new AnimationGroup(Canvas);
-        Scoreboard = new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(273785190)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 2, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
+        Scoreboard = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(273785190)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 2, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
         Scoreboard.hasAnimations = true;
         Scoreboard.Completed += new System.EventHandler(OnEditorButtonClicked);
         // Changes to the group are forwarded with this screen as the sender and empty arguments.
         cursorSnapper.Changed += new System.EventHandler((object sender, System.EventArgs args) => {
             OnScoreboardChanged(this, System.EventArgs.Empty);
         });
-        Canvas.cbd(Scoreboard);
-        ComboLabels = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-1878080770)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NewCombo), new AnimatedSprite2(SkinManager.cph(Module1.rz<string>(-679969460)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Whistle), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(930030336)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 180), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Finish), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(1989057827)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 220), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Clap), new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(816290213)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.GridSnap), new AnimatedSprite2(SkinManager.cph(Module1.rw<string>(886005258)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.DistSnap), new AnimatedSprite2(SkinManager.cph(Module1.rx<string>(-828441662)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 380), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NoteLock)};
+        Canvas.AddSprite(Scoreboard);
+        ComboLabels = new AnimatedSprite2[]{new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1878080770)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NewCombo), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-679969460)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 140), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Whistle), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(930030336)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 180), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Finish), new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1989057827)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 220), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.Clap), new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(816290213)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 260), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.GridSnap), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(886005258)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 320), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.DistSnap), new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-828441662)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 380), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)HitObjectFlags2.NoteLock)};
         foreach (AnimatedSprite2 flagButton in ComboLabels) {
             flagButton.hasAnimations = true;
             flagButton.Completed += new System.EventHandler((object sender, System.EventArgs args) => {
@@ -90,7 +90,7 @@ internal partial class ComposeScreen : ScreenBase {
                 HitObjectFlags2 flag = (HitObjectFlags2)((AnimatedSprite2)sender).Tag;
                 ToggleSound(flag);
             });
-            Canvas.cbd(flagButton);
+            Canvas.AddSprite(flagButton);
         }
         // Assets are assigned by index and must follow the array order above. Toggling goes by
         // Tag, so array order does not affect which flag a button changes.
@@ -102,13 +102,13 @@ internal partial class ComposeScreen : ScreenBase {
         ComboLabels[5].assetName = Module1.sa<string>(-2022377626);
         ComboLabels[6].assetName = Module1.rw<string>(-432046452);
         footerLabel = new TextSprite("", 10, new Microsoft.Xna.Framework.Vector2(590, 36), Microsoft.Xna.Framework.Vector2.Zero, 1, true, Microsoft.Xna.Framework.Graphics.Color.White, true);
-        footerLabel.Ashjefcy80E8RctC7KrrCmI = false;
-        footerLabel.cilr2SuzUtJkitqImP79uGs = true;
-        Canvas.cbd(footerLabel);
+        footerLabel.Multiline = false;
+        footerLabel.TextBorder = true;
+        Canvas.AddSprite(footerLabel);
         boundingStyle = new TextSprite(Module1.rz<string>(-1749426668), 10, new Microsoft.Xna.Framework.Vector2(2, 80), Microsoft.Xna.Framework.Vector2.Zero, 1, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-        Canvas.cbd(boundingStyle);
+        Canvas.AddSprite(boundingStyle);
         selectionStyle = new TextSprite(Module1.rw<string>(-241271114), 10, new Microsoft.Xna.Framework.Vector2(2, 105), Microsoft.Xna.Framework.Vector2.Zero, 1, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-        Canvas.cbd(selectionStyle);
+        Canvas.AddSprite(selectionStyle);
         gridSnapSettings = new ContextMenu(Canvas, "", new Microsoft.Xna.Framework.Vector2(0, 90), 48, 100, false);
         // Both menus list None, Normal, Soft and Drum in the same order, with the sample set as
         // each entry's value.
@@ -117,7 +117,7 @@ internal partial class ComposeScreen : ScreenBase {
         gridSnapSettings.AddEntry(Module1.rx<string>(954705763), (object)osu.Audio.SampleSet.Soft);
         gridSnapSettings.AddEntry(Module1.ry<string>(449380064), (object)osu.Audio.SampleSet.Drum);
         // The menu starts with None selected.
-        gridSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45((object)osu.Audio.SampleSet.None, true);
+        gridSnapSettings.SetSelected((object)osu.Audio.SampleSet.None, true);
         gridSnapSettings.Changed += new System.EventHandler(OnSampleSetChanged);
         distanceSnapSettings = new ContextMenu(Canvas, "", new Microsoft.Xna.Framework.Vector2(0, 115), 48, 100, false);
         distanceSnapSettings.AddEntry(Module1.rw<string>(1987625645), (object)osu.Audio.SampleSet.None);
@@ -126,7 +126,7 @@ internal partial class ComposeScreen : ScreenBase {
         distanceSnapSettings.AddEntry(Module1.ry<string>(449380064), (object)osu.Audio.SampleSet.Drum);
         // The second menu also starts at None. Its handler below reads the chosen value from
         // PendingTarget.
-        distanceSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45((object)osu.Audio.SampleSet.None, true);
+        distanceSnapSettings.SetSelected((object)osu.Audio.SampleSet.None, true);
         distanceSnapSettings.Changed += new System.EventHandler((object sender, System.EventArgs args) => {
             osu.Audio.SampleSet sampleSet = (osu.Audio.SampleSet)distanceSnapSettings.PendingTarget;
             if ((object)ActiveGroup != null) {
@@ -163,7 +163,7 @@ internal partial class ComposeScreen : ScreenBase {
                 hitObject.SampleSetAdditions = sampleSet;
             }
         });
-        overlayArrow = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(Module1.rz<string>(-543064369)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(10, 70), 1, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        overlayArrow = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-543064369)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(10, 70), 1, true, Microsoft.Xna.Framework.Graphics.Color.White);
         overlayArrow.scaleValue = 0.8f;
         overlayArrow.hasAnimations = true;
         overlayArrow.PendingTransformation = new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.9f, 0.8f, 0, 200);
@@ -183,7 +183,7 @@ internal partial class ComposeScreen : ScreenBase {
             xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.FadeOut(200);
             overlayArrow.rotation = 1.5707964f;
         });
-        Canvas.cbd(overlayArrow);
+        Canvas.AddSprite(overlayArrow);
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18, 60), 0.68f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
         // This opacity is the value the open panel fades back to.
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0.7f;

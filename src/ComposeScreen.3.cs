@@ -68,7 +68,7 @@ internal partial class ComposeScreen : ScreenBase
         // SetVolume writes them only when it is true.
         if (!KeyboardHandler.AltPressed)
         {
-            Display.k3C2JbqgZV6wt6KH2ZdRtTHO7RlmQHIfS7PRhPOT_ghD(i);
+            Display.SetValue(i);
             Label.Text = Module1.ry<string>(1637963675) + i;
         }
     }
@@ -83,7 +83,7 @@ internal partial class ComposeScreen : ScreenBase
         ConfigManager.DistanceSpacing = d;
         if (KeyboardHandler.AltPressed)
         {
-            Display.k3C2JbqgZV6wt6KH2ZdRtTHO7RlmQHIfS7PRhPOT_ghD(d);
+            Display.SetValue(d);
             Label.Text = string.Format(Module1.rz<string>(-1636891514), baseSnapDistance);
         }
     }
@@ -203,7 +203,7 @@ internal partial class ComposeScreen : ScreenBase
         HitSoundEnabled[modifier] = b;
 
         //update button
-        if (Canvas.hcAA3Xvy2ScDl8L9gClnpRCbniYKzYyw3fm3dOhYXTI5(modifier)[0].isFinishedFlag)
+        if (Canvas.FindSpritesByOwner(modifier)[0].isFinishedFlag)
             UpdateToggleButton(modifier);
 
         switch (modifier)
@@ -353,7 +353,7 @@ internal partial class ComposeScreen : ScreenBase
 
     private void UpdateToggleButton(HitObjectFlags2 modifier)
     {
-        AnimatedSprite2 button = Canvas.hcAA3Xvy2ScDl8L9gClnpRCbniYKzYyw3fm3dOhYXTI5(modifier)[0];
+        AnimatedSprite2 button = Canvas.FindSpritesByOwner(modifier)[0];
         // Cleared first so the new fade does not run alongside a pending one.
         button.transformations.Clear();
 

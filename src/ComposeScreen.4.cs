@@ -201,15 +201,15 @@ internal partial class ComposeScreen : ScreenBase
             cy = (int)Math.Round(cy / Session.GridSize) * Session.GridSize;
         }
 
-        if (!KeyboardHandler.AltPressed && Display.IsDragging && Display.Value != Session.BeatDivisor)
+        if (!KeyboardHandler.AltPressed && Display.isTracking && Display.currentValue != Session.BeatDivisor)
         {
-            ApplySampleSet((int)Math.Round(Display.Value));
+            ApplySampleSet((int)Math.Round(Display.currentValue));
         }
-        else if (KeyboardHandler.AltPressed && Display.IsDragging && Display.Value != baseSnapDistance)
+        else if (KeyboardHandler.AltPressed && Display.isTracking && Display.currentValue != baseSnapDistance)
         {
             // The value is rounded to 1 decimal, or to 2 while Ctrl is held. For example, 1.234
             // becomes 1.2, or 1.23 with Ctrl.
-            SetVolume((float)Math.Round(Display.Value, KeyboardHandler.ControlPressed ? 2 : 1));
+            SetVolume((float)Math.Round(Display.currentValue, KeyboardHandler.ControlPressed ? 2 : 1));
         }
 
         if (ReferenceObject != null && activeObjectIndex >= 0 && Session.IsMouseDown)

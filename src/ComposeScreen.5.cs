@@ -274,20 +274,20 @@ internal partial class ComposeScreen : ScreenBase {
                     Color whiteColour = new Color((byte)255, (byte)255, (byte)255, startAlpha);
                     Color objectColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, startAlpha);
 
-                    AnimatedSprite2 startSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime + plusthing), true, objectColour, replayObject);
+                    AnimatedSprite2 startSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime + plusthing), true, objectColour, replayObject);
                     startSprite.scaleValue = 0.4f;
                     // Offsets of -1, -2 and -3 from the base time give the overlay, the number and
                     // the combo marker each a different ComputeLowTint input from the base sprite.
-                    AnimatedSprite2 startOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(177605430), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 1 + plusthing), true, whiteColour);
+                    AnimatedSprite2 startOverlay = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(177605430), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 1 + plusthing), true, whiteColour);
                     startOverlay.scaleValue = 0.4f;
-                    AnimatedSprite2 nums = new TextSprite2(replayObject.ComboNumber.ToString(), SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.jxjPpr63Ne4WQNyorHYqPzZg8PKbHkyQwxEl2DkD83pF, SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.cnz, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)(45 - 3 * stackIndex)), SpriteManager3.ComputeLowTint(replayObject.StartTime - 2 + plusthing), true, whiteColour);
+                    AnimatedSprite2 nums = new TextSprite2(replayObject.ComboNumber.ToString(), SkinManager.Current.FontHitCircle, SkinManager.Current.FontHitCircleOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)(45 - 3 * stackIndex)), SpriteManager3.ComputeLowTint(replayObject.StartTime - 2 + plusthing), true, whiteColour);
                     nums.scaleValue = 0.32f;
 
                     if (replayObject.Selected)
                     {                        
                         // The new-combo marker turns red when the slider's dev entry has the flag
                         // set.
-                        AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(776391648), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 3 + plusthing), true, (slider != null && slider.StartCircle.Selected) ? Color.Red : whiteColour);
+                        AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(776391648), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 3 + plusthing), true, (slider != null && slider.StartCircle.Selected) ? Color.Red : whiteColour);
                         newCombo.scaleValue = 0.4f;
                         Session.fnw.AddSprite(newCombo);
                     }
@@ -302,16 +302,16 @@ internal partial class ComposeScreen : ScreenBase {
 
                     Color endWhite = new Color((byte)255, (byte)255, (byte)255, endAlpha);
                     Color endColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, endAlpha);
-                    AnimatedSprite2 endSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime + plusthing), true, endColour, replayObject);
+                    AnimatedSprite2 endSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1922352405), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime + plusthing), true, endColour, replayObject);
                     endSprite.scaleValue = 0.4f;
-                    AnimatedSprite2 endOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-377108455), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 1 + plusthing), true, endWhite);
+                    AnimatedSprite2 endOverlay = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-377108455), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 1 + plusthing), true, endWhite);
                     endOverlay.scaleValue = 0.4f;
 
                     if (replayObject.Selected)
                     {
                         // The end combo marker takes its red from the flag on the last del entry.
                         // An empty del list leaves it in the normal colour.
-                        AnimatedSprite2 endCombo = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-276171609), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 3 + plusthing), true, (slider != null && slider.EndCircles.Count > 0 && slider.EndCircles[slider.EndCircles.Count - 1].Selected) ? Color.Red : endWhite);
+                        AnimatedSprite2 endCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-276171609), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 3 + plusthing), true, (slider != null && slider.EndCircles.Count > 0 && slider.EndCircles[slider.EndCircles.Count - 1].Selected) ? Color.Red : endWhite);
                         endCombo.scaleValue = 0.4f;
                         Session.fnw.AddSprite(endCombo);
                     }
@@ -333,18 +333,18 @@ internal partial class ComposeScreen : ScreenBase {
                                 Color repeatWhite = new Color((byte)255, (byte)255, (byte)255, a);
                                 Color repeatColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, a);
                                 
-                                AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-458490286), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime + plusthing), true, repeatColour, replayObject);
+                                AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-458490286), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime + plusthing), true, repeatColour, replayObject);
                                 repeatSprite.scaleValue = 0.4f;
-                                AnimatedSprite2 repeatOverlay = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1285119269), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 1 + plusthing), true, repeatWhite);
+                                AnimatedSprite2 repeatOverlay = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1285119269), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 1 + plusthing), true, repeatWhite);
                                 repeatOverlay.scaleValue = 0.4f;
-                                AnimatedSprite2 item = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1893704321), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 2 + plusthing), true, repeatWhite);
+                                AnimatedSprite2 item = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1893704321), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 2 + plusthing), true, repeatWhite);
                                 item.scaleValue = 0.4f;
                                 Session.fnw.AddSprite(item);
 
                                 // The j < del.Count check keeps the index in range when there are
                                 // fewer del entries than repeat times.
                                 if (j < slider.EndCircles.Count && slider.EndCircles[j].Selected) {
-                                    AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-460093776), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 3 + plusthing), true, Color.Red);
+                                    AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-460093776), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 3 + plusthing), true, Color.Red);
                                     newCombo.scaleValue = 0.4f;
                                     Session.fnw.AddSprite(newCombo);
                                 }

@@ -137,13 +137,13 @@ internal partial class ComposeScreen : ScreenBase
 					this.ApplySampleSet(8);
 					return true;
 				case Keys.Q:
-					this.gridSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.None, false);
+					this.gridSnapSettings.SetSelected(SampleSet.None, false);
 					return true;
 				case Keys.W:
-					this.gridSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Normal, false);
+					this.gridSnapSettings.SetSelected(SampleSet.Normal, false);
 					return true;
 				case Keys.E:
-					this.gridSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Soft, false);
+					this.gridSnapSettings.SetSelected(SampleSet.Soft, false);
 					return true;
 				case Keys.R:
 					// With both bkg and bkf held, R calls fqc instead of picking the drum sample
@@ -154,7 +154,7 @@ internal partial class ComposeScreen : ScreenBase
 					}
 					else
 					{
-						this.gridSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Drum, false);
+						this.gridSnapSettings.SetSelected(SampleSet.Drum, false);
 					}
 					return true;
 				default:
@@ -198,16 +198,16 @@ internal partial class ComposeScreen : ScreenBase
 					this.OnFrameEnd();
 					return true;
 				case Keys.Q:
-					this.distanceSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.None, false);
+					this.distanceSnapSettings.SetSelected(SampleSet.None, false);
 					return true;
 				case Keys.W:
-					this.distanceSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Normal, false);
+					this.distanceSnapSettings.SetSelected(SampleSet.Normal, false);
 					return true;
 				case Keys.E:
-					this.distanceSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Soft, false);
+					this.distanceSnapSettings.SetSelected(SampleSet.Soft, false);
 					return true;
 				case Keys.R:
-					this.distanceSnapSettings.G_BcU20AsjRRFk5ScI_rKCsf8AZ9raLFx3TPa6R0Md45(SampleSet.Drum, false);
+					this.distanceSnapSettings.SetSelected(SampleSet.Drum, false);
 					return true;
 				case Keys.Tab:
 					this.ToggleMode();

@@ -219,19 +219,19 @@ internal partial class ComposeScreen : ScreenBase
         Scoreboard.FadeOut(50);
         Scoreboard.Reset -= OnScoreboardCleared;
         Scoreboard.Updated -= OnScoreboardChanged;
-        ComboLabels[0].Texture = SkinManager.Load(Module1.ry<string>(-572344255));
+        ComboLabels[0].Texture = SkinManager.LoadTexture(Module1.ry<string>(-572344255));
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void CreateComboRow(Color color, int i, int j, bool highlight, EventHandler handler)
     {
         HighlightOverlay overlay = new HighlightOverlay(cursorSnapper, Canvas, new Point(20, 20), new Point(570, 80 + 20 * j), highlight);
-        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1518587141)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 2f, true, new Color(color.R, color.G, color.B, 0));
-        AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(177605430)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 3f, true, Color.TransparentWhite);
+        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1518587141)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 2f, true, new Color(color.R, color.G, color.B, 0));
+        AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(177605430)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(570f, (float)(80 + 20 * j)), 3f, true, Color.TransparentWhite);
         sprite.scaleValue = 0.15625f;
         sprite2.scaleValue = 0.15625f;
-        Canvas.Add(sprite);
-        Canvas.Add(sprite2);
+        Canvas.AddSprite(sprite);
+        Canvas.AddSprite(sprite2);
         overlay.children.Add(sprite);
         overlay.children.Add(sprite2);
         overlay.depth = i;
@@ -255,7 +255,7 @@ internal partial class ComposeScreen : ScreenBase
             ResetComboSelection();
             return;
         }
-        ComboLabels[0].Texture = SkinManager.Load(Module1.rw<string>(-476071530));
+        ComboLabels[0].Texture = SkinManager.LoadTexture(Module1.rw<string>(-476071530));
         Scoreboard.hasAnimations = true;
         Scoreboard.Reset += new EventHandler(OnScoreboardCleared);
         Scoreboard.Updated += new EventHandler(OnScoreboardChanged);
@@ -289,8 +289,8 @@ internal partial class ComposeScreen : ScreenBase
         {
             if (isDraggingAnchor)
             {
-                gridSnapSettings.SetValue(SampleSet.None, true);
-                distanceSnapSettings.SetValue(SampleSet.None, true);
+                gridSnapSettings.SetSelected(SampleSet.None, true);
+                distanceSnapSettings.SetSelected(SampleSet.None, true);
             }
         }
         else if (ActiveGroup != null)
@@ -357,11 +357,11 @@ internal partial class ComposeScreen : ScreenBase
             }
             if (sampleSet.HasValue)
             {
-                gridSnapSettings.SetValue(sampleSet.Value, true);
+                gridSnapSettings.SetSelected(sampleSet.Value, true);
             }
             if (sampleSet2.HasValue)
             {
-                distanceSnapSettings.SetValue(sampleSet2.Value, true);
+                distanceSnapSettings.SetSelected(sampleSet2.Value, true);
             }
         }
         else
@@ -390,11 +390,11 @@ internal partial class ComposeScreen : ScreenBase
             }
             if (sampleSet.HasValue)
             {
-                gridSnapSettings.SetValue(sampleSet.Value, true);
+                gridSnapSettings.SetSelected(sampleSet.Value, true);
             }
             if (sampleSet4.HasValue)
             {
-                distanceSnapSettings.SetValue(sampleSet4.Value, true);
+                distanceSnapSettings.SetSelected(sampleSet4.Value, true);
             }
         }
     }

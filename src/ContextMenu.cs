@@ -31,7 +31,7 @@ internal partial class ContextMenu
 
     internal List<AnimatedSprite2> ActiveTooltips = new List<AnimatedSprite2>();
 
-    private ActiveItem selectedItem;
+    private AnimatedSprite2 selectedItem;
 
     internal Color DefaultColor = Color.Gray;
 
@@ -142,7 +142,7 @@ internal partial class ContextMenu
 
             Title.hasAnimations = enabled;
             Title.BackgroundColour = enabled ? Color.Black : Color.DarkGray;
-            Title.RefreshText();
+            Title.RefreshTexture();
         }
     }
 
@@ -248,6 +248,82 @@ internal partial class ContextMenu
     private void HandleItemClicked(object sender, EventArgs args)
     {
         SetSelected(sender, false);
+    }
+
+    /// <summary>
+    /// The title opens the menu; an entry, or the entry whose tag equals target, becomes the
+    /// selection: bold, its text on the title, and Changed raised unless silent. False when no
+    /// entry matches.
+    /// </summary>
+    internal bool SetSelected(object target, bool silent)
+    {
+        if (target == Title)
+        {
+            if (enabled && !isExpanded)
+            {
+                isExpanded = true;
+                // The click that opened the menu reaches HandleClick too, and must not close it.
+                suppressClose = true;
+                foreach (AnimatedSprite2 entry in ActiveTooltips)
+                {
+                    entry.FadeIn(100);
+                }
+            }
+            return true;
+        }
+
+        AnimatedSprite2 item = target as AnimatedSprite2;
+        if (item == null || !ActiveTooltips.Contains(item))
+        {
+            item = FindItem(target);
+        }
+        if (item == null)
+        {
+            return false;
+        }
+
+        if (selectedItem is TextSprite)
+        {
+            (selectedItem as TextSprite).TextBold = false;
+            selectedItem.hasTextChanged = true;
+        }
+        selectedItem = item;
+        if (item is TextSprite)
+        {
+            (item as TextSprite).TextBold = true;
+            item.hasTextChanged = true;
+        }
+        Title.Text = item.Text;
+        SelectedIndex = ActiveTooltips.IndexOf(item);
+        PendingTarget = item.Tag;
+        if (!silent && Changed != null)
+        {
+            Changed(this, EventArgs.Empty);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Folds the entries away.
+    /// </summary>
+    internal void Close()
+    {
+        suppressClose = false;
+        HandleClick(null, null);
+    }
+
+    /// <summary>
+    /// Stops listening to clicks and takes the menu's sprites off their manager.
+    /// </summary>
+    public void Dispose()
+    {
+        InputManager.OnClick -= new EventHandler(HandleClick);
+        InputManager.OnClickUp -= HandleClickUp;
+        if (spriteManager != null)
+        {
+            spriteManager.RemoveSpriteList(Items);
+        }
+        GC.SuppressFinalize(this);
     }
 
     internal event EventHandler Changed;

@@ -30,14 +30,14 @@ internal class CounterBase
   [MethodImpl(MethodImplOptions.NoInlining)]
   protected virtual void InitializeSprites()
   {
-    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.92f, true, Color.TransparentWhite);
+    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.92f, true, Color.TransparentWhite);
     // The origin comes from the measured text height: a height of 32 gives 32 * 0.625 + 9 = 29.
-    this.CounterText.OriginPosition = new Vector2(0.0f, this.CounterText.MeasureText().Y * 0.625f + 9f);
-    this.CounterText.Scale = 1.28f;
-    this.CounterShadow = new TextSprite2(Module1.rx<string>(-2130743421), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.91f, true, Color.TransparentWhite);
-    this.CounterShadow.OriginPosition = new Vector2(3f, this.CounterShadow.MeasureText().Y * 0.625f + 9f);
-    this.CounterShadow.Additive = true;
-    this.CounterShadow.Scale = 1.28f;
+    this.CounterText.Origin2 = new Vector2(0.0f, this.CounterText.MeasureText().Y * 0.625f + 9f);
+    this.CounterText.scaleValue = 1.28f;
+    this.CounterShadow = new TextSprite2(Module1.rx<string>(-2130743421), SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(2f, 472f), 0.91f, true, Color.TransparentWhite);
+    this.CounterShadow.Origin2 = new Vector2(3f, this.CounterShadow.MeasureText().Y * 0.625f + 9f);
+    this.CounterShadow.isCulled = true;
+    this.CounterShadow.scaleValue = 1.28f;
     // While paused or on autopilot the sprites are still built but never added to the host, except
     // in Taiko.
     if ((GameplayComponent.IsPaused || GameplayComponent.IsAutopilotEnabled) && GameplayComponent.PlayMode2 != osu_common.PlayModes.Taiko)
@@ -55,13 +55,13 @@ internal class CounterBase
   internal virtual void AnimateHide()
   {
     this.CounterText.FadeOut(1000);
-    this.CounterText.MoveTo(this.CounterText.InitialPosition - new Vector2(80f, 0.0f), 1000, FadeDirection.Out);
+    this.CounterText.MoveToWithEasing(this.CounterText.InitialPosition - new Vector2(80f, 0.0f), 1000, FadeDirection.Out);
   }
 
   internal virtual void AnimateShow()
   {
     this.CounterText.FadeIn(1000);
-    this.CounterText.MoveTo(this.CounterText.InitialPosition, 1000, FadeDirection.In);
+    this.CounterText.MoveToWithEasing(this.CounterText.InitialPosition, 1000, FadeDirection.In);
   }
 
   /// <summary>
@@ -70,13 +70,13 @@ internal class CounterBase
   /// </summary>
   internal virtual void UpdatePulse()
   {
-    if (this.ComboCount != 0 && this.CounterText.Alpha == 0.0f)
+    if (this.ComboCount != 0 && this.CounterText.Opacity == 0.0f)
     {
       this.CounterText.FadeIn(120);
     }
     else
     {
-      if (this.ComboCount != 0 || this.TargetCount != 0 || this.CounterText.Alpha != 1.0f)
+      if (this.ComboCount != 0 || this.TargetCount != 0 || this.CounterText.Opacity != 1.0f)
         return;
       this.CounterText.FadeOut(120);
     }
@@ -105,12 +105,12 @@ internal class CounterBase
         this.PlayHitAnimation(this.TargetCount);
     }
     this.CounterShadow.Text = this.GetCounterText();
-    if (this.CounterShadow.Transformations.Count > 0)
+    if (this.CounterShadow.transformations.Count > 0)
     {
-      Transformation first = this.CounterShadow.Transformations[0];
+      Transformation first = this.CounterShadow.transformations[0];
       // Pulse only while the shadow's first transformation begins before now + 140 ms and the
       // visible text still lags the shadow.
-      if (first.Time1 < GameHost.Time + 140 && this.CounterText.Text != this.CounterShadow.Text)
+      if (first.StartTime < GameHost.Time + 140 && this.CounterText.Text != this.CounterShadow.Text)
       {
         this.ApplyScalePulse();
       }
@@ -130,13 +130,13 @@ internal class CounterBase
   private void ApplyScalePulse()
   {
     this.CounterText.Text = this.CounterShadow.Text;
-    this.CounterText.Transformations.RemoveAll(t => t.Type == TransformationType.Scale);
+    this.CounterText.transformations.RemoveAll(t => t.Type == TransformationType.Scale);
     Transformation grow = new Transformation(TransformationType.Scale, 1.28f, 1.4f, GameHost.Time, GameHost.Time + 50);
     grow.Easing = FadeDirection.Out;
-    this.CounterText.Transformations.Add(grow);
+    this.CounterText.transformations.Add(grow);
     Transformation shrink = new Transformation(TransformationType.Scale, 1.4f, 1.28f, GameHost.Time + 50, GameHost.Time + 100);
     shrink.Easing = FadeDirection.In;
-    this.CounterText.Transformations.Add(shrink);
+    this.CounterText.transformations.Add(shrink);
   }
 
   protected virtual void PlayHitAnimation(int a)
@@ -146,13 +146,13 @@ internal class CounterBase
     ++this.ComboCount;
     if (this.CounterText.Text != this.CounterShadow.Text)
       this.ApplyScalePulse();
-    this.CounterShadow.Transformations.RemoveAll(t => t.TagNumeric == 1);
+    this.CounterShadow.transformations.RemoveAll(t => t.TagNumeric == 1);
     Transformation scale = new Transformation(TransformationType.Scale, 2f, 1.28f, GameHost.Time, GameHost.Time + 300);
     Transformation fade = new Transformation(TransformationType.Fade, 0.6f, 0.0f, GameHost.Time, GameHost.Time + 300);
     scale.TagNumeric = 1;
     fade.TagNumeric = 1;
-    this.CounterShadow.Transformations.Add(scale);
-    this.CounterShadow.Transformations.Add(fade);
+    this.CounterShadow.transformations.Add(scale);
+    this.CounterShadow.transformations.Add(fade);
   }
 
   protected virtual void ResetOrDecrement(int a)

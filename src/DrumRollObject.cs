@@ -254,7 +254,7 @@ internal class DrumRollObject : SliderObject
             EndTime = StartTime + (int)(PixelLength / velocity * beatLength);
             PixelLength *= scale;
 
-            circle = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1669411229), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 10), false, new Color(252, 184, 6));
+            circle = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1669411229), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 10), false, new Color(252, 184, 6));
             circle.isCulledOnScreen = true;
             circle.Scale = new Vector2((float)PixelLength * GameHost.WindowRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0.95f);
             circle.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime - BeatmapData.PreEmptTime, StartTime));
@@ -263,7 +263,7 @@ internal class DrumRollObject : SliderObject
             SpriteCollection.Add(circle);
             DimCollection.Add(circle);
 
-            circle2 = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1726899793), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 8), false, new Color(252, 184, 6));
+            circle2 = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1726899793), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.TopLeft, RestartTarget.Audio, new Vector2(Position.X, Position.Y - BeatmapData.HitObjectRadius * sizeScale + 2f), SpriteManager3.ComputeLowTint(EndTime + 8), false, new Color(252, 184, 6));
             // A negative origin of the full body length places the end cap at the far end of the
             // body.
             circle2.Origin2 = new Vector2((float)(-PixelLength) * GameHost.WindowRatio / BeatmapData.SpriteRatio * (1f / sizeScale), 0f);
@@ -278,7 +278,7 @@ internal class DrumRollObject : SliderObject
             BallSprite.transformations.Add(new Transformation(StartCircle.Position, StartCircle.Position, StartTime - 500, EndTime));
             BodySprite.transformations.Add(new Transformation(StartCircle.Position, StartCircle.Position, StartTime, EndTime));
 
-            score = new TextSprite2(Module1.rw<string>(-1856211305), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, 0.9f, false, Color.White);
+            score = new TextSprite2(Module1.rw<string>(-1856211305), SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, 0.9f, false, Color.White);
             score.scaleValue = 0.8f;
             score.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, StartTime, StartTime));
             score.transformations.Add(new Transformation(TransformationType.Fade, 0.6f, 0, EndTime, EndTime + 300));
@@ -298,7 +298,7 @@ internal class DrumRollObject : SliderObject
                 else
                 {
                     bool downbeat = (BeatmapLibrary.SessionState.ModSpeed == 3 || BeatmapLibrary.SessionState.ModSpeed == 6 || BeatmapLibrary.SessionState.ModSpeed == 1.5) ? index % 3 == 0 : index % 4 == 0;
-                    AnimatedSprite2 tst = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-356503091), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, new Vector2(Position.X, Position.Y), SpriteManager3.ComputeLowTint(StartTime + 1), false, downbeat ? Color.Yellow : Color.White, this);
+                    AnimatedSprite2 tst = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-356503091), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, new Vector2(Position.X, Position.Y), SpriteManager3.ComputeLowTint(StartTime + 1), false, downbeat ? Color.Yellow : Color.White, this);
 
                     if (!downbeat)
                     {
@@ -337,8 +337,8 @@ internal class DrumRollObject : SliderObject
                     // the whole roll.
                     if (ztht.Type == TransformationType.Fade && ztht.StartFloat == 1)
                     {
-                        ztht.Time1 = EndTime;
-                        ztht.Time2 = EndTime;
+                        ztht.StartTime = EndTime;
+                        ztht.EndTime = EndTime;
                     }
                 }
 
@@ -419,9 +419,9 @@ internal class DrumRollObject : SliderObject
         score.Text = roll.ToString();
 
         // Drops the previous tagged flash so rapid taps restart the fade instead of stacking.
-        score.transformations.RemoveAll(delegate(Transformation a) { return a.Tag == 1; });
+        score.transformations.RemoveAll(delegate(Transformation a) { return a.TagNumeric == 1; });
         Transformation ttttt = new Transformation(TransformationType.Fade, 1f, 0.6f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 300);
-        ttttt.Tag = 1;
+        ttttt.TagNumeric = 1;
         score.transformations.Add(ttttt);
 
         zoomtarget += 2;

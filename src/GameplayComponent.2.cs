@@ -320,7 +320,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// ExitRequested and otherwise on 0. The pointer sprites are created only here,
 				// once per menu.
 				SelectionIndex = ((direction != -1) ? (ExitRequested ? 1 : 0) : 2);
-				SkinTexture texture = SkinManager.cpd(Module1.ry<string>(-1312231370), true, false, true, SkinSource.Osu | SkinSource.Skin);
+				SkinTexture texture = SkinManager.LoadTexture(Module1.ry<string>(-1312231370), true, false, true, SkinSource.Osu | SkinSource.Skin);
 				// Menu rows sit at ActiveEffects index SelectionIndex + 2, so entries 2 to 4 must
 				// exist for indices 0..2.
 				AnimatedSprite2 sprite = new AnimatedSprite2(texture, FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-170f, ActiveEffects[SelectionIndex + 2].Position.Y), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
@@ -331,14 +331,14 @@ internal partial class GameplayComponent : DrawableGameComponent
 				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X - 170f, sprite.Position.X, GameHost.Time, GameHost.Time + 300, FadeDirection.Out));
 				sprite.isLooping = true;
 				Transformation transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X - 45f, GameHost.Time + 300, GameHost.Time + 600, FadeDirection.In);
-				transform.bzq = true;
-				transform.bzt = 300;
-				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 1001;
+				transform.Loop = true;
+				transform.LoopDelay = 300;
+				transform.TagNumeric = 1001;
 				sprite.transformations.Add(transform);
 				transform = new Transformation(TransformationType.MovementX, sprite.Position.X - 45f, sprite.Position.X, GameHost.Time + 600, GameHost.Time + 900, FadeDirection.Out);
-				transform.bzq = true;
-				transform.bzt = 300;
-				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 1002;
+				transform.Loop = true;
+				transform.LoopDelay = 300;
+				transform.TagNumeric = 1002;
 				sprite.transformations.Add(transform);
 				ComboLayer2.AddSprite(sprite);
 				FloatingSprites.Add(sprite);
@@ -350,14 +350,14 @@ internal partial class GameplayComponent : DrawableGameComponent
 				sprite.transformations.Add(new Transformation(TransformationType.MovementX, sprite.Position.X + 170f, sprite.Position.X, GameHost.Time, GameHost.Time + 300, FadeDirection.Out));
 				sprite.isLooping = true;
 				transform = new Transformation(TransformationType.MovementX, sprite.Position.X, sprite.Position.X + 45f, GameHost.Time + 300, GameHost.Time + 600, FadeDirection.In);
-				transform.bzq = true;
-				transform.bzt = 300;
-				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 2001;
+				transform.Loop = true;
+				transform.LoopDelay = 300;
+				transform.TagNumeric = 2001;
 				sprite.transformations.Add(transform);
 				transform = new Transformation(TransformationType.MovementX, sprite.Position.X + 45f, sprite.Position.X, GameHost.Time + 600, GameHost.Time + 900, FadeDirection.Out);
-				transform.bzq = true;
-				transform.bzt = 300;
-				transform.YUWnmmNEJIMaAwWUlIA4wObuuCoX31JQbqzBkj6Ec2ev = 2002;
+				transform.Loop = true;
+				transform.LoopDelay = 300;
+				transform.TagNumeric = 2002;
 				sprite.transformations.Add(transform);
 				ComboLayer2.AddSprite(sprite);
 				FloatingSprites.Add(sprite);

@@ -21,46 +21,46 @@ internal partial class GameplayComponent : DrawableGameComponent
         if ((IsAudioReset || IsFailing2) && ActiveEffects != null)
         {
             if (Clock<int>.Read(AudioEngine.CurrentTime) < ActiveCount)
-                Audio.Alpha = (1f - ActiveEffects[0].Alpha) * 0.6f;
+                Audio.Opacity = (1f - ActiveEffects[0].Opacity) * 0.6f;
         }
         else if (Clock<int>.Read(AudioEngine.CurrentTime) < 0 && ActiveCount > 6000)
         {
             // Fades the layers in over the last second before time 0: at -1000 ms the fill is 0,
             // at -500 ms it is 0.5, and at 0 ms it is 1. This only happens when ActiveCount is
             // above 6000.
-            ModIconLayer.FillFactor = Math.Max(0f, (Clock<int>.Read(AudioEngine.CurrentTime) + 1000) / 1000f);
-            ScoreLayer.FillFactor = ModIconLayer.FillFactor;
-            Beatmap.SpriteManager.FillFactor = ModIconLayer.FillFactor;
-            ComboLayer.FillFactor = ModIconLayer.FillFactor;
+            ModIconLayer.Alpha = Math.Max(0f, (Clock<int>.Read(AudioEngine.CurrentTime) + 1000) / 1000f);
+            ScoreLayer.Alpha = ModIconLayer.Alpha;
+            Beatmap.SpriteManager.Alpha = ModIconLayer.Alpha;
+            ComboLayer.Alpha = ModIconLayer.Alpha;
 
             if (GameContext != null)
             {
-                GameContext.ForegroundLayer.FillFactor = ModIconLayer.FillFactor;
+                GameContext.ForegroundLayer.FillFactor = ModIconLayer.Alpha;
             }
         }
         else if (IsHealthDraining)
         {
             // Fades the layers out over the second after the last hit object ends: 250 ms past its
             // EndTime gives 0.75, and 1000 ms past gives 0. This needs at least one hit object.
-            ModIconLayer.FillFactor = Math.Max(0f, (1000 + Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime - Clock<int>.Read(AudioEngine.CurrentTime)) / 1000f);
-            ScoreLayer.FillFactor = ModIconLayer.FillFactor;
-            Beatmap.SpriteManager.FillFactor = ModIconLayer.FillFactor;
-            ComboLayer.FillFactor = ModIconLayer.FillFactor;
+            ModIconLayer.Alpha = Math.Max(0f, (1000 + Beatmap.HitObjects[Beatmap.HitObjectCount - 1].EndTime - Clock<int>.Read(AudioEngine.CurrentTime)) / 1000f);
+            ScoreLayer.Alpha = ModIconLayer.Alpha;
+            Beatmap.SpriteManager.Alpha = ModIconLayer.Alpha;
+            ComboLayer.Alpha = ModIconLayer.Alpha;
 
             if (GameContext != null)
             {
-                GameContext.ForegroundLayer.FillFactor = ModIconLayer.FillFactor;
+                GameContext.ForegroundLayer.FillFactor = ModIconLayer.Alpha;
             }
         }
-        else if (ModIconLayer.FillFactor != 1f)
+        else if (ModIconLayer.Alpha != 1f)
         {
-            ModIconLayer.FillFactor = 1f;
-            ScoreLayer.FillFactor = 1f;
-            ComboLayer.FillFactor = 1f;
-            Beatmap.SpriteManager.FillFactor = 1f;
+            ModIconLayer.Alpha = 1f;
+            ScoreLayer.Alpha = 1f;
+            ComboLayer.Alpha = 1f;
+            Beatmap.SpriteManager.Alpha = 1f;
 
             if (Clock<int>.Read(AudioEngine.CurrentTime) < ActiveCount)
-                Audio.Alpha = 0.6f;
+                Audio.Opacity = 0.6f;
 
             if (GameContext != null)
                 GameContext.ForegroundLayer.FillFactor = 1f;
@@ -116,11 +116,11 @@ internal partial class GameplayComponent : DrawableGameComponent
                     RestartAudioLoop();
                 }
             }
-            else if (!Audio.IsAnimating && Audio.Transformations.Count == 0 && Camera.MaxEndTime - Clock<int>.Read(AudioEngine.CurrentTime) > 3000)
+            else if (!Audio.IsAnimating && Audio.transformations.Count == 0 && Camera.MaxEndTime - Clock<int>.Read(AudioEngine.CurrentTime) > 3000)
             {
                 end = true;
                 Audio.IsDisposable = true;
-                Audio.Transformations.Clear();
+                Audio.transformations.Clear();
                 Audio.FadeOut(300);
             }
         }
@@ -239,7 +239,7 @@ internal partial class GameplayComponent : DrawableGameComponent
         if (Overlay != null)
         {
             float foregroundFill = GameContext == null ? 1f : GameContext.ForegroundLayer.FillFactor;
-            Overlay.Alpha = IsAudioReset ? Math.Max(foregroundFill, ComboLayer2.FillFactor) : foregroundFill;
+            Overlay.Opacity = IsAudioReset ? Math.Max(foregroundFill, ComboLayer2.Alpha) : foregroundFill;
         }
 
         if (Health.Stats.Current <= 0d && !ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.NoFail) && !IsPaused && !IsAutopilotEnabled)
@@ -367,7 +367,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                         if (GameHost.IsActive2)
                         {
                             Transformation flash = new Transformation(Color.Pink, Color.White, GameHost.Time, GameHost.Time + 150);
-                            InputState.CursorSprite.Transformations.Add(flash);
+                            InputState.CursorSprite.transformations.Add(flash);
                         }
                     }
                 }

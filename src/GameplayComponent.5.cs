@@ -112,7 +112,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		sprite.transformations.Add(fade);
 		sprite.transformations.Add(rotation);
 		this.FollowLayer.AddSprite(sprite);
-		GameHost.EffectSpriteManager.RegisterSprite(sprite);
+		GameHost.EffectSpriteManager.AddSprite(sprite);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

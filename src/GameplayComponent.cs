@@ -75,8 +75,8 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			lastHitObject = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(371498584), true, false, true, SkinSource.All), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Audio, Vector2.Zero, 0.96f, true, Color.TransparentWhite, null);
 			previousHitObject = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(509677403), true, false, true, SkinSource.All), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Audio, Vector2.Zero, 0.96f, true, Color.TransparentWhite, null);
-			BackgroundLayer.Add(lastHitObject);
-			BackgroundLayer.Add(previousHitObject);
+			BackgroundLayer.AddSprite(lastHitObject);
+			BackgroundLayer.AddSprite(previousHitObject);
 			if (Health.ShowBreakArrows)
 			{
 				AllHitObjects.Add(new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-2024403985), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(80f, 100f), 1f, false, Color.TransparentWhite));
@@ -87,7 +87,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// pair.
 				AllHitObjects[2].FlipEffects = SpriteEffects.FlipHorizontally;
 				AllHitObjects[3].FlipEffects = SpriteEffects.FlipHorizontally;
-				ModIconLayer.AddRange(AllHitObjects);
+				ModIconLayer.AddSpriteList(AllHitObjects);
 			}
 			using (List<BreakPeriod>.Enumerator enumerator = Camera.BreakPeriods.GetEnumerator())
 			{
@@ -133,7 +133,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			sprite.transformations.Add(new Transformation(new Vector2(-20f, 30f), sprite.InitialPosition, GameHost.Time + 1000, GameHost.Time + 1500, FadeDirection.In));
 			sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, GameHost.Time + 1000, GameHost.Time + 1500));
 			sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 3500, GameHost.Time + 4500));
-			ScoreLayer.Add(sprite);
+			ScoreLayer.AddSprite(sprite);
 		}
 		// Intro text is not shown again when resuming.
 		if (GameHost.IsResuming || !Health.ShowIntroText)
@@ -307,7 +307,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// streaming.
 		if (!InputState.ReplayMode && ConfigManager.ShowOverlayText || InputState.ReplayStreaming)
 		{
-			CursorLayer.Add(Overlay);
+			CursorLayer.AddSprite(Overlay);
 		}
 	}
     private void SubscribeEvents()
@@ -424,7 +424,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				}
 				Audio.FadeIn(400);
 				Audio.isActive = true;
-				CursorLayer.Add(Audio);
+				CursorLayer.AddSprite(Audio);
 				CurrentState = GamePhase.Intro;
 			}
 		}

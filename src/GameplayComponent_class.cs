@@ -353,32 +353,32 @@ internal partial class GameplayComponent : DrawableGameComponent
 		}
 		BackgroundLayer = new SpriteManager3(true)
 		{
-			can = true
+			ProcessQueue = true
 		};
 		ComboLayer = new SpriteManager3(true)
 		{
-			can = true
+			ProcessQueue = true
 		};
 		ModIconLayer = new SpriteManager3()
 		{
-			can = true
+			ProcessQueue = true
 		};
 		ScoreLayer = new SpriteManager3(true)
 		{
-			can = true
+			ProcessQueue = true
 		};
 		ComboLayer2 = new SpriteManager3(true)
 		{
-			can = true,
+			ProcessQueue = true,
 			TimeShiftPending = false
 		};
 		CursorLayer = new SpriteManager3(true)
 		{
-			can = true
+			ProcessQueue = true
 		};
 		FollowLayer = new SpriteManager3(true)
 		{
-			can = true,
+			ProcessQueue = true,
 			AdditiveBlend = true
 		};
 		// Health is assigned only for these four modes, and every later step dereferences it.
@@ -539,7 +539,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// Shown only when the entry asks for it, not already shown, and not under GameHost.IsTestMode.
 		if (BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning && !IsIntroShown && !GameHost.IsTestMode)
 		{
-			AnimatedSprite2 warningSprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-1387652837)), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 1f, false, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+			AnimatedSprite2 warningSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-1387652837)), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 1f, false, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 			warningSprite.FadeIn(200);
 			// Holds until 5000 after the clock value read here, then fades to zero by 5400.
 			warningSprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, GameHost.Time + 5000, GameHost.Time + 5400));

@@ -252,13 +252,13 @@ internal abstract class GameplayObject : IDisposable
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal virtual void PreloadSkinAssets()
     {
-        SkinManager.Load(Module1.rz<string>(927342130), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.rx<string>(-1978117596), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.rz<string>(-1276409095), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.sa<string>(-1366617332), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.ry<string>(683773415), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.ry<string>(-1413241810), true, false, true, SkinSource.All);
-        SkinManager.Load(Module1.rw<string>(-684400963), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.rz<string>(927342130), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.rx<string>(-1978117596), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.rz<string>(-1276409095), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.sa<string>(-1366617332), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.ry<string>(683773415), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.ry<string>(-1413241810), true, false, true, SkinSource.All);
+        SkinManager.LoadTexture(Module1.rw<string>(-684400963), true, false, true, SkinSource.All);
     }
 
     internal virtual void CreateGameClock()
@@ -375,7 +375,7 @@ internal abstract class GameplayObject : IDisposable
         if (AcceptsInput && !ModFlags.IsRankable(GameplayComponent.ActiveMods.EnabledMods)
             || (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax) || ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax2)))
         {
-            AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1521075441), true, false, true, SkinSource.All), Anchor.Centre, new Vector2(320, 45), 0, true, Color.White);
+            AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1521075441), true, false, true, SkinSource.All), Anchor.Centre, new Vector2(320, 45), 0, true, Color.White);
             sprite.FadeInFromZero(2000);
             Controller.ModIconLayer.AddSprite(sprite);
         }
@@ -415,7 +415,7 @@ internal abstract class GameplayObject : IDisposable
             // If the overlay texture or layer is missing or invalid for the active renderer,
             // scoring is disabled before gameplay exits.
             if (OverlaySprite.Texture == null || Storyboard.Sprites.Count == 0
-                || (GameHost.UseOpenGl && !OverlaySprite.Texture.Surface.IsValid || GameHost.UseDirectX && OverlaySprite.Texture.NativeTexture == null))
+                || (GameHost.UseOpenGl && !OverlaySprite.Texture.GlTexture.IsValid || GameHost.UseDirectX && OverlaySprite.Texture.XnaTexture == null))
             {
                 Score.IsEnabled = false;
                 Controller.ExitGameplay();
@@ -711,7 +711,7 @@ internal abstract class GameplayObject : IDisposable
                 SliderObject tickSlider = Controller.BeatmapState as SliderObject;
                 if (tickSlider != null)
                 {
-                    AnimatedSprite2 tickSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(686626338), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
+                    AnimatedSprite2 tickSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(686626338), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
                                                                      Anchor.Centre,
                                                                      RestartTarget.Audio, tickSlider.BallSprite.Position, 1, false, Color.White);
                     tickSprite.MoveByWithEasing(new Vector2(0, -10), 300, FadeDirection.In);
@@ -725,7 +725,7 @@ internal abstract class GameplayObject : IDisposable
                 SliderObject repeatSlider = Controller.BeatmapState as SliderObject;
                 if (repeatSlider != null)
                 {
-                    AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1555315790), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
+                    AnimatedSprite2 repeatSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1555315790), true, false, true, SkinSource.All), FieldType.Gamefield512x384,
                                                                        Anchor.Centre,
                                                                        RestartTarget.Audio, repeatSlider.BallSprite.Position, 1, false, Color.White);
                     repeatSprite.MoveByWithEasing(new Vector2(0, -10), 300, FadeDirection.In);
@@ -1100,7 +1100,7 @@ internal abstract class GameplayObject : IDisposable
         if (SampleSprites != null && SampleSprites.Length != 0)
         {
             // Random order picks the index. Otherwise samples cycle through the array.
-            if (SkinManager.CurrentSkin.RandomSampleOrder)
+            if (SkinManager.Current.RandomSampleOrder)
                 SampleIndex = GameHost.Random.Next(0, SampleSprites.Length);
 
             AnimatedSprite2 sample = new AnimatedSprite2(SampleSprites[SampleIndex], FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, Vector2.Zero, 1, false, Color.White);
@@ -1197,7 +1197,7 @@ internal abstract class GameplayObject : IDisposable
 
                 if (ConfigManager.ShowHitLighting)
                 {
-                    AnimatedSprite2 p = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(2065990824), true, false, true, SkinSource.All), hitobject.SpriteCollection[0].LayoutMode, Anchor.Centre,
+                    AnimatedSprite2 p = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(2065990824), true, false, true, SkinSource.All), hitobject.SpriteCollection[0].LayoutMode, Anchor.Centre,
                                                             RestartTarget.Audio, hitobject.Position, 0, false, hitobject.Colour);
                     p.scaleValue = 1.2f;
                     // Fades in to 0.5 over 50 ms, then fades out over twice the flash length.
@@ -1212,7 +1212,7 @@ internal abstract class GameplayObject : IDisposable
                     if (pr != null && pr.isFinishedFlag)
                     {
                         AnimatedSprite2 p2 = pr.Clone();
-                        p2.Depth += 0.1f;
+                        p2.DrawDepth += 0.1f;
                         p2.isCulled = true;
                         p2.isFlipped = false;
                         p2.Colour = spriteColour;

@@ -42,12 +42,12 @@ internal class GameplayOverlay : GameplayComponent
         double num = (double) (Camera.cxz.hYQNrUHVjqBteSGAUR_Me2U + Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.hYQNrUHVjqBteSGAUR_Me2U) / (double) (GameHost.SpriteRatio * GameHost.SpriteRatio) / 786432.0;
         if (GameHost.IsActive2)
         {
-            statsText.bxa = ((num > 5.0) ?
+            statsText.TextColour = ((num > 5.0) ?
                                           Color.Red : Color.White);
-            statsText.U3Lw0LiDNieRqXPS7WL5OTE = (num > 5.0);
+            statsText.TextBold = (num > 5.0);
             // Elapsed time in ms, split into minutes, seconds and hundredths. Example: 83456 gives
             // 1, 23, 45.
-            statsText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rw<string> (-1853587721), new object[]
+            statsText.Text = string.Format (Module1.rw<string> (-1853587721), new object[]
             {
                 Clock<int>.Read (AudioEngine.CurrentTime) / 1000 / 60,
                 Clock<int>.Read (AudioEngine.CurrentTime) % 60000 / 1000,
@@ -64,7 +64,7 @@ internal class GameplayOverlay : GameplayComponent
             this.lastUpdateTick = Clock<int>.Read (AudioEngine.CurrentTime) / 200;
             if (GameplayComponent.PlayMode2 == PlayModes.OsuMania)
             {
-                infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rx<string> (1593314661), new object[]
+                infoText.Text = string.Format (Module1.rx<string> (1593314661), new object[]
                 {
                     GameplayComponent.ActiveMods.CountGeki,
                     GameplayComponent.ActiveMods.Count300,
@@ -85,7 +85,7 @@ internal class GameplayOverlay : GameplayComponent
             }
             else
             {
-                infoText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.sa<string> (-1574155229), new object[]
+                infoText.Text = string.Format (Module1.sa<string> (-1574155229), new object[]
                 {
                     GameplayComponent.ActiveMods.Count300,
                     GameplayComponent.ActiveMods.Count100,
@@ -192,34 +192,34 @@ internal class GameplayOverlay : GameplayComponent
        base.Initialize ();
        this.statsText = new TextSprite (Module1.rw<string> (1748009907), 10f, new Vector2 (1f, 44f), Vector2.Zero, 1f, true, Color.White, true)
         {
-            Ashjefcy80E8RctC7KrrCmI = false,
+            Multiline = false,
             QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
             bwo = true
         };
-        BackgroundLayer.cbd (this.statsText);
+        BackgroundLayer.AddSprite (this.statsText);
         // i is the stats text height scaled by _3VucJptcWY6yC9O97l3llU. infoText starts just below
         // it, and beatmapText sits i * 9 + 6 below infoText.
-        int i = (int) (this.statsText.dz8SZphS2U6Ue74KclKMeIfzF4yY9bO1KKfZOQlHEH0l ().Y * 1f / GameHost.WindowRatio);
+        int i = (int) (this.statsText.MeasureText ().Y * 1f / GameHost.WindowRatio);
         this.infoText = new TextSprite ("", 10f, new Vector2 (1f,
             (float) (50 + i)), Vector2.Zero, 1f, true, Color.White,
             true)
         {
-            Ashjefcy80E8RctC7KrrCmI = false,
+            Multiline = false,
             QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
             bwo = true
         };
-        BackgroundLayer.cbd (this.infoText);
+        BackgroundLayer.AddSprite (this.infoText);
         this.beatmapText = new TextSprite ("", 10f, new Vector2 (1f,
-            this.infoText.EdrDy2xFx9Hm1N5whbQYcXYKGgoSIND1MvgvTDD00967.Y + (float) (i * 9) + 6f), Vector2.Zero, 1f,
+            this.infoText.Position.Y + (float) (i * 9) + 6f), Vector2.Zero, 1f,
             true, new Color ((byte) 231, (byte) 255, (byte) 208),
             true)
         {
-            Ashjefcy80E8RctC7KrrCmI = false,
+            Multiline = false,
             QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
             bwo = true
         };
-        BackgroundLayer.cbd (this.beatmapText);
-        this.beatmapText.Pqv46B4cayN6qu35RVWO6vE = string.Format (Module1.rx<string> (1289272920), new object[]
+        BackgroundLayer.AddSprite (this.beatmapText);
+        this.beatmapText.Text = string.Format (Module1.rx<string> (1289272920), new object[]
         {
             BeatmapLibrary.SelectedBeatmapEntry.pRAkfOLRb8ptwcCeN4HGxZU,
             this.Count50,

@@ -183,7 +183,7 @@ internal class GameplayScreen : DrawableGameComponent
 		// moves forward after the second one, so both animate together.
 		if (isOsu)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(975568487), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.9f, true, Color.Orange);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(975568487), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.9f, true, Color.Orange);
 			sprite.Opacity = 0f;
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
@@ -193,7 +193,7 @@ internal class GameplayScreen : DrawableGameComponent
 			sprite.transformations.Add(transformation);
 			hudContainer.AddSprite(sprite);
 			drawableList.Add(sprite);
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(891323392), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.91f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(891323392), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.91f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -206,7 +206,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		else
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(isMania ? Module1.ry<string>(-1404992305) : Module1.rx<string>(-1171167861), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(isMania ? Module1.ry<string>(-1404992305) : Module1.rx<string>(-1171167861), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 160f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -231,7 +231,7 @@ internal class GameplayScreen : DrawableGameComponent
 		drawableList.Add(sprite);
 		if (isOsu)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(778788238), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 220f), 0.9f, true, Color.YellowGreen);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(778788238), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 220f), 0.9f, true, Color.YellowGreen);
 			sprite.Opacity = 0f;
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.6f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
@@ -245,7 +245,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		else
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(isMania ? Module1.rx<string>(-705434135) : Module1.rw<string>(-509650966), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 220f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(isMania ? Module1.rx<string>(-705434135) : Module1.rw<string>(-509650966), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 220f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -271,7 +271,7 @@ internal class GameplayScreen : DrawableGameComponent
 		drawableList.Add(sprite);
 		if (isOsu)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1364830110), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 280f), 0.9f, true, Color.LightBlue);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1364830110), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 280f), 0.9f, true, Color.LightBlue);
 			sprite.Opacity = 0f;
 			sprite.rotation = 4f;
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.4f, animationStart + delay, animationStart + delay + 300);
@@ -286,7 +286,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		else
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(isMania ? Module1.ry<string>(-1808739689) : Module1.rz<string>(927342130), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 280f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(isMania ? Module1.ry<string>(-1808739689) : Module1.rz<string>(927342130), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 280f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -312,7 +312,7 @@ internal class GameplayScreen : DrawableGameComponent
 		// 280.
 		if (!isOsu)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(isMania ? Module1.ry<string>(-933269298) : Module1.rz<string>(1114900720), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(isMania ? Module1.ry<string>(-933269298) : Module1.rz<string>(1114900720), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -333,7 +333,7 @@ internal class GameplayScreen : DrawableGameComponent
 			sprite.transformations.Add(transformation);
 			hudContainer.AddSprite(sprite);
 			drawableList.Add(sprite);
-			sprite = new AnimatedSprite2(SkinManager.Load(isMania ? Module1.sa<string>(-1184322041) : Module1.sa<string>(1359479190), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 220f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(isMania ? Module1.sa<string>(-1184322041) : Module1.sa<string>(1359479190), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 220f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -359,7 +359,7 @@ internal class GameplayScreen : DrawableGameComponent
 		// left. delay moves forward only once for all three.
 		if (isOsu)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(975568487), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.9f, true, Color.LightGray);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(975568487), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.9f, true, Color.LightGray);
 			sprite.Opacity = 0f;
 			sprite.rotation = 0.8f;
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.4f, animationStart + delay, animationStart + delay + 300);
@@ -370,7 +370,7 @@ internal class GameplayScreen : DrawableGameComponent
 			sprite.transformations.Add(transformation);
 			hudContainer.AddSprite(sprite);
 			drawableList.Add(sprite);
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(891323392), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.91f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(891323392), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f), 0.91f, true, Color.TransparentWhite);
 			sprite.rotation = 0.8f;
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.4f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
@@ -380,7 +380,7 @@ internal class GameplayScreen : DrawableGameComponent
 			sprite.transformations.Add(transformation);
 			hudContainer.AddSprite(sprite);
 			drawableList.Add(sprite);
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1133021133), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f) - new Vector2(20f, 20f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1133021133), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 160f) - new Vector2(20f, 20f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 0.7f, 0.2f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -393,7 +393,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		else
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(-684400963), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 280f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(-684400963), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240f, 280f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 0.5f, animationStart + delay, animationStart + delay + 300);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -417,7 +417,7 @@ internal class GameplayScreen : DrawableGameComponent
 		sprite.transformations.Add(transformation);
 		hudContainer.AddSprite(sprite);
 		drawableList.Add(sprite);
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(1388314957), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(5f, 312f), 0.81f, true, Color.TransparentWhite);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(1388314957), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(5f, 312f), 0.81f, true, Color.TransparentWhite);
 		transformation = new Transformation(TransformationType.Fade, 0f, 1f, animationStart + delay, animationStart + delay + 300);
 		delay += 300;
 		transformation.Easing = FadeDirection.Out;
@@ -435,7 +435,7 @@ internal class GameplayScreen : DrawableGameComponent
 		sprite.transformations.Add(transformation);
 		hudContainer.AddSprite(sprite);
 		drawableList.Add(sprite);
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1942513588), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(182f, 312f), 0.81f, true, Color.TransparentWhite);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1942513588), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(182f, 312f), 0.81f, true, Color.TransparentWhite);
 		transformation = new Transformation(TransformationType.Fade, 0f, 1f, animationStart + delay, animationStart + delay + 300);
 		delay += 300;
 		transformation.Easing = FadeDirection.Out;
@@ -459,7 +459,7 @@ internal class GameplayScreen : DrawableGameComponent
 		{
 			// This sprite goes to the global GameHost.OverlaySpriteManager instead of hudContainer, so
 			// disposing hudContainer does not remove it.
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(47692474), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(200f, 430f), 0.99f, true, Color.TransparentWhite, Module1.rw<string>(2099803032));
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(47692474), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(200f, 430f), 0.99f, true, Color.TransparentWhite, Module1.rw<string>(2099803032));
 			transformation = new Transformation(TransformationType.Scale, 1.1f, 1f, animationStart + delay, animationStart + delay + 600);
 			transformation.Easing = FadeDirection.Out;
 			sprite.transformations.Add(transformation);
@@ -470,7 +470,7 @@ internal class GameplayScreen : DrawableGameComponent
 			drawableList.Add(sprite);
 		}
 		// The progress trail runs for 4000 ms starting at animationStart.
-		progressBar = new TrailAnimator(animationStart, 4000, score, new BoundsRect(94f, 373f, 186f, 86f));
+		progressBar = new TrailAnimator(animationStart, 4000, score, new FloatRectangle(94f, 373f, 186f, 86f));
 		AddModIcons();
 		fadeOverlay = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 1f, false, Color.TransparentWhite);
 		fadeOverlay.isCulledOnScreen = true;
@@ -504,7 +504,7 @@ internal class GameplayScreen : DrawableGameComponent
 				fade.Easing = FadeDirection.In;
 				// The skin element name is a fixed prefix followed by the mod's enum name in lower
 				// case.
-				AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(1625565317) + mods.ToString().ToLower(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)x, 260f), 0.92f + depthOffset, true, Color.TransparentWhite);
+				AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1625565317) + mods.ToString().ToLower(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)x, 260f), 0.92f + depthOffset, true, Color.TransparentWhite);
 				sprite.transformations.Add(scale);
 				sprite.transformations.Add(fade);
 				hudContainer.AddSprite(sprite);
@@ -517,7 +517,7 @@ internal class GameplayScreen : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected virtual void AddRankIndicator(int delay)
 	{
-		AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(475703395) + currentScore.Rank.ToString(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(530f, 170f), 0.9f, true, Color.TransparentWhite);
+		AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(475703395) + currentScore.Rank.ToString(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(530f, 170f), 0.9f, true, Color.TransparentWhite);
 		Transformation transformation = new Transformation(TransformationType.Scale, 2f, 1f, animationStart + delay, animationStart + delay + 1000);
 		transformation.Easing = FadeDirection.Out;
 		sprite.transformations.Add(transformation);
@@ -529,7 +529,7 @@ internal class GameplayScreen : DrawableGameComponent
 		// out in the 400 ms after the first finishes.
 		if ((int)currentScore.Rank < 5)
 		{
-			sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1829147068) + currentScore.Rank.ToString(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(530f, 170f), 0.9f, true, Color.TransparentWhite);
+			sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1829147068) + currentScore.Rank.ToString(), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(530f, 170f), 0.9f, true, Color.TransparentWhite);
 			transformation = new Transformation(TransformationType.Scale, 1f, 2f, animationStart + delay + 1000, animationStart + delay + 1400);
 			transformation.Easing = FadeDirection.In;
 			sprite.transformations.Add(transformation);
@@ -576,17 +576,17 @@ internal class GameplayScreen : DrawableGameComponent
 		SkinTexture background = skinTexture;
 		if (skinTexture == null)
 		{
-			background = SkinManager.Load(Module1.ry<string>(-527468737), true, false, true, SkinSource.All);
+			background = SkinManager.LoadTexture(Module1.ry<string>(-527468737), true, false, true, SkinSource.All);
 		}
 		// Only the default background gets the blue tint; a skin's own background is drawn
 		// untinted.
 		AnimatedSprite2 sprite = new AnimatedSprite2(background, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, (skinTexture != null) ? Color.White : new Color(146, 148, 214));
 		hudContainer.AddSprite(sprite);
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1119223536), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(360f, 0f), 0.8f, true, Color.White);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1119223536), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(360f, 0f), 0.8f, true, Color.White);
 		hudContainer.AddSprite(sprite);
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(505626458), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(80f, 360f), 0.8f, true, Color.White);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(505626458), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(80f, 360f), 0.8f, true, Color.White);
 		hudContainer.AddSprite(sprite);
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(52050967), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 46f), 0.2f, true, Color.White);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(52050967), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 46f), 0.2f, true, Color.White);
 		hudContainer.AddSprite(sprite);
 		countdownText = string.Format(Module1.ry<string>(2094872879), currentScore.TotalScore);
 		timerText = new TextSprite2("", SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(180f, 94f), 0.8f, true, Color.White);
@@ -683,7 +683,7 @@ internal class GameplayScreen : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected virtual void CreateHud()
 	{
-		resumeSprite = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-830208532), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 440f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
+		resumeSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-830208532), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 440f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
 		resumeSprite.Completed += OnResumeClicked;
 		resumeSprite.hasAnimations = true;
 		resumeSprite.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 200);
@@ -696,13 +696,13 @@ internal class GameplayScreen : DrawableGameComponent
 		hudContainer.AddSprite(textSprite);
 		if (!isRestarting)
 		{
-			retryButton = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1780951063), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 320f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
+			retryButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1780951063), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 320f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
 			retryButton.Completed += OnRetryClicked;
 			retryButton.hasAnimations = true;
 			retryButton.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 200);
 			hudContainer.AddSprite(retryButton);
 		}
-		continueButton = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-733607927), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 380f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
+		continueButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-733607927), true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 380f), 0.94f, true, new Color((byte)255, (byte)255, (byte)255, (byte)178));
 		// The replay button is wired and shown only when the score has frames, compressed replay
 		// data or a replay file, or is a legacy score placed 40th or better.
 		if ((currentScore.ReplayFrames != null && currentScore.ReplayFrames.Count > 0) || currentScore.CompressedReplay != null || currentScore.HasReplayFile || ((currentScore.Placement <= 40 && currentScore.IsFromLegacy)))

@@ -102,7 +102,7 @@ internal class GradientTextureGenerator : TrailRendererBase {
         // The feather is 0.5 divided by the field, clamped to 0.01171875..0.0625, which is 1.5 to
         // 8 pixels. For example, 20 gives 0.025, or 3.2 pixels. A zero field gives infinity, which
         // clamps to 0.0625.
-        float num = Math.Min(Math.Max(0.5f / aoruAy51iELrZnz4w1KCO8KqD9PgGPI6vj8rGU7NWWFt, 0.01171875f), 0.0625f);
+        float num = Math.Min(Math.Max(0.5f / BodyWidth, 0.01171875f), 0.0625f);
         Color shadowColor = new Color(0, 0, 0, 64);
         return RenderGradientTexture(shadowColor, borderColor, innerColor, outerColor, num);
     }

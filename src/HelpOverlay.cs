@@ -25,19 +25,19 @@ internal class HelpOverlay : ManagedResourceBase
 	public HelpOverlay()
 	{
 		this.backgroundSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-646736988)), FieldType.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, 0f), 0.8f, true, new Color(0, 0, 0, 128));
-		this.clock.Add(this.backgroundSprite);
+		this.clock.AddSprite(this.backgroundSprite);
 		this.spinnerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1252358064)), FieldType.NativeSnapBottomCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-100f, 11f), 1f, true, Color.White);
 		Transformation rotation = new Transformation(TransformationType.Rotation, 0f, 6.2831855f, GameHost.Time, GameHost.Time + 1500);
 		rotation.Loop = true;
 		this.spinnerSprite.isLooping = true;
 		this.spinnerSprite.transformations.Add(rotation);
 		this.spinnerSprite.FadeInFromZero(2000);
-		this.clock.Add(this.spinnerSprite);
+		this.clock.AddSprite(this.spinnerSprite);
 		this.statusText = new TextSprite(Module1.rz<string>(-668274450), 8f, new Vector2(-88f, 18f), 1f, true, Color.White);
 		this.statusText.AlwaysRender = false;
 		this.statusText.VisibleOnSongSelect = false;
 		this.statusText.LayoutMode = FieldType.NativeSnapBottomCentre;
-		this.clock.Add(this.statusText);
+		this.clock.AddSprite(this.statusText);
 		// Must run after every sprite is added. All start transparent and 25 units above their
 		// place, so the first show fades them in and slides them down.
 		this.clock.Sprites.ForEach(sprite =>
@@ -70,7 +70,7 @@ internal class HelpOverlay : ManagedResourceBase
 			this.helpContainer.hasAnimations = true;
 			this.helpContainer.Completed += new EventHandler(this.OnHelpClicked);
 			this.helpContainer.Activated += new VoidDelegate(this.OnHelpActivated);
-			GameHost.OverlaySpriteManager.Add(this.helpContainer);
+			GameHost.OverlaySpriteManager.AddSprite(this.helpContainer);
 			return;
 		}
 		this.IsVisible = false;

@@ -138,10 +138,10 @@ internal class HitCircle : HitJudgementBase
 		// missing or disposed, or when a subclass asks for a different TextureName.
 		if (approachTexture == null || bodyTexture == null || bodyTexture.IsDisposed || bodyTexture.AssetName != this.TextureName || approachTexture.IsDisposed)
 		{
-			approachTexture = SkinManager.Load(Module1.rz<string>(-160000032), true, false, true, SkinSource.All);
-			bodyTexture = SkinManager.Load(this.TextureName, true, false, true, SkinSource.All);
-			arrowTextures = SkinManager.LoadAll(this.TextureName + Module1.rz<string>(1443563705));
-			labelTexture = SkinManager.Load(Module1.rw<string>(1929689918), true, false, true, SkinSource.All);
+			approachTexture = SkinManager.LoadTexture(Module1.rz<string>(-160000032), true, false, true, SkinSource.All);
+			bodyTexture = SkinManager.LoadTexture(this.TextureName, true, false, true, SkinSource.All);
+			arrowTextures = SkinManager.LoadAnimation(this.TextureName + Module1.rz<string>(1443563705));
+			labelTexture = SkinManager.LoadTexture(Module1.rw<string>(1929689918), true, false, true, SkinSource.All);
 		}
 		this.CircleSprite = new AnimatedSprite2(approachTexture, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeHighTint(this.StartTime - num), false, color);
 		// Under Hidden, or when UseSkinFallback is false, the ring is built but never drawn.

@@ -60,7 +60,7 @@ internal class HitCircleWithFade : HitCircle
 		if (hasArrow)
 		{
 			// The arrow takes the place of the combo number, with its own fade-in from appearTime.
-			this.ComboSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1464755220), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(startTime - 2), false, Color.White);
+			this.ComboSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1464755220), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, this.Position, SpriteManager3.ComputeLowTint(startTime - 2), false, Color.White);
 			this.ComboSprite.transformations.Add(this.numberFadeIn);
 			this.SpriteCollection.Add(this.ComboSprite);
 			this.DimCollection.Add(this.ComboSprite);

@@ -29,7 +29,7 @@ internal abstract class HoldObjectBase : HitObject
         var timingPoint = AudioEngine.TimingPointAt(EndTime);
         var soundType = SoundType;
         if (soundType == HitObjectSoundType.None ||
-            SkinManager.XWkoLHfTjp6tRHXuOJzp4hc.DJV7Wvz3lDO5Y2_WDiE1y13Wvx6j8vVytzutca8YC1jX)
+            SkinManager.Current.LayeredHitSounds)
             soundType |= HitObjectSoundType.Normal;
         var sampleSet = SampleSet == SampleSet.None ? timingPoint.SampleSet : SampleSet;
         AudioEngine.PlayHitSound(

@@ -18,7 +18,7 @@ internal class ItemButton
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal ItemButton(string text, object dim, Vector2 pos, float depth, bool flip, bool fromSkin, Transformation transformation)
     {
-        sprite = new AnimatedSprite2(fromSkin ? SkinManager.Load("menu-back", true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap) : SkinManager.LoadTexture(""), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, pos, depth, true, transformation.StartColour);
+        sprite = new AnimatedSprite2(fromSkin ? SkinManager.LoadTexture("menu-back", true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap) : SkinManager.LoadTexture(""), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, pos, depth, true, transformation.StartColour);
         if (flip)
         {
             sprite.FlipEffects = SpriteEffects.FlipVertically;

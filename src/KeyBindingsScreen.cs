@@ -36,11 +36,11 @@ internal class KeyBindingsScreen
 			}
 			TextSprite row = new TextSprite(name, isHeader ? 16f : 14f, new Vector2(5f, (float)((i - 1) * 17)), new Vector2(402f, 17f), isHeader ? 0.97f : 0.98f, true, Color.White, false);
 			this.scrollBar.Track.AddSprite(row);
-			row.bve = Color.Black;
+			row.BackgroundColour = Color.Black;
 			if (isHeader)
 			{
-				row.Enf970Ekmn0B8bHeRfjLvF8 = Color.YellowGreen;
-				row.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre;
+				row.TextColour = Color.YellowGreen;
+				row.TextAlignment = HorizontalAnchor.Centre;
 			}
 			else
 			{
@@ -48,20 +48,20 @@ internal class KeyBindingsScreen
 				// closure, so by the time a handler runs it equals bfs.Length.
 				string bindingName = name;
 				int bindingIndex = i;
-				row.bvf = 2;
-				row.DY3Z31m874mt47SEtD9qVptRGCzF6QBtjgD8O5piR9IB = Color.LightGray;
+				row.BorderWidth = 2;
+				row.BorderColour = Color.LightGray;
 				row.hasAnimations = true;
 				row.Reset += delegate(object sender, EventArgs e)
 				{
-					row.bve = Color.Gray;
-					row.Enf970Ekmn0B8bHeRfjLvF8 = Color.Black;
-					row.QkJRj0lYKtNDGElPLijlBNMT3FkYemkPEC4vXD2rWuZO();
+					row.BackgroundColour = Color.Gray;
+					row.TextColour = Color.Black;
+					row.RefreshTexture();
 				};
 				row.Updated += delegate(object sender, EventArgs e)
 				{
-					row.bve = Color.Black;
-					row.Enf970Ekmn0B8bHeRfjLvF8 = Color.White;
-					row.QkJRj0lYKtNDGElPLijlBNMT3FkYemkPEC4vXD2rWuZO();
+					row.BackgroundColour = Color.Black;
+					row.TextColour = Color.White;
+					row.RefreshTexture();
 				};
 				// The prompt passes the pressed key as sender, boxed, so it is unboxed here.
 				EventHandler keyHandler = delegate(object sender, EventArgs e)
@@ -76,20 +76,20 @@ internal class KeyBindingsScreen
 					prompt.Dismissed += new EventHandler(this.OnPromptClosed);
 					GameHost.ShowDialog(prompt);
 				};
-				row.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.LeftFixed;
+				row.TextAlignment = HorizontalAnchor.LeftFixed;
 				// The key label is 15 px tall and sits 2 px down at x 305, inside the right end of
 				// its 402 px row.
 				TextSprite keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA((Bindings)i), 12f, new Vector2(305f, (float)((i - 1) * 17 + 2)), new Vector2(100f, 15f), 1f, true, Color.Gold, false);
-				keyLabel.bve = new Color(0, 0, 0, 160);
-				keyLabel.bvf = 2;
-				keyLabel.DY3Z31m874mt47SEtD9qVptRGCzF6QBtjgD8O5piR9IB = Color.LightGray;
-				keyLabel.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre;
+				keyLabel.BackgroundColour = new Color(0, 0, 0, 160);
+				keyLabel.BorderWidth = 2;
+				keyLabel.BorderColour = Color.LightGray;
+				keyLabel.TextAlignment = HorizontalAnchor.Centre;
 				this.scrollBar.Track.AddSprite(keyLabel);
 			}
 		}
 		// After the loop i equals bfs.Length, so the height covers every row. For example, 20
 		// names give 19 rows and 323 px.
-		this.scrollBar.ciy(new Vector2(510f, (float)((i - 1) * 17)));
+		this.scrollBar.SetContentSize(new Vector2(510f, (float)((i - 1) * 17)));
 	}
 
 	internal void FadeIn()

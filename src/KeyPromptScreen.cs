@@ -24,24 +24,24 @@ internal class KeyPromptScreen : ScoreListComponent
 		// top.
 		base.entries.Add(new TextSprite(this.title, 40f, new Vector2((float)(GameHost.ScaledWidth / 2), 120f), 1f, true, Color.Orange)
 		{
-			cilr2SuzUtJkitqImP79uGs = true,
-			U3Lw0LiDNieRqXPS7WL5OTE = true,
-			bvg = new Vector2(1024f, 0f),
-			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			TextBorder = true,
+			TextBold = true,
+			TextBounds = new Vector2(1024f, 0f),
+			TextAlignment = HorizontalAnchor.Centre,
 			Anchor = Anchor.Centre
 		});
 		base.entries.Add(new TextSprite(Module1.sa<string>(2083595561), 40f, new Vector2((float)(GameHost.ScaledWidth / 2), 240f), 1f, true, Color.White)
 		{
-			cilr2SuzUtJkitqImP79uGs = true,
-			bvg = new Vector2(1024f, 0f),
-			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			TextBorder = true,
+			TextBounds = new Vector2(1024f, 0f),
+			TextAlignment = HorizontalAnchor.Centre,
 			Anchor = Anchor.Centre
 		});
 		base.entries.Add(new TextSprite(Module1.rw<string>(738490621), 30f, new Vector2((float)(GameHost.ScaledWidth / 2), 360f), 1f, true, Color.LightYellow)
 		{
-			cilr2SuzUtJkitqImP79uGs = true,
-			bvg = new Vector2(1024f, 0f),
-			bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre,
+			TextBorder = true,
+			TextBounds = new Vector2(1024f, 0f),
+			TextAlignment = HorizontalAnchor.Centre,
 			Anchor = Anchor.Centre
 		});
 		base.FadeInEntries();

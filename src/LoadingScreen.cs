@@ -16,7 +16,7 @@ internal class LoadingScreen : ScoreListComponent
 	internal override void FadeInEntries()
 	{
 		// Added before the base call, so it is already among the entries when the base runs.
-		base.entries.Add(new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1116650460), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2((float)GameHost.OffsetX, 0f), 0.95f, true, Color.White)
+		base.entries.Add(new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1116650460), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2((float)GameHost.OffsetX, 0f), 0.95f, true, Color.White)
 		{
 			scaleValue = 1.3f
 		});

@@ -12,7 +12,7 @@ internal class LobbyScreen : ScoreListComponent {
     internal LobbyScreen() : base(Module1.ry<string>(-673501883), true) {
         this.nextY = 400f;
         // Rows scrolled outside the track area are clipped.
-        this.scrollBar.Track.ClipContent = true;
+        this.scrollBar.Track.ApplyClipOffset = true;
         this.AddButtonCore(Module1.ry<string>(-976312421), Microsoft.Xna.Framework.Graphics.Color.Gray, null, true);
     }
 
@@ -80,7 +80,7 @@ internal class LobbyScreen : ScoreListComponent {
                         }
                         // The content height equals the packed rows. For example, 3 matches at 17
                         // px give 51.
-                        this.scrollBar.SetContentDimensions(new Microsoft.Xna.Framework.Vector2(160f, vector2.Y));
+                        this.scrollBar.SetContentSize(new Microsoft.Xna.Framework.Vector2(160f, vector2.Y));
                     }
                 }
             }
@@ -144,11 +144,11 @@ internal class LobbyScreen : ScoreListComponent {
                 // A 17 px step with 15 px row bounds leaves a 2 px gap. Four channels give a
                 // content height of 68.
                 vector.Y += 17f;
-                this.scrollBar.Track.Add(titleRow);
-                this.scrollBar.Track.Add(detailRow);
+                this.scrollBar.Track.AddSprite(titleRow);
+                this.scrollBar.Track.AddSprite(detailRow);
             }
         }
-        this.scrollBar.SetContentDimensions(new Microsoft.Xna.Framework.Vector2(160f, vector.Y));
+        this.scrollBar.SetContentSize(new Microsoft.Xna.Framework.Vector2(160f, vector.Y));
     }
 
     internal override void ResetLayer() {

@@ -98,7 +98,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
             flashSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0, 300, 900));
         }
 
-        logo = new AnimatedSprite2(SkinManager.Load("menu-osu"), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-120, -20), 0.98f, true, Color.White);
+        logo = new AnimatedSprite2(SkinManager.LoadTexture("menu-osu"), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(-120, -20), 0.98f, true, Color.White);
         logo.Completed += OnLogoClicked;
         logo.isDetached = true;
         logo.depth = 300;
@@ -125,14 +125,14 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         AddMenuButton("special", new Vector2(-112, -15), OnSpecialClicked, MenuState.Play);
         AddMenuButton("back", new Vector2(-132, 50), OnBackClicked, MenuState.Play);
 
-        logoOverlay = new AnimatedSprite2(SkinManager.Load("menu-osu-overlay"), FieldType.StandardSnapCentre,
+        logoOverlay = new AnimatedSprite2(SkinManager.LoadTexture("menu-osu-overlay"), FieldType.StandardSnapCentre,
             Anchor.Centre, RestartTarget.Game, new Vector2(-120, -20), 0.981f, true, Color.White);
         if (ConfigManager.ReducedEffects) {
             logoOverlay.isClipped = true;
         }
 
         UpdateBackground();
-        var flame = new AnimatedSprite2(SkinManager.Load("menu-osu-flame"), FieldType.Standard, Anchor.BottomLeft,
+        var flame = new AnimatedSprite2(SkinManager.LoadTexture("menu-osu-flame"), FieldType.Standard, Anchor.BottomLeft,
             RestartTarget.Game, new Vector2(0,
                 ConfigManager.FlameAtWindowBottom ? GameHost.WindowHeight / GameHost.WindowRatio : 490), 0.1f, true,
             Color.White);
@@ -175,7 +175,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         var tipText = new TextSprite(NextTip(), 18f, new Vector2(0, GameHost.WindowHeight / GameHost.WindowRatio),
             new Vector2(GameHost.WindowWidth / GameHost.WindowRatio, 0), 1f, false, Color.White, false);
         tipText.BackgroundColour = new Color(0, 0, 0, 180);
-        tipText.TextAlign = HorizontalAnchor.Centre;
+        tipText.TextAlignment = HorizontalAnchor.Centre;
         tipText.MoveToWithEasing(new Vector2(0, 360), 1000, FadeDirection.In);
         tipText.transformations.Add(new Transformation(TransformationType.Fade, 0, 1, GameHost.Time,
             GameHost.Time + 1000));
@@ -187,7 +187,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         GameHost.LocalUser.Sprites[0].DrawDepth = 0.8f;
         spriteManager.AddSpriteList(GameHost.LocalUser.Sprites);
 
-        onlineIcon = new AnimatedSprite2(SkinManager.Load("connection"), FieldType.Standard, Anchor.Centre,
+        onlineIcon = new AnimatedSprite2(SkinManager.LoadTexture("connection"), FieldType.Standard, Anchor.Centre,
             RestartTarget.Game,
             new Vector2(GameHost.WindowWidth / GameHost.WindowRatio - 80, GameHost.WindowHeight / GameHost.WindowRatio - 40), 0.96f, true,
             Color.TransparentWhite);
@@ -195,19 +195,19 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         onlineIcon.hasAnimations = true;
         spriteManager.AddSprite(onlineIcon);
 
-        chatIcon = new AnimatedSprite2(SkinManager.Load("chat"), FieldType.Standard, Anchor.Centre, RestartTarget.Game,
+        chatIcon = new AnimatedSprite2(SkinManager.LoadTexture("chat"), FieldType.Standard, Anchor.Centre, RestartTarget.Game,
             new Vector2(GameHost.WindowWidth / GameHost.WindowRatio - 30, GameHost.WindowHeight / GameHost.WindowRatio - 40), 0.96f, true,
             Color.TransparentWhite);
         chatIcon.assetName = "chat-notification";
         chatIcon.hasAnimations = true;
         spriteManager.AddSprite(chatIcon);
 
-        selectionMode = new AnimatedSprite2(SkinManager.Load("selection-mode"),
+        selectionMode = new AnimatedSprite2(SkinManager.LoadTexture("selection-mode"),
             FieldType.Standard, Anchor.CentreRight, RestartTarget.Game,
             new Vector2(GameHost.WindowWidth / GameHost.WindowRatio, 200), 0.95f, true, Color.TransparentWhite);
         spriteManager.AddSprite(selectionMode);
 
-        selectionModeOver = new AnimatedSprite2(SkinManager.Load("selection-mode-over"),
+        selectionModeOver = new AnimatedSprite2(SkinManager.LoadTexture("selection-mode-over"),
             FieldType.Standard, Anchor.CentreRight, RestartTarget.Game,
             new Vector2(GameHost.WindowWidth / GameHost.WindowRatio, 200), 0.96f, true,
             new Color(255, 255, 255, (byte) 1));
@@ -218,7 +218,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         selectionModeOver.Completed += OnOnlineSelectionClicked;
 
         leftVisualizer = new AnimatedSprite2(
-            SkinManager.LoadCustom("visualizer", false, false, true,
+            SkinManager.LoadTexture("visualizer", false, false, true,
                 SkinSource.All), Anchor.CentreLeft, new Vector2(0, 240), 0.05f, true, Color.TransparentWhite);
         leftVisualizer.isCulledOnScreen = true;
         leftVisualizer.FlipEffects = SpriteEffects.FlipHorizontally;
@@ -228,7 +228,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         spriteManager.AddSprite(leftVisualizer);
 
         rightVisualizer = new AnimatedSprite2(
-            SkinManager.LoadCustom("visualizer", false, false, true,
+            SkinManager.LoadTexture("visualizer", false, false, true,
                 SkinSource.All), Anchor.CentreRight, new Vector2(GameHost.WindowWidth / GameHost.WindowRatio, 240),
             0.05f, true, Color.TransparentWhite);
         rightVisualizer.isCulledOnScreen = true;
@@ -238,7 +238,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         spriteManager.AddSprite(rightVisualizer);
 
         loadingCircle = new AnimatedSprite2(
-            SkinManager.LoadCustom("loading-circle", false, false, true, SkinSource.All),
+            SkinManager.LoadTexture("loading-circle", false, false, true, SkinSource.All),
             Anchor.Centre, new Vector2(GameHost.WindowWidth / GameHost.WindowRatio / 2,
                 GameHost.WindowHeight / GameHost.WindowRatio * 7 / 8), 0.05f, true, Color.TransparentWhite);
         loadingCircle.hasAnimations = true;
@@ -252,7 +252,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
 
         UpdateLoginState();
 
-        starTexture = SkinManager.Load("welcome");
+        starTexture = SkinManager.LoadTexture("welcome");
         GameHost.LoadCompleted += OnLoadCompleted;
         GameHost.ResetFrameTimer();
 
@@ -416,7 +416,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         // taken a second time.
         if (!reloaded && (BanchoClient.UserPermissions & Permissions.Supporter) > 0 && !SkinManager.IsDefaultSkin) {
             GameHost.RunInBackground(() => {
-                texture = SkinManager.LoadFrom("", SkinSource.Skin);
+                texture = SkinManager.LoadTexture("", SkinSource.Skin);
                 GameHost.Scheduler.Add(() => UpdateBackground(texture, true));
             });
             return;
@@ -426,7 +426,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
         // status was lost while it loaded.
         if (texture == null || (BanchoClient.UserPermissions & Permissions.Supporter) == 0) {
             GameHost.LoadingBackground = false;
-            texture = SkinManager.Load("");
+            texture = SkinManager.LoadTexture("");
         }
 
         lastPermissions = BanchoClient.UserPermissions;
@@ -483,10 +483,10 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
 
     internal static bool isFirstRun = true;
     private void AddMenuButton(string name, Vector2 position, EventHandler onClick, MenuState state) {
-        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.Load("menu-" + name),
+        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.LoadTexture("menu-" + name),
                 FieldType.StandardSnapCentre, Anchor.TopLeft, RestartTarget.Game, position, 0.8f - (int) state / 10f,
                 true, state == menuState ? Color.White : Color.TransparentWhite),
-            highlight = new AnimatedSprite2(SkinManager.Load("menu-" + name + "-sel"),
+            highlight = new AnimatedSprite2(SkinManager.LoadTexture("menu-" + name + "-sel"),
                 FieldType.StandardSnapCentre, Anchor.TopLeft, RestartTarget.Game, position, 0.81f - (int) state / 10f, true,
                 Color.TransparentWhite);
         List<Transformation> transformations = new List<Transformation>();
@@ -800,7 +800,7 @@ internal partial class MainMenuScreen : Microsoft.Xna.Framework.DrawableGameComp
     /// over 1 s.
     /// </summary>
     private void SpawnBeatRipple() {
-        AnimatedSprite2 ripple = new AnimatedSprite2(SkinManager.Load("circles/0"),
+        AnimatedSprite2 ripple = new AnimatedSprite2(SkinManager.LoadTexture("circles/0"),
             FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game,
             logo.Position, 0.2f, false, Color.White);
         ripple.isCulled = true;

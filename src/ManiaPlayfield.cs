@@ -123,7 +123,7 @@ internal class ManiaPlayfield : BeatmapData
     private void RemapColumn(ManiaHitObject note)
     {
         if (ColumnLayout.ColumnCount == 8)
-            if (!SkinManager.coj.JwNV_FZSxCKKHwqLVtz6SAOO_p6yZE0gQVO9bPsB9xTp)
+            if (!SkinManager.CurrentSettings.JwNV_FZSxCKKHwqLVtz6SAOO_p6yZE0gQVO9bPsB9xTp)
                 if (note.Column == 0)
                     note.dij(7);
                 else
@@ -208,8 +208,8 @@ internal class ManiaPlayfield : BeatmapData
 
 		var source = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin;
         holdEffectSprites = new AnimatedSprite[ColumnLayout.ColumnCount];
-		this.hitEffectFrames = SkinManager.cpf("画面/多键模式/方向键/opj", source, true);
-        this.holdEffectFrames = SkinManager.cpf("画面/多键模式/方向键/opj-b", source, true);
+		this.hitEffectFrames = SkinManager.LoadAnimation("画面/多键模式/方向键/opj", source, true);
+        this.holdEffectFrames = SkinManager.LoadAnimation("画面/多键模式/方向键/opj-b", source, true);
         if (holdEffectFrames == null || holdEffectFrames.Length == 0)
         {
 			// Without hold frames the hit frames are reused, so hitEffectFrames must be non-null
@@ -332,11 +332,11 @@ internal class ManiaPlayfield : BeatmapData
                     List<Transformation> transforms = sprite.transformations;
                     if (transforms.Count > 0)
                     {
-                        moveFrom = transforms[transforms.Count - 1].REmWgloNwC_y9SZHIUkkJ1I;
-                        moveStart = transforms[transforms.Count - 1].Xo17lViUtrCdBb73iD4K1CU;
+                        moveFrom = transforms[transforms.Count - 1].EndFloat;
+                        moveStart = transforms[transforms.Count - 1].EndTime;
                     }
                     transforms.Add(new Transformation(TransformationType.MovementY, moveFrom, moveFrom + (float)sectionDistance, moveStart, moveStart + (int)sectionLength)); 
-                    if (transforms.Count > 1 && transforms[0].REmWgloNwC_y9SZHIUkkJ1I < 0) 
+                    if (transforms.Count > 1 && transforms[0].EndFloat < 0) 
                         transforms.RemoveAt(0);
                 }
             }
@@ -350,11 +350,11 @@ internal class ManiaPlayfield : BeatmapData
                 int moveStart = (int)sectionStart;
                 if (transforms.Count > 0)
                 {
-                    moveFrom = transforms[transforms.Count - 1].REmWgloNwC_y9SZHIUkkJ1I;
-                    moveStart = transforms[transforms.Count - 1].Xo17lViUtrCdBb73iD4K1CU;
+                    moveFrom = transforms[transforms.Count - 1].EndFloat;
+                    moveStart = transforms[transforms.Count - 1].EndTime;
                 }
                 transforms.Add(new Transformation(TransformationType.MovementY, moveFrom, moveFrom + (float)sectionDistance, moveStart, (int)(moveStart + sectionLength))); 
-                if (transforms.Count > 1 && transforms[0].REmWgloNwC_y9SZHIUkkJ1I < 0) 
+                if (transforms.Count > 1 && transforms[0].EndFloat < 0) 
                     transforms.RemoveAt(0);
             }
         }
@@ -452,7 +452,7 @@ internal class ManiaPlayfield : BeatmapData
                                     0.98f, true, Color.White); 
                                 // The argument is 140 divided by the frame count; for example, 7
                                 // frames give 20.
-                                holdEffect.cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / holdEffectFrames.Length);
+                                holdEffect.SetFrameDelay(140f / holdEffectFrames.Length);
 
                                 ((List<Transformation>)holdEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.In)); 
 
@@ -585,7 +585,7 @@ internal class ManiaPlayfield : BeatmapData
             
         // Clearing the transforms makes a new judgement restart the animation rather than queue
         // behind the old one.
-        judgementSprite.Texture = SkinManager.cpc(texturePath, BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin);
+        judgementSprite.Texture = SkinManager.LoadTexture(texturePath, BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin);
         ((List<Transformation>)judgementSprite.transformations).Clear();
         // The judgement is shown for 130 ms, then fades and shrinks from 0.5 to 0.2 over 30 ms.
         judgementSprite.scaleValue = 0.5f;
@@ -601,8 +601,8 @@ internal class ManiaPlayfield : BeatmapData
             GameplayComponent.Instance.__n4e57fe3e16b659882f131eef(hitObject);
             var hitEffect = new AnimatedSprite(hitEffectFrames, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[note.Column] + ColumnLayout.ColumnWeights[note.Column] / 2f, 400),
                 0.98f, false, Color.White); 
-            hitEffect.cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / hitEffectFrames.Length);
-            hitEffect.T8cpSWrNJEvSvIpQyXzwT8o = LoopMode.LoopOnce;
+            hitEffect.SetFrameDelay(140f / hitEffectFrames.Length);
+            hitEffect.LoopType = LoopMode.LoopOnce;
 
             ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 0.4f, 1f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.In));
             ((List<Transformation>)hitEffect.transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime + 130, AudioEngine.CurrentTime + 140, FadeDirection.Out));

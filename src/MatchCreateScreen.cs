@@ -37,8 +37,8 @@ class MatchCreateScreen : ScoreListComponent
 
         match_checkpass = new ToggleButton("Password Protected Match", new Vector2(30, 130), 0.92f, false);
         // Shows or hides the password label and box together with the toggle.
-        match_checkpass.OnChange += delegate(object s, bool i) { if (i) passwordElements.ForEach(delegate(AnimatedSprite2 d) { d.FadeIn(50); }); else passwordElements.ForEach(delegate(AnimatedSprite2 d) { d.FadeOut(50); }); };
-        entries.AddRange(match_checkpass.Elements);
+        match_checkpass.ValueChanged += delegate(object s, bool i) { if (i) passwordElements.ForEach(delegate(AnimatedSprite2 d) { d.FadeIn(50); }); else passwordElements.ForEach(delegate(AnimatedSprite2 d) { d.FadeOut(50); }); };
+        entries.AddRange(match_checkpass.Items);
 
         TextSprite match_pass_label = new TextSprite("Password:", 16, new Vector2(30, 160), 0.92f, true, Color.White);
 
@@ -76,7 +76,7 @@ class MatchCreateScreen : ScoreListComponent
         // Eight is the default size, the largest offered.
         match_size.SetSelected(8, true);
 
-        match_size.SpriteManager = layer;
+        match_size.spriteManager = layer;
         entries.AddRange(match_size.Items);
 
 
@@ -108,7 +108,7 @@ class MatchCreateScreen : ScoreListComponent
 
         // A password is only required when protection is checked. Unchecked sends null, and any
         // text in the hidden box is ignored.
-        if (match_checkpass.Checked && match_pass.InputDisplay.Text.Length == 0)
+        if (match_checkpass.IsOn && match_pass.InputDisplay.Text.Length == 0)
         {
             NotificationManager.ShowErrorNotification("Please enter a passsword for the match!");
             return;
@@ -126,7 +126,7 @@ class MatchCreateScreen : ScoreListComponent
             osu_common.MatchTeamTypes.HeadToHead,
             osu_common.PlayModes.Osu,
             match_name.InputDisplay.Text,
-            match_checkpass.Checked ? match_pass.InputDisplay.Text : null,
+            match_checkpass.IsOn ? match_pass.InputDisplay.Text : null,
             (int)match_size.PendingTarget,
             BeatmapLibrary.SelectedBeatmapEntry.Title,
             BeatmapLibrary.SelectedBeatmapEntry.Checksum,

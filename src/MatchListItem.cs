@@ -85,13 +85,13 @@ internal class MatchListItem : IComparable<MatchListItem>
 			Sprites.Add(nameText);
 			beatmapText = new TextSprite(string.Empty, 11f, position + new Vector2(240f, 11f), 0.9f, true, Color.White);
 			Sprites.Add(beatmapText);
-			lockSprite = new AnimatedSprite2(SkinManager.Load(StringPool.DecodeA<string>(2122819318)), position + new Vector2(3f, 5f), 0.895f, true, Color.TransparentWhite);
+			lockSprite = new AnimatedSprite2(SkinManager.LoadTexture(StringPool.DecodeA<string>(2122819318)), position + new Vector2(3f, 5f), 0.895f, true, Color.TransparentWhite);
 			Sprites.Add(lockSprite);
 			modeSprite = new AnimatedSprite2((SkinTexture)null, position + new Vector2(0f, 3f), 0.894f, true, Color.White);
 			Sprites.Add(modeSprite);
 			Vector2 slotPosition = position + new Vector2(210f, 25f);
 			hostAvatar = new AvatarSprite(null, null, 200, slotPosition, 0.920001f);
-			hostFrame = new AnimatedSprite2(SkinManager.Load(StringPool.DecodeB<string>(-1598303520)), Anchor.Centre, slotPosition, 0.92f, true, hostColour);
+			hostFrame = new AnimatedSprite2(SkinManager.LoadTexture(StringPool.DecodeB<string>(-1598303520)), Anchor.Centre, slotPosition, 0.92f, true, hostColour);
 			hostFrame.Opacity = 1f;
 			hostFrame.scaleValue = 1.4f;
 			hostFrame.hasAnimations = true;
@@ -108,7 +108,7 @@ internal class MatchListItem : IComparable<MatchListItem>
 				// entry.
 				slotPosition = position + new Vector2((float)i * 33f + 251.4f, 34.4f);
 				slotAvatars.Add(new AvatarSprite(null, null, 200, slotPosition, 0.920001f));
-				AnimatedSprite2 frame = new AnimatedSprite2(SkinManager.Load(StringPool.DecodeA<string>(-1104979622)), Anchor.Centre, slotPosition, 0.92f, true, Color.TransparentWhite);
+				AnimatedSprite2 frame = new AnimatedSprite2(SkinManager.LoadTexture(StringPool.DecodeA<string>(-1104979622)), Anchor.Centre, slotPosition, 0.92f, true, Color.TransparentWhite);
 				frame.Opacity = 0f;
 				frame.scaleValue = 0.82f;
 				frame.hasAnimations = true;
@@ -240,16 +240,16 @@ internal class MatchListItem : IComparable<MatchListItem>
 		switch (Match.playMode)
 		{
 			case PlayModes.Osu:
-				modeSprite.Texture = SkinManager.LoadSkinned(StringPool.DecodeD<string>(-547792139));
+				modeSprite.Texture = SkinManager.LoadTexture(StringPool.DecodeD<string>(-547792139));
 				break;
 			case PlayModes.CatchTheBeat:
-				modeSprite.Texture = SkinManager.LoadSkinned(StringPool.DecodeE<string>(190142344));
+				modeSprite.Texture = SkinManager.LoadTexture(StringPool.DecodeE<string>(190142344));
 				break;
 			case PlayModes.Taiko:
-				modeSprite.Texture = SkinManager.LoadSkinned(StringPool.DecodeA<string>(-708455770));
+				modeSprite.Texture = SkinManager.LoadTexture(StringPool.DecodeA<string>(-708455770));
 				break;
 			case PlayModes.OsuMania:
-				modeSprite.Texture = SkinManager.LoadSkinned(StringPool.DecodeB<string>(678847701));
+				modeSprite.Texture = SkinManager.LoadTexture(StringPool.DecodeB<string>(678847701));
 				break;
 		}
 		// The library lookup runs only when the checksum changes. A null or empty checksum always

@@ -46,7 +46,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //create everything
         Sprites = new SpriteManager3();
-        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(961909032)), FieldType.Standard,
+        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(961909032)), FieldType.Standard,
             Anchor.Centre, RestartTarget.Game, new Vector2(530, 170), 0.05f, true, Color.White);
         background.isCulled = true;
         background.isLooping = true;
@@ -58,16 +58,16 @@ class MatchScoreOverlay : DrawableGameComponent
         SkinTexture creatorIcon = null;
         // The custom icon is used only when the current skin name matches. Otherwise the fallback
         // texture is loaded and tinted (146, 148, 214), while the custom icon stays white.
-        if (SkinManager.Current.SkinName == Module1.ry<string>(-1372031082))
-            creatorIcon = SkinManager.Load(Module1.ry<string>(558161648));
+        if (SkinManager.Current.Name == Module1.ry<string>(-1372031082))
+            creatorIcon = SkinManager.LoadTexture(Module1.ry<string>(558161648));
         SkinTexture creatorTexture = creatorIcon;
         if (creatorIcon == null)
-            creatorTexture = SkinManager.Load(Module1.rx<string>(-928478488), true, false, true, SkinSource.All);
+            creatorTexture = SkinManager.LoadTexture(Module1.rx<string>(-928478488), true, false, true, SkinSource.All);
         AnimatedSprite2 creator = new AnimatedSprite2(creatorTexture, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             Vector2.Zero, 0f, true, creatorIcon != null ? Color.White : new Color(146, 148, 214));
         Sprites.AddSprite(creator);
 
-        AnimatedSprite2 meSlider = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1707141051), true, false, true, SkinSource.All),
+        AnimatedSprite2 meSlider = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1707141051), true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(5, 423), 0.94f, true, new Color((byte) 255, (byte) 255, (byte) 255, (byte) 178));
         // When this sprite's animation completes, the screen leaves for match setup through
@@ -78,7 +78,7 @@ class MatchScoreOverlay : DrawableGameComponent
         meSlider.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1, 0, 200);
         Sprites.AddSprite(meSlider);
 
-        AnimatedSprite2 specialBackground = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1119223536), true, false, true, SkinSource.All),
+        AnimatedSprite2 specialBackground = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1119223536), true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(360, 0), 0.8f, true, Color.White);
         Sprites.AddSprite(specialBackground);
@@ -157,7 +157,7 @@ class MatchScoreOverlay : DrawableGameComponent
             (user.Team == SlotTeams.Blue ? _NameLeft : _NameRight).SetText(user.PlayerName, i + 1);
         }
 
-        AnimatedSprite2 scorebarLeft = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
+        AnimatedSprite2 scorebarLeft = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(1, 97), 0.79f, true, Color.White);
         scorebarLeft.Opacity = 1;
@@ -166,7 +166,7 @@ class MatchScoreOverlay : DrawableGameComponent
         // horizontal position.
         scorebarLeft.Scale = new Vector2(0.715f, 0.77f);
 
-        AnimatedSprite2 scorebarRight = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
+        AnimatedSprite2 scorebarRight = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1932211359), true, false, true, SkinSource.All),
             FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(361, 97), 0.79f, true, Color.White);
         scorebarRight.Opacity = 1;
@@ -310,7 +310,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 300's
         AnimatedSprite2 count300 = new TextSprite2(string.Format(Module1.rz<string>(-8957840), set.Count300),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 135), 0.8f, true, Color.TransparentWhite);
         count300.scaleValue = 1.12f;
         Transformation count300Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -321,7 +321,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 100's
         AnimatedSprite2 count100 = new TextSprite2(string.Format(Module1.rw<string>(534976510), set.Count100),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 195), 0.8f, true, Color.TransparentWhite);
         count100.scaleValue = 1.12f;
         Transformation count100Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -332,7 +332,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT 50's
         AnimatedSprite2 count50 = new TextSprite2(string.Format(Module1.ry<string>(-1796347033), set.Count50),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(80, 255), 0.8f, true, Color.TransparentWhite);
         count50.scaleValue = 1.12f;
         Transformation count50Transform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -347,7 +347,7 @@ class MatchScoreOverlay : DrawableGameComponent
         {
             //COUNT GEKI
             AnimatedSprite2 countgeki = new TextSprite2(string.Format(Module1.sa<string>(-577760421), set.CountGeki),
-                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+                SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
                 new Vector2(280, 135), 0.8f, true, Color.TransparentWhite);
             countgeki.scaleValue = 1.12f;
             Transformation countgekiTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -358,7 +358,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
             //COUNT KATU
             AnimatedSprite2 countkatu = new TextSprite2(string.Format(Module1.rx<string>(-240304736), set.CountKatu),
-                SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+                SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
                 new Vector2(280, 195), 0.8f, true, Color.TransparentWhite);
             countkatu.scaleValue = 1.12f;
             Transformation countkatuTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -370,7 +370,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //COUNT MISSES
         AnimatedSprite2 countmiss = new TextSprite2(string.Format(Module1.ry<string>(-1796347033), set.CountMiss),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(280, (isCatch ? 160 : 280) - 25), 0.8f, true, Color.TransparentWhite);
         countmiss.scaleValue = 1.12f;
         Transformation countmissTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -381,7 +381,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //MAX COMBO
         AnimatedSprite2 maxCombo = new TextSprite2(targetPlayer == 0 ? Module1.sa<string>(595007193) : string.Format(Module1.rw<string>(534976510), set.MaxCombo),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(15, 330), 0.8f, true, Color.TransparentWhite);
         maxCombo.scaleValue = 1.12f;
         Transformation maxComboTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -392,7 +392,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         //ACCURACY
         AnimatedSprite2 accuracySprite = new TextSprite2(string.Format(Module1.rw<string>(1486152570), set.Accuracy * 100.0f),
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game,
             new Vector2(194, 330), 0.8f, true, Color.TransparentWhite);
         accuracySprite.scaleValue = 1.12f;
         Transformation accuracyTransform = new Transformation(TransformationType.Fade, 0, 1, timeOffset + extraDelay, timeOffset + extraDelay + d);
@@ -404,7 +404,7 @@ class MatchScoreOverlay : DrawableGameComponent
         //TOTAL SCORE
         string totalScoreString = string.Format(Module1.ry<string>(2094872879), set.TotalScore);
         AnimatedSprite2 totalScore = new TextSprite2(totalScoreString,
-            SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game,
+            SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game,
             new Vector2(180, 94), 0.8f, true, Color.White);
         totalScore.scaleValue = 1.2f;
         // Starts fully transparent and fades over 2 * d, which is 800 ms when animated.
@@ -433,7 +433,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
         // The HP graph area is offset like the texts. Its duration is 2000 ms when animated and
         // 4000 ms otherwise. The animator is stored per team and drawn in Draw.
-        scoreTransform = new TrailAnimator(timeOffset, animate ? 2000 : 4000, set, new ScreenRectangle(61 + offset, 331, 150, 68));
+        scoreTransform = new TrailAnimator(timeOffset, animate ? 2000 : 4000, set, new FloatRectangle(61 + offset, 331, 150, 68));
 
         if (team == SlotTeams.Blue)
             _Timing = scoreTransform;
@@ -463,7 +463,7 @@ class MatchScoreOverlay : DrawableGameComponent
             init = 1000;
             if (isCatch)
             {
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(1917715522), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1917715522), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.Orange);
                 spritecast.Opacity = 0;
                 // With scale 0.65 this shrinks from 0.78 to about 0.42 over 400 ms.
@@ -475,7 +475,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(891323392), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(891323392), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.91f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1.2f * scale, 0.65f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -488,7 +488,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(778788238), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(778788238), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.YellowGreen);
                 spritecast.Opacity = 0;
                 transform = new Transformation(TransformationType.Scale, 1.2f * scale, 0.77f * scale, delay + init, delay + init + 400);
@@ -500,7 +500,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1752232941), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1752232941), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.LightBlue);
                 spritecast.Opacity = 0;
                 spritecast.rotation = 4;
@@ -513,7 +513,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(666253084), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(666253084), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.LightGray);
                 spritecast.Opacity = 0;
                 spritecast.rotation = 0.8f;
@@ -525,7 +525,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(1691125495), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(1691125495), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.91f, true, Color.TransparentWhite);
                 spritecast.rotation = 0.8f;
                 transform = new Transformation(TransformationType.Scale, 1.15f * scale, 0.57f * scale, delay + init, delay + init + 400);
@@ -536,7 +536,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(-684400963), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(-684400963), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160) - new Vector2(20, 20), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 0.9f * scale, 0.35f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -549,7 +549,7 @@ class MatchScoreOverlay : DrawableGameComponent
             }
             else
             {
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-1366617332), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-1366617332), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 160), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -560,7 +560,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(1169198543), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1169198543), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 220), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -571,7 +571,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(-372982750), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-372982750), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(40, 280), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -582,7 +582,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1232152096), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1232152096), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 160), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -593,7 +593,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(433966985), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(433966985), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 220), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -604,7 +604,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 spritecast.transformations.Add(transform);
                 _SlideoutSprites.Add(spritecast);
 
-                spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1133021133), true, false, true, SkinSource.All),
+                spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1133021133), true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(240, 280), 0.9f, true, Color.TransparentWhite);
                 transform = new Transformation(TransformationType.Scale, 1 * scale, 0.5f * scale, delay + init, delay + init + 400);
                 transform.Easing = FadeDirection.Out;
@@ -616,7 +616,7 @@ class MatchScoreOverlay : DrawableGameComponent
                 _SlideoutSprites.Add(spritecast);
             }
 
-            spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(403671058), true, false, true, SkinSource.All),
+            spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(403671058), true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(5, 312), 0.81f, true, Color.TransparentWhite);
             transform = new Transformation(TransformationType.Fade, 0, 1, delay + init, delay + init + 400);
             init += 400;
@@ -624,7 +624,7 @@ class MatchScoreOverlay : DrawableGameComponent
             spritecast.transformations.Add(transform);
             _SlideoutSprites.Add(spritecast);
 
-            spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(22700915), true, false, true, SkinSource.All),
+            spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(22700915), true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(182, 312), 0.81f, true, Color.TransparentWhite);
             transform = new Transformation(TransformationType.Fade, 0, 1, delay + init, delay + init + 400);
             init += 400;
@@ -632,7 +632,7 @@ class MatchScoreOverlay : DrawableGameComponent
             spritecast.transformations.Add(transform);
             _SlideoutSprites.Add(spritecast);
 
-            spritecast = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(505626458), true, false, true, SkinSource.All),
+            spritecast = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(505626458), true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(56, 375), 0.8f, true, Color.White);
             spritecast.scaleValue = 1.22f;
             _SlideoutSprites.Add(spritecast);

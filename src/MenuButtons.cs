@@ -18,13 +18,13 @@ class MenuButtons
     public MenuButtons(EventHandler retryFunc)
     {
         retryHandler = retryFunc;                       
-        AnimatedSprite retryIcon2 = new AnimatedSprite(SkinManager.LoadAll(Module1.ry<string>(1711914844), osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 480), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        AnimatedSprite retryIcon2 = new AnimatedSprite(SkinManager.LoadAnimation(Module1.ry<string>(1711914844), osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 480), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         retryIcon2.Play();
         Buttons.Add(retryIcon2);
 
         // An alpha of 1 out of 255 makes it start almost invisible. The loop then fades it between
         // 1/255 and 0.4 over 250 ms.
-        AnimatedSprite retryIcon = new AnimatedSprite(SkinManager.LoadAll(Module1.sa<string>(1734199358), osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 480), 0.91f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 1));
+        AnimatedSprite retryIcon = new AnimatedSprite(SkinManager.LoadAnimation(Module1.sa<string>(1734199358), osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0, 480), 0.91f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 1));
         retryIcon.Play();
         retryIcon.Completed += delegate (object t,EventArgs a) {
             if (retryHandler != null) retryHandler(this,null);

@@ -64,7 +64,7 @@ internal class MessageListScreen : DrawableGameComponent
         #endregion
         #region Buttons
         TextButton backButton = new TextButton("", new Vector2(10, 445), new Vector2(250, 30), 0.92F, new Color(235, 160, 62), menuButton_OnClick);
-        resultsContainer.AddSpriteList(backButton.ButtonContainer);
+        resultsContainer.AddSpriteList(backButton.Buttons);
 
         //filter
         TextButton b;
@@ -75,35 +75,35 @@ internal class MessageListScreen : DrawableGameComponent
             results.ForEach(a => a.Dispose()); results.Clear();
             scrollItems = true;
         });
-        resultsContainer.AddSpriteList(b.ButtonContainer);
+        resultsContainer.AddSpriteList(b.Buttons);
 
         b = new TextButton("Country", new Vector2(435, 20), new Vector2(100, 20), 1, Color.Orange, delegate
         {
             userName = @"country";
-            settingsButton.SetValue((object)0, false);
+            settingsButton.SetSelected((object)0, false);
         });
-        resultsContainer.AddSpriteList(b.ButtonContainer);
+        resultsContainer.AddSpriteList(b.Buttons);
 
         b = new TextButton("Friends", new Vector2(540, 20), new Vector2(100, 20), 1, Color.OrangeRed, delegate
         {
             userName = @"friends";
-            settingsButton.SetValue((object)0, false);
+            settingsButton.SetSelected((object)0, false);
         });
-        resultsContainer.AddSpriteList(b.ButtonContainer);
+        resultsContainer.AddSpriteList(b.Buttons);
 
         TextSprite f = new TextSprite(@"Search:", 11, new Vector2(5, 55), 1, true, Color.White);
         f.BypassLetterboxTransform = true;
         resultsContainer.AddSprite(f);
 
         showAllToggle = new ToggleButton(resultsContainer, @"flat", 0.88f, new Vector2(200, 54), 1, false);
-        showAllToggle.StatusChanged += new StatusChangedHandler(showAllToggle_OnStatusChanged);
+        showAllToggle.ValueChanged += new StatusChangedHandler(showAllToggle_OnStatusChanged);
 
         settingsButton = new ContextMenu(menuContainer, @"disk", new Vector2(50, 54));
         settingsButton.AddEntry(@"Mode", (object)4);
         settingsButton.AddEntry(@"Login/Logout", (object)0);
         settingsButton.AddEntry(@"Options", (object)2);
         settingsButton.AddEntry(@"Exit Game", (object)5);
-        settingsButton.SetValue((object)4, true);
+        settingsButton.SetSelected((object)4, true);
         settingsButton.Changed += new EventHandler(settingsButton_OnSelect);
         #endregion
 
@@ -206,7 +206,7 @@ internal class MessageListScreen : DrawableGameComponent
                                 scrollItems = true;
                                 r.Dispose();
                             };
-                            if (showAllToggle.Checked || !r.IsTournamentMatch) results.Add(r);
+                            if (showAllToggle.IsOn || !r.IsTournamentMatch) results.Add(r);
                         }
                     }
                     statusText.Text = results.Count + @" result" + (results.Count == 1 ? "" : "s") + @" found";

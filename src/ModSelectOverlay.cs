@@ -185,7 +185,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
         if ((scope & ClientServerScope.Gameplay) > 0)
         {
-            ezButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-easy", true, false, true, SkinSource.All),
+            ezButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-easy", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(innerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.Easy)
             {
@@ -196,7 +196,7 @@ internal class ModSelectOverlay : ScoreListComponent
             ezButton.Completed += ModButton_Click;
             entries.Add(ezButton);
 
-            nfButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-nofail", true, false, true, SkinSource.All),
+            nfButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-nofail", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(rightInnerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.NoFail)
             {
@@ -207,7 +207,7 @@ internal class ModSelectOverlay : ScoreListComponent
             nfButton.Completed += ModButton_Click;
             entries.Add(nfButton);
 
-            htButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-halftime", true, false, true, SkinSource.All),
+            htButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-halftime", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(leftOuterEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.HalfTime)
             {
@@ -227,7 +227,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
         if ((scope & ClientServerScope.Gameplay) > 0)
         {
-            hrButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-hardrock", true, false, true, SkinSource.All),
+            hrButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-hardrock", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(innerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.HardRock)
             {
@@ -238,7 +238,7 @@ internal class ModSelectOverlay : ScoreListComponent
             hrButton.Completed += ModButton_Click;
             entries.Add(hrButton);
 
-            sdButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-suddendeath", true, false, true, SkinSource.All),
+            sdButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-suddendeath", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(rightInnerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.SuddenDeath);
             sdButton.Completed += ModButton_Click;
@@ -265,7 +265,7 @@ internal class ModSelectOverlay : ScoreListComponent
                 // Perfect sits at the same position as Sudden Death, one depth step in front (0.93
                 // vs 0.94). At any time only one face of the pair is shown, and the other is faded
                 // out by setPerfect.
-                pfButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-perfect", true, false, true, SkinSource.All),
+                pfButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-perfect", true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                     new Vector2(rightInnerEdgeDistance, nextY), 0.93f, true, Color.TransparentWhite, Mods.Perfect);
                 pfButton.Completed += ModButton_Click;
@@ -278,7 +278,7 @@ internal class ModSelectOverlay : ScoreListComponent
                 entries.Add(pfButton);
             }
 
-            dtButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-doubletime", true, false, true, SkinSource.All),
+            dtButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-doubletime", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(leftOuterEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.DoubleTime);
             dtButton.Completed += ModButton_Click;
@@ -291,7 +291,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
             // Nightcore shares Double Time's slot the same way Perfect shares Sudden Death's. It
             // starts clipped unless both Double Time and Nightcore are on.
-            ncButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-nightcore", true, false, true, SkinSource.All),
+            ncButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-nightcore", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(leftOuterEdgeDistance, nextY), 0.93f, true, Color.TransparentWhite, Mods.Nightcore);
             ncButton.Completed += ModButton_Click;
@@ -302,7 +302,7 @@ internal class ModSelectOverlay : ScoreListComponent
             ncButton.LoopTransformation = func;
             entries.Add(ncButton);
 
-            hdButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-hidden", true, false, true, SkinSource.All),
+            hdButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-hidden", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(rightOuterEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.Hidden)
             {
@@ -313,7 +313,7 @@ internal class ModSelectOverlay : ScoreListComponent
             hdButton.Completed += ModButton_Click;
             entries.Add(hdButton);
 
-            flButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-flashlight", true, false, true, SkinSource.All),
+            flButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-flashlight", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(rightOuterEdgeDistance2, nextY), 0.94f, true, Color.TransparentWhite, Mods.Flashlight)
             {
@@ -334,7 +334,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
         if ((scope & ClientServerScope.Visual) > 0)
         {
-            nvButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-novideo", true, false, true, SkinSource.All),
+            nvButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-novideo", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(innerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.NoVideo)
             {
@@ -352,7 +352,7 @@ internal class ModSelectOverlay : ScoreListComponent
             // asset name depends on the play mode.
             if (GameplayComponent.PlayMode2 != PlayModes.OsuMania)
             {
-                relaxButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-relax", true, false, true, SkinSource.All),
+                relaxButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-relax", true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                     new Vector2(rightInnerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.Relax);
                 relaxButton.Completed += ModButton_Click;
@@ -375,7 +375,7 @@ internal class ModSelectOverlay : ScoreListComponent
             }
             else
             {
-                keyCountButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-4key-hardrock", true, false, true, SkinSource.All),
+                keyCountButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-4key-hardrock", true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                     new Vector2(rightInnerEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.Key4);
                 keyCountButton.Completed += (o, e) =>
@@ -410,7 +410,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
             if (GameplayComponent.PlayMode2 == PlayModes.Osu)
             {
-                autopilotButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-autopilot", true, false, true, SkinSource.All),
+                autopilotButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-autopilot", true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                     new Vector2(leftOuterEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.Relax2);
 
@@ -422,7 +422,7 @@ internal class ModSelectOverlay : ScoreListComponent
             }
             if (GameplayComponent.PlayMode2 == PlayModes.Osu)
             {
-                spunOutButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-spunout", true, false, true, SkinSource.All),
+                spunOutButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-spunout", true, false, true, SkinSource.All),
                     FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                     new Vector2(rightOuterEdgeDistance, nextY), 0.94f, true, Color.TransparentWhite, Mods.SpunOut)
                 {
@@ -437,7 +437,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
         if ((scope & ClientServerScope.Special) > 0)
         {
-            autoButton = new AnimatedSprite2(SkinManager.Load("SelectMod/selection-auto", true, false, true, SkinSource.All),
+            autoButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-auto", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
                 new Vector2(rightOuterEdgeDistance2, nextY), 0.94f, true, Color.TransparentWhite, Mods.Autoplay)
             {
@@ -622,14 +622,14 @@ internal class ModSelectOverlay : ScoreListComponent
 
         if (keyCount == 0)
         {
-            keyCountButton.Texture = SkinManager.Load(Module1.rw<string>(1688316366), true, false, true, SkinSource.All);
+            keyCountButton.Texture = SkinManager.LoadTexture(Module1.rw<string>(1688316366), true, false, true, SkinSource.All);
             setButtonState(keyCountButton, false);
             return;
         }
 
         // A count of 0 shows a separate texture and the inactive state. Counts from 4 to 8 load a
         // texture named with the count appended and show as active.
-        keyCountButton.Texture = SkinManager.Load(Module1.ry<string>(8197133) + keyCount.ToString(), true, false, true, SkinSource.All);
+        keyCountButton.Texture = SkinManager.LoadTexture(Module1.ry<string>(8197133) + keyCount.ToString(), true, false, true, SkinSource.All);
         setButtonState(keyCountButton, true);
     }
 
@@ -683,13 +683,13 @@ internal class ModSelectOverlay : ScoreListComponent
             // removing the entry is what lets a later call create a new glow.
             if (!glowSprites.ContainsKey(button))
             {
-                AnimatedSprite2 glow = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1069721401), false, false, true, SkinSource.All),
+                AnimatedSprite2 glow = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1069721401), false, false, true, SkinSource.All),
                     Anchor.Centre, button.InitialPosition, 0.99f, true, new Color((byte)255, (byte)255, (byte)255, (byte)65));
                 glow.isCulled = true;
                 entries.Add(glow);
                 if (layer != null)
                 {
-                    layer.Add(glow);
+                    layer.AddSprite(glow);
                     glow.FadeInFromZero(120);
                 }
                 else

@@ -40,10 +40,10 @@ internal class ModSelectScreen2 : GameplayScreen
 			scale.Easing = FadeDirection.In;
 			fade.Easing = FadeDirection.In;
 			// The icon starts transparent, so it stays hidden until its delayed fade begins.
-			AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1331308107) + mod.ToString().ToLower(), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)positionX, 440f), 0.92f + depth, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+			AnimatedSprite2 icon = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1331308107) + mod.ToString().ToLower(), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)positionX, 440f), 0.92f + depth, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 			icon.transformations.Add(scale);
 			icon.transformations.Add(fade);
-			hudContainer.Add(icon);
+			hudContainer.AddSprite(icon);
 			delay += 500;
 			// Each icon gets a slightly higher depth than the one before, so overlapping icons
 			// keep a fixed draw order.
@@ -59,7 +59,7 @@ internal class ModSelectScreen2 : GameplayScreen
 		GameplayComponent.GameContext.Scoreboard.AlwaysVisible = true;
 		foreach (ScoreEntry item in GameplayComponent.GameContext.ScoreEntries)
 		{
-			item.Background.Texture = SkinManager.Load(Module1.rz<string>(-1566565042), true, false, true, (SkinSource)7);
+			item.Background.Texture = SkinManager.LoadTexture(Module1.rz<string>(-1566565042), true, false, true, (SkinSource)7);
 			item.Background.Origin2 = new Vector2(26f, 20f);
 			// The tag lets code holding only the background get back to its score entry.
 			item.Background.Tag = item;
@@ -78,19 +78,19 @@ internal class ModSelectScreen2 : GameplayScreen
 		// depth 0.7, below the header text at 0.79.
 		background.Scale = new Vector2(1024f, 83f);
 		background.isCulledOnScreen = true;
-		hudContainer.Add(background);
+		hudContainer.AddSprite(background);
 		TextSprite text = new TextSprite(Module1.rw<string>(-276786803), 22f, new Vector2(0f, 0f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-		hudContainer.Add(text);
+		hudContainer.AddSprite(text);
 		text = new TextSprite(Module1.ry<string>(310970874) + BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle, 16f, new Vector2(1f, 20f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-		hudContainer.Add(text);
+		hudContainer.AddSprite(text);
 		text = new TextSprite(Module1.rw<string>(1640240343) + currentScore.TotalScore.ToString(Module1.rw<string>(2123165886), GameHost.Culture), 16f, new Vector2(1f, 34f), Vector2.Zero, 0.79f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-		hudContainer.Add(text);
+		hudContainer.AddSprite(text);
 		// Alpha 178 is about 70%, which matches the low end of the looping 0.7–1 fade.
-		resumeSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1707141051), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 430f), 0.94f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)178));
+		resumeSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1707141051), true, false, true, (SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(520f, 430f), 0.94f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)178));
 		resumeSprite.Completed += OnResumeClicked;
 		resumeSprite.hasAnimations = true;
 		resumeSprite.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 200);
-		hudContainer.Add(resumeSprite);
+		hudContainer.AddSprite(resumeSprite);
 	}
 
 	protected override void ResolveCurrentScore()

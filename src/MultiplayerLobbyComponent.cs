@@ -79,19 +79,19 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.spriteManager.AddSprite(title);
 		this.statusText = new TextSprite(Module1.sa<string>(-936509877), 12f, new Vector2(4f, 23f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
 		this.spriteManager.AddSprite(this.statusText);
-		AnimatedSprite2 background = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(-1788898220), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
+		AnimatedSprite2 background = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1788898220), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0f, true, Color.White);
 		this.spriteManager.AddSprite(background);
 		TextButton button = new TextButton(Module1.sa<string>(-746229230), new Vector2(270f, 285f), new Vector2(350f, 30f), 0.92f, new Color((byte)99, (byte)139, (byte)228), new EventHandler(this.OnCreateGameClicked));
-		this.spriteManager.AddSpriteList(button.cje);
+		this.spriteManager.AddSpriteList(button.Buttons);
 		button = new TextButton(Module1.ry<string>(-1740690472), new Vector2(10f, 285f), new Vector2(250f, 30f), 0.92f, new Color((byte)235, (byte)160, (byte)62), new EventHandler(this.OnBackClicked));
-		this.spriteManager.AddSpriteList(button.cje);
+		this.spriteManager.AddSpriteList(button.Buttons);
 		this.userListText = new TextSprite("", 12f, new Vector2(0f, 0f), 1f, true, Color.White);
-		this.userListText.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		this.userListText.TextBold = true;
 		this.userList.Track.AddSprite(this.userListText);
 		this.noGamesText = new TextSprite(Module1.rw<string>(792553842), 20f, new Vector2(280f, 115f), new Vector2(400f, 0f), 1f, true, Color.White, false);
-		this.noGamesText.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		this.noGamesText.TextBold = true;
 		this.noGamesText.Opacity = 0f;
-		this.noGamesText.bfaIu8pWDckCu4_jKlbpk6yBj2POP5kzwZ_Fi0HUjdOB = HorizontalAnchor.Centre;
+		this.noGamesText.TextAlignment = HorizontalAnchor.Centre;
 		this.noGamesText.Anchor = Anchor.Centre;
 		this.gameList.Track.AddSprite(this.noGamesText);
 		this.modeSelector = new GroupSelector(this.spriteManager, 6, new Vector2(50f, 52f), 0.98f, false, Color.Crimson, 0);
@@ -104,25 +104,25 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.modeSelector.D1aWtItCe0IM6UVD_vFNKI7EOVvOfYVUvkdWoEHn1M7N += new EventHandler(this.OnModeChanged);
 		this.beatmapFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.ry<string>(863098957), 0.8f, new Vector2(5f, 2f), 1f, ConfigManager.hdj);
 		// Each toggle stores its value and marks the list dirty, so the next Update filters again.
-		this.beatmapFilterToggle.hrj += delegate(object sender, bool value)
+		this.beatmapFilterToggle.ValueChanged += delegate(object sender, bool value)
 		{
 			ConfigManager.hdj = value;
 			RoomsDirty = true;
 		};
 		this.readyFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.rx<string>(1191956193), 0.8f, new Vector2(5f, 18f), 1f, ConfigManager.hdl);
-		this.readyFilterToggle.hrj += delegate(object sender, bool value)
+		this.readyFilterToggle.ValueChanged += delegate(object sender, bool value)
 		{
 			ConfigManager.hdl = value;
 			RoomsDirty = true;
 		};
 		this.openSlotsToggle = new ToggleButton(this.filterSpriteManager, Module1.rw<string>(1253466846), 0.8f, new Vector2(180f, 2f), 1f, ConfigManager.hdg);
-		this.openSlotsToggle.hrj += delegate(object sender, bool value)
+		this.openSlotsToggle.ValueChanged += delegate(object sender, bool value)
 		{
 			ConfigManager.hdg = value;
 			RoomsDirty = true;
 		};
 		this.passwordFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.sa<string>(-1363696769), 0.8f, new Vector2(180f, 18f), 1f, ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh);
-		this.passwordFilterToggle.hrj += delegate(object sender, bool value)
+		this.passwordFilterToggle.ValueChanged += delegate(object sender, bool value)
 		{
 			ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh = value;
 			RoomsDirty = true;
@@ -133,7 +133,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.searchBox.qy1HqtNqhjcZpNAQJpW5L4Y += new TextBox2.SelectionChangedHandler(this.OnSearchTextChanged);
 		this.filterSpriteManager.AddSpriteList(this.searchBox.cly);
 		this.searchButton = new TextButton(Module1.sa<string>(-1666548733), new Vector2(390f, 32f), new Vector2(100f, 20f), 1f, Color.YellowGreen, new EventHandler(this.OnSearchButtonClicked));
-		this.spriteManager.AddSpriteList(this.searchButton.cje);
+		this.spriteManager.AddSpriteList(this.searchButton.Buttons);
 		base.Initialize();
 		// A lobby join request goes out only when the lobby is not already joined.
 		JoinLobby();
@@ -156,16 +156,16 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.searchActive = !this.searchActive;
 		if (this.searchActive)
 		{
-			button.cji(Color.Red);
-			button.YnAPjJyUTtEP_q4dVUZ4SQ8.Text = Module1.rz<string>(921136783);
+			button.SetBaseColor(Color.Red);
+			button.label.Text = Module1.rz<string>(921136783);
 			// The 40 pixel shift must equal FilterPanelHeight, or the offset in Update never
 			// reaches 0 or 1 alpha.
-			button.cje.ForEach(sprite => sprite.MoveByWithEasing(new Vector2(0f, 40f), 200, FadeDirection.In));
+			button.Buttons.ForEach(sprite => sprite.MoveByWithEasing(new Vector2(0f, 40f), 200, FadeDirection.In));
 			return;
 		}
-		button.cji(Color.YellowGreen);
-		button.YnAPjJyUTtEP_q4dVUZ4SQ8.Text = Module1.rx<string>(202459544);
-		button.cje.ForEach(sprite => sprite.MoveByWithEasing(new Vector2(0f, -40f), 200, FadeDirection.In));
+		button.SetBaseColor(Color.YellowGreen);
+		button.label.Text = Module1.rx<string>(202459544);
+		button.Buttons.ForEach(sprite => sprite.MoveByWithEasing(new Vector2(0f, -40f), 200, FadeDirection.In));
 	}
 
 	private void OnBanchoConnected()
@@ -302,19 +302,19 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		}
 		// Any state other than Idle gives 0.6 and Idle gives 0.
 		this.spriteManager.CurrentOpacity = MultiplayerState.Idle != MatchState ? 0.6f : 0f;
-		if (this.searchButton.cje[0].transformations.Count > 0)
+		if (this.searchButton.Buttons[0].transformations.Count > 0)
 		{
 			// Only runs while the search button's slide is animating. Its Y moves between 32 and
 			// 72, so the offset runs from 0 to 40 (FilterPanelHeight). At Y=52 the offset is 20,
 			// so the list starts at 72, its height is 208 and the filter panel alpha is 0.5.
-			int offset = (int)(this.searchButton.cje[0].Position.Y - 32f);
+			int offset = (int)(this.searchButton.Buttons[0].Position.Y - 32f);
 			Rectangle bounds = this.gameList.Bounds;
 			// 52 and 228 must match the gameList rectangle in its field initializer, or the list
 			// jumps when the slide starts.
 			bounds.Y = 52 + offset;
 			bounds.Height = 228 - offset;
 			this.filterSpriteManager.Alpha = offset / (float)FilterPanelHeight;
-			this.gameList.cja(bounds);
+			this.gameList.SetBounds(bounds);
 		}
 		if (RoomsDirty)
 		{
@@ -384,8 +384,8 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 				}
 			}
 			// The extra 50 pixels keep the track taller than the rows, even when y is 0.
-			this.gameList.ciy(new Vector2(540f, (float)(y + 50)));
-			this.userList.ciy(this.userListText.GetInitialOffset());
+			this.gameList.SetContentSize(new Vector2(540f, (float)(y + 50)));
+			this.userList.SetContentSize(this.userListText.GetInitialOffset());
 			RoomsDirty = false;
 		}
 		this.gameList.Update();
@@ -432,11 +432,11 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		{
 			return false;
 		}
-		if (!this.openSlotsToggle.hrh && item.Match.slotFreeCount == 0)
+		if (!this.openSlotsToggle.IsOn && item.Match.slotFreeCount == 0)
 		{
 			return false;
 		}
-		if (this.readyFilterToggle.hrh)
+		if (this.readyFilterToggle.IsOn)
 		{
 			bool anyReady = false;
 			for (int j = 0; j < 8; j++)
@@ -456,7 +456,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 				return false;
 			}
 		}
-		if (!this.passwordFilterToggle.hrh && item.Match.passwordRequired)
+		if (!this.passwordFilterToggle.IsOn && item.Match.passwordRequired)
 		{
 			return false;
 		}
@@ -607,17 +607,17 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		// value is not overwritten here, which the restore below relies on.
 		if (this.searchBox.WZdUinz5nljg7vPxtwNwZMw.Length > 0)
 		{
-			this.readyFilterToggle.M6W6jmPmIjdP6THGu_tcUYM();
-			this.openSlotsToggle.M6W6jmPmIjdP6THGu_tcUYM();
-			this.passwordFilterToggle.M6W6jmPmIjdP6THGu_tcUYM();
-			this.beatmapFilterToggle.M6W6jmPmIjdP6THGu_tcUYM();
+			this.readyFilterToggle.Disable();
+			this.openSlotsToggle.Disable();
+			this.passwordFilterToggle.Disable();
+			this.beatmapFilterToggle.Disable();
 			this.modeSelector.cln(-1, true);
 			return;
 		}
-		this.readyFilterToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
-		this.openSlotsToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
-		this.passwordFilterToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
-		this.beatmapFilterToggle.Hlq92jNr3nJrFGjJ6UtWgHo();
+		this.readyFilterToggle.Enable();
+		this.openSlotsToggle.Enable();
+		this.passwordFilterToggle.Enable();
+		this.beatmapFilterToggle.Enable();
 		this.modeSelector.cln(ConfigManager.hdh, true);
 	}
 }

@@ -78,7 +78,7 @@ internal class NotificationOverlay : GameComponent
             1f, true, Color.YellowGreen)
         {
             LayoutMode = FieldType.StandardNoScaleSnapRight,
-            U3Lw0LiDNieRqXPS7WL5OTE = true
+            TextBold = true
         };
 
         notificationContainer.AddSprite(t);
@@ -87,7 +87,7 @@ internal class NotificationOverlay : GameComponent
             1f, true, Color.White)
         {
             LayoutMode = FieldType.StandardNoScaleSnapRight,
-            U3Lw0LiDNieRqXPS7WL5OTE = true
+            TextBold = true
         };
         notificationContainer.AddSprite(t2);
 
@@ -147,7 +147,7 @@ internal class NotificationOverlay : GameComponent
         notificationContainer.ForceHitRegistration = toDirect && ActiveSet != null;
         notificationContainer.DrawSprites();
 
-        scrollBar.cja(new Rectangle((int)Math.Ceiling(indicator.SnappedPosition.X + 1), 70, IndicatorWidth, (int)y));
+        scrollBar.SetBounds(new Rectangle((int)Math.Ceiling(indicator.SnappedPosition.X + 1), 70, IndicatorWidth, (int)y));
 
         scrollBar.Track.ForceHitRegistration = notificationContainer.ForceHitRegistration;
         // The download track is hidden while a set is shown, and it only takes forced hits when
@@ -170,7 +170,7 @@ internal class NotificationOverlay : GameComponent
         // Collapse() only calls Expand(false), so while this condition holds the panel stays out
         // and its timer is refreshed every frame. Only when it fails can CollapseIfExpired pull it
         // in.
-        if (!isIdle && (panelVisible || !GameplayComponent.IsFirstFrame && (indicator.BlendMode.cdd(InputManager.MousePosition) || InputManager.CursorPosition.X > GameHost.WindowWidth)))
+        if (!isIdle && (panelVisible || !GameplayComponent.IsFirstFrame && (indicator.BlendMode.Contains(InputManager.MousePosition) || InputManager.CursorPosition.X > GameHost.WindowWidth)))
             Collapse();
         else
             CollapseIfExpired();
@@ -239,7 +239,7 @@ internal class NotificationOverlay : GameComponent
                 id += 20;
             }
 
-            scrollBar.ciy(new Vector2(IndicatorWidth, id));
+            scrollBar.SetContentSize(new Vector2(IndicatorWidth, id));
         }
 
         // Only one pending set is shown per frame. Any open set is closed first so its preview
@@ -274,7 +274,7 @@ internal class NotificationOverlay : GameComponent
             )
             {
                 LayoutMode = FieldType.StandardNoScaleSnapRight,
-                U3Lw0LiDNieRqXPS7WL5OTE = true
+                TextBold = true
             };
 
         Notifications.Add(textSprite);
@@ -285,7 +285,7 @@ internal class NotificationOverlay : GameComponent
             )
             {
                 LayoutMode = FieldType.StandardNoScaleSnapRight,
-                U3Lw0LiDNieRqXPS7WL5OTE = true
+                TextBold = true
             };
 
         Notifications.Add(textSprite);
@@ -319,7 +319,7 @@ internal class NotificationOverlay : GameComponent
             GameHost.Scheduler.Add(delegate
             {
                 headerSprite.Texture = SkinTexture.lCBmGvkSJzEYyeTLnk_gDaQYyrQ8AcWGEn5O10MZD7SA(data);
-                SkinManager.cpk(headerSprite.Texture);
+                SkinManager.RegisterTexture(headerSprite.Texture);
                 headerSprite.Opacity = 0;
                 // The banner zoom plays only when no preview is running, since the preview
                 // callback applies its own scale pulse.
@@ -368,7 +368,7 @@ internal class NotificationOverlay : GameComponent
                     headerSprite.FadeIn(500);
                     // The banner's own scale transforms are removed first so the preview pulse
                     // replaces them. The pulse runs 1.25 at 300 ms, then back to 1.2 by 700 ms.
-                    headerSprite.transformations.RemoveAll(tr => tr.bzs == TransformationType.Scale);
+                    headerSprite.transformations.RemoveAll(tr => tr.Type == TransformationType.Scale);
                     headerSprite.transformations.Add(new Transformation(TransformationType.Scale,
                         headerSprite.scaleValue, 1.25f, GameHost.Time,
                         GameHost.Time + 300, FadeDirection.In));
@@ -389,7 +389,7 @@ internal class NotificationOverlay : GameComponent
                 set.ejk();
                 CloseActiveSet();
             }, false, true);
-        Notifications.AddRange(sprite.cje);
+        Notifications.AddRange(sprite.Buttons);
 
         viewedTillElement += 22;
 
@@ -402,14 +402,14 @@ internal class NotificationOverlay : GameComponent
                     set.R2LGea9CyzDV38pSpiAtQwc(true);
                     CloseActiveSet();
                 }, false, true);
-            Notifications.AddRange(sprite.cje);
+            Notifications.AddRange(sprite.Buttons);
 
             viewedTillElement += 22;
         }
 
         sprite = new TextButton(Module1.rw<string>(1346561384), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
             Color.Gray, delegate { CloseActiveSet(); }, false, true);
-        Notifications.AddRange(sprite.cje);
+        Notifications.AddRange(sprite.Buttons);
 
         viewedTillElement += 22;
 
@@ -422,7 +422,7 @@ internal class NotificationOverlay : GameComponent
                 {
                     GameHost.OpenUrl(String.Format(EndpointUrls.RankingUrl, set.eit));
                 }, false, true);
-            Notifications.AddRange(sprite.cje);
+            Notifications.AddRange(sprite.Buttons);
         }
         else
         {
@@ -431,7 +431,7 @@ internal class NotificationOverlay : GameComponent
                 {
                     GameHost.OpenUrl(String.Format(EndpointUrls.ReplaysUrl, set.SetId));
                 }, false, true);
-            Notifications.AddRange(sprite.cje);
+            Notifications.AddRange(sprite.Buttons);
         }
 
         viewedTillElement += 22;
@@ -441,17 +441,17 @@ internal class NotificationOverlay : GameComponent
             {
                 GameHost.OpenUrl(String.Format(EndpointUrls.MessagesUrl, set.SetId));
             }, false, true);
-        Notifications.AddRange(sprite.cje);
+        Notifications.AddRange(sprite.Buttons);
 
         Notifications.ForEach(delegate (AnimatedSprite2 n) { n.FadeInFromZero(100); n.isActive = true; });
         notificationContainer.AddSpriteList(Notifications);
 
         // If the indicator is mid-move, the new sprites get a matching MovementX with the same
-        // timing. They are shifted by the gap between the indicator's position and movement.bzn.X,
+        // timing. They are shifted by the gap between the indicator's position and movement.EndVector.X,
         // so they travel with it.
         if (indicator.transformations.Count > 0)
         {
-            Transformation movement = indicator.transformations.Find(tr => tr.bzs == TransformationType.Movement);
+            Transformation movement = indicator.transformations.Find(tr => tr.Type == TransformationType.Movement);
 
             if (movement != null)
             {
@@ -459,8 +459,8 @@ internal class NotificationOverlay : GameComponent
                 {
                     s.transformations.Add(new Transformation(TransformationType.MovementX,
                         s.InitialPosition.X, s.InitialPosition.X
-                        - (indicator.Position.X - movement.bzn.X),
-                        movement.bzr, movement.Xo17lViUtrCdBb73iD4K1CU, movement.Ng1E6oj7WiiKNE1aRIgKV08
+                        - (indicator.Position.X - movement.EndVector.X),
+                        movement.StartTime, movement.EndTime, movement.Easing
                     ));
                 });
             }

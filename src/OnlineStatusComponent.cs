@@ -49,24 +49,24 @@ internal class OnlineStatusComponent : GameComponent
         // shows the inverse.
         bool hidden = !canSubmit && !BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning || !BeatmapLibrary.SelectedBeatmapEntry.IsLegacy;
         StoryboardController.StoryboardVisible = hidden;
-        _legacyToggle.ToggleState(!hidden);
+        _legacyToggle.SetToggleState(!hidden);
 
         // Storyboard and hit sounds are forced off when scores cannot be submitted, whatever the
         // map stores.
         bool storyboard = canSubmit && BeatmapLibrary.SelectedBeatmapEntry.ShowBreakStoryboard;
         SkinManager.ShowStoryboard = storyboard;
-        _storyboardToggle.ToggleState(storyboard);
+        _storyboardToggle.SetToggleState(storyboard);
 
         bool hitSounds = canSubmit && BeatmapLibrary.SelectedBeatmapEntry.IsHitSoundingEnabled;
         AudioEngine.HitSoundsEnabled = hitSounds;
-        _hitSoundToggle.ToggleState(hitSounds);
+        _hitSoundToggle.SetToggleState(hitSounds);
     }
 
     internal void UpdateRankedToggle()
     {
         // &= can only switch the toggle off, never on. It stays on only if forced or the camera
         // has layer content.
-        _legacyToggle.State &= _legacyToggle.Forced || GameplayComponent.Instance.Camera.HasLayerContent;
+        _legacyToggle.IsOn &= _legacyToggle.Forced || GameplayComponent.Instance.Camera.HasLayerContent;
     }
 
     protected override void Dispose(bool disposing)
@@ -155,20 +155,20 @@ internal class OnlineStatusComponent : GameComponent
         _legacyToggle = new ToggleButton(_column, Module1.sa<string>(899064336), 0.8f, new Vector2(-113f, z), 1f, false);
         // State is set before subscribing, so this initial value neither writes IsLegacy nor sets
         // _changed.
-        _legacyToggle.State = canSubmit || BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning;
-        _legacyToggle.OnStateChange += _legacyToggle_OnStateChange;
+        _legacyToggle.IsOn = canSubmit || BeatmapLibrary.SelectedBeatmapEntry.EpilepsyWarning;
+        _legacyToggle.ValueChanged += _legacyToggle_OnStateChange;
 
         z += 20;
         _storyboardToggle = new ToggleButton(_column, Module1.rz<string>(1502443997), 0.8f, new Vector2(-113f, z), 1f, false);
         // Subscribed before State is set. If setting State raises OnStateChange, the initial value
         // is written back and marks the panel changed.
-        _storyboardToggle.OnStateChange += _storyboardToggle_OnStateChange;
-        _storyboardToggle.State = canSubmit;
+        _storyboardToggle.ValueChanged += _storyboardToggle_OnStateChange;
+        _storyboardToggle.IsOn = canSubmit;
 
         z += 20;
         _hitSoundToggle = new ToggleButton(_column, Module1.sa<string>(1279625630), 0.8f, new Vector2(-113f, z), 1f, false);
-        _hitSoundToggle.OnStateChange += _hitSoundToggle_OnStateChange;
-        _hitSoundToggle.State = canSubmit;
+        _hitSoundToggle.ValueChanged += _hitSoundToggle_OnStateChange;
+        _hitSoundToggle.IsOn = canSubmit;
 
         _column.TimeShiftPending = false;
         base.Initialize();

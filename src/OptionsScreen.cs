@@ -218,11 +218,11 @@ internal class OptionsScreen : DrawableGameComponent
             ConfigManager.ServerName = Module1.ry<string>(-753943756);
             NotificationManager.ShowMessage(Module1.rw<string>(1166767005), 3000);
         });
-        serverSection.AddSpriteList(button.Sprites);
+        serverSection.AddSpriteList(button.Buttons);
         y += spacing;
 
         button = new TextButton(Module1.sa<string>(-1966827621), new Vector2(160, y), new Vector2(260, 30), 0.9f, Color.DarkOrange, delegate { GameHost.Restart(); });
-        serverSection.AddSpriteList(button.Sprites);
+        serverSection.AddSpriteList(button.Buttons);
     }
 
     private void BuildExperimentalSection()
@@ -238,7 +238,7 @@ internal class OptionsScreen : DrawableGameComponent
         // Turning this on registers an OnlineInputHandler only if none is present, so repeated
         // toggling never stacks handlers. Turning it off changes only the flag.
         ToggleButton onlineToggle = new ToggleButton(experimentalSection, Module1.rz<string>(-382084380), new Vector2(10, y), 0.8f, ConfigManager.OnlineInputEnabled);
-        onlineToggle.StatusChanged += delegate
+        onlineToggle.ValueChanged += delegate
         {
             ConfigManager.OnlineInputEnabled = !ConfigManager.OnlineInputEnabled;
             if (ConfigManager.OnlineInputEnabled)
@@ -246,7 +246,7 @@ internal class OptionsScreen : DrawableGameComponent
                 if (!InputState.Handlers.Exists(handler => handler is OnlineInputHandler))
                     InputState.AddHandler(new OnlineInputHandler());
             }
-            onlineToggle.SetChecked(ConfigManager.OnlineInputEnabled);
+            onlineToggle.SetToggleState(ConfigManager.OnlineInputEnabled);
         };
         y += spacing;
 
@@ -258,7 +258,7 @@ internal class OptionsScreen : DrawableGameComponent
                 return;
             (InputState.Handlers.Find(handler => handler is OnlineInputHandler) as OnlineInputHandler).Reset();
         });
-        experimentalSection.AddSpriteList(button.Sprites);
+        experimentalSection.AddSpriteList(button.Buttons);
     }
 
     private void BuildMaintenanceSection()
@@ -267,7 +267,7 @@ internal class OptionsScreen : DrawableGameComponent
         int spacing = 22;
 
         TextButton button = new TextButton(Messages.CleanUpBeatmaps, new Vector2(10, y), new Vector2(230, 30), 0.9f, Color.DarkOrange, ConfirmClearScores);
-        maintenanceSection.AddSpriteList(button.Sprites);
+        maintenanceSection.AddSpriteList(button.Buttons);
         y += spacing * 2;
 
         button = new TextButton(Messages.ReloadSongs, new Vector2(10, y), new Vector2(230, 30), 0.9f, Color.DarkOrange, delegate
@@ -276,13 +276,13 @@ internal class OptionsScreen : DrawableGameComponent
             NotificationManager.ShowNotification(Messages.SongsReloaded, Color.YellowGreen, 4000);
         });
         // Each sprite of the button gets the tooltip message in assetName.
-        button.Sprites.ForEach(sprite => sprite.assetName = Messages.ReloadSongsTooltip);
-        maintenanceSection.AddSpriteList(button.Sprites);
+        button.Buttons.ForEach(sprite => sprite.assetName = Messages.ReloadSongsTooltip);
+        maintenanceSection.AddSpriteList(button.Buttons);
         y += spacing * 2;
 
         button = new TextButton(Messages.ClearTemporaryFlags, new Vector2(10, y), new Vector2(230, 30), 0.9f, Color.DarkOrange, ClearOnlineFlags);
-        button.Sprites.ForEach(sprite => sprite.assetName = Messages.ClearTemporaryFlagsTooltip);
-        maintenanceSection.AddSpriteList(button.Sprites);
+        button.Buttons.ForEach(sprite => sprite.assetName = Messages.ClearTemporaryFlagsTooltip);
+        maintenanceSection.AddSpriteList(button.Buttons);
     }
 
     private static void ConfirmClearScores(object sender, EventArgs e)
@@ -339,81 +339,81 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton skipIntroToggle = new ToggleButton(interfaceSection, Messages.SkipIntro, new Vector2(10, y), 0.8f, ConfigManager.SkipIntro);
-        skipIntroToggle.Tooltip = Messages.SkipIntroTooltip;
-        skipIntroToggle.StatusChanged += delegate
+        skipIntroToggle.Caption = Messages.SkipIntroTooltip;
+        skipIntroToggle.ValueChanged += delegate
         {
             ChatComponent.ToggleSecondaryTint(null, null);
-            skipIntroToggle.SetChecked(ConfigManager.SkipIntro);
+            skipIntroToggle.SetToggleState(ConfigManager.SkipIntro);
         };
         y += spacing;
 
         ToggleButton warnToggle = new ToggleButton(interfaceSection, Messages.ShowWarnings, new Vector2(10, y), 0.8f, ConfigManager.ShowWarnings);
-        warnToggle.Tooltip = Messages.ShowWarningsTooltip;
-        warnToggle.StatusChanged += delegate
+        warnToggle.Caption = Messages.ShowWarningsTooltip;
+        warnToggle.ValueChanged += delegate
         {
             ChatComponent.ToggleOverlayTint(null, null);
-            warnToggle.SetChecked(ConfigManager.ShowWarnings);
+            warnToggle.SetToggleState(ConfigManager.ShowWarnings);
         };
         y += spacing;
 
         ToggleButton showFpsToggle = new ToggleButton(interfaceSection, Messages.ShowFps, new Vector2(10, y), 0.8f, ConfigManager.ShowFps);
-        showFpsToggle.Tooltip = Messages.ShowFpsTooltip;
-        showFpsToggle.StatusChanged += delegate
+        showFpsToggle.Caption = Messages.ShowFpsTooltip;
+        showFpsToggle.ValueChanged += delegate
         {
             // Flips the stored value instead of trusting the event argument, then forces the
             // button to show the stored state. The other toggles written in this style work the
             // same way.
             ConfigManager.ShowFps = !ConfigManager.ShowFps;
-            showFpsToggle.SetChecked(ConfigManager.ShowFps);
+            showFpsToggle.SetToggleState(ConfigManager.ShowFps);
         };
         y += spacing;
 
         ToggleButton showComboToggle = new ToggleButton(interfaceSection, Messages.ShowCombo, new Vector2(10, y), 0.8f, ConfigManager.ShowCombo);
-        showComboToggle.Tooltip = Messages.ShowComboTooltip;
-        showComboToggle.StatusChanged += delegate
+        showComboToggle.Caption = Messages.ShowComboTooltip;
+        showComboToggle.ValueChanged += delegate
         {
             ConfigManager.ShowCombo = !ConfigManager.ShowCombo;
-            showComboToggle.SetChecked(ConfigManager.ShowCombo);
+            showComboToggle.SetToggleState(ConfigManager.ShowCombo);
         };
         y += spacing;
 
         ToggleButton showNetworkToggle = new ToggleButton(interfaceSection, Messages.ShowNetwork, new Vector2(10, y), 0.8f, ConfigManager.ShowNetwork);
-        showNetworkToggle.Tooltip = Messages.ShowNetworkTooltip;
-        showNetworkToggle.StatusChanged += delegate
+        showNetworkToggle.Caption = Messages.ShowNetworkTooltip;
+        showNetworkToggle.ValueChanged += delegate
         {
             ConfigManager.ShowNetwork = !ConfigManager.ShowNetwork;
-            showNetworkToggle.SetChecked(ConfigManager.ShowNetwork);
+            showNetworkToggle.SetToggleState(ConfigManager.ShowNetwork);
         };
         y += spacing;
 
         ToggleButton showCursorToggle = new ToggleButton(interfaceSection, Messages.ShowCursor, new Vector2(10, y), 0.8f, ConfigManager.ShowCursor);
-        showCursorToggle.Tooltip = Messages.ShowCursorTooltip;
-        showCursorToggle.StatusChanged += delegate
+        showCursorToggle.Caption = Messages.ShowCursorTooltip;
+        showCursorToggle.ValueChanged += delegate
         {
             ConfigManager.ShowCursor = !ConfigManager.ShowCursor;
-            showCursorToggle.SetChecked(ConfigManager.ShowCursor);
+            showCursorToggle.SetToggleState(ConfigManager.ShowCursor);
         };
         y += spacing;
 
         ToggleButton toggle = new ToggleButton(interfaceSection, Messages.ShowScoreboard, new Vector2(10, y), 0.8f, ConfigManager.ShowScoreboard);
-        toggle.Tooltip = Messages.ShowScoreboardTooltip;
+        toggle.Caption = Messages.ShowScoreboardTooltip;
         // This form writes the toggle's new state directly.
-        toggle.StatusChanged += (sender, value) => ConfigManager.ShowScoreboard = value;
+        toggle.ValueChanged += (sender, value) => ConfigManager.ShowScoreboard = value;
         y += spacing;
 
         toggle = new ToggleButton(interfaceSection, Messages.HitPreview, new Vector2(10, y), 0.8f, ConfigManager.HitPreview);
-        toggle.Tooltip = Messages.HitPreviewTooltip;
-        toggle.StatusChanged += (sender, value) => ConfigManager.HitPreview = value;
+        toggle.Caption = Messages.HitPreviewTooltip;
+        toggle.ValueChanged += (sender, value) => ConfigManager.HitPreview = value;
         y += spacing;
 
         toggle = new ToggleButton(interfaceSection, Messages.ShowPreview, new Vector2(10, y), 0.8f, ConfigManager.ShowPreview);
-        toggle.Tooltip = Messages.ShowPreviewTooltip;
-        toggle.StatusChanged += (sender, value) => ConfigManager.ShowPreview = value;
+        toggle.Caption = Messages.ShowPreviewTooltip;
+        toggle.ValueChanged += (sender, value) => ConfigManager.ShowPreview = value;
         y += spacing;
 
         toggle = new ToggleButton(interfaceSection, Module1.rz<string>(593220288), new Vector2(10, y), 0.8f, ConfigManager.SubmitBenchmarks);
-        toggle.Tooltip = Module1.sa<string>(-1088150282);
-        toggle.StatusChanged += (sender, value) => ConfigManager.SubmitBenchmarks = value;
+        toggle.Caption = Module1.sa<string>(-1088150282);
+        toggle.ValueChanged += (sender, value) => ConfigManager.SubmitBenchmarks = value;
         y += spacing * 2;
 
         TextSprite chatTitle = new TextSprite(Messages.ChatTitle, 24, new Vector2(160, y), Vector2.Zero, 1, true, Color.White, true);
@@ -422,11 +422,11 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton richPresenceToggle = new ToggleButton(interfaceSection, Messages.RichPresence, new Vector2(10, y), 0.8f, ConfigManager.RichPresence);
-        richPresenceToggle.Tooltip = Messages.RichPresenceTooltip;
-        richPresenceToggle.StatusChanged += delegate
+        richPresenceToggle.Caption = Messages.RichPresenceTooltip;
+        richPresenceToggle.ValueChanged += delegate
         {
             ConfigManager.RichPresence = !ConfigManager.RichPresence;
-            richPresenceToggle.SetChecked(ConfigManager.RichPresence);
+            richPresenceToggle.SetToggleState(ConfigManager.RichPresence);
             // The flag is written first so that the presence update sees it. Turning it off clears
             // the presence by sending empty fields.
             if (ConfigManager.RichPresence)
@@ -439,11 +439,11 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton showScoreToggle = new ToggleButton(interfaceSection, Messages.ShareScoreStatus, new Vector2(10, y), 0.8f, ConfigManager.ShareScoreStatus);
-        showScoreToggle.Tooltip = Messages.ShareScoreStatusTooltip;
-        showScoreToggle.StatusChanged += delegate
+        showScoreToggle.Caption = Messages.ShareScoreStatusTooltip;
+        showScoreToggle.ValueChanged += delegate
         {
             ConfigManager.ShareScoreStatus = !ConfigManager.ShareScoreStatus;
-            showScoreToggle.SetChecked(ConfigManager.ShareScoreStatus);
+            showScoreToggle.SetToggleState(ConfigManager.ShareScoreStatus);
             // Works like the rich presence toggle, but for the shared score status.
             if (ConfigManager.ShareScoreStatus)
             {
@@ -480,33 +480,33 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton wordFilterToggle = new ToggleButton(interfaceSection, Messages.FilterWords, new Vector2(RightColumn, y), 0.8f, ConfigManager.ChatFilter);
-        wordFilterToggle.Tooltip = Messages.FilterWordsTooltip;
-        wordFilterToggle.StatusChanged += delegate
+        wordFilterToggle.Caption = Messages.FilterWordsTooltip;
+        wordFilterToggle.ValueChanged += delegate
         {
             // The flag is set before the word filter loads, and the list is loaded only when the
             // filter is enabled.
             ConfigManager.ChatFilter = !ConfigManager.ChatFilter;
             if (ConfigManager.ChatFilter)
                 WordFilter.EnsureLoaded();
-            wordFilterToggle.SetChecked(ConfigManager.ChatFilter);
+            wordFilterToggle.SetToggleState(ConfigManager.ChatFilter);
         };
         y += spacing;
 
         ToggleButton showAccuracyToggle = new ToggleButton(interfaceSection, Messages.ShowAccuracy, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowAccuracy);
-        showAccuracyToggle.Tooltip = Messages.ShowAccuracyTooltip;
-        showAccuracyToggle.StatusChanged += delegate
+        showAccuracyToggle.Caption = Messages.ShowAccuracyTooltip;
+        showAccuracyToggle.ValueChanged += delegate
         {
             ConfigManager.ShowAccuracy = !ConfigManager.ShowAccuracy;
-            showAccuracyToggle.SetChecked(ConfigManager.ShowAccuracy);
+            showAccuracyToggle.SetToggleState(ConfigManager.ShowAccuracy);
         };
         y += spacing;
 
         ToggleButton showKeyOverlayToggle = new ToggleButton(interfaceSection, Module1.sa<string>(748710469), new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowKeyOverlay);
-        showKeyOverlayToggle.Tooltip = Module1.ry<string>(142131999);
-        showKeyOverlayToggle.StatusChanged += delegate
+        showKeyOverlayToggle.Caption = Module1.ry<string>(142131999);
+        showKeyOverlayToggle.ValueChanged += delegate
         {
             ConfigManager.ShowKeyOverlay = !ConfigManager.ShowKeyOverlay;
-            showKeyOverlayToggle.SetChecked(ConfigManager.ShowKeyOverlay);
+            showKeyOverlayToggle.SetToggleState(ConfigManager.ShowKeyOverlay);
         };
         y += spacing * 2;
 
@@ -592,18 +592,18 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton toggle = new ToggleButton(inputSection, Messages.DisableWheel, new Vector2(10, y), 0.8f, ConfigManager.DisableMouseWheel);
-        toggle.Tooltip = Messages.DisableWheelTooltip;
-        toggle.StatusChanged += (sender, value) => ConfigManager.DisableMouseWheel = value;
+        toggle.Caption = Messages.DisableWheelTooltip;
+        toggle.ValueChanged += (sender, value) => ConfigManager.DisableMouseWheel = value;
         y += spacing;
 
         LockCursorToggle = new ToggleButton(inputSection, Messages.LockCursor, new Vector2(10, y), 0.8f, ConfigManager.LockCursor);
-        LockCursorToggle.Tooltip = Messages.LockCursorTooltip;
-        LockCursorToggle.StatusChanged += (sender, value) => ConfigManager.LockCursor = value;
+        LockCursorToggle.Caption = Messages.LockCursorTooltip;
+        LockCursorToggle.ValueChanged += (sender, value) => ConfigManager.LockCursor = value;
         y += spacing;
 
         ToggleButton rawInputToggle = new ToggleButton(inputSection, Messages.RawInput, new Vector2(10, y), 0.8f, ConfigManager.RawInput);
-        rawInputToggle.Tooltip = Messages.RawInputTooltip;
-        rawInputToggle.StatusChanged += (sender, value) =>
+        rawInputToggle.Caption = Messages.RawInputTooltip;
+        rawInputToggle.ValueChanged += (sender, value) =>
         {
             ConfigManager.RawInput = value;
             // Start reports failure by returning false, and the button is then unchecked.
@@ -611,7 +611,7 @@ internal class OptionsScreen : DrawableGameComponent
             {
                 if (!RawInputManager.Start())
                 {
-                    rawInputToggle.SetChecked(false);
+                    rawInputToggle.SetToggleState(false);
                     return;
                 }
             }
@@ -623,13 +623,13 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         toggle = new ToggleButton(inputSection, Messages.InputHelper, new Vector2(10, y), 0.8f, ConfigManager.InputHelper);
-        toggle.Tooltip = Messages.InputHelperTooltip;
-        toggle.StatusChanged += OnInputHelperToggled;
+        toggle.Caption = Messages.InputHelperTooltip;
+        toggle.ValueChanged += OnInputHelperToggled;
         y += spacing;
 
         toggle = new ToggleButton(inputSection, Messages.DisableMouseButtons, new Vector2(10, y), 0.8f, ConfigManager.DisableMouseButtons);
-        toggle.Tooltip = Messages.DisableMouseButtonsTooltip;
-        toggle.StatusChanged += (sender, value) => ConfigManager.DisableMouseButtons = value;
+        toggle.Caption = Messages.DisableMouseButtonsTooltip;
+        toggle.ValueChanged += (sender, value) => ConfigManager.DisableMouseButtons = value;
         y += spacing;
 
         text = new TextSprite(Messages.KeyboardTitle, 24, new Vector2(320, y), Vector2.Zero, 1, true, Color.White, true);
@@ -715,7 +715,7 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         TextButton wizardButton = new TextButton(Messages.OffsetWizard, new Vector2(230, y), new Vector2(180, 30), 1, Color.Orchid, delegate { OpenOffsetWizard(); });
-        audioSection.AddSpriteList(wizardButton.Sprites);
+        audioSection.AddSpriteList(wizardButton.Buttons);
     }
 
     private void BuildGraphicsSection()
@@ -729,15 +729,15 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ToggleButton standardModeToggle = new ToggleButton(graphicsSection, Messages.StandardMode, new Vector2(10, y), 0.8f, GameHost.StandardMode);
-        standardModeToggle.Tooltip = Messages.StandardModeTooltip;
+        standardModeToggle.Caption = Messages.StandardModeTooltip;
         ToggleButton benchmarkModeToggle = new ToggleButton(graphicsSection, Messages.BenchmarkMode, new Vector2(160, y), 0.8f, GameHost.BenchmarkMode);
-        benchmarkModeToggle.Tooltip = Messages.BenchmarkModeTooltip;
+        benchmarkModeToggle.Caption = Messages.BenchmarkModeTooltip;
         // Standard and benchmark mode are exclusive, and switching needs a restart. Confirming
         // writes the startup mode and restarts. Cancel puts both toggles back to the state they
         // had before the click.
-        standardModeToggle.StatusChanged += delegate
+        standardModeToggle.ValueChanged += delegate
         {
-            benchmarkModeToggle.SetChecked(false);
+            benchmarkModeToggle.SetToggleState(false);
             ScoreListComponent dialog = new ScoreListComponent(Messages.RestartRequired, true);
             dialog.AddButton(Messages.RestartNow, Color.YellowGreen, delegate
             {
@@ -746,14 +746,14 @@ internal class OptionsScreen : DrawableGameComponent
             });
             dialog.AddButton(Messages.Cancel, Color.OrangeRed, delegate
             {
-                standardModeToggle.SetChecked(false);
-                benchmarkModeToggle.SetChecked(true);
+                standardModeToggle.SetToggleState(false);
+                benchmarkModeToggle.SetToggleState(true);
             });
             GameHost.ShowDialog(dialog);
         };
-        benchmarkModeToggle.StatusChanged += delegate
+        benchmarkModeToggle.ValueChanged += delegate
         {
-            standardModeToggle.SetChecked(false);
+            standardModeToggle.SetToggleState(false);
             ScoreListComponent dialog = new ScoreListComponent(Messages.RestartRequired, true);
             dialog.AddButton(Messages.RestartNow, Color.YellowGreen, delegate
             {
@@ -762,8 +762,8 @@ internal class OptionsScreen : DrawableGameComponent
             });
             dialog.AddButton(Messages.Cancel, Color.OrangeRed, delegate
             {
-                standardModeToggle.SetChecked(true);
-                benchmarkModeToggle.SetChecked(false);
+                standardModeToggle.SetToggleState(true);
+                benchmarkModeToggle.SetToggleState(false);
             });
             GameHost.ShowDialog(dialog);
         };
@@ -828,12 +828,12 @@ internal class OptionsScreen : DrawableGameComponent
 
         // Fixed position, independent of y.
         TextButton benchmarkButton = new TextButton(Module1.rx<string>(1854741936), new Vector2(8, 180), new Vector2(100, 20), 0.9f, Color.DarkGray, delegate { StartBenchmark(); });
-        graphicsSection.AddSpriteList(benchmarkButton.Sprites);
+        graphicsSection.AddSpriteList(benchmarkButton.Buttons);
         TextButton leaderboardButton = new TextButton(Module1.rw<string>(-384734806), new Vector2(120, 180), new Vector2(100, 20), 0.9f, Color.DarkGray, delegate
         {
             GameHost.ChangeMode(GameMode.BenchmarkLeaderboard);
         });
-        graphicsSection.AddSpriteList(leaderboardButton.Sprites);
+        graphicsSection.AddSpriteList(leaderboardButton.Buttons);
 
         // Absolute y. The detail block further down uses the same 220, so the left and right
         // columns start level.
@@ -856,15 +856,15 @@ internal class OptionsScreen : DrawableGameComponent
         // The mode is rebuilt first. ApplyFullscreenChange then runs from the next OptionsScreen's
         // constructor.
         ToggleButton toggle = new ToggleButton(graphicsSection, Messages.Fullscreen, new Vector2(10, y), 0.8f, ConfigManager.Fullscreen);
-        toggle.StatusChanged += delegate
+        toggle.ValueChanged += delegate
         {
             GameHost.ChangeMode(GameHost.CurrentMode, true);
             registerResolutionChanged = ApplyFullscreenChange;
         };
 
         toggle = new ToggleButton(graphicsSection, Messages.Widescreen, new Vector2(160, y), 0.8f, ConfigManager.Widescreen);
-        toggle.Tooltip = Messages.WidescreenTooltip;
-        toggle.StatusChanged += OnWidescreenToggled;
+        toggle.Caption = Messages.WidescreenTooltip;
+        toggle.ValueChanged += OnWidescreenToggled;
         y += spacing;
         y += spacing;
 
@@ -942,32 +942,32 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         toggle = new ToggleButton(graphicsSection, Messages.BackgroundVideo, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowBackgroundVideo);
-        toggle.Tooltip = Messages.BackgroundVideoTooltip;
-        toggle.StatusChanged += OnBackgroundVideoToggled;
+        toggle.Caption = Messages.BackgroundVideoTooltip;
+        toggle.ValueChanged += OnBackgroundVideoToggled;
 
         storyboardToggle = new ToggleButton(graphicsSection, Messages.Storyboard, new Vector2(480, y), 0.8f, ConfigManager.ShowStoryboard);
-        storyboardToggle.Tooltip = Messages.StoryboardTooltip;
-        storyboardToggle.StatusChanged += OnStoryboardToggled;
+        storyboardToggle.Caption = Messages.StoryboardTooltip;
+        storyboardToggle.ValueChanged += OnStoryboardToggled;
         y += spacing;
 
         comboBurstToggle = new ToggleButton(graphicsSection, Messages.ComboBursts, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowComboBursts);
-        comboBurstToggle.Tooltip = Messages.ComboBurstsTooltip;
-        comboBurstToggle.StatusChanged += OnComboBurstsToggled;
+        comboBurstToggle.Caption = Messages.ComboBurstsTooltip;
+        comboBurstToggle.ValueChanged += OnComboBurstsToggled;
 
         blurToggle = new ToggleButton(graphicsSection, Messages.Blur, new Vector2(480, y), 0.8f, ConfigManager.BlurEnabled);
-        blurToggle.Tooltip = Messages.BlurTooltip;
-        blurToggle.StatusChanged += (sender, value) =>
+        blurToggle.Caption = Messages.BlurTooltip;
+        blurToggle.ValueChanged += (sender, value) =>
         {
             // These handlers refer to toggles created further down this method. They run only on
             // user input, which happens after the method has finished.
-            lowDetailToggle.Checked = false;
+            lowDetailToggle.IsOn = false;
             ConfigManager.BlurEnabled = value;
             // The flag is written before TryInitialize, which presumably needs to see it. On
             // failure both the flag and the button go back to off.
             if (!BlurEffectManager.TryInitialize())
             {
                 ConfigManager.BlurEnabled = false;
-                ((ToggleButton)sender).SetChecked(false);
+                ((ToggleButton)sender).SetToggleState(false);
             }
             // blurExtraToggle stays usable only while blur is on. UpdateDetailToggles applies the
             // same rule together with low detail.
@@ -976,46 +976,46 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         volumeControlToggle = new ToggleButton(graphicsSection, Messages.VolumeControl, new Vector2(RightColumn, y), 0.8f, ConfigManager.VolumeControl);
-        volumeControlToggle.Tooltip = Messages.VolumeControlTooltip;
-        volumeControlToggle.StatusChanged += (sender, value) =>
+        volumeControlToggle.Caption = Messages.VolumeControlTooltip;
+        volumeControlToggle.ValueChanged += (sender, value) =>
         {
-            lowDetailToggle.Checked = false;
+            lowDetailToggle.IsOn = false;
             ConfigManager.VolumeControl = value;
             // TryEnable is tried only when switching on. On failure the button is unchecked.
             if (value && !volumeController.TryEnable())
-                ((ToggleButton)sender).SetChecked(false);
+                ((ToggleButton)sender).SetToggleState(false);
         };
 
         blurExtraToggle = new ToggleButton(graphicsSection, Messages.BlurExtra, new Vector2(480, y), 0.8f, ConfigManager.BlurExtra);
         if (!ConfigManager.BlurEnabled)
             blurExtraToggle.Enabled = false;
-        blurExtraToggle.Tooltip = Messages.BlurExtraTooltip;
-        blurExtraToggle.StatusChanged += OnBlurExtraToggled;
+        blurExtraToggle.Caption = Messages.BlurExtraTooltip;
+        blurExtraToggle.ValueChanged += OnBlurExtraToggled;
         y += spacing;
 
         hitLightingToggle = new ToggleButton(graphicsSection, Messages.HitLighting, new Vector2(RightColumn, y), 0.8f, ConfigManager.ShowHitLighting);
-        hitLightingToggle.Tooltip = Messages.HitLightingTooltip;
-        hitLightingToggle.StatusChanged += OnHitLightingToggled;
+        hitLightingToggle.Caption = Messages.HitLightingTooltip;
+        hitLightingToggle.ValueChanged += OnHitLightingToggled;
 
         lowDetailToggle = new ToggleButton(graphicsSection, Messages.LowDetail, new Vector2(480, y), 0.8f, ConfigManager.LowDetailMode);
-        lowDetailToggle.Tooltip = Messages.LowDetailTooltip;
+        lowDetailToggle.Caption = Messages.LowDetailTooltip;
         // Turning low detail on unchecks every detail toggle. Turning it off restores none of
         // them. UpdateDetailToggles must run after ConfigManager.LowDetailMode is written, because it
         // reads that value.
-        lowDetailToggle.StatusChanged += (sender, value) =>
+        lowDetailToggle.ValueChanged += (sender, value) =>
         {
             if (value)
             {
-                hitLightingToggle.Checked = false;
-                storyboardToggle.Checked = false;
-                comboBurstToggle.Checked = false;
-                volumeControlToggle.Checked = false;
-                blurToggle.Checked = false;
-                blurExtraToggle.Checked = false;
+                hitLightingToggle.IsOn = false;
+                storyboardToggle.IsOn = false;
+                comboBurstToggle.IsOn = false;
+                volumeControlToggle.IsOn = false;
+                blurToggle.IsOn = false;
+                blurExtraToggle.IsOn = false;
             }
             ConfigManager.LowDetailMode = value;
             UpdateDetailToggles();
-            lowDetailToggle.SetChecked(value);
+            lowDetailToggle.SetToggleState(value);
         };
         y += spacing;
 
@@ -1258,13 +1258,13 @@ internal class OptionsScreen : DrawableGameComponent
     /// </summary>
     private void OnStoryboardToggled(object sender, bool value)
     {
-        lowDetailToggle.Checked = false;
+        lowDetailToggle.IsOn = false;
         ConfigManager.ShowStoryboard = value;
     }
 
     private void OnComboBurstsToggled(object sender, bool value)
     {
-        lowDetailToggle.Checked = false;
+        lowDetailToggle.IsOn = false;
         ConfigManager.ShowComboBursts = value;
     }
 
@@ -1297,13 +1297,13 @@ internal class OptionsScreen : DrawableGameComponent
 
     private void OnBlurExtraToggled(object sender, bool value)
     {
-        lowDetailToggle.Checked = false;
+        lowDetailToggle.IsOn = false;
         ConfigManager.BlurExtra = value;
     }
 
     private void OnHitLightingToggled(object sender, bool value)
     {
-        lowDetailToggle.Checked = false;
+        lowDetailToggle.IsOn = false;
         ConfigManager.ShowHitLighting = value;
     }
 
@@ -1406,7 +1406,7 @@ internal class OptionsScreen : DrawableGameComponent
         else
             keyBindingsScreen.FadeOut();
         // The volume preview runs only while the toggle is hovered and the setting is on.
-        if (volumeControlToggle.IsHovered && ConfigManager.VolumeControl)
+        if (volumeControlToggle.HasActiveItem && ConfigManager.VolumeControl)
             volumeController.Apply((float)BeatmapLibrary.ComputeApproachRate(ConfigManager.DimLevel, 0.05, 0.3, 0.8), 0);
     }
 

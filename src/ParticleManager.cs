@@ -13,8 +13,8 @@ internal class ParticleManager {
     internal void UpdateParticles() {
         for(int i = particles.Count - 1; i >= 0; i--) {
             AnimatedSprite2 sprite = particles[i];
-            bool expired = (sprite.transformations.Count == 0 || sprite.transformations[sprite.transformations.Count - 1].Xo17lViUtrCdBb73iD4K1CU < SpriteManager3.GetDepth(sprite)) && (!sprite.isFinishedFlag || sprite.Position.Y > 500f);
-            bool notStarted = sprite.transformations.Count > 0 && sprite.transformations[0].bzr > SpriteManager3.GetDepth(sprite);
+            bool expired = (sprite.transformations.Count == 0 || sprite.transformations[sprite.transformations.Count - 1].EndTime < SpriteManager3.GetDepth(sprite)) && (!sprite.isFinishedFlag || sprite.Position.Y > 500f);
+            bool notStarted = sprite.transformations.Count > 0 && sprite.transformations[0].StartTime > SpriteManager3.GetDepth(sprite);
             bool paused = sprite.Origin == RestartTarget.Audio && AudioEngine.IsPaused;
             if((expired | notStarted | paused)) {
                 if(expired) {

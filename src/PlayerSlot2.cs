@@ -41,7 +41,7 @@ internal class PlayerSlot2 : ScoreEntry
 		// The avatar and label start hidden. They are added after the loop, so the shifts above
 		// never move them.
 		this.Backdrop.Opacity = 0f;
-		this.Label=new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-2067716686), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, this.Position+new Vector2(69f, 9f), 0.93f, true, Color.White);
+		this.Label=new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-2067716686), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, this.Position+new Vector2(69f, 9f), 0.93f, true, Color.White);
 		this.Label.Opacity = 0f;
 		this.Label.isClipped = true;
 		this.Sprites.Add(this.Label);

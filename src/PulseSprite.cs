@@ -51,7 +51,7 @@ internal class PulseSprite : ClockControl
     /// </summary>
     protected override SkinTexture GetTextureName(string name)
     {
-        return SkinManager.get(name, true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+        return SkinManager.LoadTexture(name, true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ internal class PulseSprite : ClockControl
     /// </summary>
     protected override SkinTexture[] GetTextureNames(string name)
     {
-        return SkinManager.getAnimation(name, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true);
+        return SkinManager.LoadAnimation(name, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin, true);
     }
 
     protected override void OnReset()
@@ -83,12 +83,12 @@ internal class PulseSprite : ClockControl
             {
                 AnimatedSprite2 sprite = GameContext2.Clone();
                 sprite.isCulled = true;
-                sprite.Depth += 0.01f;
+                sprite.DrawDepth += 0.01f;
                 sprite.isLooping = true;
 
                 {
                     Transformation trans = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.2f, 1, GameHost.Time, GameHost.Time + 1000);
-                    trans.IsLooped = true;
+                    trans.Loop = true;
                     trans.LoopDelay = 1000;
                     sprite.transformations.Add(trans);
                 }
@@ -97,7 +97,7 @@ internal class PulseSprite : ClockControl
                     // This fade starts when the first one ends, so the copy brightens from 0.2 to
                     // 1 over one second, then dims to 0.12 over the next.
                     Transformation trans = new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1, .12f, GameHost.Time + 1000, GameHost.Time + 2000);
-                    trans.IsLooped = true;
+                    trans.Loop = true;
                     trans.LoopDelay = 1000;
                     sprite.transformations.Add(trans);
                 }

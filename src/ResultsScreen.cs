@@ -112,15 +112,15 @@ internal class ResultsScreen : ScoreListComponent
         getReplayToggle = new ToggleButton((SpriteManager3)null, "Get replay", new Vector2((float)toggleX, (float)toggleY), 0.95f, BeatmapLibrary.SelectedBeatmapEntry.ReplayRequested);
         AddEntry(label);
         entries.AddRange((IEnumerable<AnimatedSprite2>)nameTextBox.SpriteCollection);
-        entries.AddRange((IEnumerable<AnimatedSprite2>)saveReplayToggle.SpriteCollection);
-        entries.AddRange((IEnumerable<AnimatedSprite2>)autoSubmitToggle.SpriteCollection);
-        entries.AddRange((IEnumerable<AnimatedSprite2>)trackLastScoreToggle.SpriteCollection);
-        entries.AddRange((IEnumerable<AnimatedSprite2>)trackTopToggle.SpriteCollection);
+        entries.AddRange((IEnumerable<AnimatedSprite2>)saveReplayToggle.Items);
+        entries.AddRange((IEnumerable<AnimatedSprite2>)autoSubmitToggle.Items);
+        entries.AddRange((IEnumerable<AnimatedSprite2>)trackLastScoreToggle.Items);
+        entries.AddRange((IEnumerable<AnimatedSprite2>)trackTopToggle.Items);
         // The replay toggle is displayed only when the map has an online score id and a user is
         // logged in.
         if (BeatmapLibrary.SelectedBeatmapEntry.OnlineScoreId > 0 && ConfigManager.Username.Length > 0)
         {
-            entries.AddRange((IEnumerable<AnimatedSprite2>)getReplayToggle.SpriteCollection);
+            entries.AddRange((IEnumerable<AnimatedSprite2>)getReplayToggle.Items);
         }
         // Results are fetched only for Ranked or Approved maps, with a logged-in user and a score
         // whose IsEnabled is set.
@@ -161,15 +161,15 @@ internal class ResultsScreen : ScoreListComponent
 
         anchor.isClipped = true;
         Color backgroundColour = new Color((byte)255, (byte)255, (byte)255, (byte)220);
-        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.Load("MenuButtonBackground", false, false, true, SkinSource.All), new Vector2(163.75f, 0f), 0.5f, true, backgroundColour);
+        AnimatedSprite2 background = new AnimatedSprite2(SkinManager.LoadTexture("MenuButtonBackground", false, false, true, SkinSource.All), new Vector2(163.75f, 0f), 0.5f, true, backgroundColour);
         background.isCulledOnScreen = true;
         // The middle strip starts at x 163.75 and stretches with the window. For example, a width
         // of 800 gives (800 - 338.75) * 1.6 = 738.
         background.Scale = new Vector2(((float)GameHost.WindowWidth - 338.75f) * 1.6f, 1f);
         AddEntry(background);
-        AnimatedSprite2 backgroundLeft = new AnimatedSprite2(SkinManager.Load("MenuButtonBackground2", false, false, true, SkinSource.All), new Vector2(0f, 0f), 0.5f, true, backgroundColour);
+        AnimatedSprite2 backgroundLeft = new AnimatedSprite2(SkinManager.LoadTexture("MenuButtonBackground2", false, false, true, SkinSource.All), new Vector2(0f, 0f), 0.5f, true, backgroundColour);
         AddEntry(backgroundLeft);
-        AnimatedSprite2 backgroundRight = new AnimatedSprite2(SkinManager.Load("MenuButtonBackground3", false, false, true, SkinSource.All), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(0f, 0f), 0.5f, true, backgroundColour);
+        AnimatedSprite2 backgroundRight = new AnimatedSprite2(SkinManager.LoadTexture("MenuButtonBackground3", false, false, true, SkinSource.All), FieldType.StandardSnapRight, Anchor.TopRight, RestartTarget.Game, new Vector2(0f, 0f), 0.5f, true, backgroundColour);
         AddEntry(backgroundRight);
         ratingText = new TextSprite("It's unranked offline score!", 16f, new Vector2((float)(GameHost.WindowWidth / 2), 375f), 0.98f, true, Color.White);
         ratingText.Anchor = Anchor.Centre;
@@ -178,7 +178,7 @@ internal class ResultsScreen : ScoreListComponent
         TextSprite hint = new TextSprite("You can reupload it with replay if you want to!", 20f, new Vector2((float)(GameHost.WindowWidth / 2), 455f), Vector2.Zero, 0.96f, true, Color.Black, false);
         hint.Anchor = Anchor.Centre;
         entries.Add((AnimatedSprite2)hint);
-        AnimatedSprite2 logo = new AnimatedSprite2(SkinManager.Load("beatconnect_logo", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2), 455f), 0.95f, true, Color.White);
+        AnimatedSprite2 logo = new AnimatedSprite2(SkinManager.LoadTexture("beatconnect_logo", true, false, true, SkinSource.All), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2), 455f), 0.95f, true, Color.White);
         // A click before loading finishes is ignored, matching the guard in OnExiting.
         logo.Completed += delegate
         {
@@ -198,12 +198,12 @@ internal class ResultsScreen : ScoreListComponent
             // Each star is two sprites: a faint dark shadow at depth 0.98, then the foreground at
             // 0.99, which replaces it in the array. Only the foreground is recoloured later, and
             // the shadow stays in entries only.
-            stars[num] = new AnimatedSprite2(SkinManager.LoadFirst("star"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2 - 144 + 32 * num), ratingText.Position.Y + starOffset), 0.98f, true, new Color((byte)0, (byte)0, (byte)0, (byte)50));
+            stars[num] = new AnimatedSprite2(SkinManager.LoadTexture("star"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2 - 144 + 32 * num), ratingText.Position.Y + starOffset), 0.98f, true, new Color((byte)0, (byte)0, (byte)0, (byte)50));
             // Lifetime holds the 1-based star number, 1 to 10. OnBarClicked reads it as the chosen
             // rating.
             stars[num].Lifetime = num + 1;
             entries.Add(stars[num]);
-            stars[num] = new AnimatedSprite2(SkinManager.LoadFirst("star"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2 - 144 + 32 * num), ratingText.Position.Y + starOffset), 0.99f, true, Color.TransparentWhite);
+            stars[num] = new AnimatedSprite2(SkinManager.LoadTexture("star"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)(GameHost.WindowWidth / 2 - 144 + 32 * num), ratingText.Position.Y + starOffset), 0.99f, true, Color.TransparentWhite);
             stars[num].Lifetime = num + 1;
             entries.Add(stars[num]);
         }
@@ -259,16 +259,16 @@ internal class ResultsScreen : ScoreListComponent
             switch (playMode)
             {
                 case PlayModes.CatchTheBeat:
-                    modeTexture = SkinManager.Load("catch-logo", true, false, true, SkinSource.All);
+                    modeTexture = SkinManager.LoadTexture("catch-logo", true, false, true, SkinSource.All);
                     break;
                 case PlayModes.Taiko:
-                    modeTexture = SkinManager.Load("taiko-logo", true, false, true, SkinSource.All);
+                    modeTexture = SkinManager.LoadTexture("taiko-logo", true, false, true, SkinSource.All);
                     break;
                 case PlayModes.OsuMania:
-                    modeTexture = SkinManager.Load("mania-logo", true, false, true, SkinSource.All);
+                    modeTexture = SkinManager.LoadTexture("mania-logo", true, false, true, SkinSource.All);
                     break;
                 default:
-                    modeTexture = SkinManager.Load("osu-logo", true, false, true, SkinSource.All);
+                    modeTexture = SkinManager.LoadTexture("osu-logo", true, false, true, SkinSource.All);
                     break;
             }
             AnimatedSprite2 modeLogo = new AnimatedSprite2(modeTexture, FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(100f, 230f), 0.94f, true, Color.TransparentWhite);
@@ -451,7 +451,7 @@ internal class ResultsScreen : ScoreListComponent
                             TextSprite hovered = sender as TextSprite;
                             hovered.BorderWidth = 1;
                             hovered.BorderColour = Color.White;
-                            hovered.Refresh();
+                            hovered.RefreshTexture();
                         };
                         EventHandler unhoverHandler = delegate (object sender, EventArgs args)
                         {
@@ -461,7 +461,7 @@ internal class ResultsScreen : ScoreListComponent
                             });
                             TextSprite hovered = sender as TextSprite;
                             hovered.BorderWidth = 0;
-                            hovered.Refresh();
+                            hovered.RefreshTexture();
                         };
                         if (currentFields["language"].Length > 0)
                         {
@@ -719,9 +719,9 @@ internal class ResultsScreen : ScoreListComponent
         AudioEngine.PlaySample(AudioEngine.SampleMenuBack);
         // The folder lists change only when the toggle differs from its starting state. An
         // untouched toggle never adds a duplicate or removes an entry.
-        if (trackLastScoreToggle != null && trackLastScoreToggle.Checked != trackLastScoreInitial)
+        if (trackLastScoreToggle != null && trackLastScoreToggle.IsOn != trackLastScoreInitial)
         {
-            if (trackLastScoreToggle.Checked)
+            if (trackLastScoreToggle.IsOn)
             {
                 BeatmapLibrary.QueuedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
             }
@@ -730,9 +730,9 @@ internal class ResultsScreen : ScoreListComponent
                 BeatmapLibrary.QueuedFolders.Remove(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
             }
         }
-        if (trackTopToggle != null && trackTopToggle.Checked != trackTopInitial)
+        if (trackTopToggle != null && trackTopToggle.IsOn != trackTopInitial)
         {
-            if (trackTopToggle.Checked)
+            if (trackTopToggle.IsOn)
             {
                 BeatmapLibrary.ScannedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
             }
@@ -745,7 +745,7 @@ internal class ResultsScreen : ScoreListComponent
         {
             // ReplayRequested is set before the request is sent, so a later visit never asks for
             // the same replay again.
-            if (getReplayToggle != null && getReplayToggle.Checked && !BeatmapLibrary.SelectedBeatmapEntry.ReplayRequested)
+            if (getReplayToggle != null && getReplayToggle.IsOn && !BeatmapLibrary.SelectedBeatmapEntry.ReplayRequested)
             {
                 BeatmapLibrary.SelectedBeatmapEntry.ReplayRequested = true;
                 StringNetRequest request = new StringNetRequest(string.Format(EndpointUrls.WikiUrl, (object)ConfigManager.Username, (object)ConfigManager.PasswordHash, (object)BeatmapLibrary.SelectedBeatmapEntry.OnlineScoreId));
@@ -776,7 +776,7 @@ internal class ResultsScreen : ScoreListComponent
         }
         if (saveReplayToggle != null)
         {
-            ConfigManager.SaveReplays = saveReplayToggle.Checked;
+            ConfigManager.SaveReplays = saveReplayToggle.IsOn;
         }
         // Runs after SaveReplays is written and just before the base exit.
         ApplyResults();
@@ -810,14 +810,14 @@ internal class ResultsScreen : ScoreListComponent
         if (rateButton == null)
         {
             rateButton = new TextButton(prompt, new Vector2(stars[9].Position.X + 32f, stars[0].Position.Y - 11f), new Vector2(140f, 24f), 0.98f, Color.YellowGreen, OnRateClicked);
-            entries.AddRange((IEnumerable<AnimatedSprite2>)rateButton.SpriteCollection);
-            layer.AddSpriteList(rateButton.SpriteCollection);
+            entries.AddRange((IEnumerable<AnimatedSprite2>)rateButton.Buttons);
+            layer.AddSpriteList(rateButton.Buttons);
         }
         else
         {
-            rateButton.Label.Text = prompt;
+            rateButton.label.Text = prompt;
         }
-        rateButton.SpriteCollection.ForEach(delegate (AnimatedSprite2 item)
+        rateButton.Buttons.ForEach(delegate (AnimatedSprite2 item)
         {
             item.ChangeColourFromMarker(Color.White, 500);
         });
@@ -849,7 +849,7 @@ internal class ResultsScreen : ScoreListComponent
             }
         }
         ratingText.Text = "Please wait...";
-        rateButton.Hide();
+        rateButton.DisableAll();
         NetManager.AddRequest((NetRequest)request);
     }
 
@@ -864,11 +864,11 @@ internal class ResultsScreen : ScoreListComponent
             {
                 score.PlayerName = nameTextBox.InputText.Text;
             }
-            if (autoSubmitToggle.Checked)
+            if (autoSubmitToggle.IsOn)
             {
                 ScoreStore.ExportScore(score);
             }
-            ScoreStore.InsertScore(score, false, saveReplayToggle.Checked);
+            ScoreStore.InsertScore(score, false, saveReplayToggle.IsOn);
         }
     }
 
@@ -973,7 +973,7 @@ internal class ResultsScreen : ScoreListComponent
                 Vector2 position = new Vector2((float)(GameHost.WindowWidth / 2 - 24) - (float)ids.Length * 42f / 2f + (float)i * 84f, 285f);
                 // An arrow placeholder shows until the thumbnail arrives. Depth rises by 0.001 per
                 // index so later thumbnails draw over earlier ones.
-                AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load("navarrow_right", true, false, true, SkinSource.All), Anchor.Centre, position, 0.95f + (float)i * 0.001f, true, Color.TransparentWhite);
+                AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture("navarrow_right", true, false, true, SkinSource.All), Anchor.Centre, position, 0.95f + (float)i * 0.001f, true, Color.TransparentWhite);
                 sprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, startTime, startTime + 300));
                 AddEntry(sprite);
                 thumbnailSprites.Add(sprite);

@@ -46,12 +46,12 @@ internal class ScoreBattleOverlay : IDisposable
 		this.room = room;
 		this.spriteManager = spriteManager;
 		this.leftLabel = new TextSprite(Module1.rz<string>(-664044340), 16f, new Vector2(0f, 100f), 1f, true, Color.White);
-		this.leftLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
-		this.leftLabel.cilr2SuzUtJkitqImP79uGs = true;
+		this.leftLabel.TextBold = true;
+		this.leftLabel.TextBorder = true;
 		spriteManager.AddSprite(this.leftLabel);
 		this.rightLabel = new TextSprite(Module1.rx<string>(-1607586080), 16f, new Vector2((float)GameHost.ScaledWidth, 100f), 1f, true, Color.White);
-		this.rightLabel.cilr2SuzUtJkitqImP79uGs = true;
-		this.rightLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		this.rightLabel.TextBorder = true;
+		this.rightLabel.TextBold = true;
 		this.rightLabel.Anchor = Anchor.TopRight;
 		spriteManager.AddSprite(this.rightLabel);
 		// This is fixed at construction. UpdateScores never rereads the room setting, while
@@ -59,24 +59,24 @@ internal class ScoreBattleOverlay : IDisposable
 		this.isAccuracyScoring = (MultiplayerRoom2.eki.matchScoringType == MatchScoringTypes.Accuracy);
 		this.leftScoreBar = new ScoreCounter(spriteManager, new Vector2(0f, 120f), false, 0.7f, !this.isAccuracyScoring, this.isAccuracyScoring);
 		this.rightScoreBar = new ScoreCounter(spriteManager, new Vector2(0f, 120f), true, 0.7f, !this.isAccuracyScoring, this.isAccuracyScoring);
-		this.indicator = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(1243428703), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 0.99f, true, Color.Yellow);
+		this.indicator = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1243428703), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 0.99f, true, Color.Yellow);
 		this.indicator.scaleValue = 1.2f;
 		spriteManager.AddSprite(this.indicator);
-		this.indicatorGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1652242039), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 1f, true, Color.Yellow);
+		this.indicatorGlow = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1652242039), false, false, true, SkinSource.All), Anchor.Centre, new Vector2((float)(GameHost.ScaledWidth / 2), 90f), 1f, true, Color.Yellow);
 		this.indicatorGlow.isCulled = true;
 		this.indicatorGlow.isLooping = true;
 		// Two 1000 ms scale steps, 1.2 to 1.3 and then back, make a 2000 ms pulse that repeats
 		// because the glow loops.
 		Transformation item = new Transformation(TransformationType.Scale, 1.2f, 1.3f, GameHost.Time, GameHost.Time + 1000, FadeDirection.Out)
 		{
-			bzq = true,
-			bzt = 1000
+			Loop = true,
+			LoopDelay = 1000
 		};
 		this.indicatorGlow.transformations.Add(item);
 		item = new Transformation(TransformationType.Scale, 1.3f, 1.2f, GameHost.Time + 1000, GameHost.Time + 2000, FadeDirection.In)
 		{
-			bzq = true,
-			bzt = 1000
+			Loop = true,
+			LoopDelay = 1000
 		};
 		this.indicatorGlow.transformations.Add(item);
 		this.indicatorGlow.scaleValue = 1.2f;

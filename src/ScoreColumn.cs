@@ -71,7 +71,7 @@ internal class ScoreColumn : IDisposable
 			if(num < this.lastFocusedIndex)
 			{
 				this.Focused.Background.ChangeColourFromMarker(Color.White, 200);
-				AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1882801930), false, false, true, SkinSource.All), isRedTeam ? Anchor.CentreRight : Anchor.CentreLeft, (isRedTeam ? (this.Focused.RankText.Position + new Vector2(24f, 0f)) : this.Focused.Background.Position) + new Vector2(0f, 15f), 0.99f, false, Color.White);
+				AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1882801930), false, false, true, SkinSource.All), isRedTeam ? Anchor.CentreRight : Anchor.CentreLeft, (isRedTeam ? (this.Focused.RankText.Position + new Vector2(24f, 0f)) : this.Focused.Background.Position) + new Vector2(0f, 15f), 0.99f, false, Color.White);
 				sprite.isCulled = true;
 				sprite.FadeOut(400);
 				sprite.transformations.Add(new Transformation(TransformationType.VectorScale, new Vector2(1f, 1f), new Vector2(16f, 1.2f), GameHost.Time, GameHost.Time + 200, FadeDirection.In));
@@ -80,7 +80,7 @@ internal class ScoreColumn : IDisposable
 					sprite.FlipEffects = SpriteEffects.FlipHorizontally;
 				}
 				this.container.AddSprite(sprite);
-				AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(-586960943), false, false, true, SkinSource.All), isRedTeam ? Anchor.CentreRight : Anchor.CentreLeft, (isRedTeam ? (this.Focused.RankText.Position + new Vector2(24f, 0f)) : this.Focused.Background.Position) + new Vector2(0f, 15f), 1f, false, Color.White);
+				AnimatedSprite2 sprite2 = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-586960943), false, false, true, SkinSource.All), isRedTeam ? Anchor.CentreRight : Anchor.CentreLeft, (isRedTeam ? (this.Focused.RankText.Position + new Vector2(24f, 0f)) : this.Focused.Background.Position) + new Vector2(0f, 15f), 1f, false, Color.White);
 				this.container.AddSprite(sprite2);
 				sprite2.FadeOut(700);
 				sprite2.isCulled = true;

@@ -19,9 +19,9 @@ internal class ScoreCounter2 : CounterBase
   /// </summary>
   protected override void InitializeSprites()
   {
-    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.9f, true, Color.TransparentWhite);
-    this.CounterShadow = new TextSprite2("", SkinManager.Current.FontScore, SkinManager.Current.FontScoreOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.91f, true, Color.TransparentWhite);
-    this.CounterShadow.Additive = true;
+    this.CounterText = new TextSprite2(this.GetCounterText(), SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.9f, true, Color.TransparentWhite);
+    this.CounterShadow = new TextSprite2("", SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(2f, 240f), 0.91f, true, Color.TransparentWhite);
+    this.CounterShadow.isCulled = true;
     if (GameplayComponent.IsPaused || GameplayComponent.IsAutopilotEnabled)
       return;
     this.host.AddSprite(this.CounterText);
@@ -56,27 +56,27 @@ internal class ScoreCounter2 : CounterBase
   {
     ++this.ComboCount;
     this.CounterText.Text = this.CounterShadow.Text;
-    this.CounterText.Alpha = 1f;
+    this.CounterText.Opacity = 1f;
     // Clearing every transform, not only tag 1, cancels a pending fade-out, so alpha is forced
     // back to 1 first.
-    this.CounterText.Transformations.Clear();
+    this.CounterText.transformations.Clear();
     Transformation scale = new Transformation(TransformationType.Scale, 2f, 1f, GameHost.Time, GameHost.Time + 300);
     scale.Easing = FadeDirection.In;
     scale.TagNumeric = 1;
-    this.CounterText.Transformations.Add(scale);
+    this.CounterText.transformations.Add(scale);
     // The text holds for 1000 ms after the hit, then fades over 300 ms, ending at 1300 ms.
     Transformation fade = new Transformation(TransformationType.Fade, 1f, 0.0f, GameHost.Time + 1000, GameHost.Time + 1300);
     fade.TagNumeric = 1;
-    this.CounterText.Transformations.Add(fade);
-    this.CounterShadow.Transformations.RemoveAll(t => t.TagNumeric == 1);
+    this.CounterText.transformations.Add(fade);
+    this.CounterShadow.transformations.RemoveAll(t => t.TagNumeric == 1);
     // The shadow grows from 2 to 2.4 while fading from 0.7 to 0 over 400 ms.
     Transformation shadowScale = new Transformation(TransformationType.Scale, 2f, 2.4f, GameHost.Time, GameHost.Time + 400);
     shadowScale.Easing = FadeDirection.In;
     Transformation shadowFade = new Transformation(TransformationType.Fade, 0.7f, 0.0f, GameHost.Time, GameHost.Time + 400);
     shadowScale.TagNumeric = 1;
     shadowFade.TagNumeric = 1;
-    this.CounterShadow.Transformations.Add(shadowScale);
-    this.CounterShadow.Transformations.Add(shadowFade);
+    this.CounterShadow.transformations.Add(shadowScale);
+    this.CounterShadow.transformations.Add(shadowFade);
   }
 
   internal void SetHorizontalPosition(float a)

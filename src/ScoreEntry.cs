@@ -67,7 +67,7 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
         var depth = 0.92f;
         Background =
             new AnimatedSprite2(
-                SkinManager.Load("ranking-panel", true, false, true, SkinSource.All),
+                SkinManager.LoadTexture("ranking-panel", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, Position, depth,
                 true, new Color(0, 0, 0, 100));
         // All sprites start transparent until Animate shows them. Background must stay first in
@@ -275,17 +275,17 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
             // A still-live hit icon (Lifetime 0) is pushed slightly back, faded, and removed and
             // re-added to the container so the new icon draws over it.
             if (reactionSprite != null && reactionSprite.Lifetime == 0) {
-                reactionSprite.Depth -= 0.0001f;
+                reactionSprite.DrawDepth -= 0.0001f;
                 reactionSprite.FadeOut(100);
-                Manager.container.Remove(reactionSprite);
-                Manager.container.Add(reactionSprite);
+                Manager.container.RemoveSprite(reactionSprite);
+                Manager.container.AddSprite(reactionSprite);
             }
 
             // Misses sit at depth 0.95 and hits at 0.949. Each slot subtracts 0.001, so slot 2's
             // hit icon lands at 0.947. The icon sits left of the panel for red and right of it
             // otherwise.
             var sprite = new AnimatedSprite2(
-                SkinManager.Load("score-" + reaction, true, false, true,
+                SkinManager.LoadTexture("score-" + reaction, true, false, true,
                     SkinSource.All),
                 Anchor.Centre,
                 Background.Position + (IsRedTeam
@@ -324,7 +324,7 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
                     GameHost.Time + BeatmapData.PreEmptTime / 2 + BeatmapData.FadeOutTime));
             }
 
-            Manager.container.Add(reactionSprite);
+            Manager.container.AddSprite(reactionSprite);
         }
     }
 

@@ -89,11 +89,11 @@ internal partial class ScoreListComponent : GameComponent
         // window gives x = 512 - 230 = 282.
         TextButton menu = new TextButton((MenuDraw.Count + 1) + ". " + title, new Vector2(GameHost.WindowWidth / 2 - 230, nextY) + offset, new Vector2(460, 40), 0.92f, c, click, isHighlighted);
 
-        ((TextSprite)menu.options[3]).hey_i_get_a_free_click_here_cause_i_cant_draw = true;
+        ((TextSprite)menu.Buttons[3]).hey_i_get_a_free_click_here_cause_i_cant_draw = true;
 
         for (int i = 0; i < 4; i++)
         {
-            AnimatedSprite2 observer = menu.options[i];
+            AnimatedSprite2 observer = menu.Buttons[i];
             // Only the first three parts close the menu on completion, and only when pop is set.
             // Tag lets HideMenu find the whole button.
             if (i < 3 && pop)
@@ -120,7 +120,7 @@ internal partial class ScoreListComponent : GameComponent
         }
 
         // Only the first part is kept per button. Number keys trigger its Completed.
-        MenuDraw.Add(menu.options[0]);
+        MenuDraw.Add(menu.Buttons[0]);
 
         isRightAligned = !isRightAligned;
         // Rows sit 50 apart, leaving 10 pixels between 40-high buttons.
@@ -130,7 +130,7 @@ internal partial class ScoreListComponent : GameComponent
     private void HideMenu(object sender, EventArgs e)
     {
         Close();
-        ((TextButton)((AnimatedSprite2)sender).Tag).options.ForEach(delegate (AnimatedSprite2 o)
+        ((TextButton)((AnimatedSprite2)sender).Tag).Buttons.ForEach(delegate (AnimatedSprite2 o)
         {
             o.FadeOut(600);
         });

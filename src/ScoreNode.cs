@@ -100,8 +100,8 @@ internal class ScoreNode
 		// is set whenever backgroundTexture is. smallScreen is refreshed only on this reload.
 		if (ScoreNode.backgroundTexture == null || ScoreNode.backgroundTexture.IsDisposed || ScoreNode.starTexture.IsDisposed)
 		{
-			ScoreNode.backgroundTexture = SkinManager.Load(Module1.sa<string>(-1572868691), true, false, true, SkinSource.All);
-			ScoreNode.starTexture = SkinManager.Load(Module1.sa<string>(1739611638), true, false, true, SkinSource.All);
+			ScoreNode.backgroundTexture = SkinManager.LoadTexture(Module1.sa<string>(-1572868691), true, false, true, SkinSource.All);
+			ScoreNode.starTexture = SkinManager.LoadTexture(Module1.sa<string>(1739611638), true, false, true, SkinSource.All);
 			ScoreNode.smallScreen = GameHost.WindowWidth <= 640;
 		}
 		if (this.Beatmap != null)
@@ -134,7 +134,7 @@ internal class ScoreNode
 			this.ArtistText.Origin2 = new Microsoft.Xna.Framework.Vector2((float)((int)(-280f * GameHost.WindowRatio)), (float)((int)(10f * GameHost.WindowRatio)));
 			this.Sprites.Add(this.ArtistText);
 			// Rankings above 7 get no texture.
-			this.ValueSprite = new AnimatedSprite2(((int)this.Beatmap.Ranking > 7) ? null : SkinManager.Load(Module1.sa<string>(757124671) + this.Beatmap.Ranking.ToString() + Module1.rx<string>(-1723339173), true, false, true, SkinSource.All), Microsoft.Xna.Framework.Vector2.Zero, BeatmapCollection.CurrentDepth, true, Color.White);
+			this.ValueSprite = new AnimatedSprite2(((int)this.Beatmap.Ranking > 7) ? null : SkinManager.LoadTexture(Module1.sa<string>(757124671) + this.Beatmap.Ranking.ToString() + Module1.rx<string>(-1723339173), true, false, true, SkinSource.All), Microsoft.Xna.Framework.Vector2.Zero, BeatmapCollection.CurrentDepth, true, Color.White);
 			this.ValueSprite.Anchor = Anchor.Custom;
 			this.ValueSprite.Origin2 = new Microsoft.Xna.Framework.Vector2(-20f, 12f);
 			this.Sprites.Add(this.ValueSprite);

@@ -56,7 +56,7 @@ internal class ScorePlayfield : GameplayObject
     {
         base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
 
-        var inputSettings = SkinManager.coj;
+        var inputSettings = SkinManager.CurrentSettings;
         var num = inputSettings.keyCodes.Count;
 
         // This backdrop starts 4 units left of the first column and is 8 wider than FullWidth,
@@ -117,7 +117,7 @@ internal class ScorePlayfield : GameplayObject
         // map.
         var destinationSource = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.ExceptBeatmap;
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.sa<string>(1644645058), destinationSource), FieldType.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
+        sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1644645058), destinationSource), FieldType.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
         {
             Opacity = 0.9f,
             isCulledOnScreen = true
@@ -127,10 +127,10 @@ internal class ScorePlayfield : GameplayObject
 
         Beatmap.SpriteManager.AddSprite(sprite);
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.rw<string>(-642898076), destinationSource), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 480), 0.9f, true, Color.White);
+        sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(-642898076), destinationSource), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 480), 0.9f, true, Color.White);
         Beatmap.SpriteManager.AddSprite(sprite);
 
-        sprite = new AnimatedSprite2(SkinManager.cpc(Module1.ry<string>(-30960418), destinationSource), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth, 480), 0.9f, true, Color.White);
+        sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-30960418), destinationSource), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding + ColumnLayout.FullWidth, 480), 0.9f, true, Color.White);
         Beatmap.SpriteManager.AddSprite(sprite);
 
         keySprites = new AnimatedSprite2[ColumnLayout.ColumnCount];
@@ -138,8 +138,8 @@ internal class ScorePlayfield : GameplayObject
         keyTextures = new SkinTexture[ColumnLayout.ColumnCount];
         for (int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            pressedKeyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i] + Module1.rz<string>(-1586440636), destinationSource);
-            keyTextures[i] = SkinManager.cpc(ColumnLayout.ColumnSpriteNames[i], destinationSource);
+            pressedKeyTextures[i] = SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[i] + Module1.rz<string>(-1586440636), destinationSource);
+            keyTextures[i] = SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[i], destinationSource);
             keySprites[i] = new AnimatedSprite2(keyTextures[i], FieldType.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f + 0.2f, 480f), 0.92f, true, Color.White);
             keySprites[i].isCulledOnScreen = true;
             // Width * 1.6 / textureWidth makes the sprite span exactly its column at the 1.6 scale
@@ -152,7 +152,7 @@ internal class ScorePlayfield : GameplayObject
         // AccumulatedWidth. ColumnSpriteNames therefore needs at least two entries.
         for (int i = ColumnLayout.ColumnCount; i < num; i++)
         {
-            sprite = new AnimatedSprite2(SkinManager.cpc(ColumnLayout.ColumnSpriteNames[1], destinationSource), FieldType.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(trackPosition + inputSettings.keyCodes[i] / 2f + 0.2f, 480), 0.92f, true, Color.White);
+            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[1], destinationSource), FieldType.Standard, Anchor.BottomCentre, RestartTarget.Audio, new Vector2(trackPosition + inputSettings.keyCodes[i] / 2f + 0.2f, 480), 0.92f, true, Color.White);
             sprite.isCulledOnScreen = true;
             sprite.Scale = new Vector2(inputSettings.keyCodes[i] * 1.6f / sprite.textureWidth, 1);
             trackPosition += inputSettings.keyCodes[i];
@@ -162,19 +162,19 @@ internal class ScorePlayfield : GameplayObject
         lightingSprites = new AnimatedSprite[ColumnLayout.ColumnCount];
         for (int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            lightingSprites[i] = new AnimatedSprite(SkinManager.cpf(Module1.rx<string>(602912149), destinationSource, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
+            lightingSprites[i] = new AnimatedSprite(SkinManager.LoadAnimation(Module1.rx<string>(602912149), destinationSource, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
             // The 140 here matches the 140 ms release fade in CheckPlayerFlag.
-            lightingSprites[i].cdcLf1TRKsf_f4TMdincBuYCtkbVXvO6uGCCiPoC0c5p(140f / lightingSprites[i].FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg);
+            lightingSprites[i].SetFrameDelay(140f / lightingSprites[i].FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg);
             lightingSprites[i].isCulledOnScreen = true;
             lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
-            lightingSprites[i].T8cpSWrNJEvSvIpQyXzwT8o = LoopMode.LoopForever;
+            lightingSprites[i].LoopType = LoopMode.LoopForever;
             lightingSprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / lightingSprites[i].textureWidth, 1);
             Beatmap.SpriteManager.AddSprite(lightingSprites[i]);
         }
 
         for(int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            var keyLabel = new TextSprite(KeyBindings.agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { U3Lw0LiDNieRqXPS7WL5OTE = true };
+            var keyLabel = new TextSprite(KeyBindings.agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { TextBold = true };
             keyLabel.Anchor = Anchor.Centre;
             // Labels stay fully visible for 500 ms and then fade to 0 over the next 3000 ms.
             keyLabel.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 500, GameHost.Time + 3500));
@@ -195,7 +195,7 @@ internal class ScorePlayfield : GameplayObject
             {
                 keySprites[i].Texture = pressedKeyTextures[i];
                 lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
-                lightingSprites[i].Texture = lightingSprites[i].h73ErM1_4J03NPhb63s1NpBS8KwzrvRWUhLiwqJM1OeH[0];
+                lightingSprites[i].Texture = lightingSprites[i].Textures[0];
 
                 lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 10, FadeDirection.Out));
             }
@@ -203,7 +203,7 @@ internal class ScorePlayfield : GameplayObject
             {
                 keySprites[i].Texture = keyTextures[i];
                 lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = true;
-                lightingSprites[i].bwc();
+                lightingSprites[i].ResetAnimation();
 
                 lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 140, FadeDirection.Out));
             }
@@ -261,7 +261,7 @@ internal class ScorePlayfield : GameplayObject
                   GameplayComponent.AllowScoreSubmission = false;
               }, true);
 
-            OverlaySprite = new AnimatedSprite2(SkinManager.cph(Module1.sa<string>(-320328876)), FieldType.Gamefield640x480, Anchor.CentreLeft, RestartTarget.Game, new Vector2(0, 220), 1, true, Color.White) { scaleValue = 1.4f };
+            OverlaySprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-320328876)), FieldType.Gamefield640x480, Anchor.CentreLeft, RestartTarget.Game, new Vector2(0, 220), 1, true, Color.White) { scaleValue = 1.4f };
             Storyboard.AddSprite(OverlaySprite);
         }
     }
@@ -272,8 +272,8 @@ internal class ScorePlayfield : GameplayObject
         if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Flashlight))
         {
             if (OverlaySprite.Texture == null ||
-                (GameHost.UseOpenGl && !OverlaySprite.Texture.mISE3JOul0X24E3Pg3Crzvc.TbytFVdKBn6qK9Vov5EuesY) || 
-                (GameHost.UseDirectX && OverlaySprite.Texture.yLBbdTcZFwuS2H5QHPSdoO0 == null))
+                (GameHost.UseOpenGl && !OverlaySprite.Texture.GlTexture.IsValid) || 
+                (GameHost.UseDirectX && OverlaySprite.Texture.XnaTexture == null))
             {
                 // czr is cleared before reporting, so the notification, message and eoi call
                 // happen at most once. The overlay is skipped on every failing frame.

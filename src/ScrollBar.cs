@@ -168,6 +168,14 @@ internal class ScrollBar : GameComponent
         Track.Alpha = 0f;
     }
 
+    /// <summary>
+    /// Draws what the scroll area holds.
+    /// </summary>
+    internal void DrawContent()
+    {
+        Track.DrawSprites();
+    }
+
     private void HandleClickUp(object sender, EventArgs args)
     {
         if (!IsActive)

@@ -113,7 +113,7 @@ internal class HighlightOverlay : IDisposable
 		isClickable = newbox;
 		isVisible = false;
 		Color col = newbox ? highlightColor : dimColor;
-		sprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(-1058697080)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(point.X, point.Y), 1f, true, Color.TransparentBlack, null);
+		sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1058697080)), FieldType.Gamefield640x480, Anchor.TopLeft, RestartTarget.Game, new Vector2(point.X, point.Y), 1f, true, Color.TransparentBlack, null);
 		sprite.isCulledOnScreen = true;
 		sprite.Scale = new Vector2((float)pos.X / 16f, (float)pos.Y / 16f);
 		sprite.pendingTransformations = new List<Transformation>();
@@ -220,8 +220,8 @@ internal class MessageTicker : IDisposable
 	{
 		textTemplate = new TextSprite("", 14f, new Vector2((float)(GameHost.WindowWidth / 2), 240f), 1f, true, Color.White);
 		textTemplate.Anchor = Anchor.Centre;
-		spinnerSprites.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(131999233)), Vector2.Zero, 1f, true, Color.White));
-		spinner = new AnimatedSprite2(SkinManager.Load(Module1.rw<string>(1097850319)), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, 70f), 1f, true, Color.White);
+		spinnerSprites.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(131999233)), Vector2.Zero, 1f, true, Color.White));
+		spinner = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(1097850319)), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, 70f), 1f, true, Color.White);
 		// One full turn every 1500 ms, looped.
 		Transformation rotation = new Transformation(TransformationType.Rotation, 0f, (float)Math.PI * 2f, GameHost.Time, GameHost.Time + 1500);
 		rotation.Loop = true;

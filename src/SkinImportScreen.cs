@@ -45,10 +45,10 @@ internal class SkinImportScreen : ScoreListComponent
         TextButton i = new TextButton(TextStorage.Ui.MainMenu.Select.SelectSample,
             new Vector2(40, 440), new Vector2(240, 30), 1f, Color.Gray, delegate (object n, EventArgs o) { RunBenchmark(); });
 
-        entries.AddRange(i.Drawables);
+        entries.AddRange(i.Buttons);
         i = new TextButton(TextStorage.Ui.Select.LoadFile, new Vector2(
             360, 440), new Vector2(240, 30), 1, Color.Orange, delegate (object x, EventArgs e) { SelectFile(); });
-        entries.AddRange(i.Drawables);
+        entries.AddRange(i.Buttons);
 
         string[] result = Directory.GetFiles(beatmaps, "*.osz", SearchOption.AllDirectories);
 
@@ -168,7 +168,7 @@ internal class SkinImportScreen : ScoreListComponent
                         // first index that fails to load.
                         string framePath = itemState.FilePath.Replace("[0]", (skinindex++)+".osu");
 
-                        SkinTexture skindoll = SkinManager.Load(framePath, true, true, true, SkinSource.Beatmap);
+                        SkinTexture skindoll = SkinManager.LoadTexture(framePath, true, true, true, SkinSource.Beatmap);
                         if (skindoll == null)
                             break;
 
@@ -189,7 +189,7 @@ internal class SkinImportScreen : ScoreListComponent
                         // wide texture gets a scale of 0.5.
                         newSkinDolls.scaleValue = 98F / Math.Max(newSkinDolls.textureWidth, newSkinDolls.textureHeight);
 
-                        playModeSelector.Track.Add(newSkinDolls);
+                        playModeSelector.Track.AddSprite(newSkinDolls);
 
                         itemState.Item = newSkinDolls;
 
@@ -207,11 +207,11 @@ internal class SkinImportScreen : ScoreListComponent
                 // there aren't multiple skin files 
                 if (itemState.Item == null)
                 {
-                    itemState.Item = new AnimatedSprite2(SkinManager.Load(itemState.FilePath, true, true, true, SkinSource.Beatmap), FieldType.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White);
+                    itemState.Item = new AnimatedSprite2(SkinManager.LoadTexture(itemState.FilePath, true, true, true, SkinSource.Beatmap), FieldType.StandardGamefieldScale, Anchor.Centre, RestartTarget.Game, new Vector2(state, buttxd), 0.98F, true, Color.White);
                     itemState.Item.scaleValue = 98F / Math.Max(itemState.Item.textureWidth,
                         itemState.Item.textureHeight);
 
-                    playModeSelector.Track.Add(itemState.Item);
+                    playModeSelector.Track.AddSprite(itemState.Item);
                 }
 
                 // background frame
@@ -224,7 +224,7 @@ internal class SkinImportScreen : ScoreListComponent
                 bframe.isActive = true;
                 bframe.Scale = new Vector2(100, 100);
 
-                playModeSelector.Track.Add(bframe);
+                playModeSelector.Track.AddSprite(bframe);
 
                 TextSprite selectedFileLabel = new TextSprite(itemState.FilePath,
                         8f,
@@ -236,13 +236,13 @@ internal class SkinImportScreen : ScoreListComponent
 
                 selectedFileLabel.BackgroundShadow = true;
 
-                playModeSelector.Track.Add(selectedFileLabel);
+                playModeSelector.Track.AddSprite(selectedFileLabel);
 
                 filesToPlay.RemoveAt(0);
             }
 
             // The scrollable extent always reaches one cell past the newest preview.
-            playModeSelector.UpdateLayout(new Vector2(state + 100, buttxd + 100));
+            playModeSelector.SetContentSize(new Vector2(state + 100, buttxd + 100));
 
             startedPlayingWhen = GameHost.Time;
             if (filesToPlay.Count == 0)

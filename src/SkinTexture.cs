@@ -52,7 +52,7 @@ internal class SkinTexture : IDisposable
     /// </summary>
     internal static SkinTexture FromStream(Stream stream, string key)
     {
-        Texture2D texture = Texture2D.FromFile(GameHost.GraphicsManager != null ? GameHost.GraphicsManager.GraphicsDevice : null, stream);
+        Texture2D texture = Texture2D.FromFile(SkinManager.Device, stream);
         SkinTexture skinTexture = new SkinTexture(texture);
         skinTexture.AssetKey = key;
         skinTexture.AssetName = key;

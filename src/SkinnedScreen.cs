@@ -27,12 +27,12 @@ internal class SkinnedScreen : ClockControl
 
     protected override SkinTexture[] GetTextureNames(string skinTargetName)
     {
-        return SkinManager.LoadAllSources(skinTargetName, SkinSource.Osu | SkinSource.Skin, true);
+        return SkinManager.LoadAnimation(skinTargetName, SkinSource.Osu | SkinSource.Skin, true);
     }
 
     protected override SkinTexture GetTextureName(string skinTargetName)
     {
-        return SkinManager.Load(skinTargetName, SkinSource.Osu | SkinSource.Skin);
+        return SkinManager.LoadTexture(skinTargetName, SkinSource.Osu | SkinSource.Skin);
     }
 
     internal override void OnVisualClick()

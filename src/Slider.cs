@@ -97,7 +97,7 @@ internal partial class Slider : IDisposable {
     trackSprite.isCulledOnScreen = true;
     trackSprite.isInteractive = true;
     trackSprite.Scale = new Vector2(length * 1.6f, 1f);
-    knobSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj(default(string)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, KnobPosition, 1f, true, Color.White, null);
+    knobSprite = new AnimatedSprite2(SkinManager.LoadTexture(default(string)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, KnobPosition, 1f, true, Color.White, null);
     knobSprite.Opacity = 0.7f;
     // The loop fades opacity between 0.7 and 1, starting from the 0.7 set just above.
     knobSprite.LoopTransformation = new Transformation(TransformationType.Fade, 0.7f, 1f, 0, 50);
@@ -186,5 +186,29 @@ internal partial class Slider : IDisposable {
 
   internal void StopTracking() {
     isTracking = false;
+  }
+
+  /// <summary>
+  /// Sets the range and the value in it, without raising ValueChanged.
+  /// </summary>
+  internal void SetRange(double min, double max, double value) {
+    minValue = min;
+    maxValue = max;
+    currentValue = value;
+    knobSprite.Position = KnobPosition;
+  }
+
+  /// <summary>
+  /// Moves the knob to the value and raises ValueChanged when it differs from the current one.
+  /// </summary>
+  internal void SetValue(double value) {
+    if (value == currentValue) {
+      return;
+    }
+    currentValue = value;
+    knobSprite.Position = KnobPosition;
+    if (ValueChanged != null) {
+      ValueChanged(this, EventArgs.Empty);
+    }
   }
 }

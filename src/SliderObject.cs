@@ -169,7 +169,7 @@ internal class SliderObject : SliderObjectBase
 		InitializeFadeSprites();
 		BodySprite = new AnimatedSprite(SkinManager.LoadTexture(Module1.rw<string>(971176345)), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, Position, 0.99f, false, Color.TransparentWhite, this);
 		BodySprite.ResetAnimation();
-		SkinTexture[] ballFrames = SkinManager.LoadAll(Module1.rz<string>(-1913610641), SkinSource.All, false);
+		SkinTexture[] ballFrames = SkinManager.LoadAnimation(Module1.rz<string>(-1913610641), SkinSource.All, false);
 		BallSprite = new AnimatedSprite(ballFrames, FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, Position, 0.99f, false, Color.White, this);
 		BallSprite.isPixelSnapped = true;
 	}
@@ -718,7 +718,7 @@ internal class SliderObject : SliderObjectBase
 					{
 						float amount = 1f - (float)(num19 / (double)Vector2.Distance(value5, zero));
 						Vector2 pos = value5 + (zero - value5) * amount;
-						AnimatedSprite2 item5 = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(271757970), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, pos, SpriteManager3.ComputeLowTint(StartTime - 5), false, Color.White, this);
+						AnimatedSprite2 item5 = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(271757970), true, false, true, SkinSource.All), FieldType.Gamefield512x384, Anchor.Centre, RestartTarget.Audio, pos, SpriteManager3.ComputeLowTint(StartTime - 5), false, Color.White, this);
 						if (flag4)
 						{
 							((List<Transformation>)item5.transformations).Add(new Transformation(TransformationType.Fade, 0f, 1f, StartTime - BeatmapData.TickPreEmpt, StartTime - BeatmapData.TickPreEmpt + BeatmapData.FadeInTime));
@@ -819,7 +819,7 @@ internal class SliderObject : SliderObjectBase
 		}
 		ReleaseRenderTarget();
 		List<Segment> list = new List<Segment>();
-		bool hasBorderColour = SkinManager.LoadColour(Module1.sa<string>(-1844636923), true).A > 0;
+		bool hasBorderColour = SkinManager.GetColour(Module1.sa<string>(-1844636923), true).A > 0;
 		int num = 0;
 		bool flag = false;
 		// Snaking progress runs from 0 to 1 over the first third of the pre-empt window. Example:
@@ -1029,11 +1029,11 @@ internal class SliderObject : SliderObjectBase
 			}
 			if (Selected)
 			{
-				SkinManager.SliderRenderer.DrawSelected(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth, UsesDefaultSamples ? new Color(49, 151, 255) : new Color(229, 44, 44));
+				SkinManager.SliderRenderer.DrawSpriteRepeatTinted(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth, UsesDefaultSamples ? new Color(49, 151, 255) : new Color(229, 44, 44));
 			}
 			else
 			{
-				SkinManager.SliderRenderer.Draw(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth);
+				SkinManager.SliderRenderer.DrawSpriteRepeat(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth);
 			}
 			GameHost.SpriteBatch.GraphicsDevice.RenderState.AlphaBlendEnable = true;
 			GameHost.GraphicsManager.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = false;
@@ -1045,10 +1045,10 @@ internal class SliderObject : SliderObjectBase
 			GameHost.SpriteBatch.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = true;
 			GameHost.SpriteBatch.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.One;
 			GameHost.SpriteBatch.GraphicsDevice.RenderState.AlphaDestinationBlend = Blend.InverseSourceAlpha;
-			GameHost.SpriteBatch.Draw(SkinManager.Load(Module1.rz<string>(1518587141), true, false, true, SkinSource.All).XnaTexture, end, null, StartCircle.BodySprite.Colour, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.3f);
-			GameHost.SpriteBatch.Draw(SkinManager.Load(Module1.rz<string>(177605430), true, false, true, SkinSource.All).XnaTexture, end, null, Color.White, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.4f);
-			GameHost.SpriteBatch.Draw(SkinManager.Load(Module1.rw<string>(1922352405), true, false, true, SkinSource.All).XnaTexture, vector, null, StartCircle.BodySprite.Colour, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.5f);
-			GameHost.SpriteBatch.Draw(SkinManager.Load(Module1.rw<string>(-1458126396), true, false, true, SkinSource.All).XnaTexture, vector, null, Color.White, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.6f);
+			GameHost.SpriteBatch.Draw(SkinManager.LoadTexture(Module1.rz<string>(1518587141), true, false, true, SkinSource.All).XnaTexture, end, null, StartCircle.BodySprite.Colour, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.3f);
+			GameHost.SpriteBatch.Draw(SkinManager.LoadTexture(Module1.rz<string>(177605430), true, false, true, SkinSource.All).XnaTexture, end, null, Color.White, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.4f);
+			GameHost.SpriteBatch.Draw(SkinManager.LoadTexture(Module1.rw<string>(1922352405), true, false, true, SkinSource.All).XnaTexture, vector, null, StartCircle.BodySprite.Colour, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.5f);
+			GameHost.SpriteBatch.Draw(SkinManager.LoadTexture(Module1.rw<string>(-1458126396), true, false, true, SkinSource.All).XnaTexture, vector, null, Color.White, 0f, texCoord, BeatmapData.SpriteScale, SpriteEffects.None, 0.6f);
 			GameHost.SpriteBatch.End();
 			GameHost.GraphicsManager.GraphicsDevice.ResolveRenderTarget(0);
 			if (RenderSprite == null)
@@ -1062,7 +1062,7 @@ internal class SliderObject : SliderObjectBase
 			{
 				RenderSprite.Texture = new SkinTexture(renderTarget.GetTexture());
 				RenderSprite.Position = new Vector2((float)left, (float)top);
-				RenderSprite.Depth = SpriteManager3.ComputeLowTint(EndTime + 10);
+				RenderSprite.DrawDepth = SpriteManager3.ComputeLowTint(EndTime + 10);
 			}
 			GameHost.GraphicsManager.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
 			RenderSprite.offsetX = num11;
@@ -1086,29 +1086,29 @@ internal class SliderObject : SliderObjectBase
 			Gl.glClear(256u);
 			if (Selected)
 			{
-				SkinManager.SliderRenderer.DrawSelected(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth, UsesDefaultSamples ? new Color(49, 151, 255) : new Color(229, 44, 44));
+				SkinManager.SliderRenderer.DrawSpriteRepeatTinted(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth, UsesDefaultSamples ? new Color(49, 151, 255) : new Color(229, 44, 44));
 			}
 			else
 			{
-				SkinManager.SliderRenderer.Draw(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth);
+				SkinManager.SliderRenderer.DrawSpriteRepeat(list, null, BeatmapData.HitObjectRadius * GameHost.FieldRatio, depth);
 			}
 			Vector2 origin = new Vector2((float)BeatmapData.SpriteScale, (float)BeatmapData.SpriteScale);
-			SkinTexture pixel = SkinManager.Load(Module1.rw<string>(1922352405), true, false, true, SkinSource.All);
-			SkinTexture pixel2 = SkinManager.Load(Module1.sa<string>(1285119269), true, false, true, SkinSource.All);
+			SkinTexture pixel = SkinManager.LoadTexture(Module1.rw<string>(1922352405), true, false, true, SkinSource.All);
+			SkinTexture pixel2 = SkinManager.LoadTexture(Module1.sa<string>(1285119269), true, false, true, SkinSource.All);
 			// The first pass writes colour channels only and the second writes alpha only, with a
 			// different blend, for the same four sprites.
 			Gl.glColorMask(255, 255, 255, 0);
 			Gl.glBlendFunc(770u, 771u);
-			pixel.NativeTexture.Draw(end, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel2.NativeTexture.Draw(end, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel.NativeTexture.Draw(vector, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel2.NativeTexture.Draw(vector, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel.GlTexture.Draw(end, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel2.GlTexture.Draw(end, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel.GlTexture.Draw(vector, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel2.GlTexture.Draw(vector, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
 			Gl.glColorMask(0, 0, 0, 255);
 			Gl.glBlendFunc(1u, 771u);
-			pixel.NativeTexture.Draw(end, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel2.NativeTexture.Draw(end, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel.NativeTexture.Draw(vector, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
-			pixel2.NativeTexture.Draw(vector, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel.GlTexture.Draw(end, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel2.GlTexture.Draw(end, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel.GlTexture.Draw(vector, texCoord, Colour, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
+			pixel2.GlTexture.Draw(vector, texCoord, Color.White, origin, 0f, new Rectangle?(new Rectangle(0, 0, pixel.Width, pixel.Height)), SpriteEffects.None);
 			Gl.glColorMask(255, 255, 255, 255);
 			int value3 = 0;
 			int[] array = new int[1];
@@ -1136,7 +1136,7 @@ internal class SliderObject : SliderObjectBase
 				glTexture2.SetId(value3);
 				RenderSprite.Texture = new SkinTexture(null, glTexture2, num14, num15);
 				RenderSprite.Position = new Vector2((float)left, (float)top);
-				RenderSprite.Depth = SpriteManager3.ComputeLowTint(EndTime + 10);
+				RenderSprite.DrawDepth = SpriteManager3.ComputeLowTint(EndTime + 10);
 			}
 			GlConstants.RestoreViewport();
 		}

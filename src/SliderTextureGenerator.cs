@@ -84,10 +84,10 @@ internal class SliderTextureGenerator : TextureGeneratorBase {
     }
 
     private Microsoft.Xna.Framework.Graphics.Texture2D BuildTexture(Microsoft.Xna.Framework.Graphics.Color borderColor, Microsoft.Xna.Framework.Graphics.Color innerColor, Microsoft.Xna.Framework.Graphics.Color outerColor) {
-        // Ramp half-width is 0.5 / aoruAy51iELrZnz4w1KCO8KqD9PgGPI6vj8rGU7NWWFt, clamped to
+        // Ramp half-width is 0.5 / BodyWidth, clamped to
         // 0.01171875..0.0625, i.e. 1.5 to 8 texels of 128. A value of 20 gives 0.025, about 3.2
         // texels.
-        float num = global::System.Math.Min(global::System.Math.Max(0.5f / this.aoruAy51iELrZnz4w1KCO8KqD9PgGPI6vj8rGU7NWWFt, 0.0117187500f), 0.0625f);
+        float num = global::System.Math.Min(global::System.Math.Max(0.5f / this.BodyWidth, 0.0117187500f), 0.0625f);
         // The shadow is black at alpha 64.
         Microsoft.Xna.Framework.Graphics.Color black = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 64);
         return this.RenderGradientTexture(black, borderColor, innerColor, outerColor, num);

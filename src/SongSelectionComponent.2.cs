@@ -205,7 +205,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     {
         // Cleared before any guard, so it is reset even when input is ignored.
         isFiltered = false;
-        if (SpriteManager3.IsBlocked)
+        if (SpriteManager3.ClickHandled)
         {
             return;
         }

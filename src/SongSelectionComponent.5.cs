@@ -108,7 +108,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             if (hovering || !ConfigManager.KeyboardSnap) {
                 if (IsInitialized) {
                     if (!ChatComponent.IsLoaded || !ChatComponent.InMultiplayerRoom) {
-                        if (!isExpanded && !focusSound.IsFinished && !isLayoutDone && beatIndex == 0 && !SpriteManager3.IsBlocked) {
+                        if (!isExpanded && !focusSound.IsFinished && !isLayoutDone && beatIndex == 0 && !SpriteManager3.ClickHandled) {
                             handled = true;
                             if (InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed) {
                                 // The right button seeks absolutely. With a window height of 480
@@ -289,7 +289,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                             @add.Position = target;
                         }
                     } else {
-                        Microsoft.Xna.Framework.Vector2 current = SpriteManager3.Interpolate(node.TitleSprite.Position, target, (float)GameHost.ElapsedTime / 2f, 0d, delayFrames, FadeDirection.In);
+                        Microsoft.Xna.Framework.Vector2 current = SpriteManager3.InterpolateVector(node.TitleSprite.Position, target, (float)GameHost.ElapsedTime / 2f, 0d, delayFrames, FadeDirection.In);
                         int moveCount;
                         bool clipped;
                         {

@@ -456,14 +456,14 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 if (current.SubtitleText != null)
                 {
                     current.SubtitleText.Colour = ScoreNode.HighlightColor;
-                    current.SubtitleText.U3Lw0LiDNieRqXPS7WL5OTE = true;
+                    current.SubtitleText.TextBold = true;
                     current.SubtitleText.hasTextChanged = true;
                 }
 
                 if (current.ArtistText != null)
                 {
                     current.ArtistText.Colour = ScoreNode.HighlightColor;
-                    current.ArtistText.U3Lw0LiDNieRqXPS7WL5OTE = true;
+                    current.ArtistText.TextBold = true;
                     current.ArtistText.hasTextChanged = true;
                 }
 
@@ -480,14 +480,14 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     if (previous.SubtitleText != null)
                     {
                         previous.SubtitleText.Colour = ScoreNode.DefaultColor;
-                        previous.SubtitleText.U3Lw0LiDNieRqXPS7WL5OTE = false;
+                        previous.SubtitleText.TextBold = false;
                         previous.SubtitleText.hasTextChanged = true;
                     }
 
                     if (previous.ArtistText != null)
                     {
                         previous.ArtistText.Colour = ScoreNode.DefaultColor;
-                        previous.ArtistText.U3Lw0LiDNieRqXPS7WL5OTE = false;
+                        previous.ArtistText.TextBold = false;
                         previous.ArtistText.hasTextChanged = true;
                     }
 

@@ -95,9 +95,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     // Ranked is a 400 ms pulse: it grows from 0.92 to 1.4 over 200 ms, then
                     // settles back to 1 over the next 200 ms.
                     Transformation grow = new Transformation(TransformationType.Scale, 0.92f, 1.4f, GameHost.Time, GameHost.Time + 200);
-                    grow.Direction = FadeDirection.Out;
+                    grow.Easing = FadeDirection.Out;
                     Transformation shrink = new Transformation(TransformationType.Scale, 1.4f, 1f, GameHost.Time + 200, GameHost.Time + 400);
-                    shrink.Direction = FadeDirection.Out;
+                    shrink.Easing = FadeDirection.Out;
                     bottomSound.transformations.Add(grow);
                     bottomSound.transformations.Add(shrink);
                     texture = exitState;
@@ -109,9 +109,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     // Approved turns from -0.4 to 0 while shrinking from 1.4 to 1, both over the
                     // same 400 ms.
                     Transformation rotate = new Transformation(TransformationType.Rotation, -0.4f, 0f, GameHost.Time, GameHost.Time + 400);
-                    rotate.Direction = FadeDirection.In;
+                    rotate.Easing = FadeDirection.In;
                     Transformation scale = new Transformation(TransformationType.Scale, 1.4f, 1f, GameHost.Time, GameHost.Time + 400);
-                    scale.Direction = FadeDirection.In;
+                    scale.Easing = FadeDirection.In;
                     bottomSound.transformations.Add(rotate);
                     bottomSound.transformations.Add(scale);
                     break;
@@ -120,7 +120,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 {
                     bottomSound.FadeOut(500);
                     Transformation shrinkOut = new Transformation(TransformationType.Scale, 1f, 0.8f, GameHost.Time, GameHost.Time + 500);
-                    shrinkOut.Direction = FadeDirection.In;
+                    shrinkOut.Easing = FadeDirection.In;
                     bottomSound.transformations.Add(shrinkOut);
                     // NotSubmitted fades out over 500 ms and skips the fade-in below.
                     fadeIn = false;

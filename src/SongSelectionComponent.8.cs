@@ -336,7 +336,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         for (int i = 0; i < 10; i++)
         {
-            AnimatedSprite2 star = new AnimatedSprite2 (SkinManager.LoadSkinTexture ("element-circle"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2 (10 + i * 20, 60f), 0.97f, true, Microsoft.Xna.Framework.Graphics.Color.Yellow)
+            AnimatedSprite2 star = new AnimatedSprite2 (SkinManager.LoadTexture ("element-circle"), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2 (10 + i * 20, 60f), 0.97f, true, Microsoft.Xna.Framework.Graphics.Color.Yellow)
             {
                 scaleValue = 0.6f,
                 Opacity = 0f

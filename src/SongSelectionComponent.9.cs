@@ -104,7 +104,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 		{
 			sprite.hasAnimations = false;
 			sprite.LoopTransformation = null;
-			sprite.Depth -= 0.01f;
+			sprite.DrawDepth -= 0.01f;
 			sprite.FadeOut(100);
 			sprite.isFlipped = false;
 		});

@@ -97,9 +97,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         this.balanceSetter = new TextSprite(string.Empty, 8f, new Vector2(1f, 48f), Vector2.Zero, 1f, true, Color.White, false);
         this.balanceSetter.BackgroundColour = Color.Black;
         this.audioSample.AddSprite(this.balanceSetter);
-        this.exitState = SkinManager.Load(Module1.rz<string>(-37029421));
-        this.centerIcon = SkinManager.Load(Module1.ry<string>(710575107));
-        this.enterState = SkinManager.Load(Module1.sa<string>(-1424577695));
+        this.exitState = SkinManager.LoadTexture(Module1.rz<string>(-37029421));
+        this.centerIcon = SkinManager.LoadTexture(Module1.ry<string>(710575107));
+        this.enterState = SkinManager.LoadTexture(Module1.sa<string>(-1424577695));
         this.bottomSound = new AnimatedSprite2(this.exitState, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(12f, 12f), 0.78f, true, Color.TransparentWhite);
         this.audioSample.AddSprite(this.bottomSound);
         // A one-pixel white texture scaled to the window size covers the whole window. It starts
@@ -210,8 +210,8 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 GameHost.LocalUser.BuildSprites(new Vector2(328f, 429f), false, 0);
                 this.audioSample.AddSpriteList(GameHost.LocalUser.Sprites);
             }
-            this.checkedIcon = SkinManager.Load(Module1.ry<string>(1676679662));
-            this.rightIcon = SkinManager.Load(Module1.ry<string>(1878553354));
+            this.checkedIcon = SkinManager.LoadTexture(Module1.ry<string>(1676679662));
+            this.rightIcon = SkinManager.LoadTexture(Module1.ry<string>(1878553354));
             // Toolbar icons are spaced 18 apart at y 82, giving x values of 142, 160, 178 and 196.
             // The main-menu button at 214 continues the same row.
             int buttonX = 142;
@@ -224,14 +224,14 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             this.toggleButton.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
             this.audioSample.AddSprite(this.toggleButton);
             buttonX += buttonSpacing;
-            this.infoSound = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-1964335904)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
+            this.infoSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-1964335904)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
             this.infoSound.Completed += this.OnRefreshRequested;
             this.infoSound.hasAnimations = true;
             this.infoSound.assetName = Messages.RefreshTooltip;
             this.infoSound.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
             this.audioSample.AddSprite(this.infoSound);
             buttonX += buttonSpacing;
-            this.nextPageArrow = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(1474805970)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
+            this.nextPageArrow = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(1474805970)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
             this.nextPageArrow.Completed += delegate(object sender, EventArgs args)
             {
                 this.StepPageForward();
@@ -241,7 +241,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             this.nextPageArrow.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
             this.audioSample.AddSprite(this.nextPageArrow);
             buttonX += buttonSpacing;
-            this.bannerSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(-1499737593)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
+            this.bannerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-1499737593)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2((float)buttonX, 82f), 0.95f, true, Color.TransparentWhite);
             this.bannerSprite.Completed += delegate(object sender, EventArgs args)
             {
                 this.CommitScoreResults();
@@ -256,26 +256,26 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             // Outside play and multiplayer selection, active mods are reset to none and only the
             // mode image is shown.
             ModFlags.ActiveMods = Mods.None;
-            AnimatedSprite2 modeSprite = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(1388403883)), new Vector2(5f, 110f), 0.5f, true, Color.White);
+            AnimatedSprite2 modeSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1388403883)), new Vector2(5f, 110f), 0.5f, true, Color.White);
             this.audioSample.AddSprite(modeSprite);
         }
-        this.loadSound = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(-1570411812)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(214f, 82f), 0.95f, true, Color.TransparentWhite);
+        this.loadSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1570411812)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(214f, 82f), 0.95f, true, Color.TransparentWhite);
         this.loadSound.Completed += this.ShowMainMenu;
         this.loadSound.hasAnimations = true;
         this.loadSound.assetName = Messages.MainMenuTooltip;
         this.loadSound.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
         this.audioSample.AddSprite(this.loadSound);
-        this.backgroundSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(600918615)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 0.95f, true, Color.White)
+        this.backgroundSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(600918615)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 0.95f, true, Color.White)
         {
             scaleValue = 0.4f
         };
         this.audioSample.AddSprite(this.backgroundSprite);
-        this.hoverSound = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(233589287)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 0.96f, true, Color.White);
+        this.hoverSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(233589287)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 0.96f, true, Color.White);
         this.hoverSound.scaleValue = 0.4f;
         this.audioSample.AddSprite(this.hoverSound);
         this.focusSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(24051230), true, false, true, SkinSource.All), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(460f, 250f), 0.5f, true, Color.White);
         this.audioSample.AddSprite(this.focusSound);
-        this.focusSound = new AnimatedSprite2(SkinManager.Load(Module1.sa<string>(-481159816)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 1f, true, new Color(255, 255, 255, 1));
+        this.focusSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-481159816)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(40f, 450f), 1f, true, new Color(255, 255, 255, 1));
         this.focusSound.Completed += this.OnLogoPressed;
         this.focusSound.hasAnimations = true;
         this.focusSound.scaleValue = 0.55f;
@@ -295,14 +295,14 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             Loop = true,
             LoopDelay = 300,
-            Tag = 2001
+            TagNumeric = 2001
         };
         arrowSprite.transformations.Add(transformation);
         transformation = new Transformation(TransformationType.MovementX, arrowSprite.Position.X + 25f, arrowSprite.Position.X, GameHost.Time + 600, GameHost.Time + 900, FadeDirection.Out)
         {
             Loop = true,
             LoopDelay = 300,
-            Tag = 2002
+            TagNumeric = 2002
         };
         arrowSprite.transformations.Add(transformation);
         this.audioSample.AddSprite(arrowSprite);
@@ -325,7 +325,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             try
             {
-                customBackground = SkinManager.Load(Module1.sa<string>(1029750595));
+                customBackground = SkinManager.LoadTexture(Module1.sa<string>(1029750595));
             }
             catch
             {
@@ -456,7 +456,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         };
         this.firstOptionToggle = new ToggleButton(this.audioSample, Messages.FirstFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, ConfigManager.FirstFilterOption)
         {
-            Tooltip = Messages.FirstFilterOptionTooltip
+            Caption = Messages.FirstFilterOptionTooltip
         };
         this.firstOptionToggle.StatusChanged += delegate(object sender, bool status)
         {
@@ -464,7 +464,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         };
         this.menuRowFive = new ToggleButton(this.audioSample, Messages.SecondFilterOptionLabel, 0.8f, new Vector2(280f, 420f), 0.82f, ConfigManager.SecondFilterOption)
         {
-            Tooltip = Messages.SecondFilterOptionTooltip
+            Caption = Messages.SecondFilterOptionTooltip
         };
         this.menuRowFive.StatusChanged += delegate(object sender, bool status)
         {
@@ -498,9 +498,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         this.scrollSetter.TextBold = true;
         this.scrollSetter.LayoutMode = FieldType.StandardNoScaleSnapRight;
         this.audioSample.AddSprite(this.scrollSetter);
-        this.overlaySprite = new AnimatedSprite2(SkinManager.Load(Module1.rx<string>(-1983557794)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(14f, 46f), 0.69f, true, new Color(0, 0, 0, 102));
+        this.overlaySprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1983557794)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Vector2(14f, 46f), 0.69f, true, new Color(0, 0, 0, 102));
         this.audioSample.AddSprite(this.overlaySprite);
-        panelSprite = new AnimatedSprite2(SkinManager.Load(Module1.ry<string>(1015438822)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 0f), 0.7f, true, Color.White)
+        panelSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(1015438822)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 0f), 0.7f, true, Color.White)
         {
             hasAnimations = false
         };
@@ -512,7 +512,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             hasAnimations = true
         };
         this.audioSample.AddSprite(panelSprite);
-        panelSprite = new AnimatedSprite2(SkinManager.Load(Module1.rz<string>(1004107376)), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Vector2(0f, 480f), 0.7f, true, Color.White);
+        panelSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1004107376)), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Game, new Vector2(0f, 480f), 0.7f, true, Color.White);
         // The panel's X scale is WindowWidth / WindowRatio / (layoutWidth × 0.625). For example,
         // 1280 / 2 / (640 × 0.625 = 400) gives 1.6.
         panelSprite.Scale = new Vector2(GameHost.WindowWidth / GameHost.WindowRatio / (panelSprite.layoutWidth * 0.625f), 1f);

@@ -106,7 +106,7 @@ class Spinner : HoldObjectBase
         // game.
         Color skinColour = GameHost.CurrentMode == GameMode.Play && (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SpunOut) || GameplayComponent.IsAutopilotEnabled) ? (Color.Gray) : (Color.White);
         SkinTexture spinWaitTexture;
-        if (GameHost.CurrentMode == GameMode.Play && SkinManager.Config.ShowLetterbox)
+        if (GameHost.CurrentMode == GameMode.Play && SkinManager.Current.ShowLetterbox)
         {
             AnimatedSprite2 bar = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(0, 0), SpriteManager3.NormalizeTime(StartTime - 1), false, Color.Black);
             bar.scaleValue = 1.6f;
@@ -141,7 +141,7 @@ class Spinner : HoldObjectBase
         if (GameHost.CurrentMode == GameMode.Play)
         {
             hintSprite = new AnimatedSprite2(SkinManager.LoadTexture("dgu", true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(233, 445), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
-            rpmText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, FieldType.Standard, Anchor.TopRight, RestartTarget.Audio, new Vector2(400, 448), SpriteManager3.NormalizeTime(StartTime + 4), false, skinColour);
+            rpmText = new TextSprite2("", SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.TopRight, RestartTarget.Audio, new Vector2(400, 448), SpriteManager3.NormalizeTime(StartTime + 4), false, skinColour);
             rpmText.scaleValue = 0.9f;
             SpriteCollection.Add(rpmText);
             SpriteCollection.Add(hintSprite);
@@ -163,7 +163,7 @@ class Spinner : HoldObjectBase
         {
             SpriteCollection.Add(scaleSprite);
         }
-        bonusText = new TextSprite2("", SkinManager.Config.TextFont, SkinManager.Config.TextSize, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 299), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
+        bonusText = new TextSprite2("", SkinManager.Current.ScoreFont, SkinManager.Current.ScoreFontOverlap, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(320, baseY + 299), SpriteManager3.NormalizeTime(StartTime + 3), false, skinColour);
         SpriteCollection.Add(bonusText);
     }
 
@@ -285,7 +285,7 @@ class Spinner : HoldObjectBase
         {
             // In Edit mode the disc animates through requiredSpins half-turns and spinStep follows
             // the clock, not the input.
-            rotationTransform.EndValue = (float)(requiredSpins * Math.PI);
+            rotationTransform.EndFloat = (float)(requiredSpins * Math.PI);
             spinStep = (int)((Clock<int>.Read(AudioEngine.CurrentTime) - StartTime) / 1000f * BeatmapData.SpinnerRotationRatio);
         }
         else if (Clock<int>.Read(AudioEngine.CurrentTime) < EndTime && Clock<int>.Read(AudioEngine.CurrentTime) > StartTime && !GameplayComponent.ShowHitErrors)
@@ -372,7 +372,7 @@ class Spinner : HoldObjectBase
 
     void PlaySpinSound()
     {
-        if (SkinManager.Config.SpinnerFrequencyModulate)
+        if (SkinManager.Current.SpinnerFrequencyModulate)
         {
             // The pitch rises with progress: 20000 Hz at 0, 60000 at the required count, and it
             // hits the 100000 cap at twice the required count.
@@ -399,7 +399,7 @@ class Spinner : HoldObjectBase
         int ones = vol % 10;
         int hundreds = vol / 10;
 
-        if (SkinManager.Config.SpinnerNoBlink || random.NextDouble() < ones / 10f)
+        if (SkinManager.Current.SpinnerNoBlink || random.NextDouble() < ones / 10f)
         {
             hundreds += 1;
         }
@@ -572,7 +572,7 @@ class Spinner : HoldObjectBase
         {
             rotationCount++;
 
-            if (SkinManager.Config.SpinnerFrequencyModulate)
+            if (SkinManager.Current.SpinnerFrequencyModulate)
             {
                 Bass.BASS_ChannelSetAttribute(AudioEngine.SpinnerChannel, BASSAttribute.BASS_ATTRIB_FREQ, (float)Math.Min(100000, 20000 + (int)(40000f * ((float)rotationCount / requiredSpins))));
             }

@@ -930,11 +930,11 @@ internal class SpriteManager3 : IDisposable
                             float scaleFactor = sprite.scaleValue;
                             Vector2 position;
 
-                            if (sprite.Kind >= LayerElementType.Text)
+                            if (sprite.Kind >= LayerElementType.NativeText)
                             {
                                 TextSprite textSprite = sprite as TextSprite;
                                 // Empty text is not drawn unless it is aligned LeftFixed.
-                                if (string.IsNullOrEmpty(sprite.Text) && textSprite != null && textSprite.HorizontalAlign != HorizontalAnchor.LeftFixed)
+                                if (string.IsNullOrEmpty(sprite.Text) && textSprite != null && textSprite.TextAlignment != HorizontalAnchor.LeftFixed)
                                 {
                                     found = false;
                                 }
@@ -1288,7 +1288,7 @@ internal class SpriteManager3 : IDisposable
                                     }
                                 }
 
-                                if (sprite.Kind > LayerElementType.Text)
+                                if (sprite.Kind > LayerElementType.NativeText)
                                 {
                                     if (sprite.Kind == LayerElementType.SpriteText)
                                     {
@@ -1305,7 +1305,7 @@ internal class SpriteManager3 : IDisposable
                                                 // box's left edge. Its layer depth rises by 1e-05
                                                 // per character.
                                                 GameHost.SpriteBatch.Draw(textSprite.CharacterTextures[stringIndex].XnaTexture, sprite.Offset, null, sprite.displayColour,
-                                                                          sprite.rotation, Vector2.Zero, scale, sprite.FlipEffects, sprite.layerDepth + stringIndex * 1e-05f);
+                                                                          sprite.rotation, Vector2.Zero, scale, sprite.FlipEffects, sprite.DrawDepth + stringIndex * 1e-05f);
                                             }
 
                                             if (GameHost.UseOpenGl)

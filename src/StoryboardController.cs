@@ -106,7 +106,7 @@ partial class StoryboardController : System.IDisposable
         this.beatmapData = beatmapData;
 
         CurrentColour = new Color(163, 162, 255);
-        ColourSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1565041336), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, Vector2.Zero, 0, true, CurrentColour, "sb/ranking-clear-passing");
+        ColourSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1565041336), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, Vector2.Zero, 0, true, CurrentColour, "sb/ranking-clear-passing");
 
         topLetterbox = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, new Vector2(0, 0), 0.9f, true, Color.TransparentBlack);
         topLetterbox.isCulledOnScreen = true;
@@ -189,10 +189,10 @@ partial class StoryboardController : System.IDisposable
                     }
                 }
 
-                if (!ForegroundLayer.can)
+                if (!ForegroundLayer.ProcessQueue)
                     ForegroundLayer.AddSprite(element.Container);
             }
-            else if (!OverlayLayer.can)
+            else if (!OverlayLayer.ProcessQueue)
                 OverlayLayer.AddSprite(element.Container);
         }
 
@@ -248,9 +248,9 @@ partial class StoryboardController : System.IDisposable
         // [a, X, b, c]: X takes b's depth, b takes c's, and c gets a new one. Every element from
         // index to the end must have a Container.
         for (int i = index; i < count - 1; i++)
-            LayerElements[layerIndex][i].Container.yot2bIcGYNQiqV_o8c2dyns = LayerElements[layerIndex][i + 1].Container.yot2bIcGYNQiqV_o8c2dyns;
+            LayerElements[layerIndex][i].Container.DrawDepth = LayerElements[layerIndex][i + 1].Container.DrawDepth;
 
-        LayerElements[layerIndex][count - 1].Container.yot2bIcGYNQiqV_o8c2dyns = ComputeLayerDepth(element.Layer);
+        LayerElements[layerIndex][count - 1].Container.DrawDepth = ComputeLayerDepth(element.Layer);
 
         if (element.Container != null)
         {
@@ -281,7 +281,7 @@ partial class StoryboardController : System.IDisposable
                 case ".png":
                 case ".jpeg":
                     {
-                        SkinTexture texture = SkinManager.cpc(path, SkinSource.Beatmap);
+                        SkinTexture texture = SkinManager.LoadTexture(path, SkinSource.Beatmap);
                         AnimatedSprite2 sprite = null;
                         Vector2 size = new Vector2(GameHost.BaseWidth / 2, GameHost.BaseHeight / 2);
                         // A missing texture in play mode only clears the entry flag, and the
@@ -298,7 +298,7 @@ partial class StoryboardController : System.IDisposable
                         // Scales the texture to fit aab: 640 over a 1280-wide texture gives 0.5.
                         backgroundElement.Container.scaleValue = (float)GameHost.BaseWidth / backgroundElement.Container.textureWidth;
                         backgroundElement.Container.isFlipped = true;
-                        backgroundElement.Container.yot2bIcGYNQiqV_o8c2dyns = backgroundDepth;
+                        backgroundElement.Container.DrawDepth = backgroundDepth;
                         backgroundElement.Kind = ElementKind.Background;
                         backgroundElement.f1PggdzY0tsuni_NHLOteR4 = true;
 
@@ -342,14 +342,14 @@ partial class StoryboardController : System.IDisposable
 
                         if (video != null)
                         {
-                            video.yot2bIcGYNQiqV_o8c2dyns = backgroundDepth;
+                            video.DrawDepth = backgroundDepth;
                             // Fades in over the first second from time, and out over the last
                             // second before hvLY...8 ends.
                             video.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0, 1f, time, time + 1000));
                             video.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0, video.hvLYX42qgt_OuAVI0Js93c8 - 1000, video.hvLYX42qgt_OuAVI0Js93c8));
 
                             ForegroundLayer.InsertSprite(video);
-                            videoElement.Container.yot2bIcGYNQiqV_o8c2dyns = backgroundDepth;
+                            videoElement.Container.DrawDepth = backgroundDepth;
                         }
                         videoElement.f1PggdzY0tsuni_NHLOteR4 = true;
                         AllElements.Add(videoElement);
@@ -534,7 +534,7 @@ partial class StoryboardController : System.IDisposable
             // opacity.
             this.backgroundOpacity = 1 - video.Opacity;
             video.bzl();
-            double d = Math.Abs(video.bzh.hrx - (Clock<int>.Read(AudioEngine.CurrentTime) - video.XQb3G6z_2vFxiBjzkbSY1IY));
+            double d = Math.Abs(video.bzh.hrx - (Clock<int>.Read(AudioEngine.CurrentTime) - video.StartTime));
 
             // The drift allowed before seeking is 250 ms scaled by AudioEngine.PlaybackRate as a
             // percentage: 100 gives 250 ms, 150 gives 375 ms.
@@ -721,7 +721,7 @@ partial class StoryboardController : System.IDisposable
                 {
                     if (element.Container != null)
                     {
-                        if (!element.Container.isClipped && (element.Container.transformations.Count == 0 || element.Container.transformations[0].bzr <= yieldBeforeTime))
+                        if (!element.Container.isClipped && (element.Container.transformations.Count == 0 || element.Container.transformations[0].StartTime <= yieldBeforeTime))
                         {
                             element.TryLoad();
                             loadIndex++;

@@ -44,6 +44,19 @@ internal class StoryboardSprite : StoryboardObject {
         };
     }
 
+    /// <summary>
+    /// The element's commands as the storyboard gave them.
+    /// </summary>
+    internal System.Collections.Generic.List<Transformation> Transformations = new System.Collections.Generic.List<Transformation>();
+
+    internal override void SetStartTime(int tm) {
+        StartTime = tm;
+    }
+
+    internal override void SetEndTime(int tm) {
+        EndTime = tm;
+    }
+
     internal override bool TryLoad() {
         // A sprite loads at most once. Any later call returns false without touching the texture.
         if (HasStarted) {
@@ -54,8 +67,8 @@ internal class StoryboardSprite : StoryboardObject {
             // The skin lookup first tries the bare name without its extension, then falls back to
             // the path as given.
             Container.Texture =
-            SkinManager.LoadSkinTexture(Path.GetFileNameWithoutExtension(FilePath), true, false, true, (SkinSource) 7) ??
-            SkinManager.LoadSkinTexture(FilePath, true, false, true, (SkinSource) 7);
+            SkinManager.LoadTexture(Path.GetFileNameWithoutExtension(FilePath), true, false, true, (SkinSource) 7) ??
+            SkinManager.LoadTexture(FilePath, true, false, true, (SkinSource) 7);
         } else {
             Container.Texture =
             SkinManager.LoadTexture(FilePath, (SkinSource) 4);

@@ -130,13 +130,13 @@ internal class TaikoGameplayScreen : GameplayObject
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	internal override void PreloadSkinAssets()
 	{
-		SkinManager.cpd(Module1.rw<string>(456200120), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.rw<string>(-509650966), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.rx<string>(433966985), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.ry<string>(-403873350), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.rz<string>(1114900720), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.sa<string>(186711576), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		SkinManager.cpd(Module1.ry<string>(-1034206144), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.rw<string>(456200120), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.rw<string>(-509650966), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.rx<string>(433966985), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.ry<string>(-403873350), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.rz<string>(1114900720), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.sa<string>(186711576), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.ry<string>(-1034206144), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 	}
 
 	protected override void CreateHud()
@@ -253,12 +253,12 @@ internal class TaikoGameplayScreen : GameplayObject
 				// −1400 over 34400 ms and startX is 700, the clone covers −2100 and gets 2100 /
 				// 1400 · 34400 = 51600 ms.
 				float startX = num / GameHost.WindowRatio;
-				float endX = ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].bzn.X;
+				float endX = ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].EndVector.X;
 				scrollingSprite.Position.X = startX;
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].FtUP2xJoERnTeRvQlJrzf1c.X = startX;
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].bzn.X = endX;
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].bzr = Clock<int>.Read(AudioEngine.CurrentTime);
-				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU = (int)(Clock<int>.Read(AudioEngine.CurrentTime) + (endX - startX) / (((System.Collections.Generic.List<Transformation>)previous.transformations)[0].bzn.X - ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].FtUP2xJoERnTeRvQlJrzf1c.X) * (float)((System.Collections.Generic.List<Transformation>)previous.transformations)[0].Q0X3HQNXbRpJaDDDPLO0hAw);
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].StartVector.X = startX;
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].EndVector.X = endX;
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].StartTime = Clock<int>.Read(AudioEngine.CurrentTime);
+				((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations)[0].EndTime = (int)(Clock<int>.Read(AudioEngine.CurrentTime) + (endX - startX) / (((System.Collections.Generic.List<Transformation>)previous.transformations)[0].EndVector.X - ((System.Collections.Generic.List<Transformation>)previous.transformations)[0].StartVector.X) * (float)((System.Collections.Generic.List<Transformation>)previous.transformations)[0].Duration);
 				Controller.ComboLayer.AddSprite(scrollingSprite);
 				continue;
 			}
@@ -497,7 +497,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		if (ConfigManager.PWo48zx7JDg7VUIJ_dK4HWUfvNrHzVhwdETso4gRoNIA)
 		{
-			SkinManager.cpl(Module1.ry<string>(821851432));
+			SkinManager.TryLoadBackground(Module1.ry<string>(821851432));
 		}
 		else
 		{
@@ -513,13 +513,13 @@ internal class TaikoGameplayScreen : GameplayObject
 			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Clear();
 			kiaiGlow.FadeIn(100);
 			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Scale, 0.1f, 0.7f, GameHost.Time, GameHost.Time + 120, FadeDirection.In));
-			layerSprite.Texture = SkinManager.cpd(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+			layerSprite.Texture = SkinManager.LoadTexture(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 			mascot.eso(ScoreStatus.Kiai, false);
 		}
 		else
 		{
 			((System.Collections.Generic.List<Transformation>)kiaiGlow.transformations).Clear();
-			layerSprite.Texture = SkinManager.cpd(Module1.sa<string>(-1792170199), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+			layerSprite.Texture = SkinManager.LoadTexture(Module1.sa<string>(-1792170199), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 			kiaiGlow.FadeOut(600);
 			mascot.eso(ScoreStatus.Idle, false);
 		}
@@ -535,25 +535,25 @@ internal class TaikoGameplayScreen : GameplayObject
 		mascot = new MascotSprite();
 		mascot.__n249e5513a4f2e8cff5c7075a();
 		mascot.DPhlJlYIUx506mvCdMtYjBo = new Microsoft.Xna.Framework.Vector2(0f, 160f);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(-648770933), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)180));
+		layerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-648770933), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)180));
 		layerSprite.scaleValue = 0.73f;
 		Beatmap.SpriteManager.AddSprite(layerSprite);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.sa<string>(1634596831), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)120));
+		layerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1634596831), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)120));
 		layerSprite.scaleValue = 0.7f;
 		Beatmap.SpriteManager.AddSprite(layerSprite);
-		kiaiGlow = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(-767635797), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.02f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)228, (byte)0, (byte)0));
+		kiaiGlow = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(-767635797), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.02f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)228, (byte)0, (byte)0));
 		kiaiGlow.scaleValue = 0.7f;
 		Beatmap.SpriteManager.AddSprite(kiaiGlow);
-		barLeftSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(1053232399), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0f, 135f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+		barLeftSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(1053232399), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(0f, 135f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 		Beatmap.SpriteManager.AddSprite(barLeftSprite);
-		layerSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-1577974331), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(113f, 135f), 0f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+		layerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-1577974331), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(113f, 135f), 0f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 		if (GameHost.IsWidescreen)
 		{
 			layerSprite.isCulledOnScreen = true;
-			layerSprite.Scale = new Microsoft.Xna.Framework.Vector2(1f + (float)(2 * GameHost.OffsetX) / GameHost.SpriteRatio / (float)layerSprite.Texture.Is1v0ssVlcG8YS90phFuXNk, 1f);
+			layerSprite.Scale = new Microsoft.Xna.Framework.Vector2(1f + (float)(2 * GameHost.OffsetX) / GameHost.SpriteRatio / (float)layerSprite.Texture.Width, 1f);
 			if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, osu_common.Mods.Hidden))
 			{
-				AnimatedSprite2 coverSprite = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1358852182), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(GameHost.ScaledWidth - (float)(2 * GameHost.OffsetX) / GameHost.WindowRatio, 135f), 0.1f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)0, (byte)0, (byte)0, byte.MaxValue));
+				AnimatedSprite2 coverSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1358852182), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(GameHost.ScaledWidth - (float)(2 * GameHost.OffsetX) / GameHost.WindowRatio, 135f), 0.1f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)0, (byte)0, (byte)0, byte.MaxValue));
 				// The width spans 2·aag screen pixels converted to layout units. The +1 makes up
 				// for the truncating int cast.
 				coverSprite.layoutWidth = (int)((float)(2 * GameHost.OffsetX) / GameHost.SpriteRatio) + 1;
@@ -561,31 +561,31 @@ internal class TaikoGameplayScreen : GameplayObject
 			}
 		}
 		Beatmap.SpriteManager.AddSprite(layerSprite);
-		innerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rz<string>(1174278672), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		innerLeftFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1174278672), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		Beatmap.SpriteManager.AddSprite(innerLeftFlash);
 		TextSprite keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerLeft), 18f, new Microsoft.Xna.Framework.Vector2(25f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
-		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		keyLabel.TextBold = true;
 		// Key labels show the current bindings and fade out over 5 seconds.
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
-		innerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-1905583296), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(54f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		innerRightFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1905583296), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(54f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		innerRightFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
 		Beatmap.SpriteManager.AddSprite(innerRightFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerRight), 18f, new Microsoft.Xna.Framework.Vector2(64f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
-		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
-		outerLeftFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rx<string>(-560667071), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		outerLeftFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-560667071), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		outerLeftFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
 		Beatmap.SpriteManager.AddSprite(outerLeftFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterLeft), 18f, new Microsoft.Xna.Framework.Vector2(8f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
-		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
-		outerRightFlash = new AnimatedSprite2(SkinManager.cpd(Module1.rw<string>(198215289), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(53f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
+		outerRightFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(198215289), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(53f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		Beatmap.SpriteManager.AddSprite(outerRightFlash);
 		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterRight), 18f, new Microsoft.Xna.Framework.Vector2(75f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
-		keyLabel.U3Lw0LiDNieRqXPS7WL5OTE = true;
+		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
 		if (!Controller.Camera.cyg)
@@ -597,7 +597,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		if (!Controller.Camera.cyg || Controller.Camera.cxz.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV + Controller.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV < 10)
 		{
-			scrollingSprite = new AnimatedSprite2(SkinManager.cpd(Module1.ry<string>(-624225635), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(0f, 0f), 0f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+			scrollingSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-624225635), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(0f, 0f), 0f, false, Microsoft.Xna.Framework.Graphics.Color.White);
 			Controller.ComboLayer.AddSprite(scrollingSprite);
 			scrollingSprite.scaleValue = 1.4f;
 			((System.Collections.Generic.List<Transformation>)scrollingSprite.transformations).Add(new Transformation(Microsoft.Xna.Framework.Vector2.Zero, new Microsoft.Xna.Framework.Vector2(-1400f, 0f), Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 34400));
@@ -605,13 +605,13 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		if (ConfigManager.hcv)
 		{
-			SampleSprites = SkinManager.cpe(Module1.rw<string>(2063879844));
+			SampleSprites = SkinManager.LoadTextures(Module1.rw<string>(2063879844));
 		}
 		// This is the same texture OnIntroStart(true) assigns, loaded now rather than at that
 		// moment.
-		SkinManager.cpd(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		passTexture = SkinManager.cpd(Module1.rz<string>(1887001314), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		failTexture = SkinManager.cpd(Module1.sa<string>(-557235121), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		SkinManager.LoadTexture(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		passTexture = SkinManager.LoadTexture(Module1.rz<string>(1887001314), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
+		failTexture = SkinManager.LoadTexture(Module1.sa<string>(-557235121), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 		base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
 	}
 
@@ -680,7 +680,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		System.Collections.Generic.List<AnimatedSprite2> fadedSprites = new System.Collections.Generic.List<AnimatedSprite2>();
 		scrollingSprites.ForEach(new System.Action<AnimatedSprite2>((AnimatedSprite2 h) => {
 			AnimatedSprite2 copy = h.Clone();
-			copy.yot2bIcGYNQiqV_o8c2dyns += 0.0001f;
+			copy.DrawDepth += 0.0001f;
 			copy.FadeInFromZero(200);
 			((System.Collections.Generic.List<Transformation>)h.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Read(AudioEngine.CurrentTime) + 200, Clock<int>.Read(AudioEngine.CurrentTime) + 200));
 			copy.Texture = (passed ? passTexture : failTexture);
@@ -811,11 +811,11 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		if (a is DrumRollObject drumRoll)
 		{
-			drumRoll.StartCircle.Arrow.DYTJz2l4NAVXrWPvAOURtefasnW7eZVvX1s_v5KRtpGh = noteAnimationFrame;
+			drumRoll.StartCircle.Arrow.Iterator = noteAnimationFrame;
 		}
 		else if (a is TaikoLargeHit largeHit)
 		{
-			largeHit.Arrow.DYTJz2l4NAVXrWPvAOURtefasnW7eZVvX1s_v5KRtpGh = noteAnimationFrame;
+			largeHit.Arrow.Iterator = noteAnimationFrame;
 		}
 	}
 
@@ -849,7 +849,7 @@ internal class TaikoGameplayScreen : GameplayObject
 
 		internal bool IsEarlySprite(AnimatedSprite2 sprite)
 		{
-			return ((System.Collections.Generic.List<Transformation>)sprite.transformations)[0].Xo17lViUtrCdBb73iD4K1CU < Clock<int>.Read(AudioEngine.CurrentTime);
+			return ((System.Collections.Generic.List<Transformation>)sprite.transformations)[0].EndTime < Clock<int>.Read(AudioEngine.CurrentTime);
 		}
 
 		internal bool IsSpriteVisible(AnimatedSprite2 sprite)
@@ -859,7 +859,7 @@ internal class TaikoGameplayScreen : GameplayObject
 
 		internal bool IsScaleType(Transformation transformation)
 		{
-			return transformation.bzs == osu.Graphics.Sprites.TransformationType.Scale;
+			return transformation.Type == osu.Graphics.Sprites.TransformationType.Scale;
 		}
 
 		internal bool IsSliderSwell(HitObject hitObject)

@@ -395,8 +395,8 @@ internal class TeamVersusPlayer : RoomStateBase {
         bool useLobbyColour;
         // The assignment inside the condition also records whether the lobby colour is used for
         // objects below. The skin value is only set when the style is not PeppySliders.
-        if ((useLobbyColour = CurrentLobby.flh != Color.TransparentWhite) && SkinManager.hrs != SliderStyle.PeppySliders) {
-            SkinManager.con.hru = CurrentLobby.flh;
+        if ((useLobbyColour = CurrentLobby.flh != Color.TransparentWhite) && SkinManager.CurrentSliderStyle != SliderStyle.PeppySliders) {
+            SkinManager.Current.hru = CurrentLobby.flh;
         }
         for (int i = 0; i < beatmap.HitObjectCount; i++) {
             var hitObject = beatmap.HitObjects[i];

@@ -53,9 +53,9 @@ internal partial class TextButton
         label.Position = label.InitialPosition;
         label.UpdateOrigin();
 
-        FieldType field = rightToLeft ? FieldType.CentreRight : FieldType.CentreLeft;
+        FieldType field = rightToLeft ? FieldType.StandardNoScaleSnapRight : FieldType.Standard;
 
-        AnimatedSprite2 t = new AnimatedSprite2(fromSkin ? SkinManager.Load(Module1.sa<string>(433318561), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.Load(Module1.rw<string>(-365601336)), field, Anchor.TopLeft, RestartTarget.Game, position, depth, true, textColourDark, this);
+        AnimatedSprite2 t = new AnimatedSprite2(fromSkin ? SkinManager.LoadTexture(Module1.sa<string>(433318561), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.LoadTexture(Module1.rw<string>(-365601336)), field, Anchor.TopLeft, RestartTarget.Game, position, depth, true, textColourDark, this);
 
         // Scales the cap so its drawn height equals size.Y. With layoutHeight 32, 32 × 0.625 = 20,
         // so a height of 20 gives scale 1.
@@ -71,7 +71,7 @@ internal partial class TextButton
         // The scaled width of one cap, used to place the right cap and to size the middle.
         float edgeWidth = Buttons[0].layoutWidth * 0.625f * Buttons[0].scaleValue;
 
-        t = new AnimatedSprite2(fromSkin ? SkinManager.Load(Module1.rw<string>(585574724), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.Load(Module1.rz<string>(-1473905482)), field, Anchor.TopLeft, RestartTarget.Game, position + multiplier * new Vector2(size.X - edgeWidth, 0), depth, true, textColourDark, this);
+        t = new AnimatedSprite2(fromSkin ? SkinManager.LoadTexture(Module1.rw<string>(585574724), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.LoadTexture(Module1.rz<string>(-1473905482)), field, Anchor.TopLeft, RestartTarget.Game, position + multiplier * new Vector2(size.X - edgeWidth, 0), depth, true, textColourDark, this);
 
         t.scaleValue = size.Y / (t.layoutHeight * 0.625f);
         t.hasAnimations = true;
@@ -83,7 +83,7 @@ internal partial class TextButton
         Buttons.Add(t);
 
         // The middle sits in depth between the caps and the label (+0.002).
-        t = new AnimatedSprite2(fromSkin ? SkinManager.Load(Module1.ry<string>(-778545083), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.Load(Module1.rx<string>(-1937618902)), field, Anchor.TopLeft, RestartTarget.Game, position + multiplier * new Vector2(edgeWidth, 0), depth + 0.001f, true, textColourDark, this);
+        t = new AnimatedSprite2(fromSkin ? SkinManager.LoadTexture(Module1.ry<string>(-778545083), true, false, true, SkinSource.Osu | SkinSource.Skin) : SkinManager.LoadTexture(Module1.rx<string>(-1937618902)), field, Anchor.TopLeft, RestartTarget.Game, position + multiplier * new Vector2(edgeWidth, 0), depth + 0.001f, true, textColourDark, this);
 
         t.isCulledOnScreen = true;
         t.hasAnimations = true;
@@ -100,6 +100,12 @@ internal partial class TextButton
         Buttons.Add(t);
 
         Buttons.Add(label);
+    }
+
+    private void click(object sender, EventArgs e)
+    {
+        if (Activated != null)
+            Activated(this, e);
     }
 
     private void highlightButton(object sender, EventArgs e)

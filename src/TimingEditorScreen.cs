@@ -567,12 +567,12 @@ internal class TimingEditorScreen : ScreenBase
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnStart()
     {
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(462302520)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(120f, 85f), 0f, true, Color.White, EditorMode.Timing));
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1629960884)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(450f, 0f), 0f, true, Color.White, EditorMode.Timing));
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextZ<string>(462302520)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(120f, 85f), 0f, true, Color.White, EditorMode.Timing));
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextS<string>(1629960884)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(450f, 0f), 0f, true, Color.White, EditorMode.Timing));
         int row = 120;
         int rowHeight = 30;
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1027912242)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextX<string>(-1027912242)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        AnimatedSprite2 button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -582,7 +582,7 @@ internal class TimingEditorScreen : ScreenBase
             IncreaseBeatLength();
         };
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(1278180015)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(1278180015)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -613,15 +613,15 @@ internal class TimingEditorScreen : ScreenBase
         hintText.Tag = EditorMode.Timing;
         Canvas.AddSprite(hintText);
         row += (int)((double)rowHeight * 1.2);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(743515990)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextZ<string>(743515990)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.Completed += OnOffsetDecreaseClick;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.assetName = Module1.TextW<string>(751229394);
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-1049510040)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextS<string>(-1049510040)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -644,7 +644,7 @@ internal class TimingEditorScreen : ScreenBase
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(1564015165)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(455f, 146f), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextS<string>(1564015165)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(455f, 146f), 0.9f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(TransformationType.Scale, 1f, 1.1f, 0, 200);
         button.Completed += delegate(object sender, EventArgs args)
@@ -655,20 +655,20 @@ internal class TimingEditorScreen : ScreenBase
         Canvas.AddSprite(button);
         row += rowHeight;
         moveNotesToggle = new ToggleButton(Module1.TextS<string>(468956881), new Vector2(145f, (float)row), 0.9f, true);
-        moveNotesToggle.Tooltip = Module1.TextZ<string>(-897310635);
-        foreach (AnimatedSprite2 sprite in moveNotesToggle.Sprites)
+        moveNotesToggle.Caption = Module1.TextZ<string>(-897310635);
+        foreach (AnimatedSprite2 sprite in moveNotesToggle.Items)
         {
             sprite.Tag = EditorMode.Timing;
         }
-        Canvas.AddSpriteList(moveNotesToggle.Sprites);
+        Canvas.AddSpriteList(moveNotesToggle.Items);
         row += 60;
         label = new TextSprite(Module1.TextW<string>(-814947443), 14f, new Vector2(155f, (float)(row + 3)), 0.9f, true, Color.White);
         label.TextAlignment = HorizontalAnchor.Right;
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(499814238)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextZ<string>(499814238)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextS<string>(-2000913275)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -686,7 +686,7 @@ internal class TimingEditorScreen : ScreenBase
             hasPendingSettingChange = true;
         };
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1720921865)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextX<string>(-1720921865)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.isReversed = true;
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
@@ -714,14 +714,14 @@ internal class TimingEditorScreen : ScreenBase
         label.TextBounds = new Vector2(100f, 20f);
         label.Tag = EditorMode.Timing;
         Canvas.AddSprite(label);
-        Canvas.AddSprite(new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(-1568010652)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        Canvas.AddSprite(new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(-1253847908)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(258f, (float)row), 0.2f, true, Color.White, EditorMode.Timing));
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(-1568010652)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(270f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.hasAnimations = true;
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
         button.Completed += OnTickRateDecreaseClick;
         Canvas.AddSprite(button);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(-597465721)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextZ<string>(-597465721)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(382f, (float)(row + 10)), 0.9f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.LoopTransformation = new Transformation(Color.White, Color.Orange, 0, 140);
         button.PendingTransformation = new Transformation(TransformationType.Scale, 1.2f, 1f, 0, 200);
@@ -742,15 +742,15 @@ internal class TimingEditorScreen : ScreenBase
         Canvas.AddSprite(tickRateLabel);
         beatMarkers = new AnimatedSprite2[]
         {
-            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(512f, 4f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(568457980)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(543f, 7f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(574f, 7f), 0.9f, true, Color.White),
-            new AnimatedSprite2(SkinManager.Load(Module1.TextZ<string>(987466572)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(605f, 7f), 0.9f, true, Color.White)
+            new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(512f, 4f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextX<string>(568457980)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(543f, 7f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextW<string>(143566130)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(574f, 7f), 0.9f, true, Color.White),
+            new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextZ<string>(987466572)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(605f, 7f), 0.9f, true, Color.White)
         };
         beatMarkers[0].Scale = new Vector2(1f, 1.15f);
         beatMarkers[0].isCulledOnScreen = true;
         Canvas.AddSpritesWithOwner(beatMarkers, EditorMode.Timing);
-        AnimatedSprite2 tapButton = new AnimatedSprite2(SkinManager.Load(Module1.TextY<string>(-442920510)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(514f, 28f), 0.99f, true, Color.White, EditorMode.Timing);
+        AnimatedSprite2 tapButton = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextY<string>(-442920510)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(514f, 28f), 0.99f, true, Color.White, EditorMode.Timing);
         tapButton.assetName = Module1.TextS<string>(896143773);
         tapButton.hasAnimations = true;
         tapButton.PendingTransformation = new Transformation(TransformationType.Fade, 1f, 0.8f, 0, 200);
@@ -766,9 +766,9 @@ internal class TimingEditorScreen : ScreenBase
         tapGlow.transformations[1].Loop = true;
         tapGlow.transformations[1].LoopDelay = 800;
         tapGlow.isClipped = true;
-        tapGlow.Alpha = 1f;
+        tapGlow.Opacity = 1f;
         Canvas.AddSprite(tapGlow);
-        button = new AnimatedSprite2(SkinManager.Load(Module1.TextX<string>(-1600937228)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(455f, 4f), 1f, true, Color.White, EditorMode.Timing);
+        button = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextX<string>(-1600937228)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(455f, 4f), 1f, true, Color.White, EditorMode.Timing);
         button.hasAnimations = true;
         button.PendingTransformation = new Transformation(TransformationType.Fade, 1f, 0.8f, 0, 200);
         button.Completed += OnResetClick;
@@ -862,7 +862,7 @@ internal class TimingEditorScreen : ScreenBase
                     // 2.0. A non-negative value shows as 1.0.
                     caption = string.Format(Module1.TextS<string>(-1387223991), (point.BeatLength < 0.0) ? Math.Round(-100.0 / point.BeatLength, 1) : 1.0, point.Offset / 1000.0);
                 }
-                AnimatedSprite2 marker = new AnimatedSprite2(SkinManager.LoadFrom(Module1.TextY<string>(387232799), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(position, (float)(Session.HandleSize + (double)Session.TimelineHeight - 37f)), SpriteManager3.ComputeLowTint((int)point.Offset), true, point.TimingChange ? white : new Color(180, 210, 254, alpha), null);
+                AnimatedSprite2 marker = new AnimatedSprite2(SkinManager.LoadTexture(Module1.TextY<string>(387232799), true, false, true, SkinSource.All), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Vector2(position, (float)(Session.HandleSize + (double)Session.TimelineHeight - 37f)), SpriteManager3.ComputeLowTint((int)point.Offset), true, point.TimingChange ? white : new Color(180, 210, 254, alpha), null);
                 marker.hasAnimations = true;
                 double seekTime = point.Offset;
                 // Before C# 5 a foreach variable is shared by all iterations. Copying the offset
@@ -873,7 +873,7 @@ internal class TimingEditorScreen : ScreenBase
                 };
                 TextSprite label = new TextSprite(caption, 10f, new Vector2(position + 5f, (float)(Session.HandleSize + (double)Session.TimelineHeight - 32f)), SpriteManager3.ComputeLowTint((int)point.Offset - 2), true, shadow);
                 label.GetInitialOffset();
-                label.ShadowEnabled = false;
+                label.TextShadow = false;
                 Session.Backdrop.AddSprite(marker);
                 Session.Backdrop.AddSprite(label);
             }
@@ -1240,7 +1240,7 @@ internal class TimingEditorScreen : ScreenBase
             {
                 Session.Modified = true;
                 hasPendingOffsetNudge = false;
-                if (moveNotesToggle.Checked || forceMoveNotes)
+                if (moveNotesToggle.IsOn || forceMoveNotes)
                 {
                     // Timing points are refreshed first so the section bounds below reflect the
                     // nudged offset.
@@ -1265,7 +1265,7 @@ internal class TimingEditorScreen : ScreenBase
             {
                 Session.Modified = true;
                 hasPendingBeatChange = false;
-                bool moveNotes = moveNotesToggle.Checked;
+                bool moveNotes = moveNotesToggle.IsOn;
                 List<TimingPoint> points = AudioEngine.BeatTimingPoints;
                 int index = points.IndexOf(AudioEngine.TimingPoints[AudioEngine.BeatTimingIndex]);
                 double sectionStart = points[index].Offset;

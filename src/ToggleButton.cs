@@ -92,8 +92,8 @@ internal class ToggleButton
         isOn = initialState;
         this.scale = scale;
 
-        textureOn = SkinManager.Load(Module1.rw<string>(1068500267));
-        textureOff = SkinManager.Load(Module1.rw<string>(1551425810));
+        textureOn = SkinManager.LoadTexture(Module1.rw<string>(1068500267));
+        textureOff = SkinManager.LoadTexture(Module1.rw<string>(1551425810));
 
         checkbox = new AnimatedSprite2(isOn ? textureOn : textureOff, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, depth, true, Color.White);
         checkbox.hasAnimations = true;
@@ -116,6 +116,17 @@ internal class ToggleButton
     internal bool IsOn
     {
         get { return isOn; }
+        set { SetToggleState(value); }
+    }
+
+    internal void Enable()
+    {
+        Enabled = true;
+    }
+
+    internal void Disable()
+    {
+        Enabled = false;
     }
 
     /// <summary>
@@ -152,6 +163,8 @@ internal class ToggleButton
 
         isOn = state;
         updateTexture();
+        if (ValueChanged != null)
+            ValueChanged(this, state);
     }
 
     private void updateTexture()

@@ -19,7 +19,7 @@ internal class TrailAnimator
 
     internal bool Finished;
 
-    internal TrailAnimator(int a, int b, Score e, R5FCF2nCO6SflvArn9DGbSH_XQmRoNzFdQNTeSSqIRTKbtnRot_tqrAfYaMpGs1zEg h)
+    internal TrailAnimator(int a, int b, Score e, FloatRectangle h)
     {
         score = e;
         startTime = a;

@@ -270,6 +270,14 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         this.DrawSpriteGradient(segments, previous, width, this.colors[colorIndex], tint);
     }
 
+    public void DrawColourGradient(System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.Color> colours, Microsoft.Xna.Framework.Graphics.Color endColour, Microsoft.Xna.Framework.Graphics.Color startColour, Microsoft.Xna.Framework.Graphics.Color tint, float width) {
+        this.Colors = colours;
+        this.EndColor = endColour;
+        this.StartColor = startColour;
+        this.TintColor = tint;
+        this.BodyWidth = width;
+    }
+
     private void DrawBody() {
         // Triangle strip (mode 5) of two quads spanning x 0..1. The edges at y = ±1 sit at z 0
         // with texture coordinate 0, and the centre line sits at z 1 with the far end of the

@@ -488,7 +488,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 	{
 		Vector2 initialPosition = (this.Panel != null) ? this.Panel.Position : Vector2.Zero;
 		Vector2 position = (this.Panel != null) ? this.Panel.Position : Vector2.Zero;
-		float zOrder = (this.Panel != null) ? (this.Panel.yot2bIcGYNQiqV_o8c2dyns + 1E-06f) : 0f;
+		float zOrder = (this.Panel != null) ? (this.Panel.DrawDepth + 1E-06f) : 0f;
 		if (this.avatar != null)
 		{
 			this.avatar.InitialPosition = initialPosition + new Vector2(25f, 24f);
@@ -496,7 +496,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			// event fires.
 			if (this.avatar.Texture == null)
 			{
-				this.avatar.hqh += delegate()
+				this.avatar.TextureLoaded += delegate()
 				{
 					// Scales so the longer texture side fills 74 px. Example: a 148 x 100 texture
 					// gets scale 0.5.
@@ -530,7 +530,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		{
 			this.AvatarFileName
 		}) : null, "Avatars/" + Path.GetFileNameWithoutExtension(this.AvatarFileName), isSelf ? 0 : 500, dynamicSpriteRelativePosition, zOrder);
-		updater.Bar.hqh += updater.UpdateBarHeight;
+		updater.Bar.TextureLoaded += updater.UpdateBarHeight;
 		return updater.Bar;
 	}
 
@@ -730,7 +730,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 				bool flag2 = previousRankedScore < this.rankedScore;
 				TextSprite scorePopup = new TextSprite(((!flag2) ? "" : "-") + (this.rankedScore - previousRankedScore).ToString("#,0", GameHost.Culture), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, Color.YellowGreen, true)
 				{
-					E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true,
+					isInteractive = true,
 					Tag = this
 				};
 				scorePopup.MoveToWithEasing(this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X + 2f, 0f), 1000, FadeDirection.In);
@@ -748,7 +748,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 					string.Format("+{0:N}%", Math.Round(this.Accuracy - previousAccuracy, 2))
 				}), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, (!flag3) ? Color.OrangeRed : Color.YellowGreen, true)
 				{
-					E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true
+					isInteractive = true
 				};
 				accuracyPopup.MoveToWithEasing(this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X + 2f, 0f), 1000, FadeDirection.In);
 				accuracyPopup.Tag = this;
@@ -763,7 +763,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 				// worse rank shows a bare negative number.
 				TextSprite rankPopup = new TextSprite(((!flag4) ? "" : "+") + (-this.GlobalRank + previousRank).ToString(), 30f, this.rankTextSprite.Position, Vector2.Zero, 0.976f, true, Color.White, false)
 				{
-					E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true,
+					isInteractive = true,
 					Anchor = Anchor.TopRight
 				};
 				rankPopup.MoveByWithEasing(new Vector2(0f, -19f), 1000, FadeDirection.In);
@@ -953,22 +953,22 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			// Each panel gets its own depth band 0.0001 apart. Its layers use steps of 1e-6 up to
 			// 4e-6 above the base, so neighbouring panels never interleave.
 			float index = 0.92f + (float)order * 0.0001f;
-			this.Panel = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/cursormiddle"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index, true, new Color(this.backgroundColour.R, this.backgroundColour.G, this.backgroundColour.B, (byte)(this.IsShown ? 200 : 0)));
+			this.Panel = new AnimatedSprite2(SkinManager.LoadTexture("Dynamic/cursormiddle"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index, true, new Color(this.backgroundColour.R, this.backgroundColour.G, this.backgroundColour.B, (byte)(this.IsShown ? 200 : 0)));
 			this.Sprites.Add(this.Panel);
-			this.coverSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/usercover"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)));
+			this.coverSprite = new AnimatedSprite2(SkinManager.LoadTexture("Dynamic/usercover"), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)));
 			this.Sprites.Add(this.coverSprite);
 			this.nameText = new TextSprite(this.Username, 14f, position + new Vector2(50f, 1f), Vector2.Zero, index + 3E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)), true);
 			this.Sprites.Add(this.nameText);
-			this.nameText.E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true;
+			this.nameText.isInteractive = true;
 			this.PerformanceText = new TextSprite(this.statsText, 10f, position + new Vector2(50f, 15f), new Vector2(150f, 33f), index + 3E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)), true)
 			{
-				E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true,
+				isInteractive = true,
 				Lifetime = 2
 			};
 			this.Sprites.Add(this.PerformanceText);
 			this.rankTextSprite = new TextSprite(this.rankText, 36f, position + new Vector2(204f, (float)(this.isDetailed ? 14 : 7)), Vector2.Zero, index + 1E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 255 : 0)), false);
 			this.rankTextSprite.Anchor = Anchor.TopRight;
-			this.rankTextSprite.E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true;
+			this.rankTextSprite.isInteractive = true;
 			this.Sprites.Add(this.rankTextSprite);
 			this.modeIcon = new AnimatedSprite2(this.GetModeIcon(), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position + new Vector2(178f, 2f), index + 2E-06f, true, new Color(255, 255, 255, (byte)(this.IsShown ? 70 : 0)))
 			{
@@ -981,7 +981,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 				// Starts fully transparent. Panel events swap it with the stats line.
 				this.infoTextSprite = new TextSprite(this.infoText, 10f, position + new Vector2(50f, 15f), new Vector2(150f, 33f), index + 4E-06f, true, new Color(255, 255, 255, 0), true)
 				{
-					E8Aj1g1wtO95wGdGfKAOaaoJ1m7AOk0U7_Ct61_xVyzN = true,
+					isInteractive = true,
 					Lifetime = 1
 				};
 				this.Sprites.Add(this.infoTextSprite);
@@ -990,13 +990,13 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			}
 			else
 			{
-				this.rankingSprite = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/rankingXH"), position, index + 3E-06f, true, new Color(255, 255, 255, (byte)((this.IsShown && !detailed) ? 255 : 0)))
+				this.rankingSprite = new AnimatedSprite2(SkinManager.LoadTexture("Dynamic/rankingXH"), position, index + 3E-06f, true, new Color(255, 255, 255, (byte)((this.IsShown && !detailed) ? 255 : 0)))
 				{
 					Origin2 = new Vector2(-120f, -62f)
 				};
 				this.Sprites.Add(this.rankingSprite);
 				this.rankingSprite.Lifetime = 1;
-				this.levelBar = new AnimatedSprite2(SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/rankingpipXH"), position, index + 3.5E-06f, true, new Color(252, 184, 6, (byte)((this.IsShown && !detailed) ? 255 : 0)))
+				this.levelBar = new AnimatedSprite2(SkinManager.LoadTexture("Dynamic/rankingpipXH"), position, index + 3.5E-06f, true, new Color(252, 184, 6, (byte)((this.IsShown && !detailed) ? 255 : 0)))
 				{
 					Origin2 = new Vector2(-120f, -62f),
 					layoutWidth = (int)(198f * (this.LevelProgress - (float)((int)this.LevelProgress)))
@@ -1074,19 +1074,19 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			PlayModes playMode = this.PlayMode;
 			if (playMode == PlayModes.CatchTheBeat)
 			{
-				return SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/catchthebeatsmall");
+				return SkinManager.LoadTexture("Dynamic/catchthebeatsmall");
 			}
 			if (playMode == PlayModes.Mania)
 			{
-				return SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/maniasmall");
+				return SkinManager.LoadTexture("Dynamic/maniasmall");
 			}
 			if (playMode == PlayModes.Osu)
 			{
-				return SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/osusmall");
+				return SkinManager.LoadTexture("Dynamic/osusmall");
 			}
 			if (playMode == PlayModes.Taiko)
 			{
-				return SkinManager.KGBbP9gokTPbWt5F3oncqp2YzQUA9Q56262IvV_04jBj("Dynamic/taikosmall");
+				return SkinManager.LoadTexture("Dynamic/taikosmall");
 			}
 		}
 		return null;
@@ -1120,35 +1120,35 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			// 1 or an unset 0 is tinted blue.
 			if (this.GlobalRank > 200000)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(255, 255, 255, 20);
+				this.rankTextSprite.TextColour = new Color(255, 255, 255, 20);
 				return;
 			}
 			if (this.GlobalRank > 100000)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(255, 255, 255, 40);
+				this.rankTextSprite.TextColour = new Color(255, 255, 255, 40);
 				return;
 			}
 			if (this.GlobalRank > 50000)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(255, 255, 255, 60);
+				this.rankTextSprite.TextColour = new Color(255, 255, 255, 60);
 				return;
 			}
 			if (this.GlobalRank > 1000)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(255, 255, 255, 80);
+				this.rankTextSprite.TextColour = new Color(255, 255, 255, 80);
 				return;
 			}
 			if (this.GlobalRank > 10)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(255, 255, 255, 100);
+				this.rankTextSprite.TextColour = new Color(255, 255, 255, 100);
 				return;
 			}
 			if (this.GlobalRank > 1)
 			{
-				this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(244, 218, 73, 120);
+				this.rankTextSprite.TextColour = new Color(244, 218, 73, 120);
 				return;
 			}
-			this.rankTextSprite.Enf970Ekmn0B8bHeRfjLvF8 = new Color(88, 171, 248, 120);
+			this.rankTextSprite.TextColour = new Color(88, 171, 248, 120);
 		}
 	}
 
@@ -1275,12 +1275,12 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 
 		internal bool IsMovement(Transformation transformation)
 		{
-			return transformation.bzs == osu.Graphics.Sprites.TransformationType.Movement;
+			return transformation.Type == osu.Graphics.Sprites.TransformationType.Movement;
 		}
 
 		internal bool IsColour(Transformation transformation)
 		{
-			return transformation.bzs == osu.Graphics.Sprites.TransformationType.Colour;
+			return transformation.Type == osu.Graphics.Sprites.TransformationType.Colour;
 		}
 	}
 }

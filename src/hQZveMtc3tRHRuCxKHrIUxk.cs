@@ -413,7 +413,7 @@ internal class PlayerDotOverlay : DrawableGameComponent
             return;
 
         legend = new AnimatedSprite2(
-                SkinManager.Load("GeoSmallCount"),
+                SkinManager.LoadTexture("GeoSmallCount"),
                 FieldType.Standard, Anchor.TopCentre,
                 RestartTarget.Game, new Vector2(320, 0)
                 );

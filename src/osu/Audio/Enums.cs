@@ -857,13 +857,16 @@ internal enum ScoreStatus
     Idle,
     Fail,
     Kiai,
-    Clear
+    Clear,
+    Win,
+    Lose
 }
 
 internal enum RestartTarget
 {
     Game,
-    Audio
+    Audio,
+    None
 }
 
 /// <summary>

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Graphics;
+
+/// <summary>
+/// A path renderer's colour set: one texture per colour in Colors, one each for StartColor and
+/// EndColor, all edged in TintColor and made
+/// for bodies BodyWidth wide.
+/// </summary>
+internal interface JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg
+{
+    List<Color> Colors { get; set; }
+
+    Color StartColor { get; set; }
+
+    Color EndColor { get; set; }
+
+    Color TintColor { get; set; }
+
+    float BodyWidth { get; set; }
+
+    bool IsEnabled { get; }
+}
