@@ -152,7 +152,7 @@ internal partial class AiModSettingsForm : BaseForm
 			// Values of 2 or more are numbered custom sets. The spin is kept within 2..100, so
 			// Default and Custom1 display 2.
 			numberedSampleRadio.Checked = ((int)currentPoint.CustomSamples >= 2);
-			customSampleNumberSpin.Value = (decimal)Math.Max(2, Math.Min((int)currentPoint.CustomSamples, 100));
+			customSampleSpin.Value = (decimal)Math.Max(2, Math.Min((int)currentPoint.CustomSamples, 100));
 		}
 		else
 		{

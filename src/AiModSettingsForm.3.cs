@@ -188,7 +188,7 @@ internal partial class AiModSettingsForm : BaseForm
         this.defaultSampleRadio.Checked = false;
         this.customSampleRadio.Checked = false;
         foreach (TimingPoint point in this.copiedItems)
-          point.CustomSamples = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+          point.CustomSamples = (SkinChoice) (int) this.customSampleSpin.Value;
         this.RefreshSelectedRows();
       }
     }
@@ -199,7 +199,7 @@ internal partial class AiModSettingsForm : BaseForm
       if (!this.numberedSampleRadio.Checked)
         return;
       foreach (TimingPoint point in this.copiedItems)
-        point.CustomSamples = (SkinChoice) (int) this.XHF1I2fRfPMedqwiv4JO_Go.Value;
+        point.CustomSamples = (SkinChoice) (int) this.customSampleSpin.Value;
       this.RefreshSelectedRows();
     }
 
@@ -414,7 +414,7 @@ internal partial class AiModSettingsForm : BaseForm
       this.points.Add(point);
       // Sort before IndexOf so that newIndex matches the row RebuildItems creates for the point.
       this.points.Sort();
-      BaseForm.xn(this.pointList);
+      BaseForm.BeginControlUpdate(this.pointList);
       this.RebuildItems(false);
       // Suppresses the handlers while the selection is set by code. LoadSelectedObjects is called
       // explicitly further down.
@@ -425,7 +425,7 @@ internal partial class AiModSettingsForm : BaseForm
       this.EnsureLastAndItemVisible(topIndex);
       this.EnsureItemVisible(newIndex);
       this.pointList.Focus();
-      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      BaseForm.EndControlUpdate(this.pointList);
       this.LoadSelectedObjects();
       this.RefreshControls(true);
       this.isDirty = true;
@@ -439,7 +439,7 @@ internal partial class AiModSettingsForm : BaseForm
       int num = Math.Max(this.pointList.SelectedIndices[0] - 1, 0);
       foreach (TimingPoint point in this.copiedItems)
         this.points.Remove(point);
-      BaseForm.xn(this.pointList);
+      BaseForm.BeginControlUpdate(this.pointList);
       this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
       foreach (ListViewItem listViewItem in this.pointList.Items)
       {
@@ -454,13 +454,13 @@ internal partial class AiModSettingsForm : BaseForm
         this.pointList.SelectedIndices.Add(num);
       else if (this.points.Count > 0)
         this.pointList.SelectedIndices.Add(this.points.Count - 1);
-      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      BaseForm.EndControlUpdate(this.pointList);
       this.LoadSelectedObjects();
       this.RefreshControls(true);
       this.EnsureItemVisible(num);
       this.pointList.Focus();
       this.isDirty = true;
-      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      BaseForm.EndControlUpdate(this.pointList);
     }
 
     private void OnPointEdited(
@@ -510,13 +510,13 @@ internal partial class AiModSettingsForm : BaseForm
           this.DistributeItems(false, true);
           break;
       }
-      BaseForm.xn(this.pointList);
+      BaseForm.BeginControlUpdate(this.pointList);
       this.EnsureLastAndItemVisible(0);
       this.RebuildItems(false);
       if (this.pointList.Items.Count > 0)
         this.pointList.SelectedIndices.Add(0);
       this.LoadSelectedObjects();
-      BaseForm.s7dvYv6LBNeEx1n86Z1Hcjl__8MIGrSLJaQbvayzknpH(this.pointList);
+      BaseForm.EndControlUpdate(this.pointList);
       this.RefreshControls(true);
       this.subTabs.Focus();
     }

@@ -21,7 +21,7 @@ partial class AiModSettingsForm : BaseForm
 
     bool HasSameHvpAsReference(TimingPoint a) => a.TimingChange == currentPoint.TimingChange;
 
-    void PerformPlace()
+    void ApplyChanges()
     {
         if (shiftTimesCheckBox.Checked)
         {
@@ -70,12 +70,12 @@ partial class AiModSettingsForm : BaseForm
         // D takes precedence, so C's snap is not applied while D is checked.
         if (flagCheckD.Checked)
         {
-            editor.ObjectToolPanel.PrecisionMode = true;
-            editor.ObjectToolPanel.AroundStartTimeOnly = true;
+            editor.ObjectToolPanel.forceMoveNotes = true;
+            editor.ObjectToolPanel.hasPendingOffsetNudge = true;
         }
         else if (flagCheckC.Checked)
         {
-            editor.ObjectToolPanel.HelperCallGetLegitSnapTime(false, snap);
+            editor.ObjectToolPanel.SnapHitObjects(false, snap);
         }
 
         if (flagCheckB.Checked)
@@ -84,15 +84,15 @@ partial class AiModSettingsForm : BaseForm
             // editor keeps its own setting.
             int previousDivisor = editor.SavedRate;
             editor.SavedRate = snap;
-            editor.Beatmap.highlightActive(false);
+            editor.Beatmap.UpdateSliderVelocity(false);
 
             AudioEngine.UpdateActiveTimingPoint(true);
-            editor.Beatmap.UpdateObjectTimings(false, true);
+            editor.Beatmap.UpdateState(false, true);
             editor.SavedRate = previousDivisor;
         }
 
-        editor.ObjectToolPanel.RefreshTimingSections();
-        editor.ObjectToolPanel.TimingsDirty = true;
+        editor.Beatmap.RefreshTimingSections(false);
+        editor.ObjectToolPanel.hasPendingSettingChange = true;
         editor.Modified = true;
 
         AudioEngine.UpdateActiveTimingPoint(true);

@@ -15,6 +15,16 @@ internal partial class AiModSettingsForm : BaseForm
     private const int SubItemColumns = 6;
     private const int MaxTrackCount = 11;
     private bool isUpdating;
+
+    /// <summary>
+    /// The same guard as isUpdating, under the name the control handlers use: set while the
+    /// controls are filled from the points, so their change events do not write back.
+    /// </summary>
+    private bool AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI
+    {
+        get { return isUpdating; }
+        set { isUpdating = value; }
+    }
     private bool isDirty;
     private bool isLoaded;
     private System.ComponentModel.IContainer components;
@@ -123,6 +133,8 @@ internal partial class AiModSettingsForm : BaseForm
     private System.Windows.Forms.NumericUpDown valueInput;
     private System.Windows.Forms.RadioButton numberedSampleRadio;
     private System.Windows.Forms.CheckBox autoScrollCheck;
+    private System.Windows.Forms.Button clapButton;
+    private System.Windows.Forms.NumericUpDown customSampleSpin;
 
     /// <summary>
     /// Defaults to uninherited points, with the selection taken from the current playback time
@@ -211,7 +223,7 @@ internal partial class AiModSettingsForm : BaseForm
 
         // Paired with the ResumeDrawing in RestoreSelectionAndFocus, so the list is not drawn
         // before the preselection is applied.
-        SuspendDrawing(pointList);
+        BaseForm.BeginControlUpdate(pointList);
         RebuildItems(false);
 
         if (useActiveIndex)
@@ -242,7 +254,7 @@ internal partial class AiModSettingsForm : BaseForm
         LoadSelectedObjects();
         isUpdating = false;
 
-        ResumeDrawing(pointList);
+        BaseForm.EndControlUpdate(pointList);
         RefreshControls(false);
 
         if (pointList.Items.Count > 0)
@@ -418,7 +430,7 @@ internal partial class AiModSettingsForm : BaseForm
     /// <summary>
     /// copiedItems must be non-null here, because it is sorted without a check.
     /// </summary>
-    private void SortPoints()
+    private void BZZXCopBQLIDN_gRubtskPI()
     {
         var lastTopItem = pointList.Items.IndexOf(pointList.TopItem);
 
@@ -429,10 +441,10 @@ internal partial class AiModSettingsForm : BaseForm
 
         // Suspending drawing around the rebuild and scroll restore keeps the cleared list from
         // being shown in between.
-        SuspendDrawing(pointList);
+        BaseForm.BeginControlUpdate(pointList);
         RebuildItems(true);
         EnsureLastAndItemVisible(lastTopItem);
-        ResumeDrawing(pointList);
+        BaseForm.EndControlUpdate(pointList);
 
         isUpdating = false;
     }

@@ -33,7 +33,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             this.depth = depth;
             // Strips the selected beatmap's folder prefix and the backslash after it, leaving a
             // path relative to that folder.
-            FilePath = path.Replace(BeatmapLibrary.SelectedBeatmapEntry.PathPrefix + "\\", "");
+            FilePath = path.Replace(BeatmapLibrary.SelectedBeatmapEntry.Folder + "\\", "");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -52,7 +52,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             Sprite.LoopType = loopMode;
             // Beatmaps below version 6 use a different conversion. For a delay of 100:
             // Math.Round(1.5) is 2, and 2 * 1.186 gives 2.372.
-            if (BeatmapLibrary.SelectedBeatmapEntry != null && BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion < 6)
+            if (BeatmapLibrary.SelectedBeatmapEntry != null && BeatmapLibrary.SelectedBeatmapEntry.FormatVersion < 6)
             {
                 Sprite.FrameDelay = Math.Round(0.015 * FrameDelay) * 1.186;
             }

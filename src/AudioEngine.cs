@@ -402,6 +402,7 @@ internal static class AudioEngine
         Bass.BASS_ChannelStop(stream);
         Bass.BASS_ChannelSetPosition(stream, 0);
         RefreshPosition();
+        GameEvents.OnPlaybackStopped();
     }
 
     /// <summary>
@@ -1232,6 +1233,14 @@ internal static class AudioEngine
     /// <summary>
     /// The sample of the skin in use with that name, loaded once; 0 if the skin has none.
     /// </summary>
+    /// <summary>
+    /// The skin's sample of that name (0 when the skin has none).
+    /// </summary>
+    internal static int GetSample(string name)
+    {
+        return SkinSample(name, false);
+    }
+
     private static int SkinSample(string name, bool loop)
     {
         string key = loop ? name + "|loop" : name;

@@ -43,9 +43,9 @@ internal class BarLinePlayfield : BeatmapData
         playfieldDistanceMultiplier = drawHeight / BeatmapData.SliderTickSpacing; 
         // Three windows from overall difficulty; at every anchor, holding is widest and hard is
         // narrowest.
-        hitHoldingTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.DifficultyOverall, 135, 95, 70);
-        hitTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.DifficultyOverall, 120, 80, 50);
-        hitHardTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.DifficultyOverall, 50, 35, 20);
+        hitHoldingTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 135, 95, 70);
+        hitTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 120, 80, 50);
+        hitHardTolerance = (int)BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 50, 35, 20);
         // With a velocity of 1400 at time 0: 600 / 1400 / 0.6 * 1000 ≈ 714.
         dashTime = (int)(600d / SliderVelocityAt(0) / 0.6000000238418579 * 1000d);
     }
@@ -65,12 +65,12 @@ internal class BarLinePlayfield : BeatmapData
         drumRoll.EndTime = drumRoll.StartTime + (int)(distance / velocity * beatLength);
 
         double sliderVelocity = SliderVelocityAt(drumRoll.StartTime);
-        beatLength = AudioEngine.BeatLengthAt(drumRoll.StartTime, BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion < 8);
+        beatLength = AudioEngine.BeatLengthAt(drumRoll.StartTime, BeatmapLibrary.SelectedBeatmapEntry.FormatVersion < 8);
         // Capped at one span's duration so even a short roll gets ticks at both ends.
         double tickSpacing = Math.Min(beatLength / BeatmapLibrary.SelectedBeatmapEntry.SliderTickRate, (double)(drumRoll.EndTime - drumRoll.StartTime) / drumRoll.RepeatCount);
 
         // Rolls from non-Taiko maps lasting under two beats become a run of single hits.
-        if (BeatmapLibrary.SelectedBeatmapEntry.PlayMode != PlayModes.Taiko && distance / sliderVelocity * 1000d < 2d * beatLength)
+        if (BeatmapLibrary.SelectedBeatmapEntry.Mode != PlayModes.Taiko && distance / sliderVelocity * 1000d < 2d * beatLength)
         {
             int soundIndex = 0;
             // The tickSpacing / 8 slack keeps a tick landing on EndTime despite floating-point

@@ -429,6 +429,34 @@ internal partial class BeatmapData
     #region Writing
 
     /// <summary>
+    /// Sets a "key: value" line of a section, as the editor's song setup does, so that the next
+    /// Save writes it. A missing line is added at the end of its section; a missing section is
+    /// left alone.
+    /// </summary>
+    internal void SetFileValue(string section, string key, string value)
+    {
+        int start = fileLines.FindIndex(l => l.Trim() == "[" + section + "]");
+        if (start < 0)
+            return;
+        int end = start + 1;
+        while (end < fileLines.Count && !fileLines[end].Trim().StartsWith("["))
+        {
+            string line = fileLines[end];
+            int colon = line.IndexOf(':');
+            if (colon > 0 && line.Substring(0, colon).Trim() == key)
+            {
+                fileLines[end] = key + ":" + value;
+                return;
+            }
+            end++;
+        }
+        // Before the blank lines that end the section.
+        while (end > start + 1 && fileLines[end - 1].Trim().Length == 0)
+            end--;
+        fileLines.Insert(end, key + ":" + value);
+    }
+
+    /// <summary>
     /// Writes the beatmap file again: every section as read, with bookmarks, timing points and hit
     /// objects from the current state. Returns false when the file cannot be written (packaged
     /// beatmaps, no file).

@@ -195,7 +195,7 @@ internal partial class BeatmapData : IDisposable
             Refresh(true);
     }
 
-    protected void RemoveHitObject(HitObject hitObject, bool refresh)
+    internal void RemoveHitObject(HitObject hitObject, bool refresh)
     {
         if (!HitObjects.Remove(hitObject))
             return;
@@ -333,6 +333,16 @@ internal partial class BeatmapData : IDisposable
     internal void cvw(int index)
     {
         ComputeCombos(Math.Max(0, index));
+    }
+
+    /// <summary>
+    /// Whether a new combo at this object can take any of the combo colours. Only the first object
+    /// can: any later new combo moves on from the colour before it, so that colour is not among its
+    /// choices.
+    /// </summary>
+    internal bool UsesAllComboColours(HitObject hitObject)
+    {
+        return HitObjects.IndexOf(hitObject) <= 0;
     }
 
     private void ComputeCombos(int from)

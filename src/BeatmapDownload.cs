@@ -112,7 +112,7 @@ internal class BeatmapDownload : DownloadEntry
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void RequestError(bool isProtocolViolation)
+    internal void RequestError(bool isProtocolViolation)
     {
         if (isProtocolViolation)
         {

@@ -154,7 +154,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             return;
         }
         // Pending edits are finished first so the snapshot includes them.
-        this.Selection.FinishEdits();
+        this.Selection.fys();
         // The trim runs before the add, so the list holds at most 21 snapshots. At 21 the oldest
         // is dropped, and the new one brings the count back to 21.
         if (this.selectedItems.Count > 20)
@@ -211,7 +211,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     private void PushRedoState()
     {
-        this.Selection.FinishEdits();
+        this.Selection.fys();
         this.redoHistory.Push(new BeatmapItem(this.Beatmap.HitObjects, this.Notes.AllElements));
     }
 
@@ -231,9 +231,9 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         GameHost.EditorMenu.undoItem.Enabled = true;
     }
 
-    private void PushUndoState()
+    internal void PushUndoState()
     {
-        this.Selection.FinishEdits();
+        this.Selection.fys();
         this.selectedItems.Add(new BeatmapItem(this.Beatmap.HitObjects, this.Notes.AllElements));
     }
 
@@ -246,7 +246,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         }
         this.currentSnapshot
         = item;
-        this.Selection.FinishEdits();
+        this.Selection.fys();
         this.Beatmap.ReplaceHitObjects(item.TimedObjects);
         this.Notes.ReloadElements(item.Elements);
         // The timing tool index is read before OnResize. It is put back afterwards only if the
@@ -329,6 +329,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         {
             GameHost.EditorMenu = new EditorMenuControl();
         }
+        // Every menu item calls back into the editor it is bound to.
+        GameHost.EditorMenu.BindController(this);
         // ApplyTimeInput reaches the editor only through this static field.
         Instance = this;
     }
@@ -409,7 +411,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         this.Selection.Run();
         this.ObjectToolPanel.Run();
         this.TimingTool.Run();
-        GameHost.EditorMenu.SetPlaybackRateChecked(100);
+        GameHost.EditorMenu.SetVolumeChecks(100);
         GameHost.EditorMenu.SetPatternChecks(AudioEngine.CurrentTimeSignature);
         GameHost.EditorMenu.ApplySnapToGridChecked(ComposeScreen.HitSoundEnabled[HitObjectFlags2.GridSnap]);
         this.ApplyGridSize(ConfigManager.EditorGridSize, false);
@@ -536,40 +538,4 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     }
 
     private BeatmapItem currentSnapshot;
-
-    internal static BeatmapEditorHost Instance;
-
-    internal bool Modified;
-
-    internal StoryboardController Notes;
-
-    internal BeatmapData Beatmap;
-
-    internal EditorMode Mode;
-
-    internal int GridSize;
-
-    internal SpriteManager3 BackLayer;
-
-    internal SpriteManager3 FrontLayer;
-
-    private bool isCanceled;
-
-    internal int SavedRate;
-
-    internal SpriteManager3 Backdrop;
-
-    private List<BeatmapItem> selectedItems;
-
-    private Stack<BeatmapItem> redoHistory;
-
-    internal ComposeScreen Selection;
-
-    private ScreenBase cursorTicker;
-
-    internal HistoryManager TimingTool;
-
-    internal TimingEditorScreen ObjectToolPanel;
-
-    private static EditorMode lastBeatmap;
 }

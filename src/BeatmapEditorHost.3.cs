@@ -137,11 +137,11 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 		ResetWindow();
 
-		IsPaused = GameHost.adl(InputState.roJBphNsTpZrrwEH2o1AoU3T05u6yPpu6xdLhNDmYq56);
+		IsCursorInPlayfield = GameHost.IsInField(GameHost.ScreenToField(InputManager.CursorPosition));
 
-		IsPointerInBounds = Bounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
+		IsOverTimeline = TimelineArea.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
 
-		if (!IsSeekActive) {
+		if (!IsMouseDown) {
 			SeekState = ScrollFollowTarget.None;
 		}
 
@@ -253,11 +253,14 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		Backdrop.DisposeAll();
 
 		// The window is centred on the current time, with scrollOffset / 2 on each side.
-		scrollOffset = (int) (6000f / HJ7BfJH9EzVsOKS0vAbKLjViHotYL6zhbT8k7VLksfcR);
+		scrollOffset = (int) (6000f / ZoomFactor);
 
 		WindowStart = Clock<int>.Read(AudioEngine.CurrentTime) - scrollOffset / 2;
 
 		WindowEnd = Clock<int>.Read(AudioEngine.CurrentTime) + scrollOffset / 2;
+
+		// The screens may have changed the timeline's width since the last frame.
+		TimelineArea = DesignToScreen(TickSpacing, HandleSize, DefaultBeatLength, TimelineHeight);
 
 		cursorTicker.Update();
 	}

@@ -80,7 +80,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
         GameHost.LineBatch.Begin();
 
-        if (BeatmapLibrary.SelectedBeatmapEntry.PlayMode == osu_common.PlayModes.OsuMania)
+        if (BeatmapLibrary.SelectedBeatmapEntry.Mode == osu_common.PlayModes.OsuMania)
         {
             float columnWidth = GameHost.GamefieldWidth / ColumnLayout.ColumnCount;
             // The +2 slack keeps the right edge line when float sums of columnWidth land just past
@@ -201,7 +201,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             // Maps 25..100 onto slider x 567..633, e.g. 62 gives 37 / 75 * 66 + 567 ≈ 599.6.
             float textureX = (float)(value - 25) / 75 * 66 + 567;
             openMenuItem.MoveTo(new Vector2(textureX, 473), clear ? 300 : 80);
-            GameHost.EditorMenu.VolumeChanged(value);
+            GameHost.EditorMenu.SetVolumeChecks(value);
         }
     }
 
@@ -230,6 +230,6 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         // An int with no matching GridSizes name prints as its number.
         if (showNotification) NotificationManager.ShowMessage("Grid Size " + ((GridSizes)size).ToString(), 1000);
 
-        GameHost.EditorMenu.GridSizeSet((GridSizes)size);
+        GameHost.EditorMenu.SetGridSizeChecks((GridSizes)size);
     }
 }

@@ -52,7 +52,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
 	private static Color FaintOverlayColor = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 25);
 
-	private static Color SoftOverlayColor = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 75);
+	private static Color GridHighlightColor = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 75);
 
 	[Serializable]
 	private sealed class PredicateCache
@@ -136,14 +136,14 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
 	private sealed class StartTimeFilter
 	{
-		public int Threshold;
+		public int Time;
 
 		/// <summary>
 		/// Strictly greater, so an object starting exactly at Threshold is excluded.
 		/// </summary>
-		internal bool StartsAfter(HitObject a)
+		internal bool Matches(HitObject a)
 		{
-			return a.StartTime > Threshold;
+			return a.StartTime > Time;
 		}
 	}
 

@@ -25,7 +25,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     internal BeatmapData Beatmap;
 
-    internal bool IsSeekActive;
+    internal bool IsMouseDown;
 
     private AnimatedSprite2 primaryFader;
 
@@ -97,7 +97,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     internal SpriteManager3 Backdrop;
 
-    internal Rectangle Bounds;
+    internal Rectangle TimelineArea;
 
     internal int WindowEnd;
 
@@ -105,9 +105,9 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     private System.Collections.Generic.Stack<BeatmapItem> redoHistory;
 
-    internal bool IsPaused;
+    internal bool IsCursorInPlayfield;
 
-    internal bool IsPointerInBounds;
+    internal bool IsOverTimeline;
 
     internal bool isAutoSaveEnabled;
 
@@ -119,17 +119,31 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     internal TimingEditorScreen ObjectToolPanel;
 
-    private LayoutManager layoutManager;
-
     private InputHandler inputHandler;
 
-    private Renderer renderer;
+    private SegmentRenderer renderer;
 
     private SnapDialog dialogHelper;
 
     private const int ShutdownTimeoutMs = 5000;
 
     private static EditorMode lastBeatmap;
+
+    /// <summary>
+    /// How far the timeline is zoomed in: it shows 6000 ms divided by this around the current
+    /// time. The timing mode shows more of the song by making it smaller.
+    /// </summary>
+    internal float ZoomFactor = 1f;
+
+    /// <summary>
+    /// Whether chat was in its multiplayer mode when the editor suspended it (IsSuspended).
+    /// </summary>
+    private static bool wasInMultiplayerRoom;
+
+    /// <summary>
+    /// While set, the drum keys place hits at the current time in a taiko map (Ctrl+Tab).
+    /// </summary>
+    internal bool fnh;
 
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -158,8 +172,8 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                     return false;
             }
         }
-        GameHost.SetWindowTitle(System.IO.Path.GetFileName(BeatmapLibrary.SelectedBeatmapEntry.dnp));
-        BeatmapEditorHost.Instance.fpm();
+        GameHost.SetWindowTitle(System.IO.Path.GetFileName(BeatmapLibrary.SelectedBeatmapEntry.FileName));
+        BeatmapEditorHost.Instance.DeselectAll();
         SkinManager.ReloadBeatmapSkin();
         if (forceSkinReload)
         {
@@ -181,11 +195,11 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         }
         // Notes is read only after the load, because the load may replace it.
         Notes = Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
-        Notes.ForegroundLayer.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
-        Notes.OverlayLayer.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
+        Notes.ForegroundLayer.CountPixels = true;
+        Notes.OverlayLayer.CountPixels = true;
         // A failed load, or an empty array on the entry, opens the options dialog in its
         // non-closing form.
-        if (!loaded || BeatmapLibrary.SelectedBeatmapEntry.Z4n_sQ2GSFEiJovUhwWzDYM.Length == 0)
+        if (!loaded || BeatmapLibrary.SelectedBeatmapEntry.Title.Length == 0)
         {
             if (Selection != null)
             {
@@ -193,12 +207,12 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             }
             ShowStartupDialog(false);
         }
-        BeatmapLibrary.SelectedBeatmapEntry.dna = 10;
-        if (BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania)
+        BeatmapLibrary.SelectedBeatmapEntry.FormatVersion = 10;
+        if (BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania)
         {
             // The column count is set only for mania maps, so other modes leave ColumnLayout as it
             // was.
-            ColumnLayout.ColumnCount = BeatmapLibrary.SelectedBeatmapEntry.dnh;
+            ColumnLayout.ColumnCount = BeatmapLibrary.SelectedBeatmapEntry.CircleSize;
         }
         Beatmap.cvk(false);
         if (TimingTool != null)
@@ -215,7 +229,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
         }
         SnapCues(false, true);
-        GameHost.EditorMenu.xW2hZeWS09hqSLVsouvFHeE();
+        GameHost.EditorMenu.UpdateMenuState();
         // Modified is cleared only after a successful reload. Every early return leaves it
         // unchanged.
         Modified = false;
@@ -268,7 +282,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             fpj();
         }
         Selection.fys();
-        rcf8kkCAJzeu07H_jVQLfZsLWyeQihQDcceUcui_segu();
+        RestoreSettings();
         GameHost.IsTestMode = true;
         GameHost.ResumeTime = Clock<int>.Read(AudioEngine.CurrentTime);
         // When no object ends after the limit, the start time is reset to 0.
@@ -342,7 +356,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         if (optionsDialog.ShowDialog(GameHost.MainWindow) == System.Windows.Forms.DialogResult.OK)
         {
             BeatmapLibrary.Beatmaps.Sort();
-            BeatmapLibrary.ScanFolder(BeatmapLibrary.SelectedBeatmapEntry.DZFCRWAQ99Y3VX4ZKojH181kLLhI3neFADOl4ARJviFt ? BeatmapLibrary.SelectedBeatmapEntry.htt : BeatmapLibrary.SelectedBeatmapEntry.PathPrefix);
+            BeatmapLibrary.ScanFolder(BeatmapLibrary.SelectedBeatmapEntry.IsPackaged ? BeatmapLibrary.SelectedBeatmapEntry.htt : BeatmapLibrary.SelectedBeatmapEntry.Folder);
             DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(Module1.sa<string>(-1515766020), Module1.rx<string>(-250579550), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1);
             if (dialogResult == System.Windows.Forms.DialogResult.Yes)
             {
@@ -400,7 +414,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     internal void ExportMapPackage()
     {
         // Entries with this flag set are never exported.
-        if (BeatmapLibrary.SelectedBeatmapEntry.DZFCRWAQ99Y3VX4ZKojH181kLLhI3neFADOl4ARJviFt)
+        if (BeatmapLibrary.SelectedBeatmapEntry.IsPackaged)
         {
             return;
         }
@@ -411,11 +425,11 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         saveFileDialog.AddExtension = true;
         saveFileDialog.Filter = Module1.rz<string>(-465801463);
         saveFileDialog.DefaultExt = Module1.rz<string>(578803551);
-        saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.FTSatr1oLyHpAmr2JuDHgdA);
+        saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle);
         DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.MainWindow);
         if (dialogResult == DialogResult.OK)
         {
-            MapPackage mapPackage = BeatmapLibrary.SelectedBeatmapEntry.dph(saveFileDialog.FileName, false);
+            MapPackage mapPackage = BeatmapLibrary.SelectedBeatmapEntry.ExportMapPackage(saveFileDialog.FileName, false);
             // Closing the package releases the output file once it has been written.
             mapPackage.Close();
         }
@@ -428,7 +442,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     {
         // Entries with this flag set are never exported, and CleanTemporaryFiles skips them the
         // same way.
-        if (BeatmapLibrary.SelectedBeatmapEntry.DZFCRWAQ99Y3VX4ZKojH181kLLhI3neFADOl4ARJviFt)
+        if (BeatmapLibrary.SelectedBeatmapEntry.IsPackaged)
         {
             return;
         }
@@ -439,7 +453,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         saveFileDialog.AddExtension = true;
         saveFileDialog.Filter = Module1.rz<string>(1850484916);
         saveFileDialog.DefaultExt = Module1.rx<string>(317306774);
-        saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.FTSatr1oLyHpAmr2JuDHgdA) + Module1.rz<string>(1171541542);
+        saveFileDialog.FileName = GeneralHelper.WindowsFilenameStrip(BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle) + Module1.rz<string>(1171541542);
         DialogResult dialogResult = saveFileDialog.ShowDialog(GameHost.MainWindow);
         // Cleanup runs before the zip is written and whether or not the dialog was confirmed, so a
         // cancelled export can still offer to delete files.
@@ -448,11 +462,11 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         {
             // SharpZipLib's DefaultCodePage is static, so this code page (932, Shift-JIS) stays in
             // force for every later zip operation in the process, not just this export.
-            ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 932;
+            ICSharpCode.SharpZipLib.Zip.ZipStrings.CodePage = 932;
             ICSharpCode.SharpZipLib.Zip.FastZip fastZip = new ICSharpCode.SharpZipLib.Zip.FastZip();
             // The true argument recurses into subfolders, so the archive takes the whole map
             // folder, filtered by the last argument.
-            fastZip.CreateZip(saveFileDialog.FileName, BeatmapLibrary.SelectedBeatmapEntry.PathPrefix, true, Module1.rx<string>(36536015));
+            fastZip.CreateZip(saveFileDialog.FileName, BeatmapLibrary.SelectedBeatmapEntry.Folder, true, Module1.rx<string>(36536015));
             System.Windows.Forms.MessageBox.Show(Module1.ry<string>(1135001449));
         }
         GameHost.ModalOpen = false;
@@ -463,20 +477,20 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     internal static void CleanTemporaryFiles()
     {
         // Flagged entries are skipped, so their folder is never scanned or touched.
-        if (BeatmapLibrary.SelectedBeatmapEntry.DZFCRWAQ99Y3VX4ZKojH181kLLhI3neFADOl4ARJviFt)
+        if (BeatmapLibrary.SelectedBeatmapEntry.IsPackaged)
         {
             return;
         }
         // A missing or locked file here must not abort the cleanup scan.
         try
         {
-            System.IO.File.Delete(BeatmapLibrary.SelectedBeatmapEntry.PathPrefix + Module1.sa<string>(-1469140422));
+            System.IO.File.Delete(BeatmapLibrary.SelectedBeatmapEntry.Folder + Module1.sa<string>(-1469140422));
         }
         catch { }
         System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
         // GetFiles is not recursive, so only the top level of the map folder is ever offered for
         // deletion.
-        string[] files = System.IO.Directory.GetFiles(BeatmapLibrary.SelectedBeatmapEntry.PathPrefix);
+        string[] files = System.IO.Directory.GetFiles(BeatmapLibrary.SelectedBeatmapEntry.Folder);
         for (int i = 0; i < files.Length; i++)
         {
             string text = files[i];
@@ -547,6 +561,572 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
                     catch { }
                 }
             }
+        }
+    }
+    /// <summary>
+    /// Whether the selected map is a taiko map, the only kind where the drum keys place hits.
+    /// </summary>
+    internal bool tcfE2RKoo_cXBjWy69qAV7o
+    {
+        get { return BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.Taiko; }
+    }
+
+    /// <summary>
+    /// Lays out the areas that the mouse is tested against, in window pixels: the song's seek bar
+    /// at the bottom (bounds), the strip above it where its buttons fade in (WindowBounds) and the
+    /// timeline at the top (TimelineArea). Called again when the window changes size.
+    /// </summary>
+    internal void LoadSprites()
+    {
+        bounds = DesignToScreen(112, 457, 270, 20);
+        WindowBounds = DesignToScreen(112, 438, 270, 42);
+        TimelineArea = DesignToScreen(TickSpacing, HandleSize, DefaultBeatLength, TimelineHeight);
+    }
+
+    /// <summary>
+    /// The window changed size; the areas are laid out again.
+    /// </summary>
+    internal void k1QhKMo8qzy69fNRhrcY8QRh6JNfubgDTRzTEiJNfulR()
+    {
+        LoadSprites();
+    }
+
+    private static Rectangle DesignToScreen(float x, float y, float width, float height)
+    {
+        Vector2 topLeft = GameHost.ToScreen(new Vector2(x, y));
+        return new Rectangle((int)topLeft.X, (int)topLeft.Y, (int)(width * GameHost.WindowRatio), (int)(height * GameHost.WindowRatio));
+    }
+
+    /// <summary>
+    /// Where the timeline draws the given time, in design units: WindowStart at TickSpacing,
+    /// WindowEnd DefaultBeatLength further right.
+    /// </summary>
+    internal float TimeToTimelineX(double time)
+    {
+        int span = Math.Max(1, WindowEnd - WindowStart);
+        return TickSpacing + (float)((time - WindowStart) / span * DefaultBeatLength);
+    }
+
+    /// <summary>
+    /// Where the timeline draws the given time, in window pixels.
+    /// </summary>
+    internal float TimeToScreenX(double time)
+    {
+        return GameHost.ToScreen(new Vector2(TimeToTimelineX(time), 0)).X;
+    }
+
+    /// <summary>
+    /// The time under a window pixel column of the timeline; columns outside it give times outside
+    /// the shown window.
+    /// </summary>
+    internal int TimeAtPosition(float x)
+    {
+        float designX = (x - GameHost.OffsetX) / GameHost.WindowRatio;
+        return WindowStart + (int)((designX - TickSpacing) / DefaultBeatLength * (WindowEnd - WindowStart));
+    }
+
+    /// <summary>
+    /// The time new objects are placed at: the current time, snapped to the beat divisor.
+    /// </summary>
+    internal int GetCurrentTime()
+    {
+        return ObjectToolPanel.SnapTimeToGrid(Clock<int>.Read(AudioEngine.CurrentTime));
+    }
+
+    internal int GetAudioTime()
+    {
+        return Clock<int>.Read(AudioEngine.CurrentTime);
+    }
+
+    /// <summary>
+    /// Whether the song is being moved with the seek bar held.
+    /// </summary>
+    internal bool IsScrubbing
+    {
+        get { return SeekState == ScrollFollowTarget.Seekbar || SeekState == ScrollFollowTarget.SeekbarFollow; }
+    }
+
+    /// <summary>
+    /// Drops the timeline marks that the screen shown before left behind.
+    /// </summary>
+    internal void ResetView()
+    {
+        Backdrop.DisposeAll();
+    }
+
+    /// <summary>
+    /// Draws the timeline's marks, which the screens add anew every frame.
+    /// </summary>
+    private void fpo()
+    {
+        Backdrop.DrawSprites();
+    }
+
+    internal void DeselectAll()
+    {
+        if (Selection != null)
+        {
+            Selection.OnUnloadContent();
+        }
+    }
+
+    /// <summary>
+    /// Shows the screen of the given mode and hides the one shown before.
+    /// </summary>
+    internal void ChangeMode(EditorMode mode)
+    {
+        ScreenBase screen;
+        switch (mode)
+        {
+            case EditorMode.Timing:
+                screen = ObjectToolPanel;
+                break;
+            case EditorMode.Design:
+                screen = TimingTool;
+                break;
+            default:
+                mode = EditorMode.Compose;
+                screen = Selection;
+                break;
+        }
+        if (cursorTicker == screen)
+        {
+            return;
+        }
+        // A screen that was never shown is not paused: pausing undoes what showing it did.
+        if (cursorTicker != null && cursorTicker.IsRunning)
+        {
+            cursorTicker.Pause();
+        }
+        Mode = mode;
+        cursorTicker = screen;
+        ResetView();
+        cursorTicker.Resume();
+        if (GameHost.EditorMenu != null)
+        {
+            GameHost.EditorMenu.SetEditorMode(mode);
+        }
+    }
+
+    /// <summary>
+    /// Puts back what the editor changed for its own use: the song's normal speed, and chat and the
+    /// menu if a dialog had suspended them.
+    /// </summary>
+    internal void RestoreSettings()
+    {
+        AudioEngine.SetPlaybackRate(100);
+        IsSuspended = false;
+    }
+
+    /// <summary>
+    /// Leaves the editor for the song selection. With prompt, unsaved changes are offered for
+    /// saving first, and Cancel stays in the editor.
+    /// </summary>
+    internal void Exit(bool prompt)
+    {
+        if (prompt && Modified && Beatmap != null && Beatmap.HitObjects != null)
+        {
+            switch (NotificationManager.ShowMessageBox("Save the changes to this difficulty before leaving?", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation))
+            {
+                case DialogResult.Cancel:
+                    return;
+                case DialogResult.Yes:
+                    ResetEditorState();
+                    break;
+            }
+        }
+        CloseInfoForm();
+        GameHost.ChangeMode(GameMode.SelectEdit);
+    }
+
+    /// <summary>
+    /// File > Exit.
+    /// </summary>
+    internal void fpy()
+    {
+        Exit(true);
+    }
+
+    /// <summary>
+    /// Starts the song from where it is.
+    /// </summary>
+    private void fpj()
+    {
+        AudioEngine.Play();
+    }
+
+    /// <summary>
+    /// Edit > Copy: what the shown screen has selected.
+    /// </summary>
+    internal void gpywaZmAocQiclP87_lOAQZ7St8M5ksmT8T4SD6zLFV8()
+    {
+        cursorTicker.OnCopy();
+    }
+
+    /// <summary>
+    /// Edit > Paste, at the current time.
+    /// </summary>
+    internal void fpl()
+    {
+        cursorTicker.OnSeek();
+    }
+
+    /// <summary>
+    /// Edit > Select All.
+    /// </summary>
+    internal void XCACdT43g3OEvJ0qxkk7Tl8()
+    {
+        cursorTicker.OnFrameEnd();
+    }
+
+    /// <summary>
+    /// Help: the editor's pages of the wiki.
+    /// </summary>
+    internal void fpi()
+    {
+        GameHost.OpenUrl(EndpointUrls.WikiUrl);
+    }
+
+    /// <summary>
+    /// File > the automatic modding check: opens its report window (or brings it forward) and
+    /// checks the map.
+    /// </summary>
+    internal void fpx()
+    {
+        if (HelpOverlay == null || HelpOverlay.IsDisposed)
+        {
+            HelpOverlay = new ObjectEditor(this);
+        }
+        HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+        if (!HelpOverlay.Visible)
+        {
+            HelpOverlay.Show(GameHost.MainWindow);
+        }
+        HelpOverlay.Focus();
+    }
+
+    /// <summary>
+    /// Edit > Rotate by: turns the selection about its centre (or the field's, with Shift held) by
+    /// the angle entered.
+    /// </summary>
+    internal void fqc()
+    {
+        if (Mode != EditorMode.Compose || Selection.SelectedObjects.Count == 0)
+        {
+            return;
+        }
+        decimal angle;
+        if (!TransformDialog.Ask("Rotate by (degrees)", 90, -360, 360, 0, out angle))
+        {
+            return;
+        }
+        CommitEditState();
+        Selection.RotateBy((int)angle, KeyboardHandler.ShiftPressed);
+        Beatmap.Refresh(true);
+    }
+
+    /// <summary>
+    /// Edit > Scale by: scales the selection about its centre (or the field's, with Shift held) by
+    /// the factor entered, no further than keeps it inside the field.
+    /// </summary>
+    internal void fqd()
+    {
+        if (Mode != EditorMode.Compose || Selection.SelectedObjects.Count == 0)
+        {
+            return;
+        }
+        bool fieldCentre = KeyboardHandler.ShiftPressed;
+        float limit = Selection.GetMaxScale(fieldCentre);
+        decimal factor;
+        if (!TransformDialog.Ask("Scale by", 1, 0.1m, limit > 0 ? (decimal)Math.Max(0.1f, limit) : 10m, 2, out factor))
+        {
+            return;
+        }
+        CommitEditState();
+        Selection.ScaleBy(new Vector2((float)factor, (float)factor), fieldCentre);
+        Beatmap.Refresh(true);
+    }
+
+    /// <summary>
+    /// Compose > polygon circles: replaces the selection with circles in a ring around the middle
+    /// of the field, one beat division apart, as many sides as entered.
+    /// </summary>
+    internal void NKSJ3JUZSutLUYrN12fEdzthgjDg3LNtF5_3Nbqowi56()
+    {
+        if (Mode != EditorMode.Compose)
+        {
+            return;
+        }
+        int most = Math.Max(3, Selection.CalculateSpokeCount(ConfigManager.DistanceSpacing));
+        decimal sides;
+        if (!TransformDialog.Ask("Number of circles", Math.Min(6, most), 3, most, 0, out sides))
+        {
+            return;
+        }
+        Selection.ArrangeInCircle((int)sides, 1, 0, ConfigManager.DistanceSpacing);
+    }
+
+    /// <summary>
+    /// Compose > slider to stream: opens the dialog that turns the one selected slider into circles.
+    /// </summary>
+    internal void MH4ybInTMZGurvHnHqz7tqv9TbTawbe1ket5j_w1yhCP()
+    {
+        if (Selection.SelectedObjects.Count != 1 || !(Selection.SelectedObjects[0] is SliderObject))
+        {
+            return;
+        }
+        Selection.GeneratedObjects.Clear();
+        GameHost.ModalOpen = true;
+        dialogHelper = new SnapDialog((SliderObject)Selection.SelectedObjects[0]);
+        dialogHelper.ShowDialog(GameHost.MainWindow);
+        dialogHelper = null;
+        GameHost.ModalOpen = false;
+        Selection.GeneratedObjects.Clear();
+    }
+
+    private void OnUpperSideButtonClicked(object sender, EventArgs e)
+    {
+        SeekToCueStart();
+    }
+
+    private void OnLowerSideButtonClicked(object sender, EventArgs e)
+    {
+        SeekNextCue();
+    }
+
+    /// <summary>
+    /// The label shown over the editor for its first ten seconds: which map is open.
+    /// </summary>
+    private string GetInfoText()
+    {
+        return BeatmapLibrary.SelectedBeatmapEntry.FullTitle;
+    }
+
+    private void OnPrimaryFaderClicked(object sender, EventArgs e)
+    {
+        ResetEditorState();
+    }
+
+    private void OnHelpClicked(object sender, EventArgs e)
+    {
+        fpi();
+    }
+
+    private void OnDeleteClicked(object sender, EventArgs e)
+    {
+        if (Mode == EditorMode.Compose)
+        {
+            Selection.fyn();
+        }
+    }
+
+    private void OnExportClicked(object sender, EventArgs e)
+    {
+        ExportMapPackage();
+    }
+
+    private void OnExitClicked(object sender, EventArgs e)
+    {
+        Exit(true);
+    }
+
+    /// <summary>
+    /// The rate buttons carry their rate in percent in Tag.
+    /// </summary>
+    private void OnPlaybackRateClicked(object sender, EventArgs e)
+    {
+        AnimatedSprite2 button = sender as AnimatedSprite2;
+        if (button == null || !(button.Tag is int))
+        {
+            return;
+        }
+        AudioEngine.SetPlaybackRate((int)button.Tag);
+        NotificationManager.ShowMessage(string.Format("{0}%", button.Tag), 1000);
+    }
+
+    private void OnPlayClicked(object sender, EventArgs e)
+    {
+        if (AudioEngine.PlaybackStatus == TransportState.Playing)
+        {
+            // Play while playing starts the song again from the start.
+            AudioEngine.SeekTo(0);
+        }
+        AudioEngine.Play();
+    }
+
+    private void OnPauseClicked(object sender, EventArgs e)
+    {
+        AudioEngine.TogglePause();
+    }
+
+    private void OnStopClicked(object sender, EventArgs e)
+    {
+        AudioEngine.Stop();
+    }
+
+    private void OnPlaybackOptionClicked(object sender, EventArgs e)
+    {
+        StartPlayback();
+    }
+
+    /// <summary>
+    /// No mouse input reaches the screens while a dialog of the editor or the game is open.
+    /// </summary>
+    private bool InputBlocked
+    {
+        get { return GameHost.ModalOpen || IsSuspended || Notes == null || cursorTicker == null || !GameHost.IsActive2; }
+    }
+
+    private void OnMouseDown(object sender, EventArgs e)
+    {
+        if (InputBlocked)
+        {
+            return;
+        }
+        IsMouseDown = true;
+        if (cursorTicker.IsOverlay())
+        {
+            return;
+        }
+        if (bounds.Contains(InputManager.MousePosition))
+        {
+            SeekState = ScrollFollowTarget.SeekbarFollow;
+        }
+        else if (IsOverTimeline)
+        {
+            SeekState = ScrollFollowTarget.Timeline;
+        }
+    }
+
+    private void OnMouseUp(object sender, EventArgs e)
+    {
+        if (!IsMouseDown)
+        {
+            return;
+        }
+        IsMouseDown = false;
+        if (cursorTicker != null)
+        {
+            cursorTicker.OnLoseFocus();
+        }
+        SeekState = ScrollFollowTarget.None;
+    }
+
+    /// <summary>
+    /// A click on the timeline seeks there, unless the shown screen takes the click.
+    /// </summary>
+    private void OnClick(object sender, EventArgs e)
+    {
+        if (InputBlocked)
+        {
+            return;
+        }
+        if (Mode != EditorMode.Compose && IsOverTimeline)
+        {
+            AudioEngine.SeekTo(TimeAtPosition(InputManager.MousePosition.X));
+            return;
+        }
+        cursorTicker.OnClick();
+    }
+
+    private void OnDrag(object sender, EventArgs e)
+    {
+        if (InputBlocked)
+        {
+            return;
+        }
+        cursorTicker.OnSpeedChanged();
+    }
+
+    /// <summary>
+    /// The wheel is the screen's first (Ctrl and Alt change the divisor, the spacing or the tool);
+    /// otherwise it moves the song by one beat division.
+    /// </summary>
+    private void OnWheelUp(object sender, EventArgs e)
+    {
+        if (InputBlocked || cursorTicker.HasPendingChanges())
+        {
+            return;
+        }
+        SeekByDivision(-1);
+    }
+
+    private void OnWheelDown(object sender, EventArgs e)
+    {
+        if (InputBlocked || cursorTicker.IsFinished())
+        {
+            return;
+        }
+        SeekByDivision(1);
+    }
+
+    private void SeekByDivision(int steps)
+    {
+        int time = Clock<int>.Read(AudioEngine.CurrentTime);
+        double step = AudioEngine.TimingPoints.Count > 0 ? AudioEngine.BeatLengthAt(time, false) / Math.Max(1, SavedRate) : 250;
+        AudioEngine.SeekTo(ObjectToolPanel.SnapTimeToGrid(time + steps * step));
+    }
+
+    /// <summary>
+    /// The editor's own keys, on the first press: the three modes (F1 to F3, as the menu), test
+    /// play (F5), saving (Ctrl+S), undo and redo (Ctrl+Z, Ctrl+Y), playing and pausing the song
+    /// (Space) and leaving (Escape).
+    /// </summary>
+    private void OnKeyDown(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (GameHost.ModalOpen || IsSuspended || Notes == null || cursorTicker == null)
+        {
+            return;
+        }
+        switch (key)
+        {
+            case Microsoft.Xna.Framework.Input.Keys.F1:
+                ChangeMode(EditorMode.Compose);
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.F2:
+                ChangeMode(EditorMode.Design);
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.F3:
+                ChangeMode(EditorMode.Timing);
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.F5:
+                StartPlayback();
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.Space:
+                AudioEngine.TogglePause();
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.Escape:
+                Exit(true);
+                break;
+            case Microsoft.Xna.Framework.Input.Keys.S:
+                if (KeyboardHandler.ControlPressed)
+                {
+                    ResetEditorState();
+                }
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Every press, repeats too: the shown screen first, then undo and redo.
+    /// </summary>
+    private void OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key, bool first)
+    {
+        if (GameHost.ModalOpen || IsSuspended || Notes == null || cursorTicker == null)
+        {
+            return;
+        }
+        if (cursorTicker.OnKeyPressed(key, first) || !KeyboardHandler.ControlPressed)
+        {
+            return;
+        }
+        if (key == Microsoft.Xna.Framework.Input.Keys.Z)
+        {
+            Undo();
+        }
+        else if (key == Microsoft.Xna.Framework.Input.Keys.Y)
+        {
+            Redo();
         }
     }
 }

@@ -61,6 +61,12 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     internal Score remoteRecord;
     internal float ServerRating;
     internal int ServerPlayCount;
+
+    /// <summary>
+    /// Online statistics shown with a submitted score's ranking; nothing fills them in yet.
+    /// </summary>
+    internal int PerformanceTotal;
+    internal float PassRate;
     internal PlayModes Mode;
 
     /// <summary>
@@ -68,7 +74,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     /// </summary>
     internal int PreviewTime;
 
-    internal string ArtistTitle;
+    internal string DisplayTitle;
     internal float SkinVolume;
     internal SubmissionStatus SubmissionStatus;
     internal string TitleUnicode;
@@ -139,6 +145,118 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     public int NoteSpeed = 30;
     public object BoxedIsEnabled = true;
 
+    /// <summary>
+    /// The map file was found by the last scan of the songs folder; an audio file without a map
+    /// is listed with this cleared.
+    /// </summary>
+    internal bool IsPresent = true;
+
+    /// <summary>
+    /// The player's own audio offset for this beatmap, in milliseconds.
+    /// </summary>
+    internal int LocalOffset;
+
+    /// <summary>
+    /// Text shown before the first hit object, one line per line break; null for none.
+    /// </summary>
+    internal string IntroText;
+
+    /// <summary>
+    /// The online id of the player's submitted score on this beatmap; 0 when none is known.
+    /// </summary>
+    internal int OnlineScoreId;
+
+    /// <summary>
+    /// The replay of the online score was asked for already.
+    /// </summary>
+    internal bool ReplayRequested;
+
+    /// <summary>
+    /// The playfield's rules revision; the taiko playfield sets 2 before the beatmap is read.
+    /// </summary>
+    internal int RulesetVersion;
+
+    /// <summary>
+    /// Cleared when the background image could not be loaded during play.
+    /// </summary>
+    internal bool A6TvUGoYs9inZTYleLxX_4hn7EmWbJLV06ExTXxfY35F = true;
+
+    /// <summary>
+    /// The background colour stays behind a background image.
+    /// </summary>
+    internal bool OeR0IfVmxspgxzzoXHOo9QoES7uPE1QxtoFxWNjwB8o9;
+
+    /// <summary>
+    /// A background replaced by the storyboard is still drawn.
+    /// </summary>
+    internal bool zJd1Iv5ZQ4L2JobprDKFvXc48xj8F8hzNOhNUjxcz9FY;
+
+    /// <summary>
+    /// The beatmap's skin is kept as it is when the song setup closes.
+    /// </summary>
+    internal bool afYmC3xDi9ryI96f9YsAY_CotcEFri10uBc3TLkzqICC;
+
+    /// <summary>
+    /// Shown first in the beatmap line of the test-play overlay.
+    /// </summary>
+    internal string pRAkfOLRb8ptwcCeN4HGxZU = string.Empty;
+
+    /// <summary>
+    /// The map file could be read, so the beatmap can be played.
+    /// </summary>
+    internal bool IsPlayable
+    {
+        get { return IsValid; }
+    }
+
+    /// <summary>
+    /// Title, version and creator are known, read from the map file now or from the cache.
+    /// </summary>
+    internal bool HeadersLoaded
+    {
+        get { return IsLoaded || Hash != null; }
+    }
+
+    /// <summary>
+    /// The online status is still being fetched, so the values the server sends may change.
+    /// </summary>
+    internal bool IsLocked
+    {
+        get { return statusRequest != null; }
+    }
+
+    /// <summary>
+    /// There is something to rate: timing and hit objects.
+    /// </summary>
+    internal bool HasDifficulties
+    {
+        get { return timingPoints.Count > 0 && HitObjectCount > 0; }
+    }
+
+    /// <summary>
+    /// Rates the beatmap again (star and speed difficulty) from its current values.
+    /// </summary>
+    internal void ComputeDifficulties()
+    {
+        starDifficultyCache = 0;
+        speedPerformanceCache = 0;
+        double stars = StarDifficulty;
+        double speed = SpeedPerformance;
+    }
+
+    /// <summary>
+    /// Modified when the map file was written after the library last read it.
+    /// </summary>
+    internal BeatmapEditState EditState
+    {
+        get
+        {
+            if (IsPackaged || !File.Exists(FullFilePath))
+                return BeatmapEditState.Unmodified;
+            return File.GetLastWriteTimeUtc(FullFilePath) > LastModified ? BeatmapEditState.Modified : BeatmapEditState.Unmodified;
+        }
+    }
+
     public BeatmapEntry()
     {
     }
@@ -202,6 +320,14 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
             folder = value;
         }
+    }
+
+    /// <summary>
+    /// The folder that holds the package file of a packaged beatmap.
+    /// </summary>
+    internal string htt
+    {
+        get { return Path.GetDirectoryName(Folder); }
     }
 
     internal string ResourceFolder
@@ -1092,7 +1218,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         string url = AppConstants.RootDirectory + "web/osu-osz2-getscores.php?s=" + (fromSongSelect ? "1" : "0")
             + "&c=" + Hash
             + "&f=" + GeneralHelper.UrlEncodeParam(Path.GetFileName(FileName))
-            + "&u=" + GameHost.LocalUser.bel.ToString()
+            + "&u=" + GameHost.LocalUser.UserId.ToString()
             + "&m=" + ((int)(Mode != PlayModes.Osu ? Mode : GameplayComponent.PlayMode2)).ToString()
             + "&i=" + BeatmapSetId.ToString()
             + "&h=" + packageHash;
@@ -1232,11 +1358,11 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         string artist = Artist;
 
         if (Artist.Length > 0)
-            ArtistTitle = artist + " - " + Title;
+            DisplayTitle = artist + " - " + Title;
         else if (Title.Length > 0)
-            ArtistTitle = Title;
+            DisplayTitle = Title;
         else
-            ArtistTitle = Path.GetFileName(FileName);
+            DisplayTitle = Path.GetFileName(FileName);
 
         // With Artist "A", Title "T", Version "Hard" and Source "S", LongTitle is "A - T [Hard]",
         // SearchName is "S (A) - T [Hard]" and ShortName is "T [Hard]". Without an artist or a
@@ -1267,11 +1393,11 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
 
         if (Creator.Length > 0)
         {
-            FullTitle = ArtistTitle + Creator;
+            FullTitle = DisplayTitle + Creator;
             return;
         }
 
-        FullTitle = ArtistTitle;
+        FullTitle = DisplayTitle;
     }
 
     internal void ShowBeatmapIdMessage()
@@ -1324,7 +1450,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         }
     }
 
-    public override string GetDisplayTitle()
+    public override string ToString()
     {
         return LongTitle;
     }
@@ -1557,7 +1683,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
             return;
         }
 
-        isYkvUoSESypTEtGxnpPbivIl3e7K0arC92zX9TRCNUV.eCLdv1d3Pxm3_Hd5M6sEyvsyJwOS2YkIpvkcvRBdV7ri(Folder + @"\" + fileName);
+        FileHelper.DeletePath(Folder + @"\" + fileName);
     }
 
     internal void UpdateHashFromFile()

@@ -127,6 +127,24 @@ internal static partial class BeatmapLibrary
 
 	public static event VoidDelegate Refreshed;
 
+	/// <summary>
+	/// Ends a rankings fetch on the main thread: Refreshed is raised once, and its handlers are
+	/// dropped, since each fetch subscribes anew.
+	/// </summary>
+	private static void OnRankingsFetched()
+	{
+		GameHost.Scheduler.Add(delegate
+		{
+			IsFetchingRankings = false;
+			VoidDelegate refreshed = Refreshed;
+			Refreshed = null;
+			if (refreshed != null)
+			{
+				refreshed();
+			}
+		});
+	}
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static void FetchRankings()
 	{
@@ -182,7 +200,10 @@ internal static partial class BeatmapLibrary
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static void StartWatcher()
 	{
-		Watcher = new FileSystemWatcher(Module1.sa<string>(-2043679259));
+		// The songs folder is made on first start, so that there is something to watch.
+		string songs = Module1.sa<string>(-2043679259);
+		Directory.CreateDirectory(songs);
+		Watcher = new FileSystemWatcher(songs);
 		Watcher.IncludeSubdirectories = true;
 		Watcher.Created += OnFileSystemChanged;
 		Watcher.Deleted += OnFileSystemChanged;
@@ -238,7 +259,7 @@ internal static partial class BeatmapLibrary
 				beatmap.IsLoaded = false;
 			});
 			BeatmapCollection.Root.Subdirectories.Clear();
-			BeatmapCollection.Root.Blobs.Clear();
+			BeatmapCollection.Root.Beatmaps.Clear();
 			BeatmapSetCount = 0;
 			UnpackedCount = 0;
 			ScanFolder(Module1.rx<string>(1155689043));
@@ -816,7 +837,7 @@ internal static partial class BeatmapLibrary
 		isInitialized = true;
 		// With the relative SongsFolder form, "Songs\x" has its last backslash at index 5, so
 		// entries in the songs folder and its direct subfolders also land on the root node.
-		BeatmapCollection.Root.Blobs.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf('\\') < 6));
+		BeatmapCollection.Root.Beatmaps.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf('\\') < 6));
 		Dictionary<string, DirectoryNode> dictionary = new Dictionary<string, DirectoryNode>();
 		foreach (BeatmapEntry current in Beatmaps)
 		{

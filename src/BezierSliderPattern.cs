@@ -79,7 +79,7 @@ internal class BezierSliderPattern : SliderObject
 			// give two taps and shorter spans give one.
 			GenerateRandomSingles(StartTime, segmentDuration, (segmentDuration >= 80) ? 1 : 0);
 		}
-		else if (BeatmapLibrary.SelectedBeatmapEntry.hty > 6.5)
+		else if (BeatmapLibrary.SelectedBeatmapEntry.SpeedPerformance > 6.5)
 		{
 			if (((int)soundType & 12) > 0)
 			{
@@ -90,7 +90,7 @@ internal class BezierSliderPattern : SliderObject
 				GenerateRandomNotes(StartTime, EndTime - StartTime, 1, 1f, 0.7f, 0.22f);
 			}
 		}
-		else if (BeatmapLibrary.SelectedBeatmapEntry.hty > 4.0)
+		else if (BeatmapLibrary.SelectedBeatmapEntry.SpeedPerformance > 4.0)
 		{
 			GenerateRandomNotes(StartTime, EndTime - StartTime, 1, 1f, 0.92f, 0.57f);
 		}
@@ -328,15 +328,15 @@ internal class BezierSliderPattern : SliderObject
 		bool[] usedColumns = new bool[ColumnLayout.ColumnCount];
 		int column = RandomHelper.dil.Next(ColumnLayout.SpecialColumnState, ColumnLayout.ColumnCount);
 		int noteCount = 1;
-		if (BeatmapLibrary.SelectedBeatmapEntry.hty > 6.5)
+		if (BeatmapLibrary.SelectedBeatmapEntry.SpeedPerformance > 6.5)
 		{
 			noteCount = RandomHelper.dip(0.37f, 1f, 1f, 1f, 1f);
 		}
-		else if (BeatmapLibrary.SelectedBeatmapEntry.hty > 4.0)
+		else if (BeatmapLibrary.SelectedBeatmapEntry.SpeedPerformance > 4.0)
 		{
 			noteCount = RandomHelper.dip((ColumnLayout.ColumnCount < 6) ? 0.88f : 0.55f, 1f, 1f, 1f, 1f);
 		}
-		else if (BeatmapLibrary.SelectedBeatmapEntry.hty > 2.5)
+		else if (BeatmapLibrary.SelectedBeatmapEntry.SpeedPerformance > 2.5)
 		{
 			noteCount = RandomHelper.dip((ColumnLayout.ColumnCount < 6) ? 1f : 0.76f, 1f, 1f, 1f, 1f);
 		}

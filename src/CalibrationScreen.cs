@@ -64,7 +64,7 @@ class CalibrationScreen : DrawableGameComponent
         TextSprite title = new TextSprite("OptionsOffsetWizard", 16, new Vector2(320, 400),
             new Vector2(400, 0), 0.8F, true, Color.White, false);
 
-        title.Origin = HorizontalAnchor.Centre;
+        title.TextAlignment = HorizontalAnchor.Centre;
         title.Anchor = Anchor.TopCentre;
         spriteManager.AddSprite(title);
 

@@ -90,6 +90,11 @@ internal class ChatChannel : osu_common.Bancho.Objects.bChannel
 		}
 	}
 
+	public override string ToString()
+	{
+		return Name;
+	}
+
 	internal void ClearJoinState()
 	{
 		if (!keepOpen)

@@ -14,6 +14,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
   internal ChatComponent(Microsoft.Xna.Framework.Game game)
     : base(game)
   {
+    ChatComponent.Instance = this;
     this.ModeMenuField = new PlayerDotOverlay(game);
     this.Highlight = GameHost.MainRegistry;
     this.Highlight.AddSprite(InputState.CursorSprite);
@@ -32,14 +33,14 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.scroller.AddOption(Module1.GetStringD<string>(-648689574), (object) 3);
     // Attached before the initial Select further down, so a selection raised during construction
     // also saves the sort mode and sets SortComparer.
-    this.scroller.ValueChanged += (sender, args) =>
+    this.scroller.SelectionChanged += (sender, args) =>
     {
-      this.Stage = (UserInfoField) sender;
-      ConfigManager.UserSortMode = this.Stage;
-      this.AppState = 0;
+      Stage = (UserInfoField) sender;
+      ConfigManager.UserSortMode = Stage;
+      AppState = 0;
       this.MainPanel.LastTimeStamp = -1;
       this.NeedsRefresh = true;
-      switch (this.Stage)
+      switch (Stage)
       {
         case UserInfoField.Rank:
           // Each comparison delegate is cached in a static field on first use and reused after
@@ -57,14 +58,14 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
           this.SortComparer = ChatComponent.ChannelComparer.CompareUsersById ?? (ChatComponent.ChannelComparer.CompareUsersById = new System.Comparison<UserPanel>(ChatComponent.ChannelComparer.Instance.CompareById));
           break;
       }
-      this.IsActive = true;
+      IsActive = true;
     };
     this.MainButtons = new ToggleButton(Module1.GetStringD<string>(1300742494), 0.8f, new Microsoft.Xna.Framework.Vector2(220f, 5f), 0.98f, ConfigManager.PrimaryToggle);
     this.MainButtons.ValueChanged += (sender, state) =>
     {
       ConfigManager.PrimaryToggle = state;
-      this.IsActive = true;
-      this.AppState = 0;
+      IsActive = true;
+      AppState = 0;
       this.NeedsRefresh = true;
     };
     this.Highlight.AddSpriteList(this.MainButtons.Items);
@@ -94,7 +95,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.Clock = new TextBox2("", 12, new Microsoft.Xna.Framework.Vector2(220f, 25f), 100f, 0.98f);
     // The text box accepts at most 14 characters. Each selection change triggers a refresh.
     this.Clock.MaxLength = 14;
-    this.Clock.SelectionChanged += new TextBox2.SelectionChangedHandler((sender, state) => this.NeedsRefresh = true);
+    this.Clock.OnChange += new TextBox2.SelectionChangedHandler((sender, state) => this.NeedsRefresh = true);
     this.Clock.Sprites.ForEach(ChatComponent.ChannelComparer.ResetItem ?? (ChatComponent.ChannelComparer.ResetItem = new System.Action<AnimatedSprite2>(ChatComponent.ChannelComparer.Instance.ResetItemState)));
     this.Highlight.AddSpriteList(this.Clock.Sprites);
     this.Highlighted = new AnimatedSprite2(SkinManager.LoadTexture(Module1.GetStringE<string>(188584645)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(340f, 32f))
@@ -153,40 +154,40 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     {
       // Wheel scrolling works only while the chat is active. The event is marked handled only when
       // the chat used it.
-      if (!this.IsChatActive)
+      if (!IsChatActive)
         return;
-      this.ScrollDown(true);
+      ScrollDown(true);
       this.MouseInput.Handled = true;
     };
     this.MouseInput.WheelUp += (sender, args) =>
     {
-      if (!this.IsChatActive)
+      if (!IsChatActive)
         return;
-      this.ScrollUp(true);
+      ScrollUp(true);
       this.MouseInput.Handled = true;
     };
     this.MouseInput.Dragged += (sender, args) =>
     {
       // Drag scrolling also requires being in a multiplayer room, unlike the wheel.
-      if (!this.IsChatActive || !this.InMultiplayerRoom)
+      if (!IsChatActive || !InMultiplayerRoom)
         return;
       // A drag starts only when no drag is in progress and the Glow animation has finished. It
       // records the scaled mouse Y and the current Origin, so later moves are measured from that
       // start point.
-      if (!this.isDirty && this.Glow.IsFinished)
+      if (!this.isDirty && Glow.IsFinished)
       {
         this.isDirty = true;
         this.offset = this.MouseInput.MouseY * GameHost.InputScale;
-        this.Size = this.Origin;
+        this.Size = Origin;
       }
       // Only a drag that started above may scroll. Clearing isDirty on release ends it.
       if (!this.isDirty)
         return;
-      int contentHeight = this.ChatLines.Count * 12;
+      int contentHeight = ChatLines.Count * 12;
       // The thumb moves over a 132-pixel track (11 rows of 12) minus its own height and 4.
       // Example: 50 lines give 600 content pixels, 468 of them scrollable; with a 20-pixel thumb
       // the track is 108, so a 27-pixel drag moves the content by 27 * 468 / 108 = 117.
-      this.ScrollTo(this.Size - (this.MouseInput.MouseY * GameHost.InputScale - this.offset) * (float) (contentHeight - 132) / (132f - this.Glow.Scale.Y - 4f));
+      this.ScrollTo(this.Size - (this.MouseInput.MouseY * GameHost.InputScale - this.offset) * (float) (contentHeight - 132) / (132f - Glow.Scale.Y - 4f));
     };
     this.MouseInput.DragReleased += (sender, args) =>
     {
@@ -197,24 +198,24 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     // The word list is loaded only when filtering is enabled.
     if (ConfigManager.ChatFilter)
       WordFilter.EnsureLoaded();
-    this.ChannelDirectory = new PagedItemGrid(this.Highlight, 8, new Microsoft.Xna.Framework.Vector2(46f, 334f), 0.97f, false, new Microsoft.Xna.Framework.Graphics.Color((byte) 51, (byte) 71, (byte) 157));
-    this.ChannelDirectory.ValueChanged += new System.EventHandler(this.OnChannelSelected);
-    this.ChannelDirectory.AddButtonClicked += (sender, args) => GameHost.ShowDialog(new LobbyScreen());
-    this.ChannelDirectory.SelectionChanged += (sender, args) =>
+    ChannelDirectory = new PagedItemGrid(this.Highlight, 8, new Microsoft.Xna.Framework.Vector2(46f, 334f), 0.97f, false, new Microsoft.Xna.Framework.Graphics.Color((byte) 51, (byte) 71, (byte) 157));
+    ChannelDirectory.ValueChanged += new System.EventHandler(this.OnChannelSelected);
+    ChannelDirectory.ToggleClicked += (sender, args) => GameHost.ShowDialog(new LobbyScreen());
+    ChannelDirectory.SelectionChanged += (sender, args) =>
     {
       // Senders that are not a ChatChannel are ignored. A matching channel is removed.
       ChatChannel channel = sender as ChatChannel;
       if ((object) channel == null)
         return;
-      this.RemoveChannel(channel, true);
+      RemoveChannel(channel, true);
     };
     // The default channel is created and selected before the message rows are built.
-    this.CurrentChannel = this.GetOrCreateChannel(Module1.GetStringA<string>(-816351357), true, false);
-    this.ChannelDirectory.Select((object) this.CurrentChannel);
-    this.MessageLabels = new TextSprite[11];
-    this.Fragments = new TextSprite[11];
-    this.LabelColors = new Microsoft.Xna.Framework.Graphics.Color[11];
-    for (int i = 0; i < this.MessageLabels.Length; ++i)
+    CurrentChannel = GetOrCreateChannel(Module1.GetStringA<string>(-816351357), true, false);
+    ChannelDirectory.Focus((object) CurrentChannel);
+    MessageLabels = new TextSprite[11];
+    Fragments = new TextSprite[11];
+    LabelColors = new Microsoft.Xna.Framework.Graphics.Color[11];
+    for (int i = 0; i < MessageLabels.Length; ++i)
     {
       // A separate handler object holds its own copy of the row index. A lambda would capture the
       // shared loop variable i and see 11 once the loop ends.
@@ -226,16 +227,16 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
       this.SlidingSprites.Add(this.CursorSprite);
       this.CursorSprite.Reset += (sender, args) => ((AnimatedSprite2) sender).FadeColourTo(this.HighlightColor, 100);
       this.CursorSprite.Updated += new System.EventHandler(handler.OnFadeStart);
-      this.CursorSprite.Completed += new System.EventHandler(this.OnLabelClicked);
-      this.MessageLabels[i] = this.CursorSprite;
+      this.CursorSprite.Completed += new System.EventHandler(OnLabelClicked);
+      MessageLabels[i] = this.CursorSprite;
       this.CursorSprite.Opacity = 0.0f;
       this.Highlight.AddSprite(this.CursorSprite);
       this.CursorSprite = new TextSprite("", 12f, new Microsoft.Xna.Framework.Vector2(2f, (float) (334 + i * 12)), 0.97f, true, Microsoft.Xna.Framework.Graphics.Color.White);
       this.SlidingSprites.Add(this.CursorSprite);
-      this.Fragments[i] = this.CursorSprite;
+      Fragments[i] = this.CursorSprite;
       this.CursorSprite.Opacity = 0.0f;
       this.Highlight.AddSprite(this.CursorSprite);
-      this.LabelColors[i] = Microsoft.Xna.Framework.Graphics.Color.White;
+      LabelColors[i] = Microsoft.Xna.Framework.Graphics.Color.White;
     }
     // CursorSprite serves as a scratch field in the loop above. After this line it holds this
     // footer text sprite.
@@ -275,7 +276,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.HeaderLabel.isActive = true;
     this.HeaderLabel.assetName = Module1.GetStringD<string>(-1188447783);
     this.HeaderLabel.hasAnimations = true;
-    this.HeaderLabel.Completed += new System.EventHandler(this.OnToggleChatRequested);
+    this.HeaderLabel.Completed += new System.EventHandler(OnToggleChatRequested);
     this.Highlight.AddSprite(this.HeaderLabel);
     this.ButtonSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.GetStringA<string>(1148133073)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(90f, 474f), 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.White);
     this.ButtonSprite.LoopTransformation = transformation;
@@ -297,7 +298,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.BackSprite.Lifetime = 12;
     this.BackSprite.isActive = true;
     this.BackSprite.hasAnimations = true;
-    this.BackSprite.Completed += new System.EventHandler(this.ToggleSecondaryTint);
+    this.BackSprite.Completed += new System.EventHandler(ToggleSecondaryTint);
     this.Highlight.AddSprite(this.BackSprite);
     transformation = new Transformation(ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Pink, 0, 100);
     this.LogoSprite = new AnimatedSprite2(SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? Module1.GetStringA<string>(-91607664) : Module1.GetStringA<string>(-1427759265)), FieldType.StandardSnapRight, Anchor.Centre, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(150f, 474f), 0.98f, true, ConfigManager.OverlayTintEnabled ? Microsoft.Xna.Framework.Graphics.Color.White : Microsoft.Xna.Framework.Graphics.Color.Gray);
@@ -308,7 +309,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.LogoSprite.isActive = true;
     this.LogoSprite.assetName = Module1.GetStringC<string>(-1344978354);
     this.LogoSprite.hasAnimations = true;
-    this.LogoSprite.Completed += new System.EventHandler(this.ToggleOverlayTint);
+    this.LogoSprite.Completed += new System.EventHandler(ToggleOverlayTint);
     this.Highlight.AddSprite(this.LogoSprite);
     // Shifts only the sprites added to SlidingSprites so far down by 80 pixels. They start below
     // their InitialPosition, and sprites added after this loop are not shifted.
@@ -347,13 +348,13 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     this.ShadowSprite.BackgroundColour = Microsoft.Xna.Framework.Graphics.Color.Black;
     this.ShadowSprite.Opacity = 0.0f;
     this.Highlight.AddSprite(this.ShadowSprite);
-    this.Glow = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardSnapRight, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 336f), 0.999f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-    this.Glow.isCulledOnScreen = true;
-    this.Glow.Opacity = 0.0f;
-    this.Glow.hasAnimations = true;
-    this.Glow.LoopTransformation = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 0);
-    this.Glow.scaleValue = 1.6f;
-    this.Highlight.AddSprite(this.Glow);
+    Glow = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardSnapRight, Anchor.BottomLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 336f), 0.999f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+    Glow.isCulledOnScreen = true;
+    Glow.Opacity = 0.0f;
+    Glow.hasAnimations = true;
+    Glow.LoopTransformation = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 0);
+    Glow.scaleValue = 1.6f;
+    this.Highlight.AddSprite(Glow);
     this.Backdrop = new Overlay(this.Highlight, new Microsoft.Xna.Framework.Vector2(2f, 466f), InputState.DefaultMode);
     this.Backdrop.IsVisible = false;
     // Runs after every sprite exists, since layout may touch any of them.

@@ -16,14 +16,14 @@ internal partial class ChatComponent : GameComponent
         UpdateModeButton(mode, !ModeEnabled[item.Lifetime]);
     }
 
-    internal static void SetActiveMode(PlayModes activeMode)
+    internal void SetActiveMode(PlayModes activeMode)
     {
         // Enables only the given mode and greys out the rest.
         foreach (PlayModes mode in Enum.GetValues(typeof(PlayModes)))
             UpdateModeButton(mode, activeMode == mode);
     }
 
-    internal static void UpdateModeButton(PlayModes mode, bool enabled)
+    internal void UpdateModeButton(PlayModes mode, bool enabled)
     {
         AnimatedSprite2 button;
         switch (mode)
@@ -32,7 +32,7 @@ internal partial class ChatComponent : GameComponent
                 button = Highlighted;
                 break;
             case PlayModes.Taiko:
-                button = AltGlyph;
+                button = AlternateGlyph;
                 break;
             case PlayModes.CatchTheBeat:
                 button = Glyph;
@@ -107,7 +107,7 @@ internal partial class ChatComponent : GameComponent
         if (channel.Name == "#highlight" || channel.Name == "#highlight_old")
         {
             channel.IsSelected = true;
-            ChannelDirectory.AddTab(channel.Name, channel, true);
+            ChannelDirectory.InsertItem(channel.Name, channel, true);
             ChannelDirectory.Focus(channel);
         }
         else if (private_)
@@ -120,7 +120,7 @@ internal partial class ChatComponent : GameComponent
             ChannelDirectory.AddChannel(channel.Name, channel);
         }
 
-        ChannelDirectory.Tabs.ForEach(ChannelComparer.Instance.RegisterItem);
+        ChannelDirectory.SpriteList.ForEach(ChannelComparer.Instance.RegisterItem);
 
         // The saved last channel is focused at most once per session, the first time it is
         // registered.
@@ -200,14 +200,14 @@ internal partial class ChatComponent : GameComponent
     public void Draw()
     {
         if (IsLoaded)
-            MainPanel.SetBounds(new Rectangle(10, 60, GameHost.WindowWidth - 15, 259 - ChannelDirectory.Height));
+            MainPanel.SetBounds(new Rectangle(10, 60, GameHost.WindowWidth - 15, 259 - ChannelDirectory.FirstVisibleIndex));
 
         UserInfoField field = ConfigManager.UserSortMode;
         // The world map display draws the mode menu in place of the chat panel, with the panel
         // made fully transparent.
         if (field == UserInfoField.WorldMap)
         {
-            ModeMenuField.Layer.Alpha = outline.Opacity;
+            ModeMenuField.Particles.Alpha = outline.Opacity;
             MainPanel.Track.Alpha = 0f;
             ModeMenuField.Draw();
             return;
@@ -218,7 +218,7 @@ internal partial class ChatComponent : GameComponent
 
     internal static bool IsChatActive
     {
-        get { return InMultiplayerRoom && CloseSprite.Instance.IsActive(OverlayState.Chat); }
+        get { return InMultiplayerRoom && GameHost.ActiveDialog == null; }
     }
 
     private static void UpdateScrollbar()
@@ -276,18 +276,18 @@ internal partial class ChatComponent : GameComponent
     {
         // The flag is flipped first, and the colours and texture are derived from the new value.
         ConfigManager.OverlayTintEnabled = !ConfigManager.OverlayTintEnabled;
-        LogoSprite.LoopTransformation = new Transformation(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, ConfigManager.OverlayTintEnabled ? Color.White : Color.Pink, 0, 100);
-        LogoSprite.FadeColourTo(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, 100);
-        LogoSprite.Texture = SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
+        Instance.LogoSprite.LoopTransformation = new Transformation(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, ConfigManager.OverlayTintEnabled ? Color.White : Color.Pink, 0, 100);
+        Instance.LogoSprite.FadeColourTo(ConfigManager.OverlayTintEnabled ? Color.White : Color.Gray, 100);
+        Instance.LogoSprite.Texture = SkinManager.LoadTexture(ConfigManager.OverlayTintEnabled ? "Showing unread messages." : "Showing all");
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void ToggleSecondaryTint(object sender, EventArgs e)
     {
         ConfigManager.SecondaryTintEnabled = !ConfigManager.SecondaryTintEnabled;
-        BackSprite.LoopTransformation = new Transformation(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, ConfigManager.SecondaryTintEnabled ? Color.White : Color.Pink, 0, 100);
-        BackSprite.FadeColourTo(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, 100);
-        BackSprite.Texture = SkinManager.LoadTexture(ConfigManager.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
+        Instance.BackSprite.LoopTransformation = new Transformation(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, ConfigManager.SecondaryTintEnabled ? Color.White : Color.Pink, 0, 100);
+        Instance.BackSprite.FadeColourTo(ConfigManager.SecondaryTintEnabled ? Color.White : Color.Gray, 100);
+        Instance.BackSprite.Texture = SkinManager.LoadTexture(ConfigManager.SecondaryTintEnabled ? "Hiding right usernames" : "Showing right usernames");
     }
 
     private static void OnToggleChatRequested(object sender, EventArgs e)
@@ -362,9 +362,9 @@ internal partial class ChatComponent : GameComponent
                 // Alt+1..Alt+9 pick tabs 0..8 and Alt+0 picks tab 9. This runs on key up as well
                 // as key down.
                 int n = key == Keys.D0 ? 9 : key - Keys.D1;
-                if (n < ChannelDirectory.Buttons.Count)
+                if (n < ChannelDirectory.Items.Count)
                 {
-                    ChannelDirectory.Focus(ChannelDirectory.Buttons[n].Channel);
+                    ChannelDirectory.Focus(ChannelDirectory.Items[n].Channel);
                     return true;
                 }
             }
@@ -396,7 +396,7 @@ internal partial class ChatComponent : GameComponent
                             // Idle goes back to the menu and Setup leaves the lobby. None and Play
                             // toggle the chat mode instead. Any other state does nothing, but the
                             // key is still consumed.
-                            if (MultiplayerLobbyComponent.MatchState != MultiplayerState.None && MultiplayerLobbyComponent.MatchState != MultiplayerState.Play)
+                            if (MultiplayerLobbyComponent.MatchState != MultiplayerState.NotJoined && MultiplayerLobbyComponent.MatchState != MultiplayerState.Play)
                             {
                                 switch (MultiplayerLobbyComponent.MatchState)
                                 {
@@ -518,7 +518,7 @@ internal partial class ChatComponent : GameComponent
         AnimateSpriteLists();
         // The button is grey only when in a multiplayer room with chat closed.
         bool applyHighlight = !InMultiplayerRoom || InMultiplayerRoom && IsLoaded;
-        ButtonSprite.LoopTransformation = new Transformation(applyHighlight ? Color.White : Color.Gray, applyHighlight ? Color.White : Color.Pink, 0, 100);
-        ButtonSprite.FadeColourTo(applyHighlight ? Color.White : Color.Gray, 100);
+        Instance.ButtonSprite.LoopTransformation = new Transformation(applyHighlight ? Color.White : Color.Gray, applyHighlight ? Color.White : Color.Pink, 0, 100);
+        Instance.ButtonSprite.FadeColourTo(applyHighlight ? Color.White : Color.Gray, 100);
     }
 }

@@ -17,13 +17,13 @@ internal partial class ChatComponent : GameComponent
     {
         if (IsLoaded && InMultiplayerRoom)
         {
-            MainPanel.Show();
+            Instance.MainPanel.Show();
             IsActive = true;
         }
         else
-            MainPanel.Hide();
+            Instance.MainPanel.Hide();
 
-        foreach (AnimatedSprite2 cc in Highlight.FindSpritesByOwner(Module1.sa<string>(-1044792734)))
+        foreach (AnimatedSprite2 cc in GameHost.MainRegistry.FindSpritesByOwner(Module1.sa<string>(-1044792734)))
             if (IsLoaded && InMultiplayerRoom)
                 cc.FadeIn(300);
             else
@@ -65,14 +65,14 @@ internal partial class ChatComponent : GameComponent
 
         InMultiplayerRoom = !InMultiplayerRoom;
 
-        HeaderLabel.Texture = SkinManager.LoadTexture(InMultiplayerRoom ? Module1.ry<string>(-1419254153) : Module1.rz<string>(1205818470));
+        Instance.HeaderLabel.Texture = SkinManager.LoadTexture(InMultiplayerRoom ? Module1.ry<string>(-1419254153) : Module1.rz<string>(1205818470));
 
         // False only while in the room and not loaded; that case greys the button and pulses it
         // towards pink.
         bool highlight = !InMultiplayerRoom || InMultiplayerRoom && IsLoaded;
 
-        ButtonSprite.LoopTransformation = new Transformation(highlight ? Color.White : Color.Gray, highlight ? Color.White : Color.Pink, 0, 100);
-        ButtonSprite.FadeColourTo(highlight ? Color.White : Color.Gray, 100);
+        Instance.ButtonSprite.LoopTransformation = new Transformation(highlight ? Color.White : Color.Gray, highlight ? Color.White : Color.Pink, 0, 100);
+        Instance.ButtonSprite.FadeColourTo(highlight ? Color.White : Color.Gray, 100);
 
         if (InMultiplayerRoom)
         {
@@ -80,21 +80,21 @@ internal partial class ChatComponent : GameComponent
 
             lock (SpriteManager3.SyncLock)
             {
-                foreach (AnimatedSprite2 c in TabSprites)
+                foreach (AnimatedSprite2 c in Instance.SlidingSprites)
                 {
                     c.FadeIn(300);
                     c.MoveToWithEasing(c.InitialPosition, 400, FadeDirection.In);
                 }
             }
 
-            ShadowSprite.FadeOut(20);
+            Instance.ShadowSprite.FadeOut(20);
             UpdateScrollbar();
         }
         else
         {
-            lock (Highlight.Sprites)
+            lock (GameHost.MainRegistry.Sprites)
             {
-                foreach (AnimatedSprite2 c in TabSprites)
+                foreach (AnimatedSprite2 c in Instance.SlidingSprites)
                 {
                     c.FadeOut(300);
                     c.MoveToWithEasing(c.InitialPosition + new Vector2(0, 80), 400, FadeDirection.Out);
@@ -152,11 +152,11 @@ internal partial class ChatComponent : GameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     static bool MatchesSearchText(string a)
     {
-        if (ContainsWholeWord(ChatState.UserName, a)) return true;
+        if (ContainsWholeWord(ConfigManager.Username, a)) return true;
 
         // The second form is tried only when the name contains a space after its first character.
-        if (ChatState.UserName.IndexOf(' ') > 0)
-            if (ContainsWholeWord(ChatState.UserName.Replace(Module1.rw<string>(-1120193299), Module1.rz<string>(1710858098)), a)) return true;
+        if (ConfigManager.Username.IndexOf(' ') > 0)
+            if (ContainsWholeWord(ConfigManager.Username.Replace(Module1.rw<string>(-1120193299), Module1.rz<string>(1710858098)), a)) return true;
 
         for (int i = 0; i < channelNames.Count; i++)
             if (ContainsWholeWord(channelNames[i], a)) return true;
@@ -271,7 +271,7 @@ internal partial class ChatComponent : GameComponent
             }
         }
 
-        if (ChatState.InfoField != UserInfoField.WorldMap)
+        if (ConfigManager.UserSortMode != UserInfoField.WorldMap)
             MainPanel.Update();
         else
             ModeMenuField.Update();
@@ -298,7 +298,7 @@ internal partial class ChatComponent : GameComponent
         while (ChatLines != null && ChatLines.Count > 500)
             ChatLines.RemoveAt(0);
 
-        if (ChatState.ShowNowPlaying && ChatLines != null)
+        if (ConfigManager.ShowNowPlaying && ChatLines != null)
         {
             int lastHistory = ChatLines.Count;
             // Reacts only when the newest line changes, so the fade restarts once per new entry.
@@ -308,12 +308,12 @@ internal partial class ChatComponent : GameComponent
 
                 ShadowSprite.Position = GameHost.CurrentMode == GameMode.Edit ? TitleOffset : FooterOffset;
 
-                if (SelectedBeatmap != null && SelectedBeatmap.Title.Length > 0)
+                if (SelectedBeatmap != null && SelectedBeatmap.Body.Length > 0)
                 {
-                    ShadowSprite.Text = SelectedBeatmap.Artist + Module1.sa<string>(-392892054) + SelectedBeatmap.Title;
+                    ShadowSprite.Text = SelectedBeatmap.Author + Module1.sa<string>(-392892054) + SelectedBeatmap.Body;
                     if (!InMultiplayerRoom)
                     {
-                        ShadowSprite.Colour = SelectedBeatmap.BackgroundColour;
+                        ShadowSprite.Colour = SelectedBeatmap.Tint;
                         ShadowSprite.FadeOutFromOne(8000);
                     }
                 }
@@ -322,7 +322,7 @@ internal partial class ChatComponent : GameComponent
 
         if (IsLoaded && InMultiplayerRoom)
         {
-            SetReceiveUpdates(ServerFlags.FullUpdates ? bReceiveUpdates.Friends : bReceiveUpdates.All);
+            SetReceiveUpdates(ConfigManager.PrimaryToggle ? bReceiveUpdates.Friends : bReceiveUpdates.All);
             delay = GameHost.Time;
 
             // True within 10 s of the last panel interaction; while true the list is neither
@@ -341,14 +341,14 @@ internal partial class ChatComponent : GameComponent
             int updateCap = blockedUpdate ? 60000 : 15000;
             int userCount = BanchoClient.Users.Count;
 
-            if (RefreshPending)
+            if (NeedsRefresh)
             {
                 updateCap = 1000;
                 longerUpdateAllowed = false;
             }
             else if (column == 0 || Math.Abs(column - BanchoClient.Users.Count) > 100 || isLoading)
                 updateCap = 1000;
-            else if (ChatState.FilterActiveUsers)
+            else if (ConfigManager.PrimaryToggle)
                 updateCap = blockedUpdate ? 15000 : 5000;
 
             // An AppState of 0 forces the first pass at once.
@@ -362,28 +362,28 @@ internal partial class ChatComponent : GameComponent
 
                 IsActive = false;
 
-                if (RefreshPending)
+                if (NeedsRefresh)
                 {
                     // The reset is scheduled for a second later and the flag cleared, so one
                     // pending refresh triggers one reset.
                     GameHost.Scheduler.Add(new VoidDelegate(ChannelComparer.Instance.ResetAppState), 1000);
-                    RefreshPending = false;
+                    NeedsRefresh = false;
                 }
 
                 int count = 0;
                 int userRow = 0;
                 int otherUsers = 0;
                 column = userCount;
-                string filter = Clock.Input.Text.ToLower();
+                string filter = Clock.Text.ToLower();
                 List<UserPanel> processBatch = new List<UserPanel>();
 
                 // A typed filter overrides the active-only filter; either one also ignores the
                 // per-mode visibility.
-                bool activeOnly = ChatState.FilterActiveUsers && filter.Length == 0;
+                bool activeOnly = ConfigManager.PrimaryToggle && filter.Length == 0;
                 bool showAll = activeOnly || filter.Length > 0;
 
                 Highlighted.isClipped = showAll;
-                Separator.isClipped = showAll;
+                AlternateGlyph.isClipped = showAll;
                 Glyph.isClipped = showAll;
                 FallbackGlyph.isClipped = showAll;
 
@@ -401,7 +401,7 @@ internal partial class ChatComponent : GameComponent
 
                     bool visible = (!activeOnly || u.IsDirty)
                                    && (filter.Length == 0 || u.Username.ToLower().Contains(filter))
-                                   && (showAll || VisibleModes[(int)u.PlayMode]);
+                                   && (showAll || ModeEnabled[(int)u.PlayMode]);
 
                     if (visible)
                     {
@@ -440,7 +440,7 @@ internal partial class ChatComponent : GameComponent
                 if (processBatch.Count == 0)
                 {
                     IsActive = true;
-                    RefreshPending = true;
+                    NeedsRefresh = true;
                 }
                 else
                 {

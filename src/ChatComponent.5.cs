@@ -74,7 +74,7 @@ internal partial class ChatComponent : GameComponent
             // Outside a room, the header hides while audio is stopped or failing, on the first
             // frame, in breaks, or after the end. Otherwise it shows.
             if (!InMultiplayerRoom && (AudioEngine.IsPaused || GameplayComponent.IsFailing2) &&
-                (GameplayComponent.IsFirstFrame || GameplayComponent.IsBreakTime || GameplayComponent.HasEnded))
+                (GameplayComponent.IsFirstFrame || GameplayComponent.IsBreakTime || GameplayComponent.IsEnded))
             {
                 if (HeaderLabel.isFinishedFlag && HeaderLabel.transformations.Count == 0)
                 {
@@ -319,13 +319,13 @@ internal partial class ChatComponent : GameComponent
                 }
             }
 
-        Highlight.AddSpriteList(ActiveLabels);
+        GameHost.MainRegistry.AddSpriteList(ActiveLabels);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static void ApplyHighlight(TextSprite label)
     {
-        var toggle = new HighlightToggle();
+        var toggle = new ToggleHandler();
 
         toggle.Toggle = label;
         // Nudge the label down 1.3 px and squash it to 86% height so its highlight box fits the
@@ -350,7 +350,7 @@ internal partial class ChatComponent : GameComponent
         // A tab is created only when missing, so repeated adds give no duplicate tab. The
         // directory entry is added every time.
         if (!ChannelTabs.Contains(channel.Name)) GetOrCreateChannel(channel.Name, false, true);
-        ChannelDirectory.AddItem(channel);
+        ChannelDirectory.Add(channel);
     }
 
     private static void OnLinkClicked(object sender, EventArgs e)

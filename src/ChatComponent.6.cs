@@ -495,7 +495,7 @@ internal partial class ChatComponent : GameComponent
 		{
 			// Keeps the private channel open once it has been selected.
 			channel.KeepOpen = true;
-			ChatComponent.ChannelDirectory.Select(channel);
+			ChatComponent.ChannelDirectory.Focus(channel);
 			ChatComponent.ChatLines.Add(new ColoredMessage("Successfully kicked player!", "", Color.Wheat));
 		}
 	}

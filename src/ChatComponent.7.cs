@@ -18,7 +18,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
 
         // The difficulty is appended in brackets only while playing or editing, so other screens
         // post the bare artist and title.
-        string title = BeatmapLibrary.SelectedBeatmapEntry.ArtistTitle + (GameHost.CurrentMode == GameMode.Play || GameHost.CurrentMode == GameMode.Edit ? @" [" + BeatmapLibrary.SelectedBeatmapEntry.DifficultyText + @"]" : "");
+        string title = BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle + (GameHost.CurrentMode == GameMode.Play || GameHost.CurrentMode == GameMode.Edit ? @" [" + BeatmapLibrary.SelectedBeatmapEntry.Version + @"]" : "");
         string mods = string.Empty;
 
         // Any mode other than Play or Edit falls through with "Editing" as the state.
@@ -84,7 +84,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
 
         // The status is pushed on every call, even when i is false. Only the chat post below
         // depends on i.
-        ChatWindow.SetStatus(true, state, BeatmapLibrary.SelectedBeatmapEntry.Title, BeatmapLibrary.SelectedBeatmapEntry.Artist, GameHost.CurrentMode == GameMode.Play ? BeatmapLibrary.SelectedBeatmapEntry.DifficultyText : "");
+        ChatWindow.SetPresence(true, state, BeatmapLibrary.SelectedBeatmapEntry.Title, BeatmapLibrary.SelectedBeatmapEntry.Artist, GameHost.CurrentMode == GameMode.Play ? BeatmapLibrary.SelectedBeatmapEntry.Version : "");
 
         if (i)
         {
@@ -240,7 +240,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         // references them afterwards.
         foreach (UserPanel user in BanchoClient.Users)
             if (user.Sprites != null)
-                MainPanel.Track.RemoveSpriteList(user.Sprites);
+                Instance.MainPanel.Track.RemoveSpriteList(user.Sprites);
 
         BanchoClient.Users.Clear();
         // Users and UserIndex are cleared together so the two stay consistent.
@@ -327,7 +327,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         base.Dispose(disposing);
     }
 
-    internal static void LayoutElements()
+    internal void LayoutElements()
     {
         DividerSprite.Scale = new Vector2(GameHost.WindowWidth * 1.6f, 22f);
 
@@ -392,7 +392,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
     private static readonly List<string> highlightedChannels = new List<string>();
     private static readonly List<string> hiddenChannels = new List<string>();
     private static readonly List<string> ignoredUsers = new List<string>();
-    private static bool[] channelFlags = new bool[] { false, false, false, false, false };
+    private static bool[] ModeEnabled = new bool[] { false, false, false, false, false };
     private static List<VoidDelegate> queuedCallbacks = new List<VoidDelegate>();
     internal static readonly List<string> ChannelTabs = new List<string>();
 
@@ -403,7 +403,7 @@ internal partial class ChatComponent : Microsoft.Xna.Framework.GameComponent
         public static Action<AnimatedSprite2> StartItem;
         public static Comparison<UserPanel> CompareUsersById;
         public static Comparison<UserPanel> CompareUsersByRank;
-        public static Comparison<UserPanel> CompareUsersByTimeZone;
+        public static Comparison<UserPanel> CompareUsersByScore;
         public static Comparison<UserPanel> CompareUsersByName;
         public static VoidDelegate LogoutCallback;
         public static Predicate<Transformation> MatchItemById;

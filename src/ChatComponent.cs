@@ -25,15 +25,15 @@ internal partial class ChatComponent : GameComponent
 	/// No initializer, so this list is null until some code assigns it, and must not be read before
 	/// that.
 	/// </summary>
-	internal static List<ColoredMessage> ChatMessages;
+	internal static List<ColoredMessage> ChatLines;
 
-	private static AnimatedSprite2 HeaderLabel;
+	private AnimatedSprite2 HeaderLabel;
 
-	private static AnimatedSprite2 LogoSprite;
+	private AnimatedSprite2 LogoSprite;
 
-	private static AnimatedSprite2 BackSprite;
+	private AnimatedSprite2 BackSprite;
 
-	private static ToggleButton MainButtons;
+	private ToggleButton MainButtons;
 
 	internal static PagedItemGrid ChannelDirectory;
 
@@ -77,21 +77,21 @@ internal partial class ChatComponent : GameComponent
 
 	public static bool IsHovered;
 
-	internal static TextSprite CursorSprite;
+	internal TextSprite CursorSprite;
 
-	internal static SpriteManager3 Highlight;
+	internal SpriteManager3 Highlight;
 
-	internal static TextSprite ShadowSprite;
+	internal TextSprite ShadowSprite;
 
-	internal static ScrollBar MainPanel;
+	internal ScrollBar MainPanel;
 
 	public static bool IsActive;
 
-	private static AnimatedSprite2 ButtonSprite;
+	private AnimatedSprite2 ButtonSprite;
 
-	private static AnimatedSprite2 CloseSprite;
+	private AnimatedSprite2 CloseSprite;
 
-	internal static AnimatedSprite2 Banner;
+	internal AnimatedSprite2 Banner;
 
 	/// <summary>
 	/// Readonly, so this can only be set here or in a constructor, and each instance keeps the same
@@ -103,7 +103,7 @@ internal partial class ChatComponent : GameComponent
 
 	private readonly GroupSelector scroller;
 
-	private static AnimatedSprite2 DividerSprite;
+	private AnimatedSprite2 DividerSprite;
 
 	private bool AwaitingRelease;
 
@@ -138,14 +138,14 @@ internal partial class ChatComponent : GameComponent
 
 	private static bool PanelVisible;
 
-	private static PlayerDotOverlay ModeMenuField;
+	private PlayerDotOverlay ModeMenuField;
 
 	/// <summary>
 	/// Compile-time constant of 160, so it cannot change at run time.
 	/// </summary>
 	private const int PanelWidth = 160;
 
-	private static Overlay Backdrop;
+	private Overlay Backdrop;
 
 	internal static bool AutoHide;
 
@@ -161,7 +161,7 @@ internal partial class ChatComponent : GameComponent
 
 	private TextBox2 Clock;
 
-	private static AnimatedSprite2 Divider;
+	private AnimatedSprite2 Divider;
 
 	/// <summary>
 	/// Compile-time constant of 9, the same for every instance.
@@ -170,13 +170,53 @@ internal partial class ChatComponent : GameComponent
 
 	private static int LastPage;
 
-	private bool needsRefresh;
+	private bool NeedsRefresh;
 
-	private static AnimatedSprite2 Glyph;
+	private AnimatedSprite2 Glyph;
 
-	private static AnimatedSprite2 AltGlyph;
+	private AnimatedSprite2 AlternateGlyph;
 
-	private static AnimatedSprite2 Highlighted;
+	private AnimatedSprite2 Highlighted;
 
-	private static AnimatedSprite2 FallbackGlyph;
+	private AnimatedSprite2 FallbackGlyph;
+
+	/// <summary>
+	/// The one chat, set by its constructor; the static members reach its sprites through it.
+	/// </summary>
+	internal static ChatComponent Instance;
+
+	/// <summary>
+	/// When the user list was last laid out; 0 lays it out on the next update.
+	/// </summary>
+	private static int AppState;
+
+	private bool TooltipsEnabled;
+
+	/// <summary>
+	/// The sprites that slide up into view when the chat opens and down out of it when it closes.
+	/// </summary>
+	private readonly List<AnimatedSprite2> SlidingSprites = new List<AnimatedSprite2>();
+
+	private readonly MouseEventSource MouseInput = new MouseEventSource();
+
+	/// <summary>
+	/// Set once the channel saved as the last one has been focused again.
+	/// </summary>
+	private static bool LastChannelRestored;
+
+	private bool SkipLayout;
+
+	/// <summary>
+	/// Every link and channel label made for the chat lines.
+	/// </summary>
+	private static readonly List<AnimatedSprite2> AllLinkLabels = new List<AnimatedSprite2>();
+
+	private const string ProtocolTag = "http://";
+
+	private const string SecureProtocolTag = "https://";
+
+	/// <summary>
+	/// Put in front of a link that names no protocol.
+	/// </summary>
+	private const string DefaultProtocolTag = "http://";
 }

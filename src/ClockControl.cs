@@ -25,7 +25,7 @@ internal class ClockControl
     /// <summary>
     /// The bar's background.
     /// </summary>
-    protected AnimatedSprite2 GameContext2;
+    internal AnimatedSprite2 GameContext2;
 
     /// <summary>
     /// The fill, as wide as the displayed health.

@@ -52,7 +52,7 @@ static class ColumnLayout
             // Clamped to 1..30, so 45 becomes 30 and 0 becomes 1. Global.Scroll always receives
             // the clamped value.
             MANIA_SCROLL_SPEED = (int)MathHelper.Clamp(value, 1, 30);
-            Global.Scroll = MANIA_SCROLL_SPEED;
+            ConfigManager.ManiaScrollSpeed = MANIA_SCROLL_SPEED;
         }
     }
 
@@ -145,7 +145,7 @@ static class ColumnLayout
                     }
                     // The default style leaves Key3 unbound and the other style leaves Key5
                     // unbound.
-                    if (Global.BemaniKeySetting == osu_common.BemaniKeyStyle.Default)
+                    if (ConfigManager.KeyStyle == osu_common.BemaniKeyStyle.Default)
                     {
                         ColumnKeys[0] = KeyBindings.GetKey(Bindings.Key1);
                         ColumnKeys[1] = KeyBindings.GetKey(Bindings.Key2);
@@ -175,7 +175,7 @@ static class ColumnLayout
                             ColumnSpriteNames[i] = details.primaryLabel + details.quaternaryLabel;
                         }
                     }
-                    if (Global.BemaniKeySetting == osu_common.BemaniKeyStyle.Default)
+                    if (ConfigManager.KeyStyle == osu_common.BemaniKeyStyle.Default)
                     {
                         ColumnKeys[0] = KeyBindings.GetKey(Bindings.Key1);
                         ColumnKeys[1] = KeyBindings.GetKey(Bindings.Key2);
@@ -209,7 +209,7 @@ static class ColumnLayout
                             ColumnSpriteNames[i] = details.primaryLabel + details.quaternaryLabel;
                         }
                     }
-                    if (Global.BemaniKeySetting == osu_common.BemaniKeyStyle.Default)
+                    if (ConfigManager.KeyStyle == osu_common.BemaniKeyStyle.Default)
                     {
                         ColumnKeys[0] = KeyBindings.GetKey(Bindings.Key1);
                         ColumnKeys[1] = KeyBindings.GetKey(Bindings.Key2);
@@ -252,7 +252,7 @@ static class ColumnLayout
                             ColumnSpriteNames[i] = details.primaryLabel + details.quaternaryLabel;
                         }
                     }
-                    if (Global.BemaniKeySetting == osu_common.BemaniKeyStyle.Default)
+                    if (ConfigManager.KeyStyle == osu_common.BemaniKeyStyle.Default)
                     {
                         ColumnKeys[0] = KeyBindings.GetKey(Bindings.Key1);
                         ColumnKeys[1] = KeyBindings.GetKey(Bindings.Key2);
@@ -341,7 +341,7 @@ static class ColumnLayout
         return (int)(21 * MANIA_SCROLL_SPEED * padding / offset);
     }
 
-    internal static int ManiaSpeed(double offset, int padding)
+    internal static int J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(double offset, int padding)
     {
         return (int)(21 * MANIA_SCROLL_SPEED * padding / offset);
     }

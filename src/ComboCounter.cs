@@ -18,7 +18,7 @@ internal class ComboCounter : CounterBase
     this.CounterShadow.Origin2 = Vector2.Zero;
     this.CounterText.scaleValue = 0.8f;
     this.CounterShadow.scaleValue = 0.8f;
-    this.CounterText.Origin = Anchor.BottomCentre;
+    this.CounterText.Anchor = Anchor.BottomCentre;
   }
 
   protected override string GetCounterText()

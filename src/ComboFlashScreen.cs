@@ -27,7 +27,7 @@ internal class ComboFlashScreen : CounterBase
         return ComboCount.ToString();
     }
 
-    internal override void DoShow()
+    internal override void AnimateShow()
     {
         CounterText.FadeIn(500);
     }

@@ -124,13 +124,13 @@ internal class CommentOverlay : DrawableGameComponent
         float panelWidth = panelTop.layoutWidth * 0.625f;
         commentInput = new TextBox2("Add Comment", 12, new Vector2(panelTop.SnappedPosition.X - panelWidth + 6f, panelTop.Position.Y + 17f + 6f), panelWidth - 24f, 1f);
         commentInput.BackgroundColour = new Color(51, 197, 234, 150);
-        commentInput.InputSprite.Opacity = 0f;
-        commentInput.InputSprite.BorderWidth = 0;
+        commentInput.InputDisplay.Opacity = 0f;
+        commentInput.InputDisplay.BorderWidth = 0;
         commentInput.Focused += OnInputFocused;
         commentInput.ClearOnFocus = false;
         commentInput.Committed += OnInputCommitted;
         commentInput.MaxLength = 80;
-        commentInput.TextChanged += delegate
+        commentInput.OnChange += delegate
         {
             UpdateInputLayout();
         };
@@ -188,7 +188,7 @@ internal class CommentOverlay : DrawableGameComponent
         // The panel grows with the text box. If the text offset is 27.2, then offset is 13.6, the
         // stretch scale becomes 21.76 and the bottom piece moves down 13.6. A value of 13.6 gives
         // no growth.
-        float offset = commentInput.InputSprite.GetInitialOffset().Y - 13.6f;
+        float offset = commentInput.InputDisplay.GetInitialOffset().Y - 13.6f;
         panelStretch.Scale.Y = offset * 1.6f;
         // The bottom piece is positioned from InitialPosition, so MoveCommentsDown must shift
         // InitialPosition as well or this would undo its move.
@@ -353,9 +353,9 @@ internal class CommentOverlay : DrawableGameComponent
     {
         string format;
         if (InputState.IsSpectating) {
-            format = "Hi " + SpectatorManager.SpectatedUser.Username + ", this map is broken, but you'll still be able to use training mode!\nSo target " + BeatmapLibrary.SelectedBeatmapEntry.Filename;
+            format = "Hi " + SpectatorManager.SpectatedUser.Username + ", this map is broken, but you'll still be able to use training mode!\nSo target " + BeatmapLibrary.SelectedBeatmapEntry.FileName;
         } else {
-            format = "Hi " + InputState.CurrentScore.PlayerName + ", this map is broken, so you can't play it.\nPlease have a do for " + BeatmapLibrary.SelectedBeatmapEntry.Filename;
+            format = "Hi " + InputState.CurrentScore.PlayerName + ", this map is broken, so you can't play it.\nPlease have a do for " + BeatmapLibrary.SelectedBeatmapEntry.FileName;
         }
         TextSprite text = new TextSprite(format, 13f, new Vector2(320f, 460f), Vector2.Zero, 0.4f, true, Color.White, true);
         text.isLooping = true;

@@ -17,7 +17,7 @@ internal partial class ComposeScreen : ScreenBase {
         Canvas.AddSprite(editButton);
         // The scale is the display DPI over 96. At 96 DPI it is 1, and at 144 DPI it is 1.5, which
         // makes the 10-point text 15 points.
-        float dpiScale = global::Display.bnq(GameHost.MainWindow, false) / 96f;
+        float dpiScale = global::Display.GetDpi(GameHost.MainWindow, false) / 96f;
         bottomInfo = new TextSprite("", 10 * dpiScale, new Microsoft.Xna.Framework.Vector2(70, 120), new Microsoft.Xna.Framework.Vector2((float)GameHost.WindowWidth, (float)GameHost.WindowHeight), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, true);
         bottomInfo.Colour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 180);
         bottomInfo.isInteractive = true;
@@ -46,7 +46,7 @@ internal partial class ComposeScreen : ScreenBase {
                         // ComposeTool, so the array order must match the enum order. Reordering
                         // the buttons would select the wrong tool.
                         ComposeScreen.ComposeTool tool = (ComposeScreen.ComposeTool)index;
-                        fyo(tool);
+                        SelectTool(tool);
                         return;
                     }
                 }
@@ -66,7 +66,7 @@ internal partial class ComposeScreen : ScreenBase {
             HitSoundEnabled.Add(HitObjectFlags2.DistSnap, ConfigManager.DistanceSnap);
             HitSoundEnabled.Add(HitObjectFlags2.NoteLock, false);
         }
-        GameHost.EditorMenu.gle(AudioEngine.CurrentTimeSignature);
+        GameHost.EditorMenu.SetPatternChecks(AudioEngine.CurrentTimeSignature);
         cursorSnapper = new AnimationGroup(Canvas);
         Scoreboard = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(273785190)), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(590, 80), 2, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
         Scoreboard.hasAnimations = true;
@@ -189,9 +189,9 @@ internal partial class ComposeScreen : ScreenBase {
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0.7f;
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.isCulledOnScreen = true;
         // The panel's width is the session value plus 20.
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.X = Session._2uh8jdL2HLZ9y6KNH8rtoVtOEIddZC6lcQhsbN6t8Mi + 20;
+        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.X = Session.DefaultBeatLength + 20;
         xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.scaleValue = 1.6f;
-        Session.fnk.cbd(xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X);
+        Session.BackLayer.AddSprite(xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X);
         base.OnStart();
     }
 }

@@ -30,15 +30,15 @@ internal partial class ComposeScreen : ScreenBase
 
         // Only the first matching break is removed, and it is removed even when no new break is
         // added below.
-        BreakPeriod h = Session.fmt.e4ASve6G8R7QvZzV8mhOM2Q.Find(new Predicate<BreakPeriod>(range.IsInComboRange));
+        BreakPeriod h = Session.Notes.BreakPeriods.Find(new Predicate<BreakPeriod>(range.IsInComboRange));
         if (h != null)
-            Session.fmt.vOyFvfY20ioHqjAbUcKDh1U(h);
+            Session.Notes.RemoveElement(h);
 
         // A break is added only with objects on both sides of time and a positive gap after the
         // padding. Otherwise nothing is added, and the message appears only when
         // showNotificationError is set.
         if (range.MinComboIndex != 0 && range.MaxComboIndex != 0 && range.MinComboIndex < range.MaxComboIndex)
-            Session.fmt.m4kJfOJuVbc4ZPhgGtsSJU4(new BreakPeriod(range.MinComboIndex, range.MaxComboIndex));
+            Session.Notes.RegisterElement(new BreakPeriod(range.MinComboIndex, range.MaxComboIndex));
         else if (showNotificationError)
         {
             NotificationManager.ShowMessage(Module1.sa<string>(-360255656), 3000);
@@ -59,10 +59,10 @@ internal partial class ComposeScreen : ScreenBase
         if (i >= 9 && i <= 11) i = 12;
         if (i > 12 && i < 16) i = 16;
 
-        Session.fnr = i;
+        Session.SavedRate = i;
         ConfigManager.BeatSnapDivisor = i;
 
-        GameHost.EditorMenu.gme(i);
+        GameHost.EditorMenu.SetLayerChecks(i);
 
         // Display and Label are shared. This writes them only when the flag is false, and
         // SetVolume writes them only when it is true.
@@ -111,7 +111,7 @@ internal partial class ComposeScreen : ScreenBase
         // changes once per new value.
         if (isCurveRecalculated)
         {
-            switch(Session.fnr)
+            switch(Session.SavedRate)
             {
                 // Values 3 and 6 show a message that fades out over 6000. Value 8 fades its
                 // message in and leaves it shown. Any other value hides the text.
@@ -143,7 +143,7 @@ internal partial class ComposeScreen : ScreenBase
         HighlightOverlay overlay = sender as HighlightOverlay;
         if (overlay == null)
             return;
-        Session.QSQktsfjzKVWeWs_2QA5pmQ();
+        Session.CommitEditState();
         SelectedObjects[0].NewCombo = true;
         // The overlay's depth is stored together with the new-combo flag.
         SelectedObjects[0].ComboOffset = overlay.depth;
@@ -210,7 +210,7 @@ internal partial class ComposeScreen : ScreenBase
         {
             // Grid snap goes to GameHost.EditorMenu.gnh and never touches the selection.
             case HitObjectFlags2.GridSnap:
-                GameHost.EditorMenu.gnh(b);
+                GameHost.EditorMenu.SetSnapToGridChecked(b);
                 break;
             // Distance snap only records the state.
             case HitObjectFlags2.DistSnap:
@@ -224,7 +224,7 @@ internal partial class ComposeScreen : ScreenBase
                     if (SelectedObjects.Count == 0) return;
 
                     // Called before any object changes, in the same order as in OnComboChanged.
-                    Session.QSQktsfjzKVWeWs_2QA5pmQ();
+                    Session.CommitEditState();
                     if (ActiveGroup != null)
                     {
                         bool changePrimary = ActiveGroup.StartCircle.Selected;

@@ -10,7 +10,7 @@ internal partial class ComposeScreen : ScreenBase
     [MethodImpl(MethodImplOptions.NoInlining)]
     override internal void LoadContent()
     {
-        Session.RefreshDisplay(false);
+        Session.ApplyDisplayMode(false);
 
         //DistSnap
         if (KeyboardHandler.AltPressed)
@@ -37,8 +37,8 @@ internal partial class ComposeScreen : ScreenBase
                 ToggleSound(HitObjectFlags2.DistSnap);
                 draggedHitObject.Text = LanguageManager.Localization(LocalString.GridSnapDistSnap);
 
-                Display.SetRange(1, 16, Session.BeatDivisor);
-                ApplySampleSet(Session.BeatDivisor);
+                Display.SetRange(1, 16, Session.SavedRate);
+                ApplySampleSet(Session.SavedRate);
                 isSlidingVelocity = false;
             }
         }
@@ -201,7 +201,7 @@ internal partial class ComposeScreen : ScreenBase
             cy = (int)Math.Round(cy / Session.GridSize) * Session.GridSize;
         }
 
-        if (!KeyboardHandler.AltPressed && Display.isTracking && Display.currentValue != Session.BeatDivisor)
+        if (!KeyboardHandler.AltPressed && Display.isTracking && Display.currentValue != Session.SavedRate)
         {
             ApplySampleSet((int)Math.Round(Display.currentValue));
         }
@@ -272,7 +272,7 @@ internal partial class ComposeScreen : ScreenBase
                 }
             }
         }
-        else if (Session.ActiveArea == ScrollFollowTarget.Timeline)
+        else if (Session.SeekState == ScrollFollowTarget.Timeline)
         {
             //Timeline Offset Dragging
             dragEndTime = Session.TimeAtPosition(InputManager.MousePosition.X);
@@ -280,16 +280,16 @@ internal partial class ComposeScreen : ScreenBase
             {
                 //Function that scrolls the timeline based on mouse movement
                 int offset = 0;
-                if (dragEndTime < Session.TimelineStartTime)
+                if (dragEndTime < Session.WindowStart)
                 {
                     // The view scrolls by half the overshoot on each refresh. For example, a
                     // cursor 300 ms past the end seeks 150 ms forward. Integer division truncates
                     // toward zero.
-                    offset = (dragEndTime - Session.TimelineStartTime) / 2;
+                    offset = (dragEndTime - Session.WindowStart) / 2;
                 }
-                else if (dragEndTime > Session.TimelineEndTime)
+                else if (dragEndTime > Session.WindowEnd)
                 {
-                    offset = (dragEndTime - Session.TimelineEndTime) / 2;
+                    offset = (dragEndTime - Session.WindowEnd) / 2;
                 }
                 if (offset != 0)
                     AudioEngine.SeekTo(Clock<int>.Read(AudioEngine.CurrentTime) + offset);
@@ -308,7 +308,7 @@ internal partial class ComposeScreen : ScreenBase
                 }
                 else if ((hoveredSlider.Type & HitObjectType.Spinner) > 0)
                 {
-                    hoveredSlider.SetEndTime(Session.Timing.SnapTime(dragEndTime));
+                    hoveredSlider.SetEndTime(Session.ObjectToolPanel.SnapTimeToGrid(dragEndTime));
                 }
 
                 isPlacingNewHitObject = true;
@@ -319,7 +319,7 @@ internal partial class ComposeScreen : ScreenBase
                 if (isPlacementCommitted)
                 {
                     // The drag end is clamped to the visible timeline span.
-                    int time = Math.Min(Math.Max(Session.TimelineStartTime, dragEndTime), Session.TimelineEndTime);
+                    int time = Math.Min(Math.Max(Session.WindowStart, dragEndTime), Session.WindowEnd);
 
                     for (int i = 0; i < Timeline.HitObjects.Count; i++)
                     {
@@ -349,7 +349,7 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         // The time snaps to the timing grid unless Ctrl is held. timeOffset keeps
                         // the grab point under the cursor.
-                        beats = Session.Timing.SnapTime(beats - timeOffset);
+                        beats = Session.ObjectToolPanel.SnapTimeToGrid(beats - timeOffset);
                     }
                     else
                     {
@@ -390,18 +390,18 @@ internal partial class ComposeScreen : ScreenBase
                 {
                     if (isEndSnap)
                     {
-                        snappedSliderTarget.EndTime = Session.Timing.SnapTime(dragEndTime);
+                        snappedSliderTarget.EndTime = Session.ObjectToolPanel.SnapTimeToGrid(dragEndTime);
                         ((BreakPeriod)snappedSliderTarget).IsDisplayed = true;
                     }
                     else
                     {
-                        snappedSliderTarget.StartTime = Session.Timing.SnapTime(dragEndTime);
+                        snappedSliderTarget.StartTime = Session.ObjectToolPanel.SnapTimeToGrid(dragEndTime);
                         ((BreakPeriod)snappedSliderTarget).IsLocked = true;
                     }
 
                     isPlacingNewHitObject = true;
 
-                    Session.RefreshDisplay(false);
+                    Session.ApplyDisplayMode(false);
                 }
 
             }
@@ -415,7 +415,7 @@ internal partial class ComposeScreen : ScreenBase
 
                 if (!KeyboardHandler.ControlPressed)
                 {
-                    beats = Session.Timing.SnapTime(beats - timeOffset);
+                    beats = Session.ObjectToolPanel.SnapTimeToGrid(beats - timeOffset);
                 }
                 else
                 {
@@ -466,7 +466,7 @@ internal partial class ComposeScreen : ScreenBase
                 }
             }
         }
-        else if (Session.ActiveArea == ScrollFollowTarget.Gamefield && objectKind == ComposeTool.Select)
+        else if (Session.SeekState == ScrollFollowTarget.Gamefield && objectKind == ComposeTool.Select)
         {
             if (isDragging)
             {
@@ -560,9 +560,9 @@ internal partial class ComposeScreen : ScreenBase
 
             if (Session.IsOverTimeline)
             {
-                for (int i = 0; i < Session.BeatmapEvents.Breaks.Count; i++)
+                for (int i = 0; i < Session.Notes.BreakPeriods.Count; i++)
                 {
-                    BreakPeriod section = Session.BeatmapEvents.Breaks[i];
+                    BreakPeriod section = Session.Notes.BreakPeriods[i];
 
                     if (Session.TimeAtPosition(InputManager.MousePosition.X) > section.StartTime && Session.TimeAtPosition(InputManager.MousePosition.X) < section.EndTime)
                     {
@@ -572,7 +572,7 @@ internal partial class ComposeScreen : ScreenBase
                 }
             }
 
-            hoveredBreak = selnewsection;
+            hoveredTimelineObject = selnewsection;
 
             if (Session.IsOverTimeline)
             {
@@ -580,7 +580,7 @@ internal partial class ComposeScreen : ScreenBase
                 {
                     double minimum = 1000;
 
-                    List<AnimatedSprite2> notes = Session.TimelineSprites.SpriteList.FindAll(PredicateCache.Instance.HasLabel);
+                    List<AnimatedSprite2> notes = Session.Backdrop.Sprites.FindAll(PredicateCache.Instance.HasLabel);
                     for (int i = 0; i < notes.Count; i++)
                     {
                         AnimatedSprite2 note = notes[i];
@@ -723,7 +723,7 @@ internal partial class ComposeScreen : ScreenBase
 
             // reversemouseover is only set on the timeline, where n2click is also set. The resize
             // cursor appears within 6 px of the end of a non-normal object.
-            if (reversemouseover && (n2click.Type & HitObjectType.Normal) == 0 && Math.Abs(InputManager.MousePosition.X - Session.PositionAtTime(n2click.EndTime)) < 6f)
+            if (reversemouseover && (n2click.Type & HitObjectType.Normal) == 0 && Math.Abs(InputManager.MousePosition.X - Session.TimeToScreenX(n2click.EndTime)) < 6f)
             {
                 CursorManager.SetCursor(Cursors.SizeWE);
                 isNewComboPending = true;
@@ -774,12 +774,12 @@ internal partial class ComposeScreen : ScreenBase
             UpdateComboSelection();
             ApplySampleSets();
 
-            GameHost.EditorMenu.SetSliderOptionsEnabled(SelectedObjects.Count == 1 && SelectedObjects[0] is SliderObject);
+            GameHost.EditorMenu.SetGamepadEnabled(SelectedObjects.Count == 1 && SelectedObjects[0] is SliderObject);
         }
 
         if (SelectedObjects.Count > 0 && isDraggingAnchor)
         {
-            if (Session.ActiveArea != ScrollFollowTarget.Timeline && objectKind != ComposeTool.Select && Session.IsCursorInPlayfield)
+            if (Session.SeekState != ScrollFollowTarget.Timeline && objectKind != ComposeTool.Select && Session.IsCursorInPlayfield)
             {
                 DisableHitSounds();
             }

@@ -210,22 +210,22 @@ internal partial class ComposeScreen : ScreenBase {
     internal override void Update()
     {
         // Break markers are drawn before the isFinished check, so they appear in both modes.
-        for (int i = 0; i < Session.fmt.e4ASve6G8R7QvZzV8mhOM2Q.Count; i++)
+        for (int i = 0; i < Session.Notes.BreakPeriods.Count; i++)
         {
-            BreakPeriod breakPeriod = Session.fmt.e4ASve6G8R7QvZzV8mhOM2Q[i];
+            BreakPeriod breakPeriod = Session.Notes.BreakPeriods[i];
             // Only breaks whose start falls inside the Session.fnv to Session.fnx window get a
             // marker.
-            if (breakPeriod.StartTime >= Session.fnv && breakPeriod.StartTime <= Session.fnx)
+            if (breakPeriod.StartTime >= Session.WindowStart && breakPeriod.StartTime <= Session.WindowEnd)
             {                
-                float breakX = Session.fpp(breakPeriod.StartTime);
+                float breakX = Session.TimeToTimelineX(breakPeriod.StartTime);
                 // Alpha scales with the distance to the nearer end of the strip and reaches full
                 // at 40 units. For example, 10 units in gives 255 * 10 / 40 = 63.75, which casts
                 // to 63.
-                byte breakAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(breakX - Session.ZcQmr3SKKKp7ClPVC8YqLwM, Session._2uh8jdL2HLZ9y6KNH8rtoVtOEIddZC6lcQhsbN6t8Mi - (breakX - Session.ZcQmr3SKKKp7ClPVC8YqLwM)) / 40.0);
+                byte breakAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(breakX - Session.TickSpacing, Session.DefaultBeatLength - (breakX - Session.TickSpacing)) / 40.0);
 
                 TextSprite hit = new TextSprite(Module1.rx<string>(1767700023), 16f, new Vector2(breakX + 5f, 35f), 1f, true, new Color((byte)255, (byte)255, (byte)255, breakAlpha));
                 hit.GetInitialOffset();
-                Session.fnw.AddSprite(hit);
+                Session.Backdrop.AddSprite(hit);
             }
         }
         if (isFinished)
@@ -245,9 +245,9 @@ internal partial class ComposeScreen : ScreenBase {
             if (replayObject != ActiveObject) {
                 SliderObject slider = replayObject as SliderObject;
 
-                bool startok = replayObject.StartTime >= Session.fnv && replayObject.StartTime <= Session.fnx;
+                bool startok = replayObject.StartTime >= Session.WindowStart && replayObject.StartTime <= Session.WindowEnd;
                 // Objects whose end equals their start get no separate end marker.
-                bool endok = (replayObject.EndTime != replayObject.StartTime) && replayObject.EndTime >= Session.fnv && replayObject.EndTime <= Session.fnx;
+                bool endok = (replayObject.EndTime != replayObject.StartTime) && replayObject.EndTime >= Session.WindowStart && replayObject.EndTime <= Session.WindowEnd;
 
                 // Only consecutive entries sharing a start time stack together. For three such
                 // entries, stackIndex is 0, 1, 2, ypos is 45, 43, 41, and the combo number's y is
@@ -268,8 +268,8 @@ internal partial class ComposeScreen : ScreenBase {
 
                 if (startok)
                 {
-                    float startX = Session.fpp(replayObject.StartTime);
-                    byte startAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(startX - Session.ZcQmr3SKKKp7ClPVC8YqLwM, Session._2uh8jdL2HLZ9y6KNH8rtoVtOEIddZC6lcQhsbN6t8Mi - (startX - Session.ZcQmr3SKKKp7ClPVC8YqLwM)) / 40.0);
+                    float startX = Session.TimeToTimelineX(replayObject.StartTime);
+                    byte startAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(startX - Session.TickSpacing, Session.DefaultBeatLength - (startX - Session.TickSpacing)) / 40.0);
 
                     Color whiteColour = new Color((byte)255, (byte)255, (byte)255, startAlpha);
                     Color objectColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, startAlpha);
@@ -289,16 +289,16 @@ internal partial class ComposeScreen : ScreenBase {
                         // set.
                         AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(776391648), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(startX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.StartTime - 3 + plusthing), true, (slider != null && slider.StartCircle.Selected) ? Color.Red : whiteColour);
                         newCombo.scaleValue = 0.4f;
-                        Session.fnw.AddSprite(newCombo);
+                        Session.Backdrop.AddSprite(newCombo);
                     }
 
-                    Session.fnw.AddSprite(startSprite);
-                    Session.fnw.AddSprite(startOverlay);
-                    Session.fnw.AddSprite(nums);
+                    Session.Backdrop.AddSprite(startSprite);
+                    Session.Backdrop.AddSprite(startOverlay);
+                    Session.Backdrop.AddSprite(nums);
                 }
                 if (endok) {
-                    float endX = Session.fpp(replayObject.EndTime);
-                    byte endAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(endX - Session.ZcQmr3SKKKp7ClPVC8YqLwM, Session._2uh8jdL2HLZ9y6KNH8rtoVtOEIddZC6lcQhsbN6t8Mi - (endX - Session.ZcQmr3SKKKp7ClPVC8YqLwM)) / 40.0);
+                    float endX = Session.TimeToTimelineX(replayObject.EndTime);
+                    byte endAlpha = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(endX - Session.TickSpacing, Session.DefaultBeatLength - (endX - Session.TickSpacing)) / 40.0);
 
                     Color endWhite = new Color((byte)255, (byte)255, (byte)255, endAlpha);
                     Color endColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, endAlpha);
@@ -313,23 +313,23 @@ internal partial class ComposeScreen : ScreenBase {
                         // An empty del list leaves it in the normal colour.
                         AnimatedSprite2 endCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-276171609), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(endX, (float)ypos), SpriteManager3.ComputeLowTint(replayObject.EndTime - 3 + plusthing), true, (slider != null && slider.EndCircles.Count > 0 && slider.EndCircles[slider.EndCircles.Count - 1].Selected) ? Color.Red : endWhite);
                         endCombo.scaleValue = 0.4f;
-                        Session.fnw.AddSprite(endCombo);
+                        Session.Backdrop.AddSprite(endCombo);
                     }
 
-                    Session.fnw.AddSprite(endSprite);
-                    Session.fnw.AddSprite(endOverlay);
+                    Session.Backdrop.AddSprite(endSprite);
+                    Session.Backdrop.AddSprite(endOverlay);
                 }
                 if (slider != null) {
                     // Repeats are drawn only when the slider's start or end is visible, or when
                     // the slider spans the whole window. Each repeat is still checked against the
                     // window on its own.
-                    if ((startok || endok || ((replayObject.StartTime < Session.fnv) && (replayObject.EndTime >= Session.fnx))) ) {
+                    if ((startok || endok || ((replayObject.StartTime < Session.WindowStart) && (replayObject.EndTime >= Session.WindowEnd))) ) {
                         for (int j = 0; j < slider.RepeatSampleTimes.Count; j++) {
                             int repeatTime = slider.RepeatSampleTimes[j];
-                            if (repeatTime >= Session.fnv && repeatTime <= Session.fnx) {
-                                float repeatX = Session.fpp(repeatTime);
+                            if (repeatTime >= Session.WindowStart && repeatTime <= Session.WindowEnd) {
+                                float repeatX = Session.TimeToTimelineX(repeatTime);
 
-                                byte a = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(repeatX - Session.ZcQmr3SKKKp7ClPVC8YqLwM, Session._2uh8jdL2HLZ9y6KNH8rtoVtOEIddZC6lcQhsbN6t8Mi - (repeatX - Session.ZcQmr3SKKKp7ClPVC8YqLwM)) / 40.0);
+                                byte a = (byte)System.Math.Min(255.0, 255.0 * System.Math.Min(repeatX - Session.TickSpacing, Session.DefaultBeatLength - (repeatX - Session.TickSpacing)) / 40.0);
                                 Color repeatWhite = new Color((byte)255, (byte)255, (byte)255, a);
                                 Color repeatColour = new Color(replayObject.Colour.R, replayObject.Colour.G, replayObject.Colour.B, a);
                                 
@@ -339,17 +339,17 @@ internal partial class ComposeScreen : ScreenBase {
                                 repeatOverlay.scaleValue = 0.4f;
                                 AnimatedSprite2 item = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1893704321), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 2 + plusthing), true, repeatWhite);
                                 item.scaleValue = 0.4f;
-                                Session.fnw.AddSprite(item);
+                                Session.Backdrop.AddSprite(item);
 
                                 // The j < del.Count check keeps the index in range when there are
                                 // fewer del entries than repeat times.
                                 if (j < slider.EndCircles.Count && slider.EndCircles[j].Selected) {
                                     AnimatedSprite2 newCombo = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(-460093776), true, false, true, (osu_common.SkinSource)7), FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Vector2(repeatX, (float)ypos), SpriteManager3.ComputeLowTint(repeatTime - 3 + plusthing), true, Color.Red);
                                     newCombo.scaleValue = 0.4f;
-                                    Session.fnw.AddSprite(newCombo);
+                                    Session.Backdrop.AddSprite(newCombo);
                                 }
-                                Session.fnw.AddSprite(repeatSprite);
-                                Session.fnw.AddSprite(repeatOverlay);                                
+                                Session.Backdrop.AddSprite(repeatSprite);
+                                Session.Backdrop.AddSprite(repeatOverlay);                                
                             }
                         }
                     }

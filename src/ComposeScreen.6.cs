@@ -22,9 +22,9 @@ internal partial class ComposeScreen : ScreenBase
                 // 120.
                 if (this.IsPanelOpen || column == this.anchorIndex)
                 {
-                    bool startVisible = hitObject.StartTime >= Session.VisibleStartTime && hitObject.StartTime <= Session.VisibleEndTime;
+                    bool startVisible = hitObject.StartTime >= Session.WindowStart && hitObject.StartTime <= Session.WindowEnd;
                     // Objects whose end equals their start get only a start marker.
-                    bool endVisible = hitObject.EndTime != hitObject.StartTime && hitObject.EndTime >= Session.VisibleStartTime && hitObject.EndTime <= Session.VisibleEndTime;
+                    bool endVisible = hitObject.EndTime != hitObject.StartTime && hitObject.EndTime >= Session.WindowStart && hitObject.EndTime <= Session.WindowEnd;
                     int rowY = 60;
                     int columnOffset = 0;
                     if (this.IsPanelOpen)
@@ -36,38 +36,38 @@ internal partial class ComposeScreen : ScreenBase
                     {
                         float startX = Session.TimeToTimelineX(hitObject.StartTime);
                         Color white = Color.White;
-                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime), true, white, hitObject);
+                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime), true, white, hitObject);
                         // 1.5707964 radians is a quarter turn, so the column texture is laid
                         // sideways along the timeline.
                         sprite.rotation = 1.5707964f;
                         sprite.scaleValue = 0.19f;
                         sprite.Lifetime = 0;
-                        Session.TimelineSprites.AddSprite(sprite);
+                        Session.Backdrop.AddSprite(sprite);
                         if (hitObject.Selected)
                         {
                             // The red copy for a selected object uses the base value plus 0.01, so
                             // the two sprites for one note never share that value.
-                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) + 0.01f, true, Color.Red);
+                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(startX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) + 0.01f, true, Color.Red);
                             sprite.rotation = 1.5707964f;
                             sprite.scaleValue = 0.19f;
-                            Session.TimelineSprites.AddSprite(sprite);
+                            Session.Backdrop.AddSprite(sprite);
                         }
                     }
                     if (endVisible)
                     {
                         float endX = Session.TimeToTimelineX(hitObject.EndTime);
                         Color white2 = Color.White;
-                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime), true, white2, hitObject);
+                        AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime), true, white2, hitObject);
                         sprite.Lifetime = 1;
                         sprite.scaleValue = 0.19f;
                         sprite.rotation = 1.5707964f;
-                        Session.TimelineSprites.AddSprite(sprite);
+                        Session.Backdrop.AddSprite(sprite);
                         if (hitObject.Selected)
                         {
-                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnTextureNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime) + 0.01f, true, Color.Red);
+                            sprite = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[column], true, false, true, SkinSource.Osu | SkinSource.Skin | SkinSource.Beatmap), FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(endX, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.EndTime) + 0.01f, true, Color.Red);
                             sprite.scaleValue = 0.19f;
                             sprite.rotation = 1.5707964f;
-                            Session.TimelineSprites.AddSprite(sprite);
+                            Session.Backdrop.AddSprite(sprite);
                         }
                     }
                 }
@@ -80,7 +80,7 @@ internal partial class ComposeScreen : ScreenBase
     {
         // This keeps sliders and spinners other than the active object whose start or end falls
         // strictly inside the visible range, or which span the whole range.
-        List<HitObject> visibleObjects = this.Timeline.HitObjects.FindAll((HitObject candidate) => ((candidate.Type & HitObjectType.Slider) > 0 || (candidate.Type & HitObjectType.Spinner) > 0) && candidate != this.ActiveObject && ((Session.VisibleStartTime < candidate.StartTime && Session.VisibleEndTime > candidate.StartTime) || (Session.VisibleStartTime < candidate.EndTime && Session.VisibleEndTime > candidate.EndTime) || (Session.VisibleStartTime > candidate.StartTime && Session.VisibleEndTime < candidate.EndTime)));
+        List<HitObject> visibleObjects = this.Timeline.HitObjects.FindAll((HitObject candidate) => ((candidate.Type & HitObjectType.Slider) > 0 || (candidate.Type & HitObjectType.Spinner) > 0) && candidate != this.ActiveObject && ((Session.WindowStart < candidate.StartTime && Session.WindowEnd > candidate.StartTime) || (Session.WindowStart < candidate.EndTime && Session.WindowEnd > candidate.EndTime) || (Session.WindowStart > candidate.StartTime && Session.WindowEnd < candidate.EndTime)));
         List<Segment> segments = new List<Segment>();
         if (this.isFinished)
         {
@@ -100,14 +100,14 @@ internal partial class ComposeScreen : ScreenBase
                     float xpos = Session.TimeToTimelineX(hitObject.StartTime);
                     float xpos2 = Session.TimeToTimelineX(hitObject.EndTime);
                     // The hold bar takes the start marker's value minus 0.05.
-                    AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadAnimation(ColumnLayout.ColumnTextureNames[column] + StringTable.Get<string>(-132426111))[0], FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(xpos, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) - 0.05f, true, Color.White, hitObject);
+                    AnimatedSprite2 sprite = new AnimatedSprite2(SkinManager.LoadAnimation(ColumnLayout.ColumnSpriteNames[column] + StringTable.Get<string>(-132426111))[0], FieldType.Standard, Anchor.BottomRight, RestartTarget.Audio, new Vector2(xpos, (float)rowY), SpriteManager3.ComputeLowTint(hitObject.StartTime) - 0.05f, true, Color.White, hitObject);
                     sprite.isCulledOnScreen = true;
                     // The bar is stretched along its length by the pixel distance between start
                     // and end. For example, a 94 px span gives a scale of 10.
                     sprite.Scale = new Vector2(1f, (xpos2 - xpos) / 9.4f);
                     sprite.scaleValue = 0.19f;
                     sprite.rotation = 1.5707964f;
-                    Session.TimelineSprites.AddSprite(sprite);
+                    Session.Backdrop.AddSprite(sprite);
                 }
             }
         }
@@ -123,9 +123,9 @@ internal partial class ComposeScreen : ScreenBase
                 GameHost.Renderer.DrawSegments(segments, BeatmapData.SliderTickSpacing / 8 * GameHost.WindowRatio - 1f, new Color(hitObject2.Colour.R, hitObject2.Colour.G, hitObject2.Colour.B, (byte)(hitObject2.Selected ? 255 : 170)), 0f, StringTable.Get<string>(889332752), true);
             }
         }
-        for (int k = 0; k < Session.EventManager.Breaks.Count; k++)
+        for (int k = 0; k < Session.Notes.BreakPeriods.Count; k++)
         {
-            BreakPeriod breakPeriod = Session.EventManager.Breaks[k];
+            BreakPeriod breakPeriod = Session.Notes.BreakPeriods[k];
             int leadInTime = 0;
             int leadOutTime = 0;
             // When no object precedes the break, index - 1 is -1 and the list indexer throws, so
@@ -152,7 +152,7 @@ internal partial class ComposeScreen : ScreenBase
                 leadInTime = breakPeriod.StartTime;
                 leadOutTime = breakPeriod.EndTime + BeatmapData.BreakPadding;
             }
-            if ((Session.VisibleStartTime <= leadInTime && Session.VisibleEndTime >= leadInTime) || (Session.VisibleStartTime <= leadOutTime && Session.VisibleEndTime >= leadOutTime) || (Session.VisibleStartTime >= leadInTime && Session.VisibleEndTime <= leadOutTime))
+            if ((Session.WindowStart <= leadInTime && Session.WindowEnd >= leadInTime) || (Session.WindowStart <= leadOutTime && Session.WindowEnd >= leadOutTime) || (Session.WindowStart >= leadInTime && Session.WindowEnd <= leadOutTime))
             {
                 segments.Clear();
                 Color color;
@@ -182,14 +182,14 @@ internal partial class ComposeScreen : ScreenBase
     internal override void Resume()
     {
         GameHost.SetViewScale(1f, false);
-        Session.SnapDistance = 8;
-        Session.TimelineWidth = 420;
+        Session.DefaultZoomLevel = 8;
+        Session.DefaultBeatLength = 420;
         this.Display.IsEnabled = true;
-        Session.EventManager.BackgroundSprites.ViewOrigin = new Vector2(0f, -13f);
-        Session.EventManager.ForegroundSprites.ViewOrigin = new Vector2(0f, -13f);
+        Session.Notes.ForegroundLayer.ViewOrigin = new Vector2(0f, -13f);
+        Session.Notes.OverlayLayer.ViewOrigin = new Vector2(0f, -13f);
         // The lane layout is only used in mania mode. Otherwise the panel is forced shut below, so
         // the lane sprite ends up hidden either way.
-        this.isFinished = (BeatmapLibrary.SelectedBeatmapEntry.PlayMode == PlayModes.OsuMania);
+        this.isFinished = (BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania);
         // The sprite's height spans the gaps between lanes. For example, 7 columns give 30 * 6 =
         // 180.
         this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.Y = 30 * (ColumnLayout.ColumnCount - 1);
@@ -253,7 +253,7 @@ internal partial class ComposeScreen : ScreenBase
     {
         // Seeking needs a selection plus either a mouse drag with the select tool or scrubbing. It
         // goes to the first selected object's start.
-        bool shouldSeek = this.SelectedObjects.Count > 0 && ((Session.IsMouseHeld && this.objectKind == ComposeTool.Select) || Session.IsScrubbing);
+        bool shouldSeek = this.SelectedObjects.Count > 0 && ((Session.IsMouseDown && this.objectKind == ComposeTool.Select) || Session.IsScrubbing);
         if (shouldSeek)
         {
             AudioEngine.SeekTo(this.SelectedObjects[0].StartTime);

@@ -18,41 +18,41 @@ internal partial class ComposeScreen : ScreenBase
 	{
 		// The box is drawn only when the cursor differs from the drag start on both axes; a box
 		// with zero width or height is skipped.
-		if (this.isDragging && this.cursorPosition.X != this.X7C8ab6O_XDsriddeS5nPTQ.X && this.cursorPosition.Y != this.X7C8ab6O_XDsriddeS5nPTQ.Y)
+		if (this.isDragging && this.cursorPosition.X != this.selectionDragEnd.X && this.cursorPosition.Y != this.selectionDragEnd.Y)
 		{
 			Color color = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180);
-			Vector2 cornerA = new Vector2(this.X7C8ab6O_XDsriddeS5nPTQ.X, this.cursorPosition.Y);
-			Vector2 cornerB = new Vector2(this.cursorPosition.X, this.X7C8ab6O_XDsriddeS5nPTQ.Y);
+			Vector2 cornerA = new Vector2(this.selectionDragEnd.X, this.cursorPosition.Y);
+			Vector2 cornerB = new Vector2(this.cursorPosition.X, this.selectionDragEnd.Y);
 			GameHost.LineBatch.Begin();
 			// Vertices go in pairs, one pair per edge: cursor to cornerA, cornerA to start, start
 			// to cornerB, cornerB to cursor.
 			GameHost.LineBatch.AddVertex(this.cursorPosition, color);
 			GameHost.LineBatch.AddVertex(cornerA, color);
 			GameHost.LineBatch.AddVertex(cornerA, color);
-			GameHost.LineBatch.AddVertex(this.X7C8ab6O_XDsriddeS5nPTQ, color);
-			GameHost.LineBatch.AddVertex(this.X7C8ab6O_XDsriddeS5nPTQ, color);
+			GameHost.LineBatch.AddVertex(this.selectionDragEnd, color);
+			GameHost.LineBatch.AddVertex(this.selectionDragEnd, color);
 			GameHost.LineBatch.AddVertex(cornerB, color);
 			GameHost.LineBatch.AddVertex(cornerB, color);
 			GameHost.LineBatch.AddVertex(this.cursorPosition, color);
 			GameHost.LineBatch.End();
-			GameHost.Renderer.DrawBand(this.cursorPosition, this.X7C8ab6O_XDsriddeS5nPTQ, this.ghostColor);
+			GameHost.Renderer.DrawBand(this.cursorPosition, this.selectionDragEnd, this.ghostColor);
 		}
 		else if (this.isPlacementCommitted && this.dragStartTime != this.dragEndTime)
 		{
 			// The time range is clamped to the visible area's left and right edges. When the
 			// clamped ends coincide, nothing is drawn.
-			float left = Math.Max((float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Left, this.Session.fpq(Math.Min(this.dragStartTime, this.dragEndTime)));
-			float right = Math.Min((float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Right, this.Session.fpq(Math.Max(this.dragStartTime, this.dragEndTime)));
+			float left = Math.Max((float)this.Session.TimelineArea.Left, this.Session.TimeToScreenX(Math.Min(this.dragStartTime, this.dragEndTime)));
+			float right = Math.Min((float)this.Session.TimelineArea.Right, this.Session.TimeToScreenX(Math.Max(this.dragStartTime, this.dragEndTime)));
 			if (left != right)
 			{
-				GameHost.Renderer.DrawBand(new Vector2(left, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Top), new Vector2(right, (float)this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Bottom), this.guideLineColor);
+				GameHost.Renderer.DrawBand(new Vector2(left, (float)this.Session.TimelineArea.Top), new Vector2(right, (float)this.Session.TimelineArea.Bottom), this.guideLineColor);
 			}
 		}
 		if (this.IsPanelOpen)
 		{
 			GameHost.LineBatch.Begin();
-			float originX = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.hqt;
-			float originY = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.lGV6cETat8BI1889bfnFNTk;
+			float originX = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.Left;
+			float originY = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.Top;
 			// Guide spacing is 30 units times the scale factor, so a scale of 2 spaces the guides
 			// 60 apart.
 			float rowHeight = 30f * GameHost.WindowRatio;
@@ -61,7 +61,7 @@ internal partial class ComposeScreen : ScreenBase
 			{
 				GameHost.LineBatch.AddVertex(new Vector2(originX, originY + rowHeight * (float)i), Color.LightGray);
 				// Each guide runs 20 scaled units past the area's width.
-				GameHost.LineBatch.AddVertex(new Vector2(originX + this.Session.MC32Z_IizzytdtMgmT4Tt2yM_k9ob_YVI0r75ncAVWSC.Width + 20f * GameHost.WindowRatio, originY + rowHeight * (float)i), Color.LightGray);
+				GameHost.LineBatch.AddVertex(new Vector2(originX + this.Session.TimelineArea.Width + 20f * GameHost.WindowRatio, originY + rowHeight * (float)i), Color.LightGray);
 			}
 			GameHost.LineBatch.End();
 		}
@@ -69,9 +69,9 @@ internal partial class ComposeScreen : ScreenBase
 	}
 	internal void PlaceHitObject(bool clap)
 	{
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
+		this.Session.CommitEditState();
 		// The outer drum keys place a clap and the inner keys place a normal hit.
-		HitCircle hit = new HitCircle(this.cursorPosition2, this.Session.fqa(), false, (!clap) ? HitObjectSoundType.Normal : HitObjectSoundType.Clap, 0);
+		HitCircle hit = new HitCircle(this.cursorPosition2, this.Session.GetCurrentTime(), false, (!clap) ? HitObjectSoundType.Normal : HitObjectSoundType.Clap, 0);
 		this.Timeline.Add(hit);
 		this.Timeline.Refresh(true);
 	}
@@ -81,7 +81,7 @@ internal partial class ComposeScreen : ScreenBase
 		this.Session.fnh = !this.Session.fnh;
 		NotificationManager.ShowMessage((!this.Session.fnh) ? Module1.rz<string>(-1374060658) : Module1.ry<string>(575028628), 3000);
 	}
-	internal override bool ToblaA50_Na450bq494B3S4(Keys key, bool pressed)
+	internal override bool OnKeyPressed(Keys key, bool pressed)
 	{
 		// While in a multiplayer room, keys are neither handled here nor passed to the base
 		// handler.
@@ -158,7 +158,7 @@ internal partial class ComposeScreen : ScreenBase
 					}
 					return true;
 				default:
-					return base.ToblaA50_Na450bq494B3S4(key, pressed);
+					return base.OnKeyPressed(key, pressed);
 				}
 			}
 			if (KeyboardHandler.ControlPressed)
@@ -168,7 +168,7 @@ internal partial class ComposeScreen : ScreenBase
 				case Keys.M:
 					// Doubling mod 15 steps through 1, 2, 4, 8 and back to 1 (8 * 2 = 16, and 16 %
 					// 15 = 1).
-					this.ApplySampleSet(this.Session.fnr * 2 % 15);
+					this.ApplySampleSet(this.Session.SavedRate * 2 % 15);
 					return true;
 				case Keys.G:
 					this.ReverseSelectedObjects();
@@ -213,7 +213,7 @@ internal partial class ComposeScreen : ScreenBase
 					this.ToggleMode();
 					return true;
 				default:
-					return base.ToblaA50_Na450bq494B3S4(key, pressed);
+					return base.OnKeyPressed(key, pressed);
 				}
 			}
 			// Editor bindings are checked first. Raw keys are matched only when no binding
@@ -227,16 +227,16 @@ internal partial class ComposeScreen : ScreenBase
 				this.ToggleSound(HitObjectFlags2.DistSnap);
 				return true;
 			case Bindings.SelectTool:
-				this.fyo(ComposeScreen.ComposeTool.Select);
+				this.SelectTool(ComposeScreen.ComposeTool.Select);
 				return true;
 			case Bindings.NormalTool:
-				this.fyo(ComposeScreen.ComposeTool.Normal);
+				this.SelectTool(ComposeScreen.ComposeTool.Normal);
 				return true;
 			case Bindings.SliderTool:
-				this.fyo(ComposeScreen.ComposeTool.Slider);
+				this.SelectTool(ComposeScreen.ComposeTool.Slider);
 				return true;
 			case Bindings.SpinnerTool:
-				this.fyo(ComposeScreen.ComposeTool.Spinner);
+				this.SelectTool(ComposeScreen.ComposeTool.Spinner);
 				return true;
 			case Bindings.NewComboToggle:
 				this.ToggleSound(HitObjectFlags2.NewCombo);
@@ -275,7 +275,7 @@ internal partial class ComposeScreen : ScreenBase
 				break;
 			}
 		}
-		return base.ToblaA50_Na450bq494B3S4(key, pressed);
+		return base.OnKeyPressed(key, pressed);
 	}
 	private void MoveSelectionBackward()
 	{
@@ -316,9 +316,9 @@ internal partial class ComposeScreen : ScreenBase
 		{
 			return;
 		}
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
-		__n8c0f7a8adbbef785d8254e26();
-		this.Timeline.y8vEMX3mRXovcXiEBAaTeac(this.SelectedObjects.ToArray());
+		this.Session.CommitEditState();
+		this.OnCopy();
+		this.Timeline.Remove(this.SelectedObjects.ToArray());
 		this.SelectedObjects.Clear();
 		this.Timeline.Refresh(true);
 	}
@@ -328,8 +328,8 @@ internal partial class ComposeScreen : ScreenBase
 		{
 			return;
 		}
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
-		this.Session.foa.frk(-1);
+		this.Session.CommitEditState();
+		this.Session.ObjectToolPanel.NudgeSelectedBeats(-1);
 	}
 	internal void NudgeRight()
 	{
@@ -337,8 +337,8 @@ internal partial class ComposeScreen : ScreenBase
 		{
 			return;
 		}
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
-		this.Session.foa.frk(1);
+		this.Session.CommitEditState();
+		this.Session.ObjectToolPanel.NudgeSelectedBeats(1);
 	}
 	internal void ReverseSelectedObjects()
 	{
@@ -349,7 +349,7 @@ internal partial class ComposeScreen : ScreenBase
 		// Sorting first lets index i pair with its mirror at Count - 1 - i when new-combo flags
 		// are reassigned.
 		this.SelectedObjects.Sort();
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
+		this.Session.CommitEditState();
 		int latestEnd = this.SelectedObjects[0].EndTime;
 		int earliestStart = this.SelectedObjects[0].StartTime;
 		// Flags are captured before any start time changes, because the loop below overwrites
@@ -417,7 +417,7 @@ internal partial class ComposeScreen : ScreenBase
 		}
 		// Copies are placed after the selection's last end time, offset by an AudioEngine value
 		// and passed through frl.
-		latestEnd = this.Session.foa.frl(latestEnd + AudioEngine.eSAYpYDD9HNWB0zV8jIhqAk);
+		latestEnd = this.Session.ObjectToolPanel.SnapTimeToGrid(latestEnd + AudioEngine.eSAYpYDD9HNWB0zV8jIhqAk);
 		foreach (HitObject current in this.SelectedObjects)
 		{
 			HitObject copy = current.Clone();
@@ -444,7 +444,7 @@ internal partial class ComposeScreen : ScreenBase
 		{
 			return;
 		}
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
+		this.Session.CommitEditState();
 		foreach (HitObject current in this.SelectedObjects)
 		{
 			if ((current.Type & HitObjectType.Slider) > (HitObjectType)0)
@@ -472,7 +472,7 @@ internal partial class ComposeScreen : ScreenBase
 		{
 			return;
 		}
-		this.Session.QSQktsfjzKVWeWs_2QA5pmQ();
+		this.Session.CommitEditState();
 		// Integer division truncates the centre for odd dimensions.
 		Vector2 center = new Vector2((float)(GameHost.PlayfieldWidth / 2), (float)(GameHost.PlayfieldHeight / 2));
 		foreach (HitObject current in this.SelectedObjects)

@@ -8,7 +8,7 @@ internal partial class ComposeScreen : ScreenBase {
         if (SelectedObjects.Count == 0) {
             return;
         }
-        Session.SaveUndoState();
+        Session.CommitEditState();
         Microsoft.Xna.Framework.Vector2 center = new Microsoft.Xna.Framework.Vector2((float)(GameHost.PlayfieldWidth / 2), (float)(GameHost.PlayfieldHeight / 2));
         foreach (HitObject hitObject in SelectedObjects) {
             // Quarter turn about the center: a point 10 to the right of the center ends up 10
@@ -95,7 +95,7 @@ internal partial class ComposeScreen : ScreenBase {
 
     internal int CalculateSpokeCount(double spacing) {
         int itime = Session.GetCurrentTime();
-        double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.BeatSnapDivisor;
+        double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.SavedRate;
         // Distance covered in one snap division: slider velocity times spacing times the division
         // length in milliseconds, divided by 1000.
         double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.Read(AudioEngine.CurrentTime)) * spacing * spdMultiplier / 1000;
@@ -112,7 +112,7 @@ internal partial class ComposeScreen : ScreenBase {
             return false;
         }
         int itime = Session.GetCurrentTime();
-        double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.BeatSnapDivisor;
+        double spdMultiplier = AudioEngine.BeatLengthAt(itime, false) / Session.SavedRate;
         double singleRev = BeatmapData.SliderVelocityAt(Clock<int>.Read(AudioEngine.CurrentTime)) * spacing * spdMultiplier / 1000;
         // Circumradius of a regular polygon whose side is singleRev, so neighbouring circles sit
         // singleRev apart. With 6 sides, sin(pi / 6) is 0.5 and the radius equals singleRev.
@@ -125,7 +125,7 @@ internal partial class ComposeScreen : ScreenBase {
             Timeline.Remove(SelectedObjects.ToArray ());
             SelectedObjects.Clear ();
         }
-        Session.SaveUndoState();
+        Session.CommitEditState();
         bool firstObject = true;
         for (int i = 1; i <= sides * repeats; i++) {
             // Angles are in radians and i starts at 1, so the first circle sits one step past
@@ -144,7 +144,7 @@ internal partial class ComposeScreen : ScreenBase {
             Timeline.Add(singleHitObject);
             AddObject(singleHitObject);
             // Each circle is one snap division later than the previous one.
-            itime = Session.Timing.SnapTime(itime + spdMultiplier);
+            itime = Session.ObjectToolPanel.SnapTimeToGrid(itime + spdMultiplier);
         }
         // New circles were appended, so the timeline needs sorting.
         Timeline.Sort(true);
@@ -243,7 +243,7 @@ internal partial class ComposeScreen : ScreenBase {
         if (SelectedObjects.Count == 0) {
             return;
         }
-        Session.SaveUndoState();
+        Session.CommitEditState();
         foreach (HitObject hitObject in SelectedObjects) {
             if (((int)hitObject.Type & 2) > 0) {
                 SliderObject slider = (SliderObject)hitObject;

@@ -55,7 +55,7 @@ internal partial class ComposeScreen : ScreenBase
     internal override void OnFrameEnd()
     {
         OnUnloadContent();
-        ChangeTool(ComposeTool.Select);
+        SelectTool(ComposeTool.Select);
         // The selection is cleared first because AddRange does not skip notes already in the list.
         SelectedObjects.AddRange(Timeline.HitObjects);
         MarkAllSelected();
@@ -144,7 +144,7 @@ internal partial class ComposeScreen : ScreenBase
         }
         // The undo state is saved before the selection is cleared or any note is added, so one
         // undo removes the whole paste.
-        Session.SaveUndoState();
+        Session.CommitEditState();
         OnUnloadContent();
         // Sorting by start time makes index 0 the earliest note, which the offset below is
         // measured from.
@@ -155,7 +155,7 @@ internal partial class ComposeScreen : ScreenBase
             // Offset that moves the earliest copied note to the current time, snapped to the
             // timing grid only while paused. Copied notes at 1000 and 1500 pasted at 5000 give an
             // offset of 4000, so they land at 5000 and 5500.
-            num = (AudioEngine.IsPaused ? Session.Timing.SnapTime(Clock<int>.Read(AudioEngine.CurrentTime)) : Clock<int>.Read(AudioEngine.CurrentTime)) - CopiedObjects[0].StartTime;
+            num = (AudioEngine.IsPaused ? Session.ObjectToolPanel.SnapTimeToGrid(Clock<int>.Read(AudioEngine.CurrentTime)) : Clock<int>.Read(AudioEngine.CurrentTime)) - CopiedObjects[0].StartTime;
         }
         foreach (HitObject current in CopiedObjects)
         {
@@ -271,7 +271,7 @@ internal partial class ComposeScreen : ScreenBase
             num -= num / BeatmapData.ComboColours.Count * BeatmapData.ComboColours.Count;
             num += BeatmapData.ComboColours.Count;
         }
-        bool useAllColours = Session.Mode.UsesAllComboColours(hitObject, true);
+        bool useAllColours = Timeline.UsesAllComboColours(hitObject);
         // Modes that do not use every colour offer one row fewer.
         int num2 = (!useAllColours) ? (count - 1) : count;
         for (int i = 0; i < num2; i++)

@@ -101,6 +101,21 @@ internal partial class ComposeScreen : ScreenBase {
 
     internal bool IsPanelOpen;
 
+    /// <summary>
+    /// The dark panel behind the lane rows of the timeline, shown in mania maps while IsPanelOpen.
+    /// </summary>
+    internal AnimatedSprite2 xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X;
+
+    /// <summary>
+    /// The corner of the drag selection box opposite cursorPosition, in window pixels.
+    /// </summary>
+    private Microsoft.Xna.Framework.Vector2 selectionDragEnd;
+
+    /// <summary>
+    /// The circles that the slider-to-stream dialog made from the slider it converts.
+    /// </summary>
+    internal System.Collections.Generic.List<HitObject> GeneratedObjects = new System.Collections.Generic.List<HitObject>();
+
     private AnimatedSprite2 hoverOverlay;
 
     private AnimatedSprite2 overlayArrow;
@@ -234,7 +249,7 @@ internal partial class ComposeScreen : ScreenBase {
         if (isFinished && selectedSlider != null) {
             bool isInside;
             if (!IsPanelOpen) {
-                isInside = Session.Bounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
+                isInside = Session.TimelineArea.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
             }
             else {
                 isInside = playfieldBounds.Contains(new Microsoft.Xna.Framework.Point(InputManager.MousePosition.X, InputManager.MousePosition.Y));
@@ -254,7 +269,7 @@ internal partial class ComposeScreen : ScreenBase {
             }
         }
         else {
-            if (!isFinished && Session.IsPointerInBounds && activeObjectIndex < 0) {
+            if (!isFinished && Session.IsOverTimeline && activeObjectIndex < 0) {
                 BreakPeriod breakPeriod = this.FindSliderNearTime(out isEndSnap);
                 Session.SeekState = ScrollFollowTarget.Timeline;
                 // A hovered object takes priority over a break edge under the same cursor.
@@ -281,7 +296,7 @@ internal partial class ComposeScreen : ScreenBase {
                 return true;
             }
             // && binds tighter than ||, so a pause alone is enough to take the press.
-            if (hoveredSlider != null && !Session.isAutoSaveEnabled || Session.IsPaused) {
+            if (hoveredSlider != null && !Session.isAutoSaveEnabled || Session.IsCursorInPlayfield) {
                 if (hoveredSlider != null) {
                     Session.CommitEditState();
                 }
@@ -329,5 +344,295 @@ internal partial class ComposeScreen : ScreenBase {
             Timeline.Sort(true);
         }
         base.OnLoseFocus();
+    }
+    /// <summary>
+    /// Makes tool the one that clicks in the playfield use. A slider or spinner still being placed
+    /// is finished first.
+    /// </summary>
+    internal void SelectTool(ComposeScreen.ComposeTool tool)
+    {
+        fyu(true);
+        objectKind = tool;
+        for (int i = 0; i < hitObjectBuffer.Length; i++)
+        {
+            hitObjectBuffer[i].FadeTo(i == (int)tool ? 1f : 0.4f, 100);
+        }
+    }
+
+    /// <summary>
+    /// Brings the buttons of the given toggles to their current states.
+    /// </summary>
+    private void SetToggles(HitObjectFlags2 flags)
+    {
+        foreach (HitObjectFlags2 flag in System.Enum.GetValues(typeof(HitObjectFlags2)))
+        {
+            if ((flags & flag) > 0)
+            {
+                UpdateToggleButton(flag);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Takes the placement preview out of the beatmap's objects, so that whatever looks at them
+    /// next (a save, an undo snapshot, this frame's hover) sees only real objects. The preview
+    /// stays in ActiveObject until LoadContent replaces or drops it.
+    /// </summary>
+    internal void fys()
+    {
+        if (ActiveObject != null && Timeline.HitObjects.Contains(ActiveObject))
+        {
+            Timeline.Remove(new HitObject[] { ActiveObject });
+        }
+    }
+
+    /// <summary>
+    /// Removes the selected objects; unlike DeleteSelected, nothing is copied.
+    /// </summary>
+    internal void fyn()
+    {
+        if (SelectedObjects.Count == 0)
+        {
+            return;
+        }
+        Session.CommitEditState();
+        Timeline.Remove(SelectedObjects.ToArray());
+        SelectedObjects.Clear();
+        isDraggingAnchor = true;
+        Timeline.Refresh(true);
+    }
+
+    /// <summary>
+    /// Ends the placement of a slider or spinner. With keep, a slider with a curve and a spinner
+    /// that lasts are kept and selected; anything else being placed is taken out again.
+    /// </summary>
+    internal void fyu(bool keep)
+    {
+        if (activeCurve != null)
+        {
+            SliderObject slider = activeCurve;
+            activeCurve = null;
+            slider.TrimEndPoint(true, false);
+            if (keep && slider.CurvePoints.Count > 1 && slider.PixelLength > 0)
+            {
+                OnUnloadContent();
+                AddObject(slider);
+            }
+            else
+            {
+                Timeline.Remove(new HitObject[] { slider });
+            }
+        }
+        if (sliderPathCache != null)
+        {
+            Spinner spinner = sliderPathCache;
+            sliderPathCache = null;
+            if (keep && spinner.EndTime > spinner.StartTime + 1)
+            {
+                OnUnloadContent();
+                AddObject(spinner);
+            }
+            else
+            {
+                Timeline.Remove(new HitObject[] { spinner });
+            }
+        }
+        Timeline.Refresh(true);
+    }
+
+    /// <summary>
+    /// Drops the placement preview and the placement cursor, as when the screen is left.
+    /// </summary>
+    internal void fyt()
+    {
+        fys();
+        ActiveObject = null;
+        isNewComboPending = false;
+        CursorManager.ResetCursor();
+    }
+
+    /// <summary>
+    /// Keeps a circle made by the slider-to-stream dialog and selects it.
+    /// </summary>
+    internal void AddGenerated(HitObject hitObject)
+    {
+        GeneratedObjects.Add(hitObject);
+        AddObject(hitObject);
+    }
+
+    /// <summary>
+    /// A click in the playfield: the select tool selects what is under the cursor (adding to the
+    /// selection with Ctrl), the other tools place a circle, add a point to the slider being drawn
+    /// (a right click ends it) or start and end a spinner at the current time.
+    /// </summary>
+    internal override void OnClick()
+    {
+        if (!Session.IsCursorInPlayfield || Session.IsOverTimeline)
+        {
+            return;
+        }
+        bool rightClick = InputManager.ClickedButton == System.Windows.Forms.MouseButtons.Right;
+        if (objectKind == ComposeTool.Select || (hoveredSlider != null && activeCurve == null && sliderPathCache == null))
+        {
+            if (!KeyboardHandler.ControlPressed)
+            {
+                OnUnloadContent();
+            }
+            if (hoveredSlider != null)
+            {
+                AddObject(hoveredSlider);
+            }
+            return;
+        }
+        int time = Session.GetCurrentTime();
+        switch (objectKind)
+        {
+            case ComposeTool.Normal:
+                if (rightClick)
+                {
+                    return;
+                }
+                Session.CommitEditState();
+                HitCircle circle = new HitCircle(cursorPosition2, time, HitSoundEnabled[HitObjectFlags2.NewCombo] || HasLaterObject(), HitSoundEnabled[HitObjectFlags2.Whistle], HitSoundEnabled[HitObjectFlags2.Finish], HitSoundEnabled[HitObjectFlags2.Clap], 0);
+                Timeline.Add(circle);
+                OnUnloadContent();
+                AddObject(circle);
+                break;
+            case ComposeTool.Slider:
+                if (activeCurve == null)
+                {
+                    if (rightClick)
+                    {
+                        return;
+                    }
+                    Session.CommitEditState();
+                    System.Collections.Generic.List<Microsoft.Xna.Framework.Vector2> points = new System.Collections.Generic.List<Microsoft.Xna.Framework.Vector2>();
+                    points.Add(cursorPosition2);
+                    activeCurve = new SliderObject(cursorPosition2, time, HitSoundEnabled[HitObjectFlags2.NewCombo] || HasLaterObject(), ActiveSoundType, ConfigManager.CurveType, 1, 0, points, null, Timeline, 0);
+                    Timeline.Add(activeCurve);
+                }
+                else if (rightClick)
+                {
+                    fyu(true);
+                }
+                else
+                {
+                    activeCurve.CurvePoints.Add(cursorPosition2);
+                    activeCurve.RecalculateCurve(true);
+                }
+                break;
+            case ComposeTool.Spinner:
+                if (sliderPathCache == null)
+                {
+                    if (rightClick)
+                    {
+                        return;
+                    }
+                    Session.CommitEditState();
+                    sliderPathCache = new Spinner(time, time + 1, ActiveSoundType);
+                    Timeline.Add(sliderPathCache);
+                }
+                else
+                {
+                    fyu(!rightClick);
+                }
+                break;
+        }
+    }
+
+    [System.Serializable]
+    private sealed class PredicateCache
+    {
+        internal static readonly PredicateCache Instance = new PredicateCache();
+
+        internal static System.Predicate<HitCircleWithFade> SelectedFilterA;
+
+        internal static System.Predicate<HitCircleWithFade> SelectedFilterB;
+
+        internal static System.Predicate<HitCircleWithFade> SelectedFilterC;
+
+        internal static System.Predicate<HitObject> NewComboFilter;
+
+        internal static System.Predicate<HitObject> EndingFilter;
+
+        internal bool IsSelectedCircle(HitCircleWithFade a)
+        {
+            return a.Selected;
+        }
+
+        internal bool IsSelectedSlider(HitCircleWithFade a)
+        {
+            return a.Selected;
+        }
+
+        internal bool IsSelectedGroup(HitCircleWithFade a)
+        {
+            return a.Selected;
+        }
+
+        /// <summary>
+        /// Objects that end before the current time; the placement preview is never one.
+        /// </summary>
+        internal bool IsEndingBeforeTime(HitObject a)
+        {
+            return !a.IsGhost && a.EndTime < Clock<int>.Read(AudioEngine.CurrentTime);
+        }
+
+        internal bool IsStartingAfterTime(HitObject a)
+        {
+            return !a.IsGhost && a.StartTime > Clock<int>.Read(AudioEngine.CurrentTime);
+        }
+
+        /// <summary>
+        /// The objects that a drag box can select: those shown in the playfield now.
+        /// </summary>
+        internal bool HasNewCombo(HitObject a)
+        {
+            return !a.IsGhost && a.IsWithinDisplayWindow;
+        }
+
+        /// <summary>
+        /// The timeline marks that stand for an object (their Tag is the object).
+        /// </summary>
+        internal bool HasLabel(AnimatedSprite2 a)
+        {
+            return a.Tag is HitObject;
+        }
+    }
+
+    /// <summary>
+    /// The gap a break is made in: from MinComboIndex (200 ms after the object before) to
+    /// MaxComboIndex (the preempt before the object after); 0 where there is no object.
+    /// </summary>
+    private sealed class ComboRangeFilter
+    {
+        internal int MinComboIndex;
+
+        internal int MaxComboIndex;
+
+        internal bool IsInComboRange(BreakPeriod a)
+        {
+            return a.StartTime <= MaxComboIndex && a.EndTime >= MinComboIndex;
+        }
+    }
+
+    /// <summary>
+    /// Finds the first and the last selected object in the beatmap's list.
+    /// </summary>
+    private sealed class ReferenceFilter
+    {
+        internal HitObject FirstObject;
+
+        internal HitObject SecondObject;
+
+        internal bool IsFirstObject(HitObject a)
+        {
+            return a == FirstObject;
+        }
+
+        internal bool IsSecondObject(HitObject a)
+        {
+            return a == SecondObject;
+        }
     }
 }

@@ -140,6 +140,7 @@ internal static class ConfigManager
     internal static bool DisableMouseWheel;
     internal static bool InputHelper;
     internal static BemaniKeyStyle KeyStyle = BemaniKeyStyle.Default;
+    internal static int ManiaScrollSpeed = 10;
 
     #endregion
 
@@ -175,6 +176,11 @@ internal static class ConfigManager
     internal static bool OverlayTintEnabled = true;
     internal static bool SecondaryTintEnabled = true;
     internal static bool PrimaryToggle = true;
+
+    /// <summary>
+    /// Shows the newest chat line at the bottom of the screen while the chat is closed.
+    /// </summary>
+    internal static bool ShowNowPlaying = true;
     internal static UserInfoField UserSortMode = UserInfoField.Name;
     internal static string HighlightWords = "";
     internal static string IgnoreWords = "";

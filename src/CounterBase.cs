@@ -82,6 +82,14 @@ internal class CounterBase
     }
   }
 
+  /// <summary>
+  /// Adds combo that was earned without being shown, as when play resumes part way in.
+  /// </summary>
+  internal void Add(int count)
+  {
+    this.TargetCount += count;
+  }
+
   internal void ResetCounts()
   {
     this.TargetCount = 0;

@@ -36,7 +36,7 @@ internal class DifficultyRuleset : AiModRuleset
     {
     }
 
-    protected override void AnalyzeObjects(List<HitObject> hitObjects)
+    protected override void RunChecks(List<HitObject> hitObjects)
     {
         DifficultyAnalyzer difficultyDiffProcessor = new DifficultyAnalyzer(BeatmapLibrary.SelectedBeatmapEntry, true);
         

@@ -1,6 +1,6 @@
 internal class DirectoryNode
 {
-    internal System.Collections.Generic.List<BeatmapEntry> Blobs;
+    internal System.Collections.Generic.List<BeatmapEntry> Beatmaps;
     internal System.Collections.Generic.List<DirectoryNode> Subdirectories;
     internal int Depth;
     internal string Name;
@@ -14,7 +14,7 @@ internal class DirectoryNode
 
         FullPath = Path;
         Subdirectories = new System.Collections.Generic.List<DirectoryNode>();
-        Blobs = new System.Collections.Generic.List<BeatmapEntry>();
+        Beatmaps = new System.Collections.Generic.List<BeatmapEntry>();
         this.Parent = Parent;
 
         // Depth counts ancestors (root 0, grandchild 2) and is fixed here, so Parent must be
@@ -42,7 +42,7 @@ internal class DirectoryNode
             Stored.AddRange(Dir.CollectEntries(Parent));
         }
 
-        foreach (var Blob in Blobs)
+        foreach (var Blob in Beatmaps)
         {
             Stored.Add(new ScoreNode(Blob, this.Depth, Parent));
         }

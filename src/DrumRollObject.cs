@@ -95,11 +95,11 @@ internal class DrumRollObject : SliderObject
             {
                 // Holds a tick spacing in the units of StartTime, not a tempo.
                 double BPM;
-                if (BeatmapLibrary.SessionState.ModeLegacy >= 8)
+                if (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion >= 8)
                 {
                     // At these speed values the beat is split into 6 instead of 8. The tick loop
                     // keeps the same rule and marks every third tick rather than every fourth.
-                    if (BeatmapLibrary.SessionState.ModSpeed == 3.0 || BeatmapLibrary.SessionState.ModSpeed == 6.0 || BeatmapLibrary.SessionState.ModSpeed == 1.5)
+                    if (BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 3.0 || BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 6.0 || BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 1.5)
                     {
                         BPM = AudioEngine.BeatLengthAt(StartTime, false) / 6.0;
                     }
@@ -249,7 +249,7 @@ internal class DrumRollObject : SliderObject
             // 100 velocity × 500 beat length gives a duration of 2000. The scale factor is only
             // applied afterwards, for display.
             PixelLength *= RepeatCount;
-            double velocity = BeatmapData.VelocityBase * BeatmapLibrary.SessionState.ModSpeed;
+            double velocity = BeatmapData.VelocityBase * BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier;
             double beatLength = AudioEngine.BeatLengthAt(StartTime);
             EndTime = StartTime + (int)(PixelLength / velocity * beatLength);
             PixelLength *= scale;
@@ -297,7 +297,7 @@ internal class DrumRollObject : SliderObject
                 }
                 else
                 {
-                    bool downbeat = (BeatmapLibrary.SessionState.ModSpeed == 3 || BeatmapLibrary.SessionState.ModSpeed == 6 || BeatmapLibrary.SessionState.ModSpeed == 1.5) ? index % 3 == 0 : index % 4 == 0;
+                    bool downbeat = (BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 3 || BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 6 || BeatmapLibrary.SelectedBeatmapEntry.SliderMultiplier == 1.5) ? index % 3 == 0 : index % 4 == 0;
                     AnimatedSprite2 tst = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-356503091), true, false, true, SkinSource.All), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, new Vector2(Position.X, Position.Y), SpriteManager3.ComputeLowTint(StartTime + 1), false, downbeat ? Color.Yellow : Color.White, this);
 
                     if (!downbeat)

@@ -404,17 +404,17 @@ internal class EditorMenuControl : UserControl
 
 	private void OnComposeModeClick(object sender, EventArgs e)
 	{
-		editor.htRZl89nC9utUg3Ov0XbXR1Gs29e03zvmrZX307NNIWh(EditorMode.Compose);
+		editor.ChangeMode(EditorMode.Compose);
 	}
 
 	private void OnDesignModeClick(object sender, EventArgs e)
 	{
-		editor.htRZl89nC9utUg3Ov0XbXR1Gs29e03zvmrZX307NNIWh(EditorMode.Design);
+		editor.ChangeMode(EditorMode.Design);
 	}
 
 	private void OnTimingModeClick(object sender, EventArgs e)
 	{
-		editor.htRZl89nC9utUg3Ov0XbXR1Gs29e03zvmrZX307NNIWh(EditorMode.Timing);
+		editor.ChangeMode(EditorMode.Timing);
 	}
 
 	private void OnVolume25Click(object sender, EventArgs e)
@@ -535,7 +535,7 @@ internal class EditorMenuControl : UserControl
 		{
 			// This is added to GameHost.Scheduler instead of being called here. Rebuild at 526 is the
 			// one timing action on this menu that runs at once.
-			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.ATP3c0hMu3OxRZQZ4Sfvz0zBZRpSCL5aJhfZQqzphkkc));
+			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.ResetSliderSpeeds));
 		}
 	}
 
@@ -549,13 +549,13 @@ internal class EditorMenuControl : UserControl
 	{
 		if (6 == (int)MessageBox.Show(Module1.rw<string>(-1137033638), Module1.rx<string>(-250579550), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
-			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.bvAwDtXSDwxQU2dMAUZ3Qnq0fkmmLxQy106UP_Xvcipm));
+			GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.RestartPlayback));
 		}
 	}
 
 	private void OnRefreshTimingClick(object sender, EventArgs e)
 	{
-		GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.frz));
+		GameHost.Scheduler.Add(new VoidDelegate(editor.ObjectToolPanel.RemoveTimingPoint));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -564,7 +564,7 @@ internal class EditorMenuControl : UserControl
 		if (6 == (int)MessageBox.Show(Module1.rz<string>(-1992133100), Module1.sa<string>(-163542319), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
 			// This runs directly on the tool panel rather than through GameHost.Scheduler.
-			this.editor.ObjectToolPanel.frj(true);
+			this.editor.ObjectToolPanel.SnapToGrid(true);
 		}
 	}
 
@@ -675,7 +675,7 @@ internal class EditorMenuControl : UserControl
 	{
 		if (6 == (int)MessageBox.Show(Module1.rw<string>(-953595813), Module1.rz<string>(3950514), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
 		{
-			editor.ObjectToolPanel.ViFq_F5ccNkUqbwX8AF0Y08RRFYP_SjHuYTxHFJY06cd();
+			editor.ObjectToolPanel.SnapAllToGrid();
 		}
 	}
 
@@ -693,7 +693,7 @@ internal class EditorMenuControl : UserControl
 		// 6.
 		if (1 == (int)MessageBox.Show(Module1.rx<string>(-2067578072), Module1.sa<string>(-163542319), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation))
 		{
-			editor.ObjectToolPanel.frx();
+			editor.ObjectToolPanel.ClearTimingPoints();
 		}
 	}
 
@@ -702,7 +702,7 @@ internal class EditorMenuControl : UserControl
 		// The check state is flipped first and is then the value passed to the tool panel. It
 		// starts checked in InitializeComponent.
 		timingOptionItem.Checked = !timingOptionItem.Checked;
-		editor.ObjectToolPanel.X7C25dUbjMS1h1OfuIUZKKnLBWABhXfADi5GEVXsQi64 = timingOptionItem.Checked;
+		editor.ObjectToolPanel.playTickSounds = timingOptionItem.Checked;
 	}
 
 	private void OnOpenEditorClick(object sender, EventArgs e)
@@ -712,12 +712,12 @@ internal class EditorMenuControl : UserControl
 
 	private void OnQuadrupleClick(object sender, EventArgs e)
 	{
-		editor.ObjectToolPanel.frw(TimeSignature.SimpleQuadruple);
+		editor.ObjectToolPanel.SetBeatDivisor(TimeSignature.SimpleQuadruple);
 	}
 
 	private void OnTripleClick(object sender, EventArgs e)
 	{
-		editor.ObjectToolPanel.frw(TimeSignature.SimpleTriple);
+		editor.ObjectToolPanel.SetBeatDivisor(TimeSignature.SimpleTriple);
 	}
 
 	internal void SetPatternChecks(TimeSignature signature)
@@ -795,12 +795,12 @@ internal class EditorMenuControl : UserControl
 
 	private void OnAddTimingPointClick(object sender, EventArgs e)
 	{
-		editor.ObjectToolPanel.fry(true);
+		editor.ObjectToolPanel.AddTimingPoint(true);
 	}
 
 	private void OnToolPanelClick(object sender, EventArgs e)
 	{
-		editor.ObjectToolPanel.QEe9dvxEd1kUTR24CzGW919IWoVr5GA6Ch_eJ73zrmf4();
+		editor.ObjectToolPanel.ShowTimingDialog();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -844,7 +844,7 @@ internal class EditorMenuControl : UserControl
 			MessageBox.Show(Module1.ry<string>(292860251));
 			return;
 		}
-		if (!BeatmapLibrary.SelectedBeatmapEntry.Y45V3r5h8DnaNpb3znhwd0PK6F_6QRk9c45vp4fchavC)
+		if (!BeatmapLibrary.SelectedBeatmapEntry.IsPendingSubmission)
 		{
 			MessageBox.Show(Module1.rx<string>(1654364238));
 			return;
@@ -883,7 +883,7 @@ internal class EditorMenuControl : UserControl
 		// The edit state is committed before the breaks are cleared. SnapCues runs only after
 		// every break is unlocked and hidden.
 		editor.CommitEditState();
-		foreach (BreakPeriod breakPeriod in editor.Notes.e4ASve6G8R7QvZzV8mhOM2Q)
+		foreach (BreakPeriod breakPeriod in editor.Notes.BreakPeriods)
 		{
 			breakPeriod.IsLocked = false;
 			breakPeriod.IsDisplayed = false;
@@ -1708,7 +1708,7 @@ internal class EditorMenuControl : UserControl
 	/// </summary>
 	private void AddInheritedPoint()
 	{
-		this.editor.ObjectToolPanel.fry(false);
+		this.editor.ObjectToolPanel.AddTimingPoint(false);
 	}
 
 	/// <summary>
@@ -1717,6 +1717,6 @@ internal class EditorMenuControl : UserControl
 	/// </summary>
 	private void ApplyBpm()
 	{
-		this.editor.ObjectToolPanel.QEe9dvxEd1kUTR24CzGW919IWoVr5GA6Ch_eJ73zrmf4(TimingSource.BPM);
+		this.editor.ObjectToolPanel.ShowTimingDialog(TimingSource.BPM);
 	}
 }

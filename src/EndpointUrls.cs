@@ -157,4 +157,12 @@ internal static class EndpointUrls
     {
         get { return BaseUrl + "pages/help/editor"; }
     }
+
+    /// <summary>
+    /// The page of a user: {0} user id.
+    /// </summary>
+    internal static string UserPageUrl
+    {
+        get { return BaseUrl + "pages/user/{0}"; }
+    }
 }

@@ -42,10 +42,10 @@ internal class ErrorsRuleset : AiModRuleset
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void RunChecks(List<HitObject> hitObjects)
     {
-        if (BeatmapEditorHost.Instance.Notes.Track == null)
+        if (BeatmapEditorHost.Instance.Notes.Background == null)
         {
             // This report clears once a track is loaded.
-            Reports.Add(new AiReport(-1, Severity.Unacceptable, Module1.rx<string>(-238794546), -1, (BeenCorrectedDelegate)(() => BeatmapEditorHost.Instance.Notes.Track != null)));
+            Reports.Add(new AiReport(-1, Severity.Unacceptable, Module1.rx<string>(-238794546), -1, (BeenCorrectedDelegate)(() => BeatmapEditorHost.Instance.Notes.Background != null)));
         }
 
         bool previousWasHold = false;
@@ -112,7 +112,7 @@ internal class ErrorsRuleset : AiModRuleset
 
         // Collects distinct beat lengths by exact float equality. More than three distinct values
         // are reported.
-        List<float> list = new List<float>();
+        List<double> list = new List<double>();
         foreach (TimingPoint timingPoint in AudioEngine.TimingPoints)
         {
             if (!list.Contains(timingPoint.BeatLength))
@@ -128,7 +128,7 @@ internal class ErrorsRuleset : AiModRuleset
 
         // If Length is zero, the ratio is infinity and a report is raised, unless no long slider
         // exists, in which case the ratio is NaN and no report is raised.
-        if (longestBeatLength / BeatmapLibrary.SelectedBeatmapEntry.Length > 1000.0)
+        if (longestBeatLength / BeatmapLibrary.SelectedBeatmapEntry.TotalLength > 1000.0)
         {
             Reports.Add(new AiReport(Severity.Unacceptable, Module1.rx<string>(933549298)));
         }

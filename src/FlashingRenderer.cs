@@ -43,7 +43,7 @@ internal class FlashingRenderer : BeatmapData
                         Color colour = O.UseGrayColour ? GrayColour : O.Colour;
 
                         // Layer 0 sprites go to white, others to the object or gray colour.
-                        O.SpriteCollection[i].FadeColourTo(O.SpriteCollection[i].Layer == 0 ? Color.White : colour, 60);
+                        O.SpriteCollection[i].FadeColourTo(O.SpriteCollection[i].Lifetime == 0 ? Color.White : colour, 60);
                     }
                 }
 
@@ -58,7 +58,7 @@ internal class FlashingRenderer : BeatmapData
                         O.UseGrayColour ? 
                         DarkGrayColour : O.DimmedColour;
 
-                    O.SpriteCollection[i].FadeColourTo(O.SpriteCollection[i].Layer == 0 ? DimmedWhite : colour, 60);
+                    O.SpriteCollection[i].FadeColourTo(O.SpriteCollection[i].Lifetime == 0 ? DimmedWhite : colour, 60);
                 }
 
                 O.IsDimmed = true;

@@ -17,7 +17,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			{
 				// Values below 10000 are negated, e.g. 2000 becomes -2000. Values of 10000 or more
 				// give 0.
-				int leadIn = BeatmapLibrary.SelectedBeatmapEntry.GrsrcdECrK_HYvMfiQMhUW8 < 10000 ? -BeatmapLibrary.SelectedBeatmapEntry.GrsrcdECrK_HYvMfiQMhUW8 : 0;
+				int leadIn = BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn < 10000 ? -BeatmapLibrary.SelectedBeatmapEntry.AudioLeadIn : 0;
 				if (!(this is MultiplayerRoom2))
 				{
 					// When the InputState flag is set, the threshold is 50 ms earlier.
@@ -33,8 +33,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private void SetupScore()
 		{
-			string text = InputState.ReplayMode ? (InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F ? SpectatorManager.SpectatedUser.hpl : InputState.ReplayScore.PlayerName) : ConfigManager.Username;
-			ActiveMods = ScoreFactory.CreateForModeFull(PlayMode, text, BeatmapLibrary.SelectedBeatmapEntry.BIFPliG29eaR4BLSRyglmzEMwhz7kHhBmDRE97tRawxd);
+			string text = InputState.ReplayMode ? (InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F ? SpectatorManager.SpectatedUser.Username : InputState.ReplayScore.PlayerName) : ConfigManager.Username;
+			ActiveMods = ScoreFactory.CreateForModeFull(PlayMode, text, BeatmapLibrary.SelectedBeatmapEntry.Hash);
+			PendingScore = ActiveMods;
 			// Submission stays enabled only if both the factory and AllowScoreSubmission allow it.
 			ActiveMods.IsEnabled = ActiveMods.IsEnabled && (AllowScoreSubmission);
 			ActiveMods.EnabledMods = InputState.ReplayMode ? InputState.ReplayScore.EnabledMods : ModFlags.ActiveMods;
@@ -65,7 +66,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			// Pieces are joined in a fixed order, so reordering changes the string. Example of the
 			// first number: score 1000, counter 50, hvy 100, aas false, no mods gives
 			// 2000+50+500+3+0 = 2553. The third piece for a counter of 3 is sqrt(81 % 89) = 9.
-			return (ActiveMods.TotalScore * 2 + Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE + AudioEngine.PlaybackRate * 5 + (GameHost.IsTestMode ? 2 : 3) + (int)ActiveMods.EnabledMods).ToString() + Module1.rw<string>(-536886326) + ((int)(BeatmapLibrary.SelectedBeatmapEntry.htu * 4.0d * (Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE % 11 + 1))).ToString() + ((int)Math.Sqrt(Math.Pow((double)Health.ComboCounter.UNg9DfLjHO6rhNgEAMmjqlE, 4.0d) % 89.0d)).ToString() + ((InputState.ReplayMode && !GameHost.IsTestMode) ? Module1.sa<string>(-1356569105) : Module1.sa<string>(-183801491));
+			return (ActiveMods.TotalScore * 2 + Health.ComboCounter.TargetCount + AudioEngine.PlaybackRate * 5 + (GameHost.IsTestMode ? 2 : 3) + (int)ActiveMods.EnabledMods).ToString() + Module1.rw<string>(-536886326) + ((int)(BeatmapLibrary.SelectedBeatmapEntry.SkillRating * 4.0d * (Health.ComboCounter.TargetCount % 11 + 1))).ToString() + ((int)Math.Sqrt(Math.Pow((double)Health.ComboCounter.TargetCount, 4.0d) % 89.0d)).ToString() + ((InputState.ReplayMode && !GameHost.IsTestMode) ? Module1.sa<string>(-1356569105) : Module1.sa<string>(-183801491));
 		}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -80,14 +81,14 @@ internal partial class GameplayComponent : DrawableGameComponent
 			// Skip is checked before pause, so a key bound to skip never pauses.
 			if (key == KeyBindings.GetKey(Bindings.Skip))
 			{
-				enx(null, null);
+				OnIntroAnimationCompleted(null, null);
 				return;
 			}
 			if (bindings == Bindings.Pause || key == Keys.Escape)
 			{
 				if (IsHealthDraining)
 				{
-					_VPXcIGmkKoUgDRmaltNf78WHyed0Y6Q_aYpXqRaDN9h();
+					CompleteMap();
 				}
 				else if (!(this is MultiplayerRoom2) && (InputState.ReplayMode || ExitRequested))
 				{
@@ -124,7 +125,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				}
 				else
 				{
-					__n26e434dbfbf572bda11dc466();
+					TogglePause();
 				}
 				return;
 			}
@@ -287,8 +288,8 @@ internal partial class GameplayComponent : DrawableGameComponent
 			if ((GameHost.Time - lastOffsetChangeTime) >= 150)
 			{
 				lastOffsetChangeTime = GameHost.Time;
-				BeatmapLibrary.SelectedBeatmapEntry.dnv += amount;
-				NotificationManager.ShowMessage(Module1.rw<string>(433015705) + BeatmapLibrary.SelectedBeatmapEntry.dnv.ToString() + Module1.rw<string>(-39285757), 1000);
+				BeatmapLibrary.SelectedBeatmapEntry.LocalOffset += amount;
+				NotificationManager.ShowMessage(Module1.rw<string>(433015705) + BeatmapLibrary.SelectedBeatmapEntry.LocalOffset.ToString() + Module1.rw<string>(-39285757), 1000);
 			}
 		}
 
@@ -300,7 +301,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				switch (SelectionIndex)
 				{
 				default:
-					__n26e434dbfbf572bda11dc466();
+					TogglePause();
 					break;
 				case 0:
 					LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m(null, null);
@@ -467,7 +468,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			{
 				this.exitStarted = true;
 				AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
-				_VPXcIGmkKoUgDRmaltNf78WHyed0Y6Q_aYpXqRaDN9h();
+				CompleteMap();
 				CurrentState = GamePhase.Exiting;
 			}
 			return true;

@@ -50,6 +50,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 	protected virtual void Dispose2(bool disposing)
 	{
 		AudioEngine.ResetPlayback();
+		SetLowLatency(false);
 		CurrentState = GamePhase.Exiting;
 		IsPaused = false;
 		IsAutopilotEnabled = false;
@@ -152,7 +153,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 			// Only live plays get a new date, and this happens even when submission is disabled.
 			ActiveMods.Date = System.DateTime.Now;
 		}
-		if (SessionFlags.SubmissionDisabled)
+		if (!AllowScoreSubmission)
 		{
 			return;
 		}
@@ -179,9 +180,9 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 			// Without all three conditions, the score is disabled and not uploaded.
 			ActiveMods.IsEnabled = false;
 		}
-		if (!InputState.ReplayMode && BeatmapLibrary.SelectedBeatmapEntry.PendingUpdate)
+		if (!InputState.ReplayMode && BeatmapLibrary.SelectedBeatmapEntry.IsTemporary)
 		{
-			BeatmapLibrary.SelectedBeatmapEntry.PendingUpdate = false;
+			BeatmapLibrary.SelectedBeatmapEntry.IsTemporary = false;
 		}
 	}
 }

@@ -35,7 +35,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
             if (GameContext != null)
             {
-                GameContext.ForegroundLayer.FillFactor = ModIconLayer.Alpha;
+                GameContext.container.Alpha = ModIconLayer.Alpha;
             }
         }
         else if (IsHealthDraining)
@@ -49,7 +49,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
             if (GameContext != null)
             {
-                GameContext.ForegroundLayer.FillFactor = ModIconLayer.Alpha;
+                GameContext.container.Alpha = ModIconLayer.Alpha;
             }
         }
         else if (ModIconLayer.Alpha != 1f)
@@ -63,12 +63,12 @@ internal partial class GameplayComponent : DrawableGameComponent
                 Audio.Opacity = 0.6f;
 
             if (GameContext != null)
-                GameContext.ForegroundLayer.FillFactor = 1f;
+                GameContext.container.Alpha = 1f;
         }
         else sbChannelPaused = true;
 
         // Returns early, but only after the fades above have already been applied for this frame.
-        if (CurrentState == GamePhase.None || GameHost.CurrentPreviewState == LoadingState.None)
+        if (CurrentState == GamePhase.Busy || GameHost.CurrentPreviewState == LoadingState.WaitingLoad)
             return;
 
         if (CurrentState == GamePhase.Intro && Clock<int>.Read(AudioEngine.CurrentTime) >= ActiveCount - BeatmapData.IntroDuration)
@@ -87,7 +87,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             isScoreSaved = true;
         }
 
-        IsBeatmapCompleted = Health.IsFinished && !IsAudioReset;
+        IsBeatmapCompleted = Health.IsPerfect && !IsAudioReset;
 
         if (InputState.ReplayMode)
         {
@@ -215,14 +215,14 @@ internal partial class GameplayComponent : DrawableGameComponent
             IsStoryboardPlaying = true;
         }
 
-        Health.Update();
+        Health.FinishUpdate();
         ProcessFrame();
         Beatmap.UpdatePreHit();
 
         // Replays without full input skip input handling entirely.
         if (!InputState.ReplayMode || InputState.HasFullInput)
         {
-            Health.ApplyInput();
+            Health.CheckPlayerFlag();
             HandleInput();
         }
 
@@ -238,11 +238,11 @@ internal partial class GameplayComponent : DrawableGameComponent
 
         if (Overlay != null)
         {
-            float foregroundFill = GameContext == null ? 1f : GameContext.ForegroundLayer.FillFactor;
+            float foregroundFill = GameContext == null ? 1f : GameContext.container.Alpha;
             Overlay.Opacity = IsAudioReset ? Math.Max(foregroundFill, ComboLayer2.Alpha) : foregroundFill;
         }
 
-        if (Health.Stats.Current <= 0d && !ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.NoFail) && !IsPaused && !IsAutopilotEnabled)
+        if (Health.GameplayClock.CurrentValue <= 0d && !ModFlags.ContainsFlag(ActiveMods.EnabledMods, Mods.NoFail) && !IsPaused && !IsAutopilotEnabled)
         {
             if (!InputState.ReplayMode || InputState.CanFail)
             {
@@ -275,7 +275,7 @@ internal partial class GameplayComponent : DrawableGameComponent
         }
 
         // Playback resumes once the displayed health is within 5 of the current health.
-        if (ShowHitErrors && Health.Stats.Displayed > Health.Stats.Current - 5d)
+        if (ShowHitErrors && Health.GameplayClock.DisplayedHealth > Health.GameplayClock.CurrentValue - 5d)
         {
             ShowHitErrors = false;
             AudioEngine.SetPlaybackRate(AudioEngine.PlaybackRate, false);
@@ -384,7 +384,7 @@ internal partial class GameplayComponent : DrawableGameComponent
         }
 
         if (IsCursorHidden)
-            Health.UpdateCursor();
+            Health.UpdateHitFlashes();
 
         UpdateKeyOverlay();
 
@@ -417,7 +417,7 @@ internal partial class GameplayComponent : DrawableGameComponent
                 if (Beatmap.HitObjects.Find(new Predicate<HitObject>(IsPendingHitObject)) == null)
                 {
                     ApplyEnabledState();
-                    Health.BeginBreak();
+                    Health.ResetPlaybackState();
                     IsBreakActive = true;
 
                     // The rank is shown only for breaks over 5000 ms with a combo above 5.
@@ -428,17 +428,17 @@ internal partial class GameplayComponent : DrawableGameComponent
                         ShowBreakArrows();
                 }
             }
-            else if (!StoryboardController.WasPlaying && Health.BreakOverlay.Background.Alpha == 0f && !IsHealthDraining && !ExitRequested && IsBreakActive)
+            else if (!StoryboardController.WasPlaying && Health.GameplayClock.GameContext2.Opacity == 0f && !IsHealthDraining && !ExitRequested && IsBreakActive)
             {
                 IsBreakActive = false;
-                Health.EndBreak();
+                Health.ResetTimingState();
             }
         }
 
         UpdatePassFail();
 
         if (!StoryboardController.WasPlaying && !IsHealthDraining)
-            Health.BreakOverlay.Update();
+            Health.GameplayClock.Update();
 
         // User status is refreshed at most every 3000 ms. Tag is set to -1 before the thread
         // starts, so it runs again only after Tag turns positive.

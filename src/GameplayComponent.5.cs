@@ -222,19 +222,19 @@ internal partial class GameplayComponent : DrawableGameComponent
 		GameHost.ChangeMode(GameMode.Rank);
 	}
 
-	public override void DrawScene()
+	public override void Draw()
 	{
-		if (this.CurrentState == GamePhase.None)
+		if (this.CurrentState == GamePhase.Busy)
 		{
 			return;
 		}
 		// A broken combo clears the recorded milestone so the next milestone can fire again.
-		if (this.Health.ComboCounter.CurrentCombo == 0)
+		if (this.Health.ComboCounter.TargetCount == 0)
 		{
 			this.LastSectionIndex = 0;
 		}
 		// A milestone is queued only once for each combo value above the last recorded one.
-		if (this.Health.IsComboMilestone && this.LastSectionIndex < this.Health.ComboCounter.CurrentCombo)
+		if (this.Health.IsComboMilestone && this.LastSectionIndex < this.Health.ComboCounter.TargetCount)
 		{
 			this.HasPendingPulse = true;
 		}
@@ -242,7 +242,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			this.Camera.ResetForeground();
 			// The overlay is reset before the pulse when it sits in front, and after it otherwise.
-			if (BeatmapLibrary.SelectedBeatmapEntry.OverlayInFront)
+			if (BeatmapLibrary.SelectedBeatmapEntry.StoryFireInFront)
 			{
 				this.Camera.ResetOverlay();
 			}
@@ -251,9 +251,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// Pulse strength is the combo beyond 29 per 300, times the bar opacity, capped by
 				// a difficulty-interpolated limit. E.g. combo 179 at full opacity gives 0.5 before
 				// the cap. A combo of 29 or less gives 0, which ApplyComboPulse ignores.
-				this.ApplyComboPulse(Microsoft.Xna.Framework.MathHelper.Clamp((this.Health.ComboCounter.DisplayedCombo - 29) / 300f * this.Health.GameplayClock.BarSprite.Opacity, 0f, (float)BeatmapLibrary.InterpolateDifficulty(ConfigManager.OverallDifficulty, 0.05, 0.3, 0.8)));
+				this.ApplyComboPulse(Microsoft.Xna.Framework.MathHelper.Clamp((this.Health.ComboCounter.ComboCount - 29) / 300f * this.Health.GameplayClock.BarSprite.Opacity, 0f, (float)BeatmapLibrary.InterpolateDifficulty(ConfigManager.OverallDifficulty, 0.05, 0.3, 0.8)));
 			}
-			if (!BeatmapLibrary.SelectedBeatmapEntry.OverlayInFront)
+			if (!BeatmapLibrary.SelectedBeatmapEntry.StoryFireInFront)
 			{
 				this.Camera.ResetOverlay();
 			}
@@ -294,7 +294,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	{
 		if (GameplayComponent.GameContext != null)
 		{
-			GameplayComponent.GameContext.ClearContainer();
+			GameplayComponent.GameContext.Draw();
 		}
 	}
 
@@ -390,7 +390,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				this.SampleIndex = (this.SampleIndex + 1) % AudioEngine.Samples.Count;
 			}
 			// Recording the combo stops DrawScene from queuing the same milestone again.
-			this.LastSectionIndex = this.Health.ComboCounter.CurrentCombo;
+			this.LastSectionIndex = this.Health.ComboCounter.TargetCount;
 			this.HasPendingPulse = false;
 			this.Camera.ApproachTargetScroll(ConfigManager.IntenseMilestones ? 0.8f : 0.4f);
 			this.ShakeIntensity = 1f;
@@ -398,7 +398,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		}
 		if (ConfigManager.DynamicVolume)
 		{
-			this.HitShake.Pulse(amount, this.Health.ComboCounter.CurrentCombo);
+			this.HitShake.Pulse(amount, this.Health.ComboCounter.TargetCount);
 		}
 	}
 

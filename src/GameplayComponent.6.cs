@@ -9,6 +9,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 {
     private sealed partial class FadeTransforms
     {
+        public Transformation First;
+
+        public Transformation Second;
+
         /// <summary>
         /// Appends First, then Second, so the sprite's list holds the pair in that order after
         /// anything already there.

@@ -44,7 +44,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				if (Beatmap.HitObjects[i2].EndTime <= Clock<int>.Read(AudioEngine.CurrentTime))
 				{
 					Beatmap.HitObjects[i2].isHitFinished = true;
-					Health.Counter.Add(Beatmap.HitObjects[i2].ComboValue);
+					Health.ComboCounter.Add(Beatmap.HitObjects[i2].ComboValue);
 				}
 			}
 			IsCursorHidden = AudioEngine.ActiveTimingPoint.KiaiMode;
@@ -57,7 +57,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			HudOverlayMode hcw = ConfigManager.ProgressDisplay;
 			if (hcw == HudOverlayMode.Pie)
 			{
-				ProgressOverlay = new PieProgressOverlay(ScoreLayer, Health.Settings.ProgressColour);
+				ProgressOverlay = new PieProgressOverlay(ScoreLayer, Health.ProgressColour);
 			}
 			else
 			{
@@ -254,7 +254,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				sprite.Anchor = Anchor.Centre;
 				sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 1f, (int)((float)num * num3), (int)((float)(num + 500) * num3)));
 				sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, (int)((float)num2 * num3), (int)((float)(num2 + 500) * num3)));
-				Camera.StoryboardLayer.Add(sprite);
+				Camera.OverlayLayer.AddSprite(sprite);
 				list.Add(sprite);
 				// This is a second copy at double size that only reaches 0.1 opacity, shown on the
 				// same schedule as the main line.
@@ -266,7 +266,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				sprite.Anchor = Anchor.Centre;
 				sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0f, 0.1f, (int)((float)num * num3), (int)((float)(num + 500) * num3)));
 				sprite.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.1f, 0f, (int)((float)num2 * num3), (int)((float)(num2 + 500) * num3)));
-				Camera.StoryboardLayer.Add(sprite);
+				Camera.OverlayLayer.AddSprite(sprite);
 				list.Add(sprite);
 				// The gap between lines is 200 ms plus the next line's delay. The vertical spacing
 				// is 60 units per 40 units of size.
@@ -347,7 +347,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		if (IsCursorHidden != a.KiaiMode)
 		{
 			IsCursorHidden = a.KiaiMode;
-			Health.SetCursorHidden(IsCursorHidden);
+			Health.OnIntroStart(IsCursorHidden);
 		}
 	}
     private void InitializeSession()

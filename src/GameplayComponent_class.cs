@@ -7,6 +7,8 @@ using osu;
 using osu.Graphics.Sprites;
 using osu_common;
 using osu_common.Bancho.Objects;
+using osu_common.Helpers;
+using Microsoft.Xna.Framework.Input;
 
 internal partial class GameplayComponent : DrawableGameComponent
 {
@@ -235,6 +237,49 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private List<AnimatedSprite2> FloatingSprites = new List<AnimatedSprite2>();
 
+	/// <summary>
+	/// Skips asked for from outside the play (a spectated host skipped); Update performs them one by
+	/// one through UpdatePlayState.
+	/// </summary>
+	internal static int FrameCountdown;
+
+	/// <summary>
+	/// Set once the last object is over while a long storyboard still runs: the skip button then
+	/// leads to the results.
+	/// </summary>
+	private bool end;
+
+	/// <summary>
+	/// Cleared for the rest of the session when a check of the game's own files fails.
+	/// </summary>
+	internal static bool AllowScoreSubmission = true;
+
+	/// <summary>
+	/// Whether the player is passing: the storyboard shows its pass layer, else its fail layer.
+	/// </summary>
+	internal static bool HasStarted;
+
+	/// <summary>
+	/// Set while a spinner is being spun, for the spinner's blur.
+	/// </summary>
+	internal static bool xmosVkOyA_BlxwHtzlI9eLE;
+
+	/// <summary>
+	/// The score whose play this screen shows; it is the one kept when the screen closes.
+	/// </summary>
+	private Score PendingScore;
+
+	/// <summary>
+	/// Cursor sparks follow clicks while hit lighting is on.
+	/// </summary>
+	private bool IsFlashEnabled
+	{
+		get
+		{
+			return ConfigManager.ShowHitLighting;
+		}
+	}
+
 	internal GameplayComponent()
 		: base(GameHost.Instance)
 	{
@@ -279,7 +324,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// Every clause must hold. The last one fails only for an entry that is ServerValid but not
 	/// packaged.
 	/// </summary>
-	private bool CanSubmitScore => !InputState.ReplayMode && !GameHost.IsTestMode && Health.AcceptsInput && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.NotSubmitted && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.Pending && !BeatmapLibrary.SelectedBeatmapEntry.e3GsrT9EGlF1EoatT3gmLXoleqor2nai2gZSTCvHt_4c && ModFlags.IsRankable(ActiveMods.EnabledMods) && ActiveMods.IsEnabled && IsInitialized && (!BeatmapLibrary.SelectedBeatmapEntry.ServerValid || BeatmapLibrary.SelectedBeatmapEntry.IsPackaged);
+	private bool CanSubmitScore => !InputState.ReplayMode && !GameHost.IsTestMode && Health.AcceptsInput && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.NotSubmitted && BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus != SubmissionStatus.Pending && !BeatmapLibrary.SelectedBeatmapEntry.NeedsUpdate && ModFlags.IsRankable(ActiveMods.EnabledMods) && ActiveMods.IsEnabled && IsInitialized && (!BeatmapLibrary.SelectedBeatmapEntry.ServerValid || BeatmapLibrary.SelectedBeatmapEntry.IsPackaged);
 
 	private bool IsFailing
 	{
@@ -301,7 +346,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private void HandleSkipRequested(object a, EventArgs b)
 	{
-		ee.NL2Vd8SjZZ9e47BZaPafvZA();
+		OnIntroAnimationCompleted(a, b);
 	}
 
 	private void HandleFocusLost(object a, EventArgs b)
@@ -309,7 +354,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// Skipped while IsAudioReset is set.
 		if (!IsAudioReset)
 		{
-			ee.E6pvG1kRPL2crznyirh_AnI3tlTUk1gK2xQNUBYaAS7U();
+			TogglePause();
 		}
 	}
 
@@ -451,9 +496,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 		else
 		{
 			Camera = Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
-			YkIwOdi47OlgOWz0XoAGfFkTJC9i2hQbzWPdSA1L6nC2();
+			InitializeOverlayText();
 			AddFadeOutSprite();
-			Health.__n0285bca7f1e4b18a8df1adbe();
+			Health.Initialize();
 			SetupScore();
 			Beatmap.cvy();
 			// Audio that did not come up, or failed validation in LoadPlayerState, also returns to
@@ -466,7 +511,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			else
 			{
-				__n542c3806c68d7afc217929ce();
+				BuildInfoText();
 				// A replay with no frames cannot play. This leaves to the ranking screen when
 				// spectating, otherwise to song select. It clears the flag so the next play starts
 				// live.
@@ -515,7 +560,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 					// Evaluated once at this point; later changes to the conditions in
 					// CanSubmitScore do not update IsSessionReady here.
 					IsSessionReady = CanSubmitScore;
-					Y6RrLgXp9ci79SRVkOr3z5WFp17yP8Z0fbDHx7GzCmpa();
+					OnEnterScreen();
 					LoadStoryboardSprites();
 					MarkPassedObjects();
 					SubscribeEvents();
@@ -580,5 +625,650 @@ internal partial class GameplayComponent : DrawableGameComponent
 		AudioEngine.hhr();
 		AudioEngine.ResetPosition();
 		AudioEngine.hht(100);
+	}
+
+	/// <summary>
+	/// Cached delegates of the play screen's lambdas.
+	/// </summary>
+	[Serializable]
+	private sealed class CDpQgFu14natgM09gHoLexw
+	{
+		public static readonly CDpQgFu14natgM09gHoLexw epg = new CDpQgFu14natgM09gHoLexw();
+
+		public static Action<BeatmapEntry> eph;
+
+		public static Predicate<Transformation> epi;
+
+		/// <summary>
+		/// Star ratings depend on the mode, so a change of mode drops the cached ones.
+		/// </summary>
+		internal void epv(BeatmapEntry entry)
+		{
+			entry.ResetStarCache();
+		}
+
+		/// <summary>
+		/// The vertical glides of the menu pointers.
+		/// </summary>
+		internal bool epw(Transformation transformation)
+		{
+			return transformation.Type == TransformationType.MovementY;
+		}
+	}
+
+	/// <summary>
+	/// A skip asked for by the spectated host; it is done on the next frame that allows it.
+	/// </summary>
+	internal static void DoSkip()
+	{
+		FrameCountdown++;
+	}
+
+	/// <summary>
+	/// The skip button was clicked, or the skip key pressed.
+	/// </summary>
+	private void OnIntroAnimationCompleted(object sender, EventArgs e)
+	{
+		UpdatePlayState();
+	}
+
+	/// <summary>
+	/// Creates the play cursor, which follows the mouse in live play.
+	/// </summary>
+	private void pBUroy1eAPPwdIUzCtM4mRtQCtqDgCFoLwq5rr1fuYVt()
+	{
+		InputState.CursorSprite = new AnimatedSprite2(SkinManager.LoadTexture("cursor", true, false, true, SkinSource.All), FieldType.Native, Anchor.Centre, RestartTarget.Game, new Vector2(InputManager.MousePosition.X, InputManager.MousePosition.Y), 1f, true, Color.White);
+		CursorLayer.AddSprite(InputState.CursorSprite);
+	}
+
+	/// <summary>
+	/// Play holds back full garbage collections, which would stall frames; the editor's test play
+	/// keeps the normal collection.
+	/// </summary>
+	protected virtual void GAnse69Mn_jT8g2FNmpweypXiHhrJgRMTtA4urOQkX8E()
+	{
+		SetLowLatency(true);
+	}
+
+	/// <summary>
+	/// Spectators are told that a new play begins; the editor's test play is not shown to them.
+	/// </summary>
+	protected virtual void OnEnterScreen()
+	{
+		if (SpectatorManager.IsSpectating && !InputState.ReplayMode)
+		{
+			SpectatorManager.SendReplayBundle(ReplayAction.NewSong);
+		}
+	}
+
+	/// <summary>
+	/// Binds the scoreboard's entry of the local player to the current score.
+	/// </summary>
+	internal virtual void epa()
+	{
+		if (GameContext != null && ModeWatcher != null)
+		{
+			ModeWatcher.SetPlayer(ActiveMods);
+			GameContext.UpdateFocus(false);
+		}
+	}
+
+	/// <summary>
+	/// The screen is set up: once it has faded in, Update starts the track.
+	/// </summary>
+	private void cRI2whPzyP1Db2VCHxqp9frqc27BqlBdmmOwj49e826U()
+	{
+		isCompleted = true;
+	}
+
+	/// <summary>
+	/// Focuses the scoreboard on the entry of a slot.
+	/// </summary>
+	internal void enu(int slot)
+	{
+		if (GameContext != null && slot >= 0 && slot < GameContext.Items.Count)
+		{
+			GameContext.SetFocusedItem(GameContext.Items[slot]);
+		}
+	}
+
+	/// <summary>
+	/// Live play: the cursor follows the mouse and the frame goes into the replay being recorded.
+	/// </summary>
+	private void UpdateInput()
+	{
+		if (InputState.CursorSprite != null)
+		{
+			InputState.CursorSprite.Position = new Vector2(InputManager.MousePosition.X, InputManager.MousePosition.Y);
+		}
+		if (ActiveMods == null || CurrentState != GamePhase.Playing || IsAudioReset || ExitRequested)
+		{
+			return;
+		}
+		pButtonState buttons = pButtonState.None;
+		if (InputState.LeftKeyDown)
+		{
+			buttons |= pButtonState.Left2;
+		}
+		else if (InputState.LeftButton == ButtonState.Pressed)
+		{
+			buttons |= pButtonState.Left1;
+		}
+		if (InputState.RightKeyDown)
+		{
+			buttons |= pButtonState.Right2;
+		}
+		else if (InputState.RightButton == ButtonState.Pressed)
+		{
+			buttons |= pButtonState.Right1;
+		}
+		Vector2 position = Health.CursorOffset;
+		int time = Clock<int>.Read(AudioEngine.CurrentTime);
+		List<bReplayFrame> frames = ActiveMods.ReplayFrames;
+		// A frame is kept only when something changed since the last one.
+		if (frames.Count > 0)
+		{
+			bReplayFrame last = frames[frames.Count - 1];
+			if (last.time >= time || (last.mouseX == position.X && last.mouseY == position.Y && last.buttonState == buttons))
+			{
+				return;
+			}
+		}
+		frames.Add(new bReplayFrame(time, position.X, position.Y, buttons));
+	}
+
+	/// <summary>
+	/// Per frame, live or replayed: the health graph gets a point every 500 ms and the spinner
+	/// state is taken from the current object.
+	/// </summary>
+	private void ProcessFrame()
+	{
+		int time = Clock<int>.Read(AudioEngine.CurrentTime);
+		Spinner spinner = BeatmapState as Spinner;
+		xmosVkOyA_BlxwHtzlI9eLE = spinner != null && !spinner.isHitFinished && time >= spinner.StartTime && time <= spinner.EndTime;
+		if (ActiveMods == null || ActiveMods.HpGraph == null || CurrentState != GamePhase.Playing || time < Beatmap.HitObjects[0].StartTime)
+		{
+			return;
+		}
+		List<Vector2> graph = ActiveMods.HpGraph;
+		if (graph.Count == 0 || time - graph[graph.Count - 1].X >= 500f)
+		{
+			graph.Add(new Vector2(time, (float)(Health.GameplayClock.CurrentValue / ClockControl.MaxHealth)));
+		}
+	}
+
+	/// <summary>
+	/// A click judges the current object: a new press of either button, or every frame under
+	/// Relax.
+	/// </summary>
+	private void HandleInput()
+	{
+		if (!CanAcceptInput() || !Health.IsClickHeld())
+		{
+			return;
+		}
+		bool newPress = (InputState.LeftButton == ButtonState.Pressed && InputState.LastLeftButton != ButtonState.Pressed) || (InputState.RightButton == ButtonState.Pressed && InputState.LastRightButton != ButtonState.Pressed);
+		if (newPress || IsPaused)
+		{
+			Health.JudgeCurrentHitObject();
+		}
+	}
+
+	private bool CanAcceptInput()
+	{
+		return CurrentState == GamePhase.Playing && !IsAudioReset && !IsFailing2 && !ExitRequested && InputManager.HitAllowed;
+	}
+
+	/// <summary>
+	/// Relax hits the objects whose time has come.
+	/// </summary>
+	private void OnAutoHit(object sender, EventArgs e)
+	{
+		Health.JudgeCurrentHitObject();
+	}
+
+	/// <summary>
+	/// A judgement was made: the mode's rules and the spectators hear of it.
+	/// </summary>
+	internal void NotifyHit()
+	{
+		ItemChangedHandler handler = ScoreUpdated;
+		if (handler != null)
+		{
+			handler(ScoreDetails);
+		}
+	}
+
+	/// <summary>
+	/// A hit judged by its timing; the editor's test play keeps statistics of them.
+	/// </summary>
+	internal virtual void OnHitRecorded(HitObject hitObject)
+	{
+	}
+
+	/// <summary>
+	/// The score and accuracy counters head for the current score.
+	/// </summary>
+	internal void UpdateScoreDisplay()
+	{
+		if (Health.Hud == null)
+		{
+			return;
+		}
+		Health.Hud.TargetCount = ActiveMods.TotalScore;
+		Health.Hud.TargetAccuracy = ActiveMods.Accuracy * 100f;
+	}
+
+	/// <summary>
+	/// The local player's entry on the scoreboard follows the score.
+	/// </summary>
+	private void UpdateScoreboard()
+	{
+		if (GameContext != null && ModeWatcher != null && ModeWatcher.Score != ActiveMods.TotalScore)
+		{
+			epa();
+		}
+	}
+
+	/// <summary>
+	/// The spinner was spun at a perfectly even radius, which no hand does.
+	/// </summary>
+	internal void ReportSteadySpin()
+	{
+		InitialMode |= CheatDetectionFlags.SpinnerHack;
+	}
+
+	/// <summary>
+	/// The audio ran at another speed than the clock: the rate is applied again to catch up.
+	/// </summary>
+	private void RestoreAfterDesync()
+	{
+		AudioEngine.SetPlaybackRate(AudioEngine.PlaybackRate, false);
+	}
+
+	/// <summary>
+	/// The intro is over: the skip button goes.
+	/// </summary>
+	private void RestartAudioLoop()
+	{
+		Audio.hasAnimations = false;
+		Audio.FadeOut(300);
+	}
+
+	private void UpdateSkipButton()
+	{
+		CheckSkipAvailable();
+	}
+
+	/// <summary>
+	/// The play screen keeps no key display of its own: the key mode shows its pressed keys
+	/// through its rules (CheckPlayerFlag, run with the input each frame).
+	/// </summary>
+	private void UpdateKeyOverlay()
+	{
+	}
+
+	/// <summary>
+	/// An object that has started and is not judged yet.
+	/// </summary>
+	private bool IsPendingHitObject(HitObject hitObject)
+	{
+		return !hitObject.isHitFinished && hitObject.StartTime <= Clock<int>.Read(AudioEngine.CurrentTime);
+	}
+
+	/// <summary>
+	/// At a long break the player sees whether the section went well: the first of the two break
+	/// sprites when passing, the second when failing, with its sound.
+	/// </summary>
+	private void ShowBreakRank()
+	{
+		AnimatedSprite2 sprite = Health.HasFullHealth ? lastHitObject : previousHitObject;
+		if (sprite == null)
+		{
+			return;
+		}
+		int time = Clock<int>.Read(AudioEngine.CurrentTime);
+		sprite.transformations.Clear();
+		// Two blinks, then the sprite stays until it fades 1.6 s later.
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, time + 20, time + 20));
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, time + 100, time + 100));
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, time + 160, time + 160));
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, time + 230, time + 230));
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, time + 280, time + 280));
+		sprite.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, time + 1300, time + 1600));
+		AudioEngine.PlaySample(Health.HasFullHealth ? AudioEngine.SampleMenuHit : AudioEngine.FailSample, false);
+	}
+
+	/// <summary>
+	/// A long break has begun: its entry in the queue of breaks to come is done with.
+	/// </summary>
+	private void ShowBreakArrows()
+	{
+		if (pendingIndices != null && pendingIndices.Count > 0)
+		{
+			pendingIndices.Dequeue();
+		}
+	}
+
+	/// <summary>
+	/// Every object is judged: the mode decides whether the play is passed.
+	/// </summary>
+	private void UpdatePassFail()
+	{
+		if (IsBeatmapCompleted && !IsHealthDraining && !IsFailing2 && !ExitRequested && !ActiveMods.IsComplete)
+		{
+			ActiveMods.IsComplete = true;
+			Health.OnPassed();
+		}
+	}
+
+	/// <summary>
+	/// The play is over: on to the results.
+	/// </summary>
+	private void CompleteMap()
+	{
+		if (IsEnded)
+		{
+			return;
+		}
+		IsEnded = true;
+		CurrentState = GamePhase.Outro;
+		ActiveMods.MaxCombo = Math.Max(ActiveMods.MaxCombo, Health.MaxCombo);
+		GoToResults();
+	}
+
+	/// <summary>
+	/// Health ran out. Unless the mode uses up a life instead, the play fails: the objects stop,
+	/// the track drops to half speed, and a second and a half later the fail menu may come.
+	/// </summary>
+	private void TriggerFail()
+	{
+		if (IsFailing2 || ExitRequested)
+		{
+			return;
+		}
+		if (!Health.HandlePause(false))
+		{
+			return;
+		}
+		IsFailing2 = true;
+		isHoldingKey = false;
+		CurrentState = GamePhase.Failed;
+		ActiveMods.Passed = false;
+		AudioEngine.SetPlaybackRate(AudioEngine.PlaybackRate / 2, true);
+		GameHost.Scheduler.Add(delegate
+		{
+			isHoldingKey = true;
+		}, 1500);
+	}
+
+	/// <summary>
+	/// While the play is being left (a Perfect play missed and restarts), the objects fade away.
+	/// </summary>
+	private void UpdateExit()
+	{
+		if (GameHost.IsActive2)
+		{
+			Beatmap.SpriteManager.Alpha = Math.Max(0f, Beatmap.SpriteManager.Alpha - 0.05f);
+		}
+	}
+
+	/// <summary>
+	/// Shows the fail menu.
+	/// </summary>
+	private void BeginFail()
+	{
+		if (ActiveEffects != null)
+		{
+			return;
+		}
+		Health.HandlePause(true);
+		ShowMenu(true);
+		IsAudioReset = true;
+	}
+
+	/// <summary>
+	/// Pauses the play and shows the pause menu, or closes it and plays on.
+	/// </summary>
+	internal void TogglePause()
+	{
+		if (IsFailing2 || GameHost.CurrentMode != GameMode.Play || CurrentState == GamePhase.Busy)
+		{
+			return;
+		}
+		if (!IsAudioReset)
+		{
+			IsAudioReset = true;
+			pauseStartTick = GameHost.Time;
+			foreach (HitObject hitObject in Beatmap.HitObjects)
+			{
+				hitObject.PauseSounds();
+			}
+			AudioEngine.Pause();
+			ShowMenu(false);
+			if (SpectatorManager.IsSpectating && !InputState.ReplayMode)
+			{
+				SpectatorManager.SendReplayBundle(ReplayAction.Pause);
+			}
+		}
+		else
+		{
+			IsAudioReset = false;
+			HideMenu();
+			if (!IsLoading)
+			{
+				AudioEngine.Play();
+			}
+			if (SpectatorManager.IsSpectating && !InputState.ReplayMode)
+			{
+				SpectatorManager.SendReplayBundle(ReplayAction.Unpause);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The pause or fail menu: the background (0), a dimming cover (1) and the rows continue (2),
+	/// retry (3) and back (4). The fail menu has no continue.
+	/// </summary>
+	private void ShowMenu(bool failed)
+	{
+		SelectionIndex = -1;
+		ActiveEffects = new List<AnimatedSprite2>();
+		AnimatedSprite2 background = new AnimatedSprite2(SkinManager.LoadTexture(failed ? "fail-background" : "pause-overlay", true, false, true, SkinSource.All), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, Vector2.Zero, 0.9f, true, Color.White);
+		AnimatedSprite2 cover = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0.89f, true, Color.Black);
+		cover.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight);
+		ActiveEffects.Add(background);
+		ActiveEffects.Add(cover);
+		ActiveEffects.Add(MenuRow("pause-continue", -100f, LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m, !failed));
+		ActiveEffects.Add(MenuRow("pause-retry", 0f, eoe, true));
+		ActiveEffects.Add(MenuRow("pause-back", 100f, eod, true));
+		background.FadeInFromZero(failed ? 800 : 200);
+		cover.Opacity = 0f;
+		cover.transformations.Add(new Transformation(TransformationType.Fade, 0f, 0.5f, GameHost.Time, GameHost.Time + 200));
+		ComboLayer2.AddSpriteList(ActiveEffects);
+	}
+
+	private AnimatedSprite2 MenuRow(string texture, float y, EventHandler click, bool shown)
+	{
+		AnimatedSprite2 row = new AnimatedSprite2(SkinManager.LoadTexture(texture, true, false, true, SkinSource.All), FieldType.StandardSnapCentre, Anchor.Centre, RestartTarget.Game, new Vector2(0f, y), 0.95f, true, Color.White);
+		if (shown)
+		{
+			row.FadeInFromZero(200);
+			row.hasAnimations = true;
+			row.Completed += click;
+		}
+		else
+		{
+			row.Opacity = 0f;
+		}
+		return row;
+	}
+
+	private void HideMenu()
+	{
+		if (ActiveEffects != null)
+		{
+			foreach (AnimatedSprite2 sprite in ActiveEffects)
+			{
+				sprite.hasAnimations = false;
+				sprite.FadeOut(200);
+			}
+			ActiveEffects = null;
+		}
+		foreach (AnimatedSprite2 sprite in FloatingSprites)
+		{
+			sprite.FadeOut(200);
+		}
+		FloatingSprites.Clear();
+		SelectionIndex = -1;
+	}
+
+	/// <summary>
+	/// Continue: the pause menu closes.
+	/// </summary>
+	private void LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m(object sender, EventArgs e)
+	{
+		if (!ExitRequested && IsAudioReset)
+		{
+			AudioEngine.PlaySample(AudioEngine.SampleMenuHit, false);
+			TogglePause();
+		}
+	}
+
+	/// <summary>
+	/// Retry: the play starts again.
+	/// </summary>
+	private void eoe(object sender, EventArgs e)
+	{
+		AudioEngine.PlaySample(AudioEngine.SampleMenuHit, false);
+		Restart();
+	}
+
+	/// <summary>
+	/// Back: to the editor in its test play, otherwise to song selection.
+	/// </summary>
+	private void eod(object sender, EventArgs e)
+	{
+		AudioEngine.PlaySample(AudioEngine.SampleMenuBack, false);
+		if (GameHost.IsTestMode)
+		{
+			InputState.ReplayMode = false;
+			GameHost.ChangeMode(GameMode.Edit);
+		}
+		else
+		{
+			GameHost.ChangeMode(GameMode.SelectPlay);
+		}
+	}
+
+	/// <summary>
+	/// Starts the play anew once the current frame is done.
+	/// </summary>
+	internal static void Restart()
+	{
+		GameHost.Scheduler.Add(delegate
+		{
+			GameHost.ChangeMode(GameMode.Play, true);
+		});
+	}
+
+	/// <summary>
+	/// The play cannot go on (its flashlight layer could not be drawn): back to song selection.
+	/// </summary>
+	internal void ExitGameplay()
+	{
+		if (GameHost.CurrentMode == GameMode.Play)
+		{
+			GameHost.ChangeMode(GameMode.SelectPlay);
+		}
+	}
+
+	/// <summary>
+	/// A spectator's replay caught up with the frames received so far: playback waits two seconds
+	/// for more.
+	/// </summary>
+	private void RequestMoreFrames()
+	{
+		AudioEngine.Pause();
+		GameHost.Scheduler.Add(new VoidDelegate(AudioEngine.Play), 2000);
+	}
+
+	/// <summary>
+	/// Runs on a thread of its own: sends the player's status, then lets the next refresh come.
+	/// </summary>
+	private void RefreshUserStatus()
+	{
+		try
+		{
+			BanchoClient.UpdateStatus();
+		}
+		finally
+		{
+			GameHost.Scheduler.Add(delegate
+			{
+				GameHost.MainWindow.Tag = 1;
+			});
+		}
+	}
+
+	/// <summary>
+	/// The state of the play for spectators.
+	/// </summary>
+	internal static bScoreFrame GetScoreFrame()
+	{
+		bScoreFrame frame = new bScoreFrame();
+		frame.time = Clock<int>.Read(AudioEngine.CurrentTime);
+		Score score = ActiveMods;
+		if (score == null)
+		{
+			return frame;
+		}
+		frame.count300 = (ushort)score.Count300;
+		frame.count100 = (ushort)score.Count100;
+		frame.count50 = (ushort)score.Count50;
+		frame.countGeki = (ushort)score.CountGeki;
+		frame.countKatu = (ushort)score.CountKatu;
+		frame.countMiss = (ushort)score.CountMiss;
+		frame.totalScore = score.TotalScore;
+		frame.maxCombo = (ushort)score.MaxCombo;
+		frame.perfect = score.Perfect;
+		frame.pass = score.Passed && !IsFailing2;
+		if (Instance != null && Instance.Health != null)
+		{
+			if (Instance.Health.ComboCounter != null)
+			{
+				frame.currentCombo = (ushort)Instance.Health.ComboCounter.TargetCount;
+			}
+			if (Instance.Health.GameplayClock != null)
+			{
+				frame.currentHp = (byte)Math.Max(0, Math.Min(200, Instance.Health.GameplayClock.CurrentValue));
+			}
+		}
+		return frame;
+	}
+
+	/// <summary>
+	/// Seals the score before it is sent: its combo and the checksum of its numbers.
+	/// </summary>
+	private void FinalizeScore()
+	{
+		ActiveMods.MaxCombo = Math.Max(ActiveMods.MaxCombo, Health.MaxCombo);
+		ActiveMods.ReplayChecksum = CryptoHelper.GetMd5String(BuildScoreSignature());
+	}
+
+	/// <summary>
+	/// The session was never set up properly: the game's state is saved before the process ends.
+	/// </summary>
+	private void Shutdown()
+	{
+		ConfigManager.Save();
+	}
+
+	private void OnWindowChanged(object sender, EventArgs e)
+	{
+	}
+
+	private void OnHitObjectsChanged(object sender, EventArgs e)
+	{
 	}
 }

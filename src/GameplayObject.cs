@@ -239,9 +239,61 @@ internal abstract class GameplayObject : IDisposable
         CreateHud();
         ApplyStartOffset();
         PreloadSkinAssets();
+        kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
         // IsLoaded is set last. Until then UpdateFrame and FinishUpdate do nothing, and SyncScore
         // skips its resets.
         IsLoaded = true;
+    }
+
+    /// <summary>
+    /// Builds the mode's own playfield sprites (keys, lanes, mascot), once the clock, counters and
+    /// HUD exist. The modes without any add nothing.
+    /// </summary>
+    internal virtual void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    {
+    }
+
+    /// <summary>
+    /// Whether the arrows that warn of a break's end are shown.
+    /// </summary>
+    internal virtual bool ShowBreakArrows
+    {
+        get
+        {
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Whether the beatmap's intro text is shown before the first object.
+    /// </summary>
+    internal virtual bool ShowIntroText
+    {
+        get
+        {
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// The colour of the song progress pie.
+    /// </summary>
+    internal virtual Color ProgressColour
+    {
+        get
+        {
+            return new Color(255, 255, 255, 150);
+        }
+    }
+
+    /// <summary>
+    /// Per-frame display work after the frame's hits are judged: the combo counter fades out
+    /// while the combo is broken and in again with the next hit.
+    /// </summary>
+    internal virtual void UpdateDisplay()
+    {
+        if (IsLoaded)
+            ComboCounter.UpdatePulse();
     }
 
     protected virtual void CreateHud()
@@ -511,7 +563,7 @@ internal abstract class GameplayObject : IDisposable
         ComboCounter.RefreshCounter();
     }
 
-    internal virtual void ResetCombo()
+    internal virtual void __na8f1e7ca7d9f428bd9f5db28()
     {
         ComboCounter.ResetCounts();
     }

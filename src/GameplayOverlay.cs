@@ -39,7 +39,7 @@ internal class GameplayOverlay : GameplayComponent
         }
 
         // Render load as a ratio. Above 5.0 the stats text turns red and its flag is set.
-        double num = (double) (Camera.cxz.hYQNrUHVjqBteSGAUR_Me2U + Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.hYQNrUHVjqBteSGAUR_Me2U) / (double) (GameHost.SpriteRatio * GameHost.SpriteRatio) / 786432.0;
+        double num = (double) (Camera.ForegroundLayer.PixelCount + Camera.OverlayLayer.PixelCount) / (double) (GameHost.SpriteRatio * GameHost.SpriteRatio) / 786432.0;
         if (GameHost.IsActive2)
         {
             statsText.TextColour = ((num > 5.0) ?
@@ -224,7 +224,7 @@ internal class GameplayOverlay : GameplayComponent
             BeatmapLibrary.SelectedBeatmapEntry.pRAkfOLRb8ptwcCeN4HGxZU,
             this.Count50,
             this.Count100,
-            BeatmapLibrary.SelectedBeatmapEntry.htw
+            BeatmapLibrary.SelectedBeatmapEntry.StarDifficulty
         });
         TimingPoint rn = AudioEngine.ActiveTimingPoint;
         // With no timing point, IsCursorHidden keeps its previous value.
@@ -235,13 +235,13 @@ internal class GameplayOverlay : GameplayComponent
 
         if (GameplayComponent.IsCursorHidden)
         {
-            Health.__n281a4e7afc257f25ff969b37 (GameplayComponent.IsCursorHidden);
+            Health.OnIntroStart (GameplayComponent.IsCursorHidden);
         }
 
         if (this.Camera != null)
         {
-            this.Camera.cxz.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
-            this.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.d5Fev6MkLGMtoup6dNEWjmdERm00fNL1GtPu8s5bCy30 = true;
+            this.Camera.ForegroundLayer.CountPixels = true;
+            this.Camera.OverlayLayer.CountPixels = true;
         }
     }
 

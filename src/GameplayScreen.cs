@@ -93,7 +93,7 @@ internal class GameplayScreen : DrawableGameComponent
 		GameEvents.ExitRequested -= OnExitRequested;
 		if (BeatmapLibrary.SelectedBeatmapEntry != null)
 		{
-			BeatmapLibrary.SelectedBeatmapEntry.LoadedScores.Clear();
+			BeatmapLibrary.SelectedBeatmapEntry.remoteScores.Clear();
 		}
 		if (currentScore.CursorPath != null)
 		{
@@ -101,7 +101,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		if (resultsScreen != null)
 		{
-			resultsScreen.OnExiting();
+			resultsScreen.Close();
 		}
 		GameHost.OverlaySpriteManager.RemoveSprite(fadeOverlay);
 		GameHost.OverlaySpriteManager.RemoveSpritesByOwner(Module1.rz<string>(1284823186));
@@ -611,7 +611,7 @@ internal class GameplayScreen : DrawableGameComponent
 		}
 		// The looped sound plays only when more Flags are true than false. A tie or an empty list
 		// plays nothing.
-		if (currentScore.EnabledMods.FindAll((bool a) => a).Count > currentScore.EnabledMods.FindAll((bool a) => !a).Count)
+		if (currentScore.Passed)
 		{
 			loopedSampleChannel = AudioEngine.PlayLoopedSample(AudioEngine.SampleResultsLoop, false);
 		}
@@ -632,7 +632,7 @@ internal class GameplayScreen : DrawableGameComponent
 					currentScore = GameplayComponent.ActiveMods;
 					if (currentScore.PlayerName.Length == 0)
 					{
-						currentScore.PlayerName = SpectatorManager.SpectatedUser.Name;
+						currentScore.PlayerName = SpectatorManager.SpectatedUser.Username;
 					}
 					return;
 				}
@@ -670,9 +670,9 @@ internal class GameplayScreen : DrawableGameComponent
 		{
 			// The rank is updated only for an enabled score that strictly beats the stored best
 			// total. An equal score does not update it.
-			if (currentScore.IsEnabled && (BeatmapLibrary.SelectedBeatmapEntry.BestScore == null || currentScore.TotalScore > BeatmapLibrary.SelectedBeatmapEntry.BestScore.TotalScore))
+			if (currentScore.IsEnabled && (BeatmapLibrary.SelectedBeatmapEntry.remoteRecord == null || currentScore.TotalScore > BeatmapLibrary.SelectedBeatmapEntry.remoteRecord.TotalScore))
 			{
-				BeatmapLibrary.SelectedBeatmapEntry.Rank = currentScore.Rank;
+				BeatmapLibrary.SelectedBeatmapEntry.Ranking = currentScore.Rank;
 			}
 			if (createResults)
 			{
@@ -886,7 +886,7 @@ internal class GameplayScreen : DrawableGameComponent
 	{
 		if (resultsScreen != null)
 		{
-			resultsScreen.OnExiting();
+			resultsScreen.Close();
 		}
 	}
 	protected virtual void ShowPauseOverlay()

@@ -33,12 +33,12 @@ internal class HoldNote : ManiaHitObject
 		this.EndTime = endTime;
 		this.ShouldPlayRelease = true;
 		this.ComboTime = this.StartTime + GameConstants.Points100;
-		base.SpriteCollection[0].Texture = SkinManager.LoadTexture(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadString<string>(1561463953), SkinSource.Osu | SkinSource.Skin);
-		this.Body = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadText<string>(652538710), SkinSource.Osu | SkinSource.Skin), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.8f, false, Color.White);
+		base.SpriteCollection[0].Texture = SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[Column]+Module1.ReadString<string>(1561463953), SkinSource.Osu | SkinSource.Skin);
+		this.Body = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[Column]+Module1.ReadText<string>(652538710), SkinSource.Osu | SkinSource.Skin), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.8f, false, Color.White);
 		this.Body.isCulledOnScreen = true;
 		this.Body.FlipEffects = SpriteEffects.FlipVertically;
 		base.SpriteCollection.Add(this.Body);
-		this.Tail = new AnimatedSprite(SkinManager.LoadAnimation(ColumnLayout.ColumnSkinPrefixes[Column]+Module1.ReadString<string>(-831151223), SkinSource.Osu | SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.795f, false, Color.White);
+		this.Tail = new AnimatedSprite(SkinManager.LoadAnimation(ColumnLayout.ColumnSpriteNames[Column]+Module1.ReadString<string>(-831151223), SkinSource.Osu | SkinSource.Skin, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.795f, false, Color.White);
 		this.Tail.SetFrameDelay(30f);
 		this.Tail.IsPlaying = false;
 		this.Tail.isCulledOnScreen = true;
@@ -56,10 +56,10 @@ internal class HoldNote : ManiaHitObject
 		}
 		this.Length = ColumnLayout.ComputeScrollOffset(this.StartTime, this.EndTime - this.StartTime);
 		this.Body.Tag = this.Length;
-		base.SpriteCollection[0].Scale = new Vector2(ColumnLayout.ColumnWidths[column], ColumnLayout.MinColumnWidth);
-		base.SpriteCollection[1].Scale = new Vector2(ColumnLayout.ColumnWidths[column], ColumnLayout.MinColumnWidth);
+		base.SpriteCollection[0].Scale = new Vector2(ColumnLayout.ColumnScales[column], ColumnLayout.MinColumnWidth);
+		base.SpriteCollection[1].Scale = new Vector2(ColumnLayout.ColumnScales[column], ColumnLayout.MinColumnWidth);
 		// The tail stretches with the scrolled length of the hold.
-		base.SpriteCollection[2].Scale = new Vector2(ColumnLayout.ColumnWidths[column], this.Length * ColumnLayout.ColumnRates[column] * ColumnLayout.ColumnWidths[column] + ColumnLayout.MinColumnWidth);
+		base.SpriteCollection[2].Scale = new Vector2(ColumnLayout.ColumnScales[column], this.Length * ColumnLayout.ColumnRates[column] * ColumnLayout.ColumnScales[column] + ColumnLayout.MinColumnWidth);
 	}
 
 	internal override void StartHoldSounds()

@@ -17,7 +17,7 @@ internal abstract class HoldObjectBase : HitObject
         StartTime = startTime;
         EndTime = endTime;
         Type = HitObjectType.Spinner;
-        if (BeatmapLibrary.SelectedBeatmapEntry.dna <= 8)
+        if (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion <= 8)
             Type |= HitObjectType.NewCombo;
         SoundType = soundType;
         Colour = Color.Gray;

@@ -15,6 +15,14 @@ internal class ItemButton
 
     internal List<AnimatedSprite2> children = new List<AnimatedSprite2>();
 
+    /// <summary>
+    /// The chat channel the button stands for; null for any other value.
+    /// </summary>
+    internal ChatChannel Channel
+    {
+        get { return tag as ChatChannel; }
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal ItemButton(string text, object dim, Vector2 pos, float depth, bool flip, bool fromSkin, Transformation transformation)
     {

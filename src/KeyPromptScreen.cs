@@ -56,14 +56,14 @@ internal class KeyPromptScreen : ScoreListComponent
 	/// The base gets the key first. If it handles the key, false is returned and the binding stays
 	/// unchanged. Otherwise the key goes to keyHandler as the sender, and then the prompt closes.
 	/// </summary>
-	internal override bool __neceb60e46b4c78cfba66789b(Keys A_1)
+	internal override bool OnKeyDown(Keys A_1)
 	{
-		if (base.__neceb60e46b4c78cfba66789b(A_1))
+		if (base.OnKeyDown(A_1))
 		{
 			return false;
 		}
 		this.keyHandler(A_1, null);
-		this.fA3aEzXcZBiHrOMU2bptn3I();
+		this.Close();
 		return true;
 	}
 

@@ -31,9 +31,9 @@ internal class LoadingScreen : ScoreListComponent
 	/// <summary>
 	/// Any key closes the screen. The key itself is never inspected.
 	/// </summary>
-	internal override bool __neceb60e46b4c78cfba66789b(Keys A_1)
+	internal override bool OnKeyDown(Keys A_1)
 	{
-		this.fA3aEzXcZBiHrOMU2bptn3I();
+		this.Close();
 		return true;
 	}
 }

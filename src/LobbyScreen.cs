@@ -30,7 +30,7 @@ internal class LobbyScreen : ScoreListComponent {
         this.filterBox.OnChange += (box, changed) => {
             // An empty filter lays out every name row again from the top. Lifetime marks the row
             // kind: 1 is a name row and 2 its detail row, and both share the channel name as Tag.
-            if (this.filterBox.TextDisplay.Text.Length == 0) {
+            if (this.filterBox.Text.Length == 0) {
                 Microsoft.Xna.Framework.Vector2 vector = new Microsoft.Xna.Framework.Vector2((float)(leftMargin + 30), 0f);
                 foreach (AnimatedSprite2 item in this.scrollBar.Track.Sprites) {
                     if (item.Tag != null) {
@@ -86,7 +86,7 @@ internal class LobbyScreen : ScoreListComponent {
             }
         }
 ;
-        entries.AddRange(this.filterBox.SpriteCollection);
+        entries.AddRange(this.filterBox.Sprites);
         this.PopulateChannels();
         this.filterBox.SetActive(true);
         base.FadeInEntries();
@@ -178,7 +178,7 @@ internal class LobbyScreen : ScoreListComponent {
                     // Returning here also skips the Update at the end.
                     return;
                 }
-                ChatComponent.ChannelDirectory.AddChannel(newChannel);
+                ChatComponent.ChannelDirectory.Add(newChannel);
                 NotificationManager.ShowMessage(string.Format(Module1.rw<string>(2078962369), newChannel.Name), 1500);
                 clickedItem.FadeColourTo(Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 300);
             }

@@ -176,7 +176,7 @@ internal class LoginForm : BaseForm {
 
 		BanchoClient._B0iwf8VmswclQ5POpCm9d8 -= new System.EventHandler(this.BanchoClient_LoginResult);
 		GameHost.LocalUser.Username = ConfigManager.Username;
-		GameHost.LocalUser.bfk();
+		GameHost.LocalUser.ForceRefresh();
 
 	}
 

@@ -128,7 +128,7 @@ internal class MainMenuComponent : DrawableGameComponent
 		// Mania always resets to 7 columns and the default scroll speed, overwriting any earlier
 		// choice.
 		ColumnLayout.ColumnCount = 7;
-		ColumnLayout.ScrollSpeed = ManiaSpeed.Default;
+		ColumnLayout.ScrollSpeed = ColumnLayout.DefaultScrollSpeed;
 		AudioEngine.SampleOverride = true;
 		AudioEngine.PlaySample(AudioEngine.SampleMenuHit);
 		GameHost.ChangeMode(GameMode.SelectPlay);

@@ -55,7 +55,7 @@ internal class ManiaHitObject : HitObject
         NoteType = NoteType.Normal;
         Column = column;
         Position = new Vector2(ColumnLayout.ColumnPositions[column], 0);
-        AnimatedSprite2 head = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSkinPrefixes[column] + Module1.ReadString<string>(1561463953), SkinSource.Osu | SkinSource.Skin), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.81f, false, Color.White);
+        AnimatedSprite2 head = new AnimatedSprite2(SkinManager.LoadTexture(ColumnLayout.ColumnSpriteNames[column] + Module1.ReadString<string>(1561463953), SkinSource.Osu | SkinSource.Skin), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, Position, 0.81f, false, Color.White);
         head.isCulledOnScreen = true;
         SpriteCollection.Add(head);
         Balance = ColumnLayout.ColumnCount > 1 ? (float)column / (ColumnLayout.ColumnCount - 1) * 2f - 1f : 0f;
@@ -79,7 +79,7 @@ internal class ManiaHitObject : HitObject
     internal virtual void UpdateDimensions(int column)
     {
         if (SpriteCollection.Count > 0)
-            SpriteCollection[0].Scale = new Vector2(ColumnLayout.ColumnWidths[column], ColumnLayout.MinColumnWidth);
+            SpriteCollection[0].Scale = new Vector2(ColumnLayout.ColumnScales[column], ColumnLayout.MinColumnWidth);
     }
 
     protected override float StereoPan

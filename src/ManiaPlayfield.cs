@@ -123,7 +123,7 @@ internal class ManiaPlayfield : BeatmapData
     private void RemapColumn(ManiaHitObject note)
     {
         if (ColumnLayout.ColumnCount == 8)
-            if (!SkinManager.CurrentSettings.JwNV_FZSxCKKHwqLVtz6SAOO_p6yZE0gQVO9bPsB9xTp)
+            if (!SkinManager.CurrentSettings.isVisible)
                 if (note.Column == 0)
                     note.dij(7);
                 else
@@ -206,7 +206,7 @@ internal class ManiaPlayfield : BeatmapData
         PreEmptTime = Math.Max(200, longestObjectLength) + 200;
         totalHitCount = normalHitCount + holdHitCount + otherHitCount;
 
-		var source = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin;
+		var source = BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin;
         holdEffectSprites = new AnimatedSprite[ColumnLayout.ColumnCount];
 		this.hitEffectFrames = SkinManager.LoadAnimation("画面/多键模式/方向键/opj", source, true);
         this.holdEffectFrames = SkinManager.LoadAnimation("画面/多键模式/方向键/opj-b", source, true);
@@ -585,7 +585,7 @@ internal class ManiaPlayfield : BeatmapData
             
         // Clearing the transforms makes a new judgement restart the animation rather than queue
         // behind the old one.
-        judgementSprite.Texture = SkinManager.LoadTexture(texturePath, BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin);
+        judgementSprite.Texture = SkinManager.LoadTexture(texturePath, BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania ? SkinSource.All : SkinSource.Osu | SkinSource.Skin);
         ((List<Transformation>)judgementSprite.transformations).Clear();
         // The judgement is shown for 130 ms, then fades and shrinks from 0.5 to 0.2 over 30 ms.
         judgementSprite.scaleValue = 0.5f;
@@ -598,7 +598,7 @@ internal class ManiaPlayfield : BeatmapData
             ((List<Transformation>)holdEffectSprites[note.Column].transformations).Add(new Transformation(TransformationType.Fade, 1f, 0f, AudioEngine.CurrentTime, AudioEngine.CurrentTime + 10, FadeDirection.Out));
         if (result > HitResult.Ignore)
         {
-            GameplayComponent.Instance.__n4e57fe3e16b659882f131eef(hitObject);
+            GameplayComponent.Instance.OnHitRecorded(hitObject);
             var hitEffect = new AnimatedSprite(hitEffectFrames, FieldType.Standard, Anchor.Centre, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(ColumnLayout.ColumnPositions[note.Column] + ColumnLayout.ColumnWeights[note.Column] / 2f, 400),
                 0.98f, false, Color.White); 
             hitEffect.SetFrameDelay(140f / hitEffectFrames.Length);

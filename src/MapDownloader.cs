@@ -58,7 +58,7 @@ internal class MapDownloader : DrawableGameComponent
         var requestFileList = new StringNetRequest(string.Format(EndpointUrls.StatusUrl,
                                                                  ConfigManager.Username,
                                                                  ConfigManager.PasswordHash,
-                                                                 beatmap.SetID));
+                                                                 beatmap.BeatmapSetId));
         ticker.ShowMessage("Comparing package...");
         string files = null;
         requestFileList.onFinish += (response, exception) => {if (exception == null) files = response; };
@@ -120,7 +120,7 @@ internal class MapDownloader : DrawableGameComponent
                 string requestMapFile = string.Format(EndpointUrls.FavoritesUrl,
                                                       ConfigManager.Username,
                                                       ConfigManager.PasswordHash,
-                                                      beatmap.SetID,
+                                                      beatmap.BeatmapSetId,
                                                       fi.Filename);
 
                 byte[] data = null;
@@ -155,7 +155,7 @@ internal class MapDownloader : DrawableGameComponent
         var requestData = string.Format(EndpointUrls.CommentsUrl,
                             ConfigManager.Username, 
                             ConfigManager.PasswordHash, 
-                            beatmap.SetID);
+                            beatmap.BeatmapSetId);
 
         byte[] responseData = null; 
         DataNetRequest req = new DataNetRequest(requestData);

@@ -137,8 +137,8 @@ internal class MapSelectionDialog : BaseForm
     private void OkButton_Click(object sender, EventArgs e)
     {
         base.DialogResult = DialogResult.OK;
-        BeatmapEditorHost.Instance.Selection.SetDistanceSpacing((float)ConfigManager.DistanceSpacing);
-        BeatmapEditorHost.Instance.Selection.SetBeatSnapDivisor(ConfigManager.BeatSnapDivisor);
+        BeatmapEditorHost.Instance.Selection.SetVolume((float)ConfigManager.DistanceSpacing);
+        BeatmapEditorHost.Instance.Selection.ApplySampleSet(ConfigManager.BeatSnapDivisor);
         BeatmapEditorHost.Instance.ApplyGridSize(ConfigManager.EditorGridSize, false);
         BanchoClient.UpdateStatus();
         Close();

@@ -31,9 +31,9 @@ class MatchCreateScreen : ScoreListComponent
 
         // The default match name starts with the user's name.
         match_name = new TextBox2(ConfigManager.Username + Module1.ry<string>(1950745722), 16, new Vector2(150, 100), 450, 0.92f);
-        match_name.OnFontReloaded += onNameChanged;
+        match_name.OnChange += onNameChanged;
         match_name.NotificationOnUpdateOnly = true;
-        entries.AddRange(match_name.drawables);
+        entries.AddRange(match_name.Sprites);
 
         match_checkpass = new ToggleButton("Password Protected Match", new Vector2(30, 130), 0.92f, false);
         // Shows or hides the password label and box together with the toggle.
@@ -48,8 +48,8 @@ class MatchCreateScreen : ScoreListComponent
         match_pass = new TextBox2("", 16, new Vector2(150, 160), 450, 0.92f);
 
 
-        entries.AddRange(match_pass.drawables);
-        passwordElements.AddRange(match_pass.drawables);
+        entries.AddRange(match_pass.Sprites);
+        passwordElements.AddRange(match_pass.Sprites);
 
 
         TextSprite match_size_label = new TextSprite("Size:", 16, new Vector2(30, 190), 0.92f, true, Color.White);
@@ -61,7 +61,7 @@ class MatchCreateScreen : ScoreListComponent
         AddButtonCore("Cancel", Color.LightGray, delegate(object s, EventArgs e)
                                            {
                                                if (MultiplayerLobbyComponent.MatchState == MultiplayerState.PendingJoin) return;
-                                               CloseScreen();
+                                               Close();
                                            }, false);
 
         match_size = new ContextMenu(null, "", new Vector2(150, 190), 200, 0.96f); // dropdown needs to be drawn over everything in the lower section of the popup.
@@ -93,7 +93,7 @@ class MatchCreateScreen : ScoreListComponent
         // blank.
         if (match_name.InputDisplay.Text.Length == 0)
         {
-            match_name.InputDisplay.Text = match_name.input;
+            match_name.InputDisplay.Text = match_name.DefaultText;
         }
 
         if (ub)
@@ -129,7 +129,7 @@ class MatchCreateScreen : ScoreListComponent
             match_checkpass.IsOn ? match_pass.InputDisplay.Text : null,
             (int)match_size.PendingTarget,
             BeatmapLibrary.SelectedBeatmapEntry.Title,
-            BeatmapLibrary.SelectedBeatmapEntry.Checksum,
+            BeatmapLibrary.SelectedBeatmapEntry.Hash,
             BeatmapLibrary.SelectedBeatmapEntry.BeatmapId,
             osu_common.Mods.None,
             GameHost.LocalUser.UserId);

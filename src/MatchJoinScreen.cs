@@ -29,7 +29,7 @@ class MatchJoinScreen : ScoreListComponent
         match_pass = new TextBox2("", 16, new Vector2(150, 120), 450, 0.92f);
 
         nextY = 180;
-        entries.AddRange(match_pass.drawables);
+        entries.AddRange(match_pass.Sprites);
 
         AddButtonCore("Lobby", Color.LimeGreen, sizeChange, false);
         AddButtonCore("Cancel", Color.LightGray, delegate(object s, EventArgs e)
@@ -37,7 +37,7 @@ class MatchJoinScreen : ScoreListComponent
                                                // Cancel does nothing while a join is pending, so
                                                // the dialog stays until the join settles.
                                                if (MultiplayerLobbyComponent.MatchState == MultiplayerState.PendingJoin) return;
-                                               CloseScreen();
+                                               Close();
                                            }, false);
         base.FadeInEntries();
 
@@ -59,7 +59,7 @@ class MatchJoinScreen : ScoreListComponent
         }
 
         MultiplayerLobbyComponent.TryJoinMatch(match, match_pass.InputDisplay.Text);
-        CloseScreen();
+        Close();
     }
 
 

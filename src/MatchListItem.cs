@@ -7,6 +7,7 @@ using osu.Graphics.Sprites;
 using osu_common;
 using osu_common.Bancho;
 using osu_common.Helpers;
+using Objects = osu_common.Bancho.Objects;
 
 internal class MatchListItem : IComparable<MatchListItem>
 {
@@ -285,7 +286,7 @@ internal class MatchListItem : IComparable<MatchListItem>
 	private void Highlight()
 	{
 		// The background's Reset handler restores an opacity of 0.4.
-		if (!backgroundSprite.BlendMode.Has(BlendModeFlags.Highlight))
+		if (!backgroundSprite.BlendMode.Contains(InputManager.CursorPosition))
 		{
 			backgroundSprite.Opacity = 0.1f;
 		}

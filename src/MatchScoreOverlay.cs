@@ -34,8 +34,8 @@ class MatchScoreOverlay : DrawableGameComponent
     {
         // Makes the shared overlay fully visible and re-enables mouse and keyboard input for this
         // screen.
-        GameplayComponent.GameContext.Overlay.Visible = true;
-        GameplayComponent.GameContext.Overlay.Alpha = 1f;
+        GameplayComponent.GameContext.Scoreboard.Visible = true;
+        GameplayComponent.GameContext.Scoreboard.Alpha = 1f;
         InputState.MouseButtonsDisabled = false;
         InputState.KeyboardDisabled = false;
         InputState.LastButton = 0;
@@ -92,7 +92,7 @@ class MatchScoreOverlay : DrawableGameComponent
         overlay.isCulledOnScreen = true;
         Sprites.AddSprite(overlay);
 
-        TextSprite username = new TextSprite(BeatmapLibrary.SelectedBeatmapEntry.SongName, 22, new Vector2(0, 0),
+        TextSprite username = new TextSprite(BeatmapLibrary.SelectedBeatmapEntry.DisplayTitle, 22, new Vector2(0, 0),
             Vector2.Zero, 0.79f, true, Color.White, false);
         Sprites.AddSprite(username);
         username = new TextSprite(Module1.ry<string>(1948618951) + BeatmapLibrary.SelectedBeatmapEntry.Version, 16, new Vector2(1, 20), Vector2.Zero,
@@ -232,7 +232,7 @@ class MatchScoreOverlay : DrawableGameComponent
 
             if (userSet.HpGraph != null)
             {
-                if (MultiplayerRoom2.Match.matchTeamType == MatchTeamTypes.TeamVs)
+                if (MultiplayerRoom2.eki.matchTeamType == MatchTeamTypes.TeamVs)
                 {
                     if (userCtr == 0)
                     {
@@ -273,7 +273,7 @@ class MatchScoreOverlay : DrawableGameComponent
         }
 
         // Only TagTeamVs reads graphPoints. TeamVs already wrote straight into set.HpGraph above.
-        if (MultiplayerRoom2.Match.matchTeamType == MatchTeamTypes.TagTeamVs)
+        if (MultiplayerRoom2.eki.matchTeamType == MatchTeamTypes.TagTeamVs)
         {
             foreach (KeyValuePair<float, float> point in graphPoints)
                 set.HpGraph.Add(new Vector2(point.Key, point.Value));

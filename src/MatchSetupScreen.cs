@@ -35,7 +35,7 @@ class MatchSetupScreen : ScoreListComponent
         match_title = new TextBox2(roomName, 16, new Vector2(150, 120), 450, 0.92f);
 
         nextY = 180;
-        entries.AddRange(match_title.drawables);
+        entries.AddRange(match_title.Sprites);
 
         AddButtonCore("OK", Color.LimeGreen, sizeChange, false);
         AddButtonCore("Cancel", Color.LightGray, sizeChange, false);
@@ -49,15 +49,15 @@ class MatchSetupScreen : ScoreListComponent
 
     private void sizeChange(object s, EventArgs e)
     {
-        CloseScreen();
+        Close();
     }
 
-    internal override void CloseScreen()
+    internal override void Close()
     {
         // OK and Cancel both end here, so the typed text is kept whichever button closed the
         // dialog.
-        submittedText = match_title.rawInput;
-        base.CloseScreen();
+        submittedText = match_title.Text;
+        base.Close();
     }
 
     protected override void Dispose(bool disposing)

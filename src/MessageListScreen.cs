@@ -49,7 +49,7 @@ internal class MessageListScreen : DrawableGameComponent
         resultsContainer.AddSprite(sessionInfo);
 
         inputBox = new SearchTextBox(18, new Vector2(20, 20), 300);
-        resultsContainer.AddSpriteList(inputBox.SpriteCollection);
+        resultsContainer.AddSpriteList(inputBox.Sprites);
 
         loadingSprite = new AnimatedSprite2(SkinManager.LoadTexture(@"loading", false, false, true, SkinSource.All), new Vector2(320, 240), 1, true, Color.TransparentWhite);
         loadingSprite.Anchor = Anchor.Centre;
@@ -229,7 +229,7 @@ internal class MessageListScreen : DrawableGameComponent
 
     public override void Update()
     {
-        inputBox.IsActive = !ChatComponent.InMultiplayerRoom;
+        inputBox.IsVisible = !ChatComponent.InMultiplayerRoom;
 
         bool waitElapsed = inputWait >= 0 && !(inputWait > GameHost.Time);
         if (inputCopy != inputBox.Text || (inputCopy != inputBox.Text && waitElapsed))

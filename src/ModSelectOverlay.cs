@@ -45,7 +45,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
     private AnimatedSprite2 lastClicked;
 
-    internal override bool HandleKeyboard(Keys key)
+    internal override bool OnKeyDown(Keys key)
     {
         switch (KeyBindings.GetBinding(key, BindingTarget.ModSelect))
         {
@@ -143,7 +143,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
             default:
                 if (key == Keys.F1)
-                    HandleBack();
+                    Close();
                 if (GameplayComponent.PlayMode2 == PlayModes.OsuMania)
                 {
                     // Only 0 and 4 to 8 are accepted. The digit is the key's offset from D0, so D6
@@ -157,7 +157,7 @@ internal class ModSelectOverlay : ScoreListComponent
                     }
                 }
 
-                return base.HandleKeyboard(key);
+                return base.OnKeyDown(key);
         }
     }
 
@@ -183,7 +183,7 @@ internal class ModSelectOverlay : ScoreListComponent
             Vector2.Zero, 0.94f, true, Color.LimeGreen, true);
         entries.Add(text4);
 
-        if ((scope & ClientServerScope.Gameplay) > 0)
+        if ((scope & ClientServerScope.ServerSide) > 0)
         {
             ezButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-easy", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
@@ -225,7 +225,7 @@ internal class ModSelectOverlay : ScoreListComponent
             Vector2.Zero, 0.94f, true, Color.OrangeRed, true);
         entries.Add(text3);
 
-        if ((scope & ClientServerScope.Gameplay) > 0)
+        if ((scope & ClientServerScope.ServerSide) > 0)
         {
             hrButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-hardrock", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
@@ -332,7 +332,7 @@ internal class ModSelectOverlay : ScoreListComponent
                            new Vector2(20f, nextY - 13f), Vector2.Zero, 0.94f, true, Color.White, true);
         entries.Add(text1);
 
-        if ((scope & ClientServerScope.Visual) > 0)
+        if ((scope & ClientServerScope.ClientSide) > 0)
         {
             nvButton = new AnimatedSprite2(SkinManager.LoadTexture("SelectMod/selection-novideo", true, false, true, SkinSource.All),
                 FieldType.Standard, Anchor.Centre, RestartTarget.Game,
@@ -346,7 +346,7 @@ internal class ModSelectOverlay : ScoreListComponent
             entries.Add(nvButton);
         }
 
-        if ((scope & ClientServerScope.Gameplay) > 0)
+        if ((scope & ClientServerScope.ServerSide) > 0)
         {
             // Mania gets the key-count button in the slot where other modes have Relax. The Relax
             // asset name depends on the play mode.
@@ -566,7 +566,7 @@ internal class ModSelectOverlay : ScoreListComponent
 
     private void updateModButtons()
     {
-        if ((scope & ClientServerScope.Gameplay) > 0)
+        if ((scope & ClientServerScope.ServerSide) > 0)
         {
             setButtonState(nfButton, ModFlags.HasActiveMod(Mods.NoFail));
             setButtonState(ezButton, ModFlags.HasActiveMod(Mods.Easy));
@@ -605,7 +605,7 @@ internal class ModSelectOverlay : ScoreListComponent
             }
         }
 
-        if ((scope & ClientServerScope.Visual) > 0)
+        if ((scope & ClientServerScope.ClientSide) > 0)
             setButtonState(nvButton, ModFlags.HasActiveMod(Mods.NoVideo));
 
         if ((scope & ClientServerScope.Special) > 0)
@@ -860,7 +860,7 @@ internal class ModSelectOverlay : ScoreListComponent
         base.Update();
     }
 
-    internal override void HandleBack()
+    internal override void Close()
     {
         // When closing over song selection, its time labels are refreshed before the overlay goes
         // back.
@@ -870,6 +870,6 @@ internal class ModSelectOverlay : ScoreListComponent
             player.RefreshTimeLabels();
         }
 
-        base.HandleBack();
+        base.Close();
     }
 }

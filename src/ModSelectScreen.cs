@@ -61,7 +61,7 @@ internal class ModSelectScreen : GameplayScreen
     {
         // Tag was set to the entry in CreateHud, so sender must be an entry background.
         ScoreEntry entry = (ScoreEntry)((AnimatedSprite2)sender).Tag;
-        GameplayComponent.GameContext.ResetEntries(true);
+        GameplayComponent.GameContext.LayoutItems(true);
         // All entries are reset first, then only the chosen one is shifted 30 px left.
         entry.Animate(entry.Background.Position - new Vector2(30f, 0f), true, false);
         ShowNotice(entry.PlayerName, entry.Player);
@@ -103,14 +103,14 @@ internal class ModSelectScreen : GameplayScreen
 
     protected override void CreateHud()
     {
-        GameplayComponent.GameContext.Position = new Vector2(515f, 120f);
-        GameplayComponent.GameContext.Scroller.AllowScroll = true;
+        GameplayComponent.GameContext.Origin = new Vector2(515f, 120f);
+        GameplayComponent.GameContext.Scoreboard.AllowScroll = true;
 
         TextSprite title;
         AnimatedSprite2 headerBackground;
         TextSprite text;
 
-        foreach (ScoreEntry entry in GameplayComponent.GameContext.Entries)
+        foreach (ScoreEntry entry in GameplayComponent.GameContext.Items)
         {
             entry.Background.Texture = SkinManager.LoadTexture(Module1.sa<string>(-1572868691), true, false, true, SkinSource.All);
             entry.Background.Origin2 = new Vector2(26f, 20f);
@@ -119,7 +119,7 @@ internal class ModSelectScreen : GameplayScreen
             entry.Background.Tag = entry;
             entry.Background.LoopTransformation = new Transformation(entry.Background.Colour, Color.YellowGreen, 0, 100);
         }
-        GameplayComponent.GameContext.Scroller.Alpha = 1f;
+        GameplayComponent.GameContext.Scoreboard.Alpha = 1f;
 
         title = new TextSprite(Module1.rx<string>(1478770222), 14f, new Vector2(400f, 60f), new Vector2(240f, 0f), 1f, true, Color.White, false);
         title.AlignCentre = true;
@@ -130,7 +130,7 @@ internal class ModSelectScreen : GameplayScreen
         animationStart = GameHost.Time + 300;
         // Entries already have OnEntrySelected attached, so this selects the current entry through
         // the same path.
-        GameplayComponent.GameContext.CurrentEntry.Background.TriggerCompleted();
+        GameplayComponent.GameContext.Focused.Background.TriggerCompleted();
 
         headerBackground = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Vector2(0f, 0f), 0.7f, true, Color.Black);
         headerBackground.Scale = new Vector2(1024f, 83f);
@@ -153,10 +153,10 @@ internal class ModSelectScreen : GameplayScreen
 
         // A winner is shown only with at least two entries and different top two scores, so a tie
         // for first shows none. Entry 0 is taken as the winner.
-        if (GameplayComponent.GameContext.Entries.Count > 1 && GameplayComponent.GameContext.Entries[0].Score != GameplayComponent.GameContext.Entries[1].Score)
+        if (GameplayComponent.GameContext.Items.Count > 1 && GameplayComponent.GameContext.Items[0].Score != GameplayComponent.GameContext.Items[1].Score)
         {
             // Entries must be PlayerSlot2 here, or this cast throws.
-            SkinTexture winnerTexture = ((PlayerSlot2)GameplayComponent.GameContext.Entries[0]).Backdrop.Texture;
+            SkinTexture winnerTexture = ((PlayerSlot2)GameplayComponent.GameContext.Items[0]).Backdrop.Texture;
             AnimatedSprite2 winnerFrame = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1989139186), true, false, true, SkinSource.All), new Vector2(395f, 70f), 0.4f, true, Color.White);
             hudContainer.AddSprite(winnerFrame);
             // With no backdrop texture the frame still animates, just empty.

@@ -55,9 +55,9 @@ internal class ModSelectScreen2 : GameplayScreen
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected override void CreateHud()
 	{
-		GameplayComponent.GameContext.ScoreboardPosition = new Vector2(515f, 120f);
+		GameplayComponent.GameContext.Origin = new Vector2(515f, 120f);
 		GameplayComponent.GameContext.Scoreboard.AlwaysVisible = true;
-		foreach (ScoreEntry item in GameplayComponent.GameContext.ScoreEntries)
+		foreach (ScoreEntry item in GameplayComponent.GameContext.Items)
 		{
 			item.Background.Texture = SkinManager.LoadTexture(Module1.rz<string>(-1566565042), true, false, true, (SkinSource)7);
 			item.Background.Origin2 = new Vector2(26f, 20f);
@@ -67,7 +67,7 @@ internal class ModSelectScreen2 : GameplayScreen
 			item.Background.LoopTransformation = new Transformation(item.Background.Colour, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 100);
 		}
 		GameplayComponent.GameContext.Scoreboard.SetTitle(Module1.sa<string>(-1688360571));
-		GameplayComponent.GameContext.SetVisible(true);
+		GameplayComponent.GameContext.Scoreboard.Visible = true;
 		GameplayComponent.GameContext.Scoreboard.Alpha = 1f;
 		// The score is marked complete before it is loaded.
 		currentScore.IsComplete = true;
@@ -116,7 +116,7 @@ internal class ModSelectScreen2 : GameplayScreen
 	protected override void Dispose(bool disposing)
 	{
 		// The room is left before the base class releases its own resources.
-		MultiplayerRoom2.Leave();
+		MultiplayerRoom2.Cleanup();
 		base.Dispose(disposing);
 	}
 

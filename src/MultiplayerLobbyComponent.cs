@@ -66,7 +66,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	public override void Initialize()
 	{
 		// Entering the lobby drops any stored current match.
-		CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok = null;
+		CurrentLobby.Room = null;
 		SpectatorManager.StopSpectating(false);
 		this.spriteManager = new SpriteManager3();
 		this.filterSpriteManager = new SpriteManager3();
@@ -95,13 +95,13 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.noGamesText.Anchor = Anchor.Centre;
 		this.gameList.Track.AddSprite(this.noGamesText);
 		this.modeSelector = new GroupSelector(this.spriteManager, 6, new Vector2(50f, 52f), 0.98f, false, Color.Crimson, 0);
-		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.rw<string>(-2028337718), -1);
-		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.rw<string>(-1077518536), 0);
-		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.sa<string>(1583764132), 1);
-		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.ry<string>(1266846341), 2);
-		this.modeSelector.BgO9zUlC6cJzgALVo3xzRGM(Module1.ry<string>(1468720033), 3);
-		this.modeSelector.cln(ConfigManager.hdh, true);
-		this.modeSelector.D1aWtItCe0IM6UVD_vFNKI7EOVvOfYVUvkdWoEHn1M7N += new EventHandler(this.OnModeChanged);
+		this.modeSelector.AddOption(Module1.rw<string>(-2028337718), -1);
+		this.modeSelector.AddOption(Module1.rw<string>(-1077518536), 0);
+		this.modeSelector.AddOption(Module1.sa<string>(1583764132), 1);
+		this.modeSelector.AddOption(Module1.ry<string>(1266846341), 2);
+		this.modeSelector.AddOption(Module1.ry<string>(1468720033), 3);
+		this.modeSelector.Select(ConfigManager.hdh, true);
+		this.modeSelector.SelectionChanged += new EventHandler(this.OnModeChanged);
 		this.beatmapFilterToggle = new ToggleButton(this.filterSpriteManager, Module1.ry<string>(863098957), 0.8f, new Vector2(5f, 2f), 1f, ConfigManager.hdj);
 		// Each toggle stores its value and marks the list dirty, so the next Update filters again.
 		this.beatmapFilterToggle.ValueChanged += delegate(object sender, bool value)
@@ -130,8 +130,8 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		TextSprite filterLabel = new TextSprite(Module1.rx<string>(1443410190), 16f, new Vector2(360f, 3f), 1f, true, Color.White);
 		this.filterSpriteManager.AddSprite(filterLabel);
 		this.searchBox = new TextBox2("", 16, new Vector2(416f, 2f), 134f, 1f);
-		this.searchBox.qy1HqtNqhjcZpNAQJpW5L4Y += new TextBox2.SelectionChangedHandler(this.OnSearchTextChanged);
-		this.filterSpriteManager.AddSpriteList(this.searchBox.cly);
+		this.searchBox.OnChange += new TextBox2.SelectionChangedHandler(this.OnSearchTextChanged);
+		this.filterSpriteManager.AddSpriteList(this.searchBox.Sprites);
 		this.searchButton = new TextButton(Module1.sa<string>(-1666548733), new Vector2(390f, 32f), new Vector2(100f, 20f), 1f, Color.YellowGreen, new EventHandler(this.OnSearchButtonClicked));
 		this.spriteManager.AddSpriteList(this.searchButton.Buttons);
 		base.Initialize();
@@ -397,9 +397,9 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	{
 		// Non-empty search text bypasses every other filter. The case-insensitive match is on room
 		// name, beatmap name or any player in the 8 slots.
-		if (this.searchBox.c8iVAw9H_e8AlpoAZgN6c5E.Text.Length > 0)
+		if (this.searchBox.Text.Length > 0)
 		{
-			string search = this.searchBox.c8iVAw9H_e8AlpoAZgN6c5E.Text.ToLower();
+			string search = this.searchBox.Text.ToLower();
 			bool found = false;
 			if (item.Match.gameName.ToLower().Contains(search))
 			{
@@ -470,7 +470,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	public static void UpdateMatch(MatchCreateRequest match)
 	{
 		// When the updated match is the one stored in CurrentLobby, it is also forwarded there.
-		if (CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok != null && CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.matchId == match.matchId)
+		if (CurrentLobby.Room != null && CurrentLobby.Room.matchId == match.matchId)
 		{
 			CurrentLobby.wnW0EFZQyXAmAulIat_jLlrlQMnbng_bC1BxHwZ5U9ci(match);
 		}
@@ -492,7 +492,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 
 	public static void RemoveMatch(int matchId)
 	{
-		if (CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok != null && CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.matchId == matchId)
+		if (CurrentLobby.Room != null && CurrentLobby.Room.matchId == matchId)
 		{
 			CurrentLobby.YaqleHiQz6p2Cybj7KkF684LbjVfefRjEdUkYr_Du_Un();
 		}
@@ -529,7 +529,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			return;
 		}
 		NotificationManager.ShowMessage(Module1.ry<string>(469654255), 1500);
-		BanchoClient.SendRequest(RequestType.Osu_MatchJoin, new bMatchJoin(matchId, password ?? CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.gamePassword));
+		BanchoClient.SendRequest(RequestType.Osu_MatchJoin, new bMatchJoin(matchId, password ?? CurrentLobby.Room.gamePassword));
 		// The state changes only after the request has been queued.
 		MatchState = MultiplayerState.PendingJoin;
 	}
@@ -556,10 +556,10 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		}
 		// This must be set before JoinMatch, because JoinMatch falls back to its gamePassword when
 		// no password is passed.
-		CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok = new MatchCreateRequest(match);
+		CurrentLobby.Room = new MatchCreateRequest(match);
 		if (password != null)
 		{
-			CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok.gamePassword = password;
+			CurrentLobby.Room.gamePassword = password;
 		}
 		JoinMatch(match.matchId, password);
 	}
@@ -567,7 +567,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static void ResetMatchState()
 	{
-		CurrentLobby.cqYMrT30ka_UGjguB2lR8Ok = null;
+		CurrentLobby.Room = null;
 		NotificationManager.ShowMessage(Module1.sa<string>(61518956), 2000);
 		AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rw<string>(-33884497));
 		// The state returns to Idle only while the current mode is still Lobby.
@@ -596,7 +596,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 
 	private void OnModeChanged(object sender, EventArgs e)
 	{
-		ConfigManager.hdh = (int)this.modeSelector.cld.ENodPT7ZYwLNFnjadDLacM4;
+		ConfigManager.hdh = (int)this.modeSelector.cld.tag;
 		RoomsDirty = true;
 	}
 
@@ -605,19 +605,19 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		RoomsDirty = true;
 		// While searching, the toggles are turned off and the selector shows -1. The stored mode
 		// value is not overwritten here, which the restore below relies on.
-		if (this.searchBox.WZdUinz5nljg7vPxtwNwZMw.Length > 0)
+		if (this.searchBox.Text.Length > 0)
 		{
 			this.readyFilterToggle.Disable();
 			this.openSlotsToggle.Disable();
 			this.passwordFilterToggle.Disable();
 			this.beatmapFilterToggle.Disable();
-			this.modeSelector.cln(-1, true);
+			this.modeSelector.Select(-1, true);
 			return;
 		}
 		this.readyFilterToggle.Enable();
 		this.openSlotsToggle.Enable();
 		this.passwordFilterToggle.Enable();
 		this.beatmapFilterToggle.Enable();
-		this.modeSelector.cln(ConfigManager.hdh, true);
+		this.modeSelector.Select(ConfigManager.hdh, true);
 	}
 }

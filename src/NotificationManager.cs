@@ -145,7 +145,7 @@ internal static class NotificationManager
 
 		// Under this condition the notification is held back, and ProcessNotificationQueue shows
 		// it later.
-		if (!DisplayState.IsVisible && GameplayComponent.IsFirstFrame)
+		if (!ChatComponent.InMultiplayerRoom && GameplayComponent.IsFirstFrame)
 		{
 			//we want to queue for display at a later date.
 			notificationQueue.Enqueue(fn);
@@ -206,7 +206,7 @@ internal static class NotificationManager
 				NotificationManager.DisplayNotification(n);
 			}
 		}
-		else if (!DisplayState.IsVisible && lastDequeueTime > 0)
+		else if (!ChatComponent.InMultiplayerRoom && lastDequeueTime > 0)
 		{
 			// Resetting to 0 lets the next queued item show at once. The lastDequeueTime > 0 check
 			// means this fade-out runs once after panels were shown.

@@ -74,7 +74,7 @@ internal class OnlineStatusComponent : GameComponent
         // Every map sharing the selected SetId gets these four values, the selected map included.
         if (_changed)
         {
-            BeatmapLibrary.Beatmaps.FindAll(d => d.SetId == BeatmapLibrary.SelectedBeatmapEntry.SetId).ForEach(d =>
+            BeatmapLibrary.Beatmaps.FindAll(d => d.BeatmapSetId == BeatmapLibrary.SelectedBeatmapEntry.BeatmapSetId).ForEach(d =>
             {
                 d.IsHitSoundingEnabled = BeatmapLibrary.SelectedBeatmapEntry.IsHitSoundingEnabled;
                 d.ShowBreakStoryboard = BeatmapLibrary.SelectedBeatmapEntry.ShowBreakStoryboard;

@@ -63,7 +63,7 @@ internal class OptionsScreen : DrawableGameComponent
     internal OptionsScreen(Game game)
         : base(game)
     {
-        ControlManager.onKeyDown += ControlManager_onKeyDown;
+        KeyboardHandler.OnKeyPressed += ControlManager_onKeyDown;
 
         // The pending action was stored by an earlier OptionsScreen just before it asked GameHost
         // to rebuild the mode. It runs here, before any section is built, so this instance's
@@ -101,12 +101,12 @@ internal class OptionsScreen : DrawableGameComponent
         // OnSectionChanged is attached before Select so that the first selection can set
         // CurrentBackground. Draw dereferences CurrentBackground without a null check.
         GroupSelector tabs = new GroupSelector(Components, 5, new Vector2(250, 52), 0.9f, true, Color.Tomato, 0);
-        tabs.AddGroup(Messages.GraphicsTab, graphicsSection);
-        tabs.AddGroup(Messages.AudioTab, audioSection);
-        tabs.AddGroup(Messages.InputTab, inputSection);
-        tabs.AddGroup(Messages.InterfaceTab, interfaceSection);
-        tabs.AddGroup(Messages.MaintenanceTab, maintenanceSection);
-        tabs.AddGroup(Module1.rz<string>(1502941657), serverSection);
+        tabs.AddOption(Messages.GraphicsTab, graphicsSection);
+        tabs.AddOption(Messages.AudioTab, audioSection);
+        tabs.AddOption(Messages.InputTab, inputSection);
+        tabs.AddOption(Messages.InterfaceTab, interfaceSection);
+        tabs.AddOption(Messages.MaintenanceTab, maintenanceSection);
+        tabs.AddOption(Module1.rz<string>(1502941657), serverSection);
         tabs.SelectionChanged += OnSectionChanged;
         tabs.Select(graphicsSection);
 
@@ -156,7 +156,7 @@ internal class OptionsScreen : DrawableGameComponent
         TextBox2 ipAddressInput = new TextBox2(ConfigManager.ServerAddress, 16, new Vector2(300, y), 200, 1);
         ipAddressInput.OnChange += delegate
         {
-            string address = ipAddressInput.Box.Text;
+            string address = ipAddressInput.InputDisplay.Text;
             if (string.IsNullOrEmpty(address))
             {
                 NotificationManager.ShowErrorNotification(Module1.sa<string>(80839077));
@@ -193,7 +193,7 @@ internal class OptionsScreen : DrawableGameComponent
             short port;
             // Parsed as short, so only 1–32767 is accepted. 40000 fails TryParse, and 0 or a
             // negative number fails the range check.
-            if (!short.TryParse(portInput.Box.Text, out port) || port < 1)
+            if (!short.TryParse(portInput.InputDisplay.Text, out port) || port < 1)
             {
                 NotificationManager.ShowErrorNotification(Module1.ry<string>(-1617058288));
                 return;
@@ -207,7 +207,7 @@ internal class OptionsScreen : DrawableGameComponent
         label = new TextSprite(Module1.rx<string>(-884958159), 14, new Vector2(160, y), 1, true, Color.White);
         serverSection.AddSprite(label);
         TextBox2 nameInput = new TextBox2(ConfigManager.ServerName, 16, new Vector2(300, y), 200, 1);
-        nameInput.OnChange += delegate { ConfigManager.ServerName = nameInput.Box.Text; };
+        nameInput.OnChange += delegate { ConfigManager.ServerName = nameInput.InputDisplay.Text; };
         serverSection.AddSpriteList(nameInput.Sprites);
         y += spacing;
 
@@ -515,7 +515,7 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         highlightWordsBox = new TextBox2(ConfigManager.HighlightWords, 12, new Vector2(330, y), 300, 1);
-        highlightWordsBox.Box.Lifetime = 1337;
+        highlightWordsBox.InputDisplay.Lifetime = 1337;
         interfaceSection.AddSpriteList(highlightWordsBox.Sprites);
         highlightWordsBox.OnChange += (box, committed) =>
         {
@@ -523,7 +523,7 @@ internal class OptionsScreen : DrawableGameComponent
             // words take effect.
             if (committed)
             {
-                ConfigManager.HighlightWords = highlightWordsBox.Box.Text;
+                ConfigManager.HighlightWords = highlightWordsBox.InputDisplay.Text;
                 ChatComponent.ReloadChannelLists();
             }
         };
@@ -536,13 +536,13 @@ internal class OptionsScreen : DrawableGameComponent
         y += spacing;
 
         ignoreWordsBox = new TextBox2(ConfigManager.IgnoreWords, 12, new Vector2(330, y), 300, 1);
-        ignoreWordsBox.Box.Lifetime = 1338;
+        ignoreWordsBox.InputDisplay.Lifetime = 1338;
         interfaceSection.AddSpriteList(ignoreWordsBox.Sprites);
         ignoreWordsBox.OnChange += (box, committed) =>
         {
             if (committed)
             {
-                ConfigManager.IgnoreWords = ignoreWordsBox.Box.Text;
+                ConfigManager.IgnoreWords = ignoreWordsBox.InputDisplay.Text;
                 ChatComponent.ReloadChannelLists();
             }
         };
@@ -1348,7 +1348,7 @@ internal class OptionsScreen : DrawableGameComponent
     protected override void Dispose(bool disposing)
     {
         // Unsubscribes first, so a disposed screen no longer reacts to global key presses.
-        ControlManager.onKeyDown -= ControlManager_onKeyDown;
+        KeyboardHandler.OnKeyPressed -= ControlManager_onKeyDown;
         frameLimiterMenu.Close();
         resolutionMenu.Close();
         Components.Dispose();

@@ -20,7 +20,7 @@ internal class PlayerSlot2 : ScoreEntry
 		this.Team = k;
 
 		this.userPanel = b;
-		this.ScoringType = e;
+		this.MatchScoring = e;
 
 		// The first sprite's origin shifts 80 px and every other sprite moves 32.4 px right,
 		// making room for the avatar at the left of the slot.

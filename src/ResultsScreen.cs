@@ -73,7 +73,7 @@ internal class ResultsScreen : ScoreListComponent
         // Star data is requested only for a logged-in user. The reply drives OnUserBestLoaded.
         if (ConfigManager.Username.Length > 0)
         {
-            string url = AppConstants.RootDirectory + "get_user_best.php?k=" + ConfigManager.Username + "&u=" + ConfigManager.PasswordHash + "&h=" + BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum;
+            string url = AppConstants.RootDirectory + "get_user_best.php?k=" + ConfigManager.Username + "&u=" + ConfigManager.PasswordHash + "&h=" + BeatmapLibrary.SelectedBeatmapEntry.Hash;
             StringNetRequest request = new StringNetRequest(url);
             request.onFinish += OnUserBestLoaded;
             NetManager.AddRequest((NetRequest)request);
@@ -103,15 +103,15 @@ internal class ResultsScreen : ScoreListComponent
         toggleY += 25;
         // The initial states are kept so OnExiting touches the folder lists only when the user
         // changed a toggle.
-        trackLastScoreInitial = BeatmapLibrary.QueuedFolders.Contains(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+        trackLastScoreInitial = BeatmapLibrary.QueuedFolders.Contains(BeatmapLibrary.SelectedBeatmapEntry.Hash);
         trackLastScoreToggle = new ToggleButton((SpriteManager3)null, "Track my last score", new Vector2((float)toggleX, (float)toggleY), 0.95f, trackLastScoreInitial);
         toggleY += 25;
-        trackTopInitial = BeatmapLibrary.ScannedFolders.Contains(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+        trackTopInitial = BeatmapLibrary.ScannedFolders.Contains(BeatmapLibrary.SelectedBeatmapEntry.Hash);
         trackTopToggle = new ToggleButton((SpriteManager3)null, "Track user top performance", new Vector2((float)toggleX, (float)toggleY), 0.95f, trackTopInitial);
         toggleY += 25;
         getReplayToggle = new ToggleButton((SpriteManager3)null, "Get replay", new Vector2((float)toggleX, (float)toggleY), 0.95f, BeatmapLibrary.SelectedBeatmapEntry.ReplayRequested);
         AddEntry(label);
-        entries.AddRange((IEnumerable<AnimatedSprite2>)nameTextBox.SpriteCollection);
+        entries.AddRange((IEnumerable<AnimatedSprite2>)nameTextBox.Sprites);
         entries.AddRange((IEnumerable<AnimatedSprite2>)saveReplayToggle.Items);
         entries.AddRange((IEnumerable<AnimatedSprite2>)autoSubmitToggle.Items);
         entries.AddRange((IEnumerable<AnimatedSprite2>)trackLastScoreToggle.Items);
@@ -184,7 +184,7 @@ internal class ResultsScreen : ScoreListComponent
         {
             if (isLoaded)
             {
-                OnExiting();
+                Close();
             }
         };
         logo.scaleValue = 0.7f;
@@ -704,7 +704,7 @@ internal class ResultsScreen : ScoreListComponent
         score.SubmissionResponse = null;
     }
 
-    internal override void OnExiting()
+    internal override void Close()
     {
         // Nothing is saved or released before loading finishes, so an early key press or click has
         // no effect.
@@ -723,22 +723,22 @@ internal class ResultsScreen : ScoreListComponent
         {
             if (trackLastScoreToggle.IsOn)
             {
-                BeatmapLibrary.QueuedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+                BeatmapLibrary.QueuedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.Hash);
             }
             else
             {
-                BeatmapLibrary.QueuedFolders.Remove(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+                BeatmapLibrary.QueuedFolders.Remove(BeatmapLibrary.SelectedBeatmapEntry.Hash);
             }
         }
         if (trackTopToggle != null && trackTopToggle.IsOn != trackTopInitial)
         {
             if (trackTopToggle.IsOn)
             {
-                BeatmapLibrary.ScannedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+                BeatmapLibrary.ScannedFolders.Add(BeatmapLibrary.SelectedBeatmapEntry.Hash);
             }
             else
             {
-                BeatmapLibrary.ScannedFolders.Remove(BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum);
+                BeatmapLibrary.ScannedFolders.Remove(BeatmapLibrary.SelectedBeatmapEntry.Hash);
             }
         }
         if (isSubmittable)
@@ -780,7 +780,7 @@ internal class ResultsScreen : ScoreListComponent
         }
         // Runs after SaveReplays is written and just before the base exit.
         ApplyResults();
-        base.OnExiting();
+        base.Close();
     }
 
     protected void OnBarClicked(object sender, EventArgs e)
@@ -825,7 +825,7 @@ internal class ResultsScreen : ScoreListComponent
 
     private void OnRateClicked(object sender, EventArgs e)
     {
-        string url = AppConstants.RootDirectory + "local_star_set.php?k=" + ConfigManager.Username + "&u=" + ConfigManager.PasswordHash + "&h=" + BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum + "&s=" + selectedRating;
+        string url = AppConstants.RootDirectory + "local_star_set.php?k=" + ConfigManager.Username + "&u=" + ConfigManager.PasswordHash + "&h=" + BeatmapLibrary.SelectedBeatmapEntry.Hash + "&s=" + selectedRating;
         StringNetRequest request = new StringNetRequest(url);
         request.onFinish += OnPerformanceFetched;
         // Turned off before the request so Update stops recolouring the stars while the vote is
@@ -860,9 +860,9 @@ internal class ResultsScreen : ScoreListComponent
         {
             // The edited name is applied before export and insert, so both carry it. An empty box
             // keeps the existing name.
-            if (nameTextBox.InputText.Text.Length > 0)
+            if (nameTextBox.InputDisplay.Text.Length > 0)
             {
-                score.PlayerName = nameTextBox.InputText.Text;
+                score.PlayerName = nameTextBox.InputDisplay.Text;
             }
             if (autoSubmitToggle.IsOn)
             {
@@ -872,7 +872,7 @@ internal class ResultsScreen : ScoreListComponent
         }
     }
 
-    internal override bool OnKeyPressed(Keys key)
+    internal override bool OnKeyDown(Keys key)
     {
         // Returns false while text input is active so the name box receives the keys. Every other
         // key is consumed once loaded.
@@ -882,7 +882,7 @@ internal class ResultsScreen : ScoreListComponent
         }
         if (key == Keys.Enter || key == Keys.Escape)
         {
-            OnExiting();
+            Close();
         }
         return true;
     }
@@ -1022,7 +1022,7 @@ internal class ResultsScreen : ScoreListComponent
         starsInteractive = (array[0] == "loadstat_success");
         // Voting also needs the score's play mode to match the beatmap's. Success with a different
         // mode falls through to the display-only path with no error line added.
-        if (starsInteractive && score.PlayMode == BeatmapLibrary.SelectedBeatmapEntry.PlayMode)
+        if (starsInteractive && score.PlayMode == BeatmapLibrary.SelectedBeatmapEntry.Mode)
         {
             ratingText.Text = "You are receiving all your star rating data from osu.ppy.sh...";
             for (int i = 0; i < 10; i++)

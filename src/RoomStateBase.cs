@@ -100,7 +100,7 @@ internal abstract class RoomStateBase : IDisposable
             }
             else
             {
-                PlayerSlot2 slot = new PlayerSlot2(i, MultiplayerRoom2.eki.fir[i], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[i]);
+                PlayerSlot2 slot = new PlayerSlot2(i, MultiplayerRoom2.eki.slots[i], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[i]);
                 slot.Background.Colour = new Color(0, 0, 0, 180);
                 this.Room.ekk.Add(slot);
                 GameplayComponent.GameContext.AddItem(slot);
@@ -108,8 +108,8 @@ internal abstract class RoomStateBase : IDisposable
         }
         // The focused entry is looked up in the list just built. It is null if that slot is not
         // Playing.
-        this.Room.eme = this.Room.ekk[this.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
-        GameplayComponent.GameContext.SetFocusedItem(this.Room.eme);
+        this.Room.ModeWatcher = this.Room.ekk[this.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
+        GameplayComponent.GameContext.SetFocusedItem(this.Room.ModeWatcher);
         GameplayComponent.GameContext.UpdateFocus(false);
     }
 
@@ -162,7 +162,7 @@ internal abstract class RoomStateBase : IDisposable
         if (!this.Room.ewsdyEm9dH3BF4W0ogUhNSI)
         {
             // Slots 1 to 3 each get their own suffix; every other number shares the default one.
-            switch (this.Room.eme.SlotIndex)
+            switch (this.Room.ModeWatcher.SlotIndex)
             {
             case 1:
             {
@@ -185,7 +185,7 @@ internal abstract class RoomStateBase : IDisposable
                 break;
             }
             }
-            this.Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = this.Room.eme.SlotIndex.ToString() + suffix;
+            this.Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = this.Room.ModeWatcher.SlotIndex.ToString() + suffix;
             return;
         }
         // Used instead of the slot number when ewsdyEm9dH3BF4W0ogUhNSI is set.

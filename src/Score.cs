@@ -10,6 +10,7 @@ using osu_common.Bancho;
 using osu_common.Bancho.Objects;
 using osu_common.Helpers;
 using osu_common.Libraries.NetLib;
+using SevenZip.Compression.LZMA;
 
 /// <summary>
 /// A play's score: the count of each judgement, combo, total, accuracy and grade, the mods, the
@@ -189,7 +190,7 @@ internal class Score : bSerializable
     }
 
     internal Score(string scoreData, BeatmapEntry beatmap)
-        : this(scoreData, beatmap != null ? beatmap.BeatmapChecksum : string.Empty, 0, 0)
+        : this(scoreData, beatmap != null ? beatmap.Hash : string.Empty, 0, 0)
     {
         if (beatmap != null)
             PlayMode = beatmap.Mode;

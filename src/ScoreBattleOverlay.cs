@@ -23,7 +23,7 @@ internal class ScoreBattleOverlay : IDisposable
 		{
 			if (MultiplayerRoom2.eki.matchScoringType == MatchScoringTypes.Score)
 			{
-				if (this.leftScoreBar.Relm64iJR69DU0NjXSCDD88Rnu2t0T0mXPfnRRFiS4eP <= this.rightScoreBar.Relm64iJR69DU0NjXSCDD88Rnu2t0T0mXPfnRRFiS4eP)
+				if (this.leftScoreBar.TargetCount <= this.rightScoreBar.TargetCount)
 				{
 					return SlotTeams.Red;
 				}
@@ -128,7 +128,7 @@ internal class ScoreBattleOverlay : IDisposable
 	{
 		int result = 0;
 		// Falls back to the static slot list when the room has none.
-		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.S77zLSJaTCFYlswYiV8bmL7vALCXLj1RBLr2xwhktl2p;
+		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.Players;
 		int count = list.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -150,7 +150,7 @@ internal class ScoreBattleOverlay : IDisposable
 	{
 		float result = 0f;
 		int num = 0;
-		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.S77zLSJaTCFYlswYiV8bmL7vALCXLj1RBLr2xwhktl2p;
+		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.Players;
 		int count = list.Count;
 		for (int i = 0; i < count; i++)
 		{

@@ -115,7 +115,7 @@ internal class ScoreColumn : IDisposable
 		// This is the last slot index that gets a numeric rank; entries past it get the other
 		// text. Online play that is not spectated and not Autoplay ranks only SlotCount entries.
 		int num5 = (InputState.IsOnline && !InputState.IsSpectating && !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Autoplay)) ? (this.SlotCount - 1) : (this.Items.Count - 1);
-		if(!InputState.IsOnline && this.Items.Count > 0 && this.Items[this.Items.Count - 1].Player != null && (object)this.Items[this.Items.Count - 1].Player == (object)BeatmapLibrary.SelectedBeatmapEntry.ReplayPlayer)
+		if(!InputState.IsOnline && this.Items.Count > 0 && this.Items[this.Items.Count - 1].Player != null && (object)this.Items[this.Items.Count - 1].Player == (object)InputState.ReplayScore)
 		{
 			num5--;
 		}
@@ -165,7 +165,7 @@ internal class ScoreColumn : IDisposable
 		}
 	}
 
-	internal void ClearContainer()
+	internal void Draw()
 	{
 		this.container.DrawSprites();
 	}
@@ -186,9 +186,14 @@ internal class ScoreColumn : IDisposable
 
 	public void Dispose()
 	{
+		if(this.scoreboard != null)
+		{
+			this.scoreboard.Detach();
+		}
 		if(this.container != null)
 		{
 			this.container.Dispose();
+			this.container = null;
 		}
 	}
 
@@ -221,4 +226,21 @@ internal class ScoreColumn : IDisposable
 	public bool GroupByKey;
 
 	private TextSprite labelSprite;
+
+	private ScoreboardDisplay scoreboard;
+
+	/// <summary>
+	/// How the column shows: its opacity, title and scrolling.
+	/// </summary>
+	internal ScoreboardDisplay Scoreboard
+	{
+		get
+		{
+			if (this.scoreboard == null)
+			{
+				this.scoreboard = new ScoreboardDisplay(this);
+			}
+			return this.scoreboard;
+		}
+	}
 }

@@ -42,7 +42,7 @@ internal static class ScoreFactory
             case PlayModes.OsuMania:
                 return new ManiaScore(scoreData, beatmapHash);
             default:
-                return new Score(scoreData, beatmapHash, 0, (ushort)0);
+                return new OsuScore(scoreData, beatmapHash);
         }
     }
 
@@ -57,7 +57,7 @@ internal static class ScoreFactory
             case PlayModes.OsuMania:
                 return new ManiaScore(frame, beatmapHash);
             default:
-                return new Score(frame, beatmapHash);
+                return new OsuScore(frame, beatmapHash);
         }
     }
 
@@ -72,7 +72,7 @@ internal static class ScoreFactory
             case PlayModes.OsuMania:
                 return new ManiaScore(scoreData, beatmap);
             default:
-                return new Score(scoreData, beatmap);
+                return new OsuScore(scoreData, beatmap);
         }
     }
 }

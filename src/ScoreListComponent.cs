@@ -24,7 +24,53 @@ internal partial class ScoreListComponent : GameComponent
 
     internal Vector2 offset;
 
-    internal bool IsReady => !isPaused && !StateManager.IsActive || anchor.Opacity < (bMode - 1) / 255f;
+    internal bool IsReady => !isPaused && !GameHost.IsActive2 || anchor.Opacity < (bMode - 1) / 255f;
+
+    /// <summary>
+    /// A dialog over a darkened screen, with title at its top and the buttons added below it;
+    /// fromSkin takes the buttons' art from the skin.
+    /// </summary>
+    internal ScoreListComponent(string title, bool fromSkin)
+        : base(GameHost.Instance)
+    {
+        isHighlighted = fromSkin;
+        layer = new SpriteManager3();
+        anchor = new AnimatedSprite2(GameHost.WhitePixel, FieldType.StandardNoScale, Anchor.TopLeft, RestartTarget.Game, Vector2.Zero, 0.9f, true, new Color(0, 0, 0, 180))
+        {
+            Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight)
+        };
+        entries.Add(anchor);
+        nextY = 120;
+        if (!string.IsNullOrEmpty(title))
+        {
+            TextSprite caption = new TextSprite(title, 20f, new Vector2(GameHost.ScaledWidth / 2, 70), 0.91f, true, Color.White)
+            {
+                Anchor = Anchor.Centre,
+                TextAlignment = HorizontalAnchor.Centre,
+                TextShadow = true
+            };
+            entries.Add(caption);
+        }
+    }
+
+    /// <summary>
+    /// Closes the dialog (when it is the one shown) and raises Dismissed.
+    /// </summary>
+    internal virtual void Close()
+    {
+        OnStateChanged(false);
+        if (GameHost.ActiveDialog == this)
+            GameHost.CloseDialog();
+        if (Dismissed != null)
+            Dismissed(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Called with true when the dialog is shown and with false when it closes.
+    /// </summary>
+    protected virtual void OnStateChanged(bool shown)
+    {
+    }
 
     internal void AddEntry(AnimatedSprite2 sprite)
     {
@@ -142,7 +188,7 @@ internal partial class ScoreListComponent : GameComponent
 
     public override void Update()
     {
-        if (StateManager.CurrentIsGame && isLoaded)
+        if (GameHost.CurrentMode == GameMode.Play && isLoaded)
         {
             BlurEffectManager.EffectEnabled = true;
             BlurEffectManager.PixelSize = 0.004f;
@@ -156,10 +202,11 @@ internal partial class ScoreListComponent : GameComponent
 
     internal virtual void OnShow()
     {
+        OnStateChanged(true);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal virtual bool KeyDown(Keys k)
+    internal virtual bool OnKeyDown(Keys k)
     {
         if (k == Keys.Enter || k == Keys.Escape)
         {

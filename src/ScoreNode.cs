@@ -107,7 +107,7 @@ internal class ScoreNode
 		if (this.Beatmap != null)
 		{
 			Color color;
-			if (!this.Beatmap.IsMarked)
+			if (!this.Beatmap.HasSkin)
 			{
 				color = ScoreNode.SlateBlueColor;
 			}
@@ -116,7 +116,7 @@ internal class ScoreNode
 				color = ScoreNode.CrimsonColor;
 			}
 			string title = this.Beatmap.DisplayTitle;
-			string text = (this.Beatmap.ArtistName.Length > 0) ? this.Beatmap.ArtistName : Module1.rz<string>(112022131);
+			string text = (this.Beatmap.Artist.Length > 0) ? this.Beatmap.Artist : Module1.rz<string>(112022131);
 			this.TitleSprite = new AnimatedSprite2(ScoreNode.backgroundTexture, FieldType.Standard, Anchor.CentreLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(300f, 0f), BeatmapCollection.CurrentDepth, true, color, this);
 			this.Sprites.Add(this.TitleSprite);
 			this.BaseColor = color;

@@ -108,14 +108,14 @@ internal class ScorePlayfield : GameplayObject
             scaleValue = 1.6f
         };
 
-        if (inputSettings.C9dOHjgesKeDUlL3NI9ZbJJwSdu9Tw_0adusHo4PVFsm)
+        if (inputSettings.isActive)
         {
             Beatmap.SpriteManager.AddSprite(sprite);
         }
 
         // Textures come from the beatmap's own skin only when the selected beatmap is an OsuMania
         // map.
-        var destinationSource = BeatmapLibrary.SelectedBeatmapEntry.GAq5nwL2OlMOQROPmT1cGv4 == PlayModes.OsuMania ? SkinSource.All : SkinSource.ExceptBeatmap;
+        var destinationSource = BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania ? SkinSource.All : SkinSource.ExceptBeatmap;
 
         sprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(1644645058), destinationSource), FieldType.Standard, Anchor.CentreLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPadding, 400), 0.62f, true, Color.White)
         {
@@ -267,7 +267,7 @@ internal class ScorePlayfield : GameplayObject
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void __n12bcad1d6c37bfde48a409a8()
+    internal override void UpdateFlashlight()
     {
         if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Flashlight))
         {
@@ -283,14 +283,14 @@ internal class ScorePlayfield : GameplayObject
                     NotificationManager.ShowMessage(Module1.ry<string>(-838455186), 2000);
                     var bMessage = new bMessage(Module1.rw<string>(-338365976), Module1.ry<string>(152324290), Module1.rw<string>(-181985072));
                     BanchoClient.SendRequest(RequestType.Osu_SendIrcMessagePrivate, bMessage);
-                    err.eoi();
+                    Controller.ExitGameplay();
                 }
                 return;
             }
 
             if (Storyboard.Sprites.Count == 0)
             {
-                err.eoi();
+                Controller.ExitGameplay();
             }
             Storyboard.DrawSprites();
         }
@@ -307,9 +307,9 @@ internal class ScorePlayfield : GameplayObject
 
     internal override Vector2 SpawnPosition => new Vector2(0, 135);
 
-    internal override void __nabfafab3960d6ed45bbde96a()
+    internal override void OnPassed()
     {
-        base.__nabfafab3960d6ed45bbde96a();
+        base.OnPassed();
 
         // If hsi is zero the ratio is NaN or infinity, the comparison is false, and dab ends up
         // false.
@@ -372,7 +372,7 @@ internal class ScorePlayfield : GameplayObject
     /// </summary>
     internal override void ApplyJudgement(HitResult result, HitObject hitObject)
     {
-        err.kLwQdKJ6kc8ek5NsJPhofHk();
+        Controller.ApplyEnabledState();
         var points = 0;
         switch (result)
         {
@@ -405,7 +405,7 @@ internal class ScorePlayfield : GameplayObject
         Score.ZdqIFPwgFjY4zuO2j8SDF_A += (int)Math.Floor(Math.Sqrt(bonusMeter) * points * SpeedScale / GameConstants.Points320);
 
         ProcessedCount++;
-        err.epa();
+        Controller.epa();
         base.ApplyJudgement(result, hitObject);
     }
 
@@ -494,10 +494,11 @@ internal class ScorePlayfield : GameplayObject
     internal double CalculateReplayRate()
     {
         double rate = 0.05d;
-        double num = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 195d, 160d, 60d);
-        double num2 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 198d, 170d, 80d);
-        double num3 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 198d, 180d, 80d);
-        double num4 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 8d, 4d, 0d);
+        double num = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 195d, 160d, 60d);
+        double num2 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 198d, 170d, 80d);
+        double num3 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 198d, 180d, 80d);
+        double num4 = BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 8d, 4d, 0d);
+        bool flag;
 
 
         do
@@ -511,10 +512,10 @@ internal class ScorePlayfield : GameplayObject
 
             double num5 = GameplayClock.CurrentValue;
             var num6 = Beatmap.HitObjects[0].StartTime - BeatmapData.PreEmptTime;
-            bool flag = false;
+            flag = false;
 
             var num7 = 0;
-            var kStorageLinkCountTotal = err.Camera.BreakPeriods.Count;
+            var kStorageLinkCountTotal = Controller.Camera.BreakPeriods.Count;
 
             for (var j = 0; j < Beatmap.HitObjectCount; j++)
             {
@@ -527,7 +528,7 @@ internal class ScorePlayfield : GameplayObject
                 // end and this object's start.
                 if (kStorageLinkCountTotal > 0 && num7 < kStorageLinkCountTotal)
                 {
-                    var kStorageLink = err.Camera.BreakPeriods[num7];
+                    var kStorageLink = Controller.Camera.BreakPeriods[num7];
                     if (kStorageLink.StartTime >= num8 && kStorageLink.EndTime <= hitObject.StartTime)
                     {
                         num9 = kStorageLink.Duration;
@@ -577,7 +578,7 @@ internal class ScorePlayfield : GameplayObject
         // Count50 and Count100 receive the score and combo left by the last simulated pass.
         if (GameHost.IsTestMode)
         {
-            if (err is GameplayOverlay overlay)
+            if (Controller is GameplayOverlay overlay)
             {
                 overlay.Count50 = GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A;
                 overlay.Count100 = ComboCounter.TargetCount;

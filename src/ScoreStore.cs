@@ -308,7 +308,7 @@ internal class ScoreStore
             Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "r"));
         var fileName =
             string.Format("{0}_{1}{2:_yyyy-MM-dd_HH-mm-ss}_{3}.osr",
-                score.PlayerName, BeatmapLibrary.SelectedBeatmapEntry.e5Eu6aNrmqWXdSov7GXJFslAqmk7VuUc98edF1mftatV,
+                score.PlayerName, BeatmapLibrary.SelectedBeatmapEntry.LongTitle,
                 score.Date.ToUniversalTime(),
                 score.PlayMode);
         var str = Path.Combine(Directory.GetCurrentDirectory(), "r") + "\\" +

@@ -72,7 +72,7 @@ abstract class ScreenBase
 
     }
 
-    virtual internal bool HandleKey(Keys key, bool isRepeat)
+    virtual internal bool OnKeyPressed(Keys key, bool first)
     {
         return false;
     }
@@ -144,5 +144,21 @@ abstract class ScreenBase
     virtual internal bool HasPendingChanges()
     {
         return false;
+    }
+
+    /// <summary>
+    /// Copies what is selected, for a later paste (OnSeek).
+    /// </summary>
+    virtual internal void OnCopy()
+    {
+
+    }
+
+    /// <summary>
+    /// A press and release of a mouse button that no other handler took.
+    /// </summary>
+    virtual internal void OnClick()
+    {
+
     }
 }

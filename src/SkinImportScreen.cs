@@ -124,6 +124,17 @@ internal class SkinImportScreen : ScoreListComponent
         }
     }
 
+    /// <summary>
+    /// A file was picked (SelectedFilePath, with IsMultiFrame, FrameIndex and Delay for an
+    /// animation): the picker closes and whoever opened it reads the choice.
+    /// </summary>
+    internal void RunBenchmark()
+    {
+        if (string.IsNullOrEmpty(SelectedFilePath))
+            return;
+        Close();
+    }
+
     internal override void ResetLayer()
     {
         base.ResetLayer();
@@ -198,7 +209,7 @@ internal class SkinImportScreen : ScoreListComponent
                         // Each frame shows for twice the reference track length divided by the
                         // frame count, for example 3000 * 2 / 6 = 1000. Without a reference track
                         // it is 500.
-                        itemState.Duration = (int) (AudioEngine.CurrentTrack != null ? AudioEngine.CurrentTrack.Length*2d / iterskins.Count : 500d);
+                        itemState.Duration = (int) (AudioEngine.CurrentTrack != null ? AudioEngine.CurrentTrack.TotalLength*2d / iterskins.Count : 500d);
 
                         newSkinDolls.SetFrameDelay(itemState.Duration);
                     }

@@ -200,7 +200,7 @@ internal class SliderObject : SliderObjectBase
 		Transformation hiddenFade = new Transformation(TransformationType.Fade, 0f, 0f, StartTime - 10, StartTime - 10);
 		((List<Transformation>)StartCircle.BodySprite.transformations).RemoveAt(0);
 		((List<Transformation>)StartCircle.BodySprite.transformations).Insert(0, hiddenFade);
-		if (!BeatmapData.IsHidden || BeatmapLibrary.SelectedBeatmapEntry.PlayMode == PlayModes.Osu && SkinManager.UseNewLayout)
+		if (!BeatmapData.IsHidden || BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.Osu && SkinManager.UseNewLayout)
 		{
 			((List<Transformation>)StartCircle.Arrow.transformations).RemoveAt(0);
 			((List<Transformation>)StartCircle.Arrow.transformations).Insert(0, hiddenFade);
@@ -421,7 +421,7 @@ internal class SliderObject : SliderObjectBase
 			int num2 = 0;
 			for (int k = 0; k < CurvePoints.Count; k++)
 			{
-				if (BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion > 8)
+				if (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion > 8)
 				{
 					// A repeated point closes the current Bezier part and starts the next one. The
 					// duplicate is skipped.
@@ -444,7 +444,7 @@ internal class SliderObject : SliderObjectBase
 						}
 						else
 						{
-							List<Vector2> list3 = (BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion < 10) ? GraphicsHelpers.BezierPoints(list2) : GraphicsHelpers.BezierPointsInclusive(list2);
+							List<Vector2> list3 = (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion < 10) ? GraphicsHelpers.BezierPoints(list2) : GraphicsHelpers.BezierPointsInclusive(list2);
 							for (int m = 1; m < list3.Count; m++)
 							{
 								list.Add(new Segment(list3[m - 1], list3[m]));
@@ -461,7 +461,7 @@ internal class SliderObject : SliderObjectBase
 					}
 					continue;
 				}
-				if (BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion > 6)
+				if (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion > 6)
 				{
 					bool flag2 = k < CurvePoints.Count - 2 && CurvePoints[k] == CurvePoints[k + 1];
 					if (flag2 || k == CurvePoints.Count - 1)
@@ -525,7 +525,7 @@ internal class SliderObject : SliderObjectBase
 		int num10 = 0;
 		// From beatmap version 8 on, the tick spacing shrinks as the velocity multiplier at the
 		// start grows.
-		double num11 = (BeatmapLibrary.SelectedBeatmapEntry.BeatmapVersion < 8) ? BeatmapData.ScoringPointDistance : (BeatmapData.ScoringPointDistance / AudioEngine.VelocityMultiplierAt(StartTime));
+		double num11 = (BeatmapLibrary.SelectedBeatmapEntry.FormatVersion < 8) ? BeatmapData.ScoringPointDistance : (BeatmapData.ScoringPointDistance / AudioEngine.VelocityMultiplierAt(StartTime));
 		if (num8 > 0.0)
 		{
 			// When a point is pending, the length is unset, or snapping is requested, the length
@@ -1258,7 +1258,7 @@ internal class SliderObject : SliderObjectBase
 		{
 			// Sprite-layout sprites move in gamefield units. The others are scaled to display
 			// units.
-			if (current.LayoutMode == LayoutKind.Sprite)
+			if (current.LayoutMode == FieldType.Gamefield512x384)
 			{
 				current.InitialPosition += diff;
 				current.Position += diff;

@@ -135,7 +135,7 @@ public class SnapDialog : BaseForm
         // Circles from the previous pass are removed first so repeated updates do not stack.
         if (BeatmapEditorHost.Instance.Selection.GeneratedObjects.Count > 0)
         {
-            BeatmapEditorHost.Instance.Beatmap.RemoveHitObjects(BeatmapEditorHost.Instance.Selection.GeneratedObjects.ToArray());
+            BeatmapEditorHost.Instance.Beatmap.Remove(BeatmapEditorHost.Instance.Selection.GeneratedObjects.ToArray());
             BeatmapEditorHost.Instance.Selection.GeneratedObjects.Clear();
         }
         for (int i = 0; i < noteCount; i++)
@@ -143,13 +143,13 @@ public class SnapDialog : BaseForm
             Vector2 ps = beatmap.GetPositionAtDistance((float)currentPos);
             // Only the first circle inherits the slider's new-combo flag.
             HitCircle obj = new HitCircle(ps, (int)actual_time, i == 0 && beatmap.NewCombo, false, false, false, 0);
-            BeatmapEditorHost.Instance.Beatmap.AddHitObject(obj);
+            BeatmapEditorHost.Instance.Beatmap.Add(obj, false);
             BeatmapEditorHost.Instance.Selection.AddGenerated(obj);
             actual_time += dt;
             currentPos += increment;
         };
 
-        BeatmapEditorHost.Instance.Beatmap.UpdateObjects(true);
+        BeatmapEditorHost.Instance.Beatmap.Refresh(true);
     }
 
     private int noteCountPerSecond()

@@ -73,27 +73,27 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         isExpanded = false;
         dividerSound.MoveToWithEasing(dividerSound.InitialPosition, 480, FadeDirection.In);
         dividerSound.FadeOut(480);
-        filterState.Sprites.ForEach((AnimatedSprite2 a) =>
+        filterState.Items.ForEach((AnimatedSprite2 a) =>
         {
             a.MoveToWithEasing(a.InitialPosition, 80, FadeDirection.In);
             a.FadeOut(80);
         });
-        menuRowTwo.Sprites.ForEach((AnimatedSprite2 a) =>
+        menuRowTwo.Items.ForEach((AnimatedSprite2 a) =>
         {
             a.MoveToWithEasing(a.InitialPosition, 160, FadeDirection.In);
             a.FadeOut(160);
         });
-        leftPanel.Sprites.ForEach((AnimatedSprite2 a) =>
+        leftPanel.Items.ForEach((AnimatedSprite2 a) =>
         {
             a.MoveToWithEasing(a.InitialPosition, 240, FadeDirection.In);
             a.FadeOut(240);
         });
-        UAs6anWnZeFPtUCT9cij6bU2cdpTX_9s8cRtjHReSIEK.Sprites.ForEach((AnimatedSprite2 a) =>
+        firstOptionToggle.Items.ForEach((AnimatedSprite2 a) =>
         {
             a.MoveToWithEasing(a.InitialPosition, 320, FadeDirection.In);
             a.FadeOut(320);
         });
-        menuRowFive.Sprites.ForEach((AnimatedSprite2 a) =>
+        menuRowFive.Items.ForEach((AnimatedSprite2 a) =>
         {
             a.MoveToWithEasing(a.InitialPosition, 400, FadeDirection.In);
             a.FadeOut(400);
@@ -110,27 +110,27 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         isExpanded = true;
         dividerSound.MoveToWithEasing(new Microsoft.Xna.Framework.Vector2(274f, 310f), 480, FadeDirection.In);
         dividerSound.FadeIn(480);
-        filterState.Sprites.ForEach((AnimatedSprite2 e) =>
+        filterState.Items.ForEach((AnimatedSprite2 e) =>
         {
             e.MoveToWithEasing(e.InitialPosition - new Microsoft.Xna.Framework.Vector2(0f, 18f), 80, FadeDirection.In);
             e.FadeIn(80);
         });
-        menuRowTwo.Sprites.ForEach((AnimatedSprite2 h) =>
+        menuRowTwo.Items.ForEach((AnimatedSprite2 h) =>
         {
             h.MoveToWithEasing(h.InitialPosition - new Microsoft.Xna.Framework.Vector2(0f, 38f), 160, FadeDirection.In);
             h.FadeIn(160);
         });
-        leftPanel.Sprites.ForEach((AnimatedSprite2 k) =>
+        leftPanel.Items.ForEach((AnimatedSprite2 k) =>
         {
             k.MoveToWithEasing(k.InitialPosition - new Microsoft.Xna.Framework.Vector2(0f, 58f), 240, FadeDirection.In);
             k.FadeIn(240);
         });
-        UAs6anWnZeFPtUCT9cij6bU2cdpTX_9s8cRtjHReSIEK.Sprites.ForEach((AnimatedSprite2 s) =>
+        firstOptionToggle.Items.ForEach((AnimatedSprite2 s) =>
         {
             s.MoveToWithEasing(s.InitialPosition - new Microsoft.Xna.Framework.Vector2(0f, 78f), 320, FadeDirection.In);
             s.FadeIn(320);
         });
-        menuRowFive.Sprites.ForEach((AnimatedSprite2 u) =>
+        menuRowFive.Items.ForEach((AnimatedSprite2 u) =>
         {
             u.MoveToWithEasing(u.InitialPosition - new Microsoft.Xna.Framework.Vector2(0f, 98f), 400, FadeDirection.In);
             u.FadeIn(400);
@@ -157,7 +157,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // Search is switched off for any mode other than Search.
         if (isSearchActive && mode != TreeGroupMode.Search)
         {
-            SetSearchActive(false);
+            HideSearchPanel(false);
         }
         currentGroupMode = mode;
         ApplyGroupMode(mode, true);
@@ -351,7 +351,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // A failed load is written to the console and swallowed, so the screen keeps running.
         try
         {
-            SelectionLoader.Load();
+            ScoreStore.EnsureLoaded();
         }
         catch (Exception)
         {
@@ -391,7 +391,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             dialog.AddButton(Messages.DeleteThisDifficulty, Color.OrangeRed, delegate(object s, EventArgs u) 
             {
                 // The false argument removes only this entry. ExcludeBeatmap passes true.
-                BeatmapLibrary.RemoveBeatmap(BeatmapLibrary.SelectedBeatmapEntry, false);
+                BeatmapLibrary.DeleteBeatmap(BeatmapLibrary.SelectedBeatmapEntry, false);
                     List<ScoreNode> list = BeatmapCollection.Nodes.FindAll(DelegateCache.ScorePredicate2 ?? (DelegateCache.ScorePredicate2 = new Predicate<ScoreNode>(DelegateCache.Instance.MatchesSelectedHost)));
                     // If no node matches, nothing is left to take off the list.
                     if (list.Count == 0)
@@ -422,7 +422,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     {
         // The whole beatmap is removed, then every node matching the cached predicate is taken off
         // the list.
-        BeatmapLibrary.RemoveBeatmap(BeatmapLibrary.SelectedBeatmapEntry, true);
+        BeatmapLibrary.DeleteBeatmap(BeatmapLibrary.SelectedBeatmapEntry, true);
         NotificationManager.ShowNotification(string.Format(Messages.BeatmapDeleted, BeatmapLibrary.SelectedBeatmapEntry.LongTitle), Color.Red, 3000);
         List<ScoreNode> options = BeatmapCollection.Nodes.FindAll(DelegateCache.ScorePredicate4 ?? (DelegateCache.ScorePredicate4 = new Predicate<ScoreNode>(DelegateCache.Instance.MatchesSelectedHostAlt)));
         RemoveBeatmaps(options);

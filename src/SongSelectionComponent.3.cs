@@ -45,7 +45,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         // If only nodes without a beatmap remain, the tree is rebuilt in Search grouping.
         if (BeatmapCollection.Nodes.Find(k => k.Beatmap != null) == null)
         {
-            ReloadTree(TreeGroupMode.Search, false);
+            ApplyGroupMode(TreeGroupMode.Search, false);
         }
         ArrangeHitResults(false);
         int jumpCarouselSetsTo = 0;
@@ -94,8 +94,8 @@ partial class SongSelectionComponent : DrawableGameComponent
         }
         lastSearchText = string.Empty;
         InputState.TypedCharacters.Clear();
-        filterState.Hidden = false;
-        leftPanel.Hidden = false;
+        filterState.Enabled = true;
+        leftPanel.Enabled = true;
         // Outside Search grouping, the tree may be rebuilt before groupMode drops to None. In
         // Search grouping, beatmap nodes are unhidden: playable ones always, and all of them
         // outside SelectPlay.
@@ -103,7 +103,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         {
             if (reload)
             {
-                ReloadTree(groupMode, false);
+                ApplyGroupMode(groupMode, false);
             }
             groupMode = TreeGroupMode.None;
         }
@@ -141,14 +141,14 @@ partial class SongSelectionComponent : DrawableGameComponent
         isSearchActive = true;
     }
 
-    private void ReloadTree(TreeGroupMode mode, bool keepSelection = false)
+    private void ApplyGroupMode(TreeGroupMode mode, bool keepSelection = false)
     {
         TreeGroupMode c = mode;
         if (!BeatmapLibrary.IsFetchingRankings && c == TreeGroupMode.Online_Favourites)
         {
             // The tree below is still built now. After the fetch it is rebuilt with the selection
             // kept.
-            BeatmapLibrary.Refreshed += delegate { ReloadTree(c, true); };
+            BeatmapLibrary.Refreshed += delegate { ApplyGroupMode(c, true); };
             BeatmapLibrary.FetchRankings();
         }
         // Mode 0 is treated as Search.
@@ -164,13 +164,13 @@ partial class SongSelectionComponent : DrawableGameComponent
         if (c != currentGroupMode)
         {
             currentGroupMode = c;
-            centerRenderer.SetSelected(c, true);
+            centerRenderer.Select(c, true);
             // If firstSprite cannot show the mode, it falls back to Search, while currentGroupMode
             // keeps the requested value.
-            if (!firstSprite.TrySelect(c, true))
+            if (!firstSprite.SelectItem(c, true))
             {
                 c = TreeGroupMode.Search;
-                firstSprite.TrySelect(c, true);
+                firstSprite.SelectItem(c, true);
             }
         }
         // Old sprites must leave audioSample before BuildTree replaces NodeSprites, or they would

@@ -15,8 +15,8 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         else
         {
-            int num = BeatmapCollection.Beatmaps.FindIndex(DelegateCache.Instance.HasPendingReplies);
-            int last = BeatmapCollection.Beatmaps.FindLastIndex(DelegateCache.Instance.HasPendingReplaysAlt);
+            int num = BeatmapCollection.Nodes.FindIndex(DelegateCache.Instance.HasPendingReplies);
+            int last = BeatmapCollection.Nodes.FindLastIndex(DelegateCache.Instance.HasPendingReplaysAlt);
             // No state changes unless both ends of the range were found.
             if (num < 0 || last < 0)
                 return;
@@ -48,7 +48,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     {
         this.hasDetached = true;
         // One-shot: the handler removes itself after its first call.
-        BeatmapLibrary.SelectedBeatmapEntry.Released -= DetachSelfHandler;
+        BeatmapLibrary.SelectedBeatmapEntry.StatusChanged -= DetachSelfHandler;
     }
 
     protected override void Dispose(bool disposing)
@@ -87,18 +87,18 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 return;
             if (InputManager.IsDragging || !SongSelectionComponent.IsInitialized)
                 return;
-            if (this.bufferSize > BeatmapCollection.Beatmaps.Count)
+            if (this.bufferSize > BeatmapCollection.Nodes.Count)
                 return;
-            int num = this.isFiltered ? 1 : (BeatmapCollection.Beatmaps.Count == 0 ? 1 : (!BeatmapCollection.Beatmaps[this.bufferSize].TitleSprite.BlendMode.Contains(InputManager.CursorPosition) ? 1 : 0));
+            int num = this.isFiltered ? 1 : (BeatmapCollection.Nodes.Count == 0 ? 1 : (!BeatmapCollection.Nodes[this.bufferSize].TitleSprite.BlendMode.Contains(InputManager.CursorPosition) ? 1 : 0));
             if (num != 0)
                 return;
             this.beatIndex = 0;
             this.selectedIndex = this.bufferSize;
-            if (this.selectedIndex < 0 || this.selectedIndex > BeatmapCollection.Beatmaps.Count - 1)
+            if (this.selectedIndex < 0 || this.selectedIndex > BeatmapCollection.Nodes.Count - 1)
                 return;
             // A click on an unselected entry only selects it; a second click on the same entry
             // opens it, and only if autoPlayOnSelect is set.
-            if (BeatmapCollection.Beatmaps[this.selectedIndex].Position == 0)
+            if (BeatmapCollection.Nodes[this.selectedIndex].Position == 0)
                 this.ApplySelection(false, false);
             else if (this.selectedIndex != this.hoverIndex)
                 this.ApplySelection(false, false);

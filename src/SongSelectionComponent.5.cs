@@ -62,7 +62,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
         if (isExpanded && !StatusBounds.Contains(mousePoint)) {
             ArrangeRowsInstant();
         }
-        UpdateInputState();
+        UpdateSearch();
         UpdateDisplayState();
         TryStartPreview();
         AdvanceSelection();
@@ -79,7 +79,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
         }
         if (hasDetached) {
             if (BeatmapLibrary.SelectedBeatmapEntry != null) {
-                if (BeatmapLibrary.SelectedBeatmapEntry.OnlineId != 0) {
+                if (BeatmapLibrary.SelectedBeatmapEntry.BeatmapId != 0) {
                     RefreshTimeLabels();
                 }
                 RebuildPage();
@@ -415,7 +415,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
                                         continue;
                                     }
                                 }
-                                if (!isPreviewPaused || node.Beatmap.HasLocalScores) {
+                                if (!isPreviewPaused || node.Beatmap.IsTemporary) {
                                     break;
                                 }
                             }

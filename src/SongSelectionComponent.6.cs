@@ -39,7 +39,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         var loadClosure = new BeatmapLoadClosure();
         loadClosure.owner = this;
 
-        if (mainSound != null && mainSound.Texture != null && mainSound.Texture.p7jzFHG26U0jAHanGJ4Dkik)
+        if (mainSound != null && mainSound.Texture != null && mainSound.Texture.IsDisposed)
         {
             lock (syncLock)
             {
@@ -52,7 +52,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         if (!isPlayReady && BeatmapLibrary.SelectedBeatmapEntry != null && ReferenceEquals(AudioEngine.CurrentTrack, BeatmapLibrary.SelectedBeatmapEntry))
         {
             isPlayReady = true;
-            if (BeatmapLibrary.SelectedBeatmapEntry.tP6V2Bvt7uZR4UeEGehtLILdJl6laEtRDDkc63I9dsbq != null)
+            if (BeatmapLibrary.SelectedBeatmapEntry.BackgroundImage != null)
             {
                 loadClosure.beatmap = BeatmapLibrary.SelectedBeatmapEntry;
                 isLoading = true;
@@ -84,7 +84,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         if (isHidden)
         {
             isHidden = false;
-            if (overlay.WZdUinz5nljg7vPxtwNwZMw.Length == 0) return;
+            if (overlay.Text.Length == 0) return;
             searchNeedsUpdate = true;
         }
 
@@ -92,9 +92,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // is scheduled. Changed text is filtered only after that, so fast typing is debounced.
         var blInput = ((pendingIndex2 >= 0) && (pendingIndex2 <= GameHost.Time));
 
-        if (overlay.WZdUinz5nljg7vPxtwNwZMw.Length > 0)
+        if (overlay.Text.Length > 0)
         {
-            if (searchNeedsUpdate || ((lastSearchText != overlay.WZdUinz5nljg7vPxtwNwZMw) && blInput))
+            if (searchNeedsUpdate || ((lastSearchText != overlay.Text) && blInput))
             {
                 // Pushes the deadline 300 ahead (at time 1000 the filter becomes due at 1300).
                 // When this call entered only because of searchNeedsUpdate, it shows the waiting
@@ -108,11 +108,11 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     return;
                 }
 
-                leftPanel.hrh = false;
-                filterState.hrh = false;
+                leftPanel.IsOn = false;
+                filterState.IsOn = false;
 
                 // special defaults if first auto mode selection.
-                if (groupMode == TreeGroupMode.Default)
+                if (groupMode == TreeGroupMode.None)
                     groupMode = BeatmapCollection.ActiveGroupMode;
 
                 var matchCount = 0;
@@ -124,15 +124,15 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
                 // A one-character query is handled like a mode change, so it gets a full refresh
                 // instead of the 200-frame delay.
-                var modeHasChanged = overlay.WZdUinz5nljg7vPxtwNwZMw.Length < 2;
+                var modeHasChanged = overlay.Text.Length < 2;
                 // Clearing the deadline and recording the text keeps the same query from being
                 // filtered again on later calls.
                 pendingIndex2 = -1;
-                lastSearchText = overlay.WZdUinz5nljg7vPxtwNwZMw;
+                lastSearchText = overlay.Text;
 
                 if (BeatmapCollection.ActiveGroupMode != TreeGroupMode.Search)
                 {
-                    j8JH6eI8HITy_9pAwL1rAulpRu7OSWOJLG15VA3jinsQ(TreeGroupMode.Search, false);
+                    ApplyGroupMode(TreeGroupMode.Search, false);
                     modeHasChanged = true;
                 }
 
@@ -143,7 +143,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     else
                         delayFrames = 200;
 
-                    var query = overlay.WZdUinz5nljg7vPxtwNwZMw.ToLower();
+                    var query = overlay.Text.ToLower();
 
                     // Every node ends up either visible with Position 1 or hidden with Position 2.
                     foreach (ScoreNode beatmapSetTree in BeatmapCollection.Nodes)
@@ -157,7 +157,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                         }
 
                         // In SelectPlay mode, entries whose flag is false are excluded.
-                        if (!beatmapSetTree.Beatmap.yk3kaN0_QFw1v8x1zi_Sq7rNoooWrvNFlXsym5O8iV7s && (GameHost.CurrentMode == GameMode.SelectPlay))
+                        if (!beatmapSetTree.Beatmap.IsPlayable && (GameHost.CurrentMode == GameMode.SelectPlay))
                         {
                             beatmapSetTree.Position = 2;
                             beatmapSetTree.IsHidden = true;
@@ -166,7 +166,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
                         // An entry matches when any of these four fields contains the query,
                         // ignoring case.
-                        if (beatmapSetTree.Beatmap.LongTitle.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.Z4n_sQ2GSFEiJovUhwWzDYM.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.RuDF_VRN0Mw9GlfaTl7doa0.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.doa.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0)
+                        if (beatmapSetTree.Beatmap.LongTitle.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.Creator.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.Source.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0 && beatmapSetTree.Beatmap.Tags.IndexOf(query, System.StringComparison.CurrentCultureIgnoreCase) < 0)
                         {
                             beatmapSetTree.IsHidden = true;
                             beatmapSetTree.Position = 2;
@@ -176,7 +176,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                         beatmapSetTree.Position = 1;
                         matchCount++;
                         // Key used to check whether all matches are the same song.
-                        var matchTitle = beatmapSetTree.Beatmap.FTSatr1oLyHpAmr2JuDHgdA + beatmapSetTree.Beatmap.Z4n_sQ2GSFEiJovUhwWzDYM;
+                        var matchTitle = beatmapSetTree.Beatmap.DisplayTitle + beatmapSetTree.Beatmap.Creator;
 
                         if (matchTitlesAreIdentical)
                         {
@@ -215,9 +215,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         else
         {
-            if (overlay.WZdUinz5nljg7vPxtwNwZMw.Length == 0)
+            if (overlay.Text.Length == 0)
             {
-                _t6n4akxM3iptjaeLpILEJp7tCsow8S5MBtPNeuyt0T9(true);
+                HideSearchPanel(true);
             }
         }
     }
@@ -280,7 +280,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     // It returns the expanded group to dark blue and selects nothing.
                     if (!node.IsShown && pendingIndex >= 0)
                     {
-                        node.sOTMyoODrsictA3hRzZYVPNsbrwStiKWtCEAQeaulHr7();
+                        node.ShowAll();
                         ScoreNode collapsed = BeatmapCollection.Nodes[pendingIndex];
                         collapsed.TitleSprite.FadeColourTo(ScoreNode.DarkBlueColor, 200);
                         collapsed.BaseColor = ScoreNode.DarkBlueColor;
@@ -307,7 +307,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     pendingIndex = selectedIndex;
 
                     foreach (ScoreNode other in BeatmapCollection.Nodes)
-                        other.sOTMyoODrsictA3hRzZYVPNsbrwStiKWtCEAQeaulHr7();
+                        other.ShowAll();
 
                     node.HideAll();
                     focusedRow = node;
@@ -379,7 +379,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
             // An entry that is not loaded and fails to reload starts an import and stops here. The
             // tint, audio and fades are skipped, and hasPendingChange stays set.
-            if (!BeatmapLibrary.SelectedBeatmapEntry.IsLoaded && BeatmapLibrary.SelectedBeatmapEntry.yk3kaN0_QFw1v8x1zi_Sq7rNoooWrvNFlXsym5O8iV7s && !BeatmapLibrary.SelectedBeatmapEntry.Reload())
+            if (!BeatmapLibrary.SelectedBeatmapEntry.IsLoaded && BeatmapLibrary.SelectedBeatmapEntry.IsPlayable && !BeatmapLibrary.SelectedBeatmapEntry.Reload())
             {
                 BeatmapImportComponent.BeginImport(false);
                 return;
@@ -387,7 +387,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
             // A full refresh happens when there was no previous entry, the folder differs, or this
             // field differs between the two entries.
-            if (previousBeatmap == null || !sameFolder || previousBeatmap.tP6V2Bvt7uZR4UeEGehtLILdJl6laEtRDDkc63I9dsbq != BeatmapLibrary.SelectedBeatmapEntry.tP6V2Bvt7uZR4UeEGehtLILdJl6laEtRDDkc63I9dsbq)
+            if (previousBeatmap == null || !sameFolder || previousBeatmap.BackgroundImage != BeatmapLibrary.SelectedBeatmapEntry.BackgroundImage)
                 ForceRefresh();
 
             Color comboColour = BeatmapLibrary.SelectedBeatmapEntry.ComboColour;

@@ -345,7 +345,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                     BeatmapLibrary.SelectedBeatmapEntry.RequestRemoteStatus(useRemote, false);
                     // The handler is attached after the request, so a later status update is
                     // passed to DetachSelfHandler.
-                    BeatmapLibrary.SelectedBeatmapEntry.StatusUpdated += new NotifyHandler(DetachSelfHandler);
+                    BeatmapLibrary.SelectedBeatmapEntry.StatusChanged += new NotifyHandler(DetachSelfHandler);
                 }
             }
         }

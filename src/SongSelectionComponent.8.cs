@@ -35,7 +35,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         // The load indicator shows only for maps with a nonzero playcount. Otherwise paging
         // restarts at the first page.
-        if (BeatmapLibrary.SelectedBeatmapEntry != null && BeatmapLibrary.SelectedBeatmapEntry.Playcount != 0)
+        if (BeatmapLibrary.SelectedBeatmapEntry != null && BeatmapLibrary.SelectedBeatmapEntry.ServerPlayCount != 0)
         {
             loadSound.hasAnimations = true;
             ((List<Transformation>)loadSound.transformations).Clear ();
@@ -51,7 +51,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // Only the status or results are shown before the sprites are reset.
         if (BeatmapLibrary.SelectedBeatmapEntry == null || (!canEdit && !isMatchSetup))
         {
-            if (hasDetached || (BeatmapLibrary.SelectedBeatmapEntry != null && (int)BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus >= 4 && BeatmapLibrary.SelectedBeatmapEntry.Playcount > 0))
+            if (hasDetached || (BeatmapLibrary.SelectedBeatmapEntry != null && (int)BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus >= 4 && BeatmapLibrary.SelectedBeatmapEntry.ServerPlayCount > 0))
             {
                 ShowStatus ();
                 hasDetached = false;
@@ -72,25 +72,25 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             // Page count is ceil(count / pageSize). For example, 23 scores with pageSize 10 give 3
             // pages, shown with currentPage + 1 as the first number. With no scores there is no
             // page text.
-            if (Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.Scores.Count / (double)pageSize) > 0)
+            if (Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.remoteScores.Count / (double)pageSize) > 0)
             {
                 s = string.Format (Messages.PageFormat, new object[2]
                 {
                     currentPage + 1,
-                    Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.Scores.Count / (double)pageSize)
+                    Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.remoteScores.Count / (double)pageSize)
                 });
             }
             // An empty online list hands off to CommitScoreResults and returns before the arrows,
             // the banner or any rows are touched.
-            if (!hasDetached && BeatmapLibrary.SelectedBeatmapEntry.Scores.Count == 0)
+            if (!hasDetached && BeatmapLibrary.SelectedBeatmapEntry.remoteScores.Count == 0)
             {
                 CommitScoreResults ();
                 return;
             }
-            scores = BeatmapLibrary.SelectedBeatmapEntry.Scores;
+            scores = BeatmapLibrary.SelectedBeatmapEntry.remoteScores;
             // Once scores are present the detach handler is no longer needed, so it is
             // unsubscribed.
-            BeatmapLibrary.SelectedBeatmapEntry.ScoresLoaded -= new NotifyHandler (DetachSelfHandler);
+            BeatmapLibrary.SelectedBeatmapEntry.StatusChanged -= new NotifyHandler (DetachSelfHandler);
             hasDetached = false;
             int z = 0;
             // Only the first pending user matters; the notice is appended once.
@@ -108,7 +108,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             elapsedSetter.Text = Messages.LocalTitle;
             s = Messages.LocalScoresText;
-            scores = ScoreStore.GetScoresForMode (BeatmapLibrary.SelectedBeatmapEntry.BeatmapChecksum, GameplayComponent.PlayMode2);
+            scores = ScoreStore.GetScoresForMode (BeatmapLibrary.SelectedBeatmapEntry.Hash, GameplayComponent.PlayMode2);
         }
         // The previous-page arrow appears only past the first page of online scores.
         if (currentPage > 0 && isCached)
@@ -125,7 +125,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         // The next arrow uses the online score count and is shown only on cached pages before the
         // last one.
-        if (currentPage < Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.Scores.Count / (double)pageSize) - 1d && isCached)
+        if (currentPage < Math.Ceiling ((double)BeatmapLibrary.SelectedBeatmapEntry.remoteScores.Count / (double)pageSize) - 1d && isCached)
         {
             nextPageArrow.hasAnimations = true;
             ((List<Transformation>)nextPageArrow.transformations).Clear ();
@@ -175,12 +175,12 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 // The personal best uses colorIndex 7 and row position 332 below the label at 310.
                 // It goes to pendingSprites rather than the track. Its placement is 0 when there
                 // is no personal score.
-                AddEntryRow (BeatmapLibrary.SelectedBeatmapEntry.PersonalScore, 332f, pos, 7, BeatmapLibrary.SelectedBeatmapEntry.PersonalScore != null ? BeatmapLibrary.SelectedBeatmapEntry.PersonalScore.Placement : 0, pendingSprites);
+                AddEntryRow (BeatmapLibrary.SelectedBeatmapEntry.remoteRecord, 332f, pos, 7, BeatmapLibrary.SelectedBeatmapEntry.remoteRecord != null ? BeatmapLibrary.SelectedBeatmapEntry.remoteRecord.Placement : 0, pendingSprites);
                 // The stored rank is updated, and beatmap states are refreshed, only when the rank
                 // actually changed.
-                if (BeatmapLibrary.SelectedBeatmapEntry.PersonalScore != null && BeatmapLibrary.SelectedBeatmapEntry.PersonalRank != BeatmapLibrary.SelectedBeatmapEntry.PersonalScore.Rank)
+                if (BeatmapLibrary.SelectedBeatmapEntry.remoteRecord != null && BeatmapLibrary.SelectedBeatmapEntry.Ranking != BeatmapLibrary.SelectedBeatmapEntry.remoteRecord.Rank)
                 {
-                    BeatmapLibrary.SelectedBeatmapEntry.PersonalRank = BeatmapLibrary.SelectedBeatmapEntry.PersonalScore.Rank;
+                    BeatmapLibrary.SelectedBeatmapEntry.Ranking = BeatmapLibrary.SelectedBeatmapEntry.remoteRecord.Rank;
                     OnUpdateBeatmapStates (null, null);
                 }
             }
@@ -328,7 +328,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // Earlier stars and the label are reset and removed first, so repeated calls do not stack.
         animatedEntries.ForEach (DelegateCache.SpriteAction13 ?? (DelegateCache.SpriteAction13 = new Action<AnimatedSprite2> (DelegateCache.Instance.ResetAnimation)));
         animatedEntries.Clear ();
-        float starRating = BeatmapLibrary.SelectedBeatmapEntry.StarRating;
+        float starRating = BeatmapLibrary.SelectedBeatmapEntry.ServerRating;
         // No stars are drawn for a zero rating or for a SubmissionStatus below 4.
         if (starRating == 0f || (int)BeatmapLibrary.SelectedBeatmapEntry.SubmissionStatus < 4)
         {

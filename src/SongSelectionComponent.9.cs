@@ -29,7 +29,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 		// texture stays.
 		if (isCached || !canEdit)
 		{
-			if (BeatmapLibrary.SelectedBeatmapEntry.UpdateAvailable)
+			if (BeatmapLibrary.SelectedBeatmapEntry.NeedsUpdate)
 			{
 				currentSound.Texture = SkinManager.LoadTexture(Module1.rx<string>(2014016613));
 				currentSound.Completed += delegate (object sender, EventArgs e)
@@ -248,10 +248,10 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 	{
 		// Unhooking first means any ModeChanged raised inside SetMode does not reach the handler,
 		// which then runs exactly once through the direct call.
-		centerRenderer.ModeChanged -= OnGroupModeChanged;
-		centerRenderer.SetMode(sender);
+		centerRenderer.SelectionChanged -= OnGroupModeChanged;
+		centerRenderer.Select(sender);
 		OnGroupModeChanged(sender, null);
-		centerRenderer.ModeChanged += OnGroupModeChanged;
+		centerRenderer.SelectionChanged += OnGroupModeChanged;
 	}
 	private static Rectangle StatusBounds = new Rectangle(270, 300, 142, 200);
 

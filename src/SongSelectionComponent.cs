@@ -29,6 +29,220 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     private object syncLock = new object();
     private List<AnimatedSprite2> pendingSprites = new List<AnimatedSprite2>();
 
+    /// <summary>
+    /// Cleared while a dialog or mode change holds the screen; list clicks are ignored until
+    /// Initialize or the dialog countdown sets it again.
+    /// </summary>
+    internal static bool IsInitialized;
+
+    // What the screen was opened for: play (canEdit), a multiplayer pick (isMatchSetup), or neither
+    // (edit).
+    private bool canEdit;
+    private bool isMatchSetup;
+    /// <summary>
+    /// The entry selected when the screen opened, put back when leaving for match setup.
+    /// </summary>
+    private BeatmapEntry previewMode;
+    /// <summary>
+    /// Where the mouse scrolls the list and hover-selects.
+    /// </summary>
+    private Rectangle previewBounds;
+    /// <summary>
+    /// Online rankings are shown instead of local scores.
+    /// </summary>
+    private bool isCached;
+    private bool hasNoBeatmaps;
+    /// <summary>
+    /// Set when the connection comes up, so the next update turns online rankings on.
+    /// </summary>
+    private bool introFinished;
+    /// <summary>
+    /// Set when the selected entry's online status arrives, so the next update rebuilds the page.
+    /// </summary>
+    private bool hasDetached;
+    private System.Threading.Thread previewThread;
+    /// <summary>
+    /// Cleared when a background or preview must be loaded for the selection again.
+    /// </summary>
+    private bool isPlayReady;
+    private bool isLoading;
+    private bool hasFailed;
+    /// <summary>
+    /// Time of the last selection change.
+    /// </summary>
+    private int frameCount;
+    /// <summary>
+    /// The backup name of a beatmap file whose update is downloading.
+    /// </summary>
+    private string mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu;
+
+    // Sprites of the screen.
+    private SpriteManager3 audioSample;
+    private SkinTexture topIcon;
+    private SkinTexture exitState;
+    private SkinTexture centerIcon;
+    private SkinTexture enterState;
+    private SkinTexture checkedIcon;
+    private SkinTexture rightIcon;
+    private TextSprite headerSprite;
+    private TextSprite positionSetter;
+    private TextSprite footerSprite;
+    private TextSprite beatmapInfoLabel;
+    private TextSprite balanceSetter;
+    private TextSprite elapsedSetter;
+    private TextSprite durationSetter;
+    private TextSprite resizeSetter;
+    private TextSprite scrollSetter;
+    /// <summary>
+    /// The active mods' names; its Lifetime holds the mods it shows.
+    /// </summary>
+    private TextSprite overlayRender;
+    private AnimatedSprite2 bottomSound;
+    private AnimatedSprite2 highlightSprite;
+    private AnimatedSprite2 playSound;
+    private AnimatedSprite2 volumeSound;
+    private AnimatedSprite2 stopSound;
+    private AnimatedSprite2 fadeOutSound;
+    private AnimatedSprite2 dividerSound;
+    private AnimatedSprite2 headerSound;
+    /// <summary>
+    /// The scroll position marker.
+    /// </summary>
+    private AnimatedSprite2 footerSound;
+    /// <summary>
+    /// The faint artwork of the play mode.
+    /// </summary>
+    private AnimatedSprite2 cancelSound;
+    private AnimatedSprite2 toggleButton;
+    private AnimatedSprite2 infoSound;
+    private AnimatedSprite2 nextPageArrow;
+    private AnimatedSprite2 bannerSprite;
+    private AnimatedSprite2 loadSound;
+    private AnimatedSprite2 backgroundSprite;
+    private AnimatedSprite2 hoverSound;
+    /// <summary>
+    /// The logo that starts the selected beatmap.
+    /// </summary>
+    private AnimatedSprite2 focusSound;
+    private AnimatedSprite2 backgroundFader;
+    private AnimatedSprite2 overlaySprite;
+    /// <summary>
+    /// The selected beatmap's background, once loaded.
+    /// </summary>
+    private AnimatedSprite2 mainSound;
+    /// <summary>
+    /// The online status icon of the selected beatmap.
+    /// </summary>
+    private AnimatedSprite2 currentSound;
+    /// <summary>
+    /// The score list.
+    /// </summary>
+    private ScrollBar animationManager;
+    private GroupSelector centerRenderer;
+    private ContextMenu firstSprite;
+    private ContextMenu rightLabel;
+    private SearchTextBox overlay;
+
+    // The filter rows and their settings.
+    private ToggleButton filterState;
+    private ToggleButton menuRowTwo;
+    private ToggleButton leftPanel;
+    private ToggleButton firstOptionToggle;
+    private ToggleButton menuRowFive;
+    private bool isPreviewMuted;
+    private bool excludeLowRanks;
+    private bool isPreviewPaused;
+    private bool isExpanded;
+
+    // Grouping and search.
+    private TreeGroupMode currentGroupMode;
+    /// <summary>
+    /// The grouping to go back to when a search ends; None when there is none.
+    /// </summary>
+    private TreeGroupMode groupMode;
+    private bool isSearchActive;
+    /// <summary>
+    /// Set on every change of the search text.
+    /// </summary>
+    private bool isHidden;
+    private string lastSearchText = string.Empty;
+    /// <summary>
+    /// Panels shown after the filters.
+    /// </summary>
+    private int candidateCount;
+
+    // The list, its scrolling and the selection.
+    private int barIndex;
+    /// <summary>
+    /// The panel pressed on, or -1.
+    /// </summary>
+    private int bufferSize = -1;
+    /// <summary>
+    /// Time left before keyboard selection moves the list; 0 when the list follows the mouse.
+    /// </summary>
+    private int beatIndex;
+    private int holdIndex = -1;
+    /// <summary>
+    /// Frames left of the easing applied to the rows.
+    /// </summary>
+    private int delayFrames;
+    private int selectionDelay;
+    /// <summary>
+    /// Set while the random pick runs.
+    /// </summary>
+    private bool isLayoutDone;
+    private int retryCount;
+    private int previousStatus;
+    /// <summary>
+    /// Countdown, after a dialog closes, before list input is taken again.
+    /// </summary>
+    private int seekCount;
+    /// <summary>
+    /// A dialog is open.
+    /// </summary>
+    private bool isLooping;
+    /// <summary>
+    /// The press moved far enough to be a drag, not a click.
+    /// </summary>
+    private bool isFiltered;
+    private bool isAnimating;
+    private bool autoPlayOnSelect;
+    /// <summary>
+    /// The list is being dragged.
+    /// </summary>
+    private bool isShuffled;
+    private bool isDirty;
+    /// <summary>
+    /// Cursor Y of the previous frame.
+    /// </summary>
+    private float channelCount;
+    private float nextPosition;
+    /// <summary>
+    /// Scroll momentum.
+    /// </summary>
+    private double lastPosition;
+    /// <summary>
+    /// Scroll position, 0 (top) to 1 (bottom).
+    /// </summary>
+    private float fadeProgress;
+    private float progressRatio;
+    private float gain;
+    private int tickCount;
+    private int pendingFrames;
+    private int selectionMode;
+    private int sampleRate;
+    /// <summary>
+    /// Time the cursor has rested on the selected panel.
+    /// </summary>
+    private double startTime;
+    private ScoreNode focusedRow;
+    private ScoreNode fallbackPlayer;
+
+    /// <summary>
+    /// Page of the score list shown.
+    /// </summary>
+    private int currentPage;
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal SongSelectionComponent(Game a)
         : base(a)
@@ -62,7 +276,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         // The entry is replaced when it is missing, not downloaded or not available, but only in
         // SelectPlay. List.Find returns null when no beatmap matches, so the entry can end up
         // null.
-        if (BeatmapLibrary.SelectedBeatmapEntry == null || (BeatmapLibrary.SelectedBeatmapEntry != null && (!BeatmapLibrary.SelectedBeatmapEntry.IsDownloaded || !BeatmapLibrary.SelectedBeatmapEntry.IsAvailable)))
+        if (BeatmapLibrary.SelectedBeatmapEntry == null || (BeatmapLibrary.SelectedBeatmapEntry != null && (!BeatmapLibrary.SelectedBeatmapEntry.IsPlayable || !BeatmapLibrary.SelectedBeatmapEntry.IsAvailable)))
         {
             if (GameHost.CurrentMode == GameMode.SelectPlay)
             {
@@ -260,7 +474,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             this.audioSample.AddSprite(modeSprite);
         }
         this.loadSound = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1570411812)), FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(214f, 82f), 0.95f, true, Color.TransparentWhite);
-        this.loadSound.Completed += this.ShowMainMenu;
+        this.loadSound.Completed += ShowMainMenu;
         this.loadSound.hasAnimations = true;
         this.loadSound.assetName = Messages.MainMenuTooltip;
         this.loadSound.PendingTransformation = new Transformation(TransformationType.Scale, 1.1f, 1f, 0, 50);
@@ -367,7 +581,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             if (treeSortMode != BeatmapCollection.SortMode)
             {
                 BeatmapCollection.SortMode = treeSortMode;
-                this.ApplyGrouping(this.currentGroupMode, true);
+                this.ApplyGroupMode(this.currentGroupMode, true);
             }
         };
         // Three group modes are left out by name, and Mania_Keys is offered only in mania mode.
@@ -420,36 +634,36 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             this.centerRenderer.AddOption(TreeGroupMode.My_Maps.ToString().Replace('_', ' '), TreeGroupMode.My_Maps);
         }
         this.centerRenderer.AddOption(Messages.SearchLabel, TreeGroupMode.Search);
-        this.centerRenderer.OptionChanged += this.OnGroupModeChanged;
+        this.centerRenderer.SelectionChanged += this.OnGroupModeChanged;
         // All five toggles are created at the same point (280, 420). ArrangeRowsInstant runs only
         // after the last one exists.
         this.filterState = new ToggleButton(this.audioSample, Messages.MutePreviewLabel, 0.8f, new Vector2(280f, 420f), 0.82f, this.isPreviewMuted);
         // Turning this toggle on turns menuRowTwo off, and the reverse is done in the next
         // handler, so at most one of the two is on. Turning one off leaves the other unchanged.
         // menuRowTwo is assigned further down, so this handler must not fire before then.
-        this.filterState.StatusChanged += delegate(object sender, bool status)
+        this.filterState.ValueChanged += delegate(object sender, bool status)
         {
             this.isPreviewMuted = status;
             if (status)
             {
-                this.menuRowTwo.SetStatus(false);
+                this.menuRowTwo.SetToggleState(false);
                 this.excludeLowRanks = false;
             }
             this.ArrangeHitResults(false);
         };
         this.menuRowTwo = new ToggleButton(this.audioSample, Messages.ExcludeLowRanksLabel, 0.8f, new Vector2(280f, 420f), 0.82f, this.excludeLowRanks);
-        this.menuRowTwo.StatusChanged += delegate(object sender, bool status)
+        this.menuRowTwo.ValueChanged += delegate(object sender, bool status)
         {
             this.excludeLowRanks = status;
             if (status)
             {
-                this.filterState.SetStatus(false);
+                this.filterState.SetToggleState(false);
                 this.isPreviewMuted = false;
             }
             this.ArrangeHitResults(false);
         };
         this.leftPanel = new ToggleButton(this.audioSample, Messages.PausePreviewLabel, 0.8f, new Vector2(280f, 420f), 0.82f, this.isPreviewPaused);
-        this.leftPanel.StatusChanged += delegate(object sender, bool status)
+        this.leftPanel.ValueChanged += delegate(object sender, bool status)
         {
             this.isPreviewPaused = status;
             this.ArrangeHitResults(false);
@@ -458,7 +672,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             Caption = Messages.FirstFilterOptionTooltip
         };
-        this.firstOptionToggle.StatusChanged += delegate(object sender, bool status)
+        this.firstOptionToggle.ValueChanged += delegate(object sender, bool status)
         {
             ConfigManager.FirstFilterOption = status;
         };
@@ -466,7 +680,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         {
             Caption = Messages.SecondFilterOptionTooltip
         };
-        this.menuRowFive.StatusChanged += delegate(object sender, bool status)
+        this.menuRowFive.ValueChanged += delegate(object sender, bool status)
         {
             ConfigManager.SecondFilterOption = status;
         };
@@ -481,19 +695,19 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         this.overlay = new SearchTextBox(13, new Vector2(this.resizeSetter.SnappedPosition.X + this.resizeSetter.GetInitialOffset().X, 54f), 174f)
         {
             // Typing into the box is disabled while inside a multiplayer room.
-            AcceptsInput = !ChatComponent.InMultiplayerRoom,
+            IsAcceptingInput = !ChatComponent.InMultiplayerRoom,
             DefaultText = Messages.SearchDefaultText,
-            TextDisplay =
+            InputDisplay =
             {
                 TextBold = true
             }
         };
-        this.overlay.TextChanged += delegate(TextBox2 sender, bool changed)
+        this.overlay.OnChange += delegate(TextBox2 sender, bool changed)
         {
             // Every text change sets isHidden, whether or not the text differs.
             this.isHidden = true;
         };
-        this.audioSample.AddSpriteList(this.overlay.SpriteCollection);
+        this.audioSample.AddSpriteList(this.overlay.Sprites);
         this.scrollSetter = new TextSprite(string.Empty, 11f, new Vector2(220f, 66f), Vector2.Zero, 0.81f, true, Color.White, false);
         this.scrollSetter.TextBold = true;
         this.scrollSetter.LayoutMode = FieldType.StandardNoScaleSnapRight;
@@ -526,7 +740,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         BeatmapLibrary.SelectedBeatmap = null;
         // If a score was selected, grouping goes to Search so that score can be located; otherwise
         // the last group mode is reused.
-        this.ApplyGrouping(hasSelectedScore ? TreeGroupMode.Search : BeatmapCollection.LastGroupMode, false);
+        this.ApplyGroupMode(hasSelectedScore ? TreeGroupMode.Search : BeatmapCollection.LastGroupMode, false);
         if (hasSelectedScore)
         {
             this.selectedIndex = BeatmapCollection.Nodes.FindIndex(new Predicate<ScoreNode>(pending.IsSelectedScore));
@@ -557,7 +771,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
         else if (BeatmapLibrary.SelectedBeatmapEntry != null)
         {
-            if (BeatmapLibrary.SelectedBeatmapEntry.IsDownloaded || !this.canEdit)
+            if (BeatmapLibrary.SelectedBeatmapEntry.IsPlayable || !this.canEdit)
             {
                 this.ApplySelection(false, false);
             }
@@ -566,5 +780,219 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         this.barIndex = this.selectedIndex;
         this.overlayRender = new TextSprite(string.Empty, 30f, new Vector2(120f, 400f), 0.3f, true, new Color(255, 255, 255, 128));
         this.audioSample.AddSprite(this.overlayRender);
+    }
+
+    /// <summary>
+    /// Counts down the keyboard's hold on the list and, once the bar has rested long enough,
+    /// selects the panel under it.
+    /// </summary>
+    private void UpdateDisplayState()
+    {
+        int elapsed = (int)GameHost.ElapsedTime;
+        if (beatIndex > 0)
+        {
+            beatIndex = Math.Max(0, beatIndex - elapsed);
+        }
+        if (selectionDelay > 0)
+        {
+            selectionDelay -= elapsed;
+            if (selectionDelay <= 0)
+            {
+                selectionDelay = 0;
+                if (barIndex >= 0 && barIndex < BeatmapCollection.Nodes.Count && BeatmapCollection.Nodes[barIndex].Beatmap != null)
+                {
+                    selectedIndex = barIndex;
+                    ApplySelection(false, false);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Plays the newly selected beatmap's track from its preview point; with keepAudio the track
+    /// that plays goes on where it is.
+    /// </summary>
+    private void RWfy9yr5ZHf0CEue6Vyl0oOLUDfS1eoeKqGTNAg8wAfQ(BeatmapEntry beatmap, bool keepAudio)
+    {
+        AudioEngine.LoadAudio(beatmap, !keepAudio, false);
+        AudioEngine.Play();
+    }
+
+    /// <summary>
+    /// A key that no shortcut took is typing: the search box takes the keyboard if no other box
+    /// has it, and reads what follows.
+    /// </summary>
+    private void ProcessTypedKey()
+    {
+        if (isLayoutDone || !overlay.IsAcceptingInput || TextBox2.Active != null)
+        {
+            return;
+        }
+        overlay.ReceiveAllKeys();
+    }
+
+    /// <summary>
+    /// The predicates and handlers that song selection creates once and keeps.
+    /// </summary>
+    [Serializable]
+    private sealed class DelegateCache
+    {
+        public static readonly SongSelectionComponent.DelegateCache Instance = new SongSelectionComponent.DelegateCache();
+
+        public static Predicate<BeatmapEntry> BeatmapPredicate1;
+
+        public static Predicate<BeatmapEntry> BeatmapPredicate4;
+
+        public static Predicate<ScoreNode> ScorePredicate1;
+
+        public static Predicate<ScoreNode> ScorePredicate2;
+
+        public static Predicate<ScoreNode> ScorePredicate4;
+
+        public static EventHandler EventHandler1;
+
+        public static EventHandler EventHandler3;
+
+        public static Action<AnimatedSprite2> SpriteAction13;
+
+        /// <summary>
+        /// A beatmap that can be played: read from its file, with its audio present.
+        /// </summary>
+        internal bool IsBeatmapFlagged(BeatmapEntry beatmap)
+        {
+            return beatmap.IsPlayable && beatmap.IsAvailable;
+        }
+
+        /// <summary>
+        /// The panel of the selected beatmap.
+        /// </summary>
+        internal bool IsOwnedByCurrentUser(ScoreNode node)
+        {
+            return node.Beatmap != null && node.Beatmap == BeatmapLibrary.SelectedBeatmapEntry;
+        }
+
+        /// <summary>
+        /// A beatmap of the selected beatmap's set (its folder).
+        /// </summary>
+        internal bool MatchesSelectedId(BeatmapEntry beatmap)
+        {
+            return beatmap.Folder == BeatmapLibrary.SelectedBeatmapEntry.Folder;
+        }
+
+        internal bool MatchesSelectedHost(ScoreNode node)
+        {
+            return node.Beatmap != null && node.Beatmap.Folder == BeatmapLibrary.SelectedBeatmapEntry.Folder;
+        }
+
+        internal bool MatchesSelectedHostAlt(ScoreNode node)
+        {
+            return node.Beatmap != null && node.Beatmap.Folder == BeatmapLibrary.SelectedBeatmapEntry.Folder;
+        }
+
+        /// <summary>
+        /// A panel the random pick may land on; the pick runs between the first and the last.
+        /// </summary>
+        internal bool HasPendingReplies(ScoreNode node)
+        {
+            return node.Beatmap != null && !node.IsAnimating;
+        }
+
+        internal bool HasPendingReplaysAlt(ScoreNode node)
+        {
+            return node.Beatmap != null && !node.IsAnimating;
+        }
+
+        /// <summary>
+        /// Looks through the songs folder for changes, asking first when the library is large.
+        /// </summary>
+        internal void RefreshOnClick(object sender, EventArgs e)
+        {
+            BeatmapImportComponent.BeginImport(true);
+        }
+
+        /// <summary>
+        /// Builds song selection anew from the library once the menu has closed.
+        /// </summary>
+        internal void RefreshAfterClose(object sender, EventArgs e)
+        {
+            GameHost.ChangeMode(GameHost.CurrentMode, true);
+        }
+
+        internal void ResetAnimation(AnimatedSprite2 sprite)
+        {
+            sprite.FadeOut(100);
+            sprite.isFlipped = false;
+        }
+    }
+
+    /// <summary>
+    /// The beatmap selected before the screen opened, found again among the panels.
+    /// </summary>
+    private sealed class PendingBeatmap
+    {
+        public BeatmapEntry selectedScore;
+
+        internal bool IsSelectedScore(ScoreNode node)
+        {
+            return node.Beatmap != null && node.Beatmap == selectedScore;
+        }
+    }
+
+    private sealed class ETMB7zYexKi6j792ix2kKkglCQ26HcAl5UvINApwe4N_
+    {
+        public BeatmapEntry targetBeatmap;
+
+        internal bool IsSameBeatmap(ScoreNode node)
+        {
+            return node.Beatmap == targetBeatmap;
+        }
+    }
+
+    /// <summary>
+    /// Loads the selected beatmap's background off the main thread and shows it over the default
+    /// one, unless the selection changed meanwhile.
+    /// </summary>
+    private sealed class BeatmapLoadClosure
+    {
+        public SongSelectionComponent owner;
+        public BeatmapEntry beatmap;
+
+        internal void TryLoadBeatmap()
+        {
+            SkinTexture texture = null;
+            try
+            {
+                using (System.IO.Stream stream = beatmap.OpenFile(beatmap.BackgroundImage))
+                {
+                    if (stream != null)
+                    {
+                        texture = SkinTexture.FromStream(stream, beatmap.BackgroundImage);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            if (texture == null)
+            {
+                return;
+            }
+            lock (owner.syncLock)
+            {
+                // A reset while loading (isLoading set) or another selection drops the result.
+                if (owner.isLoading || owner.mainSound != null || BeatmapLibrary.SelectedBeatmapEntry != beatmap)
+                {
+                    texture.Dispose();
+                    return;
+                }
+                AnimatedSprite2 background = new AnimatedSprite2(texture, FieldType.Standard, Anchor.Centre, RestartTarget.Game, new Vector2(320f, 240f), 0.01f, true, Color.White);
+                // Covers the 640x480 field, whose textures are drawn at 0.625.
+                background.scaleValue = Math.Max(1024f / Math.Max(1, texture.Width), 768f / Math.Max(1, texture.Height));
+                background.FadeInFromZero(300);
+                owner.audioSample.AddSprite(background);
+                owner.mainSound = background;
+                owner.backgroundFader.FadeOut(300);
+            }
+        }
     }
 }

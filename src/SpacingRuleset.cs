@@ -37,7 +37,7 @@ internal class SpacingRuleset : AiModRuleset
     {
     }
 
-    protected override void ProcessObjects(List<HitObject> hitObjects)
+    protected override void RunChecks(List<HitObject> hitObjects)
     {
         CheckSpacingConsistency(hitObjects);
     }
@@ -45,7 +45,7 @@ internal class SpacingRuleset : AiModRuleset
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void CheckSpacingConsistency(List<HitObject> hitObjects)
     {
-        if (BeatmapLibrary.SelectedBeatmapEntry.PlayMode == PlayModes.Taiko)
+        if (BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.Taiko)
         {
             return;
         }

@@ -385,8 +385,15 @@ internal class SpriteManager3 : IDisposable
         }
     }
 
+    /// <summary>
+    /// A layer that is not visible draws nothing.
+    /// </summary>
+    internal bool IsVisible = true;
+
     internal void DrawSprites()
     {
+        if (!IsVisible)
+            return;
         lock (SyncLock)
         {
             int listSize = Sprites.Count;

@@ -300,7 +300,7 @@ partial class StoryboardController : System.IDisposable
                         backgroundElement.Container.isFlipped = true;
                         backgroundElement.Container.DrawDepth = backgroundDepth;
                         backgroundElement.Kind = ElementKind.Background;
-                        backgroundElement.f1PggdzY0tsuni_NHLOteR4 = true;
+                        backgroundElement.zoomSpriteToWidescreen = true;
 
                         Background = backgroundElement;
 
@@ -320,7 +320,7 @@ partial class StoryboardController : System.IDisposable
                 case ".mp4":
                 case ".wmv":
                     {
-                        if (!BeatmapLibrary.SelectedBeatmapEntry.dpk(path)) return null;
+                        if (!BeatmapLibrary.SelectedBeatmapEntry.FileExists(path)) return null;
                         VideoElement video = null;
                         // A failed video load only shows a notification. The element is still
                         // registered with no video.
@@ -351,7 +351,7 @@ partial class StoryboardController : System.IDisposable
                             ForegroundLayer.InsertSprite(video);
                             videoElement.Container.DrawDepth = backgroundDepth;
                         }
-                        videoElement.f1PggdzY0tsuni_NHLOteR4 = true;
+                        videoElement.zoomSpriteToWidescreen = true;
                         AllElements.Add(videoElement);
                         return videoElement;
                     }
@@ -468,15 +468,15 @@ partial class StoryboardController : System.IDisposable
                 InvokePlayPaused();
             }
 
-            for (int i = 0; i < LayerElements[(int)StoryLayer.Failing].Count; i++)
+            for (int i = 0; i < LayerElements[(int)StoryLayer.Fail].Count; i++)
             {
-                StoryboardObject element = LayerElements[(int)StoryLayer.Failing][i];
+                StoryboardObject element = LayerElements[(int)StoryLayer.Fail][i];
                 element.Container.isClipped = isFailing;
             }
 
-            for (int i = 0; i < LayerSamples[(int)StoryLayer.Failing].Count; i++)
+            for (int i = 0; i < LayerSamples[(int)StoryLayer.Fail].Count; i++)
             {
-                StoryboardObject element = LayerSamples[(int)StoryLayer.Failing][i];
+                StoryboardObject element = LayerSamples[(int)StoryLayer.Fail][i];
                 if (isFailing)
                     AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(((StoryboardSample)element).SampleSource);
                 else
@@ -487,15 +487,15 @@ partial class StoryboardController : System.IDisposable
             // flip it against the Failing layer.
             if (!isFirstFailToggle)
             {
-                for (int i = 0; i < LayerElements[(int)StoryLayer.Passing].Count; i++)
+                for (int i = 0; i < LayerElements[(int)StoryLayer.Pass].Count; i++)
                 {
-                    StoryboardObject element = LayerElements[(int)StoryLayer.Passing][i];
+                    StoryboardObject element = LayerElements[(int)StoryLayer.Pass][i];
                     element.Container.isClipped = !isFailing;
                 }
 
-                for (int i = 0; i < LayerSamples[(int)StoryLayer.Passing].Count; i++)
+                for (int i = 0; i < LayerSamples[(int)StoryLayer.Pass].Count; i++)
                 {
-                    StoryboardObject element = LayerSamples[(int)StoryLayer.Passing][i];
+                    StoryboardObject element = LayerSamples[(int)StoryLayer.Pass][i];
                     if (isFailing)
                         AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Add(((StoryboardSample)element).SampleSource);
                     else
@@ -596,7 +596,7 @@ partial class StoryboardController : System.IDisposable
 
             // topLetterbox.Lifetime is used as a 0/1 flag for whether the bars are shown, so each
             // fade runs only once per change.
-            if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 1 && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
+            if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 1 && BeatmapLibrary.SelectedBeatmapEntry.UseSkinSprites)
             {
                 topLetterbox.FadeOut(200);
                 bottomLetterbox.FadeOut(200);
@@ -612,7 +612,7 @@ partial class StoryboardController : System.IDisposable
                 else
                     currentDim++;
 
-                if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 0 && !afterLastObject && !beforeFirstObject && BeatmapLibrary.SelectedBeatmapEntry.HSh9Y3Km42WL0Mtw1ijKLt88olsd62hDqsa7qroM1YBP)
+                if (GameHost.CurrentMode == GameMode.Play && topLetterbox.Lifetime == 0 && !afterLastObject && !beforeFirstObject && BeatmapLibrary.SelectedBeatmapEntry.UseSkinSprites)
                 {
                     topLetterbox.FadeIn(200);
                     bottomLetterbox.FadeIn(200);
@@ -807,4 +807,66 @@ partial class StoryboardController : System.IDisposable
     }
 
     private static bool storyboardVisible = true;
+
+    /// <summary>
+    /// Clears the storyboard for its elements to be registered (again). The first call creates the
+    /// lists and the two layers: the background colour at the back of the lower one, the
+    /// letterbox bars in the upper one. Later calls keep the persistent elements (background and
+    /// video) and drop the rest.
+    /// </summary>
+    private void LUyW3tRl0ud77aBkhqDcMqo()
+    {
+        int layerCount = Enum.GetValues(typeof(StoryLayer)).Length;
+        if (AllElements == null)
+        {
+            AllElements = new List<StoryboardObject>();
+            BreakPeriods = new List<BreakPeriod>();
+            Samples = new List<StoryboardSample>();
+            Videos = new List<VideoElement>();
+            LayerElements = new List<StoryboardObject>[layerCount];
+            LayerSamples = new List<StoryboardObject>[layerCount];
+            LayerHidden = new bool[layerCount];
+            for (int i = 0; i < layerCount; i++)
+            {
+                LayerElements[i] = new List<StoryboardObject>();
+                LayerSamples[i] = new List<StoryboardObject>();
+                LayerHidden[i] = true;
+            }
+            ForegroundLayer = new SpriteManager3(true);
+            OverlayLayer = new SpriteManager3(true);
+            ForegroundLayer.AddSprite(ColourSprite);
+            OverlayLayer.AddSprite(topLetterbox);
+            OverlayLayer.AddSprite(bottomLetterbox);
+        }
+        else
+        {
+            foreach (StoryboardObject element in AllElements.ToArray())
+            {
+                if (element.Persistent)
+                    continue;
+                RemoveElement(element);
+                if (element.Kind == ElementKind.Sample)
+                {
+                    LayerSamples[(int)element.Layer].Remove(element);
+                    AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(((StoryboardSample)element).SampleSource);
+                }
+            }
+        }
+        MaxEndTime = 0;
+        MinStartTime = 0;
+        HasLayerContent = false;
+        loadIndex = 0;
+        isFailing = false;
+        isFirstFailToggle = true;
+    }
+
+    public void Dispose()
+    {
+        foreach (StoryboardSample sample in Samples)
+            AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(sample.SampleSource);
+        ForegroundLayer.Dispose();
+        OverlayLayer.Dispose();
+        if (Instance == this)
+            Instance = null;
+    }
 }

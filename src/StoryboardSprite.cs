@@ -16,7 +16,7 @@ internal class StoryboardSprite : StoryboardObject {
         Kind = ElementKind.Sprite;
         // Replace drops every occurrence of the session path prefix joined with the rx value, so
         // FilePath keeps only what follows it.
-        FilePath = path.Replace(BeatmapLibrary.SessionState.PathPrefix + Module1.rx<string>(278622316), "");
+        FilePath = path.Replace(BeatmapLibrary.SelectedBeatmapEntry.Folder + Module1.rx<string>(278622316), "");
     }
 
     internal StoryboardSprite(string path, Vector2 position, Anchor origin, StoryLayer layer) : this(path, position, origin, layer, false) { }

@@ -29,6 +29,10 @@ internal class StoryboardVideo : StoryboardObject {
         StartTime = time;
     }
 
+    internal override void SetEndTime(int time) {
+        EndTime = time;
+    }
+
     internal override StoryboardObject Clone() {
         // The copy shares the same video element.
         return new StoryboardVideo(Target, FilePath, StartTime);

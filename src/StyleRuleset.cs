@@ -34,7 +34,7 @@ internal class StyleRuleset : AiModRuleset
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected override void RunLengthChecks(List<HitObject> hitObjects)
+    protected override void RunChecks(List<HitObject> hitObjects)
     {
         for (int i = 0; i < hitObjects.Count; i++)
         {

@@ -285,7 +285,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	/// of their body and arrow. After that, the drum side flashes for whichever input flags are
 	/// set.
 	/// </summary>
-	internal override void VUq3mxx_lfey1clpY5jWGRE(HitObject a)
+	internal override void OnScoreUpdated(HitObject a)
 	{
 		TaikoLargeHit largeHit = a as TaikoLargeHit;
 		DrumRollObject drumRoll = a as DrumRollObject;
@@ -314,13 +314,13 @@ internal class TaikoGameplayScreen : GameplayObject
 			AnimatedSprite2 sprite = new AnimatedSprite2(bodyTexture, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by, true, a != null ? a.Colour : new Microsoft.Xna.Framework.Graphics.Color((byte)252, (byte)184, (byte)6));
 			sprite.scaleValue = a?.SpriteCollection[0].scaleValue ?? 0.7f;
 			Skin.AddSprite(sprite);
-			sprite.InitialPosition.X = GameHost.adf(GameplayClock.huz);
+			sprite.InitialPosition.X = GameHost.ScreenToFieldX(GameplayClock.huz);
 			sprite.Lifetime = 169;
 			flyingNotes.Add(sprite);
 			// The arrow sits 0.0001 deeper than the body so the pair always layers the same way.
 			sprite = new AnimatedSprite2(arrowTexture, FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Audio, BarLinePlayfield.CentrePosition, by + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 			sprite.scaleValue = a?.SpriteCollection[0].scaleValue ?? 0.7f;
-			sprite.InitialPosition.X = GameHost.adf(GameplayClock.huz);
+			sprite.InitialPosition.X = GameHost.ScreenToFieldX(GameplayClock.huz);
 			sprite.Lifetime = 169;
 			Skin.AddSprite(sprite);
 			flyingNotes.Add(sprite);
@@ -402,7 +402,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		// The scale is inversely proportional to the number of TaikoLargeHit objects. For example,
 		// 500 of them with a rate of 0.75 give 200 / (0.36·500·0.75) ≈ 1.48.
-		HitScale = 200.0 / (0.36 * (double)Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderNotDrum ?? (TaikoGameplayScreen.DelegateCache.IsSliderNotDrum = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsSliderSwell))).Count * BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.dni, 0.5, 0.75, 0.9800000190734863));
+		HitScale = 200.0 / (0.36 * (double)Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsSliderNotDrum ?? (TaikoGameplayScreen.DelegateCache.IsSliderNotDrum = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsSliderSwell))).Count * BeatmapLibrary.ComputeApproachRate(BeatmapLibrary.SelectedBeatmapEntry.OverallDifficulty, 0.5, 0.75, 0.9800000190734863));
 		BonusScale = 0.0;
 		// Everything except drum rolls counts toward the maximum combo.
 		MaxCombo = Beatmap.HitObjects.FindAll(TaikoGameplayScreen.DelegateCache.IsNonSliderNote ?? (TaikoGameplayScreen.DelegateCache.IsNonSliderNote = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsNotSpinner))).Count;
@@ -425,7 +425,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		return false;
 	}
 
-	internal override void __nabfafab3960d6ed45bbde96a()
+	internal override void OnPassed()
 	{
 		Score.Passed = GameplayClock.CurrentValue > 100.0;
 		if (!Score.Passed && !ModFlags.ContainsFlag(Score.EnabledMods, osu_common.Mods.NoFail | osu_common.Mods.Relax) && !GameHost.IsTestMode)
@@ -435,7 +435,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		else
 		{
 			mascot.eso(ScoreStatus.Clear, true);
-			base.__nabfafab3960d6ed45bbde96a();
+			base.OnPassed();
 		}
 	}
 
@@ -461,13 +461,13 @@ internal class TaikoGameplayScreen : GameplayObject
 		return false;
 	}
 
-	internal override void __n12bcad1d6c37bfde48a409a8()
+	internal override void UpdateFlashlight()
 	{
 		if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, osu_common.Mods.Flashlight))
 		{
 			OverlaySprite.Position = new Microsoft.Xna.Framework.Vector2(208f, 208f);
 		}
-		base.__n12bcad1d6c37bfde48a409a8();
+		base.UpdateFlashlight();
 	}
 
 	internal override bool HasFullHealth
@@ -483,10 +483,10 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 	}
 
-	internal override void __n0285bca7f1e4b18a8df1adbe()
+	internal override void Initialize()
 	{
 		InputState.bht = true;
-		base.__n0285bca7f1e4b18a8df1adbe();
+		base.Initialize();
 		// This runs after the base call. It finds the first object whose Type has bit 1 set. The
 		// result stays null when there is none, and HandlePause accepts a null.
 		firstHitCircle = Beatmap.HitObjects.Find(TaikoGameplayScreen.DelegateCache.IsFirstSwell ?? (TaikoGameplayScreen.DelegateCache.IsFirstSwell = new System.Predicate<HitObject>(TaikoGameplayScreen.DelegateCache.Instance.IsDrumHit)));
@@ -531,7 +531,7 @@ internal class TaikoGameplayScreen : GameplayObject
 	{
 		// layerSprite is reassigned several times. Only the one created at the later assignment
 		// stays referenced, and that is the sprite OnIntroStart retextures.
-		Beatmap.SpriteManager.Kasged6C0Ulp0HVK3RygRsuHlVGtBCOkLYuyLbCN91pd = false;
+		Beatmap.SpriteManager.HoldSprites = false;
 		mascot = new MascotSprite();
 		mascot.__n249e5513a4f2e8cff5c7075a();
 		mascot.DPhlJlYIUx506mvCdMtYjBo = new Microsoft.Xna.Framework.Vector2(0f, 160f);
@@ -588,14 +588,14 @@ internal class TaikoGameplayScreen : GameplayObject
 		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
-		if (!Controller.Camera.cyg)
+		if (!Controller.Camera.HasLayerContent)
 		{
 			// The view starts at y = 135, which matches PlayfieldOffsetY, and its 345-pixel height
 			// reaches down to 480.
-			Controller.Camera.cxz.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
-			Controller.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
+			Controller.Camera.ForegroundLayer.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
+			Controller.Camera.OverlayLayer.SetViewRect(new Microsoft.Xna.Framework.Rectangle(0, 135, 640, 345));
 		}
-		if (!Controller.Camera.cyg || Controller.Camera.cxz.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV + Controller.Camera.AlqsF0Adyvljsj90wQoVTmhAFd88lyideUBq7mFfRr2J.miGOrZm7TUSZ6upeadrFs9qWfXb9_vyW0MT97iXXF3iV < 10)
+		if (!Controller.Camera.HasLayerContent || Controller.Camera.ForegroundLayer.TotalCount + Controller.Camera.OverlayLayer.TotalCount < 10)
 		{
 			scrollingSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.ry<string>(-624225635), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Audio, new Microsoft.Xna.Framework.Vector2(0f, 0f), 0f, false, Microsoft.Xna.Framework.Graphics.Color.White);
 			Controller.ComboLayer.AddSprite(scrollingSprite);
@@ -620,7 +620,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		// default(HitResult) is skipped; any other result reports whether it was a hit.
 		if (a != default(HitResult))
 		{
-			Controller.eot(a != HitResult.Miss);
+			Controller.SetStarted(a != HitResult.Miss);
 		}
 		base.ApplyJudgement(a, b);
 	}

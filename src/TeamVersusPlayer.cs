@@ -124,8 +124,8 @@ internal class TeamVersusPlayer : RoomStateBase {
             NotificationManager.OnLayoutChanged(null, null);
             return;
         }
-        Room.Health.neGqOBZbsY9Ue64BMOEp_3E.TFzxmEjVfF_8yv8Gchv1EmvvzaJhXPCIu08WpOxrNB1U(0);
-        Room.nokAETbv3vGmimVfL9RHpmQ3eqUDwyBNzkDFWBQumdXQ();
+        Room.Health.GameplayClock.SetCurrent(0);
+        Room.Fail();
     }
 
     internal override ScoreColumn CreateSlotPanel() {
@@ -197,7 +197,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                 }
             }
         }
-        Room.Health.ert.__n8122fe87a70d722c7dc597c4(teamScore.TotalScore);
+        Room.Health.Hud.SetTargetCount(teamScore.TotalScore);
     }
 
     private void AdjustCircleHit(HitResult result) {
@@ -548,7 +548,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                 // index equals the slot number.
                 Room.ekk.Add(null);
             } else {
-                var player = new SlotPlayer(slot, MultiplayerRoom2.eki.fir[slot], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[slot]);
+                var player = new PlayerSlot2(slot, MultiplayerRoom2.eki.slots[slot], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[slot]);
                 Room.ekk.Add(player);
                 GameplayComponent.GameContext.AddItem(player);
             }
@@ -558,7 +558,7 @@ internal class TeamVersusPlayer : RoomStateBase {
             GameplayComponent.GameContext.SetFocusedItem(Room.ModeWatcher);
         } else {
             // Reported when the local slot has no entry.
-            BanchoClient.SendMessage(new System.Exception(Module1.rw<string>(959966326)), GameHost.LocalUser.bel.ToString());
+            BanchoClient.SendMessage(new System.Exception(Module1.rw<string>(959966326)), GameHost.LocalUser.UserId.ToString());
         }
         slotDisplay.ezh(null);
         GameplayComponent.GameContext.LayoutItems(false);

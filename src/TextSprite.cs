@@ -56,6 +56,11 @@ internal class TextSprite : AnimatedSprite2
     internal Color BackgroundColour = Color.TransparentBlack;
 
     /// <summary>
+    /// The background while Mode is 1 (hovered), when it has any alpha.
+    /// </summary>
+    internal Color HoverColour = Color.TransparentBlack;
+
+    /// <summary>
     /// Draws a soft shadow below the background box.
     /// </summary>
     internal bool BackgroundShadow;
@@ -297,9 +302,10 @@ internal class TextSprite : AnimatedSprite2
                             graphics.FillRectangle(shadow, 2, 2, width, height);
                         }
                     }
-                    if (DrawBackground || BackgroundColour.A > 0)
+                    Color backgroundColour = Mode == 1 && HoverColour.A > 0 ? HoverColour : BackgroundColour;
+                    if (DrawBackground || backgroundColour.A > 0)
                     {
-                        using (SolidBrush background = new SolidBrush(ToDrawing(BackgroundColour)))
+                        using (SolidBrush background = new SolidBrush(ToDrawing(backgroundColour)))
                         {
                             graphics.FillRectangle(background, 0, 0, width, height);
                         }
@@ -377,6 +383,7 @@ internal class TextSprite : AnimatedSprite2
         clone.Mode = Mode;
         clone.DrawBackground = DrawBackground;
         clone.BackgroundColour = BackgroundColour;
+        clone.HoverColour = HoverColour;
         clone.BackgroundShadow = BackgroundShadow;
         clone.BorderWidth = BorderWidth;
         clone.BorderColour = BorderColour;

@@ -154,10 +154,10 @@ internal class TimingEditorScreen : ScreenBase
     /// </summary>
     internal void NudgeSelectedBeats(int beats)
     {
-        if (Session.Selection.Items.Count > 0)
+        if (Session.Selection.SelectedObjects.Count > 0)
         {
-            double step = AudioEngine.BeatLengthAt(Session.Selection.Items[0].StartTime, false) / (double)Session.SavedRate;
-            foreach (HitObject hitObject in Session.Selection.Items)
+            double step = AudioEngine.BeatLengthAt(Session.Selection.SelectedObjects[0].StartTime, false) / (double)Session.SavedRate;
+            foreach (HitObject hitObject in Session.Selection.SelectedObjects)
             {
                 hitObject.SetStartTime(SnapTimeToGrid((int)hitObject.StartTime) + (int)((double)beats * step));
             }
@@ -528,12 +528,12 @@ internal class TimingEditorScreen : ScreenBase
         if (AudioEngine.BeatTimingIndex != lastTimingIndex)
         {
             lastTimingIndex = AudioEngine.BeatTimingIndex;
-            GameHost.EditorMenu.SetTimeSignature(AudioEngine.CurrentTimeSignature);
+            GameHost.EditorMenu.SetPatternChecks(AudioEngine.CurrentTimeSignature);
         }
     }
     
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void CopyTimingPoints()
+    internal override void OnCopy()
     {
         StringBuilder text = new StringBuilder();
         int index = 0;
@@ -845,7 +845,7 @@ internal class TimingEditorScreen : ScreenBase
         {
             if (point.Offset >= Session.WindowStart && point.Offset <= Session.WindowEnd)
             {
-                float position = Session.TimeToPosition(point.Offset) - 4f;
+                float position = Session.TimeToTimelineX(point.Offset) - 4f;
                 // Markers fade out within 40 px of either end of the visible strip. For example,
                 // 20 px from an edge gives alpha 127.
                 byte alpha = (byte)Math.Min(255.0, 255.0 * (double)(Math.Max(0f, Math.Min(position - Session.TickSpacing, Session.DefaultBeatLength - (position - Session.TickSpacing))) / 40.0));
@@ -897,8 +897,8 @@ internal class TimingEditorScreen : ScreenBase
             Session.ZoomFactor *= 0.4f;
         }
         zoomApplied = true;
-        Session.Notes.Foreground.ViewOrigin = new Vector2(0f, -13f);
-        Session.Notes.Background.ViewOrigin = new Vector2(0f, -13f);
+        Session.Notes.OverlayLayer.ViewOrigin = new Vector2(0f, -13f);
+        Session.Notes.ForegroundLayer.ViewOrigin = new Vector2(0f, -13f);
         base.Resume();
     }
     
@@ -1332,7 +1332,7 @@ internal class TimingEditorScreen : ScreenBase
             return;
         }
         AudioEngine.CurrentTimeSignature = signature;
-        GameHost.EditorMenu.SetTimeSignature(signature);
+        GameHost.EditorMenu.SetPatternChecks(signature);
     }
 
     internal void ResetSliderSpeeds()

@@ -113,6 +113,11 @@ internal class ToggleButton
             spriteManager.AddSpriteList(Items);
     }
 
+    /// <summary>
+    /// Set when the toggle must stay on whatever else says.
+    /// </summary>
+    internal bool Forced;
+
     internal bool IsOn
     {
         get { return isOn; }
@@ -150,8 +155,15 @@ internal class ToggleButton
         get { return Items.Exists(i => i.IsFinished); }
     }
 
+    /// <summary>
+    /// The skin sample played when a click toggles the button; none when null.
+    /// </summary>
+    internal string SoundName;
+
     private void toggle(object sender, EventArgs e)
     {
+        if (!string.IsNullOrEmpty(SoundName))
+            AudioEngine.PlaySample(AudioEngine.GetSample(SoundName));
         SetToggleState(!IsOn);
     }
 

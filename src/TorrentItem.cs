@@ -11,7 +11,7 @@ class TorrentItem
 
     internal double Progress;
 
-    internal int DownloadRate;
+    internal int DownloadSpeed;
     internal int Peers;
 
     internal long Downloaded;

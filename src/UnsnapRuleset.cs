@@ -38,7 +38,7 @@ internal class UnsnapRuleset : AiModRuleset
     {
     }
 
-    protected override void CheckObjects(List<HitObject> hitObjects)
+    protected override void RunChecks(List<HitObject> hitObjects)
     {
         CheckUnsnappedObjects(hitObjects);
     }
@@ -65,8 +65,8 @@ internal class UnsnapRuleset : AiModRuleset
 
     private bool IsUnsnapped(HitObject currentObject)
     {
-        int eighthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.SnapTime(currentObject.StartTime, 8, currentObject.StartTime);
-        int sixthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.SnapTime(currentObject.StartTime, 6, currentObject.StartTime);
+        int eighthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.GetNearestGridTime(currentObject.StartTime, 8, currentObject.StartTime);
+        int sixthSnapTime = BeatmapEditorHost.Instance.ObjectToolPanel.GetNearestGridTime(currentObject.StartTime, 6, currentObject.StartTime);
         // An object counts as snapped within 1 ms either way. Example: a start of 1001 with a
         // divisor-8 snap at 1000 passes.
         bool isSnapped = Math.Abs(eighthSnapTime - currentObject.StartTime) <= 1 || !(Math.Abs(sixthSnapTime - currentObject.StartTime) > 1);

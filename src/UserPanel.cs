@@ -337,6 +337,11 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 
 	internal int BeatmapId;
 
+	/// <summary>
+	/// The set of the beatmap the user is on; 0 when not known.
+	/// </summary>
+	internal int BeatmapSetId;
+
 	internal bool IsFriend = false;
 
 	internal Mods CurrentMods;
@@ -346,6 +351,11 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 	internal int UserId;
 
 	internal bool IsLoaded = false;
+
+	/// <summary>
+	/// False while another screen (the results) shows the panel's sprites among its own.
+	/// </summary>
+	internal bool Detached = true;
 
 	internal string SafeUsername;
 
@@ -1076,7 +1086,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			{
 				return SkinManager.LoadTexture("Dynamic/catchthebeatsmall");
 			}
-			if (playMode == PlayModes.Mania)
+			if (playMode == PlayModes.OsuMania)
 			{
 				return SkinManager.LoadTexture("Dynamic/maniasmall");
 			}

@@ -204,7 +204,7 @@ internal static class SpectatorManager
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void StartSpectating(UserPanel user)
     {
-        if (MultiplayerLobbyComponent.MatchState != MatchStates.None)
+        if (MultiplayerLobbyComponent.MatchState != MultiplayerState.NotJoined)
         {
             NotificationManager.ShowNotification("User watching unsupported until osu!pixels v5.", Color.Tomato, 3000);
             return;

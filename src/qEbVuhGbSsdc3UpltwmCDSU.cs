@@ -23,13 +23,13 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             {
                 try
                 {
-                    File.Delete(AzGedpXy0ahR5ZsastKusNE.mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu);
+                    File.Delete(owner.mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu);
                 }
                 catch { }
             }
 
             // The overlay is shown only when eventArgs is null.
-            AzGedpXy0ahR5ZsastKusNE.SetOverlayVisible(eventArgs == null);
+            owner.SetOverlayVisible(eventArgs == null);
         }
     }
 }
@@ -70,7 +70,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
         messageTicker = new MessageTicker(Module1.ry<string>(1204956655));
 
         if (GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT != null)
-            GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT.nUgfvF0YSq9MKN8AYqjd4glzFj0LLPemSmY7W3jPPusU();
+            GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT.DisposeBeatmapSearch();
     }
 
     protected override void Dispose(bool disposing)
@@ -142,7 +142,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
         }
 
         // This routes scan progress to the ticker. Every exit path below must unsubscribe it.
-        BeatmapLibrary.BEBath5x71Bh54xy1YJjULWwUf_LRi5buUUZXruse1hW += messageTicker.ShowMessage;
+        BeatmapLibrary.StatusChanged += messageTicker.ShowMessage;
 
         // Only a pending import with confirmation requested on a library of more than 1000
         // beatmaps prompts the player.
@@ -169,16 +169,16 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
             if (!result)
             {
                 GameHost.Scheduler.Add(ExitImport);
-                BeatmapLibrary.BEBath5x71Bh54xy1YJjULWwUf_LRi5buUUZXruse1hW -= messageTicker.ShowMessage;
+                BeatmapLibrary.StatusChanged -= messageTicker.ShowMessage;
 
                 return;
             }
         }
 
 
-        BeatmapLibrary.ynWS1CtaygHSlCfwhRvCDXnTotZEl9MAOEU2B2kK_oX_(pendingImport);
+        BeatmapLibrary.ProcessChanges(pendingImport);
 
-        BeatmapLibrary.BEBath5x71Bh54xy1YJjULWwUf_LRi5buUUZXruse1hW -= messageTicker.ShowMessage;
+        BeatmapLibrary.StatusChanged -= messageTicker.ShowMessage;
         if (oldFileCount >= 0)
             BeatmapLibrary.BeatmapCount = oldFileCount;
 

@@ -3,11 +3,13 @@ using osu_common.Helpers;
 namespace osu_common.Bancho.Objects
 {
     /// <summary>
-    /// A chat channel. Wire format: Name.
+    /// A chat channel. Wire format: Name, Topic, UserCount.
     /// </summary>
     internal class bChannel : bSerializable
     {
         internal string Name;
+        internal string Topic;
+        internal int UserCount;
 
         internal bChannel()
         {
@@ -21,11 +23,15 @@ namespace osu_common.Bancho.Objects
         public void ReadFromStream(SerializationReader sr)
         {
             Name = sr.ReadString();
+            Topic = sr.ReadString();
+            UserCount = sr.ReadInt32();
         }
 
         public void WriteToStream(SerializationWriter sw)
         {
             sw.Write(Name);
+            sw.Write(Topic);
+            sw.Write(UserCount);
         }
     }
 }

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu.Input;
+using osu_common.Bancho.Objects;
+
+/// <summary>
+/// The rules of the catching mode: a catcher at the bottom of the field moves left and right with
+/// the mode's keys (faster while dashing) and catches the objects as they fall. An object is
+/// caught when it reaches the catcher's height within half the catcher's width of its centre.
+/// </summary>
+internal class ModeBaseC : GameplayObject
+{
+    /// <summary>
+    /// The catcher's height on the 512x384 field.
+    /// </summary>
+    internal const float CatcherY = 340f;
+
+    /// <summary>
+    /// Field units a millisecond, walking and dashing.
+    /// </summary>
+    internal const float WalkSpeed = 0.5f;
+    internal const float DashSpeed = 1f;
+
+    /// <summary>
+    /// The catcher's width at circle size 0; bigger circles make it narrower.
+    /// </summary>
+    private const float BaseCatcherWidth = 106.75f;
+
+    internal float CatcherX = 256f;
+
+    private AnimatedSprite2 catcher;
+    private int lastFrameTime;
+
+    internal ModeBaseC(GameplayComponent gameMode)
+        : base(gameMode)
+    {
+    }
+
+    /// <summary>
+    /// Half the catcher's width: how far from its centre an object can land and be caught.
+    /// </summary>
+    internal float CatchRange
+    {
+        get
+        {
+            return BaseCatcherWidth * (1f - 0.7f * (BeatmapLibrary.SelectedBeatmapEntry.CircleSize - 5f) / 5f) / 2f;
+        }
+    }
+
+    internal override Vector2 CursorOffset
+    {
+        get
+        {
+            return new Vector2(CatcherX, CatcherY);
+        }
+    }
+
+    internal override BeatmapData CreateBeatmapData()
+    {
+        return new BeatmapData();
+    }
+
+    internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    {
+        catcher = new AnimatedSprite2(SkinManager.LoadTexture("fruit-catcher-idle", true, false, true, osu_common.SkinSource.All), FieldType.Gamefield512x384, Anchor.TopCentre, RestartTarget.Audio, new Vector2(CatcherX, CatcherY), 0.9f, true, Color.White);
+        Beatmap.SpriteManager.AddSprite(catcher);
+        lastFrameTime = Clock<int>.Read(AudioEngine.CurrentTime);
+        base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+    }
+
+    /// <summary>
+    /// Catching needs no click: the catcher is moved by the keys each frame, and objects are
+    /// judged as they reach it.
+    /// </summary>
+    internal override bool IsClickHeld()
+    {
+        return false;
+    }
+
+    internal override void OnBeforeFrame()
+    {
+        int time = Clock<int>.Read(AudioEngine.CurrentTime);
+        int elapsed = Math.Max(0, time - lastFrameTime);
+        lastFrameTime = time;
+
+        if (!InputState.ReplayMode && !GameplayComponent.IsAudioReset)
+        {
+            float speed = KeyboardHandler.IsKeyDown(KeyBindings.GetKey(Bindings.FruitsDash)) ? DashSpeed : WalkSpeed;
+            if (KeyboardHandler.IsKeyDown(KeyBindings.GetKey(Bindings.FruitsLeft)))
+                CatcherX -= speed * elapsed;
+            if (KeyboardHandler.IsKeyDown(KeyBindings.GetKey(Bindings.FruitsRight)))
+                CatcherX += speed * elapsed;
+            CatcherX = MathHelper.Clamp(CatcherX, 0f, 512f);
+        }
+        if (catcher != null)
+            catcher.Position = new Vector2(CatcherX, CatcherY);
+
+        foreach (HitObject hitObject in Beatmap.HitObjects)
+        {
+            if (hitObject.isHitFinished || hitObject.StartTime > time)
+                continue;
+            if (hitObject.StartTime < time - elapsed - BeatmapData.HitWindowMiss)
+                continue;
+            ApplyJudgement(IsCaught(hitObject.Position.X, CatcherX, CatchRange) ? HitResult.Hit300 : HitResult.Miss, hitObject);
+            hitObject.isHitFinished = true;
+        }
+        base.OnBeforeFrame();
+    }
+
+    /// <summary>
+    /// An object falling at x is caught by a catcher at catcherX when it lands within range of the
+    /// catcher's centre.
+    /// </summary>
+    internal static bool IsCaught(float x, float catcherX, float range)
+    {
+        return Math.Abs(x - catcherX) <= range;
+    }
+
+    /// <summary>
+    /// Automatic play: the catcher walks (or dashes, when walking is too slow) to where each
+    /// object will land.
+    /// </summary>
+    internal override void LoadContent()
+    {
+        List<bReplayFrame> frames = new List<bReplayFrame>();
+        InputState.ReplayScore.ReplayFrames = frames;
+        float x = 256f;
+        int time = -100000;
+        frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));
+        foreach (HitObject hitObject in Beatmap.HitObjects)
+        {
+            float distance = Math.Abs(hitObject.Position.X - x);
+            int available = Math.Max(1, hitObject.StartTime - time);
+            pButtonState dash = distance / available > WalkSpeed ? pButtonState.Right1 : pButtonState.None;
+            float speed = dash == pButtonState.None ? WalkSpeed : DashSpeed;
+            int moveStart = Math.Max(time, hitObject.StartTime - (int)Math.Ceiling(distance / speed));
+            frames.Add(new bReplayFrame(moveStart, x, CatcherY, dash));
+            x = hitObject.Position.X;
+            time = hitObject.StartTime;
+            frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));
+        }
+    }
+}
