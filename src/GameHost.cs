@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -322,6 +323,7 @@ internal class GameHost : Game
             IsTestMode = false;
 
         CurrentMode = mode;
+        Logger.Log("Mode: " + mode);
         CurrentPreviewState = LoadingState.WaitingLoad;
         Usage = 100;
         firstPassPending = true;
@@ -1013,12 +1015,28 @@ internal class GameHost : Game
 
     internal static void OpenUrl(string url)
     {
-        Process.Start(url);
+        OpenWithSystem(url);
     }
 
     internal static void OpenFolder(string path)
     {
-        Process.Start(path);
+        OpenWithSystem(path);
+    }
+
+    /// <summary>
+    /// Hands an address or a folder to the system's browser or file manager; where the system has
+    /// none, it is only logged.
+    /// </summary>
+    private static void OpenWithSystem(string target)
+    {
+        try
+        {
+            Process.Start(target);
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            Logger.Log("Nothing to open " + target + " with");
+        }
     }
 
     /// <summary>
@@ -1132,6 +1150,10 @@ internal class GameHost : Game
         Scheduler.SetMainThread();
         mainWindow = (Form)Control.FromHandle(Window.Handle);
         ConfigManager.Load();
+        // The game's own folders: beatmaps, replays and package data, skins.
+        Directory.CreateDirectory("Songs");
+        Directory.CreateDirectory(Path.Combine("Data", "r"));
+        Directory.CreateDirectory("Skins");
 
         OverlaySpriteManager = new SpriteManager3(true);
         InfoSpriteManager = new SpriteManager3(true);
