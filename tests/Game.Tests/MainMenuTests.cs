@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework.Input;
+using osu_common;
+using Xunit;
+
+public class MainMenuTests
+{
+    [Fact]
+    public void TheMenusKeysLeadWhereTheirButtonsSay()
+    {
+        GameHost host = new GameHost(null);
+        List<GameMode> modes = new List<GameMode>();
+        SkinTexture missingArt = null;
+        // Started once the game clock runs, so that the menu's interactions have a time.
+        osu_common.Helpers.VoidDelegate start = null;
+        start = delegate
+        {
+            if (GameHost.Time == 0)
+            {
+                GameHost.Scheduler.Add(start);
+                return;
+            }
+            // A stored login lets the options open without the login dialog.
+            ConfigManager.Username = "tester";
+            ConfigManager.PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
+            missingArt = SkinManager.LoadTexture("no-such-art", true, false, false, SkinSource.All);
+
+            KeyboardHandler.OnKeyPressed.Raise(Keys.O, true); // wakes the idle menu
+            modes.Add(GameHost.CurrentMode);
+            GameHost.Scheduler.Add(delegate
+            {
+                KeyboardHandler.OnKeyPressed.Raise(Keys.O, true);
+                modes.Add(GameHost.CurrentMode);
+                KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true);
+                GameHost.Scheduler.Add(delegate
+                {
+                    modes.Add(GameHost.CurrentMode);
+                    host.Exit();
+                });
+            }, 100);
+        };
+        GameHost.Scheduler.Add(start);
+        host.Run();
+
+        Assert.Equal(new[] { GameMode.Menu, GameMode.Options, GameMode.Menu }, modes.ToArray());
+        Assert.NotNull(missingArt);
+        Assert.Equal(1, missingArt.Width);
+    }
+
+    [Fact]
+    public void TransformationsInterpolateOverTheirTime()
+    {
+        Assert.Equal(0f, SpriteManager3.InterpolateFloat(0, 1, 100, 100, 300, FadeDirection.None));
+        Assert.Equal(0.5f, SpriteManager3.InterpolateFloat(0, 1, 200, 100, 300, FadeDirection.None), 3);
+        Assert.Equal(1f, SpriteManager3.InterpolateFloat(0, 1, 300, 100, 300, FadeDirection.None), 3);
+        Assert.True(SpriteManager3.InterpolateFloat(0, 1, 200, 100, 300, FadeDirection.In) !=
+                    SpriteManager3.InterpolateFloat(0, 1, 200, 100, 300, FadeDirection.None));
+    }
+
+    [Fact]
+    public void TheConfigurationIsReadAndWrittenBack()
+    {
+        string path = Path.GetTempFileName();
+        string saved = ConfigManager.File.Path;
+        try
+        {
+            File.WriteAllText(path, "VolumeMaster = 33\nSomethingUnknown = kept\n");
+            ConfigManager.File.Path = path;
+            ConfigManager.Load();
+            Assert.Equal(33, ConfigManager.VolumeMaster);
+
+            ConfigManager.VolumeMaster = 44;
+            ConfigManager.Save();
+            string text = File.ReadAllText(path);
+            Assert.Contains("VolumeMaster = 44", text);
+            Assert.Contains("SomethingUnknown = kept", text);
+        }
+        finally
+        {
+            ConfigManager.File.Path = saved;
+            File.Delete(path);
+        }
+    }
+}
