@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 /// <summary>
 /// The drum-mode mascot: an animation per mood (idle, kiai, fail, clear) from the skin's
-/// pippidon frames, drawn by a sprite manager of its own (btm). A mood set for one go plays once
+/// mascot frames, drawn by a sprite manager of its own (btm). A mood set for one go plays once
 /// and then the previous mood comes back.
 /// </summary>
 internal class MascotSprite : IDisposable
@@ -96,15 +96,15 @@ internal class MascotSprite : IDisposable
         switch (status)
         {
             case ScoreStatus.Kiai:
-                return "pippidonkiai";
+                return "mascot-kiai";
             case ScoreStatus.Fail:
             case ScoreStatus.Lose:
-                return "pippidonfail";
+                return "mascot-fail";
             case ScoreStatus.Clear:
             case ScoreStatus.Win:
-                return "pippidonclear";
+                return "mascot-clear";
             default:
-                return "pippidonidle";
+                return "mascot-idle";
         }
     }
 
