@@ -46,15 +46,16 @@ public class OnlineTests
     }
 
     [Fact]
-    public void TheClientLogsInSeesAnotherUserAndHandlesARefusal()
+    public void TheClientLogsInSeesAnotherUserReconnectsAndHandlesARefusal()
     {
         int port = FreePort();
-        Process server = Process.Start(new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false });
+        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false };
+        Process server = Process.Start(start);
         TcpClient other = null;
         try
         {
             GameHost host = new GameHost(null);
-            bool sawOther = false, refused = false;
+            bool sawOther = false, dropped = false, reconnected = false, refused = false;
             EventHandler onLogin = (sender, e) => { if (!(bool)sender) refused = true; };
             BanchoClient._B0iwf8VmswclQ5POpCm9d8 += onLogin;
             Stopwatch clock = Stopwatch.StartNew();
@@ -73,11 +74,22 @@ public class OnlineTests
                 else if (!sawOther && BanchoClient.IsConnected && BanchoClient.GetUser("second") != null)
                 {
                     sawOther = true;
+                    server.Kill();
+                    server.WaitForExit();
+                }
+                else if (sawOther && !dropped && !BanchoClient.IsConnected)
+                {
+                    dropped = true;
+                    server = Process.Start(start);
+                }
+                else if (dropped && !reconnected && BanchoClient.IsConnected)
+                {
+                    reconnected = true;
                     // The server keeps the first password a name used; another one is refused.
                     ConfigManager.PasswordHash = "e4d909c290d0fb1ca068ffaddf22cbd0";
                     BanchoClient.alw(true);
                 }
-                if (refused || clock.ElapsedMilliseconds > 20000)
+                if (refused || clock.ElapsedMilliseconds > 40000)
                 {
                     host.Exit();
                     return;
@@ -89,6 +101,7 @@ public class OnlineTests
             BanchoClient._B0iwf8VmswclQ5POpCm9d8 -= onLogin;
 
             Assert.True(sawOther);
+            Assert.True(reconnected);
             Assert.True(refused);
             Assert.False(BanchoClient.IsConnected);
         }
@@ -99,7 +112,8 @@ public class OnlineTests
             ConfigManager.ServerPort = 13381;
             if (other != null)
                 other.Close();
-            server.Kill();
+            if (!server.HasExited)
+                server.Kill();
             server.WaitForExit();
         }
     }
