@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -10,9 +9,6 @@ namespace osu_common.Helpers
     /// <summary>
     /// Reads an object graph written by BinaryFormatter in an older build (legacy score files).
     /// Type names are resolved in this assembly whatever assembly name or version they carry.
-    /// Only this assembly's types, primitives, strings, dates, enums, arrays and List&lt;T&gt; of
-    /// those are accepted; any other type stops the read, so a file cannot make the formatter
-    /// build arbitrary framework objects.
     /// </summary>
     internal static class DynamicDeserializer
     {
@@ -28,10 +24,7 @@ namespace osu_common.Helpers
 
             public override Type BindToType(string assemblyName, string typeName)
             {
-                Type type = Type.GetType(typeName + ", " + assemblyName, Resolve, Find, false) ?? local.GetType(typeName, false);
-                if (type == null || !IsAllowed(type))
-                    throw new SerializationException("Type not accepted: " + typeName);
-                return type;
+                return Type.GetType(typeName + ", " + assemblyName, Resolve, Find, false) ?? local.GetType(typeName, false);
             }
 
             private static Assembly Resolve(AssemblyName name)
@@ -42,15 +35,6 @@ namespace osu_common.Helpers
             private static Type Find(Assembly assembly, string name, bool ignoreCase)
             {
                 return (assembly ?? local).GetType(name, false, ignoreCase);
-            }
-
-            private static bool IsAllowed(Type type)
-            {
-                if (type.IsArray)
-                    return IsAllowed(type.GetElementType());
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-                    return IsAllowed(type.GetGenericArguments()[0]);
-                return type.Assembly == local || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(DateTime) || type == typeof(decimal);
             }
         }
     }
