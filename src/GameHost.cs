@@ -54,6 +54,9 @@ internal class GameHost : Game
     internal GameHost(string commands)
     {
         Instance = this;
+        // A new game has no screen yet, whatever an earlier one in this process left.
+        CurrentMode = GameMode.Unknown;
+        RunningComponent = null;
         // Under Mono, two threads that open their first windows at the same time crash Windows
         // Forms: when the program runs from its own start, the game's window waits for the splash
         // window that Launcher opens on a thread of its own.
@@ -1202,6 +1205,9 @@ internal class GameHost : Game
     protected override void UnloadContent()
     {
         ConfigManager.Save();
+        // The last screen ends with the game, and lets go of the input it listens to.
+        if (RunningComponent != null)
+            RunningComponent.Dispose();
         base.UnloadContent();
     }
 

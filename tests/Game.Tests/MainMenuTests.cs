@@ -12,11 +12,13 @@ public class MainMenuTests
         GameHost host = new GameHost(null);
         List<GameMode> modes = new List<GameMode>();
         SkinTexture missingArt = null;
-        // Started once the game clock runs, so that the menu's interactions have a time.
+        // Started once the menu has run a few frames and the game clock runs, so that the menu's
+        // interactions have a time.
+        int frames = 0;
         osu_common.Helpers.VoidDelegate start = null;
         start = delegate
         {
-            if (GameHost.Time == 0)
+            if (++frames < 30 || GameHost.Time == 0)
             {
                 GameHost.Scheduler.Add(start);
                 return;
@@ -24,6 +26,7 @@ public class MainMenuTests
             // A stored login lets the options open without the login dialog.
             ConfigManager.Username = "tester";
             ConfigManager.PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
+            BanchoClient.als = false;
             missingArt = SkinManager.LoadTexture("no-such-art", true, false, false, SkinSource.All);
 
             KeyboardHandler.OnKeyPressed.Raise(Keys.O, true); // wakes the idle menu

@@ -107,14 +107,14 @@ public class OnlineTests
         }
         finally
         {
-            // As a new login in the dialog would: the client may try again.
-            BanchoClient.als = false;
-            ConfigManager.ServerPort = 13381;
             if (other != null)
                 other.Close();
             if (!server.HasExited)
                 server.Kill();
             server.WaitForExit();
+            // As a new login in the dialog would: the client may try again.
+            ConfigManager.ServerPort = 13381;
+            BanchoClient.als = false;
         }
     }
 }
