@@ -11,8 +11,8 @@ using osu_common;
 /// The loaded beatmap that play and the editor work on: its hit objects in time order, their
 /// combos, colours and stacking, the sprites they draw into, and the per-frame update that shows
 /// and judges them. Each mode derives its own kind (BarLinePlayfield, ManiaPlayfield, ...) and
-/// overrides the hooks below. BeatmapData.2.cs holds the values that follow from the difficulty
-/// settings, BeatmapData.3.cs the beatmap file reader and writer.
+/// overrides the hooks below. BeatmapData.Difficulty.cs holds the values that follow from the
+/// difficulty settings, BeatmapData.File.cs the beatmap file reader and writer.
 /// </summary>
 internal partial class BeatmapData : IDisposable
 {
