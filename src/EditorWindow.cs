@@ -26,20 +26,7 @@ internal class EditorWindow : BaseForm
         text.AppendLine(string.Format("Video: {0}", hasVideo ? "yes" : "no"));
         text.AppendLine(string.Format("Storyboard: {0}", hasStoryboard ? "yes" : "no"));
 
-        Label label = new Label();
-        label.Text = text.ToString();
-        label.Location = new Point(12, 12);
-        label.Size = new Size(316, 134);
-        Controls.Add(label);
-
-        Button closeButton = new Button();
-        closeButton.Text = "Close";
-        closeButton.DialogResult = DialogResult.OK;
-        closeButton.Location = new Point(253, 156);
-        closeButton.Click += delegate { Close(); };
-        Controls.Add(closeButton);
-        AcceptButton = closeButton;
-        CancelButton = closeButton;
+        AddReport(text.ToString());
 
         // The editor's dialogs block the game while open; this window gives the game back when it
         // closes, whether it was shown modal or not.

@@ -32,18 +32,6 @@ internal class InfoDialog : BaseForm
             text.AppendLine(string.Format("Samples: {0}", storyboard.Samples.Count));
         }
 
-        Label label = new Label();
-        label.Text = text.ToString();
-        label.Location = new Point(12, 12);
-        label.Size = new Size(236, 116);
-        Controls.Add(label);
-
-        Button closeButton = new Button();
-        closeButton.Text = "Close";
-        closeButton.DialogResult = DialogResult.OK;
-        closeButton.Location = new Point(173, 136);
-        Controls.Add(closeButton);
-        AcceptButton = closeButton;
-        CancelButton = closeButton;
+        AddReport(text.ToString());
     }
 }
