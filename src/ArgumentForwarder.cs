@@ -39,17 +39,7 @@ internal class ArgumentForwarder : MarshalByRefObject
 
     internal static bool IsListening()
     {
-        using (IpcChannelRegistration.CreateOrNull())
-        {
-            try
-            {
-                return Connect().Ping();
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
+        return TryCall(forwarder => forwarder.Ping());
     }
 
     /// <summary>
@@ -57,12 +47,23 @@ internal class ArgumentForwarder : MarshalByRefObject
     /// </summary>
     internal static bool MessageExistingInstance(string commands)
     {
+        return TryCall(forwarder =>
+        {
+            forwarder.Receive(commands);
+            return true;
+        });
+    }
+
+    /// <summary>
+    /// Calls the running copy over a client channel of this copy's own; false if none answered.
+    /// </summary>
+    private static bool TryCall(Func<ArgumentForwarder, bool> call)
+    {
         using (IpcChannelRegistration.CreateOrNull())
         {
             try
             {
-                Connect().Receive(commands);
-                return true;
+                return call(Connect());
             }
             catch (Exception)
             {
