@@ -30,6 +30,8 @@ internal static class AudioEngine
 
     private static string streamPath;
 
+    private static GCHandle trackPin;
+
     /// <summary>
     /// The track's position in milliseconds as RefreshPosition last read it: once a frame, and
     /// after every seek, pause or stop, so that the time stays the same within a frame.
@@ -303,9 +305,24 @@ internal static class AudioEngine
         }
         SuppressPreview = false;
         FreeStream();
-        if (path == null || !File.Exists(path))
+        int decoder;
+        if (entry.IsPackaged && path != null && entry.FileExists(entry.AudioFilename))
+        {
+            // A package's track is read into memory, which stays pinned while its stream lives.
+            byte[] data;
+            using (Stream source = entry.OpenFile(entry.AudioFilename))
+            using (MemoryStream copy = new MemoryStream())
+            {
+                source.CopyTo(copy);
+                data = copy.ToArray();
+            }
+            trackPin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            decoder = Bass.BASS_StreamCreateFile(trackPin.AddrOfPinnedObject(), 0, data.Length, BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
+        }
+        else if (path == null || !File.Exists(path))
             return;
-        int decoder = Bass.BASS_StreamCreateFile(path, 0, 0, BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
+        else
+            decoder = Bass.BASS_StreamCreateFile(path, 0, 0, BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
         if (decoder == 0)
             return;
         stream = BassFx.BASS_FX_TempoCreate(decoder, BASSFlag.BASS_FX_FREESOURCE);
@@ -344,6 +361,8 @@ internal static class AudioEngine
     {
         if (stream != 0)
             Bass.BASS_StreamFree(stream);
+        if (trackPin.IsAllocated)
+            trackPin.Free();
         stream = 0;
         streamPath = null;
         position = 0;

@@ -390,9 +390,6 @@ internal partial class BeatmapData : IDisposable
         }
         if (HitObjects.Count > 0)
             HitObjects[HitObjects.Count - 1].LastInCombo = true;
-        foreach (HitObject hitObject in HitObjects)
-            if (hitObject.LastInCombo)
-                hitObject.OnComboCountSet(hitObject.EndTime);
     }
 
     /// <summary>

@@ -307,14 +307,14 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         // value without "Songs\" is stored as given and still gets the prefix.
         get
         {
-            return @"Songs\" + folder;
+            return Path.Combine("Songs", folder);
         }
         set
         {
-            int index = value.IndexOf(@"Songs\");
+            int index = value.IndexOf("Songs" + Path.DirectorySeparatorChar);
             if (index >= 0)
             {
-                folder = value.Substring(index + @"Songs\".Length);
+                folder = value.Substring(index + "Songs".Length + 1);
                 return;
             }
 
@@ -413,7 +413,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         // Text that does not parse sets BeatmapSetId to 0.
         if (BeatmapSetId <= 0 && SubmissionStatus != SubmissionStatus.NotSubmitted)
         {
-            int start = Folder.LastIndexOf('\\');
+            int start = Folder.LastIndexOf(Path.DirectorySeparatorChar);
             if (start > 0)
             {
                 start++;
@@ -1025,10 +1025,10 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         get
         {
             if (!IsPackaged)
-                return Folder + @"\" + FileName;
+                return Folder + Path.DirectorySeparatorChar + FileName;
 
             if (ResourceFolder != null && IsEditing)
-                return ResourceFolder + @"\" + FileName;
+                return ResourceFolder + Path.DirectorySeparatorChar + FileName;
 
             return FileName;
         }
@@ -1421,7 +1421,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
         {
             // The map file is replaced by its ".bak" copy. Any failure is swallowed and leaves the
             // files as they were at that point.
-            string path = Folder + @"\" + FileName;
+            string path = Folder + Path.DirectorySeparatorChar + FileName;
             File.Delete(path);
             File.Move(path + ".bak", path);
 
@@ -1528,7 +1528,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     {
         if (MapPackage == null)
         {
-            fileName = Folder + @"\" + fileName;
+            fileName = Folder + Path.DirectorySeparatorChar + fileName;
             if (!File.Exists(fileName))
                 return null;
             return File.OpenRead(fileName);
@@ -1582,7 +1582,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     {
         // For example, Folder "Songs\123 X" exports to "Data\r\package_123 X.osz2", and the source
         // folder is removed.
-        osu_common.Libraries.Osz2.MapPackage package = ExportMapPackage(@"Data\r\package_" + Folder.Remove(0, Folder.LastIndexOf('\\') + 1) + ".osz2", true);
+        osu_common.Libraries.Osz2.MapPackage package = ExportMapPackage(@"Data\r\package_" + Path.GetFileName(Folder) + ".osz2", true);
         if (package != null)
             osu_common.Libraries.Osz2.Osz2Factory.CloseMapPackage(package);
     }
@@ -1683,7 +1683,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
             return;
         }
 
-        FileHelper.DeletePath(Folder + @"\" + fileName);
+        FileHelper.DeletePath(Folder + Path.DirectorySeparatorChar + fileName);
     }
 
     internal void UpdateHashFromFile()
@@ -1713,7 +1713,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     internal bool FileExists(string fileName)
     {
         if (MapPackage == null)
-            return File.Exists(Folder + @"\" + fileName);
+            return File.Exists(Folder + Path.DirectorySeparatorChar + fileName);
 
         return MapPackage.FileExists(fileName) || HasLocalFile(fileName);
     }
@@ -1834,7 +1834,7 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                         case ConflictPolicy.Ignore:
                             continue;
                         case ConflictPolicy.Ask:
-                            using (OverwriteDialog dialog = new OverwriteDialog(destination, (int)localFile.Length, localFile.LastWriteTime, Folder + @"\" + name, file.Length, file.ModifiedTime.ToLocalTime()))
+                            using (OverwriteDialog dialog = new OverwriteDialog(destination, (int)localFile.Length, localFile.LastWriteTime, Folder + Path.DirectorySeparatorChar + name, file.Length, file.ModifiedTime.ToLocalTime()))
                             {
                                 if (dialog.ShowDialog(GameHost.MainWindow) == System.Windows.Forms.DialogResult.Ignore)
                                     continue;

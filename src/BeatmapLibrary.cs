@@ -837,7 +837,7 @@ internal static partial class BeatmapLibrary
 		isInitialized = true;
 		// With the relative SongsFolder form, "Songs\x" has its last backslash at index 5, so
 		// entries in the songs folder and its direct subfolders also land on the root node.
-		BeatmapCollection.Root.Beatmaps.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf('\\') < 6));
+		BeatmapCollection.Root.Beatmaps.AddRange(Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.Folder.LastIndexOf(Path.DirectorySeparatorChar) < 6));
 		Dictionary<string, DirectoryNode> dictionary = new Dictionary<string, DirectoryNode>();
 		foreach (BeatmapEntry current in Beatmaps)
 		{

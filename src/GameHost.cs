@@ -1157,6 +1157,8 @@ internal class GameHost : Game
         Directory.CreateDirectory("Songs");
         Directory.CreateDirectory(Path.Combine("Data", "r"));
         Directory.CreateDirectory("Skins");
+        // The folder that the import screen reads at start (a hidden name, like the library's).
+        Directory.CreateDirectory(Module1.rw<string>(-1776518524));
 
         OverlaySpriteManager = new SpriteManager3(true);
         InfoSpriteManager = new SpriteManager3(true);
@@ -1177,7 +1179,10 @@ internal class GameHost : Game
         eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT = new HudOverlay(this);
         Components.Add(eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT);
 
-        ChangeMode(GameMode.Menu);
+        // The game opens on the import screen, which reads new files into the library and then
+        // returns to the menu.
+        CurrentMode = GameMode.Menu;
+        ChangeMode(GameMode.BeatmapImport);
     }
 
     protected override void LoadContent()
@@ -1205,6 +1210,7 @@ internal class GameHost : Game
     protected override void UnloadContent()
     {
         ConfigManager.Save();
+        BeatmapLibrary.SaveCache();
         // The last screen ends with the game, and lets go of the input it listens to.
         if (RunningComponent != null)
             RunningComponent.Dispose();

@@ -23,7 +23,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         // When the selected folder's last backslash is at position 6 or later, removal goes
         // through the import mode instead. The folder is queued in ChangedDirectories first so the
         // import picks it up.
-        if (BeatmapLibrary.SelectedBeatmapEntry.Folder.LastIndexOf('\\') >= 6)
+        if (BeatmapLibrary.SelectedBeatmapEntry.Folder.LastIndexOf(System.IO.Path.DirectorySeparatorChar) >= 6)
         {
             BeatmapLibrary.ChangedDirectories.Add(BeatmapLibrary.SelectedBeatmapEntry.Folder);
             GameHost.ChangeMode(GameMode.BeatmapImport);

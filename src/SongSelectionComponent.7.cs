@@ -199,7 +199,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                 // whenever a node is shown.
                 if (!groupColoured && !node.IsSelected && !node.Beatmap.IsTemporary && lastGroupIndex >= 0 && node.Rank != currentGroup)
                 {
-                    if (!(isSearchActive && !node.IsHidden))
+                    if (!(isSearchActive && node.IsHidden))
                     {
                         groupColoured = true;
                         ScoreNode groupNode = BeatmapCollection.Nodes[lastGroupIndex];
@@ -227,7 +227,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
                         // Filters run in this order: search, muted preview with unranked charts,
                         // excludeLowRanks with ranked charts, paused preview with permanent
                         // charts, and a repeated rank outside the group.
-                        if (!(isSearchActive && !node.IsHidden) && !(isPreviewMuted && node.Beatmap.SubmissionStatus < SubmissionStatus.Ranked) && !(excludeLowRanks && node.Beatmap.SubmissionStatus >= SubmissionStatus.Ranked) && !(isPreviewPaused && !node.Beatmap.IsTemporary) && (node.Rank != lastRank || inGroup))
+                        if (!(isSearchActive && node.IsHidden) && !(isPreviewMuted && node.Beatmap.SubmissionStatus < SubmissionStatus.Ranked) && !(excludeLowRanks && node.Beatmap.SubmissionStatus >= SubmissionStatus.Ranked) && !(isPreviewPaused && !node.Beatmap.IsTemporary) && (node.Rank != lastRank || inGroup))
                         {
                             node.Position = 1;
                             candidateCount++;

@@ -8,19 +8,30 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void TheGameStartsOnTheMenuAndEntersTheModeItIsAskedFor()
+    public void TheGameReadsItsSongsThenOpensTheMenuAndEntersTheModeItIsAskedFor()
     {
         GameHost host = new GameHost(null);
-        GameMode atStart = GameMode.Unknown;
-        GameHost.Scheduler.Add(delegate
+        GameMode first = GameMode.Unknown, afterImport = GameMode.Unknown;
+        osu_common.Helpers.VoidDelegate check = null;
+        check = delegate
         {
-            atStart = GameHost.CurrentMode;
+            if (first == GameMode.Unknown)
+                first = GameHost.CurrentMode;
+            // The import screen reads the songs folder on its own thread, then hands over.
+            if (GameHost.CurrentMode == GameMode.BeatmapImport)
+            {
+                GameHost.Scheduler.Add(check);
+                return;
+            }
+            afterImport = GameHost.CurrentMode;
             GameHost.ChangeMode(GameMode.Options);
             GameHost.Scheduler.Add(host.Exit);
-        });
+        };
+        GameHost.Scheduler.Add(check);
         host.Run();
 
-        Assert.Equal(GameMode.Menu, atStart);
+        Assert.Equal(GameMode.BeatmapImport, first);
+        Assert.Equal(GameMode.Menu, afterImport);
         Assert.Equal(GameMode.Options, GameHost.CurrentMode);
     }
 

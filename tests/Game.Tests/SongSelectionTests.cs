@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Linq;
+using osu_common.Libraries.Osz2;
+using Microsoft.Xna.Framework.Input;
+using osu.GameplayElements.Beatmaps;
+using Xunit;
+
+public class SongSelectionTests
+{
+    // The library's root and chart-file pattern are hidden strings; the stand-in gives "#<key>"
+    // for them, so the folders and files are named after those keys (as the README says).
+    private const string Root = "#1155689043", Chart = "#-1858199922", Package = "#1172547952";
+
+    [Fact]
+    public void SongSelectionListsTheScannedSetsNarrowsThemBySearchAndPlaysTheChosenOne()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = MakeFolder();
+        try
+        {
+            GameHost host = new GameHost(null);
+            string[] listed = null, found = null;
+            GameMode afterEnter = GameMode.Unknown;
+            double typedAt = 0;
+            RunSteps(host,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () => { GameHost.ChangeMode(GameMode.SelectPlay); return true; },
+                () => GameHost.Time > 1000,
+                () =>
+                {
+                    listed = Versions(false);
+                    foreach (Keys key in new[] { Keys.B, Keys.R, Keys.A, Keys.V, Keys.O })
+                        KeyboardHandler.OnKeyPressed.Raise(key, true);
+                    typedAt = GameHost.Time;
+                    return true;
+                },
+                () => GameHost.Time > typedAt + 4000,
+                () =>
+                {
+                    found = Versions(true);
+                    KeyboardHandler.OnKeyPressed.Raise(Keys.Down, true);
+                    typedAt = GameHost.Time;
+                    return true;
+                },
+                () => GameHost.Time > typedAt + 1500,
+                () =>
+                {
+                    KeyboardHandler.OnKeyPressed.Raise(Keys.Enter, true);
+                    afterEnter = GameHost.CurrentMode;
+                    return true;
+                });
+
+            Assert.Equal(new[] { "Alpha Normal", "Bravo Easy", "Bravo Hard", "Charlie Insane" }, listed);
+            Assert.Equal(new[] { "Bravo Easy", "Bravo Hard" }, found.OrderBy(v => v));
+            Assert.Equal(GameMode.Play, afterEnter);
+            Assert.Equal("Bravo", BeatmapLibrary.SelectedBeatmapEntry.Title);
+
+            BeatmapCollection.SortMode = TreeSortMode.Difficulty;
+            BeatmapCollection.BuildTree(TreeGroupMode.Show_All, true);
+            Assert.Equal(new[] { "Bravo Easy", "Alpha Normal", "Bravo Hard", "Charlie Insane" }, Versions(false));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+            BeatmapCollection.SortMode = TreeSortMode.Title;
+        }
+    }
+
+    private static string[] Versions(bool visibleOnly)
+    {
+        return BeatmapCollection.Nodes.Where(n => n.Beatmap != null && !(visibleOnly && n.IsHidden))
+            .Select(n => n.Beatmap.Title + " " + n.Beatmap.Version).ToArray();
+    }
+
+    // Runs each step once a frame until it says it is done, then the next; the game ends after
+    // the last one (or after 20 seconds).
+    internal static void RunSteps(GameHost host, params Func<bool>[] steps)
+    {
+        int index = 0;
+        DateTime end = DateTime.Now.AddSeconds(20);
+        osu_common.Helpers.VoidDelegate next = null;
+        next = delegate
+        {
+            while (index < steps.Length && steps[index]())
+                index++;
+            if (index == steps.Length || DateTime.Now > end)
+                host.Exit();
+            else
+                GameHost.Scheduler.Add(next);
+        };
+        GameHost.Scheduler.Add(next);
+        host.Run();
+    }
+
+    private static string MakeFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "songs-" + Guid.NewGuid().ToString("N"));
+        string songs = Path.Combine(dir, "Songs", Root);
+        WriteMap(Path.Combine(songs, "1 Tester - Alpha"), "Alpha", "Normal", 1);
+        WritePackage(Path.Combine(songs, "2 Tester - Bravo"), "Bravo", 2, "Easy", "Hard");
+        WritePackage(Path.Combine(songs, "4 Tester - Charlie"), "Charlie", 4, "Insane");
+        Directory.CreateDirectory(Path.Combine(songs, "3 Broken"));
+        File.WriteAllText(Path.Combine(songs, "3 Broken", Package), "not a package");
+        System.Diagnostics.Process.Start("ln", "-s Songs/" + Root + " " + Path.Combine(dir, Root)).WaitForExit();
+        return dir;
+    }
+
+    // Several charts of a set come in a package, where each keeps its own name.
+    internal static void WritePackage(string folder, string title, int set, params string[] versions)
+    {
+        Directory.CreateDirectory(folder);
+        MapPackage package = new MapPackage(Path.Combine(folder, Package), null, true, false);
+        package.AddMetadata(MapMetaType.BeatmapSetID, set.ToString());
+        package.AddMetadata(MapMetaType.Title, title);
+        for (int i = 0; i < versions.Length; i++)
+        {
+            string name = "Tester - " + title + " [" + versions[i] + "].osu";
+            package.AddFile(name, System.Text.Encoding.UTF8.GetBytes(Map(title, versions[i], set)), DateTime.UtcNow, DateTime.UtcNow, false);
+            package.SetMapID(name, set * 10 + i);
+        }
+        package.AddFile("audio.wav", Wav(20), DateTime.UtcNow, DateTime.UtcNow, false);
+        package.Save();
+        package.Close();
+    }
+
+    // Silent 8 kHz 16-bit mono sound of the given length.
+    internal static byte[] Wav(int seconds)
+    {
+        MemoryStream stream = new MemoryStream();
+        BinaryWriter writer = new BinaryWriter(stream);
+        int size = seconds * 16000;
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+        writer.Write(36 + size);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+        writer.Write(16);
+        writer.Write((short)1);
+        writer.Write((short)1);
+        writer.Write(8000);
+        writer.Write(16000);
+        writer.Write((short)2);
+        writer.Write((short)16);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+        writer.Write(size);
+        writer.Write(new byte[size]);
+        return stream.ToArray();
+    }
+
+    internal static void WriteMap(string folder, string title, string version, int set)
+    {
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, Chart), Map(title, version, set));
+        File.WriteAllBytes(Path.Combine(folder, "audio.wav"), Wav(20));
+    }
+
+    private static string Map(string title, string version, int set)
+    {
+        return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\n\n[Metadata]\n" +
+            "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
+            "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
+            "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n256,192,2000,1,0\n100,100,3000,1,0\n";
+    }
+}
