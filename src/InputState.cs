@@ -113,8 +113,21 @@ internal static class InputState
     internal static bool ReplayMode;
 
     internal static Score ReplayScore;
-    internal static Score CurrentReplay;
-    internal static Score CurrentScore;
+    /// <summary>
+    /// The replay that plays: ReplayScore under the name the play's start uses.
+    /// </summary>
+    internal static Score CurrentReplay
+    {
+        get { return ReplayScore; }
+        set { ReplayScore = value; }
+    }
+    /// <summary>
+    /// The score of the play that runs (or last ran).
+    /// </summary>
+    internal static Score CurrentScore
+    {
+        get { return GameplayComponent.ActiveMods; }
+    }
     internal static Score SelectedScore;
     internal static bool ScoreRequested;
 

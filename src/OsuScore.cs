@@ -11,8 +11,8 @@ internal class OsuScore : Score
         PlayMode = osu_common.PlayModes.Osu;
     }
 
-    internal OsuScore(string scoreData, string beatmapHash)
-        : base(scoreData, beatmapHash, 0, 0)
+    internal OsuScore(string beatmapHash, string playerName)
+        : base(beatmapHash, playerName, 0, 0)
     {
         PlayMode = osu_common.PlayModes.Osu;
     }

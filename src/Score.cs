@@ -176,24 +176,28 @@ internal class Score : bSerializable
     }
 
     /// <summary>
+    /// A new score of a beatmap (by hash) for a player, as ScoreFactory hands them on.
+    /// </summary>
+    internal Score(string beatmapHash, string playerName, int onlineId, ushort version)
+    {
+        BeatmapHash = beatmapHash ?? string.Empty;
+        PlayerName = playerName ?? string.Empty;
+        OnlineId = onlineId;
+        ScoreVersion = version;
+    }
+
+    /// <summary>
     /// A score from an online listing line: "id|player|score|maxCombo|50|100|300|miss|katu|geki|
     /// perfect|mods|userId|date|hasReplay" (date as seconds since 1970 UTC). Missing fields keep
     /// their defaults.
     /// </summary>
-    internal Score(string scoreData, string beatmapHash, int onlineId, ushort version)
-    {
-        BeatmapHash = beatmapHash ?? string.Empty;
-        OnlineId = onlineId;
-        ScoreVersion = version;
-        if (!string.IsNullOrEmpty(scoreData))
-            ReadLine(scoreData);
-    }
-
     internal Score(string scoreData, BeatmapEntry beatmap)
-        : this(scoreData, beatmap != null ? beatmap.Hash : string.Empty, 0, 0)
+        : this(beatmap != null ? beatmap.Hash : string.Empty, string.Empty, 0, 0)
     {
         if (beatmap != null)
             PlayMode = beatmap.Mode;
+        if (!string.IsNullOrEmpty(scoreData))
+            ReadLine(scoreData);
     }
 
     private void ReadLine(string scoreData)

@@ -165,6 +165,9 @@ internal class ToggleButton
         if (!string.IsNullOrEmpty(SoundName))
             AudioEngine.PlaySample(AudioEngine.GetSample(SoundName));
         SetToggleState(!IsOn);
+        // Only a click tells the listeners; a state set by code does not.
+        if (ValueChanged != null)
+            ValueChanged(this, IsOn);
     }
 
     internal void SetToggleState(bool state)
@@ -175,8 +178,6 @@ internal class ToggleButton
 
         isOn = state;
         updateTexture();
-        if (ValueChanged != null)
-            ValueChanged(this, state);
     }
 
     private void updateTexture()

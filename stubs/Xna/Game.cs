@@ -130,6 +130,8 @@ namespace Microsoft.Xna.Framework
                     totalGame += TargetElapsedTime;
                     time = new GameTime(totalGame, TargetElapsedTime, now, elapsed);
                     Update(time);
+                    // Real time passed once: the catch-up steps after the first take none.
+                    elapsed = TimeSpan.Zero;
                 }
                 while (pending >= TargetElapsedTime && ++steps < 5 && !exitRequested);
                 if (pending >= TargetElapsedTime)
