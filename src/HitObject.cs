@@ -425,11 +425,16 @@ internal abstract class HitObject : IComparable<HitObject>
     }
 
     /// <summary>
-    /// Checks the cursor against the object each frame while it is active (ticks, spins).
+    /// Checks the cursor (in window pixels) against the object: a press on an object judged by
+    /// its press is judged when it lands within the object's radius and within HitWindowMiss of
+    /// its time. Sliders and spinners check it each frame in their own way.
     /// </summary>
     internal virtual HitResult CheckTap(Vector2 cursor)
     {
-        return HitResult.Ignore;
+        if (isHitFinished || Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - StartTime) > BeatmapData.HitWindowMiss
+            || Vector2.Distance(GameHost.ScreenToField(cursor), Position) > BeatmapData.HitObjectRadius)
+            return HitResult.Ignore;
+        return Judge();
     }
 
     internal virtual bool IsHitInputValid(Vector2 cursor, bool keyDown, float tolerance)

@@ -193,6 +193,8 @@ internal static class InputManager
             Buttons |= MouseButtons.XButton1;
         if (mouse.XButton2 == ButtonState.Pressed)
             Buttons |= MouseButtons.XButton2;
+        if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
+            ReadReplay(ref position, ref moved);
         DownButtons = Buttons & ~LastButtons;
         MouseButtons upButtons = LastButtons & ~Buttons;
         LeftButtonDown = (Buttons & MouseButtons.Left) != 0;
@@ -246,6 +248,34 @@ internal static class InputManager
             RaiseWheel(notches > 0 ? OnWheelUp : OnWheelDown);
 
         Raise(FrameUpdated);
+    }
+
+    /// <summary>
+    /// During a replay (autoplay among them) the cursor and buttons come from the replay's frame
+    /// that the song has reached, in field coordinates, instead of the mouse.
+    /// </summary>
+    private static void ReadReplay(ref Vector2 position, ref bool moved)
+    {
+        Score replay = InputState.ReplayScore;
+        if (replay == null || replay.ReplayFrames == null || replay.ReplayFrames.Count == 0)
+            return;
+        System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = replay.ReplayFrames;
+        int time = Clock<int>.Read(AudioEngine.CurrentTime);
+        if (InputState.ReplayFrameIndex >= frames.Count)
+            InputState.ReplayFrameIndex = 0;
+        while (InputState.ReplayFrameIndex + 1 < frames.Count && frames[InputState.ReplayFrameIndex + 1].time <= time)
+            InputState.ReplayFrameIndex++;
+        osu_common.Bancho.Objects.bReplayFrame frame = frames[InputState.ReplayFrameIndex];
+        InputState.ReplayEnded = InputState.ReplayFrameIndex == frames.Count - 1;
+        Vector2 screen = GameHost.FieldToScreen(new Vector2(frame.mouseX, frame.mouseY));
+        moved = screen != position;
+        position = CursorPosition = screen;
+        MousePosition = new MousePoint((int)screen.X, (int)screen.Y);
+        Buttons = MouseButtons.None;
+        if ((frame.buttonState & (osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2)) != 0)
+            Buttons |= MouseButtons.Left;
+        if ((frame.buttonState & (osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2)) != 0)
+            Buttons |= MouseButtons.Right;
     }
 
     private static void Raise(EventHandler handler)

@@ -142,7 +142,13 @@ internal static class InputState
     internal static bool ReplayStreaming;
     internal static int BufferTime;
     internal static bool AllowReplayInput;
-    internal static bool HasFullInput;
+    /// <summary>
+    /// The replay carries the input of its play (its frames), which is judged again as it plays.
+    /// </summary>
+    internal static bool HasFullInput
+    {
+        get { return ReplayScore != null && ReplayScore.ReplayFrames != null && ReplayScore.ReplayFrames.Count > 0; }
+    }
     internal static bool CanFail;
     internal static bool IsSeeking;
     internal static bool IsSpectating;

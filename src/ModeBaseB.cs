@@ -45,6 +45,8 @@ internal class ModeBaseB : GameplayObject
     {
         List<bReplayFrame> frames = new List<bReplayFrame>();
         InputState.ReplayScore.ReplayFrames = frames;
+        // The play's own score gets the same list, and becomes the replay once play starts.
+        GameplayComponent.ActiveMods.ReplayFrames = frames;
         frames.Add(new bReplayFrame(-100000, 256f, 500f, pButtonState.None));
         if (Beatmap.HitObjectCount == 0)
             return;

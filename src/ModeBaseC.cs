@@ -126,6 +126,8 @@ internal class ModeBaseC : GameplayObject
     {
         List<bReplayFrame> frames = new List<bReplayFrame>();
         InputState.ReplayScore.ReplayFrames = frames;
+        // The play's own score gets the same list, and becomes the replay once play starts.
+        GameplayComponent.ActiveMods.ReplayFrames = frames;
         float x = 256f;
         int time = -100000;
         frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));

@@ -23,7 +23,7 @@ public class SongSelectionTests
             string[] listed = null, found = null;
             GameMode afterEnter = GameMode.Unknown;
             double typedAt = 0;
-            RunSteps(host,
+            RunSteps(host, 20,
                 () => GameHost.CurrentMode == GameMode.Menu,
                 () => { GameHost.ChangeMode(GameMode.SelectPlay); return true; },
                 () => GameHost.Time > 1000,
@@ -74,11 +74,11 @@ public class SongSelectionTests
     }
 
     // Runs each step once a frame until it says it is done, then the next; the game ends after
-    // the last one (or after 20 seconds).
-    internal static void RunSteps(GameHost host, params Func<bool>[] steps)
+    // the last one (or after the given seconds).
+    internal static void RunSteps(GameHost host, int seconds, params Func<bool>[] steps)
     {
         int index = 0;
-        DateTime end = DateTime.Now.AddSeconds(20);
+        DateTime end = DateTime.Now.AddSeconds(seconds);
         osu_common.Helpers.VoidDelegate next = null;
         next = delegate
         {
@@ -93,7 +93,7 @@ public class SongSelectionTests
         host.Run();
     }
 
-    private static string MakeFolder()
+    internal static string MakeFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "songs-" + Guid.NewGuid().ToString("N"));
         string songs = Path.Combine(dir, "Songs", Root);
