@@ -256,10 +256,9 @@ internal static class InputManager
     /// </summary>
     private static void ReadReplay(ref Vector2 position, ref bool moved)
     {
-        Score replay = InputState.ReplayScore;
-        if (replay == null || replay.ReplayFrames == null || replay.ReplayFrames.Count == 0)
+        if (!InputState.HasFullInput)
             return;
-        System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = replay.ReplayFrames;
+        System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.ReplayScore.ReplayFrames;
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
         if (InputState.ReplayFrameIndex >= frames.Count)
             InputState.ReplayFrameIndex = 0;
