@@ -845,8 +845,10 @@ internal partial class BeatmapData : IDisposable
     internal void Unload()
     {
         LoadedInstances.Remove(this);
-        foreach (HitObject hitObject in HitObjects)
-            hitObject.DisposeElements();
+        // The objects' editor elements (selection, labels) exist only in the editor.
+        if (GameHost.CurrentMode == GameMode.Edit)
+            foreach (HitObject hitObject in HitObjects)
+                hitObject.DisposeElements();
         HitObjects.Clear();
         cut.Clear();
         Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = 0;

@@ -1224,8 +1224,9 @@ internal class GameHost : Game
         IsActive2 = IsActive && !ModalOpen && !IsMinimized;
 
         Scheduler.Update();
-        InputManager.Update();
+        // The song's time first: a replay's input is read at the time this frame plays.
         AudioEngine.Update();
+        InputManager.Update();
         UpdateFieldScale();
         ParticlePhysics.UpdateParticles();
         UpdateTransition();

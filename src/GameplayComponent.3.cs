@@ -47,7 +47,7 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 		// The handler removes itself, so icons are added only once per subscription.
 		GameHost.LoadCompleted -= new System.EventHandler(ShowModIcons);
 	}
-	protected virtual void Dispose2(bool disposing)
+	protected override void Dispose(bool disposing)
 	{
 		AudioEngine.ResetPlayback();
 		SetLowLatency(false);

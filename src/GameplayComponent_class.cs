@@ -798,8 +798,8 @@ internal partial class GameplayComponent : DrawableGameComponent
 	}
 
 	/// <summary>
-	/// A click judges the current object: a new press of either button, or every frame under
-	/// Relax.
+	/// Each frame a click is held or changes, the current object checks it: a circle takes a new
+	/// press, a slider its ball's follow, a spinner the cursor's turn.
 	/// </summary>
 	private void HandleInput()
 	{
@@ -807,11 +807,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			return;
 		}
-		bool newPress = (InputState.LeftButton == ButtonState.Pressed && InputState.LastLeftButton != ButtonState.Pressed) || (InputState.RightButton == ButtonState.Pressed && InputState.LastRightButton != ButtonState.Pressed);
-		if (newPress || IsPaused)
-		{
-			Health.JudgeCurrentHitObject();
-		}
+		Health.JudgeCurrentHitObject();
 	}
 
 	private bool CanAcceptInput()

@@ -107,7 +107,7 @@ internal class GameplayOverlay : GameplayComponent
         base.Update ();
     }
 
-    protected override void Dispose2(bool a)
+    protected override void Dispose(bool a)
     {
         // The beatmap data flag is raised only when a bookmark was added during this session.
         if (this.bookmarksChanged)
@@ -117,7 +117,7 @@ internal class GameplayOverlay : GameplayComponent
 
         // Automatic play is cleared on exit so it does not carry into the next screen.
         InputState.ReplayMode = false;
-        base.Dispose2 (a);
+        base.Dispose (a);
     }
 
     [MethodImpl (MethodImplOptions.NoInlining)]

@@ -425,13 +425,14 @@ internal abstract class HitObject : IComparable<HitObject>
     }
 
     /// <summary>
-    /// Checks the cursor (in window pixels) against the object: a press on an object judged by
-    /// its press is judged when it lands within the object's radius and within HitWindowMiss of
-    /// its time. Sliders and spinners check it each frame in their own way.
+    /// Checks the cursor (in window pixels) against the object each frame a click is held: a new
+    /// press (any frame under Relax) on an object judged by its press is judged when it lands
+    /// within the object's radius and within HitWindowMiss of its time. Sliders and spinners
+    /// check it in their own way.
     /// </summary>
     internal virtual HitResult CheckTap(Vector2 cursor)
     {
-        if (isHitFinished || Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - StartTime) > BeatmapData.HitWindowMiss
+        if (isHitFinished || InputManager.DownButtons == System.Windows.Forms.MouseButtons.None && !GameplayComponent.IsPaused || Math.Abs(Clock<int>.Read(AudioEngine.CurrentTime) - StartTime) > BeatmapData.HitWindowMiss
             || Vector2.Distance(GameHost.ScreenToField(cursor), Position) > BeatmapData.HitObjectRadius)
             return HitResult.Ignore;
         return Judge();

@@ -37,6 +37,22 @@ internal class ModeBaseB : GameplayObject
     }
 
     /// <summary>
+    /// A slider's head takes a press as a circle does, and scores as one of the slider's nodes
+    /// (its final judgement counts the head); after it the slider checks its ball each frame.
+    /// </summary>
+    internal override void JudgeCurrentHitObject()
+    {
+        SliderObject slider = Controller.BeatmapState as SliderObject;
+        if (slider != null && !slider.IsHeadHit)
+        {
+            HitResult head = slider.StartCircle.CheckTap(InputManager.MousePosition);
+            if (head != HitResult.Ignore)
+                ApplyJudgement(head > HitResult.Ignore ? HitResult.SliderEnd : HitResult.MissHpOnly, slider);
+        }
+        base.JudgeCurrentHitObject();
+    }
+
+    /// <summary>
     /// Builds the input of automatic play: the cursor glides to each object and clicks it on
     /// time, follows sliders to their end and circles around the centre through spinners. The
     /// two buttons alternate between objects closer than 150 ms.
@@ -91,8 +107,10 @@ internal class ModeBaseB : GameplayObject
             }
             else
             {
+                // The press comes half the 300 window early: a frame reads the input the song
+                // has reached, and the time after the last object counts as a break.
                 last = hitObject.Position;
-                frames.Add(new bReplayFrame(hitObject.StartTime, last.X, last.Y, button));
+                frames.Add(new bReplayFrame(hitObject.StartTime - BeatmapData.HitWindow300 / 2, last.X, last.Y, button));
                 lastEnd = hitObject.StartTime;
             }
             frames.Add(new bReplayFrame(lastEnd + ClickTime, last.X, last.Y, pButtonState.None));

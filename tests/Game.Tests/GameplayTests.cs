@@ -7,7 +7,7 @@ using Xunit;
 public class GameplayTests
 {
     [Fact]
-    public void AutoplayHitsEveryCircleAndTheResultsShowTheScore()
+    public void AutoplayHitsEveryObjectAndTheResultsShowTheScore()
     {
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -27,19 +27,89 @@ public class GameplayTests
                 () => GameHost.CurrentMode != GameMode.Play,
                 () => { end = GameHost.CurrentMode; return true; });
 
-            // Autoplay's press lands on the first circle on time. Its press on the last circle
-            // comes a frame after that circle's time, when the play already counts the time after
-            // the last object as a break, and that circle is missed.
+            // Two circles, a slider (its head and end) and a spinner, all hit on time.
             Score score = GameplayComponent.ActiveMods;
             Assert.Equal(GameMode.Rank, end);
-            Assert.Equal(1, score.Count300);
-            Assert.Equal(1, score.CountMiss);
-            Assert.Equal(300, score.TotalScore);
+            Assert.Equal(4, score.Count300);
+            Assert.Equal(0, score.CountMiss);
+            Assert.Equal(5, score.MaxCombo);
         }
         finally
         {
             Environment.CurrentDirectory = saved;
             ModFlags.ActiveMods = Mods.None;
         }
+    }
+
+    // Starts Alpha with the given mods, runs the steps in play and returns the mode it ended on.
+    private static GameMode Play(Mods mods, params Func<bool>[] steps)
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            GameMode end = GameMode.Unknown;
+            Func<bool> start = () =>
+            {
+                BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                ModFlags.ActiveMods = mods;
+                GameHost.ChangeMode(GameMode.Play);
+                return true;
+            };
+            SongSelectionTests.RunSteps(new GameHost(null), 30, new Func<bool>[] { () => GameHost.CurrentMode == GameMode.Menu, start }
+                .Concat(steps).Concat(new Func<bool>[] { () => { end = GameHost.CurrentMode; return true; } }).ToArray());
+            return end;
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+            ModFlags.ActiveMods = Mods.None;
+        }
+    }
+
+    private static int Time()
+    {
+        return Clock<int>.Read(AudioEngine.CurrentTime);
+    }
+
+    private static bool Key(Microsoft.Xna.Framework.Input.Keys key)
+    {
+        KeyboardHandler.OnKeyPressed.Raise(key, true);
+        return true;
+    }
+
+    [Fact]
+    public void EscapePausesTheSongAndTheMenuContinuesOrRetries()
+    {
+        int pausedAt = 0;
+        GameplayComponent first = null;
+        GameMode end = Play(Mods.None,
+            () => Time() > 500,
+            () => { first = GameplayComponent.Instance; return Key(Microsoft.Xna.Framework.Input.Keys.Escape); },
+            () => { pausedAt = Time(); return GameplayComponent.IsAudioReset; },
+            () => Time() == pausedAt && AudioEngine.IsPaused,
+            // Enter with no row chosen continues.
+            () => Key(Microsoft.Xna.Framework.Input.Keys.Enter),
+            () => !GameplayComponent.IsAudioReset && Time() > pausedAt,
+            () => Key(Microsoft.Xna.Framework.Input.Keys.Escape),
+            // Up starts on the last row (back), Up again is retry.
+            () => Key(Microsoft.Xna.Framework.Input.Keys.Up) && Key(Microsoft.Xna.Framework.Input.Keys.Up) && Key(Microsoft.Xna.Framework.Input.Keys.Enter),
+            () => GameplayComponent.Instance != first && GameplayComponent.Instance != null && !GameplayComponent.IsAudioReset && Time() < pausedAt);
+        Assert.Equal(GameMode.Play, end);
+    }
+
+    [Fact]
+    public void AMissUnderSuddenDeathFailsAndTheFailMenuGoesBack()
+    {
+        Score score = null;
+        GameMode end = Play(Mods.SuddenDeath,
+            () => GameplayComponent.IsFailing2,
+            // The fail menu comes a moment later.
+            () => GameplayComponent.IsAudioReset,
+            () => { score = GameplayComponent.ActiveMods; return Key(Microsoft.Xna.Framework.Input.Keys.Up) && Key(Microsoft.Xna.Framework.Input.Keys.Enter); },
+            () => GameHost.CurrentMode != GameMode.Play);
+        Assert.Equal(GameMode.SelectPlay, end);
+        Assert.Equal(1, score.CountMiss);
+        Assert.False(score.Passed);
     }
 }

@@ -32,7 +32,13 @@ public class OnlineTests
     /// </summary>
     private static TcpClient LogIn(int port, string name, string passwordHash)
     {
-        TcpClient other = new TcpClient("127.0.0.1", port);
+        TcpClient other = null;
+        // The server may still be starting.
+        for (int tries = 0; other == null; tries++)
+        {
+            try { other = new TcpClient("127.0.0.1", port); }
+            catch (SocketException) when (tries < 50) { System.Threading.Thread.Sleep(100); }
+        }
         MemoryStream payload = new MemoryStream();
         SerializationWriter writer = new SerializationWriter(payload);
         new bLoginRequest(name, passwordHash).WriteToStream(writer);

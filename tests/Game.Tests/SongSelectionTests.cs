@@ -158,6 +158,6 @@ public class SongSelectionTests
         return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\n\n[Metadata]\n" +
             "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
             "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
-            "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n256,192,2000,1,0\n100,100,3000,1,0\n";
+            "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n256,192,2000,1,0\n100,100,3000,2,0,L|200:100,1,70\n256,192,4000,12,0,6000\n400,300,7000,1,0\n";
     }
 }
