@@ -1211,6 +1211,7 @@ internal class GameHost : Game
     {
         ConfigManager.Save();
         BeatmapLibrary.SaveCache();
+        ScoreStore.SaveScores();
         // The last screen ends with the game, and lets go of the input it listens to.
         if (RunningComponent != null)
             RunningComponent.Dispose();

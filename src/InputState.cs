@@ -128,8 +128,19 @@ internal static class InputState
     {
         get { return GameplayComponent.ActiveMods; }
     }
-    internal static Score SelectedScore;
-    internal static bool ScoreRequested;
+    /// <summary>
+    /// A stored score chosen in song selection: the results screen shows it as a replay's score.
+    /// </summary>
+    internal static Score SelectedScore
+    {
+        get { return ReplayScore; }
+        set { ReplayScore = value; }
+    }
+    internal static bool ScoreRequested
+    {
+        get { return ReplayMode; }
+        set { ReplayMode = value; }
+    }
 
     /// <summary>
     /// The frame of the replay that playback has reached.

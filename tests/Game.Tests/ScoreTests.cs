@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using osu_common;
+using Xunit;
+
+public class ScoreTests
+{
+    // A press or release of the left button on the window, at the middle of the playfield.
+    private static void Mouse(bool down)
+    {
+        Vector2 at = GameHost.FieldToScreen(new Vector2(256, 192));
+        var args = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0);
+        typeof(System.Windows.Forms.Control).GetMethod(down ? "OnMouseDown" : "OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
+    }
+
+    private static int Time()
+    {
+        return Clock<int>.Read(AudioEngine.CurrentTime);
+    }
+
+    private static AnimatedSprite2 Field(Type type, string name)
+    {
+        return (AnimatedSprite2)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameHost.RunningComponent);
+    }
+
+    [Fact]
+    public void APlayIsStoredWithItsModAndReplayListedAfterARestartAndWatchedToTheSameCounts()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            // Alpha with NoFail: the first circle is clicked, the rest is missed; closing the
+            // results popup stores the score.
+            Score played = null;
+            SongSelectionTests.RunSteps(new GameHost(null), 40,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () =>
+                {
+                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                    ModFlags.ActiveMods = Mods.NoFail;
+                    GameHost.ChangeMode(GameMode.Play);
+                    return true;
+                },
+                () => Time() > 1990,
+                () => { Mouse(true); return true; },
+                () => Time() > 2100,
+                () => { Mouse(false); return true; },
+                () => GameHost.CurrentMode == GameMode.Rank,
+                () => { played = GameplayComponent.ActiveMods; return true; },
+                () => GameHost.ActiveDialog is ResultsScreen,
+                () => { KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true); return true; });
+            Assert.Equal(1, played.Count300);
+            Assert.Equal(3, played.CountMiss);
+
+            // After a restart song selection lists it; its row opens it, and its replay plays.
+            ScoreStore.scoresByBeatmap = null;
+            ModFlags.ActiveMods = Mods.None;
+            Score listed = null, watched = null;
+            SongSelectionTests.RunSteps(new GameHost(null), 40,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () =>
+                {
+                    BeatmapLibrary.SelectedBeatmap = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                    GameHost.ChangeMode(GameMode.SelectPlay);
+                    return true;
+                },
+                () =>
+                {
+                    FieldInfo list = typeof(SongSelectionComponent).GetField("animationManager", BindingFlags.NonPublic | BindingFlags.Instance);
+                    ScrollBar scores = (ScrollBar)list.GetValue(GameHost.RunningComponent);
+                    AnimatedSprite2 row = scores == null ? null : scores.Track.Sprites.Find(sprite => sprite.Tag is Score);
+                    if (row == null)
+                        return false;
+                    listed = (Score)row.Tag;
+                    row.TriggerCompleted();
+                    return true;
+                },
+                () => GameHost.CurrentMode == GameMode.Rank,
+                // A click on the replay button may first skip the screen's intro.
+                () => { Field(typeof(GameplayScreen), "continueButton").TriggerCompleted(); return GameHost.CurrentMode == GameMode.Play; },
+                () => GameHost.CurrentMode == GameMode.Rank,
+                () => { watched = GameplayComponent.ActiveMods; return true; });
+            Assert.Equal(Mods.NoFail, listed.EnabledMods);
+            Assert.Equal(played.TotalScore, listed.TotalScore);
+            Assert.Equal(1, watched.Count300);
+            Assert.Equal(3, watched.CountMiss);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+            ModFlags.ActiveMods = Mods.None;
+        }
+    }
+
+    [Fact]
+    public void ConflictingModsGiveWayAndMultipliersMultiply()
+    {
+        try
+        {
+            // Of two conflicting mods, the lower bit stays.
+            ModFlags.ActiveMods = Mods.NoFail | Mods.SuddenDeath | Mods.Easy | Mods.HardRock | Mods.Hidden;
+            ModFlags.ResolveModConflicts();
+            Assert.Equal(Mods.NoFail | Mods.Easy | Mods.Hidden, ModFlags.ActiveMods);
+            Assert.Equal(0.25, ModFlags.GetScoreMultiplier(Mods.NoFail | Mods.Easy), 6);
+            Assert.Equal(1.1872, ModFlags.GetScoreMultiplier(Mods.Hidden | Mods.DoubleTime), 6);
+        }
+        finally
+        {
+            ModFlags.ActiveMods = Mods.None;
+        }
+    }
+}
