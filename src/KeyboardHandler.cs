@@ -140,6 +140,9 @@ internal static class KeyboardHandler
                 repeatKey = key;
                 nextRepeat = now + RepeatDelay;
             }
+            // An open dialog takes a key first; a key it handles goes no further.
+            if (GameHost.ActiveDialog != null && GameHost.ActiveDialog.OnKeyDown(key))
+                continue;
             OnKeyPressed.Raise(key, true);
         }
 

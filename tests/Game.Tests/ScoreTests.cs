@@ -16,6 +16,19 @@ public class ScoreTests
         typeof(System.Windows.Forms.Control).GetMethod(down ? "OnMouseDown" : "OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
     }
 
+    // A step that presses the key on the window in one frame and lets it go in the next.
+    private static Func<bool> Tap(System.Windows.Forms.Keys key)
+    {
+        bool down = false;
+        return () =>
+        {
+            down = !down;
+            var args = new System.Windows.Forms.KeyEventArgs(key);
+            typeof(System.Windows.Forms.Control).GetMethod(down ? "OnKeyDown" : "OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
+            return !down;
+        };
+    }
+
     private static int Time()
     {
         return Clock<int>.Read(AudioEngine.CurrentTime);
@@ -88,6 +101,40 @@ public class ScoreTests
             Assert.Equal(played.TotalScore, listed.TotalScore);
             Assert.Equal(1, watched.Count300);
             Assert.Equal(3, watched.CountMiss);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+            ModFlags.ActiveMods = Mods.None;
+        }
+    }
+
+    [Fact]
+    public void F1InSongSelectionChoosesModsWhereAChosenModTurnsItsOppositeOffAndThePlayTakesThem()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            Mods chosen = Mods.None, playing = Mods.None;
+            SongSelectionTests.RunSteps(new GameHost(null), 30,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () => { GameHost.ChangeMode(GameMode.SelectPlay); return true; },
+                () => GameHost.Time > 1000,
+                () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F1, true); return GameHost.ActiveDialog is ModSelectOverlay; },
+                // HardRock, then Easy (which turns HardRock off), then NoFail, typed on the window.
+                Tap(System.Windows.Forms.Keys.A),
+                Tap(System.Windows.Forms.Keys.Q),
+                Tap(System.Windows.Forms.Keys.W),
+                () => { chosen = ModFlags.ActiveMods; return true; },
+                Tap(System.Windows.Forms.Keys.Escape),
+                // Enter plays once the chosen song's preview has loaded.
+                () => GameHost.ActiveDialog == null && GameHost.CurrentPreviewState == LoadingState.Idle,
+                Tap(System.Windows.Forms.Keys.Enter),
+                () => GameHost.CurrentMode == GameMode.Play && GameplayComponent.ActiveMods != null,
+                () => { playing = GameplayComponent.ActiveMods.EnabledMods; return true; });
+            Assert.Equal(Mods.Easy | Mods.NoFail, chosen);
+            Assert.Equal(Mods.Easy | Mods.NoFail, playing);
         }
         finally
         {
