@@ -378,9 +378,12 @@ internal class GameHost : Game
                 return new BeatmapImportComponent(Instance, PU78zpGhT8qbhKwNPkloPkM);
             case GameMode.PackageUpdater:
                 return new MapDownloader(Instance, PU78zpGhT8qbhKwNPkloPkM);
+            case GameMode.Special:
+                // The menu's "special" button: the picker of the other three play modes.
+                return new MainMenuComponent(Instance);
             default:
-                // OptionsSkin, Update, UpdateSkin, Special, Benchmark, BenchmarkLeaderboard, Busy
-                // and Unknown have no screen.
+                // OptionsSkin, Update, UpdateSkin, Benchmark, BenchmarkLeaderboard, Busy and
+                // Unknown have no screen.
                 return null;
         }
     }

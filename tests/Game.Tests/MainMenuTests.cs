@@ -9,16 +9,19 @@ public class MainMenuTests
     [Fact]
     public void TheMenusKeysLeadWhereTheirButtonsSay()
     {
+        string saved = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(SongSelectionTests.MakeFolder());
         GameHost host = new GameHost(null);
         List<GameMode> modes = new List<GameMode>();
         SkinTexture missingArt = null;
+        PlayModes playMode = PlayModes.Osu;
         // Started once the menu has run a few frames and the game clock runs, so that the menu's
         // interactions have a time.
         int frames = 0;
         osu_common.Helpers.VoidDelegate start = null;
         start = delegate
         {
-            if (++frames < 30 || GameHost.Time == 0)
+            if (++frames < 30 || GameHost.Time == 0 || GameHost.CurrentMode != GameMode.Menu)
             {
                 GameHost.Scheduler.Add(start);
                 return;
@@ -36,17 +39,35 @@ public class MainMenuTests
                 KeyboardHandler.OnKeyPressed.Raise(Keys.O, true);
                 modes.Add(GameHost.CurrentMode);
                 KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true);
-                GameHost.Scheduler.Add(delegate
+                modes.Add(GameHost.CurrentMode);
+                // Play, then special: the other modes' picker, where T picks the drum mode.
+                Keys[] keys = { Keys.P, Keys.S, Keys.T };
+                int next = 0;
+                osu_common.Helpers.VoidDelegate press = null;
+                press = delegate
                 {
-                    modes.Add(GameHost.CurrentMode);
-                    host.Exit();
-                });
+                    if (GameHost.CurrentMode == GameMode.Special && !modes.Contains(GameMode.Special))
+                        modes.Add(GameMode.Special);
+                    if (next == keys.Length)
+                    {
+                        modes.Add(GameHost.CurrentMode);
+                        playMode = GameplayComponent.PlayMode2;
+                        GameplayComponent.PlayMode2 = PlayModes.Osu;
+                        host.Exit();
+                        return;
+                    }
+                    KeyboardHandler.OnKeyPressed.Raise(keys[next++], true);
+                    GameHost.Scheduler.Add(press, 300);
+                };
+                GameHost.Scheduler.Add(press, 300);
             }, 100);
         };
         GameHost.Scheduler.Add(start);
         host.Run();
+        Directory.SetCurrentDirectory(saved);
 
-        Assert.Equal(new[] { GameMode.Menu, GameMode.Options, GameMode.Menu }, modes.ToArray());
+        Assert.Equal(new[] { GameMode.Menu, GameMode.Options, GameMode.Menu, GameMode.Special, GameMode.SelectPlay }, modes.ToArray());
+        Assert.Equal(PlayModes.Taiko, playMode);
         Assert.NotNull(missingArt);
         Assert.Equal(1, missingArt.Width);
     }
