@@ -326,6 +326,9 @@ internal class GameHost : Game
             IsTestMode = false;
 
         CurrentMode = mode;
+        // The music controls are shown, and hear their keys, on the main menu (song selection
+        // gives F1 to F3 other uses).
+        HudOverlay.IsHudVisible = mode == GameMode.Menu;
         Logger.Log("Mode: " + mode);
         CurrentPreviewState = LoadingState.WaitingLoad;
         Usage = 100;
