@@ -27,10 +27,12 @@ public class GameplayTests
                 () => GameHost.CurrentMode != GameMode.Play,
                 () => { end = GameHost.CurrentMode; return true; });
 
-            // Two circles, a slider (its head and end) and a spinner, all hit on time.
+            // Two circles, a slider (its head and end) and a spinner, all hit; how many turns the
+            // spinner gets (its grade) follows the frame rate.
             Score score = GameplayComponent.ActiveMods;
             Assert.Equal(GameMode.Rank, end);
-            Assert.Equal(4, score.Count300);
+            Assert.Equal(4, score.Count300 + score.Count100 + score.Count50);
+            Assert.True(score.Count300 >= 3);
             Assert.Equal(0, score.CountMiss);
             Assert.Equal(5, score.MaxCombo);
         }
@@ -111,5 +113,37 @@ public class GameplayTests
         Assert.Equal(GameMode.SelectPlay, end);
         Assert.Equal(1, score.CountMiss);
         Assert.False(score.Passed);
+    }
+
+    [Fact]
+    public void AReplaysPressesAreJudgedByHowFarTheyAreFromTheirCircle()
+    {
+        Score watched = null;
+        GameMode end = Play(Mods.None,
+            () =>
+            {
+                // The play just started: it becomes a replay whose first press comes 70 ms late
+                // (a 100 at this difficulty) and whose last comes 150 ms early (a 50).
+                GameplayComponent.Restart();
+                Score replay = ScoreFactory.CreateNamed(PlayModes.Osu, BeatmapLibrary.SelectedBeatmapEntry.Hash);
+                replay.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>
+                {
+                    new osu_common.Bancho.Objects.bReplayFrame(-100000, 256, 500, osu_common.Bancho.Objects.pButtonState.None),
+                    new osu_common.Bancho.Objects.bReplayFrame(2070, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(2120, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
+                    new osu_common.Bancho.Objects.bReplayFrame(6850, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(6920, 400, 300, osu_common.Bancho.Objects.pButtonState.None),
+                };
+                InputState.ReplayMode = true;
+                InputState.ReplayScore = replay;
+                return true;
+            },
+            () => GameHost.CurrentMode == GameMode.Rank,
+            () => { watched = GameplayComponent.ActiveMods; return true; });
+        Assert.Equal(GameMode.Rank, end);
+        Assert.Equal(0, watched.Count300);
+        Assert.Equal(1, watched.Count100);
+        Assert.Equal(1, watched.Count50);
+        Assert.Equal(2, watched.CountMiss);
     }
 }

@@ -1,11 +1,18 @@
 using System;
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 public class MusicTests
 {
+    // The control behind a key (X play, V next, Z previous, C pause) of this game's overlay; an
+    // earlier test's overlay would hear a raised key too.
+    private static void Hud(string control)
+    {
+        typeof(HudOverlay).GetMethod(control, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT, new object[] { null, EventArgs.Empty });
+    }
+
     [Fact]
-    public void TheMenusMusicKeysChangeTheSongGoBackAndPauseTheClock()
+    public void TheMenusMusicControlsPlayChangeTheSongGoBackAndPauseTheClock()
     {
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -15,22 +22,25 @@ public class MusicTests
             int pausedAt = 0;
             double waitUntil = 0;
             SongSelectionTests.RunSteps(new GameHost(null), 20,
-                () => GameHost.CurrentMode == GameMode.Menu && AudioEngine.IsTrackLoaded && !AudioEngine.IsPaused,
+                () => GameHost.CurrentMode == GameMode.Menu && AudioEngine.IsTrackLoaded,
+                // X: play.
+                () => { Hud("PlayAudio"); return true; },
+                () => !AudioEngine.IsPaused,
                 () =>
                 {
                     // V: the next song, Z: the one before.
                     first = BeatmapLibrary.SelectedBeatmapEntry;
-                    KeyboardHandler.OnKeyPressed.Raise(Keys.V, true);
+                    Hud("NextBeatmap");
                     next = BeatmapLibrary.SelectedBeatmapEntry;
-                    KeyboardHandler.OnKeyPressed.Raise(Keys.Z, true);
+                    Hud("PreviousBeatmap");
                     back = BeatmapLibrary.SelectedBeatmapEntry;
                     return true;
                 },
-                () => !AudioEngine.IsPaused,
+                () => AudioEngine.IsPlaying(AudioEngine.AudioStream),
                 () =>
                 {
                     // C: pause.
-                    KeyboardHandler.OnKeyPressed.Raise(Keys.C, true);
+                    Hud("TogglePause");
                     pausedAt = Clock<int>.Read(AudioEngine.CurrentTime);
                     waitUntil = GameHost.Time + 500;
                     return true;
