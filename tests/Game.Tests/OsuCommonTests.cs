@@ -55,31 +55,37 @@ public class OsuCommonTests
     }
 
     [Fact]
-    public void APackageOpensAgainWithTheSameFiles()
+    public void ASetExportedAsAPackageOpensAgainWithItsFilesAndMetadata()
     {
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".osz2");
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        string path = Path.Combine(Environment.CurrentDirectory, "alpha.osz2");
         try
         {
-            MapPackage package = new MapPackage(path, null, true, false);
-            package.AddMetadata(MapMetaType.Title, "title");
-            package.AddFile("a.osu", new byte[] { 1, 2, 3 }, DateTime.Now, DateTime.Now, false);
-            package.AddFile("audio.mp3", new byte[1000], DateTime.Now, DateTime.Now, false);
-            package.Save();
-            package.Close();
+            SongSelectionTests.RunSteps(new GameHost(null), 20,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () =>
+                {
+                    BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha").ExportMapPackage(path, false).Close();
+                    return true;
+                });
 
             MapPackage reopened = new MapPackage(path, null, false, true);
-            Assert.Equal("title", reopened.GetMetadata(MapMetaType.Title));
-            Assert.Equal(2, reopened.GetFileInfo().Count);
+            Assert.Equal("Alpha", reopened.GetMetadata(MapMetaType.Title));
+            Assert.Equal("1", reopened.GetMetadata(MapMetaType.BeatmapSetID));
+            List<string> names = reopened.GetFileInfo().ConvertAll(file => file.Filename);
+            names.Sort();
+            Assert.Equal(new[] { "#-1858199922", "audio.wav" }, names.ToArray());
             using (MemoryStream content = new MemoryStream())
             {
-                reopened.GetFile("a.osu").CopyTo(content);
-                Assert.Equal(new byte[] { 1, 2, 3 }, content.ToArray());
+                reopened.GetFile("audio.wav").CopyTo(content);
+                Assert.Equal(SongSelectionTests.Wav(20), content.ToArray());
             }
             reopened.Close();
         }
         finally
         {
-            File.Delete(path);
+            Environment.CurrentDirectory = saved;
         }
     }
 }
