@@ -23,7 +23,7 @@ namespace Microsoft.Xna.Framework
         private Timer timer;
         private TimeSpan lastTick, pending, totalGame;
         private volatile bool exitRequested;
-        private bool initialized, ticking;
+        private bool initialized, ticking, unloaded;
         private ExceptionDispatchInfo failure;
         internal GraphicsDeviceManager graphicsManager;
 
@@ -74,14 +74,31 @@ namespace Microsoft.Xna.Framework
                 {
                     timer.Tick += (sender, e) => Tick();
                     form.Shown += (sender, e) => { clock.Start(); timer.Start(); };
+                    // The content is unloaded while the window still stands, as XNA does.
+                    form.FormClosing += (sender, e) => Unload();
                     Application.Run(form);
                 }
             }
-            UnloadContent();
+            Unload();
             failure?.Throw();
         }
 
         public void Exit() => exitRequested = true;
+
+        private void Unload()
+        {
+            if (unloaded)
+                return;
+            unloaded = true;
+            try
+            {
+                UnloadContent();
+            }
+            catch (Exception e)
+            {
+                failure = failure ?? ExceptionDispatchInfo.Capture(e);
+            }
+        }
 
         private int FrameInterval => Math.Max(1, (int)TargetElapsedTime.TotalMilliseconds);
 
