@@ -11,6 +11,12 @@ public class MusicTests
             .Invoke(GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT, new object[] { null, EventArgs.Empty });
     }
 
+    private static bool Next()
+    {
+        Hud("NextBeatmap");
+        return false;
+    }
+
     [Fact]
     public void TheMenusMusicControlsPlayChangeTheSongGoBackAndPauseTheClock()
     {
@@ -21,11 +27,17 @@ public class MusicTests
             BeatmapEntry first = null, next = null, back = null;
             int pausedAt = 0;
             double waitUntil = 0;
-            SongSelectionTests.RunSteps(new GameHost(null), 20,
-                () => GameHost.CurrentMode == GameMode.Menu && AudioEngine.IsTrackLoaded,
-                // X: play.
-                () => { Hud("PlayAudio"); return true; },
-                () => !AudioEngine.IsPaused,
+            SongSelectionTests.RunSteps(new GameHost(null), 30,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                // The menu starts a song on its first showing in a process; later, V loads one.
+                () => AudioEngine.IsTrackLoaded || Next(),
+                // X: play (again, until the track plays).
+                () =>
+                {
+                    if (!AudioEngine.IsPlaying(AudioEngine.AudioStream))
+                        Hud("PlayAudio");
+                    return AudioEngine.IsPlaying(AudioEngine.AudioStream);
+                },
                 () =>
                 {
                     // V: the next song, Z: the one before.
