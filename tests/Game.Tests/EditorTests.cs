@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -11,7 +10,7 @@ public class EditorTests
     // Steps that press (or let go of) a key or the left button on the window, at a playfield point.
     private static Func<bool> Key(System.Windows.Forms.Keys key, bool down)
     {
-        return () => Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
+        return () => SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
     }
 
     private static Func<bool> Click(Vector2 field, bool down)
@@ -19,15 +18,9 @@ public class EditorTests
         return () =>
         {
             Vector2 at = GameHost.FieldToScreen(field);
-            Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, (int)at.X, (int)at.Y, 0));
-            return Window(down ? "OnMouseDown" : "OnMouseUp", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0));
+            SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, (int)at.X, (int)at.Y, 0));
+            return SongSelectionTests.Window(down ? "OnMouseDown" : "OnMouseUp", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0));
         };
-    }
-
-    private static bool Window(string handler, EventArgs args)
-    {
-        typeof(System.Windows.Forms.Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
-        return true;
     }
 
     private static int Objects()

@@ -9,38 +9,16 @@ public class GameplayTests
     [Fact]
     public void AutoplayHitsEveryObjectAndTheResultsShowTheScore()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
-        try
-        {
-            GameHost host = new GameHost(null);
-            GameMode end = GameMode.Unknown;
-            SongSelectionTests.RunSteps(host, 30,
-                () => GameHost.CurrentMode == GameMode.Menu,
-                () =>
-                {
-                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
-                    ModFlags.ActiveMods = Mods.Autoplay;
-                    GameHost.ChangeMode(GameMode.Play);
-                    return true;
-                },
-                () => GameHost.CurrentMode != GameMode.Play,
-                () => { end = GameHost.CurrentMode; return true; });
+        GameMode end = Play(Mods.Autoplay, () => GameHost.CurrentMode != GameMode.Play);
 
-            // Two circles, a slider (its head and end) and a spinner, all hit; how many turns the
-            // spinner gets (its grade) follows the frame rate.
-            Score score = GameplayComponent.ActiveMods;
-            Assert.Equal(GameMode.Rank, end);
-            Assert.Equal(4, score.Count300 + score.Count100 + score.Count50);
-            Assert.True(score.Count300 >= 3);
-            Assert.Equal(0, score.CountMiss);
-            Assert.Equal(5, score.MaxCombo);
-        }
-        finally
-        {
-            Environment.CurrentDirectory = saved;
-            ModFlags.ActiveMods = Mods.None;
-        }
+        // Two circles, a slider (its head and end) and a spinner, all hit; how many turns the
+        // spinner gets (its grade) follows the frame rate.
+        Score score = GameplayComponent.ActiveMods;
+        Assert.Equal(GameMode.Rank, end);
+        Assert.Equal(4, score.Count300 + score.Count100 + score.Count50);
+        Assert.True(score.Count300 >= 3);
+        Assert.Equal(0, score.CountMiss);
+        Assert.Equal(5, score.MaxCombo);
     }
 
     // Starts Alpha with the given mods, runs the steps in play and returns the mode it ended on.
@@ -69,7 +47,7 @@ public class GameplayTests
         }
     }
 
-    private static int Time()
+    internal static int Time()
     {
         return Clock<int>.Read(AudioEngine.CurrentTime);
     }

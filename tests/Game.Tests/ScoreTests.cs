@@ -12,8 +12,7 @@ public class ScoreTests
     private static void Mouse(bool down)
     {
         Vector2 at = GameHost.FieldToScreen(new Vector2(256, 192));
-        var args = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0);
-        typeof(System.Windows.Forms.Control).GetMethod(down ? "OnMouseDown" : "OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
+        SongSelectionTests.Window(down ? "OnMouseDown" : "OnMouseUp", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0));
     }
 
     // A step that presses the key on the window in one frame and lets it go in the next.
@@ -23,15 +22,9 @@ public class ScoreTests
         return () =>
         {
             down = !down;
-            var args = new System.Windows.Forms.KeyEventArgs(key);
-            typeof(System.Windows.Forms.Control).GetMethod(down ? "OnKeyDown" : "OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
+            SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
             return !down;
         };
-    }
-
-    private static int Time()
-    {
-        return Clock<int>.Read(AudioEngine.CurrentTime);
     }
 
     private static AnimatedSprite2 Field(Type type, string name)
@@ -58,9 +51,9 @@ public class ScoreTests
                     GameHost.ChangeMode(GameMode.Play);
                     return true;
                 },
-                () => Time() > 1990,
+                () => GameplayTests.Time() > 1990,
                 () => { Mouse(true); return true; },
-                () => Time() > 2100,
+                () => GameplayTests.Time() > 2100,
                 () => { Mouse(false); return true; },
                 () => GameHost.CurrentMode == GameMode.Rank,
                 () => { played = GameplayComponent.ActiveMods; return true; },

@@ -93,6 +93,14 @@ public class SongSelectionTests
         host.Run();
     }
 
+    // Raises one of the game window's own input events (OnKeyDown, OnMouseDown, ...), the path
+    // that xdotool's input takes.
+    internal static bool Window(string handler, EventArgs args)
+    {
+        typeof(System.Windows.Forms.Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(GameHost.MainWindow, new object[] { args });
+        return true;
+    }
+
     internal static string MakeFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "songs-" + Guid.NewGuid().ToString("N"));
