@@ -762,6 +762,11 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			buttons |= pButtonState.Right1;
 		}
+		// The drum mode keeps its four keys instead.
+		if (PlayMode2 == PlayModes.Taiko)
+		{
+			buttons = InputState.DrumButtons;
+		}
 		Vector2 position = Health.CursorOffset;
 		int time = Clock<int>.Read(AudioEngine.CurrentTime);
 		List<bReplayFrame> frames = ActiveMods.ReplayFrames;
@@ -810,7 +815,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		Health.JudgeCurrentHitObject();
 	}
 
-	private bool CanAcceptInput()
+	internal bool CanAcceptInput()
 	{
 		return CurrentState == GamePhase.Playing && !IsAudioReset && !IsFailing2 && !ExitRequested && InputManager.HitAllowed;
 	}
@@ -969,7 +974,6 @@ internal partial class GameplayComponent : DrawableGameComponent
 		}
 		IsEnded = true;
 		CurrentState = GamePhase.Outro;
-		ActiveMods.MaxCombo = Math.Max(ActiveMods.MaxCombo, Health.MaxCombo);
 		GoToResults();
 	}
 
@@ -1244,11 +1248,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 	}
 
 	/// <summary>
-	/// Seals the score before it is sent: its combo and the checksum of its numbers.
+	/// Seals the score before it is sent: the checksum of its numbers.
 	/// </summary>
 	private void FinalizeScore()
 	{
-		ActiveMods.MaxCombo = Math.Max(ActiveMods.MaxCombo, Health.MaxCombo);
 		ActiveMods.ReplayChecksum = CryptoHelper.GetMd5String(BuildScoreSignature());
 	}
 

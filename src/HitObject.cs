@@ -276,9 +276,13 @@ internal abstract class HitObject : IComparable<HitObject>
         get { return EndTime; }
     }
 
+    /// <summary>
+    /// Where the object's own time begins: its start (a drum roll takes taps from a tick before
+    /// it, and is not extended when the next object begins within a tick of its end).
+    /// </summary>
     internal virtual int VisibleEndTime
     {
-        get { return EndTime; }
+        get { return StartTime; }
     }
 
     /// <summary>

@@ -124,6 +124,11 @@ internal static class InputManager
     internal static bool LeftButtonDown;
 
     /// <summary>
+    /// The buttons of the replay's frame read this frame; null when the input is live.
+    /// </summary>
+    internal static osu_common.Bancho.Objects.pButtonState? ReplayButtons;
+
+    /// <summary>
     /// Set while a held button has moved the cursor far enough to count as a drag.
     /// </summary>
     internal static bool IsDragging;
@@ -193,6 +198,7 @@ internal static class InputManager
             Buttons |= MouseButtons.XButton1;
         if (mouse.XButton2 == ButtonState.Pressed)
             Buttons |= MouseButtons.XButton2;
+        ReplayButtons = null;
         if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
             ReadReplay(ref position, ref moved);
         DownButtons = Buttons & ~LastButtons;
@@ -263,8 +269,14 @@ internal static class InputManager
         if (InputState.ReplayFrameIndex >= frames.Count)
             InputState.ReplayFrameIndex = 0;
         while (InputState.ReplayFrameIndex + 1 < frames.Count && frames[InputState.ReplayFrameIndex + 1].time <= time)
+        {
             InputState.ReplayFrameIndex++;
+            // A press is not passed over: this frame reads it, and the next frame the frames after it.
+            if ((frames[InputState.ReplayFrameIndex].buttonState & ~frames[InputState.ReplayFrameIndex - 1].buttonState) != 0)
+                break;
+        }
         osu_common.Bancho.Objects.bReplayFrame frame = frames[InputState.ReplayFrameIndex];
+        ReplayButtons = frame.buttonState;
         InputState.ReplayEnded = InputState.ReplayFrameIndex == frames.Count - 1;
         Vector2 screen = GameHost.FieldToScreen(new Vector2(frame.mouseX, frame.mouseY));
         moved = screen != position;

@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using osu.Input;
+using osu_common.Bancho.Objects;
 using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
@@ -272,44 +273,52 @@ internal static class InputState
         get { return KeyDown(Bindings.OsuRight); }
     }
 
+    /// <summary>
+    /// The drum's keys as a replay keeps them (Left1 and Left2 the centre's left and right, Right1
+    /// and Right2 the rim's), this frame and the frame before: the replay's frame while one plays,
+    /// else the keys bound for the drum mode.
+    /// </summary>
+    internal static pButtonState DrumButtons;
+    internal static pButtonState LastDrumButtons;
+
     internal static bool LeftCentreDown
     {
-        get { return KeyDown(Bindings.TaikoInnerLeft); }
+        get { return (DrumButtons & pButtonState.Left1) != 0; }
     }
 
     internal static bool RightCentreDown
     {
-        get { return KeyDown(Bindings.TaikoInnerRight); }
+        get { return (DrumButtons & pButtonState.Left2) != 0; }
     }
 
     internal static bool LeftRimDown
     {
-        get { return KeyDown(Bindings.TaikoOuterLeft); }
+        get { return (DrumButtons & pButtonState.Right1) != 0; }
     }
 
     internal static bool RightRimDown
     {
-        get { return KeyDown(Bindings.TaikoOuterRight); }
+        get { return (DrumButtons & pButtonState.Right2) != 0; }
     }
 
     internal static bool LeftCentrePressed
     {
-        get { return KeyPressed(Bindings.TaikoInnerLeft); }
+        get { return (DrumButtons & ~LastDrumButtons & pButtonState.Left1) != 0; }
     }
 
     internal static bool RightCentrePressed
     {
-        get { return KeyPressed(Bindings.TaikoInnerRight); }
+        get { return (DrumButtons & ~LastDrumButtons & pButtonState.Left2) != 0; }
     }
 
     internal static bool LeftRimPressed
     {
-        get { return KeyPressed(Bindings.TaikoOuterLeft); }
+        get { return (DrumButtons & ~LastDrumButtons & pButtonState.Right1) != 0; }
     }
 
     internal static bool RightRimPressed
     {
-        get { return KeyPressed(Bindings.TaikoOuterRight); }
+        get { return (DrumButtons & ~LastDrumButtons & pButtonState.Right2) != 0; }
     }
 
     private static bool MouseDown(MouseButtons button, MouseButtons buttons)
@@ -325,10 +334,9 @@ internal static class InputState
         return key != Keys.None && KeyboardHandler.IsKeyDown(key);
     }
 
-    private static bool KeyPressed(Bindings binding)
+    private static pButtonState DrumKey(Bindings binding, pButtonState button)
     {
-        Keys key = KeyBindings.GetKey(binding);
-        return key != Keys.None && KeyboardHandler.IsKeyDown(key) && !KeyboardHandler.WasKeyDown(key);
+        return KeyDown(binding) ? button : pButtonState.None;
     }
 
     private static ButtonState State(bool down)
@@ -360,6 +368,10 @@ internal static class InputState
     {
         foreach (InputHandler handler in Handlers.ToArray())
             handler.Update();
+
+        LastDrumButtons = DrumButtons;
+        DrumButtons = InputManager.ReplayButtons ?? (DrumKey(Bindings.TaikoInnerLeft, pButtonState.Left1) | DrumKey(Bindings.TaikoInnerRight, pButtonState.Left2)
+            | DrumKey(Bindings.TaikoOuterLeft, pButtonState.Right1) | DrumKey(Bindings.TaikoOuterRight, pButtonState.Right2));
 
         Keys[] columns = ColumnLayout.ColumnKeys;
         if (vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267.Length != columns.Length)

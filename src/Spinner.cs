@@ -34,7 +34,7 @@ class Spinner : HoldObjectBase
     internal int spinStep;
     internal int requiredSpins;
     double rpm;
-    int rotationCount;
+    internal int rotationCount;
     bool glowFaded = false;
     protected AnimatedSprite2 bonusText;
     protected AnimatedSprite2 spinnerDisc;

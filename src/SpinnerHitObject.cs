@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using osu.GameplayElements.HitObjects;
 
 /// <summary>
@@ -8,6 +9,35 @@ internal class SpinnerHitObject : Spinner
     internal SpinnerHitObject(int startTime, int endTime, HitObjectSoundType soundType)
         : base(startTime, endTime, soundType)
     {
+    }
+
+    /// <summary>
+    /// Whether the last stroke that counted struck the centre.
+    /// </summary>
+    private bool lastStrokeCentre;
+
+    /// <summary>
+    /// It takes the drum's strokes while it lasts.
+    /// </summary>
+    internal override bool IsHitInputValid(Vector2 cursor, bool keyDown, float tolerance)
+    {
+        int time = Clock<int>.Read(AudioEngine.CurrentTime);
+        return time >= StartTime && time <= EndTime;
+    }
+
+    /// <summary>
+    /// A stroke counts as a turn when it strikes the other part of the drum than the last one
+    /// (the centre after the rim, the rim after the centre); the turn that reaches the required
+    /// count completes it. Its grade at the end is the spinner's, by the turns it got.
+    /// </summary>
+    internal override HitResult CheckTap(Vector2 mousePosition)
+    {
+        bool centre = InputState.LeftCentrePressed || InputState.RightCentrePressed;
+        if (rotationCount > 0 && centre == lastStrokeCentre)
+            return HitResult.Ignore;
+        lastStrokeCentre = centre;
+        rotationCount++;
+        return rotationCount == requiredSpins ? HitResult.TaikoDenDenComplete : HitResult.TaikoDenDenHit;
     }
 
     /// <summary>

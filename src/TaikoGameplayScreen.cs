@@ -425,6 +425,38 @@ internal class TaikoGameplayScreen : GameplayObject
 		return false;
 	}
 
+	/// <summary>
+	/// The drum, each frame: this frame's strokes are kept for the flashes, and a stroke judges the
+	/// first open object that takes it (a note in its window, a roll's tick, a spinner's hit). A
+	/// stroke that judges nothing still sounds and flashes the drum.
+	/// </summary>
+	internal override void CheckPlayerFlag()
+	{
+		InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 = InputState.LeftCentrePressed;
+		InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv = InputState.RightCentrePressed;
+		InputState.bid = InputState.LeftRimPressed;
+		InputState.bif = InputState.RightRimPressed;
+		if (!IsLoaded || !Controller.CanAcceptInput() || !(InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 || InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv || InputState.bid || InputState.bif))
+		{
+			return;
+		}
+		foreach (HitObject hitObject in Beatmap.cut.ToArray())
+		{
+			if (hitObject.isHitFinished || !hitObject.IsHitInputValid(InputManager.MousePosition, true, 0f))
+			{
+				continue;
+			}
+			HitResult result = hitObject is TaikoLargeHit ? hitObject.Judge() : hitObject.CheckTap(InputManager.MousePosition);
+			if (result != HitResult.Ignore)
+			{
+				ApplyJudgement(result, hitObject);
+				return;
+			}
+		}
+		Controller.ScoreDetails = null;
+		Controller.NotifyHit();
+	}
+
 	internal override void OnPassed()
 	{
 		Score.Passed = GameplayClock.CurrentValue > 100.0;

@@ -21,8 +21,14 @@ public class GameplayTests
         Assert.Equal(5, score.MaxCombo);
     }
 
-    // Starts Alpha with the given mods, runs the steps in play and returns the mode it ended on.
     private static GameMode Play(Mods mods, params Func<bool>[] steps)
+    {
+        return Play("Alpha", PlayModes.Osu, mods, steps);
+    }
+
+    // Starts the set of that title in the given mode (the mode setting) with the given mods, runs
+    // the steps in play and returns the mode it ended on.
+    internal static GameMode Play(string title, PlayModes mode, Mods mods, params Func<bool>[] steps)
     {
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -31,8 +37,9 @@ public class GameplayTests
             GameMode end = GameMode.Unknown;
             Func<bool> start = () =>
             {
-                BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == title);
                 ModFlags.ActiveMods = mods;
+                GameplayComponent.PlayMode2 = mode;
                 GameHost.ChangeMode(GameMode.Play);
                 return true;
             };
@@ -44,6 +51,9 @@ public class GameplayTests
         {
             Environment.CurrentDirectory = saved;
             ModFlags.ActiveMods = Mods.None;
+            GameplayComponent.PlayMode2 = PlayModes.Osu;
+            // A play left before its end leaves a replay on.
+            InputState.ReplayMode = false;
         }
     }
 

@@ -16,7 +16,7 @@ public class ScoreTests
     }
 
     // A step that presses the key on the window in one frame and lets it go in the next.
-    private static Func<bool> Tap(System.Windows.Forms.Keys key)
+    internal static Func<bool> Tap(System.Windows.Forms.Keys key)
     {
         bool down = false;
         return () =>
