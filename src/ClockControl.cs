@@ -53,9 +53,15 @@ internal class ClockControl
     internal double DisplayedHealth = MaxHealth;
 
     /// <summary>
-    /// Health drained a millisecond of the track.
+    /// Health drained a millisecond of real time while ForcedDrain is set.
     /// </summary>
     internal double DrainRate = 0.005;
+
+    /// <summary>
+    /// Health drained a millisecond of the track as it plays: the rate the key mode works out for
+    /// its chart; the other modes set none.
+    /// </summary>
+    internal double woXQDNzlbBixQk0w_rh3OoU;
 
     /// <summary>
     /// The track time from which the bar drains.
@@ -253,7 +259,7 @@ internal class ClockControl
     /// </summary>
     internal virtual void AdvanceTime(double timeDifference)
     {
-        Decrease(DrainRate * timeDifference);
+        Decrease((ForcedDrain ? DrainRate : woXQDNzlbBixQk0w_rh3OoU) * timeDifference);
     }
 
     /// <summary>

@@ -374,6 +374,11 @@ internal partial class GameplayComponent : DrawableGameComponent
 			NotificationManager.ShowMessage(Module1.rz<string>(1089068609) + PlayMode2.ToString() + Module1.sa<string>(-261510821), 1500);
 			GameHost.SetSpeed(1f, true);
 		}
+		// A chart of the key mode has as many columns as its CircleSize, as the editor sets them.
+		if (BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania)
+		{
+			ColumnLayout.ColumnCount = BeatmapLibrary.SelectedBeatmapEntry.CircleSize;
+		}
 		if (!GameHost.IsTestMode && !InputState.ReplayMode)
 		{
 			HitSounds = new OnlineStatusComponent(GameHost.Instance);
@@ -768,6 +773,15 @@ internal partial class GameplayComponent : DrawableGameComponent
 			buttons = InputState.DrumButtons;
 		}
 		Vector2 position = Health.CursorOffset;
+		// The key mode keeps its columns' keys as the bits of x.
+		if (PlayMode2 == PlayModes.OsuMania)
+		{
+			position = Vector2.Zero;
+			for (int i = 0; i < InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267.Length; i++)
+			{
+				position.X += InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] ? ColumnLayout.PowerOfTwo(i) : 0;
+			}
+		}
 		int time = Clock<int>.Read(AudioEngine.CurrentTime);
 		List<bReplayFrame> frames = ActiveMods.ReplayFrames;
 		// A frame is kept only when something changed since the last one.

@@ -124,9 +124,9 @@ internal static class InputManager
     internal static bool LeftButtonDown;
 
     /// <summary>
-    /// The buttons of the replay's frame read this frame; null when the input is live.
+    /// The replay's frame read this frame; null when the input is live.
     /// </summary>
-    internal static osu_common.Bancho.Objects.pButtonState? ReplayButtons;
+    internal static osu_common.Bancho.Objects.bReplayFrame ReplayFrame;
 
     /// <summary>
     /// Set while a held button has moved the cursor far enough to count as a drag.
@@ -198,7 +198,7 @@ internal static class InputManager
             Buttons |= MouseButtons.XButton1;
         if (mouse.XButton2 == ButtonState.Pressed)
             Buttons |= MouseButtons.XButton2;
-        ReplayButtons = null;
+        ReplayFrame = null;
         if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
             ReadReplay(ref position, ref moved);
         DownButtons = Buttons & ~LastButtons;
@@ -272,11 +272,13 @@ internal static class InputManager
         {
             InputState.ReplayFrameIndex++;
             // A press is not passed over: this frame reads it, and the next frame the frames after it.
-            if ((frames[InputState.ReplayFrameIndex].buttonState & ~frames[InputState.ReplayFrameIndex - 1].buttonState) != 0)
+            // The key mode keeps its columns' keys as the bits of the cursor's x.
+            osu_common.Bancho.Objects.bReplayFrame pressed = frames[InputState.ReplayFrameIndex], previous = frames[InputState.ReplayFrameIndex - 1];
+            if ((pressed.buttonState & ~previous.buttonState) != 0 || GameplayComponent.PlayMode2 == osu_common.PlayModes.OsuMania && ((int)pressed.mouseX & ~(int)previous.mouseX) != 0)
                 break;
         }
         osu_common.Bancho.Objects.bReplayFrame frame = frames[InputState.ReplayFrameIndex];
-        ReplayButtons = frame.buttonState;
+        ReplayFrame = frame;
         InputState.ReplayEnded = InputState.ReplayFrameIndex == frames.Count - 1;
         Vector2 screen = GameHost.FieldToScreen(new Vector2(frame.mouseX, frame.mouseY));
         moved = screen != position;

@@ -370,7 +370,8 @@ internal static class InputState
             handler.Update();
 
         LastDrumButtons = DrumButtons;
-        DrumButtons = InputManager.ReplayButtons ?? (DrumKey(Bindings.TaikoInnerLeft, pButtonState.Left1) | DrumKey(Bindings.TaikoInnerRight, pButtonState.Left2)
+        bReplayFrame frame = InputManager.ReplayFrame;
+        DrumButtons = frame != null ? frame.buttonState : (DrumKey(Bindings.TaikoInnerLeft, pButtonState.Left1) | DrumKey(Bindings.TaikoInnerRight, pButtonState.Left2)
             | DrumKey(Bindings.TaikoOuterLeft, pButtonState.Right1) | DrumKey(Bindings.TaikoOuterRight, pButtonState.Right2));
 
         Keys[] columns = ColumnLayout.ColumnKeys;
@@ -382,7 +383,7 @@ internal static class InputState
         for (int i = 0; i < columns.Length; i++)
         {
             qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] = vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i];
-            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] = columns[i] != Keys.None && KeyboardHandler.IsKeyDown(columns[i]);
+            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] = frame != null ? ((int)frame.mouseX & ColumnLayout.PowerOfTwo(i)) != 0 : columns[i] != Keys.None && KeyboardHandler.IsKeyDown(columns[i]);
         }
 
         bool capsLock = CapsLockOn();

@@ -212,11 +212,11 @@ internal class ScorePlayfield : GameplayObject
 
     internal override void ApplyStartOffset()
     {
-        GameplayClock.DrainRate = CalculateReplayRate();
+        GameplayClock.woXQDNzlbBixQk0w_rh3OoU = CalculateReplayRate();
 
         // HalfTime is applied after the simulated rate, so it scales the final value by 0.75.
         if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
-            GameplayClock.DrainRate *= 0.75d;
+            GameplayClock.woXQDNzlbBixQk0w_rh3OoU *= 0.75d;
 
         base.ApplyStartOffset();
     }
