@@ -85,7 +85,10 @@ internal class ModeBaseC : GameplayObject
         int elapsed = Math.Max(0, time - lastFrameTime);
         lastFrameTime = time;
 
-        if (!InputState.ReplayMode && !GameplayComponent.IsAudioReset)
+        // A replay (autoplay among them) moves the catcher itself.
+        if (InputManager.ReplayFrame != null)
+            CatcherX = InputManager.ReplayFrame.mouseX;
+        else if (!InputState.ReplayMode && !GameplayComponent.IsAudioReset)
         {
             float speed = KeyboardHandler.IsKeyDown(KeyBindings.GetKey(Bindings.FruitsDash)) ? DashSpeed : WalkSpeed;
             if (KeyboardHandler.IsKeyDown(KeyBindings.GetKey(Bindings.FruitsLeft)))
@@ -97,16 +100,41 @@ internal class ModeBaseC : GameplayObject
         if (catcher != null)
             catcher.Position = new Vector2(CatcherX, CatcherY);
 
+        // Each fruit that reached the catcher's height since the last frame is judged; a slider's
+        // ticks are worth less than its head and end.
         foreach (HitObject hitObject in Beatmap.HitObjects)
         {
             if (hitObject.isHitFinished || hitObject.StartTime > time)
                 continue;
-            if (hitObject.StartTime < time - elapsed - BeatmapData.HitWindowMiss)
-                continue;
-            ApplyJudgement(IsCaught(hitObject.Position.X, CatcherX, CatchRange) ? HitResult.Hit300 : HitResult.Miss, hitObject);
-            hitObject.isHitFinished = true;
+            foreach (KeyValuePair<int, float> fruit in Fruits(hitObject))
+            {
+                if (fruit.Key <= time - elapsed || fruit.Key > time)
+                    continue;
+                bool tick = fruit.Key != hitObject.StartTime && fruit.Key != hitObject.EndTime;
+                ApplyJudgement(IsCaught(fruit.Value, CatcherX, CatchRange) ? (tick ? HitResult.FruitTick : HitResult.Hit300) : HitResult.Miss, hitObject);
+            }
+            hitObject.isHitFinished = hitObject.EndTime <= time;
         }
         base.OnBeforeFrame();
+    }
+
+    /// <summary>
+    /// When and where an object's fruits reach the catcher: a circle or spinner is one fruit, a
+    /// slider one at its head, one at each tick and one at its end.
+    /// </summary>
+    private static List<KeyValuePair<int, float>> Fruits(HitObject hitObject)
+    {
+        List<KeyValuePair<int, float>> fruits = new List<KeyValuePair<int, float>> { new KeyValuePair<int, float>(hitObject.StartTime, hitObject.Position.X) };
+        SliderObject slider = hitObject as SliderObject;
+        if (slider == null)
+            return fruits;
+        foreach (int tick in slider.TickTimes)
+        {
+            if (tick > slider.StartTime && tick < slider.EndTime)
+                fruits.Add(new KeyValuePair<int, float>(tick, slider.GetPositionAtTime(tick).X));
+        }
+        fruits.Add(new KeyValuePair<int, float>(slider.EndTime, slider.EndPosition.X));
+        return fruits;
     }
 
     /// <summary>
@@ -120,7 +148,7 @@ internal class ModeBaseC : GameplayObject
 
     /// <summary>
     /// Automatic play: the catcher walks (or dashes, when walking is too slow) to where each
-    /// object will land.
+    /// fruit will land.
     /// </summary>
     internal override void LoadContent()
     {
@@ -133,15 +161,18 @@ internal class ModeBaseC : GameplayObject
         frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));
         foreach (HitObject hitObject in Beatmap.HitObjects)
         {
-            float distance = Math.Abs(hitObject.Position.X - x);
-            int available = Math.Max(1, hitObject.StartTime - time);
-            pButtonState dash = distance / available > WalkSpeed ? pButtonState.Right1 : pButtonState.None;
-            float speed = dash == pButtonState.None ? WalkSpeed : DashSpeed;
-            int moveStart = Math.Max(time, hitObject.StartTime - (int)Math.Ceiling(distance / speed));
-            frames.Add(new bReplayFrame(moveStart, x, CatcherY, dash));
-            x = hitObject.Position.X;
-            time = hitObject.StartTime;
-            frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));
+            foreach (KeyValuePair<int, float> fruit in Fruits(hitObject))
+            {
+                float distance = Math.Abs(fruit.Value - x);
+                int available = Math.Max(1, fruit.Key - time);
+                pButtonState dash = distance / available > WalkSpeed ? pButtonState.Right1 : pButtonState.None;
+                float speed = dash == pButtonState.None ? WalkSpeed : DashSpeed;
+                int moveStart = Math.Max(time, fruit.Key - (int)Math.Ceiling(distance / speed));
+                frames.Add(new bReplayFrame(moveStart, x, CatcherY, dash));
+                x = fruit.Value;
+                time = fruit.Key;
+                frames.Add(new bReplayFrame(time, x, CatcherY, pButtonState.None));
+            }
         }
     }
 }
