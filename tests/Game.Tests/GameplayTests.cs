@@ -134,4 +134,41 @@ public class GameplayTests
         Assert.Equal(1, watched.Count50);
         Assert.Equal(2, watched.CountMiss);
     }
+
+    [Fact]
+    public void ASliderLetGoBeforeItsEndIsA100AndItsMissedEndBreaksTheCombo()
+    {
+        // A replay hits the first circle, holds the slider's head (3000) but lets go at 3100,
+        // before its end (3250), leaves the spinner and hits the last circle (as autoplay does,
+        // a little early: the time after the last object counts as a break).
+        Score watched = null;
+        Play(Mods.None,
+            () =>
+            {
+                GameplayComponent.Restart();
+                Score replay = ScoreFactory.CreateNamed(PlayModes.Osu, BeatmapLibrary.SelectedBeatmapEntry.Hash);
+                replay.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>
+                {
+                    new osu_common.Bancho.Objects.bReplayFrame(-100000, 256, 500, osu_common.Bancho.Objects.pButtonState.None),
+                    new osu_common.Bancho.Objects.bReplayFrame(1990, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(2030, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
+                    new osu_common.Bancho.Objects.bReplayFrame(2990, 100, 100, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(3050, 125, 100, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(3100, 130, 100, osu_common.Bancho.Objects.pButtonState.None),
+                    new osu_common.Bancho.Objects.bReplayFrame(6975, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
+                    new osu_common.Bancho.Objects.bReplayFrame(7030, 400, 300, osu_common.Bancho.Objects.pButtonState.None),
+                };
+                InputState.ReplayMode = true;
+                InputState.ReplayScore = replay;
+                return true;
+            },
+            () => GameHost.CurrentMode == GameMode.Rank,
+            () => { watched = GameplayComponent.ActiveMods; return true; });
+        // Head and no end: half the slider's judgements, a 100. The missed end broke the combo of
+        // two (the circle and the head), and the spinner is the miss.
+        Assert.Equal(2, watched.Count300);
+        Assert.Equal(1, watched.Count100);
+        Assert.Equal(1, watched.CountMiss);
+        Assert.Equal(2, watched.MaxCombo);
+    }
 }
