@@ -119,4 +119,75 @@ public class EditorTests
             Environment.CurrentDirectory = saved;
         }
     }
+
+    // The times of one kind's reports in the check's window (-1 for the whole map).
+    private static int[] Reported(osu.GameModes.Edit.AiMod.AiModType type)
+    {
+        return ((BeatmapEditorHost)GameHost.RunningComponent).HelpOverlay.ReportsByType[type].Select(r => r.Time).ToArray();
+    }
+
+    [Fact]
+    public void TheModdingCheckReportsEachBrokenRuleAtItsTimeAndNoneOnceMended()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            var broken = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
+            var mended = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
+            double until = 0;
+            SongSelectionTests.RunSteps(new GameHost(null), 30,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () =>
+                {
+                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                    GameHost.ChangeMode(GameMode.Edit);
+                    until = GameHost.Time + 1500;
+                    return true;
+                },
+                () => GameHost.Time > until,
+                () =>
+                {
+                    // Alpha has no preview point (a style warning). The last circle moves to 6005,
+                    // off the beat's sixths and eighths and 5 ms after the spinner's end; a circle
+                    // at 2500 makes the first combo's spacing uneven.
+                    BeatmapEditorHost editor = (BeatmapEditorHost)GameHost.RunningComponent;
+                    HitObject last = editor.Beatmap.HitObjects[editor.Beatmap.HitObjectCount - 1];
+                    last.SetStartTime(6005);
+                    HitObject added = editor.Beatmap.HitFactory.CreateHitCircle(new Vector2(300, 192), 2500, false, 0, 0, osu.Audio.SampleSet.None, osu.Audio.SampleSet.None);
+                    editor.Beatmap.Add(added);
+                    // File > the automatic modding check.
+                    editor.fpx();
+                    foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
+                        broken[type] = Reported(type);
+
+                    last.SetStartTime(7000);
+                    editor.Beatmap.HitObjects.Remove(added);
+                    editor.Beatmap.Sort(true);
+                    BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = 2000;
+                    // Its window's "check again".
+                    editor.HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+                    foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
+                        mended[type] = Reported(type);
+                    return true;
+                });
+
+            Assert.Equal(new[] { 6005 }, broken[osu.GameModes.Edit.AiMod.AiModType.Timing]);
+            Assert.Equal(new[] { 2500 }, broken[osu.GameModes.Edit.AiMod.AiModType.Compose]);
+            // The pair too close together is reported at its first object, the spinner; the
+            // whole-map error is the missing background image.
+            Assert.Equal(new[] { -1, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
+            Assert.Equal(new[] { -1 }, broken[osu.GameModes.Edit.AiMod.AiModType.Style]);
+            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Timing]);
+            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Compose]);
+            Assert.Equal(new[] { -1 }, mended[osu.GameModes.Edit.AiMod.AiModType.Errors]);
+            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Style]);
+            // The spinner is shorter than the difficulty's rules want, broken or mended.
+            Assert.Contains(4000, mended[osu.GameModes.Edit.AiMod.AiModType.Difficulty]);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+        }
+    }
 }
