@@ -13,13 +13,13 @@ public class EditorTests
         return () => SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
     }
 
-    private static Func<bool> Click(Vector2 field, bool down)
+    private static Func<bool> Click(Vector2 field, bool down, System.Windows.Forms.MouseButtons button = System.Windows.Forms.MouseButtons.Left)
     {
         return () =>
         {
             Vector2 at = GameHost.FieldToScreen(field);
             SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, (int)at.X, (int)at.Y, 0));
-            return SongSelectionTests.Window(down ? "OnMouseDown" : "OnMouseUp", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, (int)at.X, (int)at.Y, 0));
+            return SongSelectionTests.Window(down ? "OnMouseDown" : "OnMouseUp", new System.Windows.Forms.MouseEventArgs(button, 1, (int)at.X, (int)at.Y, 0));
         };
     }
 
@@ -29,7 +29,7 @@ public class EditorTests
     }
 
     [Fact]
-    public void ACirclePlacedByAClickSnapsToTheGridIsUndoneRedoneAndSaved()
+    public void ACircleAndASliderPlacedByClicksSnapAndAreUndoneRedoneAndSaved()
     {
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -49,6 +49,9 @@ public class EditorTests
                     return true;
                 },
                 wait,
+                // The song stands at its start (a song still playing from an earlier game of this
+                // process would move the objects' times).
+                () => { AudioEngine.Pause(); AudioEngine.SeekTo(0); return true; }, frame, wait,
                 // 2: the circle tool (its circle follows the cursor); a click places one.
                 Key(System.Windows.Forms.Keys.D2, true), frame, wait, Key(System.Windows.Forms.Keys.D2, false),
                 () => { before = Objects(); return true; },
@@ -59,18 +62,30 @@ public class EditorTests
                 () => { undone = Objects(); return true; },
                 Key(System.Windows.Forms.Keys.Y, true), frame, wait, Key(System.Windows.Forms.Keys.Y, false),
                 () => { redone = Objects(); return true; },
+                Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait,
+                // The wheel moves the song on by a beat division; 3 is the slider tool: a click
+                // starts a slider, another bends it, a right click ends it.
+                () => SongSelectionTests.Window("OnMouseWheel", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 500, 400, -120)), frame, wait,
+                Key(System.Windows.Forms.Keys.D3, true), frame, wait, Key(System.Windows.Forms.Keys.D3, false),
+                Click(new Vector2(100, 300), true), frame, wait, Click(new Vector2(100, 300), false), frame, wait,
+                Click(new Vector2(300, 300), true), frame, wait, Click(new Vector2(300, 300), false), frame, wait,
+                Click(new Vector2(300, 300), true, System.Windows.Forms.MouseButtons.Right), frame, wait, Click(new Vector2(300, 300), false, System.Windows.Forms.MouseButtons.Right), frame, wait,
+                Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
                 Key(System.Windows.Forms.Keys.S, true), frame, wait, Key(System.Windows.Forms.Keys.S, false),
                 Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait);
             Assert.Equal(before + 1, placed);
             Assert.Equal(before, undone);
             Assert.Equal(placed, redone);
             string[] lines = File.ReadAllLines(Path.Combine("Songs", "#1155689043", "1 Tester - Alpha", "#-1858199922"));
-            // The click at 100,300 lands on the grid at 96,288 (at the editor's time); the set's
+            // The click at 100,300 lands on the grid at 96,288 at the song's start; the set's
             // other objects stay.
             string[] objects = lines.SkipWhile(line => line != "[HitObjects]").Skip(1).Where(line => line.Length > 0).ToArray();
             Assert.Single(objects, line => line.StartsWith("96,288,") && line.EndsWith(",1,0,0:0:0:0:"));
             Assert.Contains("100,100,3000,2,0,L|200:100,1,70", objects);
-            Assert.Equal(5, objects.Length);
+            // The slider starts a beat division later, its head spaced from the circle by the
+            // distance snap, and ends where the right click was, a whole number of ticks long.
+            Assert.Single(objects, line => line.Contains(",125,2,0,B|288:288") && line.EndsWith(",1,175"));
+            Assert.Equal(6, objects.Length);
             Assert.Contains("Title:Alpha", lines);
         }
         finally
