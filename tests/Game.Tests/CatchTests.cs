@@ -5,27 +5,22 @@ using Keys = System.Windows.Forms.Keys;
 
 public class CatchTests
 {
-    private static Func<bool> Key(Keys key, bool down)
-    {
-        return () => SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
-    }
-
     [Fact]
     public void TheCatcherWalkedByTheKeysCatchesTheFruitsUnderItAndMissesTheOthers()
     {
         // Alpha in the catching mode: fruits at 2000 (x 256), the slider's head at 3000 (x 100),
         // its tick at 3214 (x 160) and its end at 3250 (x 170), the spinner at 4000 (x 256) and
-        // 7000 (x 400). The catcher,
-        // starting at 256 and walking half a unit a millisecond, goes left to about 96, right to
-        // about 166 and on to about 251, and stays there for the last fruit.
+        // 7000 (x 400). The catcher, starting at 256 and walking half a unit a millisecond, goes
+        // left to about 96, right to about 166 and on to about 251, and stays there for the last
+        // fruit.
         Score score = null;
         GameMode end = GameplayTests.Play("Alpha", PlayModes.CatchTheBeat, Mods.None,
-            () => GameplayTests.Time() > 2100, Key(Keys.Left, true),
-            () => GameplayTests.Time() > 2420, Key(Keys.Left, false),
-            () => GameplayTests.Time() > 3050, Key(Keys.Right, true),
-            () => GameplayTests.Time() > 3190, Key(Keys.Right, false),
-            () => GameplayTests.Time() > 3400, Key(Keys.Right, true),
-            () => GameplayTests.Time() > 3570, Key(Keys.Right, false),
+            () => GameplayTests.Time() > 2100, EditorTests.Key(Keys.Left, true),
+            () => GameplayTests.Time() > 2420, EditorTests.Key(Keys.Left, false),
+            () => GameplayTests.Time() > 3050, EditorTests.Key(Keys.Right, true),
+            () => GameplayTests.Time() > 3190, EditorTests.Key(Keys.Right, false),
+            () => GameplayTests.Time() > 3400, EditorTests.Key(Keys.Right, true),
+            () => GameplayTests.Time() > 3570, EditorTests.Key(Keys.Right, false),
             () => GameHost.CurrentMode != GameMode.Play,
             () => { score = GameplayComponent.ActiveMods; return true; });
 

@@ -38,26 +38,15 @@ public class DrumTests
         Score score = null;
         PlayModes mode = PlayModes.Osu;
         GameplayTests.Play("Charlie", PlayModes.Osu, Mods.None,
-            () =>
-            {
-                GameplayComponent.Restart();
-                Score replay = ScoreFactory.CreateNamed(PlayModes.Taiko, BeatmapLibrary.SelectedBeatmapEntry.Hash);
-                replay.ReplayFrames = new List<bReplayFrame>
-                {
-                    new bReplayFrame(-100000, 0, 0, pButtonState.None),
-                    new bReplayFrame(2000, 0, 0, pButtonState.Left1 | pButtonState.Left2),
-                    new bReplayFrame(2040, 0, 0, pButtonState.None),
-                    new bReplayFrame(2500, 0, 0, pButtonState.Right1),
-                    new bReplayFrame(2540, 0, 0, pButtonState.None),
-                    new bReplayFrame(3000, 0, 0, pButtonState.Right2),
-                    new bReplayFrame(3040, 0, 0, pButtonState.None),
-                    new bReplayFrame(3500, 0, 0, pButtonState.Right1),
-                    new bReplayFrame(3540, 0, 0, pButtonState.None),
-                };
-                InputState.ReplayMode = true;
-                InputState.ReplayScore = replay;
-                return true;
-            },
+            GameplayTests.Replay(PlayModes.Taiko,
+                new bReplayFrame(2000, 0, 0, pButtonState.Left1 | pButtonState.Left2),
+                new bReplayFrame(2040, 0, 0, pButtonState.None),
+                new bReplayFrame(2500, 0, 0, pButtonState.Right1),
+                new bReplayFrame(2540, 0, 0, pButtonState.None),
+                new bReplayFrame(3000, 0, 0, pButtonState.Right2),
+                new bReplayFrame(3040, 0, 0, pButtonState.None),
+                new bReplayFrame(3500, 0, 0, pButtonState.Right1),
+                new bReplayFrame(3540, 0, 0, pButtonState.None)),
             () => GameplayTests.Time() > 3800,
             () => { score = GameplayComponent.ActiveMods; mode = GameplayComponent.PlayMode2; return true; });
 

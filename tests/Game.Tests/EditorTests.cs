@@ -8,7 +8,7 @@ using Xunit;
 public class EditorTests
 {
     // Steps that press (or let go of) a key or the left button on the window, at a playfield point.
-    private static Func<bool> Key(System.Windows.Forms.Keys key, bool down)
+    internal static Func<bool> Key(System.Windows.Forms.Keys key, bool down)
     {
         return () => SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
     }
@@ -28,65 +28,29 @@ public class EditorTests
         return ((BeatmapEditorHost)GameHost.RunningComponent).Beatmap.HitObjectCount;
     }
 
-    [Fact]
-    public void ACircleAndASliderPlacedByClicksSnapAndAreUndoneRedoneAndSaved()
+    // Opens Alpha in the editor from the menu, runs the steps there once it has loaded, ends the
+    // game and returns the folder the game ran in.
+    private static string EditAlpha(params Func<bool>[] steps)
     {
         string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        string folder = SongSelectionTests.MakeFolder();
+        Environment.CurrentDirectory = folder;
         try
         {
-            int before = 0, placed = 0, undone = 0, redone = 0;
             double until = 0;
-            Func<bool> frame = () => { until = GameHost.Time + 150; return true; };
-            Func<bool> wait = () => GameHost.Time > until;
-            SongSelectionTests.RunSteps(new GameHost(null), 30,
+            SongSelectionTests.RunSteps(new GameHost(null), 30, new Func<bool>[]
+            {
                 () => GameHost.CurrentMode == GameMode.Menu,
                 () =>
                 {
                     BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
                     GameHost.ChangeMode(GameMode.Edit);
-                    until = GameHost.Time + 1500;
+                    until = GameHost.Time + 1000;
                     return true;
                 },
-                wait,
-                // The song stands at its start (a song still playing from an earlier game of this
-                // process would move the objects' times).
-                () => { AudioEngine.Pause(); AudioEngine.SeekTo(0); return true; }, frame, wait,
-                // 2: the circle tool (its circle follows the cursor); a click places one.
-                Key(System.Windows.Forms.Keys.D2, true), frame, wait, Key(System.Windows.Forms.Keys.D2, false),
-                () => { before = Objects(); return true; },
-                Click(new Vector2(100, 300), true), frame, wait, Click(new Vector2(100, 300), false), frame, wait,
-                () => { placed = Objects(); return true; },
-                Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
-                Key(System.Windows.Forms.Keys.Z, true), frame, wait, Key(System.Windows.Forms.Keys.Z, false),
-                () => { undone = Objects(); return true; },
-                Key(System.Windows.Forms.Keys.Y, true), frame, wait, Key(System.Windows.Forms.Keys.Y, false),
-                () => { redone = Objects(); return true; },
-                Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait,
-                // The wheel moves the song on by a beat division; 3 is the slider tool: a click
-                // starts a slider, another bends it, a right click ends it.
-                () => SongSelectionTests.Window("OnMouseWheel", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 500, 400, -120)), frame, wait,
-                Key(System.Windows.Forms.Keys.D3, true), frame, wait, Key(System.Windows.Forms.Keys.D3, false),
-                Click(new Vector2(100, 300), true), frame, wait, Click(new Vector2(100, 300), false), frame, wait,
-                Click(new Vector2(300, 300), true), frame, wait, Click(new Vector2(300, 300), false), frame, wait,
-                Click(new Vector2(300, 300), true, System.Windows.Forms.MouseButtons.Right), frame, wait, Click(new Vector2(300, 300), false, System.Windows.Forms.MouseButtons.Right), frame, wait,
-                Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
-                Key(System.Windows.Forms.Keys.S, true), frame, wait, Key(System.Windows.Forms.Keys.S, false),
-                Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait);
-            Assert.Equal(before + 1, placed);
-            Assert.Equal(before, undone);
-            Assert.Equal(placed, redone);
-            string[] lines = File.ReadAllLines(Path.Combine("Songs", "#1155689043", "1 Tester - Alpha", "#-1858199922"));
-            // The click at 100,300 lands on the grid at 96,288 at the song's start; the set's
-            // other objects stay.
-            string[] objects = lines.SkipWhile(line => line != "[HitObjects]").Skip(1).Where(line => line.Length > 0).ToArray();
-            Assert.Single(objects, line => line.StartsWith("96,288,") && line.EndsWith(",1,0,0:0:0:0:"));
-            Assert.Contains("100,100,3000,2,0,L|200:100,1,70", objects);
-            // The slider starts a beat division later, its head spaced from the circle by the
-            // distance snap, and ends where the right click was, a whole number of ticks long.
-            Assert.Single(objects, line => line.Contains(",125,2,0,B|288:288") && line.EndsWith(",1,175"));
-            Assert.Equal(6, objects.Length);
-            Assert.Contains("Title:Alpha", lines);
+                () => GameHost.Time > until,
+            }.Concat(steps).ToArray());
+            return folder;
         }
         finally
         {
@@ -95,44 +59,73 @@ public class EditorTests
     }
 
     [Fact]
+    public void ACircleAndASliderPlacedByClicksSnapAndAreUndoneRedoneAndSaved()
+    {
+        int before = 0, placed = 0, undone = 0, redone = 0;
+        double until = 0;
+        Func<bool> frame = () => { until = GameHost.Time + 150; return true; };
+        Func<bool> wait = () => GameHost.Time > until;
+        string folder = EditAlpha(
+            // The song stands at its start (a song still playing from an earlier game of this
+            // process would move the objects' times).
+            () => { AudioEngine.Pause(); AudioEngine.SeekTo(0); return true; }, frame, wait,
+            // 2: the circle tool (its circle follows the cursor); a click places one.
+            Key(System.Windows.Forms.Keys.D2, true), frame, wait, Key(System.Windows.Forms.Keys.D2, false),
+            () => { before = Objects(); return true; },
+            Click(new Vector2(100, 300), true), frame, wait, Click(new Vector2(100, 300), false), frame, wait,
+            () => { placed = Objects(); return true; },
+            Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
+            Key(System.Windows.Forms.Keys.Z, true), frame, wait, Key(System.Windows.Forms.Keys.Z, false),
+            () => { undone = Objects(); return true; },
+            Key(System.Windows.Forms.Keys.Y, true), frame, wait, Key(System.Windows.Forms.Keys.Y, false),
+            () => { redone = Objects(); return true; },
+            Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait,
+            // The wheel moves the song on by a beat division; 3 is the slider tool: a click
+            // starts a slider, another bends it, a right click ends it.
+            () => SongSelectionTests.Window("OnMouseWheel", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 500, 400, -120)), frame, wait,
+            Key(System.Windows.Forms.Keys.D3, true), frame, wait, Key(System.Windows.Forms.Keys.D3, false),
+            Click(new Vector2(100, 300), true), frame, wait, Click(new Vector2(100, 300), false), frame, wait,
+            Click(new Vector2(300, 300), true), frame, wait, Click(new Vector2(300, 300), false), frame, wait,
+            Click(new Vector2(300, 300), true, System.Windows.Forms.MouseButtons.Right), frame, wait, Click(new Vector2(300, 300), false, System.Windows.Forms.MouseButtons.Right), frame, wait,
+            Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
+            Key(System.Windows.Forms.Keys.S, true), frame, wait, Key(System.Windows.Forms.Keys.S, false),
+            Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait);
+        Assert.Equal(before + 1, placed);
+        Assert.Equal(before, undone);
+        Assert.Equal(placed, redone);
+        string[] lines = File.ReadAllLines(Path.Combine(folder, "Songs", "#1155689043", "1 Tester - Alpha", "#-1858199922"));
+        // The click at 100,300 lands on the grid at 96,288 at the song's start; the set's
+        // other objects stay.
+        string[] objects = lines.SkipWhile(line => line != "[HitObjects]").Skip(1).Where(line => line.Length > 0).ToArray();
+        Assert.Single(objects, line => line.StartsWith("96,288,") && line.EndsWith(",1,0,0:0:0:0:"));
+        Assert.Contains("100,100,3000,2,0,L|200:100,1,70", objects);
+        // The slider starts a beat division later, its head spaced from the circle by the
+        // distance snap, and ends where the right click was, a whole number of ticks long.
+        Assert.Single(objects, line => line.Contains(",125,2,0,B|288:288") && line.EndsWith(",1,175"));
+        Assert.Equal(6, objects.Length);
+        Assert.Contains("Title:Alpha", lines);
+    }
+
+    [Fact]
     public void TheEditorOpensADifficultyItsTestPlayReturnsToItAndTheGameEndsInIt()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
-        try
-        {
-            int objects = 0;
-            GameMode testPlay = GameMode.Unknown;
-            double until = 0;
-            SongSelectionTests.RunSteps(new GameHost(null), 30,
-                () => GameHost.CurrentMode == GameMode.Menu,
-                () =>
-                {
-                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
-                    GameHost.ChangeMode(GameMode.Edit);
-                    objects = ((BeatmapEditorHost)GameHost.RunningComponent).Beatmap.HitObjectCount;
-                    until = GameHost.Time + 1000;
-                    return true;
-                },
-                () => GameHost.Time > until,
-                // F5 plays the map from the editor; the pause menu's back row returns to it.
-                () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); testPlay = GameHost.CurrentMode; return true; },
-                () => GameplayComponent.Instance != null && Clock<int>.Read(AudioEngine.CurrentTime) > 0,
-                () =>
-                {
-                    foreach (Keys key in new[] { Keys.Escape, Keys.Up, Keys.Enter })
-                        KeyboardHandler.OnKeyPressed.Raise(key, true);
-                    return true;
-                },
-                () => GameHost.CurrentMode == GameMode.Edit);
-            Assert.Equal(4, objects);
-            Assert.Equal(GameMode.Play, testPlay);
-            Assert.Equal(GameMode.Edit, GameHost.CurrentMode);
-        }
-        finally
-        {
-            Environment.CurrentDirectory = saved;
-        }
+        int objects = 0;
+        GameMode testPlay = GameMode.Unknown;
+        EditAlpha(
+            () => { objects = Objects(); return true; },
+            // F5 plays the map from the editor; the pause menu's back row returns to it.
+            () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); testPlay = GameHost.CurrentMode; return true; },
+            () => GameplayComponent.Instance != null && Clock<int>.Read(AudioEngine.CurrentTime) > 0,
+            () =>
+            {
+                foreach (Keys key in new[] { Keys.Escape, Keys.Up, Keys.Enter })
+                    KeyboardHandler.OnKeyPressed.Raise(key, true);
+                return true;
+            },
+            () => GameHost.CurrentMode == GameMode.Edit);
+        Assert.Equal(4, objects);
+        Assert.Equal(GameMode.Play, testPlay);
+        Assert.Equal(GameMode.Edit, GameHost.CurrentMode);
     }
 
     // The times of one kind's reports in the check's window (-1 for the whole map).
@@ -144,65 +137,46 @@ public class EditorTests
     [Fact]
     public void TheModdingCheckReportsEachBrokenRuleAtItsTimeAndNoneOnceMended()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
-        try
-        {
-            var broken = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
-            var mended = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
-            double until = 0;
-            SongSelectionTests.RunSteps(new GameHost(null), 30,
-                () => GameHost.CurrentMode == GameMode.Menu,
-                () =>
-                {
-                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
-                    GameHost.ChangeMode(GameMode.Edit);
-                    until = GameHost.Time + 1500;
-                    return true;
-                },
-                () => GameHost.Time > until,
-                () =>
-                {
-                    // Alpha has no preview point (a style warning). The last circle moves to 6005,
-                    // off the beat's sixths and eighths and 5 ms after the spinner's end; a circle
-                    // at 2500 makes the first combo's spacing uneven.
-                    BeatmapEditorHost editor = (BeatmapEditorHost)GameHost.RunningComponent;
-                    HitObject last = editor.Beatmap.HitObjects[editor.Beatmap.HitObjectCount - 1];
-                    last.SetStartTime(6005);
-                    HitObject added = editor.Beatmap.HitFactory.CreateHitCircle(new Vector2(300, 192), 2500, false, 0, 0, osu.Audio.SampleSet.None, osu.Audio.SampleSet.None);
-                    editor.Beatmap.Add(added);
-                    // File > the automatic modding check.
-                    editor.fpx();
-                    foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
-                        broken[type] = Reported(type);
+        var broken = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
+        var mended = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
+        EditAlpha(
+            () =>
+            {
+                // Alpha has no preview point (a style warning). The last circle moves to 6005,
+                // off the beat's sixths and eighths and 5 ms after the spinner's end; a circle
+                // at 2500 makes the first combo's spacing uneven.
+                BeatmapEditorHost editor = (BeatmapEditorHost)GameHost.RunningComponent;
+                HitObject last = editor.Beatmap.HitObjects[editor.Beatmap.HitObjectCount - 1];
+                last.SetStartTime(6005);
+                HitObject added = editor.Beatmap.HitFactory.CreateHitCircle(new Vector2(300, 192), 2500, false, 0, 0, osu.Audio.SampleSet.None, osu.Audio.SampleSet.None);
+                editor.Beatmap.Add(added);
+                // File > the automatic modding check.
+                editor.fpx();
+                foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
+                    broken[type] = Reported(type);
 
-                    last.SetStartTime(7000);
-                    editor.Beatmap.HitObjects.Remove(added);
-                    editor.Beatmap.Sort(true);
-                    BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = 2000;
-                    // Its window's "check again".
-                    editor.HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
-                    foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
-                        mended[type] = Reported(type);
-                    return true;
-                });
+                last.SetStartTime(7000);
+                editor.Beatmap.HitObjects.Remove(added);
+                editor.Beatmap.Sort(true);
+                BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = 2000;
+                // Its window's "check again".
+                editor.HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+                foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
+                    mended[type] = Reported(type);
+                return true;
+            });
 
-            Assert.Equal(new[] { 6005 }, broken[osu.GameModes.Edit.AiMod.AiModType.Timing]);
-            Assert.Equal(new[] { 2500 }, broken[osu.GameModes.Edit.AiMod.AiModType.Compose]);
-            // The pair too close together is reported at its first object, the spinner; the
-            // whole-map error is the missing background image.
-            Assert.Equal(new[] { -1, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
-            Assert.Equal(new[] { -1 }, broken[osu.GameModes.Edit.AiMod.AiModType.Style]);
-            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Timing]);
-            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Compose]);
-            Assert.Equal(new[] { -1 }, mended[osu.GameModes.Edit.AiMod.AiModType.Errors]);
-            Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Style]);
-            // The spinner is shorter than the difficulty's rules want, broken or mended.
-            Assert.Contains(4000, mended[osu.GameModes.Edit.AiMod.AiModType.Difficulty]);
-        }
-        finally
-        {
-            Environment.CurrentDirectory = saved;
-        }
+        Assert.Equal(new[] { 6005 }, broken[osu.GameModes.Edit.AiMod.AiModType.Timing]);
+        Assert.Equal(new[] { 2500 }, broken[osu.GameModes.Edit.AiMod.AiModType.Compose]);
+        // The pair too close together is reported at its first object, the spinner; the
+        // whole-map error is the missing background image.
+        Assert.Equal(new[] { -1, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
+        Assert.Equal(new[] { -1 }, broken[osu.GameModes.Edit.AiMod.AiModType.Style]);
+        Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Timing]);
+        Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Compose]);
+        Assert.Equal(new[] { -1 }, mended[osu.GameModes.Edit.AiMod.AiModType.Errors]);
+        Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Style]);
+        // The spinner is shorter than the difficulty's rules want, broken or mended.
+        Assert.Contains(4000, mended[osu.GameModes.Edit.AiMod.AiModType.Difficulty]);
     }
 }

@@ -57,6 +57,22 @@ public class GameplayTests
         }
     }
 
+    // A step for the play that has just started: it becomes a replay of the given mode with
+    // these frames (and a first one, far before the song, with nothing pressed).
+    internal static Func<bool> Replay(PlayModes mode, params osu_common.Bancho.Objects.bReplayFrame[] frames)
+    {
+        return () =>
+        {
+            GameplayComponent.Restart();
+            Score replay = ScoreFactory.CreateNamed(mode, BeatmapLibrary.SelectedBeatmapEntry.Hash);
+            replay.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> { new osu_common.Bancho.Objects.bReplayFrame(-100000, 256, 500, osu_common.Bancho.Objects.pButtonState.None) };
+            replay.ReplayFrames.AddRange(frames);
+            InputState.ReplayMode = true;
+            InputState.ReplayScore = replay;
+            return true;
+        };
+    }
+
     internal static int Time()
     {
         return Clock<int>.Read(AudioEngine.CurrentTime);
@@ -107,25 +123,14 @@ public class GameplayTests
     public void AReplaysPressesAreJudgedByHowFarTheyAreFromTheirCircle()
     {
         Score watched = null;
+        // A replay whose first press comes 70 ms late (a 100 at this difficulty) and whose last
+        // comes 150 ms early (a 50).
         GameMode end = Play(Mods.None,
-            () =>
-            {
-                // The play just started: it becomes a replay whose first press comes 70 ms late
-                // (a 100 at this difficulty) and whose last comes 150 ms early (a 50).
-                GameplayComponent.Restart();
-                Score replay = ScoreFactory.CreateNamed(PlayModes.Osu, BeatmapLibrary.SelectedBeatmapEntry.Hash);
-                replay.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>
-                {
-                    new osu_common.Bancho.Objects.bReplayFrame(-100000, 256, 500, osu_common.Bancho.Objects.pButtonState.None),
-                    new osu_common.Bancho.Objects.bReplayFrame(2070, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(2120, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
-                    new osu_common.Bancho.Objects.bReplayFrame(6850, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(6920, 400, 300, osu_common.Bancho.Objects.pButtonState.None),
-                };
-                InputState.ReplayMode = true;
-                InputState.ReplayScore = replay;
-                return true;
-            },
+            Replay(PlayModes.Osu,
+                new osu_common.Bancho.Objects.bReplayFrame(2070, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(2120, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
+                new osu_common.Bancho.Objects.bReplayFrame(6850, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(6920, 400, 300, osu_common.Bancho.Objects.pButtonState.None)),
             () => GameHost.CurrentMode == GameMode.Rank,
             () => { watched = GameplayComponent.ActiveMods; return true; });
         Assert.Equal(GameMode.Rank, end);
@@ -143,25 +148,14 @@ public class GameplayTests
         // a little early: the time after the last object counts as a break).
         Score watched = null;
         Play(Mods.None,
-            () =>
-            {
-                GameplayComponent.Restart();
-                Score replay = ScoreFactory.CreateNamed(PlayModes.Osu, BeatmapLibrary.SelectedBeatmapEntry.Hash);
-                replay.ReplayFrames = new System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame>
-                {
-                    new osu_common.Bancho.Objects.bReplayFrame(-100000, 256, 500, osu_common.Bancho.Objects.pButtonState.None),
-                    new osu_common.Bancho.Objects.bReplayFrame(1990, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(2030, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
-                    new osu_common.Bancho.Objects.bReplayFrame(2990, 100, 100, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(3050, 125, 100, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(3100, 130, 100, osu_common.Bancho.Objects.pButtonState.None),
-                    new osu_common.Bancho.Objects.bReplayFrame(6975, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
-                    new osu_common.Bancho.Objects.bReplayFrame(7030, 400, 300, osu_common.Bancho.Objects.pButtonState.None),
-                };
-                InputState.ReplayMode = true;
-                InputState.ReplayScore = replay;
-                return true;
-            },
+            Replay(PlayModes.Osu,
+                new osu_common.Bancho.Objects.bReplayFrame(1990, 256, 192, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(2030, 256, 192, osu_common.Bancho.Objects.pButtonState.None),
+                new osu_common.Bancho.Objects.bReplayFrame(2990, 100, 100, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(3050, 125, 100, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(3100, 130, 100, osu_common.Bancho.Objects.pButtonState.None),
+                new osu_common.Bancho.Objects.bReplayFrame(6975, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(7030, 400, 300, osu_common.Bancho.Objects.pButtonState.None)),
             () => GameHost.CurrentMode == GameMode.Rank,
             () => { watched = GameplayComponent.ActiveMods; return true; });
         // Head and no end: half the slider's judgements, a 100. The missed end broke the combo of

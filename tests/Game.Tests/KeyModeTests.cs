@@ -5,12 +5,6 @@ using Keys = System.Windows.Forms.Keys;
 
 public class KeyModeTests
 {
-    // A step that presses or lets go of a key on the window.
-    private static Func<bool> Key(Keys key, bool down)
-    {
-        return () => SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(key));
-    }
-
     [Fact]
     public void AStandardChartPlayedWithTheColumnKeysEndsOnTheResultsAndAHoldLetGoEarlyIsAMiss()
     {
@@ -29,10 +23,10 @@ public class KeyModeTests
                 return GameplayTests.Time() > 1990;
             },
             ScoreTests.Tap(Keys.F),
-            () => GameplayTests.Time() > 2990, Key(Keys.S, true),
-            () => GameplayTests.Time() > 3260, Key(Keys.S, false),
-            () => GameplayTests.Time() > 3990, Key(Keys.J, true),
-            () => GameplayTests.Time() > 5000, Key(Keys.J, false),
+            () => GameplayTests.Time() > 2990, EditorTests.Key(Keys.S, true),
+            () => GameplayTests.Time() > 3260, EditorTests.Key(Keys.S, false),
+            () => GameplayTests.Time() > 3990, EditorTests.Key(Keys.J, true),
+            () => GameplayTests.Time() > 5000, EditorTests.Key(Keys.J, false),
             () => GameplayTests.Time() > 6990, ScoreTests.Tap(Keys.J),
             () => GameHost.CurrentMode != GameMode.Play,
             () => { score = GameplayComponent.ActiveMods; return true; });
