@@ -143,7 +143,171 @@ internal partial class BeatmapData
                 events.BreakPeriods = new List<BreakPeriod>();
             events.BreakPeriods.Clear();
             events.BreakPeriods.AddRange(breaks);
+            ReadStoryboard(events);
         }
+    }
+
+    /// <summary>
+    /// Reads the storyboard of the [Events] section: the background image and video, and the
+    /// sprites and animations with their commands (the indented lines under them; a loop's
+    /// commands, one level deeper, repeat its count of times from its start).
+    /// </summary>
+    private void ReadStoryboard(StoryboardController events)
+    {
+        bool inEvents = false;
+        StoryboardObject element = null;
+        List<Transformation> loop = null;
+        int loopStart = 0, loopCount = 0;
+        foreach (string rawLine in fileLines)
+        {
+            string line = rawLine.Trim();
+            if (line.Length == 0 || line.StartsWith("//"))
+                continue;
+            int depth = rawLine.Length - rawLine.TrimStart(' ', '_').Length;
+            if (line[0] == '[' || depth == 0 || depth == 1 && loop != null)
+            {
+                EndLoop(element, loop, loopStart, loopCount);
+                loop = null;
+            }
+            if (line[0] == '[' || depth == 0)
+            {
+                if (element != null)
+                    events.RegisterElement(element);
+                element = null;
+            }
+            if (line[0] == '[')
+            {
+                inEvents = line == "[Events]";
+                continue;
+            }
+            if (!inEvents)
+                continue;
+            string[] parts = line.Split(',');
+            try
+            {
+                if (depth == 0)
+                {
+                    switch (parts[0])
+                    {
+                        case "0":
+                        case "1":
+                        case "Video":
+                            events.LoadStoryboardElement(parts[2].Trim('"'), int.Parse(parts[1], Invariant));
+                            break;
+                        case "Sprite":
+                            element = new StoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),
+                                (Anchor)Enum.Parse(typeof(Anchor), parts[2]), (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[1]));
+                            break;
+                        case "Animation":
+                            element = new AnimatedStoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),
+                                (Anchor)Enum.Parse(typeof(Anchor), parts[2]), (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[1]),
+                                int.Parse(parts[6], Invariant), double.Parse(parts[7], Invariant), false, parts.Length > 8 ? (LoopMode)Enum.Parse(typeof(LoopMode), parts[8]) : default(LoopMode));
+                            break;
+                    }
+                    if (element != null)
+                    {
+                        element.StartTime = int.MaxValue;
+                        element.EndTime = int.MinValue;
+                    }
+                }
+                else if (element != null && parts[0] == "L")
+                {
+                    loop = new List<Transformation>();
+                    loopStart = int.Parse(parts[1], Invariant);
+                    loopCount = int.Parse(parts[2], Invariant);
+                }
+                else if (element != null)
+                {
+                    Transformation command = ReadCommand(parts);
+                    if (command == null)
+                        continue;
+                    if (loop != null)
+                        loop.Add(command);
+                    else
+                        AddCommand(element, command);
+                }
+            }
+            catch (FormatException)
+            {
+            }
+            catch (ArgumentException)
+            {
+            }
+            catch (IndexOutOfRangeException)
+            {
+            }
+        }
+        EndLoop(element, loop, loopStart, loopCount);
+        if (element != null)
+            events.RegisterElement(element);
+    }
+
+    /// <summary>
+    /// A loop's commands, their times counted from the loop's start, played its count of times one
+    /// after another.
+    /// </summary>
+    private static void EndLoop(StoryboardObject element, List<Transformation> loop, int start, int count)
+    {
+        if (element == null || loop == null || loop.Count == 0)
+            return;
+        int length = 0;
+        foreach (Transformation command in loop)
+            length = Math.Max(length, command.EndTime);
+        for (int i = 0; i < count; i++)
+        {
+            foreach (Transformation command in loop)
+            {
+                Transformation copy = command.Clone();
+                copy.StartTime = command.StartTime + start + i * length;
+                copy.EndTime = command.EndTime + start + i * length;
+                AddCommand(element, copy);
+            }
+        }
+    }
+
+    private static void AddCommand(StoryboardObject element, Transformation command)
+    {
+        element.Container.transformations.Add(command);
+        StoryboardSprite sprite = element as StoryboardSprite;
+        if (sprite != null)
+            sprite.Transformations.Add(command);
+        element.StartTime = Math.Min(element.StartTime, command.StartTime);
+        element.EndTime = Math.Max(element.EndTime, command.EndTime);
+    }
+
+    /// <summary>
+    /// One command: "type,easing,start,end,values" (an empty end is the start; without end values
+    /// the value holds). Easing 1 slows toward the end, 2 toward the start.
+    /// </summary>
+    private static Transformation ReadCommand(string[] parts)
+    {
+        FadeDirection easing = parts[1] == "1" ? FadeDirection.Out : parts[1] == "2" ? FadeDirection.In : FadeDirection.None;
+        int start = int.Parse(parts[2], Invariant);
+        int end = parts[3].Length == 0 ? start : int.Parse(parts[3], Invariant);
+        float[] values = new float[parts.Length - 4];
+        for (int i = 0; i < values.Length; i++)
+            values[i] = float.Parse(parts[i + 4], Invariant);
+        switch (parts[0])
+        {
+            case "F":
+            case "S":
+            case "R":
+            case "MX":
+            case "MY":
+                osu.Graphics.Sprites.TransformationType type = parts[0] == "F" ? osu.Graphics.Sprites.TransformationType.Fade : parts[0] == "S" ? osu.Graphics.Sprites.TransformationType.Scale
+                    : parts[0] == "R" ? osu.Graphics.Sprites.TransformationType.Rotation : parts[0] == "MX" ? osu.Graphics.Sprites.TransformationType.MovementX : osu.Graphics.Sprites.TransformationType.MovementY;
+                return new Transformation(type, values[0], values[values.Length > 1 ? 1 : 0], start, end, easing);
+            case "M":
+            case "V":
+                Vector2 from = new Vector2(values[0], values[1]);
+                Vector2 to = values.Length > 3 ? new Vector2(values[2], values[3]) : from;
+                return new Transformation(parts[0] == "M" ? osu.Graphics.Sprites.TransformationType.Movement : osu.Graphics.Sprites.TransformationType.VectorScale, from, to, start, end, easing);
+            case "C":
+                Color first = new Color((byte)values[0], (byte)values[1], (byte)values[2]);
+                Color last = values.Length > 5 ? new Color((byte)values[3], (byte)values[4], (byte)values[5]) : first;
+                return new Transformation(first, last, start, end, easing);
+        }
+        return null;
     }
 
     private static bool TryParseSection(string line, out BeatmapSection section)

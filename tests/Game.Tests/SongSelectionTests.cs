@@ -161,6 +161,11 @@ public class SongSelectionTests
         File.WriteAllBytes(Path.Combine(folder, "audio.wav"), Wav(20));
     }
 
+    // Bravo's storyboard: a sprite fades in from 1000 to 2000 and moves from 100,100 to 300,200
+    // between 1000 and 3000, then fades out twice in a loop from 3000 (500 ms each).
+    internal const string Storyboard = "[Events]\nSprite,Foreground,Centre,\"sb.png\",320,240\n F,0,1000,2000,0,1\n M,0,1000,3000,100,100,300,200\n" +
+        " L,3000,2\n  F,0,0,500,1,0\n\n";
+
     // Charlie is a chart of the drum mode: a large centre note, a large rim note, a small centre
     // and a small rim note. The others are standard charts: two circles, a slider and a spinner.
     private static string Map(string title, string version, int set)
@@ -170,6 +175,6 @@ public class SongSelectionTests
         return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: " + (title == "Charlie" ? 1 : 0) + "\n\n[Metadata]\n" +
             "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
             "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
-            "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n" + objects;
+            (title == "Bravo" ? Storyboard : "") + "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n" + objects;
     }
 }
