@@ -1290,6 +1290,16 @@ internal static class AudioEngine
         return SkinSample(name, false);
     }
 
+    /// <summary>
+    /// A storyboard's sample: the file of the selected beatmap's folder (0 when it is not there).
+    /// </summary>
+    internal static int GetStoryboardSample(string file)
+    {
+        BeatmapEntry entry = BeatmapLibrary.SelectedBeatmapEntry;
+        string path = entry == null ? null : Path.Combine(LocalPath(entry.Folder), file);
+        return path != null && File.Exists(path) ? LoadSample(path, false) : 0;
+    }
+
     private static int LoadSample(string path, bool loop)
     {
         if (path == null)

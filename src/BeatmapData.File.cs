@@ -148,12 +148,16 @@ internal partial class BeatmapData
     }
 
     /// <summary>
-    /// Reads the storyboard of the [Events] section: the background image and video, and the
-    /// sprites and animations with their commands (the indented lines under them; a loop's
-    /// commands, one level deeper, repeat its count of times from its start).
+    /// Reads the storyboard of the [Events] section: the background image and video, the samples
+    /// (played through AudioEngine at their times), and the sprites and animations with their
+    /// commands (the indented lines under them; a loop's commands, one level deeper, repeat its
+    /// count of times from its start).
     /// </summary>
     private void ReadStoryboard(StoryboardController events)
     {
+        // A reload of the same beatmap keeps the elements read the first time.
+        if (events.AllElements.Count > 0)
+            return;
         bool inEvents = false;
         StoryboardObject element = null;
         List<Transformation> loop = null;
@@ -197,6 +201,10 @@ internal partial class BeatmapData
                         case "Sprite":
                             element = new StoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),
                                 (Anchor)Enum.Parse(typeof(Anchor), parts[2]), (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[1]));
+                            break;
+                        case "Sample":
+                            events.RegisterElement(new StoryboardSample(AudioEngine.GetStoryboardSample(parts[3].Trim('"')), parts[3].Trim('"'), int.Parse(parts[1], Invariant),
+                                (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[2]), parts.Length > 4 ? int.Parse(parts[4], Invariant) : 100));
                             break;
                         case "Animation":
                             element = new AnimatedStoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),

@@ -75,7 +75,7 @@ public class OsuCommonTests
             Assert.Equal("1", reopened.GetMetadata(MapMetaType.BeatmapSetID));
             List<string> names = reopened.GetFileInfo().ConvertAll(file => file.Filename);
             names.Sort();
-            Assert.Equal(new[] { "#-1858199922", "audio.wav" }, names.ToArray());
+            Assert.Equal(new[] { "#-1858199922", "audio.wav", "drum.wav" }, names.ToArray());
             using (MemoryStream content = new MemoryStream())
             {
                 reopened.GetFile("audio.wav").CopyTo(content);

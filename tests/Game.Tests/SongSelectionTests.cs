@@ -159,6 +159,8 @@ public class SongSelectionTests
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, Chart), Map(title, version, set));
         File.WriteAllBytes(Path.Combine(folder, "audio.wav"), Wav(20));
+        // The sample of Alpha's storyboard.
+        File.WriteAllBytes(Path.Combine(folder, "drum.wav"), Wav(1));
     }
 
     // Bravo's storyboard: a sprite fades in from 1000 to 2000 and moves from 100,100 to 300,200
@@ -175,6 +177,6 @@ public class SongSelectionTests
         return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: " + (title == "Charlie" ? 1 : 0) + "\n\n[Metadata]\n" +
             "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
             "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
-            (title == "Bravo" ? Storyboard : "") + "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n" + objects;
+            (title == "Bravo" ? Storyboard : title == "Alpha" ? "[Events]\nSample,2500,3,\"drum.wav\",80\n\n" : "") + "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n" + objects;
     }
 }

@@ -31,4 +31,17 @@ public class StoryboardTests
         Assert.InRange(seen[2].Item2, 0f, 0.2f);
         Assert.InRange(seen[3].Item2, 0.75f, 1f);
     }
+
+    [Fact]
+    public void AStoryboardSampleIsLoadedFromTheSetsFolderAndQueuedAtItsTime()
+    {
+        // Alpha's storyboard plays drum.wav (beside the chart) at 2500.
+        SampleEffect queued = null;
+        GameplayTests.Play("Alpha", PlayModes.Osu, Mods.NoFail,
+            () => { queued = AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Find(e => e.Storyboard); return true; });
+
+        Assert.Equal(2500, queued.Time);
+        Assert.NotEqual(0, queued.Sample);
+        Assert.Equal(80, queued.Volume);
+    }
 }
