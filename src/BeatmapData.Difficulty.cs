@@ -182,6 +182,7 @@ internal partial class BeatmapData
     {
         LastHitSound = soundType;
         LastHitSoundTime = Clock<int>.Read(AudioEngine.CurrentTime);
+        StoryboardController.InvokeHitSound(soundType);
     }
 
     /// <summary>

@@ -151,7 +151,7 @@ internal partial class BeatmapData
     /// Reads the storyboard of the [Events] section: the background image and video, the samples
     /// (played through AudioEngine at their times), and the sprites and animations with their
     /// commands (the indented lines under them; a loop's commands, one level deeper, repeat its
-    /// count of times from its start).
+    /// count of times from its start; a trigger's run each time it fires).
     /// </summary>
     private void ReadStoryboard(StoryboardController events)
     {
@@ -162,16 +162,20 @@ internal partial class BeatmapData
         StoryboardObject element = null;
         List<Transformation> loop = null;
         int loopStart = 0, loopCount = 0;
+        TriggerEvent trigger = null;
         foreach (string rawLine in fileLines)
         {
             string line = rawLine.Trim();
             if (line.Length == 0 || line.StartsWith("//"))
                 continue;
             int depth = rawLine.Length - rawLine.TrimStart(' ', '_').Length;
-            if (line[0] == '[' || depth == 0 || depth == 1 && loop != null)
+            if (line[0] == '[' || depth == 0 || depth == 1 && (loop != null || trigger != null))
             {
                 EndLoop(element, loop, loopStart, loopCount);
                 loop = null;
+                if (trigger != null)
+                    element.RegisterEvent(trigger);
+                trigger = null;
             }
             if (line[0] == '[' || depth == 0)
             {
@@ -218,6 +222,11 @@ internal partial class BeatmapData
                         element.EndTime = int.MinValue;
                     }
                 }
+                else if (element != null && parts[0] == "T")
+                {
+                    // A trigger's commands count their times from its firing.
+                    trigger = new TriggerEvent((SoundEffectType)Enum.Parse(typeof(SoundEffectType), parts[1]), int.Parse(parts[2], Invariant), parts.Length > 3 ? int.Parse(parts[3], Invariant) : 0);
+                }
                 else if (element != null && parts[0] == "L")
                 {
                     loop = new List<Transformation>();
@@ -229,7 +238,9 @@ internal partial class BeatmapData
                     Transformation command = ReadCommand(parts);
                     if (command == null)
                         continue;
-                    if (loop != null)
+                    if (trigger != null)
+                        trigger.Commands.Add(command);
+                    else if (loop != null)
                         loop.Add(command);
                     else
                         AddCommand(element, command);
@@ -246,6 +257,8 @@ internal partial class BeatmapData
             }
         }
         EndLoop(element, loop, loopStart, loopCount);
+        if (trigger != null)
+            element.RegisterEvent(trigger);
         if (element != null)
             events.RegisterElement(element);
     }

@@ -862,10 +862,12 @@ internal partial class GameplayComponent : DrawableGameComponent
 	}
 
 	/// <summary>
-	/// The score and accuracy counters head for the current score.
+	/// A judgement was scored: the storyboard's hit triggers hear of the object, and the score and
+	/// accuracy counters head for the current score.
 	/// </summary>
 	internal void UpdateScoreDisplay()
 	{
+		StoryboardController.InvokeHitObjectHit(ScoreDetails);
 		if (Health.Hud == null)
 		{
 			return;

@@ -784,6 +784,24 @@ partial class StoryboardController : System.IDisposable
 
     internal static event VoidDelegate PlayStarted;
 
+    /// <summary>
+    /// A hit sound played: the storyboard's hit-sound triggers hear it.
+    /// </summary>
+    internal static void InvokeHitSound(osu.GameplayElements.HitObjects.HitObjectSoundType soundType)
+    {
+        HitSoundHandler copy = ReplayRequested;
+        if (copy != null) copy(soundType);
+    }
+
+    /// <summary>
+    /// An object was judged: the storyboard's hit triggers hear it.
+    /// </summary>
+    internal static void InvokeHitObjectHit(HitObject hitObject)
+    {
+        ItemHandler copy = BeatmapLoaded;
+        if (copy != null) copy(hitObject);
+    }
+
     private static void InvokePlayStarted()
     {
         // A local copy means a handler removed between the check and the call cannot leave a null
@@ -864,6 +882,8 @@ partial class StoryboardController : System.IDisposable
     {
         foreach (StoryboardSample sample in Samples)
             AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(sample.SampleSource);
+        foreach (StoryboardObject element in AllElements)
+            element.UnregisterEvents();
         ForegroundLayer.Dispose();
         OverlayLayer.Dispose();
         if (Instance == this)

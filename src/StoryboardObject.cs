@@ -46,6 +46,7 @@ internal abstract class StoryboardObject : IComparable<StoryboardObject>
             TriggerHandlers x = new TriggerHandlers();
             x.Event = triggerEvent;
             x.Owner = this;
+            handlers.Add(x);
             List<TriggerEvent> list;
             if (!EventsByTrigger.TryGetValue(x.Event.TriggerType, out list))
             {
@@ -78,6 +79,25 @@ internal abstract class StoryboardObject : IComparable<StoryboardObject>
                     StoryboardController.PlayPaused += x.OnFailing;
                     break;
             }
+        }
+
+        private readonly List<TriggerHandlers> handlers = new List<TriggerHandlers>();
+
+        /// <summary>
+        /// The element's triggers stop hearing the game (its storyboard is gone).
+        /// </summary>
+        internal void UnregisterEvents()
+        {
+            foreach (TriggerHandlers x in handlers)
+            {
+                StoryboardController.BeatmapLoaded -= x.OnHitObjectHit;
+                StoryboardController.ReplayRequested -= x.OnClap;
+                StoryboardController.ReplayRequested -= x.OnWhistle;
+                StoryboardController.ReplayRequested -= x.OnFinish;
+                StoryboardController.PlayStarted -= x.OnPassing;
+                StoryboardController.PlayPaused -= x.OnFailing;
+            }
+            handlers.Clear();
         }
 
         private void RemoveTriggerTransformations(SoundEffectType x)
