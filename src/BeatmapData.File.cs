@@ -9,6 +9,7 @@ using osu.Audio;
 using osu.GameplayElements.HitObjects;
 using osu.GameplayElements.HitObjects.Osu;
 using osu_common;
+using StoryLayer = osu.GameplayElements.Events.StoryLayer;
 
 /// <summary>
 /// Reading and writing the beatmap file. BeatmapEntry.Reload reads the general, metadata and
@@ -202,18 +203,21 @@ internal partial class BeatmapData
                         case "Video":
                             events.LoadStoryboardElement(parts[2].Trim('"'), int.Parse(parts[1], Invariant));
                             break;
-                        case "Sprite":
-                            element = new StoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),
-                                (Anchor)Enum.Parse(typeof(Anchor), parts[2]), (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[1]));
-                            break;
                         case "Sample":
-                            events.RegisterElement(new StoryboardSample(AudioEngine.GetStoryboardSample(parts[3].Trim('"')), parts[3].Trim('"'), int.Parse(parts[1], Invariant),
-                                (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[2]), parts.Length > 4 ? int.Parse(parts[4], Invariant) : 100));
+                            string sample = parts[3].Trim('"');
+                            events.RegisterElement(new StoryboardSample(AudioEngine.GetStoryboardSample(sample), sample, int.Parse(parts[1], Invariant),
+                                (StoryLayer)Enum.Parse(typeof(StoryLayer), parts[2]), parts.Length > 4 ? int.Parse(parts[4], Invariant) : 100));
                             break;
+                        case "Sprite":
                         case "Animation":
-                            element = new AnimatedStoryboardSprite(parts[3].Trim('"'), new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant)),
-                                (Anchor)Enum.Parse(typeof(Anchor), parts[2]), (osu.GameplayElements.Events.StoryLayer)Enum.Parse(typeof(osu.GameplayElements.Events.StoryLayer), parts[1]),
-                                int.Parse(parts[6], Invariant), double.Parse(parts[7], Invariant), false, parts.Length > 8 ? (LoopMode)Enum.Parse(typeof(LoopMode), parts[8]) : default(LoopMode));
+                            // "kind,layer,origin,file,x,y", and for an animation "frames,delay[,loop]".
+                            string file = parts[3].Trim('"');
+                            Vector2 position = new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant));
+                            Anchor origin = (Anchor)Enum.Parse(typeof(Anchor), parts[2]);
+                            StoryLayer layer = (StoryLayer)Enum.Parse(typeof(StoryLayer), parts[1]);
+                            element = parts[0] == "Sprite" ? new StoryboardSprite(file, position, origin, layer)
+                                : (StoryboardObject)new AnimatedStoryboardSprite(file, position, origin, layer, int.Parse(parts[6], Invariant), double.Parse(parts[7], Invariant), false,
+                                    parts.Length > 8 ? (LoopMode)Enum.Parse(typeof(LoopMode), parts[8]) : default(LoopMode));
                             break;
                     }
                     if (element != null)
