@@ -179,4 +179,77 @@ public class EditorTests
         // The spinner is shorter than the difficulty's rules want, broken or mended.
         Assert.Contains(4000, mended[osu.GameModes.Edit.AiMod.AiModType.Difficulty]);
     }
+
+    // The timing mode (F3): a timing point added at 10 s gets 150 BPM in the timing dialog,
+    // opened modal as the Timing menu opens it; a timer presses the dialog's buttons. Saved, and
+    // the test play reads it back from the file.
+    [Fact]
+    public void ATimingPointAddedInTheTimingModeTakesItsTempoFromTheDialogIsSavedAndPlayed()
+    {
+        double played = 0;
+        double until = 0;
+        Func<bool> frame = () => { until = GameHost.Time + 150; return true; };
+        Func<bool> wait = () => GameHost.Time > until;
+        System.Reflection.BindingFlags field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        string folder = EditAlpha(
+            () => { AudioEngine.Pause(); AudioEngine.SeekTo(10000); return true; },
+            Key(System.Windows.Forms.Keys.F3, true), frame, wait, Key(System.Windows.Forms.Keys.F3, false),
+            () =>
+            {
+                BeatmapEditorHost editor = (BeatmapEditorHost)GameHost.RunningComponent;
+                editor.ObjectToolPanel.AddTimingPoint(true);
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 300 };
+                timer.Tick += delegate
+                {
+                    timer.Stop();
+                    AiModSettingsForm dialog = System.Windows.Forms.Application.OpenForms.OfType<AiModSettingsForm>().Single();
+                    ((System.Windows.Forms.NumericUpDown)typeof(AiModSettingsForm).GetField("bpmSpin", field).GetValue(dialog)).Value = 150;
+                    ((System.Windows.Forms.Button)typeof(AiModSettingsForm).GetField("applyButton", field).GetValue(dialog)).PerformClick();
+                };
+                timer.Start();
+                editor.ObjectToolPanel.ShowTimingDialog(TimingSource.BPM);
+                return true;
+            }, frame, wait,
+            Key(System.Windows.Forms.Keys.ControlKey, true), frame, wait,
+            Key(System.Windows.Forms.Keys.S, true), frame, wait, Key(System.Windows.Forms.Keys.S, false),
+            Key(System.Windows.Forms.Keys.ControlKey, false), frame, wait,
+            // Back to the compose mode (F1), which the next editor opens in, then the test play.
+            Key(System.Windows.Forms.Keys.F1, true), frame, wait, Key(System.Windows.Forms.Keys.F1, false),
+            () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); return true; },
+            () => GameplayComponent.Instance != null && Clock<int>.Read(AudioEngine.CurrentTime) > 0,
+            () => { played = AudioEngine.BeatLengthAt(12000, false); return true; });
+        string[] lines = File.ReadAllLines(Path.Combine(folder, "Songs", "#1155689043", "1 Tester - Alpha", "#-1858199922"));
+        string[] points = lines.SkipWhile(line => line != "[TimingPoints]").Skip(1).TakeWhile(line => line.Length > 0).ToArray();
+        Assert.Equal(new[] { "1000,500,4,1,0,100,1,0", "10000,400,4,1,0,100,1,0" }, points);
+        Assert.Equal(400, played);
+    }
+
+    // Taps of T in the timing mode set the tempo from the eighth on: whole BPM below 32 taps,
+    // nearest to the mean gap, with a missed beat taken out.
+    [Fact]
+    public void TappedBeatsSetTheTempoOfTheTimingPoint()
+    {
+        double beat = 0, offset = 0;
+        double until = 0;
+        Func<bool> frame = () => { until = GameHost.Time + 150; return true; };
+        Func<bool> wait = () => GameHost.Time > until;
+        EditAlpha(
+            Key(System.Windows.Forms.Keys.F3, true), frame, wait, Key(System.Windows.Forms.Keys.F3, false),
+            () =>
+            {
+                // 400 ms apart give or take 5 ms, the beat at 3600 missed.
+                foreach (int time in new[] { 2000, 2400, 2805, 3200, 4000, 4395, 4800, 5200, 5600, 6000 })
+                {
+                    AudioEngine.SeekTo(time);
+                    KeyboardHandler.OnKeyPressed.Raise(Keys.T, true);
+                }
+                beat = AudioEngine.BeatLength;
+                offset = AudioEngine.BeatOffset;
+                return true;
+            });
+        Assert.Equal(400, beat);
+        // From 1000 halfway towards the newest tap's offset at each estimate, the taps after the
+        // missed beat pulled back onto the grid.
+        Assert.Equal(1753.75, offset);
+    }
 }
