@@ -618,17 +618,18 @@ internal partial class ChatComponent : GameComponent
 		}
 		// One file per day collects every channel.
 		string path = string.Format("features/dlm/{1:yy.MM.dd}/all.log", Regex.Replace(a, string.Format("[{0}]", Regex.Escape(new string(Path.GetInvalidFileNameChars()))), ""), DateTime.Now);
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
 		string contents;
 		if (b.Contains("ACTION is "))
 		{
-			contents = string.Format("[{1:dd.MM.yy HH:mm:ss}] {0}", DateTime.Now, b);
+			contents = string.Format("[{1:dd.MM.yy HH:mm:ss}] {0}", b, DateTime.Now);
 		}
 		else
 		{
 			// e marks an outgoing line: the local user is named as author, otherwise the channel
 			// name is.
-			contents = string.Format("[{1:dd.MM.yy HH:mm:ss}] <{0}> {2}", DateTime.Now, e ? GameHost.LocalUser.Username : a, b);
+			contents = string.Format("[{1:dd.MM.yy HH:mm:ss}] <{0}> {2}", e ? GameHost.LocalUser.Username : a, DateTime.Now, b);
 		}
-		File.AppendAllText(path, contents);
+		File.AppendAllText(path, contents + Environment.NewLine);
 	}
 }

@@ -283,9 +283,13 @@ internal class GameHost : Game
     /// </summary>
     internal static bool ModalOpen;
 
+    /// <summary>
+    /// The game runs a screen with no blocking window over it: the chat may be opened, and in play
+    /// spectating is refused.
+    /// </summary>
     internal static bool IsPlaying
     {
-        get { return CurrentMode == GameMode.Play && !GameplayComponent.IsPaused; }
+        get { return RunningComponent != null && !ModalOpen; }
     }
 
     /// <summary>

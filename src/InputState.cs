@@ -28,7 +28,10 @@ internal static class InputState
         internal bool CapsLock;
         internal int CapsLockTime;
 
-        internal void Type(Keys key, bool shift)
+        /// <summary>
+        /// Returns whether the key types or edits (a key that does not is left to the others).
+        /// </summary>
+        internal bool Type(Keys key, bool shift)
         {
             ClampSelection();
             switch (key)
@@ -41,37 +44,38 @@ internal static class InputState
                         Text = Text.Remove(SelectionStart - 1, 1);
                         SelectionStart--;
                     }
-                    return;
+                    return true;
                 case Keys.Delete:
                     if (SelectionLength > 0)
                         DeleteSelection();
                     else if (SelectionStart < Text.Length)
                         Text = Text.Remove(SelectionStart, 1);
-                    return;
+                    return true;
                 case Keys.Left:
                     SelectionStart = System.Math.Max(0, SelectionStart - 1);
                     SelectionLength = 0;
-                    return;
+                    return true;
                 case Keys.Right:
                     SelectionStart = System.Math.Min(Text.Length, SelectionStart + SelectionLength + 1);
                     SelectionLength = 0;
-                    return;
+                    return true;
                 case Keys.Home:
                     SelectionStart = 0;
                     SelectionLength = 0;
-                    return;
+                    return true;
                 case Keys.End:
                     SelectionStart = Text.Length;
                     SelectionLength = 0;
-                    return;
+                    return true;
             }
 
             char c = ToChar(key, shift, CapsLock);
             if (c == '\0')
-                return;
+                return false;
             DeleteSelection();
             Text = Text.Insert(SelectionStart, c.ToString());
             SelectionStart++;
+            return true;
         }
 
         private void DeleteSelection()
@@ -400,8 +404,14 @@ internal static class InputState
         char c = ToChar(key, shift, ChatBox.CapsLock);
         if (c != '\0')
             TypedCharacters.Append(c);
-        if (TextInputActive && !KeyboardHandler.ControlPressed && !KeyboardHandler.AltPressed)
-            ChatBox.Type(key, shift);
+    }
+
+    /// <summary>
+    /// While the chat box has the keyboard, a key that types goes into it (and no further).
+    /// </summary>
+    internal static bool TypeIntoChatBox(Keys key)
+    {
+        return TextInputActive && !KeyboardHandler.ControlPressed && !KeyboardHandler.AltPressed && ChatBox.Type(key, KeyboardHandler.ShiftPressed);
     }
 
     private static bool CapsLockOn()

@@ -140,10 +140,18 @@ internal static class KeyboardHandler
                 repeatKey = key;
                 nextRepeat = now + RepeatDelay;
             }
-            // An open dialog takes a key first; a key it handles goes no further.
+            // An open dialog takes a key first, then the chat and its box; a key one of them
+            // handles goes no further.
             if (GameHost.ActiveDialog != null && GameHost.ActiveDialog.OnKeyDown(key))
                 continue;
+            if (ChatComponent.HandleKeyPress(null, key, true) || InputState.TypeIntoChatBox(key))
+                continue;
             OnKeyPressed.Raise(key, true);
+        }
+        foreach (Keys key in last.GetPressedKeys())
+        {
+            if (!current.IsKeyDown(key))
+                ChatComponent.HandleKeyPress(null, key, false);
         }
 
         if (repeatKey == Keys.None)
@@ -156,6 +164,8 @@ internal static class KeyboardHandler
         if (now >= nextRepeat)
         {
             nextRepeat = now + RepeatInterval;
+            if (ChatComponent.HandleKeyPress(null, repeatKey, true) || InputState.TypeIntoChatBox(repeatKey))
+                return;
             OnKeyPressed.Raise(repeatKey, false);
             KeyRepeated.Raise(repeatKey, false);
         }

@@ -107,10 +107,11 @@ internal class ModeBaseB : GameplayObject
             }
             else
             {
-                // The press comes half the 300 window early: a frame reads the input the song
-                // has reached, and the time after the last object counts as a break.
+                // The press comes just inside the 300 window, early: a frame reads the input the
+                // song has reached (a late frame judges it later), and the time after the last
+                // object counts as a break.
                 last = hitObject.Position;
-                frames.Add(new bReplayFrame(hitObject.StartTime - BeatmapData.HitWindow300 / 2, last.X, last.Y, button));
+                frames.Add(new bReplayFrame(hitObject.StartTime - BeatmapData.HitWindow300 + 1, last.X, last.Y, button));
                 lastEnd = hitObject.StartTime;
             }
             frames.Add(new bReplayFrame(lastEnd + ClickTime, last.X, last.Y, pButtonState.None));

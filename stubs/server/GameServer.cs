@@ -23,7 +23,11 @@ internal class GameServer
 
     private const string MatchChannel = "#multiplayer";
 
-    private static readonly string[] PublicChannels = { "#osu", "#lobby" };
+    /// <summary>
+    /// The first is the channel every user is put in at login: the one the client's chat opens on
+    /// (its name is a hidden string, so it is named as the hidden-string stand-in gives it).
+    /// </summary>
+    private static readonly string[] PublicChannels = { "#-816351357", "#lobby" };
 
     private readonly object sync = new object();
     private readonly List<Session> sessions = new List<Session>();
@@ -255,6 +259,7 @@ internal class GameServer
             Send(s, RequestType.Bancho_UserPresence, Presence(other));
         Send(s, RequestType.Bancho_UserStats, Stats(s));
         Send(s, RequestType.Bancho_FriendsList, new bListInt(new List<int>(Friends(id))));
+        Members(PublicChannels[0]).Add(s);
         Send(s, RequestType.Bancho_ChannelAvailableAutojoin, new bChannel { Name = PublicChannels[0] });
         for (int i = 1; i < PublicChannels.Length; i++)
             Send(s, RequestType.Bancho_ChannelAvailable, new bChannel { Name = PublicChannels[i] });

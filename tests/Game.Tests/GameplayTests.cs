@@ -154,7 +154,7 @@ public class GameplayTests
                 new osu_common.Bancho.Objects.bReplayFrame(2990, 100, 100, osu_common.Bancho.Objects.pButtonState.Left1),
                 new osu_common.Bancho.Objects.bReplayFrame(3050, 125, 100, osu_common.Bancho.Objects.pButtonState.Left1),
                 new osu_common.Bancho.Objects.bReplayFrame(3100, 130, 100, osu_common.Bancho.Objects.pButtonState.None),
-                new osu_common.Bancho.Objects.bReplayFrame(6975, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
+                new osu_common.Bancho.Objects.bReplayFrame(6950, 400, 300, osu_common.Bancho.Objects.pButtonState.Left1),
                 new osu_common.Bancho.Objects.bReplayFrame(7030, 400, 300, osu_common.Bancho.Objects.pButtonState.None)),
             () => GameHost.CurrentMode == GameMode.Rank,
             () => { watched = GameplayComponent.ActiveMods; return true; });
