@@ -222,6 +222,16 @@ internal static class AudioEngine
         get { return lastTime; }
     }
 
+    /// <summary>
+    /// Until the next Update reads the track again, the current time is the given one (earlier
+    /// than the track's).
+    /// </summary>
+    internal static void HoldTime(int time)
+    {
+        if (stream != 0)
+            position = Math.Min(position, time - AudioOffset);
+    }
+
     private static void RefreshPosition()
     {
         if (stream == 0)

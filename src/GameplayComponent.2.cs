@@ -33,7 +33,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private void SetupScore()
 		{
-			string text = InputState.ReplayMode ? (InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F ? SpectatorManager.SpectatedUser.Username : InputState.ReplayScore.PlayerName) : ConfigManager.Username;
+			string text = InputState.ReplayMode ? (InputState.ReplayStreaming ? SpectatorManager.SpectatedUser.Username : InputState.ReplayScore.PlayerName) : ConfigManager.Username;
 			ActiveMods = ScoreFactory.CreateForModeFull(PlayMode, text, BeatmapLibrary.SelectedBeatmapEntry.Hash);
 			PendingScore = ActiveMods;
 			// Submission stays enabled only if both the factory and AllowScoreSubmission allow it.

@@ -520,7 +520,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				// A replay with no frames cannot play. This leaves to the ranking screen when
 				// spectating, otherwise to song select. It clears the flag so the next play starts
 				// live.
-				if (!isAutoReplay && InputState.ReplayMode && !InputState.uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F && InputState.ReplayScore.ReplayFrames.Count == 0)
+				if (!isAutoReplay && InputState.ReplayMode && !InputState.ReplayStreaming && InputState.ReplayScore.ReplayFrames.Count == 0)
 				{
 					GameHost.LoadComplete();
 					if (SpectatorManager.SpectatedUser != null)
@@ -793,7 +793,10 @@ internal partial class GameplayComponent : DrawableGameComponent
 				return;
 			}
 		}
-		frames.Add(new bReplayFrame(time, position.X, position.Y, buttons));
+		bReplayFrame frame = new bReplayFrame(time, position.X, position.Y, buttons);
+		frames.Add(frame);
+		// Those who watch this play get it too.
+		SpectatorManager.AddReplayFrame(frame);
 	}
 
 	/// <summary>

@@ -184,7 +184,8 @@ internal static class InputManager
 
         Microsoft.Xna.Framework.Rectangle client = GameHost.Instance.Window.ClientBounds;
         IsInWindow = mouse.X >= 0 && mouse.Y >= 0 && mouse.X < client.Width && mouse.Y < client.Height;
-        HitAllowed = Game.IsActive;
+        // A replay (a watched play among them) is judged whether or not the window has the focus.
+        HitAllowed = Game.IsActive || InputState.ReplayMode;
 
         LastButtons = Buttons;
         Buttons = MouseButtons.None;
@@ -198,6 +199,15 @@ internal static class InputManager
             Buttons |= MouseButtons.XButton1;
         if (mouse.XButton2 == ButtonState.Pressed)
             Buttons |= MouseButtons.XButton2;
+        KeyboardHandler.Update();
+        // In play the two keys of the standard mode are its buttons too.
+        if (GameHost.CurrentMode == GameMode.Play && GameplayComponent.PlayMode2 == osu_common.PlayModes.Osu)
+        {
+            if (InputState.LeftKeyDown)
+                Buttons |= MouseButtons.Left;
+            if (InputState.RightKeyDown)
+                Buttons |= MouseButtons.Right;
+        }
         ReplayFrame = null;
         if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
             ReadReplay(ref position, ref moved);
@@ -209,8 +219,6 @@ internal static class InputManager
         lastWheel = mouse.ScrollWheelValue;
         firstFrame = false;
         WheelHandled = false;
-
-        KeyboardHandler.Update();
 
         if (moved)
             Raise(MouseMoved);
@@ -260,12 +268,36 @@ internal static class InputManager
     /// During a replay (autoplay among them) the cursor and buttons come from the replay's frame
     /// that the song has reached, in field coordinates, instead of the mouse.
     /// </summary>
+    private static bool buffering;
+
     private static void ReadReplay(ref Vector2 position, ref bool moved)
     {
+        int time = Clock<int>.Read(AudioEngine.CurrentTime);
+        // A watched play holds its song while the frames received so far end before it, until
+        // more come or the player's play has ended.
+        if (InputState.ReplayStreaming && InputState.ReplayScore != null && !InputState.ReplayEnded)
+        {
+            System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> received = InputState.ReplayScore.ReplayFrames;
+            bool behind = received == null || received.Count == 0 || received[received.Count - 1].time < time;
+            if (behind && AudioEngine.IsPlaying(AudioEngine.AudioStream))
+            {
+                AudioEngine.Pause();
+                buffering = true;
+            }
+            else if (!behind && buffering)
+            {
+                AudioEngine.Play();
+                buffering = false;
+            }
+        }
+        else if (buffering)
+        {
+            AudioEngine.Play();
+            buffering = false;
+        }
         if (!InputState.HasFullInput)
             return;
         System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> frames = InputState.ReplayScore.ReplayFrames;
-        int time = Clock<int>.Read(AudioEngine.CurrentTime);
         if (InputState.ReplayFrameIndex >= frames.Count)
             InputState.ReplayFrameIndex = 0;
         while (InputState.ReplayFrameIndex + 1 < frames.Count && frames[InputState.ReplayFrameIndex + 1].time <= time)
@@ -275,11 +307,14 @@ internal static class InputManager
             // The key mode keeps its columns' keys as the bits of the cursor's x.
             osu_common.Bancho.Objects.bReplayFrame pressed = frames[InputState.ReplayFrameIndex], previous = frames[InputState.ReplayFrameIndex - 1];
             if ((pressed.buttonState & ~previous.buttonState) != 0 || GameplayComponent.PlayMode2 == osu_common.PlayModes.OsuMania && ((int)pressed.mouseX & ~(int)previous.mouseX) != 0)
+            {
+                // It is judged at its own time, not at the later one the song has reached.
+                AudioEngine.HoldTime(pressed.time);
                 break;
+            }
         }
         osu_common.Bancho.Objects.bReplayFrame frame = frames[InputState.ReplayFrameIndex];
         ReplayFrame = frame;
-        InputState.ReplayEnded = InputState.ReplayFrameIndex == frames.Count - 1;
         Vector2 screen = GameHost.FieldToScreen(new Vector2(frame.mouseX, frame.mouseY));
         moved = screen != position;
         position = CursorPosition = screen;

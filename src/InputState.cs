@@ -170,7 +170,6 @@ internal static class InputState
     internal static bool IsSpectating;
     internal static bool IsSpectatorReplay;
     internal static bool SpeedOverride;
-    internal static bool uHvAv54MCVIsBTeHDjG5jx75HG1e0orAGwrZo7mk7v0F;
     internal static bool NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF;
 
     /// <summary>

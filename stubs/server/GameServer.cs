@@ -343,6 +343,7 @@ internal class GameServer
         }
         host.Spectators.Add(s);
         s.Watching = host;
+        Program.Log(s.Name + " watches " + host.Name + ".");
     }
 
     private void StopWatching(Session s)

@@ -121,6 +121,8 @@ public class OnlineTests
             // As a new login in the dialog would: the client may try again.
             ConfigManager.ServerPort = 13381;
             BanchoClient.als = false;
+            // The chat's channels, joined here, stay for the next game of this process otherwise.
+            ChatComponent.Channels.Clear();
         }
     }
 
@@ -151,8 +153,6 @@ public class OnlineTests
         // The word list, under the names the filter's hidden strings give it.
         File.WriteAllText("#-256640872", "badword\n");
         File.WriteAllText("#436803423", "badword\n");
-        // The channels of the games run before in this process (one game runs per process).
-        ChatComponent.Channels.Clear();
         var received = new System.Collections.Generic.List<bMessage>();
         try
         {
@@ -253,9 +253,108 @@ public class OnlineTests
             server.WaitForExit();
             ConfigManager.ServerPort = 13381;
             BanchoClient.als = false;
+            // The chat's channels, joined here, stay for the next game of this process otherwise.
+            ChatComponent.Channels.Clear();
             Environment.CurrentDirectory = saved;
             if (ChatComponent.InMultiplayerRoom)
                 ChatComponent.SwitchMode();
+        }
+    }
+
+    // Watching another user (as the chat's command starts it) who plays Alpha: the player's
+    // frames come through the server in bundles, the play waits for them and judges each press
+    // at its own time, as the player's was: a 300 on time, a 100 80 ms early, and the slider and
+    // spinner missed.
+    [Fact]
+    public void AWatchedPlayIsPlayedBackFromThePlayersFrames()
+    {
+        int port = FreePort();
+        Process server = Process.Start(new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false });
+        TcpClient player = null;
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        Score watched = null;
+        try
+        {
+            GameHost host = new GameHost(null);
+            int step = 0;
+            long playing = 0;
+            Stopwatch clock = Stopwatch.StartNew();
+            osu_common.Helpers.VoidDelegate poll = null;
+            poll = delegate
+            {
+                UserPanel user = BanchoClient.GetUser("player");
+                if (clock.ElapsedMilliseconds > 40000 || GameHost.CurrentMode == GameMode.Rank)
+                {
+                    watched = GameplayComponent.ActiveMods;
+                    host.Exit();
+                    return;
+                }
+                if (player == null)
+                {
+                    ConfigManager.ServerAddress = "127.0.0.1";
+                    ConfigManager.ServerPort = port;
+                    ConfigManager.Username = "watcher";
+                    ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
+                    player = LogIn(port, "player", "9e107d9d372bb6826bd81d3542a419d6");
+                    BanchoClient.alw(true);
+                }
+                else if (step == 0 && BanchoClient.IsConnected && user != null)
+                {
+                    Send(player, RequestType.Osu_SendUserStatus, new bStatusUpdate { status = bStatus.Playing, beatmapChecksum = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha").Hash, playMode = osu_common.PlayModes.Osu });
+                    step++;
+                }
+                else if (step == 1 && user.BeatmapChecksum.Length > 0)
+                {
+                    SpectatorManager.StartSpectating(user);
+                    step++;
+                }
+                else if (step == 2 && clock.ElapsedMilliseconds > 3000)
+                {
+                    Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(new System.Collections.Generic.List<bReplayFrame>(), ReplayAction.NewSong, new bScoreFrame()));
+                    step++;
+                }
+                else if (step == 3 && GameHost.CurrentMode == GameMode.Play && Clock<int>.Read(AudioEngine.CurrentTime) > 0)
+                {
+                    playing = clock.ElapsedMilliseconds;
+                    step++;
+                }
+                // The rest comes when the song would be past the first circle, had it not waited.
+                else if (step == 4 && clock.ElapsedMilliseconds > playing + 3000)
+                {
+                    var frames = new System.Collections.Generic.List<bReplayFrame>
+                    {
+                        new bReplayFrame(0, 256, 192, pButtonState.None),
+                        new bReplayFrame(2000, 256, 192, pButtonState.Left1), new bReplayFrame(2050, 256, 192, pButtonState.None),
+                        new bReplayFrame(6920, 400, 300, pButtonState.Left1), new bReplayFrame(6980, 400, 300, pButtonState.None),
+                    };
+                    Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(frames, ReplayAction.Completion, new bScoreFrame()));
+                    step++;
+                }
+                GameHost.Scheduler.Add(poll, 50);
+            };
+            GameHost.Scheduler.Add(poll, 500);
+            host.Run();
+
+            Assert.Equal(1, watched.Count300);
+            Assert.Equal(1, watched.Count100);
+            Assert.Equal(2, watched.CountMiss);
+        }
+        finally
+        {
+            if (player != null)
+                player.Close();
+            if (!server.HasExited)
+                server.Kill();
+            server.WaitForExit();
+            ConfigManager.ServerPort = 13381;
+            BanchoClient.als = false;
+            // The chat's channels, joined here, stay for the next game of this process otherwise.
+            ChatComponent.Channels.Clear();
+            SpectatorManager.StopSpectating(false);
+            InputState.ReplayMode = false;
+            InputState.ReplayStreaming = false;
+            Environment.CurrentDirectory = saved;
         }
     }
 
