@@ -264,18 +264,22 @@ internal static class InputManager
         Raise(FrameUpdated);
     }
 
+    private static bool buffering;
+
     /// <summary>
     /// During a replay (autoplay among them) the cursor and buttons come from the replay's frame
     /// that the song has reached, in field coordinates, instead of the mouse.
     /// </summary>
-    private static bool buffering;
-
     private static void ReadReplay(ref Vector2 position, ref bool moved)
     {
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
         // A watched play holds its song while the frames received so far end before it, until
         // more come or the player's play has ended.
-        if (InputState.ReplayStreaming && InputState.ReplayScore != null && !InputState.ReplayEnded)
+        if (GameplayComponent.IsAudioReset)
+        {
+            // The pause menu holds the song itself.
+        }
+        else if (InputState.ReplayStreaming && InputState.ReplayScore != null && !InputState.ReplayEnded)
         {
             System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> received = InputState.ReplayScore.ReplayFrames;
             bool behind = received == null || received.Count == 0 || received[received.Count - 1].time < time;

@@ -262,9 +262,9 @@ public class OnlineTests
     }
 
     // Watching another user (as the chat's command starts it) who plays Alpha: the player's
-    // frames come through the server in bundles, the play waits for them and judges each press
-    // at its own time, as the player's was: a 300 on time, a 100 80 ms early, and the slider and
-    // spinner missed.
+    // frames come through the server in bundles, the play waits for them, pauses and goes on
+    // with the player, and judges each press at its own time, as the player's was: a 300 on
+    // time, a 100 80 ms early, and the slider and spinner missed.
     [Fact]
     public void AWatchedPlayIsPlayedBackFromThePlayersFrames()
     {
@@ -279,6 +279,7 @@ public class OnlineTests
             GameHost host = new GameHost(null);
             int step = 0;
             long playing = 0;
+            bool paused = false;
             Stopwatch clock = Stopwatch.StartNew();
             osu_common.Helpers.VoidDelegate poll = null;
             poll = delegate
@@ -319,8 +320,20 @@ public class OnlineTests
                     playing = clock.ElapsedMilliseconds;
                     step++;
                 }
-                // The rest comes when the song would be past the first circle, had it not waited.
+                // The player pauses and goes on; the frames come when the song would be past the
+                // first circle, had it not waited.
                 else if (step == 4 && clock.ElapsedMilliseconds > playing + 3000)
+                {
+                    Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(new System.Collections.Generic.List<bReplayFrame>(), ReplayAction.Pause, new bScoreFrame()));
+                    step++;
+                }
+                else if (step == 5 && GameplayComponent.IsAudioReset)
+                {
+                    paused = true;
+                    Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(new System.Collections.Generic.List<bReplayFrame>(), ReplayAction.Unpause, new bScoreFrame()));
+                    step++;
+                }
+                else if (step == 6 && !GameplayComponent.IsAudioReset)
                 {
                     var frames = new System.Collections.Generic.List<bReplayFrame>
                     {
@@ -336,6 +349,7 @@ public class OnlineTests
             GameHost.Scheduler.Add(poll, 500);
             host.Run();
 
+            Assert.True(paused);
             Assert.Equal(1, watched.Count300);
             Assert.Equal(1, watched.Count100);
             Assert.Equal(2, watched.CountMiss);
