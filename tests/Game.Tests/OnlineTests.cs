@@ -139,52 +139,86 @@ public class OnlineTests
         packet.Flush();
     }
 
-    // The chat from the start: Escape closes the first-run question (asked once a process), F8
-    // opens the chat, a line typed and Enter go to the channel it opened on; "/pm" opens a
-    // private chat, "/mp" sends an action. Another user's messages arrive, a listed word masked.
-    [Fact]
-    public void ChatMessagesGoToTheChannelAndToOneUserAndArriveFiltered()
+    // Runs a game logged in as the name, with another user logged in over the wire, on a
+    // server and in a folder of their own. Each poll once both are online runs the step with the
+    // other's connection, until it returns true or 40 s pass.
+    private static void Online(string name, string otherName, Func<TcpClient, bool> step)
     {
         int port = FreePort();
         Process server = Process.Start(new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false });
         TcpClient other = null;
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
-        // The word list, under the names the filter's hidden strings give it.
-        File.WriteAllText("#-256640872", "badword\n");
-        File.WriteAllText("#436803423", "badword\n");
-        var received = new System.Collections.Generic.List<bMessage>();
         try
         {
             GameHost host = new GameHost(null);
-            var keys = new System.Collections.Generic.List<System.Windows.Forms.Keys> { System.Windows.Forms.Keys.F8, System.Windows.Forms.Keys.H, System.Windows.Forms.Keys.I, System.Windows.Forms.Keys.Enter };
-            int step = 0;
             Stopwatch clock = Stopwatch.StartNew();
             osu_common.Helpers.VoidDelegate poll = null;
             poll = delegate
             {
-                if (clock.ElapsedMilliseconds > 40000)
-                {
-                    host.Exit();
-                    return;
-                }
                 if (other == null)
                 {
                     ConfigManager.ServerAddress = "127.0.0.1";
                     ConfigManager.ServerPort = port;
                     // A name of its own: an earlier game of this process may have logged in as
                     // another with a password of its own before this step.
-                    ConfigManager.Username = "chatter";
+                    ConfigManager.Username = name;
                     ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
-                    // The filter switched on, as the options do.
+                    other = LogIn(port, otherName, "9e107d9d372bb6826bd81d3542a419d6");
+                    BanchoClient.alw(true);
+                }
+                else if (clock.ElapsedMilliseconds > 40000 || BanchoClient.IsConnected && BanchoClient.GetUser(otherName) != null && step(other))
+                {
+                    host.Exit();
+                    return;
+                }
+                GameHost.Scheduler.Add(poll, 50);
+            };
+            GameHost.Scheduler.Add(poll, 500);
+            host.Run();
+        }
+        finally
+        {
+            if (other != null)
+                other.Close();
+            if (!server.HasExited)
+                server.Kill();
+            server.WaitForExit();
+            ConfigManager.ServerPort = 13381;
+            BanchoClient.als = false;
+            // The chat's channels, joined here, stay for the next game of this process otherwise.
+            ChatComponent.Channels.Clear();
+            Environment.CurrentDirectory = saved;
+        }
+    }
+
+    // The chat from the start: Escape closes the first-run question (asked once a process), F8
+    // opens the chat, a line typed and Enter go to the channel it opened on; "/pm" opens a
+    // private chat, "/mp" sends an action. Another user's messages arrive, a listed word masked.
+    [Fact]
+    public void ChatMessagesGoToTheChannelAndToOneUserAndArriveFiltered()
+    {
+        var received = new System.Collections.Generic.List<bMessage>();
+        var keys = new System.Collections.Generic.List<System.Windows.Forms.Keys> { System.Windows.Forms.Keys.F8, System.Windows.Forms.Keys.H, System.Windows.Forms.Keys.I, System.Windows.Forms.Keys.Enter };
+        int step = -1;
+        string[] log = null;
+        System.Collections.Generic.List<ColoredMessage> channel = null, own = null;
+        try
+        {
+            Online("chatter", "second", other =>
+            {
+                if (step == -1)
+                {
+                    // The word list, under the names the filter's hidden strings give it, and
+                    // the filter switched on, as the options do.
+                    File.WriteAllText("#-256640872", "badword\n");
+                    File.WriteAllText("#436803423", "badword\n");
                     ConfigManager.ChatFilter = true;
                     WordFilter.EnsureLoaded();
                     ConfigManager.LogPrivateMessages = true;
-                    other = LogIn(port, "second", "9e107d9d372bb6826bd81d3542a419d6");
-                    TcpClient reading = other;
                     new System.Threading.Thread(() =>
                     {
-                        SerializationReader reader = new SerializationReader(reading.GetStream());
+                        SerializationReader reader = new SerializationReader(other.GetStream());
                         try
                         {
                             while (true)
@@ -198,14 +232,9 @@ public class OnlineTests
                         }
                         catch (Exception) { }
                     }) { IsBackground = true }.Start();
-                    BanchoClient.alw(true);
-                }
-                else if (step == 0 && !(BanchoClient.IsConnected && BanchoClient.GetUser("second") != null))
-                {
-                }
-                else if (step == 0 && GameHost.ActiveDialog != null && keys[0] != System.Windows.Forms.Keys.Escape)
-                {
-                    keys.Insert(0, System.Windows.Forms.Keys.Escape);
+                    if (GameHost.ActiveDialog != null)
+                        keys.Insert(0, System.Windows.Forms.Keys.Escape);
+                    step++;
                 }
                 else if (step < keys.Count * 2)
                 {
@@ -224,21 +253,20 @@ public class OnlineTests
                 }
                 else if (Lines("#-816351357").Exists(m => m.Body.Contains("here")) && Lines("second").Exists(m => m.Body.Contains("psst")) && received.Count >= 3)
                 {
-                    host.Exit();
-                    return;
+                    channel = Lines("#-816351357");
+                    own = Lines("second");
+                    // Private messages, sent and received, are logged a line each in the day's folder.
+                    log = File.ReadAllLines(Path.Combine("features", "dlm", DateTime.Now.ToString("yy.MM.dd"), "all.log"));
+                    return true;
                 }
-                GameHost.Scheduler.Add(poll, 50);
-            };
-            GameHost.Scheduler.Add(poll, 500);
-            host.Run();
+                return false;
+            });
 
             lock (received)
                 Assert.Equal(new[] { "chatter #-816351357 hi", "chatter second just you", "chatter second ACTION is waves." }, received.ConvertAll(m => m.sendingClient + " " + m.target + " " + m.message));
-            Assert.Contains(Lines("#-816351357"), m => m.Body.Contains("no #2137662473 here"));
-            Assert.DoesNotContain(Lines("#-816351357"), m => m.Body.Contains("badword"));
-            Assert.Contains(Lines("second"), m => m.Body.Contains("psst"));
-            // Private messages, sent and received, are logged a line each in the day's folder.
-            string[] log = File.ReadAllLines(Path.Combine("features", "dlm", DateTime.Now.ToString("yy.MM.dd"), "all.log"));
+            Assert.Contains(channel, m => m.Body.Contains("no #2137662473 here"));
+            Assert.DoesNotContain(channel, m => m.Body.Contains("badword"));
+            Assert.Contains(own, m => m.Body.Contains("psst"));
             Assert.Contains(log, line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[\d\d\.\d\d\.\d\d \d\d:\d\d:\d\d\] <chatter> just you$"));
             Assert.Contains(log, line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[\d\d\.\d\d\.\d\d \d\d:\d\d:\d\d\] <second> psst$"));
         }
@@ -246,16 +274,6 @@ public class OnlineTests
         {
             ConfigManager.ChatFilter = false;
             ConfigManager.LogPrivateMessages = false;
-            if (other != null)
-                other.Close();
-            if (!server.HasExited)
-                server.Kill();
-            server.WaitForExit();
-            ConfigManager.ServerPort = 13381;
-            BanchoClient.als = false;
-            // The chat's channels, joined here, stay for the next game of this process otherwise.
-            ChatComponent.Channels.Clear();
-            Environment.CurrentDirectory = saved;
             if (ChatComponent.InMultiplayerRoom)
                 ChatComponent.SwitchMode();
         }
@@ -268,39 +286,22 @@ public class OnlineTests
     [Fact]
     public void AWatchedPlayIsPlayedBackFromThePlayersFrames()
     {
-        int port = FreePort();
-        Process server = Process.Start(new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false });
-        TcpClient player = null;
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
         Score watched = null;
+        int step = 0;
+        bool paused = false;
+        Stopwatch clock = Stopwatch.StartNew();
+        long playing = 0;
         try
         {
-            GameHost host = new GameHost(null);
-            int step = 0;
-            long playing = 0;
-            bool paused = false;
-            Stopwatch clock = Stopwatch.StartNew();
-            osu_common.Helpers.VoidDelegate poll = null;
-            poll = delegate
+            Online("watcher", "player", player =>
             {
                 UserPanel user = BanchoClient.GetUser("player");
-                if (clock.ElapsedMilliseconds > 40000 || GameHost.CurrentMode == GameMode.Rank)
+                if (GameHost.CurrentMode == GameMode.Rank)
                 {
                     watched = GameplayComponent.ActiveMods;
-                    host.Exit();
-                    return;
+                    return true;
                 }
-                if (player == null)
-                {
-                    ConfigManager.ServerAddress = "127.0.0.1";
-                    ConfigManager.ServerPort = port;
-                    ConfigManager.Username = "watcher";
-                    ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
-                    player = LogIn(port, "player", "9e107d9d372bb6826bd81d3542a419d6");
-                    BanchoClient.alw(true);
-                }
-                else if (step == 0 && BanchoClient.IsConnected && user != null)
+                if (step == 0)
                 {
                     Send(player, RequestType.Osu_SendUserStatus, new bStatusUpdate { status = bStatus.Playing, beatmapChecksum = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha").Hash, playMode = osu_common.PlayModes.Osu });
                     step++;
@@ -308,9 +309,10 @@ public class OnlineTests
                 else if (step == 1 && user.BeatmapChecksum.Length > 0)
                 {
                     SpectatorManager.StartSpectating(user);
+                    playing = clock.ElapsedMilliseconds;
                     step++;
                 }
-                else if (step == 2 && clock.ElapsedMilliseconds > 3000)
+                else if (step == 2 && clock.ElapsedMilliseconds > playing + 500)
                 {
                     Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(new System.Collections.Generic.List<bReplayFrame>(), ReplayAction.NewSong, new bScoreFrame()));
                     step++;
@@ -344,10 +346,8 @@ public class OnlineTests
                     Send(player, RequestType.Osu_SpectateFrames, new bReplayFrameBundle(frames, ReplayAction.Completion, new bScoreFrame()));
                     step++;
                 }
-                GameHost.Scheduler.Add(poll, 50);
-            };
-            GameHost.Scheduler.Add(poll, 500);
-            host.Run();
+                return false;
+            });
 
             Assert.True(paused);
             Assert.Equal(1, watched.Count300);
@@ -356,19 +356,9 @@ public class OnlineTests
         }
         finally
         {
-            if (player != null)
-                player.Close();
-            if (!server.HasExited)
-                server.Kill();
-            server.WaitForExit();
-            ConfigManager.ServerPort = 13381;
-            BanchoClient.als = false;
-            // The chat's channels, joined here, stay for the next game of this process otherwise.
-            ChatComponent.Channels.Clear();
             SpectatorManager.StopSpectating(false);
             InputState.ReplayMode = false;
             InputState.ReplayStreaming = false;
-            Environment.CurrentDirectory = saved;
         }
     }
 
