@@ -274,30 +274,22 @@ internal static class InputManager
     {
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
         // A watched play holds its song while the frames received so far end before it, until
-        // more come or the player's play has ended.
-        if (GameplayComponent.IsAudioReset)
+        // more come or the player's play has ended. The pause menu holds the song itself.
+        if (!GameplayComponent.IsAudioReset)
         {
-            // The pause menu holds the song itself.
-        }
-        else if (InputState.ReplayStreaming && InputState.ReplayScore != null && !InputState.ReplayEnded)
-        {
-            System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> received = InputState.ReplayScore.ReplayFrames;
-            bool behind = received == null || received.Count == 0 || received[received.Count - 1].time < time;
-            if (behind && AudioEngine.IsPlaying(AudioEngine.AudioStream))
+            System.Collections.Generic.List<osu_common.Bancho.Objects.bReplayFrame> received = InputState.ReplayScore == null ? null : InputState.ReplayScore.ReplayFrames;
+            bool waiting = InputState.ReplayStreaming && InputState.ReplayScore != null && !InputState.ReplayEnded
+                && (received == null || received.Count == 0 || received[received.Count - 1].time < time);
+            if (waiting && AudioEngine.IsPlaying(AudioEngine.AudioStream))
             {
                 AudioEngine.Pause();
                 buffering = true;
             }
-            else if (!behind && buffering)
+            else if (!waiting && buffering)
             {
                 AudioEngine.Play();
                 buffering = false;
             }
-        }
-        else if (buffering)
-        {
-            AudioEngine.Play();
-            buffering = false;
         }
         if (!InputState.HasFullInput)
             return;

@@ -144,7 +144,7 @@ internal static class KeyboardHandler
             // handles goes no further.
             if (GameHost.ActiveDialog != null && GameHost.ActiveDialog.OnKeyDown(key))
                 continue;
-            if (ChatComponent.HandleKeyPress(null, key, true) || InputState.TypeIntoChatBox(key))
+            if (ChatTakes(key))
                 continue;
             OnKeyPressed.Raise(key, true);
         }
@@ -164,11 +164,19 @@ internal static class KeyboardHandler
         if (now >= nextRepeat)
         {
             nextRepeat = now + RepeatInterval;
-            if (ChatComponent.HandleKeyPress(null, repeatKey, true) || InputState.TypeIntoChatBox(repeatKey))
+            if (ChatTakes(repeatKey))
                 return;
             OnKeyPressed.Raise(repeatKey, false);
             KeyRepeated.Raise(repeatKey, false);
         }
+    }
+
+    /// <summary>
+    /// The chat takes a key it handles, and while its box is open a key that types into it.
+    /// </summary>
+    private static bool ChatTakes(Keys key)
+    {
+        return ChatComponent.HandleKeyPress(null, key, true) || InputState.TypeIntoChatBox(key);
     }
 
     private static bool IsModifier(Keys key)
