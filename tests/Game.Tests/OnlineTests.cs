@@ -55,7 +55,7 @@ public class OnlineTests
     public void TheClientLogsInSeesAnotherUserReconnectsAndHandlesARefusal()
     {
         int port = FreePort();
-        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false };
+        ProcessStartInfo start = Server(port);
         Process server = Process.Start(start);
         TcpClient other = null;
         try
@@ -113,16 +113,7 @@ public class OnlineTests
         }
         finally
         {
-            if (other != null)
-                other.Close();
-            if (!server.HasExited)
-                server.Kill();
-            server.WaitForExit();
-            // As a new login in the dialog would: the client may try again.
-            ConfigManager.ServerPort = 13381;
-            BanchoClient.als = false;
-            // The chat's channels, joined here, stay for the next game of this process otherwise.
-            ChatComponent.Channels.Clear();
+            Offline(other, server);
         }
     }
 
@@ -139,13 +130,34 @@ public class OnlineTests
         packet.Flush();
     }
 
+    // The server stand-in on the port, serving beatmaps from the temporary folder.
+    private static ProcessStartInfo Server(int port)
+    {
+        return new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false };
+    }
+
+    // Ends the other user's connection and the server, and sets the game's login back.
+    private static void Offline(TcpClient other, Process server)
+    {
+        if (other != null)
+            other.Close();
+        if (!server.HasExited)
+            server.Kill();
+        server.WaitForExit();
+        // As a new login in the dialog would: the client may try again.
+        ConfigManager.ServerPort = 13381;
+        BanchoClient.als = false;
+        // The chat's channels, joined here, stay for the next game of this process otherwise.
+        ChatComponent.Channels.Clear();
+    }
+
     // Runs a game logged in as the name, with another user logged in over the wire, on a
     // server and in a folder of their own. Each poll once both are online runs the step with the
     // other's connection, until it returns true or 40 s pass.
     private static void Online(string name, string otherName, Func<TcpClient, bool> step)
     {
         int port = FreePort();
-        Process server = Process.Start(new ProcessStartInfo("mono", "\"" + ServerExe() + "\" " + port + " \"" + Path.GetTempPath() + "\"") { UseShellExecute = false });
+        Process server = Process.Start(Server(port));
         TcpClient other = null;
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -179,15 +191,7 @@ public class OnlineTests
         }
         finally
         {
-            if (other != null)
-                other.Close();
-            if (!server.HasExited)
-                server.Kill();
-            server.WaitForExit();
-            ConfigManager.ServerPort = 13381;
-            BanchoClient.als = false;
-            // The chat's channels, joined here, stay for the next game of this process otherwise.
-            ChatComponent.Channels.Clear();
+            Offline(other, server);
             Environment.CurrentDirectory = saved;
         }
     }
