@@ -29,6 +29,9 @@ public class MusicTests
             double waitUntil = 0;
             SongSelectionTests.RunSteps(new GameHost(null), 30,
                 () => GameHost.CurrentMode == GameMode.Menu,
+                // The menu's first showing in a process starts a song once its flash has ended;
+                // a pause before that would be undone by it.
+                () => !MainMenuScreen.isFirstRun,
                 // The menu starts a song on its first showing in a process; later, V loads one.
                 () => AudioEngine.IsTrackLoaded || Next(),
                 // X: play (again, until the track plays).
