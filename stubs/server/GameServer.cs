@@ -406,6 +406,8 @@ internal class GameServer
         {
             if ((match.slotStatus[i] & SlotStatus.Open) != 0 && match.slotId[i] < 0)
             {
+                // A taken slot is neither open nor locked.
+                match.slotStatus[i] = 0;
                 match.slotId[i] = s.UserId;
                 s.Match = match;
                 return true;
@@ -424,7 +426,7 @@ internal class GameServer
         if (slot >= 0)
         {
             match.slotId[slot] = -1;
-            match.slotStatus[slot] &= ~SlotStatus.Playing;
+            match.slotStatus[slot] = SlotStatus.Open;
         }
 
         if (match.slotUsedCount == 0)
@@ -448,8 +450,11 @@ internal class GameServer
         if (match == null || match.inProgress || slot < 0 || slot >= match.slotId.Length ||
             (match.slotStatus[slot] & SlotStatus.Open) == 0 || match.slotId[slot] >= 0)
             return;
-        match.slotId[Array.IndexOf(match.slotId, s.UserId)] = -1;
+        int from = Array.IndexOf(match.slotId, s.UserId);
+        match.slotId[from] = -1;
+        match.slotStatus[from] = SlotStatus.Open;
         match.slotId[slot] = s.UserId;
+        match.slotStatus[slot] = 0;
         BroadcastMatch(match);
     }
 

@@ -366,6 +366,64 @@ public class OnlineTests
         }
     }
 
+    // A match from the lobby: the game creates it (the lobby's create button, Enter in its
+    // dialog), another user joins it over the wire, the host starts it, both play Alpha (the
+    // host hits the first circle with Z, the other's score comes in its frames) and the ranking
+    // lists both scores.
+    [Fact]
+    public void AMatchIsCreatedJoinedPlayedAndRanked()
+    {
+        int step = 0;
+        string[] ranked = null;
+        Online("host", "guest", guest =>
+        {
+            object screen = GameHost.RunningComponent;
+            if (GameHost.CurrentMode == GameMode.RankingVs)
+            {
+                ranked = MultiplayerRoom2.Players.FindAll(p => p != null).ConvertAll(p => p.PlayerName + " " + p.Score).ToArray();
+                return true;
+            }
+            if (step == 0)
+            {
+                GameHost.ChangeMode(GameMode.Lobby);
+                step++;
+            }
+            else if (step == 1)
+            {
+                screen.GetType().GetMethod("OnCreateGameClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
+                step++;
+            }
+            else if (step == 2 || step == 3)
+                SongSelectionTests.Window(step++ == 2 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter));
+            else if (step == 4 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room != null)
+            {
+                Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, null));
+                step++;
+            }
+            else if (step == 5 && CurrentLobby.Room.slotUsedCount == 2)
+            {
+                screen.GetType().GetMethod("OnStartClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
+                step++;
+            }
+            else if (step == 6 && GameHost.CurrentMode == GameMode.Play && GameplayTests.Time() > 0)
+            {
+                SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 512, 384, 0));
+                Send(guest, RequestType.Osu_MatchScoreUpdate, new bScoreFrame { count300 = 2, totalScore = 12345, maxCombo = 2, currentHp = 200 });
+                step++;
+            }
+            else if ((step == 7 || step == 8) && GameplayTests.Time() > 1970)
+                SongSelectionTests.Window(step++ == 7 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z));
+            else if (step == 9)
+            {
+                Send(guest, RequestType.Osu_MatchComplete, new bInt(0));
+                step++;
+            }
+            return false;
+        });
+
+        Assert.Equal(new[] { "host 300", "guest 12345" }, ranked);
+    }
+
     // The lines of a channel of the chat (none when it is not open).
     private static System.Collections.Generic.List<ColoredMessage> Lines(string channel)
     {
