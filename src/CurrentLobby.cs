@@ -8,9 +8,10 @@ using osu_common.Bancho.Requests;
 
 /// <summary>
 /// The match setup screen (GameMode.MatchSetup): the slots of the match the local user is in, its
-/// beatmap and mods, and buttons to start the match (the host) and to leave it; a click on an
-/// open slot moves the local user there. The static part is the state of that match, which the
-/// lobby, the chat and the match screens read while any screen is up.
+/// beatmap and mods, and buttons to start the match and to choose its beatmap and mods in song
+/// selection (the host) and to leave it; a click on an open slot moves the local user there. The
+/// static part is the state of that match, which the lobby, the chat and the match screens read
+/// while any screen is up.
 /// </summary>
 internal class CurrentLobby : DrawableGameComponent
 {
@@ -99,6 +100,11 @@ internal class CurrentLobby : DrawableGameComponent
     {
         Room = match;
         flh = TeamColour(match);
+        // Every player plays the match's beatmap (when it is in their library) with its mods.
+        BeatmapEntry beatmap = BeatmapLibrary.FindBeatmapByHash(match.beatmapChecksum);
+        if (beatmap != null)
+            BeatmapLibrary.SelectedBeatmapEntry = beatmap;
+        ModFlags.ActiveMods = match.activeMods;
         MultiplayerLobbyComponent.MatchState = MultiplayerState.Play;
         GameHost.ChangeMode(GameMode.Play);
     }
@@ -176,6 +182,20 @@ internal class CurrentLobby : DrawableGameComponent
         spriteManager.AddSpriteList(startButton.Buttons);
         TextButton leaveButton = new TextButton("Leave match", new Vector2(440f, 100f), new Vector2(180f, 30f), 0.92f, new Color(235, 160, 62), OnLeaveClicked);
         spriteManager.AddSpriteList(leaveButton.Buttons);
+        TextButton beatmapButton = new TextButton("Change beatmap", new Vector2(440f, 140f), new Vector2(180f, 30f), 0.92f, new Color(99, 139, 228), OnBeatmapClicked);
+        spriteManager.AddSpriteList(beatmapButton.Buttons);
+
+        // The host is back from song selection: the match takes the beatmap and mods chosen there.
+        BeatmapEntry chosen = BeatmapLibrary.SelectedBeatmapEntry;
+        if (IsHost && GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.SelectMulti && chosen != null &&
+            (chosen.Hash != Room.beatmapChecksum || ModFlags.ActiveMods != Room.activeMods))
+        {
+            Room.beatmapName = chosen.Title;
+            Room.beatmapChecksum = chosen.Hash;
+            Room.beatmapId = chosen.BeatmapId;
+            Room.activeMods = ModFlags.ActiveMods;
+            BanchoClient.SendRequest(RequestType.Osu_MatchChangeSettings, Room);
+        }
 
         MultiplayerLobbyComponent.MatchState = Room != null ? MultiplayerState.Setup : MultiplayerState.Idle;
         Refresh();
@@ -260,6 +280,12 @@ internal class CurrentLobby : DrawableGameComponent
             return;
         }
         BanchoClient.SendRequest(RequestType.Osu_MatchStart, null);
+    }
+
+    private void OnBeatmapClicked(object sender, EventArgs e)
+    {
+        if (IsHost)
+            GameHost.ChangeMode(GameMode.SelectMulti);
     }
 
     private void OnLeaveClicked(object sender, EventArgs e)

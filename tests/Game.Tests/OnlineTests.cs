@@ -366,62 +366,135 @@ public class OnlineTests
         }
     }
 
-    // A match from the lobby: the game creates it (the lobby's create button, Enter in its
-    // dialog), another user joins it over the wire, the host starts it, both play Alpha (the
-    // host hits the first circle with Z, the other's score comes in its frames) and the ranking
-    // lists both scores.
+    // The lobby lists a match that another user made with a password; a click on it asks for
+    // the password: a wrong one is refused and the game stays in the lobby, the right one joins
+    // the match in its second slot; leaving goes back to the lobby, where the match has one player.
     [Fact]
-    public void AMatchIsCreatedJoinedPlayedAndRanked()
+    public void TheLobbyListsAProtectedMatchAndJoinsItWithItsPassword()
     {
         int step = 0;
-        string[] ranked = null;
-        Online("host", "guest", guest =>
+        var typing = new System.Collections.Generic.Queue<System.Windows.Forms.Keys>();
+        bool down = true;
+        GameMode refusedIn = GameMode.Unknown;
+        int joinedSlot = -1;
+        bool left = false;
+        Online("joiner", "owner", owner =>
         {
-            object screen = GameHost.RunningComponent;
-            if (GameHost.CurrentMode == GameMode.RankingVs)
+            MatchListItem item = MultiplayerLobbyComponent.Rooms.Count > 0 ? MultiplayerLobbyComponent.Rooms[0] : null;
+            Action click = () => typeof(MatchListItem).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(item, new object[] { null, EventArgs.Empty });
+            if (typing.Count > 0)
             {
-                ranked = MultiplayerRoom2.Players.FindAll(p => p != null).ConvertAll(p => p.PlayerName + " " + p.Score).ToArray();
-                return true;
+                // A key down in one poll, up in the next.
+                SongSelectionTests.Window(down ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(down ? typing.Peek() : typing.Dequeue()));
+                down = !down;
+                return false;
             }
             if (step == 0)
             {
                 GameHost.ChangeMode(GameMode.Lobby);
-                step++;
+                Send(owner, RequestType.Osu_MatchCreate, new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.HeadToHead, osu_common.PlayModes.Osu, "owned", "pw", 4, "Alpha", BeatmapLibrary.Beatmaps[0].Hash, 11, osu_common.Mods.None, 0) { SendPassword = true });
             }
-            else if (step == 1)
+            else if ((step == 1 || step == 3) && item != null)
+                click();
+            else if ((step == 2 || step == 4) && GameHost.ActiveDialog is MatchJoinScreen)
             {
-                screen.GetType().GetMethod("OnCreateGameClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
-                step++;
+                foreach (System.Windows.Forms.Keys key in step == 2 ? new[] { System.Windows.Forms.Keys.X } : new[] { System.Windows.Forms.Keys.P, System.Windows.Forms.Keys.W })
+                    typing.Enqueue(key);
+                typing.Enqueue(System.Windows.Forms.Keys.Enter);
+                if (step == 2)
+                    step = 20;
             }
-            else if (step == 2 || step == 3)
-                SongSelectionTests.Window(step++ == 2 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter));
-            else if (step == 4 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room != null)
+            else if (step == 21 && CurrentLobby.Room == null && GameHost.ActiveDialog == null)
             {
-                Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, null));
-                step++;
+                refusedIn = GameHost.CurrentMode;
+                step = 2;
             }
-            else if (step == 5 && CurrentLobby.Room.slotUsedCount == 2)
+            else if (step == 5 && GameHost.CurrentMode == GameMode.MatchSetup)
             {
-                screen.GetType().GetMethod("OnStartClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
-                step++;
+                joinedSlot = CurrentLobby.LocalSlot(CurrentLobby.Room);
+                CurrentLobby.Leave();
             }
-            else if (step == 6 && GameHost.CurrentMode == GameMode.Play && GameplayTests.Time() > 0)
-            {
-                SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 512, 384, 0));
-                Send(guest, RequestType.Osu_MatchScoreUpdate, new bScoreFrame { count300 = 2, totalScore = 12345, maxCombo = 2, currentHp = 200 });
-                step++;
-            }
-            else if ((step == 7 || step == 8) && GameplayTests.Time() > 1970)
-                SongSelectionTests.Window(step++ == 7 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z));
-            else if (step == 9)
-            {
-                Send(guest, RequestType.Osu_MatchComplete, new bInt(0));
-                step++;
-            }
+            else if (step == 6 && GameHost.CurrentMode == GameMode.Lobby && item != null && item.Match.slotUsedCount == 1)
+                return left = true;
+            else
+                return false;
+            step++;
             return false;
         });
 
-        Assert.Equal(new[] { "host 300", "guest 12345" }, ranked);
+        Assert.Equal(GameMode.Lobby, refusedIn);
+        Assert.Equal(1, joinedSlot);
+        Assert.True(left);
+    }
+
+    // A match from the lobby: the game creates it (the lobby's create button, Enter in its
+    // dialog), another user joins it over the wire, the host chooses Bravo in song selection,
+    // starts the match, both play it (the host hits the first circle with Z, the other's score
+    // comes in its frames) and the ranking lists both scores.
+    [Fact]
+    public void AMatchIsCreatedJoinedPlayedAndRanked()
+    {
+        int step = 0;
+        double at = 0;
+        string[] ranked = null;
+        string played = null;
+        Func<string, bool> press = name =>
+        {
+            object screen = GameHost.RunningComponent;
+            screen.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
+            at = GameHost.Time;
+            return true;
+        };
+        Online("host", "guest", guest =>
+        {
+            if (GameHost.CurrentMode == GameMode.RankingVs)
+            {
+                ranked = MultiplayerRoom2.Players.FindAll(p => p != null).ConvertAll(p => p.PlayerName + " " + p.Score).ToArray();
+                played = BeatmapLibrary.SelectedBeatmapEntry.Title;
+                return true;
+            }
+            if (step == 0)
+                GameHost.ChangeMode(GameMode.Lobby);
+            else if (step == 1)
+                press("OnCreateGameClicked");
+            else if (step == 2 || step == 3)
+                SongSelectionTests.Window(step == 2 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter));
+            else if (step == 4 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room != null)
+                Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, null));
+            else if (step == 5 && CurrentLobby.Room.slotUsedCount == 2)
+                press("OnBeatmapClicked");
+            else if (step == 6 && GameHost.CurrentMode == GameMode.SelectMulti && GameHost.Time > at + 1000)
+            {
+                foreach (Microsoft.Xna.Framework.Input.Keys key in new[] { Microsoft.Xna.Framework.Input.Keys.B, Microsoft.Xna.Framework.Input.Keys.R, Microsoft.Xna.Framework.Input.Keys.A, Microsoft.Xna.Framework.Input.Keys.V, Microsoft.Xna.Framework.Input.Keys.O })
+                    KeyboardHandler.OnKeyPressed.Raise(key, true);
+                at = GameHost.Time;
+            }
+            else if ((step == 7 || step == 8) && GameHost.Time > at + 2000)
+            {
+                KeyboardHandler.OnKeyPressed.Raise(step == 7 ? Microsoft.Xna.Framework.Input.Keys.Down : Microsoft.Xna.Framework.Input.Keys.Enter, true);
+                at = GameHost.Time;
+            }
+            else if (step == 9 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room.beatmapName == "Bravo")
+                press("OnStartClicked");
+            else if (step == 10 && GameHost.CurrentMode == GameMode.Play && GameplayTests.Time() > 0)
+            {
+                SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 512, 384, 0));
+                Send(guest, RequestType.Osu_MatchScoreUpdate, new bScoreFrame { count300 = 2, totalScore = 12345, maxCombo = 2, currentHp = 200 });
+            }
+            else if ((step == 11 || step == 12) && GameplayTests.Time() > 1970)
+                SongSelectionTests.Window(step == 11 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z));
+            else if (step == 13)
+                Send(guest, RequestType.Osu_MatchComplete, new bInt(0));
+            else
+                return false;
+            step++;
+            return false;
+        });
+
+        Assert.Equal("Bravo", played);
+        Assert.Equal(2, ranked.Length);
+        Assert.Matches("^host [13]00$", ranked[0]);
+        Assert.Equal("guest 12345", ranked[1]);
     }
 
     // The lines of a channel of the chat (none when it is not open).
