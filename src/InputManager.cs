@@ -152,11 +152,11 @@ internal static class InputManager
     }
 
     /// <summary>
-    /// A button is held (a click that has not been let go yet).
+    /// A button is held: true from the frame of a click (when OnClick is raised) until it is let go.
     /// </summary>
     internal static bool IsHolding
     {
-        get { return Buttons != MouseButtons.None && LastButtons != MouseButtons.None; }
+        get { return AnyButtonDown; }
     }
 
     internal static bool IsCursorVisible
@@ -176,6 +176,8 @@ internal static class InputManager
     /// </summary>
     internal static void Update()
     {
+        // A click is handled by one sprite a frame.
+        SpriteManager3.ClickHandled = false;
         MouseState mouse = Mouse.GetState();
         Vector2 position = new Vector2(mouse.X, mouse.Y);
         bool moved = position != CursorPosition;

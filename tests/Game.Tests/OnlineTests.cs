@@ -147,6 +147,11 @@ public class OnlineTests
         // As a new login in the dialog would: the client may try again.
         ConfigManager.ServerPort = 13381;
         BanchoClient.als = false;
+        // As leaving the lobby does: out of any match, and the lobby joined again by the next game.
+        CurrentLobby.Room = null;
+        MultiplayerLobbyComponent.MatchState = MultiplayerState.Idle;
+        MultiplayerLobbyComponent.LeaveLobby(false);
+        MultiplayerLobbyComponent.MatchState = MultiplayerState.NotJoined;
         // The chat's channels, joined here, stay for the next game of this process otherwise.
         ChatComponent.Channels.Clear();
     }
