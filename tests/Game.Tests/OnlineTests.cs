@@ -432,6 +432,44 @@ public class OnlineTests
         Assert.True(left);
     }
 
+    // A team match that another user made and starts: the game joins the red team; when the
+    // whole blue team (the other user) fails in play, the game's team wins and its team ranking
+    // shows at once.
+    [Fact]
+    public void AMatchOfTeamsEndsWhenAWholeTeamFails()
+    {
+        int step = 0;
+        bool redWon = false;
+        Online("red", "blue", blue =>
+        {
+            if (GameHost.CurrentMode == GameMode.RankingTeam)
+            {
+                redWon = MultiplayerRoom2.TeamWon(osu_common.SlotTeams.Red) && !MultiplayerRoom2.TeamWon(osu_common.SlotTeams.Blue);
+                return true;
+            }
+            if (step == 0)
+            {
+                GameHost.ChangeMode(GameMode.Lobby);
+                bMatch teams = new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.TeamVs, osu_common.PlayModes.Osu, "teams", null, 2, "Alpha", BeatmapLibrary.Beatmaps[0].Hash, 11, osu_common.Mods.None, 0);
+                teams.slotTeam[0] = osu_common.SlotTeams.Blue;
+                teams.slotTeam[1] = osu_common.SlotTeams.Red;
+                Send(blue, RequestType.Osu_MatchCreate, teams);
+            }
+            else if (step == 1 && MultiplayerLobbyComponent.Rooms.Count > 0)
+                MultiplayerLobbyComponent.TryJoinMatch(MultiplayerLobbyComponent.Rooms[0].Match);
+            else if (step == 2 && GameHost.CurrentMode == GameMode.MatchSetup)
+                Send(blue, RequestType.Osu_MatchStart, new bInt(0));
+            else if (step == 3 && GameHost.CurrentMode == GameMode.Play && GameplayTests.Time() > 0)
+                Send(blue, RequestType.Osu_MatchScoreUpdate, new bScoreFrame { countMiss = 1, pass = false });
+            else
+                return false;
+            step++;
+            return false;
+        });
+
+        Assert.True(redWon);
+    }
+
     // A match from the lobby: the game creates it (the lobby's create button, Enter in its
     // dialog), another user joins it over the wire, the host chooses Bravo in song selection,
     // starts the match, both play it (the host hits the first circle with Z, the other's score
