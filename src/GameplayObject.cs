@@ -563,9 +563,18 @@ internal abstract class GameplayObject : IDisposable
         ComboCounter.RefreshCounter();
     }
 
-    internal virtual void __na8f1e7ca7d9f428bd9f5db28()
+    internal virtual void ResetCombo()
     {
         ComboCounter.ResetCounts();
+    }
+
+    /// <summary>
+    /// Fills InputState.ReplayScore with the mode's own play of the beatmap, as Autoplay plays it:
+    /// the replay that a tag match plays back during the other players' turns.
+    /// </summary>
+    internal virtual void __na8f1e7ca7d9f428bd9f5db28()
+    {
+        LoadContent();
     }
 
     internal virtual void CheckPlayerFlag()

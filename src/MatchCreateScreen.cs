@@ -143,6 +143,7 @@ class MatchCreateScreen : ScoreListComponent
     protected override void Dispose(bool disposing)
     {
         match_name.Dispose();
+        match_pass.Dispose();
         base.Dispose(disposing);
     }
 

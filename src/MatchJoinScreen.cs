@@ -65,6 +65,7 @@ class MatchJoinScreen : ScoreListComponent
 
     protected override void Dispose(bool disposing)
     {
+        match_pass.Dispose();
         base.Dispose(disposing);
     }
 

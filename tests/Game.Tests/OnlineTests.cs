@@ -152,7 +152,10 @@ public class OnlineTests
         MultiplayerLobbyComponent.MatchState = MultiplayerState.Idle;
         MultiplayerLobbyComponent.LeaveLobby(false);
         MultiplayerLobbyComponent.MatchState = MultiplayerState.NotJoined;
-        // The chat's channels, joined here, stay for the next game of this process otherwise.
+        // The chat's channels, joined here, and its mode stay for the next game of this process
+        // otherwise (the lobby and the chat's commands switch it).
+        if (ChatComponent.InMultiplayerRoom)
+            ChatComponent.SwitchMode();
         ChatComponent.Channels.Clear();
     }
 
@@ -283,8 +286,6 @@ public class OnlineTests
         {
             ConfigManager.ChatFilter = false;
             ConfigManager.LogPrivateMessages = false;
-            if (ChatComponent.InMultiplayerRoom)
-                ChatComponent.SwitchMode();
         }
     }
 
@@ -468,6 +469,114 @@ public class OnlineTests
         });
 
         Assert.True(redWon);
+    }
+
+    // A match of players (no teams) that another user made and starts: when the game's health
+    // runs out it plays on, its score frames say failed, and once its health is back above 190
+    // it has recovered and its frames say passing again.
+    [Fact]
+    public void AMatchPlayerWhoseHealthRunsOutPlaysOnFailedAndRecovers()
+    {
+        int step = 0;
+        var passes = new System.Collections.Generic.List<bool>();
+        bool recovered = false;
+        Online("player", "host", host =>
+        {
+            MultiplayerRoom2 room = GameHost.RunningComponent as MultiplayerRoom2;
+            if (step == 0)
+            {
+                GameHost.ChangeMode(GameMode.Lobby);
+                Send(host, RequestType.Osu_MatchCreate, new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.HeadToHead, osu_common.PlayModes.Osu, "players", null, 2, "Alpha", BeatmapLibrary.Beatmaps[0].Hash, 11, osu_common.Mods.None, 0));
+                new System.Threading.Thread(() =>
+                {
+                    SerializationReader reader = new SerializationReader(host.GetStream());
+                    try
+                    {
+                        while (true)
+                        {
+                            RequestType type = (RequestType)reader.ReadUInt16();
+                            byte[] payload = reader.ReadBytes(reader.ReadInt32());
+                            if (type == RequestType.Bancho_MatchScoreUpdate)
+                                lock (passes)
+                                    passes.Add(new bScoreFrame(new SerializationReader(new MemoryStream(payload))).pass);
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+            }
+            else if (step == 1 && MultiplayerLobbyComponent.Rooms.Count > 0)
+                MultiplayerLobbyComponent.TryJoinMatch(MultiplayerLobbyComponent.Rooms[0].Match);
+            else if (step == 2 && GameHost.CurrentMode == GameMode.MatchSetup)
+                Send(host, RequestType.Osu_MatchStart, new bInt(0));
+            else if (step == 3 && room != null && GameplayTests.Time() > 0)
+                room.Health.GameplayClock.SetCurrent(0);
+            else if (step == 4 && room.IsFailing && passes.Contains(false))
+                room.Health.GameplayClock.SetCurrent(200);
+            else if (step == 5 && !room.IsFailing)
+                lock (passes)
+                    passes.Clear();
+            else if (step == 6 && passes.Count > 0)
+                return recovered = true;
+            else
+                return false;
+            step++;
+            return false;
+        });
+
+        Assert.True(recovered);
+        lock (passes)
+            Assert.DoesNotContain(false, passes);
+    }
+
+    // A tag match of one team that another user made and starts: each new combo is the next
+    // player's turn, in slot order (the spinner is everyone's); during the other's turn the game
+    // plays back (its own input does not count), during its own the player plays.
+    [Fact]
+    public void ATagMatchGivesEachNewComboToTheNextPlayer()
+    {
+        int step = 0;
+        int[] owners = null;
+        bool replayInOthersTurn = false, replayInOwnTurn = true;
+        try
+        {
+            Online("second", "first", first =>
+            {
+                MultiplayerRoom2 room = GameHost.RunningComponent as MultiplayerRoom2;
+                if (step == 0)
+                {
+                    GameHost.ChangeMode(GameMode.Lobby);
+                    bMatch tag = new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.TagTeamVs, osu_common.PlayModes.Osu, "tag", null, 2, "Alpha", BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha").Hash, 11, osu_common.Mods.None, 0);
+                    tag.slotTeam[0] = tag.slotTeam[1] = osu_common.SlotTeams.Blue;
+                    Send(first, RequestType.Osu_MatchCreate, tag);
+                }
+                else if (step == 1 && MultiplayerLobbyComponent.Rooms.Count > 0)
+                    MultiplayerLobbyComponent.TryJoinMatch(MultiplayerLobbyComponent.Rooms[0].Match);
+                else if (step == 2 && GameHost.CurrentMode == GameMode.MatchSetup)
+                    Send(first, RequestType.Osu_MatchStart, new bInt(0));
+                else if (step == 3 && room != null && GameplayTests.Time() > 1500)
+                {
+                    owners = room.Beatmap.HitObjects.ConvertAll(h => h.ZmRbsgY5p_6SSCweN6GuztA).ToArray();
+                    replayInOthersTurn = InputState.ReplayMode;
+                }
+                else if (step == 4 && GameplayTests.Time() > 7050)
+                {
+                    replayInOwnTurn = InputState.ReplayMode;
+                    return true;
+                }
+                else
+                    return false;
+                step++;
+                return false;
+            });
+        }
+        finally
+        {
+            InputState.ReplayMode = false;
+        }
+
+        Assert.Equal(new[] { 0, 0, -2, 1 }, owners);
+        Assert.True(replayInOthersTurn);
+        Assert.False(replayInOwnTurn);
     }
 
     // A match from the lobby: the game creates it (the lobby's create button, Enter in its

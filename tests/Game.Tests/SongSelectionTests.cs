@@ -170,11 +170,12 @@ public class SongSelectionTests
         " L,3000,2\n  F,0,0,500,1,0\n T,HitObjectHit,0,10000\n  S,0,0,200,2,1\n\n";
 
     // Charlie is a chart of the drum mode: a large centre note, a large rim note, a small centre
-    // and a small rim note. The others are standard charts: two circles, a slider and a spinner.
+    // and a small rim note. The others are standard charts: two circles, a slider and a spinner
+    // (the last circle starts a new combo).
     private static string Map(string title, string version, int set)
     {
         string objects = title == "Charlie" ? "256,192,2000,1,4\n256,192,2500,1,6\n256,192,3000,1,0\n256,192,3500,1,8\n"
-            : "256,192,2000,1,0\n100,100,3000,2,0,L|200:100,1,70\n256,192,4000,12,0,6000\n400,300,7000,1,0\n";
+            : "256,192,2000,1,0\n100,100,3000,2,0,L|200:100,1,70\n256,192,4000,12,0,6000\n400,300,7000,5,0\n";
         return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: " + (title == "Charlie" ? 1 : 0) + "\n\n[Metadata]\n" +
             "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
             "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
