@@ -176,8 +176,11 @@ internal static class InputManager
     /// </summary>
     internal static void Update()
     {
-        // A click is handled by one sprite a frame.
+        // A click is handled by one sprite a frame; a hit registered in the last frame still
+        // blocks the hover of other sprites in this one.
         SpriteManager3.ClickHandled = false;
+        SpriteManager3.SaveHitState();
+        SpriteManager3.HitRegistered = false;
         MouseState mouse = Mouse.GetState();
         Vector2 position = new Vector2(mouse.X, mouse.Y);
         bool moved = position != CursorPosition;

@@ -65,6 +65,13 @@ internal partial class ScoreListComponent : GameComponent
             Dismissed(this, EventArgs.Empty);
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        // The closed dialog's sprites stop taking the hover and clicks.
+        layer.Dispose();
+        base.Dispose(disposing);
+    }
+
     /// <summary>
     /// Called with true when the dialog is shown and with false when it closes.
     /// </summary>

@@ -579,8 +579,8 @@ public class OnlineTests
         Assert.False(replayInOwnTurn);
     }
 
-    // A match from the lobby: the game creates it (the lobby's create button, Enter in its
-    // dialog), another user joins it over the wire, the host chooses Bravo in song selection,
+    // A match from the lobby: the game creates it (a click on the lobby's create button, Enter in
+    // its dialog), another user joins it over the wire, the host chooses Bravo in song selection,
     // starts the match, both play it (the host hits the first circle with Z, the other's score
     // comes in its frames) and the ranking lists both scores.
     [Fact]
@@ -590,15 +590,25 @@ public class OnlineTests
         double at = 0;
         string[] ranked = null;
         string played = null;
-        Func<string, bool> press = name =>
+        // A click on the window at a point: the mouse moves there, presses and lets go, one poll each.
+        var mouse = new System.Collections.Generic.Queue<string>();
+        System.Drawing.Point point = System.Drawing.Point.Empty;
+        Func<int, int, bool> click = (x, y) =>
         {
-            object screen = GameHost.RunningComponent;
-            screen.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, new object[] { null, EventArgs.Empty });
+            point = new System.Drawing.Point(x, y);
+            foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+                mouse.Enqueue(action);
             at = GameHost.Time;
             return true;
         };
         Online("host", "guest", guest =>
         {
+            if (mouse.Count > 0)
+            {
+                string action = mouse.Dequeue();
+                SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, point.X, point.Y, 0));
+                return false;
+            }
             if (GameHost.CurrentMode == GameMode.RankingVs)
             {
                 ranked = MultiplayerRoom2.Players.FindAll(p => p != null).ConvertAll(p => p.PlayerName + " " + p.Score).ToArray();
@@ -607,14 +617,14 @@ public class OnlineTests
             }
             if (step == 0)
                 GameHost.ChangeMode(GameMode.Lobby);
-            else if (step == 1)
-                press("OnCreateGameClicked");
+            else if (step == 1 && GameHost.Time > 1000)
+                click(712, 480);
             else if (step == 2 || step == 3)
                 SongSelectionTests.Window(step == 2 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter));
             else if (step == 4 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room != null)
                 Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, null));
             else if (step == 5 && CurrentLobby.Room.slotUsedCount == 2)
-                press("OnBeatmapClicked");
+                click(848, 248);
             else if (step == 6 && GameHost.CurrentMode == GameMode.SelectMulti && GameHost.Time > at + 1000)
             {
                 foreach (Microsoft.Xna.Framework.Input.Keys key in new[] { Microsoft.Xna.Framework.Input.Keys.B, Microsoft.Xna.Framework.Input.Keys.R, Microsoft.Xna.Framework.Input.Keys.A, Microsoft.Xna.Framework.Input.Keys.V, Microsoft.Xna.Framework.Input.Keys.O })
@@ -627,7 +637,7 @@ public class OnlineTests
                 at = GameHost.Time;
             }
             else if (step == 9 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room.beatmapName == "Bravo")
-                press("OnStartClicked");
+                click(848, 120);
             else if (step == 10 && GameHost.CurrentMode == GameMode.Play && GameplayTests.Time() > 0)
             {
                 SongSelectionTests.Window("OnMouseMove", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 512, 384, 0));
