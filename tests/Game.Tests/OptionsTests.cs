@@ -4,59 +4,104 @@ using Xunit;
 
 public class OptionsTests
 {
-    // Options from the start: O twice on the menu opens them; a click on the label of a toggle
-    // (the storyboard's, on the first tab) switches its setting, which the configuration file
-    // holds after the game ends and the next start reads.
+    // Runs a game from the start into the options (O twice on the menu), then the steps, a frame
+    // apart; a step that queues input waits for it to be sent, a frame each.
+    private static void InOptions(System.Collections.Generic.Queue<Func<bool>> input, params Func<bool>[] steps)
+    {
+        Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
+        Press(input, System.Windows.Forms.Keys.O);
+        Press(input, System.Windows.Forms.Keys.O);
+        var all = new System.Collections.Generic.List<Func<bool>>
+        {
+            () => GameHost.CurrentMode == GameMode.Menu && GameHost.Time > 1000,
+            () =>
+            {
+                // The login the options ask for first.
+                ConfigManager.Username = "tester";
+                ConfigManager.PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
+                return send();
+            },
+            () => GameHost.CurrentMode == GameMode.Options && GameHost.Time > 3000,
+        };
+        // Each step comes 300 ms after the input before it, once the screen has drawn its result.
+        double sent = 0;
+        foreach (Func<bool> step in steps)
+        {
+            all.Add(() => GameHost.Time > sent + 300 && step());
+            all.Add(() => send() && (sent = GameHost.Time) > 0);
+        }
+        SongSelectionTests.RunSteps(new GameHost(null), 20, all.ToArray());
+    }
+
+    private static void Press(System.Collections.Generic.Queue<Func<bool>> input, System.Windows.Forms.Keys key)
+    {
+        input.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)));
+        input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
+    }
+
+    // A click where the options draw the button or the tab (its art, a blank pixel with the
+    // placeholder skin) of that text, once drawn: the mouse moves there, presses and lets go.
+    private static bool Click(System.Collections.Generic.Queue<Func<bool>> input, string text)
+    {
+        object screen = GameHost.RunningComponent;
+        AnimatedSprite2 sprite = null;
+        foreach (System.Reflection.FieldInfo field in screen.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+        {
+            SpriteManager3 layer = field.GetValue(screen) as SpriteManager3;
+            if (layer != null && sprite == null)
+                sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && (s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text));
+        }
+        if (sprite == null)
+            return false;
+        FloatRectangle at = sprite.BlendMode;
+        foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+            input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)Math.Ceiling(at.X) + (int)(at.Width / 2), (int)Math.Ceiling(at.Y) + (int)(at.Height / 2), 0)));
+        return true;
+    }
+
+    private static string[] ConfigFile()
+    {
+        return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConstants.ConfigFile));
+    }
+
+    // The offset wizard from the options' audio tab (its button): Up raises the offset by one,
+    // Ctrl+Up by five, Down lowers it by one; Escape goes back to the options, and the
+    // configuration file holds the offset after the game ends.
     [Fact]
-    public void AnOptionClickedIsSavedAndReadAtTheNextStart()
+    public void TheOffsetWizardStoresTheOffsetItsKeysSet()
     {
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        int before = ConfigManager.Offset;
         try
         {
-            bool before = ConfigManager.ShowStoryboard, after = before;
-            var actions = new System.Collections.Generic.Queue<Func<bool>>();
-            foreach (System.Windows.Forms.Keys key in new[] { System.Windows.Forms.Keys.O, System.Windows.Forms.Keys.O })
-            {
-                actions.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)));
-                actions.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
-            }
-            Func<bool> next = () => actions.Count == 0 || actions.Dequeue()() && false;
-            SongSelectionTests.RunSteps(new GameHost(null), 20,
-                () => GameHost.CurrentMode == GameMode.Menu && GameHost.Time > 1000,
+            GameMode back = GameMode.Unknown;
+            var input = new System.Collections.Generic.Queue<Func<bool>>();
+            InOptions(input,
+                () => Click(input, Messages.AudioTab),
+                () => Click(input, Messages.OffsetWizard),
                 () =>
                 {
-                    // The login the options ask for first.
-                    ConfigManager.Username = "tester";
-                    ConfigManager.PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
-                    return next();
-                },
-                () => GameHost.CurrentMode == GameMode.Options && GameHost.Time > 3000,
-                () =>
-                {
-                    // The label where the options draw it: the mouse moves there, presses and
-                    // lets go, a frame each.
-                    object screen = GameHost.RunningComponent;
-                    SpriteManager3 section = (SpriteManager3)screen.GetType().GetField("graphicsSection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
-                    FloatRectangle label = section.Sprites.Find(s => s is TextSprite && ((TextSprite)s).Text == Messages.Storyboard).BlendMode;
-                    foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
-                        actions.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)(label.X + label.Width / 2), (int)(label.Y + label.Height / 2), 0)));
+                    if (GameHost.CurrentMode != GameMode.OptionsOffsetWizard)
+                        return false;
+                    Press(input, System.Windows.Forms.Keys.Up);
+                    input.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.ControlKey)));
+                    Press(input, System.Windows.Forms.Keys.Up);
+                    input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.ControlKey)));
+                    Press(input, System.Windows.Forms.Keys.Down);
+                    Press(input, System.Windows.Forms.Keys.Escape);
                     return true;
                 },
-                next,
-                () => { after = ConfigManager.ShowStoryboard; return true; });
-            string[] file = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConstants.ConfigFile));
+                () => { back = GameHost.CurrentMode; return true; });
 
-            ConfigManager.ShowStoryboard = before;
-            SongSelectionTests.RunSteps(new GameHost(null), 20, () => GameHost.CurrentMode == GameMode.Menu);
-
-            Assert.Equal(!before, after);
-            Assert.Contains("ShowStoryboard = " + (after ? 1 : 0), file);
-            Assert.Equal(after, ConfigManager.ShowStoryboard);
+            Assert.Equal(GameMode.Options, back);
+            Assert.Contains("Offset = " + (before + 5), ConfigFile());
         }
         finally
         {
-            ConfigManager.ShowStoryboard = true;
+            // The configuration file as it was, for the games of the tests after this one.
+            ConfigManager.Offset = before;
+            ConfigManager.Save();
             Environment.CurrentDirectory = saved;
         }
     }
