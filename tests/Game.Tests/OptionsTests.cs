@@ -11,9 +11,11 @@ public class OptionsTests
         Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
         Press(input, System.Windows.Forms.Keys.O);
         Press(input, System.Windows.Forms.Keys.O);
+        // The clock goes on from the game before in this process: waits count from this game's menu.
+        double menu = -1;
         var all = new System.Collections.Generic.List<Func<bool>>
         {
-            () => GameHost.CurrentMode == GameMode.Menu && GameHost.Time > 1000,
+            () => GameHost.CurrentMode == GameMode.Menu && (menu < 0 ? (menu = GameHost.Time) < 0 : GameHost.Time > menu + 1000),
             () =>
             {
                 // The login the options ask for first.
@@ -21,7 +23,7 @@ public class OptionsTests
                 ConfigManager.PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
                 return send();
             },
-            () => GameHost.CurrentMode == GameMode.Options && GameHost.Time > 3000,
+            () => GameHost.CurrentMode == GameMode.Options && GameHost.Time > menu + 3000,
         };
         // Each step comes 300 ms after the input before it, once the screen has drawn its result.
         double sent = 0;
@@ -39,8 +41,9 @@ public class OptionsTests
         input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
     }
 
-    // A click where the options draw the button or the tab (its art, a blank pixel with the
-    // placeholder skin) of that text, once drawn: the mouse moves there, presses and lets go.
+    // A click where the options draw the toggle label, the button or the tab (its art, a blank
+    // pixel with the placeholder skin) of that text, once drawn: the mouse moves there, presses
+    // and lets go.
     private static bool Click(System.Collections.Generic.Queue<Func<bool>> input, string text)
     {
         object screen = GameHost.RunningComponent;
@@ -49,7 +52,8 @@ public class OptionsTests
         {
             SpriteManager3 layer = field.GetValue(screen) as SpriteManager3;
             if (layer != null && sprite == null)
-                sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && (s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text));
+                sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && (s is TextSprite && ((TextSprite)s).Text == text ||
+                    s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text));
         }
         if (sprite == null)
             return false;
@@ -62,6 +66,37 @@ public class OptionsTests
     private static string[] ConfigFile()
     {
         return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConstants.ConfigFile));
+    }
+
+    // A click on the label of a toggle (the storyboard's, on the first tab) switches its setting,
+    // which the configuration file holds after the game ends.
+    [Fact]
+    public void AnOptionClickedIsSavedInTheConfigurationFile()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        bool before = true, after = true;
+        try
+        {
+            var input = new System.Collections.Generic.Queue<Func<bool>>();
+            InOptions(input,
+                () =>
+                {
+                    // As the configuration file had it at the start.
+                    before = after = ConfigManager.ShowStoryboard;
+                    return Click(input, Messages.Storyboard);
+                },
+                () => { after = ConfigManager.ShowStoryboard; return true; });
+
+            Assert.Equal(!before, after);
+            Assert.Contains("ShowStoryboard = " + (after ? 1 : 0), ConfigFile());
+        }
+        finally
+        {
+            ConfigManager.ShowStoryboard = before;
+            ConfigManager.Save();
+            Environment.CurrentDirectory = saved;
+        }
     }
 
     // The offset wizard from the options' audio tab (its button): Up raises the offset by one,
