@@ -41,16 +41,20 @@ public class OptionsTests
         input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
     }
 
-    // A click where the options draw the toggle label, the button or the tab (its art, a blank
-    // pixel with the placeholder skin) of that text, once drawn: the mouse moves there, presses
-    // and lets go.
+    // A click where the options draw the toggle label, the key list's row, the button or the tab
+    // (its art, a blank pixel with the placeholder skin) of that text, once drawn: the mouse moves
+    // there, presses and lets go.
     private static bool Click(System.Collections.Generic.Queue<Func<bool>> input, string text)
     {
         object screen = GameHost.RunningComponent;
         AnimatedSprite2 sprite = null;
         foreach (System.Reflection.FieldInfo field in screen.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
         {
-            SpriteManager3 layer = field.GetValue(screen) as SpriteManager3;
+            object value = field.GetValue(screen);
+            // The key list draws in its own scroll bar's track.
+            if (value is KeyBindingsScreen)
+                value = ((ScrollBar)typeof(KeyBindingsScreen).GetField("scrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(value)).Track;
+            SpriteManager3 layer = value as SpriteManager3;
             if (layer != null && sprite == null)
                 sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && (s is TextSprite && ((TextSprite)s).Text == text ||
                     s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text));
@@ -94,6 +98,45 @@ public class OptionsTests
         finally
         {
             ConfigManager.ShowStoryboard = before;
+            ConfigManager.Save();
+            Environment.CurrentDirectory = saved;
+        }
+    }
+
+    // Key bindings from the options' input tab: a click on the pause row of their list opens
+    // the prompt, and the key then pressed (P) becomes the pause key, which the configuration file
+    // holds at exit; in a play of the next start P pauses it.
+    [Fact]
+    public void AKeyBoundInTheOptionsIsSavedAndUsedInPlay()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            var input = new System.Collections.Generic.Queue<Func<bool>>();
+            InOptions(input,
+                () => Click(input, Messages.InputTab),
+                () => Click(input, KeyBindings.bfs[(int)osu.Input.Bindings.Pause]),
+                () =>
+                {
+                    if (!(GameHost.ActiveDialog is KeyPromptScreen))
+                        return false;
+                    Press(input, System.Windows.Forms.Keys.P);
+                    return true;
+                });
+            string[] file = ConfigFile();
+
+            bool paused = false;
+            GameplayTests.Play("Alpha", osu_common.PlayModes.Osu, osu_common.Mods.None,
+                () => GameplayTests.Time() > 500, ScoreTests.Tap(System.Windows.Forms.Keys.P),
+                () => paused = GameplayComponent.IsAudioReset);
+
+            Assert.Contains("KeyPause = P", file);
+            Assert.True(paused);
+        }
+        finally
+        {
+            KeyBindings.Bind(osu.Input.Bindings.Pause, Microsoft.Xna.Framework.Input.Keys.Escape);
             ConfigManager.Save();
             Environment.CurrentDirectory = saved;
         }
