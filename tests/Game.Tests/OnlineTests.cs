@@ -51,6 +51,19 @@ public class OnlineTests
         return other;
     }
 
+    // Points the game at the server on the port, logs the other user in over the wire and starts
+    // the game's own login as name; returns the other's connection.
+    private static TcpClient LogInBoth(int port, string name, string otherName)
+    {
+        ConfigManager.ServerAddress = "127.0.0.1";
+        ConfigManager.ServerPort = port;
+        ConfigManager.Username = name;
+        ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
+        TcpClient other = LogIn(port, otherName, "9e107d9d372bb6826bd81d3542a419d6");
+        BanchoClient.alw(true);
+        return other;
+    }
+
     [Fact]
     public void TheClientLogsInSeesAnotherUserReconnectsAndHandlesARefusal()
     {
@@ -69,14 +82,7 @@ public class OnlineTests
             poll = delegate
             {
                 if (other == null)
-                {
-                    ConfigManager.ServerAddress = "127.0.0.1";
-                    ConfigManager.ServerPort = port;
-                    ConfigManager.Username = "first";
-                    ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
-                    other = LogIn(port, "second", "9e107d9d372bb6826bd81d3542a419d6");
-                    BanchoClient.alw(true);
-                }
+                    other = LogInBoth(port, "first", "second");
                 else if (!sawOther && BanchoClient.IsConnected && BanchoClient.GetUser("second") != null)
                 {
                     sawOther = true;
@@ -130,6 +136,27 @@ public class OnlineTests
         packet.Flush();
     }
 
+    // Reads what the server sends to the other user, in the background until the connection
+    // ends, and hands each packet of the type to take.
+    private static void Receive(TcpClient client, RequestType type, Action<SerializationReader> take)
+    {
+        new System.Threading.Thread(() =>
+        {
+            SerializationReader reader = new SerializationReader(client.GetStream());
+            try
+            {
+                while (true)
+                {
+                    RequestType received = (RequestType)reader.ReadUInt16();
+                    byte[] payload = reader.ReadBytes(reader.ReadInt32());
+                    if (received == type)
+                        take(new SerializationReader(new MemoryStream(payload)));
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+    }
+
     // The server stand-in on the port, serving beatmaps from the temporary folder.
     private static ProcessStartInfo Server(int port)
     {
@@ -178,14 +205,9 @@ public class OnlineTests
             {
                 if (other == null)
                 {
-                    ConfigManager.ServerAddress = "127.0.0.1";
-                    ConfigManager.ServerPort = port;
                     // A name of its own: an earlier game of this process may have logged in as
                     // another with a password of its own before this step.
-                    ConfigManager.Username = name;
-                    ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
-                    other = LogIn(port, otherName, "9e107d9d372bb6826bd81d3542a419d6");
-                    BanchoClient.alw(true);
+                    other = LogInBoth(port, name, otherName);
                 }
                 else if (clock.ElapsedMilliseconds > 40000 || BanchoClient.IsConnected && BanchoClient.GetUser(otherName) != null && step(other))
                 {
@@ -228,22 +250,11 @@ public class OnlineTests
                     ConfigManager.ChatFilter = true;
                     WordFilter.EnsureLoaded();
                     ConfigManager.LogPrivateMessages = true;
-                    new System.Threading.Thread(() =>
+                    Receive(other, RequestType.Bancho_SendMessage, payload =>
                     {
-                        SerializationReader reader = new SerializationReader(other.GetStream());
-                        try
-                        {
-                            while (true)
-                            {
-                                RequestType type = (RequestType)reader.ReadUInt16();
-                                byte[] payload = reader.ReadBytes(reader.ReadInt32());
-                                if (type == RequestType.Bancho_SendMessage)
-                                    lock (received)
-                                        received.Add(new bMessage(new SerializationReader(new MemoryStream(payload))));
-                            }
-                        }
-                        catch (Exception) { }
-                    }) { IsBackground = true }.Start();
+                        lock (received)
+                            received.Add(new bMessage(payload));
+                    });
                     if (GameHost.ActiveDialog != null)
                         keys.Insert(0, System.Windows.Forms.Keys.Escape);
                     step++;
@@ -487,22 +498,11 @@ public class OnlineTests
             {
                 GameHost.ChangeMode(GameMode.Lobby);
                 Send(host, RequestType.Osu_MatchCreate, new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.HeadToHead, osu_common.PlayModes.Osu, "players", null, 2, "Alpha", BeatmapLibrary.Beatmaps[0].Hash, 11, osu_common.Mods.None, 0));
-                new System.Threading.Thread(() =>
+                Receive(host, RequestType.Bancho_MatchScoreUpdate, payload =>
                 {
-                    SerializationReader reader = new SerializationReader(host.GetStream());
-                    try
-                    {
-                        while (true)
-                        {
-                            RequestType type = (RequestType)reader.ReadUInt16();
-                            byte[] payload = reader.ReadBytes(reader.ReadInt32());
-                            if (type == RequestType.Bancho_MatchScoreUpdate)
-                                lock (passes)
-                                    passes.Add(new bScoreFrame(new SerializationReader(new MemoryStream(payload))).pass);
-                        }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true }.Start();
+                    lock (passes)
+                        passes.Add(new bScoreFrame(payload).pass);
+                });
             }
             else if (step == 1 && MultiplayerLobbyComponent.Rooms.Count > 0)
                 MultiplayerLobbyComponent.TryJoinMatch(MultiplayerLobbyComponent.Rooms[0].Match);

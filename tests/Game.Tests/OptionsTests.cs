@@ -4,8 +4,8 @@ using Xunit;
 
 public class OptionsTests
 {
-    // Runs a game from the start into the options (O twice on the menu), then the steps, a frame
-    // apart; a step that queues input waits for it to be sent, a frame each.
+    // Runs a game from the start, in a folder of its own, into the options (O twice on the menu),
+    // then the steps, a frame apart; a step that queues input waits for it to be sent, a frame each.
     private static void InOptions(System.Collections.Generic.Queue<Func<bool>> input, params Func<bool>[] steps)
     {
         Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
@@ -32,7 +32,16 @@ public class OptionsTests
             all.Add(() => GameHost.Time > sent + 300 && step());
             all.Add(() => send() && (sent = GameHost.Time) > 0);
         }
-        SongSelectionTests.RunSteps(new GameHost(null), 20, all.ToArray());
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            SongSelectionTests.RunSteps(new GameHost(null), 20, all.ToArray());
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+        }
     }
 
     private static void Press(System.Collections.Generic.Queue<Func<bool>> input, System.Windows.Forms.Keys key)
@@ -77,8 +86,6 @@ public class OptionsTests
     [Fact]
     public void AnOptionClickedIsSavedInTheConfigurationFile()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
         bool before = true, after = true;
         try
         {
@@ -99,7 +106,6 @@ public class OptionsTests
         {
             ConfigManager.ShowStoryboard = before;
             ConfigManager.Save();
-            Environment.CurrentDirectory = saved;
         }
     }
 
@@ -109,8 +115,6 @@ public class OptionsTests
     [Fact]
     public void AKeyBoundInTheOptionsIsSavedAndUsedInPlay()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
         try
         {
             var input = new System.Collections.Generic.Queue<Func<bool>>();
@@ -138,7 +142,6 @@ public class OptionsTests
         {
             KeyBindings.Bind(osu.Input.Bindings.Pause, Microsoft.Xna.Framework.Input.Keys.Escape);
             ConfigManager.Save();
-            Environment.CurrentDirectory = saved;
         }
     }
 
@@ -148,8 +151,6 @@ public class OptionsTests
     [Fact]
     public void TheOffsetWizardStoresTheOffsetItsKeysSet()
     {
-        string saved = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
         int before = ConfigManager.Offset;
         try
         {
@@ -180,7 +181,6 @@ public class OptionsTests
             // The configuration file as it was, for the games of the tests after this one.
             ConfigManager.Offset = before;
             ConfigManager.Save();
-            Environment.CurrentDirectory = saved;
         }
     }
 }
