@@ -128,7 +128,7 @@ internal partial class AnimatedSprite2 : IDisposable, IComparable<AnimatedSprite
 			// width of 800 and X of 100, the result is 700.
 			if (LayoutMode == FieldType.StandardSnapRight || LayoutMode == FieldType.StandardNoScaleSnapRight)
 			{
-				return new global::Microsoft.Xna.Framework.Vector2(GameHost.WindowWidth - Position.X, Position.Y);
+				return new global::Microsoft.Xna.Framework.Vector2(GameHost.ScaledWidth - Position.X, Position.Y);
 			}
 			return Position;
 		}

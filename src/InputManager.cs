@@ -168,6 +168,7 @@ internal static class InputManager
     private static bool firstFrame = true;
     private static long lastClickTime = -DoubleClickTime;
     private static MouseButtons lastClickButton;
+    private static MouseButtons lastMouseButtons;
     private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
     /// <summary>
@@ -213,11 +214,20 @@ internal static class InputManager
             if (InputState.RightKeyDown)
                 Buttons |= MouseButtons.Right;
         }
+        // During a replay its frames move the game's cursor and press its buttons; the mouse still
+        // points at and clicks the screen's own buttons.
+        MouseButtons mouseButtons = Buttons, lastMouse = LastButtons;
         ReplayFrame = null;
-        if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
-            ReadReplay(ref position, ref moved);
+        bool replaying = InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play;
+        if (replaying)
+        {
+            lastMouse = lastMouseButtons;
+            ReadReplay();
+        }
+        lastMouseButtons = mouseButtons;
         DownButtons = Buttons & ~LastButtons;
-        MouseButtons upButtons = LastButtons & ~Buttons;
+        MouseButtons clicked = replaying ? mouseButtons & ~lastMouse : DownButtons;
+        MouseButtons upButtons = replaying ? lastMouse & ~mouseButtons : LastButtons & ~Buttons;
         LeftButtonDown = (Buttons & MouseButtons.Left) != 0;
 
         int wheelDelta = firstFrame ? 0 : mouse.ScrollWheelValue - lastWheel;
@@ -228,10 +238,10 @@ internal static class InputManager
         if (moved)
             Raise(MouseMoved);
 
-        if (DownButtons != MouseButtons.None)
+        if (clicked != MouseButtons.None)
         {
-            ClickedButton = (DownButtons & MouseButtons.Left) != 0 ? MouseButtons.Left
-                : (DownButtons & MouseButtons.Right) != 0 ? MouseButtons.Right : DownButtons;
+            ClickedButton = (clicked & MouseButtons.Left) != 0 ? MouseButtons.Left
+                : (clicked & MouseButtons.Right) != 0 ? MouseButtons.Right : clicked;
             ClickPosition = position;
             DragStartPosition = position;
             DragCurrentPosition = position;
@@ -243,7 +253,7 @@ internal static class InputManager
             if (doubleClick)
                 Raise(OnDoubleClick);
         }
-        else if (Buttons != MouseButtons.None)
+        else if (mouseButtons != MouseButtons.None)
         {
             DragCurrentPosition = position;
             if (!IsDragging && Vector2.Distance(DragStartPosition, position) >= DragThreshold)
@@ -252,7 +262,7 @@ internal static class InputManager
                 Raise(OnDrag);
         }
 
-        if (upButtons != MouseButtons.None && Buttons == MouseButtons.None)
+        if (upButtons != MouseButtons.None && mouseButtons == MouseButtons.None)
         {
             Raise(OnClickUp);
             if (IsDragging)
@@ -272,10 +282,10 @@ internal static class InputManager
     private static bool buffering;
 
     /// <summary>
-    /// During a replay (autoplay among them) the cursor and buttons come from the replay's frame
-    /// that the song has reached, in field coordinates, instead of the mouse.
+    /// During a replay (autoplay among them) the game's cursor (MousePosition) and buttons come from
+    /// the replay's frame that the song has reached, in field coordinates, instead of the mouse.
     /// </summary>
-    private static void ReadReplay(ref Vector2 position, ref bool moved)
+    private static void ReadReplay()
     {
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
         // A watched play holds its song while the frames received so far end before it, until
@@ -317,8 +327,6 @@ internal static class InputManager
         osu_common.Bancho.Objects.bReplayFrame frame = frames[InputState.ReplayFrameIndex];
         ReplayFrame = frame;
         Vector2 screen = GameHost.FieldToScreen(new Vector2(frame.mouseX, frame.mouseY));
-        moved = screen != position;
-        position = CursorPosition = screen;
         MousePosition = new MousePoint((int)screen.X, (int)screen.Y);
         Buttons = MouseButtons.None;
         if ((frame.buttonState & (osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2)) != 0)

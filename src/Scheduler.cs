@@ -22,9 +22,12 @@ internal class Scheduler
         mainThreadId = Thread.CurrentThread.ManagedThreadId;
     }
 
+    /// <summary>
+    /// Runs the task at once on the update thread, and on the next frame from another thread.
+    /// </summary>
     internal void Add(VoidDelegate task)
     {
-        Add(task, true);
+        Add(task, false);
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ internal class TextBox2 : IDisposable
     internal event SelectionChangedHandler Committed;
 
     /// <summary>
-    /// Raised with true when the box takes the keyboard and with false when it lets it go.
+    /// Raised (with true) when the box takes the keyboard; Committed tells when it lets it go.
     /// </summary>
     internal event SelectionChangedHandler Focused;
 
@@ -147,8 +147,8 @@ internal class TextBox2 : IDisposable
                 Active = null;
             caret.Opacity = 0f;
         }
-        if (Focused != null)
-            Focused(this, active);
+        if (active && Focused != null)
+            Focused(this, true);
     }
 
     /// <summary>
@@ -201,12 +201,10 @@ internal class TextBox2 : IDisposable
         Leave(false);
     }
 
+    // Where the box and its text are drawn, as the sprites' click finds them.
     private bool IsUnderCursor()
     {
-        Vector2 cursor = InputManager.CursorPosition / GameHost.WindowRatio;
-        Vector2 size = background.Scale / 1.6f;
-        Vector2 topLeft = background.Position;
-        return cursor.X >= topLeft.X && cursor.X <= topLeft.X + size.X && cursor.Y >= topLeft.Y && cursor.Y <= topLeft.Y + size.Y;
+        return background.BlendMode.Contains(InputManager.CursorPosition) || InputDisplay.BlendMode.Contains(InputManager.CursorPosition);
     }
 
     private void OnKeyPressed(object sender, Keys key, bool first)

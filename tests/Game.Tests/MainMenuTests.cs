@@ -23,7 +23,7 @@ public class MainMenuTests
         {
             if (++frames < 30 || GameHost.Time == 0 || GameHost.CurrentMode != GameMode.Menu)
             {
-                GameHost.Scheduler.Add(start);
+                GameHost.Scheduler.Add(start, true);
                 return;
             }
             // A stored login lets the options open without the login dialog.
@@ -62,7 +62,7 @@ public class MainMenuTests
                 GameHost.Scheduler.Add(press, 300);
             }, 100);
         };
-        GameHost.Scheduler.Add(start);
+        GameHost.Scheduler.Add(start, true);
         host.Run();
         Directory.SetCurrentDirectory(saved);
 

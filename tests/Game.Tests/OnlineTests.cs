@@ -659,6 +659,80 @@ public class OnlineTests
         Assert.Equal("guest 12345", ranked[1]);
     }
 
+    // A comment during an autoplay of an online beatmap (Bravo): a click on the comment button,
+    // on the map target and in the text box (which holds the song), the text typed and Enter post
+    // it to the web stand-in; the next autoplay of the beatmap fetches it and shows it at its
+    // time, in the middle of the top lane for the middle third of its display.
+    [Fact]
+    public void ACommentPostedDuringPlayIsShownAtItsTimeWhenPlayedAgain()
+    {
+        int port = FreePort();
+        Process server = Process.Start(Server(port));
+        // The window's input events, one a frame.
+        var input = new System.Collections.Generic.Queue<Func<bool>>();
+        Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
+        Func<object, string, object> field = (owner, name) => owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+        Func<object> overlay = () => typeof(GameplayComponent).GetField("OverlayHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameplayComponent.Instance);
+        // A click where the sprite is drawn, once drawn: the mouse moves there, presses and lets go.
+        Func<Func<AnimatedSprite2>, Func<bool>> click = sprite => () =>
+        {
+            AnimatedSprite2 target = sprite();
+            if (!target.isFinishedFlag)
+                return false;
+            foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+                input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)Math.Ceiling(target.BlendMode.X), (int)Math.Ceiling(target.BlendMode.Y), 0)));
+            return true;
+        };
+        Func<bool> type = () =>
+        {
+            foreach (System.Windows.Forms.Keys key in new[] { System.Windows.Forms.Keys.H, System.Windows.Forms.Keys.I, System.Windows.Forms.Keys.Enter })
+            {
+                input.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)));
+                input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
+            }
+            return true;
+        };
+        int postedAt = -1;
+        TimedComment shown = null;
+        Microsoft.Xna.Framework.Vector2 middle = Microsoft.Xna.Framework.Vector2.Zero;
+        try
+        {
+            ConfigManager.ServerAddress = "127.0.0.1";
+            ConfigManager.ServerPort = port;
+            ConfigManager.Username = "commenter";
+            ConfigManager.PasswordHash = "1a1dc91c907325c69271ddf0c944bc72";
+            // Each game reads the configuration file at its start.
+            ConfigManager.Save();
+            GameplayTests.Play("Bravo", osu_common.PlayModes.Osu, osu_common.Mods.Autoplay,
+                () => GameplayComponent.Instance != null && GameplayTests.Time() > 1500, click(() => (AnimatedSprite2)field(overlay(), "commentToggleButton")), send,
+                click(() => ((ToggleButton)field(overlay(), "mapTargetButton")).Items[1]), send,
+                click(() => ((TextBox2)field(overlay(), "commentInput")).Sprites[0]), send, type, send,
+                () => ((TextBox2)field(overlay(), "commentInput")).Text == "Comment added :D" && (postedAt = (int)field(overlay(), "inputStartTime")) > 0);
+            GameplayTests.Play("Bravo", osu_common.PlayModes.Osu, osu_common.Mods.Autoplay, () => GameplayComponent.Instance != null, () =>
+            {
+                var comments = (System.Collections.Generic.List<TimedComment>)field(overlay(), "comments");
+                shown = comments.Count > 0 ? comments[0] : null;
+                return shown != null && GameplayTests.Time() > shown.Time + 1000;
+            }, () =>
+            {
+                middle = ((System.Collections.Generic.List<AnimatedSprite2>)field(overlay(), "commentSprites"))[0].Position;
+                return true;
+            });
+        }
+        finally
+        {
+            Offline(null, server);
+            ConfigManager.Save();
+        }
+
+        Assert.True(postedAt > 1500);
+        Assert.Equal(postedAt, shown.Time);
+        Assert.Equal(osu.GameModes.Play.Components.CommentTargets.Map, shown.Target);
+        // The box keeps the text it was made with when it takes the keyboard.
+        Assert.Equal("Add Commenthi", shown.Message);
+        Assert.Equal(new Microsoft.Xna.Framework.Vector2(GameHost.WindowWidth / 2, 80), middle);
+    }
+
     // The lines of a channel of the chat (none when it is not open).
     private static System.Collections.Generic.List<ColoredMessage> Lines(string channel)
     {

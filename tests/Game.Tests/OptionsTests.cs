@@ -183,4 +183,23 @@ public class OptionsTests
             ConfigManager.Save();
         }
     }
+
+    // A failed download raises a notification that appears and goes: the offset wizard downloads
+    // its song, which the library lacks, and no server answers here.
+    [Fact]
+    public void AFailedDownloadsNotificationAppearsAndGoes()
+    {
+        TextSprite message = null;
+        double found = 0, appeared = 0, gone = 0;
+        var input = new System.Collections.Generic.Queue<Func<bool>>();
+        InOptions(input,
+            () => Click(input, Messages.AudioTab),
+            () => Click(input, Messages.OffsetWizard),
+            () => (message = (TextSprite)GameHost.OverlaySpriteManager.Sprites.Find(s => s is TextSprite && ((TextSprite)s).Text == "Download failed. Aborting...")) != null && (found = GameHost.Time) > 0,
+            // Faded in, 100 ms after it starts (150 ms after the message it replaces).
+            () => GameHost.Time > found + 400 && message.Opacity == 1 && (appeared = GameHost.Time) > 0,
+            () => message.Opacity == 0 && (gone = GameHost.Time) > 0);
+
+        Assert.InRange(gone - appeared, 3000, 4500);
+    }
 }

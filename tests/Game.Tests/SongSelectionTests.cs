@@ -87,9 +87,9 @@ public class SongSelectionTests
             if (index == steps.Length || DateTime.Now > end)
                 host.Exit();
             else
-                GameHost.Scheduler.Add(next);
+                GameHost.Scheduler.Add(next, true);
         };
-        GameHost.Scheduler.Add(next);
+        GameHost.Scheduler.Add(next, true);
         host.Run();
     }
 

@@ -20,14 +20,14 @@ public class StartTests
             // The import screen reads the songs folder on its own thread, then hands over.
             if (GameHost.CurrentMode == GameMode.BeatmapImport)
             {
-                GameHost.Scheduler.Add(check);
+                GameHost.Scheduler.Add(check, true);
                 return;
             }
             afterImport = GameHost.CurrentMode;
             GameHost.ChangeMode(GameMode.Options);
-            GameHost.Scheduler.Add(host.Exit);
+            GameHost.Scheduler.Add(host.Exit, true);
         };
-        GameHost.Scheduler.Add(check);
+        GameHost.Scheduler.Add(check, true);
         host.Run();
 
         Assert.Equal(GameMode.BeatmapImport, first);
