@@ -367,6 +367,8 @@ internal class GameHost : Game
                 return new OptionsScreen(Instance);
             case GameMode.OptionsOffsetWizard:
                 return new CalibrationScreen(Instance);
+            case GameMode.OptionsSkin:
+                return new SkinSelectScreen(Instance);
             case GameMode.Rank:
                 return new GameplayScreen(Instance);
             case GameMode.RankingVs:
@@ -389,8 +391,8 @@ internal class GameHost : Game
                 // The menu's "special" button: the picker of the other three play modes.
                 return new MainMenuComponent(Instance);
             default:
-                // OptionsSkin, Update, UpdateSkin, Benchmark, BenchmarkLeaderboard, Busy and
-                // Unknown have no screen.
+                // Update, UpdateSkin, Benchmark, BenchmarkLeaderboard, Busy and Unknown have no
+                // screen.
                 return null;
         }
     }

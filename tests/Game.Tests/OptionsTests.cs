@@ -55,6 +55,12 @@ public class OptionsTests
     // there, presses and lets go.
     private static bool Click(System.Collections.Generic.Queue<Func<bool>> input, string text)
     {
+        return Click(input, s => s is TextSprite && ((TextSprite)s).Text == text ||
+            s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text);
+    }
+
+    private static bool Click(System.Collections.Generic.Queue<Func<bool>> input, Predicate<AnimatedSprite2> match)
+    {
         object screen = GameHost.RunningComponent;
         AnimatedSprite2 sprite = null;
         foreach (System.Reflection.FieldInfo field in screen.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
@@ -65,8 +71,7 @@ public class OptionsTests
                 value = ((ScrollBar)typeof(KeyBindingsScreen).GetField("scrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(value)).Track;
             SpriteManager3 layer = value as SpriteManager3;
             if (layer != null && sprite == null)
-                sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && (s is TextSprite && ((TextSprite)s).Text == text ||
-                    s.Tag is ItemButton && ((ItemButton)s.Tag).label.Text == text || s.Tag is TextButton && ((TextButton)s.Tag).label.Text == text));
+                sprite = layer.Sprites.Find(s => s.hasAnimations && s.isFinishedFlag && match(s));
         }
         if (sprite == null)
             return false;
@@ -201,5 +206,42 @@ public class OptionsTests
             () => message.Opacity == 0 && (gone = GameHost.Time) > 0);
 
         Assert.InRange(gone - appeared, 3000, 4500);
+    }
+
+    // The options' skin button lists the folders of Skins; the keypad's number of one (as its
+    // button shows it) makes it the skin, read at once from its skin.ini, and kept in the file.
+    [Fact]
+    public void ASkinChosenInTheOptionsIsUsedAndSaved()
+    {
+        string before = ConfigManager.Skin, name = null;
+        string folder = Path.Combine(SkinManager.SkinsFolder, "Blue");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "skin.ini"), "[General]\nName: Blue skin\n");
+        GameMode back = GameMode.Unknown;
+        try
+        {
+            var input = new System.Collections.Generic.Queue<Func<bool>>();
+            InOptions(input,
+                () => Click(input, s => Array.Exists(typeof(AnimatedSprite2).GetField("Completed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s) is EventHandler click ? click.GetInvocationList() : new Delegate[0], d => d.Method.Name == "OnSkinClicked")),
+                () =>
+                {
+                    if (GameHost.CurrentMode != GameMode.OptionsSkin)
+                        return false;
+                    int number = Array.FindIndex(new DirectoryInfo(SkinManager.SkinsFolder).GetDirectories(), d => d.Name == "Blue") + 1;
+                    Press(input, System.Windows.Forms.Keys.NumPad0 + number);
+                    return true;
+                },
+                () => GameHost.CurrentMode == GameMode.Options && (name = SkinManager.Current.Name) != null && (back = GameHost.CurrentMode) > 0);
+
+            Assert.Equal(GameMode.Options, back);
+            Assert.Equal("Blue skin", name);
+            Assert.Contains("Skin = Blue", ConfigFile());
+        }
+        finally
+        {
+            ConfigManager.Skin = before;
+            ConfigManager.Save();
+            Directory.Delete(folder, true);
+        }
     }
 }
