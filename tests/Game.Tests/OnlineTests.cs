@@ -733,6 +733,66 @@ public class OnlineTests
         Assert.Equal(new Microsoft.Xna.Framework.Vector2(GameHost.WindowWidth / 2, 80), middle);
     }
 
+    // The online rankings list (a supporter's, set by the test itself: the server stand-in grants
+    // no paid status) from the menu's D: the text typed is searched on the web stand-in, and the
+    // list holds the archive of its folder that matches, with the set id and title of its name.
+    [Fact]
+    public void TheRankingsListShowsTheSetsTheServerFindsForASearch()
+    {
+        string archive = Path.Combine(Path.GetTempPath(), "77 Searchtest - Delta.osz");
+        File.WriteAllBytes(archive, new byte[100]);
+        // The window's key events, one a poll.
+        var keys = new System.Collections.Generic.Queue<string>();
+        Action<string> press = text =>
+        {
+            foreach (char key in text)
+            {
+                keys.Enqueue("OnKeyDown" + key);
+                keys.Enqueue("OnKeyUp" + key);
+            }
+        };
+        string status = null;
+        BeatmapSet[] found = null;
+        try
+        {
+            Online("searcher", "lister", other =>
+            {
+                BanchoClient.UserPermissions |= osu_common.Permissions.Supporter;
+                if (keys.Count > 0)
+                {
+                    string action = keys.Dequeue();
+                    char key = action[action.Length - 1];
+                    SongSelectionTests.Window(action.Substring(0, action.Length - 1), new System.Windows.Forms.KeyEventArgs(key == '!' ? System.Windows.Forms.Keys.Escape : (System.Windows.Forms.Keys)key));
+                }
+                else if (GameHost.CurrentMode == GameMode.Menu)
+                    // The first-run question closes, the first key wakes the menu.
+                    press(GameHost.ActiveDialog != null ? "!" : "D");
+                else if (GameHost.CurrentMode == GameMode.OnlineSelection && status == null)
+                {
+                    press("SEARCHTEST");
+                    status = string.Empty;
+                }
+                else if (status != null)
+                {
+                    object screen = GameHost.RunningComponent;
+                    status = ((TextSprite)typeof(MessageListScreen).GetField("statusText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen)).Text;
+                    found = ((System.Collections.Generic.List<BeatmapSet>)typeof(MessageListScreen).GetField("results", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen)).ToArray();
+                    return found.Length > 0;
+                }
+                return false;
+            });
+        }
+        finally
+        {
+            File.Delete(archive);
+            BanchoClient.UserPermissions = 0;
+        }
+
+        Assert.Equal("1 result found", status);
+        Assert.Equal(77, found[0].SetId);
+        Assert.Equal("Delta", found[0].Title);
+    }
+
     // The lines of a channel of the chat (none when it is not open).
     private static System.Collections.Generic.List<ColoredMessage> Lines(string channel)
     {
