@@ -189,8 +189,8 @@ public class OptionsTests
         }
     }
 
-    // A failed download raises a notification that appears and goes: the offset wizard downloads
-    // its song, which the library lacks, and no server answers here.
+    // A failed download raises a notification that appears and goes (is no longer drawn) after its time:
+    // the offset wizard downloads its song, which the library lacks, and no server answers here.
     [Fact]
     public void AFailedDownloadsNotificationAppearsAndGoes()
     {
@@ -202,8 +202,8 @@ public class OptionsTests
             () => Click(input, Messages.OffsetWizard),
             () => (message = (TextSprite)GameHost.OverlaySpriteManager.Sprites.Find(s => s is TextSprite && ((TextSprite)s).Text == "Download failed. Aborting...")) != null && (found = GameHost.Time) > 0,
             // Faded in, 100 ms after it starts (150 ms after the message it replaces).
-            () => GameHost.Time > found + 400 && message.Opacity == 1 && (appeared = GameHost.Time) > 0,
-            () => message.Opacity == 0 && (gone = GameHost.Time) > 0);
+            () => GameHost.Time > found + 400 && message.isFinishedFlag && message.Opacity == 1 && (appeared = GameHost.Time) > 0,
+            () => !message.isFinishedFlag && (gone = GameHost.Time) > 0);
 
         Assert.InRange(gone - appeared, 3000, 4500);
     }
