@@ -189,8 +189,9 @@ public class OptionsTests
         }
     }
 
-    // A failed download raises a notification that appears and goes (is no longer drawn) after its time:
-    // the offset wizard downloads its song, which the library lacks, and no server answers here.
+    // A failed download raises a notification that appears and goes (is no longer drawn) after
+    // its time: the offset wizard downloads its song, which the library lacks, and no server
+    // answers here.
     [Fact]
     public void AFailedDownloadsNotificationAppearsAndGoes()
     {
