@@ -306,7 +306,7 @@ internal partial class BeatmapData
     /// </summary>
     private static Transformation ReadCommand(string[] parts)
     {
-        FadeDirection easing = parts[1] == "1" ? FadeDirection.Out : parts[1] == "2" ? FadeDirection.In : FadeDirection.None;
+        FadeDirection easing = parts[1] == "1" ? FadeDirection.In : parts[1] == "2" ? FadeDirection.Out : FadeDirection.None;
         int start = int.Parse(parts[2], Invariant);
         int end = parts[3].Length == 0 ? start : int.Parse(parts[3], Invariant);
         float[] values = new float[parts.Length - 4];

@@ -163,10 +163,11 @@ public class SongSelectionTests
         File.WriteAllBytes(Path.Combine(folder, "drum.wav"), Wav(1));
     }
 
-    // Bravo's storyboard: a sprite fades in from 1000 to 2000 and moves from 100,100 to 300,200
-    // between 1000 and 3000, then fades out twice in a loop from 3000 (500 ms each); each hit
-    // before 10000 makes it shrink from twice its size over 200 ms.
-    internal const string Storyboard = "[Events]\nSprite,Foreground,Centre,\"sb.png\",320,240\n F,0,1000,2000,0,1\n M,0,1000,3000,100,100,300,200\n" +
+    // Bravo's storyboard: a sprite fades in from 1000 to 2000, turns a radian slowing toward the
+    // end (easing 1) meanwhile and moves from 100,100 to 300,200 between 1000 and 3000, then fades
+    // out twice in a loop from 3000 (500 ms each); each hit before 10000 makes it shrink from
+    // twice its size over 200 ms.
+    internal const string Storyboard = "[Events]\nSprite,Foreground,Centre,\"sb.png\",320,240\n F,0,1000,2000,0,1\n R,1,1000,2000,0,1\n M,0,1000,3000,100,100,300,200\n" +
         " L,3000,2\n  F,0,0,500,1,0\n T,HitObjectHit,0,10000\n  S,0,0,200,2,1\n\n";
 
     // Charlie is a chart of the drum mode: a large centre note, a large rim note, a small centre

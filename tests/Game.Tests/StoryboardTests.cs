@@ -10,14 +10,14 @@ public class StoryboardTests
     public void AStoryboardSpriteMovesAndFadesAsItsCommandsSay()
     {
         // Bravo's storyboard (SongSelectionTests.Storyboard), read at given times of its play.
-        var seen = new System.Collections.Generic.List<Tuple<int, float, Vector2, float>>();
+        var seen = new System.Collections.Generic.List<Tuple<int, float, Vector2, float, float>>();
         Func<int, Func<bool>> at = time => () =>
         {
             if (GameplayTests.Time() < time)
                 return false;
             AnimatedSprite2 sprite = GameplayComponent.Instance.Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb.AllElements
                 .Single(e => e.Kind == ElementKind.Sprite && e.FilePath == "sb.png").Container;
-            seen.Add(Tuple.Create(GameplayTests.Time(), sprite.Opacity, sprite.Position, sprite.scaleValue));
+            seen.Add(Tuple.Create(GameplayTests.Time(), sprite.Opacity, sprite.Position, sprite.scaleValue, sprite.rotation));
             return true;
         };
         // A replay hits the first circle, which fires the hit trigger.
@@ -29,6 +29,8 @@ public class StoryboardTests
 
         // A sprite shows the state of the frame before, so each value may be a frame behind.
         Assert.InRange(seen[0].Item2, 0.4f, 0.6f);
+        // Eased, the turn is three quarters done halfway (linear would be half).
+        Assert.InRange(seen[0].Item5, 0.7f, 0.85f);
         // The hit near 2000 fired the trigger: the sprite is shrinking back from twice its size.
         Assert.InRange(seen[1].Item4, 1.2f, 1.95f);
         Assert.Equal(1f, seen[2].Item4);
