@@ -390,9 +390,18 @@ internal class GameHost : Game
             case GameMode.Special:
                 // The menu's "special" button: the picker of the other three play modes.
                 return new MainMenuComponent(Instance);
+            case GameMode.Update:
+            case GameMode.Benchmark:
+            case GameMode.BenchmarkLeaderboard:
+                // Stand-ins: the updater (a program of its own that fetches new versions), the
+                // benchmark of the renderer (which this build stands in for) and its online
+                // leaderboard are not part of this build; it says so and goes back.
+                NotificationManager.ShowMessage(string.Format(Messages.NotInThisBuild, mode), 3000);
+                GameMode back = PU78zpGhT8qbhKwNPkloPkM;
+                Scheduler.Add(delegate { ChangeMode(back); }, true);
+                return null;
             default:
-                // Update, UpdateSkin, Benchmark, BenchmarkLeaderboard, Busy and Unknown have no
-                // screen.
+                // UpdateSkin, Busy and Unknown have no screen; nothing changes to them.
                 return null;
         }
     }

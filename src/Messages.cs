@@ -9,6 +9,7 @@ internal static class Messages
     internal const string OptionsTitle = "Options";
     internal const string OptionsSubtitle = "Change the way the game behaves";
     internal const string SkinTitle = "Choose a skin";
+    internal const string NotInThisBuild = "{0} is not part of this build.";
     internal const string GraphicsTab = "Graphics";
     internal const string AudioTab = "Audio";
     internal const string InputTab = "Input";
