@@ -1188,7 +1188,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		GameHost.Scheduler.Add(delegate
 		{
 			GameHost.ChangeMode(GameMode.Play, true);
-		});
+		}, true);
 	}
 
 	/// <summary>
