@@ -31,7 +31,7 @@ internal class TextBox2 : IDisposable
     internal event SelectionChangedHandler Committed;
 
     /// <summary>
-    /// Raised (with true) when the box takes the keyboard; Committed tells when it lets it go.
+    /// Raised (with true) when the box takes the keyboard.
     /// </summary>
     internal event SelectionChangedHandler Focused;
 
