@@ -901,6 +901,11 @@ internal class GameHost : Game
     internal static readonly ParticleManager ParticlePhysics = new ParticleManager();
 
     /// <summary>
+    /// The help panel (Ctrl+F1) and the status line under it.
+    /// </summary>
+    private static HelpOverlay help;
+
+    /// <summary>
     /// The chat's button, moved up while the chat shows.
     /// </summary>
     internal static AnimatedSprite2 ChatButton;
@@ -1198,6 +1203,7 @@ internal class GameHost : Game
         Components.Add(chat);
         Components.Add(new NotificationOverlay(this));
         eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT = new HudOverlay(this);
+        help = new HelpOverlay();
         Components.Add(eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT);
 
         // The game opens on the import screen, which reads new files into the library and then
@@ -1251,6 +1257,7 @@ internal class GameHost : Game
         InputManager.Update();
         UpdateFieldScale();
         ParticlePhysics.UpdateParticles();
+        help.OnReset();
         UpdateTransition();
 
         base.Update(gameTime);
@@ -1269,6 +1276,7 @@ internal class GameHost : Game
         HudOverlay.ResetOverlays();
         chat.Draw();
         MainRegistry.DrawSprites();
+        help.ResetClock();
         OverlaySpriteManager.DrawSprites();
         if (ActiveDialog != null)
             ActiveDialog.ResetLayer();

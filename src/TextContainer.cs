@@ -38,6 +38,9 @@ internal class TextContainer : TextSprite
     private void Show(string text)
     {
         Text = text;
+        // Laid out now: a panel whose box is still empty is not drawn, and so never laid out,
+        // where that box touches the screen's top or left edge.
+        GetInitialOffset();
         if (Activated != null)
         {
             Activated();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework.Input;
@@ -70,6 +71,49 @@ public class MainMenuTests
         Assert.Equal(PlayModes.Taiko, playMode);
         Assert.NotNull(missingArt);
         Assert.Equal(1, missingArt.Width);
+    }
+
+    // Ctrl+F1 opens the help panel: its text (a hidden string here) slides in from the left and
+    // is drawn; Ctrl+F1 again closes it (it fades out and is no longer drawn).
+    [Fact]
+    public void CtrlF1OpensAndClosesTheHelpPanel()
+    {
+        var keys = new System.Collections.Generic.Queue<Func<bool>>();
+        Func<bool> send = () => keys.Count == 0 || keys.Dequeue()() && false;
+        // Ctrl held around F1, a window event a frame.
+        Func<bool> press = () =>
+        {
+            var ctrl = System.Windows.Forms.Keys.ControlKey;
+            var f1 = System.Windows.Forms.Keys.F1;
+            foreach (var step in new[] { Tuple.Create("OnKeyDown", ctrl), Tuple.Create("OnKeyDown", f1), Tuple.Create("OnKeyUp", f1), Tuple.Create("OnKeyUp", ctrl) })
+                keys.Enqueue(() => SongSelectionTests.Window(step.Item1, new System.Windows.Forms.KeyEventArgs(step.Item2)));
+            return true;
+        };
+        TextContainer panel = null;
+        float openX = -1, openOpacity = -1;
+        bool drawn = false, closed = false;
+        double at = 0;
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            SongSelectionTests.RunSteps(new GameHost(null), 20,
+                () => GameHost.CurrentMode == GameMode.Menu, press, send,
+                () => (panel = (TextContainer)GameHost.OverlaySpriteManager.Sprites.FindLast(s => s is TextContainer)) != null && (at = GameHost.Time) > 0,
+                () => GameHost.Time > at + 800 && (openX = panel.Position.X) > -1000 && (openOpacity = panel.Opacity) >= 0 && (drawn = panel.isFinishedFlag) | true,
+                press, send,
+                () => GameHost.Time > at + 1800 && (closed = !panel.isFinishedFlag) | true);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+        }
+
+        Assert.Equal("#808986682", panel.Text);
+        Assert.Equal(0f, openX);
+        Assert.Equal(1f, openOpacity);
+        Assert.True(drawn);
+        Assert.True(closed);
     }
 
     [Fact]
