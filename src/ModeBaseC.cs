@@ -62,6 +62,11 @@ internal class ModeBaseC : GameplayObject
         return new BeatmapData();
     }
 
+    internal override void CreateComboCounter()
+    {
+        ComboCounter = new ScoreCounter2(Skin);
+    }
+
     internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
     {
         catcher = new AnimatedSprite2(SkinManager.LoadTexture("fruit-catcher-idle", true, false, true, osu_common.SkinSource.All), FieldType.Gamefield512x384, Anchor.TopCentre, RestartTarget.Audio, new Vector2(CatcherX, CatcherY), 0.9f, true, Color.White);
@@ -99,6 +104,8 @@ internal class ModeBaseC : GameplayObject
         }
         if (catcher != null)
             catcher.Position = new Vector2(CatcherX, CatcherY);
+        // The combo stands over the catcher's plate.
+        ((ScoreCounter2)ComboCounter).SetHorizontalPosition((GameHost.FieldToScreenX(CatcherX) - GameHost.OffsetX) / GameHost.WindowRatio);
 
         // Each fruit that reached the catcher's height since the last frame is judged; a slider's
         // ticks are worth less than its head and end.
