@@ -216,18 +216,14 @@ internal static class InputManager
         }
         // During a replay its frames move the game's cursor and press its buttons; the mouse still
         // points at and clicks the screen's own buttons.
-        MouseButtons mouseButtons = Buttons, lastMouse = LastButtons;
+        MouseButtons mouseButtons = Buttons;
         ReplayFrame = null;
-        bool replaying = InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play;
-        if (replaying)
-        {
-            lastMouse = lastMouseButtons;
+        if (InputState.ReplayMode && GameHost.CurrentMode == GameMode.Play)
             ReadReplay();
-        }
-        lastMouseButtons = mouseButtons;
         DownButtons = Buttons & ~LastButtons;
-        MouseButtons clicked = replaying ? mouseButtons & ~lastMouse : DownButtons;
-        MouseButtons upButtons = replaying ? lastMouse & ~mouseButtons : LastButtons & ~Buttons;
+        MouseButtons clicked = mouseButtons & ~lastMouseButtons;
+        MouseButtons upButtons = lastMouseButtons & ~mouseButtons;
+        lastMouseButtons = mouseButtons;
         LeftButtonDown = (Buttons & MouseButtons.Left) != 0;
 
         int wheelDelta = firstFrame ? 0 : mouse.ScrollWheelValue - lastWheel;
