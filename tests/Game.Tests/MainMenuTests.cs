@@ -79,7 +79,7 @@ public class MainMenuTests
     public void CtrlF1OpensAndClosesTheHelpPanel()
     {
         var keys = new System.Collections.Generic.Queue<Func<bool>>();
-        Func<bool> send = () => keys.Count == 0 || keys.Dequeue()() && false;
+        Func<bool> send = () => OptionsTests.Send(keys);
         // Ctrl held around F1, a window event a frame.
         Func<bool> press = () =>
         {

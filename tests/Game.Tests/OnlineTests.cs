@@ -670,26 +670,22 @@ public class OnlineTests
         Process server = Process.Start(Server(port));
         // The window's input events, one a frame.
         var input = new System.Collections.Generic.Queue<Func<bool>>();
-        Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
+        Func<bool> send = () => OptionsTests.Send(input);
         Func<object, string, object> field = (owner, name) => owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
         Func<object> overlay = () => typeof(GameplayComponent).GetField("OverlayHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameplayComponent.Instance);
-        // A click where the sprite is drawn, once drawn: the mouse moves there, presses and lets go.
+        // A click where the sprite is drawn, once drawn.
         Func<Func<AnimatedSprite2>, Func<bool>> click = sprite => () =>
         {
             AnimatedSprite2 target = sprite();
             if (!target.isFinishedFlag)
                 return false;
-            foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
-                input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)Math.Ceiling(target.BlendMode.X), (int)Math.Ceiling(target.BlendMode.Y), 0)));
+            OptionsTests.Click(input, target);
             return true;
         };
         Func<bool> type = () =>
         {
             foreach (System.Windows.Forms.Keys key in new[] { System.Windows.Forms.Keys.H, System.Windows.Forms.Keys.I, System.Windows.Forms.Keys.Enter })
-            {
-                input.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)));
-                input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
-            }
+                OptionsTests.Press(input, key);
             return true;
         };
         int postedAt = -1;
@@ -742,15 +738,7 @@ public class OnlineTests
         string archive = Path.Combine(Path.GetTempPath(), "77 Searchtest - Delta.osz");
         File.WriteAllBytes(archive, new byte[100]);
         // The window's key events, one a poll.
-        var keys = new System.Collections.Generic.Queue<string>();
-        Action<string> press = text =>
-        {
-            foreach (char key in text)
-            {
-                keys.Enqueue("OnKeyDown" + key);
-                keys.Enqueue("OnKeyUp" + key);
-            }
-        };
+        var keys = new System.Collections.Generic.Queue<Func<bool>>();
         string status = null;
         BeatmapSet[] found = null;
         try
@@ -759,17 +747,14 @@ public class OnlineTests
             {
                 BanchoClient.UserPermissions |= osu_common.Permissions.Supporter;
                 if (keys.Count > 0)
-                {
-                    string action = keys.Dequeue();
-                    char key = action[action.Length - 1];
-                    SongSelectionTests.Window(action.Substring(0, action.Length - 1), new System.Windows.Forms.KeyEventArgs(key == '!' ? System.Windows.Forms.Keys.Escape : (System.Windows.Forms.Keys)key));
-                }
+                    OptionsTests.Send(keys);
                 else if (GameHost.CurrentMode == GameMode.Menu)
                     // The first-run question closes, the first key wakes the menu.
-                    press(GameHost.ActiveDialog != null ? "!" : "D");
+                    OptionsTests.Press(keys, GameHost.ActiveDialog != null ? System.Windows.Forms.Keys.Escape : System.Windows.Forms.Keys.D);
                 else if (GameHost.CurrentMode == GameMode.OnlineSelection && status == null)
                 {
-                    press("SEARCHTEST");
+                    foreach (char key in "SEARCHTEST")
+                        OptionsTests.Press(keys, (System.Windows.Forms.Keys)key);
                     status = string.Empty;
                 }
                 else if (status != null)

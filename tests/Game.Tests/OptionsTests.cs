@@ -8,7 +8,7 @@ public class OptionsTests
     // then the steps, a frame apart; a step that queues input waits for it to be sent, a frame each.
     private static void InOptions(System.Collections.Generic.Queue<Func<bool>> input, params Func<bool>[] steps)
     {
-        Func<bool> send = () => input.Count == 0 || input.Dequeue()() && false;
+        Func<bool> send = () => Send(input);
         Press(input, System.Windows.Forms.Keys.O);
         Press(input, System.Windows.Forms.Keys.O);
         // The clock goes on from the game before in this process: waits count from this game's menu.
@@ -44,7 +44,13 @@ public class OptionsTests
         }
     }
 
-    private static void Press(System.Collections.Generic.Queue<Func<bool>> input, System.Windows.Forms.Keys key)
+    // Sends the next queued input event and says false, or says true once none is left.
+    internal static bool Send(System.Collections.Generic.Queue<Func<bool>> input)
+    {
+        return input.Count == 0 || input.Dequeue()() && false;
+    }
+
+    internal static void Press(System.Collections.Generic.Queue<Func<bool>> input, System.Windows.Forms.Keys key)
     {
         input.Enqueue(() => SongSelectionTests.Window("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)));
         input.Enqueue(() => SongSelectionTests.Window("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)));
@@ -75,10 +81,17 @@ public class OptionsTests
         }
         if (sprite == null)
             return false;
+        Click(input, sprite);
+        return true;
+    }
+
+    // Queues a click in the middle of where the sprite is drawn: the mouse moves there, presses
+    // and lets go.
+    internal static void Click(System.Collections.Generic.Queue<Func<bool>> input, AnimatedSprite2 sprite)
+    {
         FloatRectangle at = sprite.BlendMode;
         foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
             input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)Math.Ceiling(at.X) + (int)(at.Width / 2), (int)Math.Ceiling(at.Y) + (int)(at.Height / 2), 0)));
-        return true;
     }
 
     private static string[] ConfigFile()
