@@ -591,24 +591,17 @@ public class OnlineTests
         string[] ranked = null;
         string played = null;
         // A click on the window at a point: the mouse moves there, presses and lets go, one poll each.
-        var mouse = new System.Collections.Generic.Queue<string>();
-        System.Drawing.Point point = System.Drawing.Point.Empty;
+        var mouse = new System.Collections.Generic.Queue<Func<bool>>();
         Func<int, int, bool> click = (x, y) =>
         {
-            point = new System.Drawing.Point(x, y);
-            foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
-                mouse.Enqueue(action);
+            OptionsTests.Click(mouse, x, y);
             at = GameHost.Time;
             return true;
         };
         Online("host", "guest", guest =>
         {
-            if (mouse.Count > 0)
-            {
-                string action = mouse.Dequeue();
-                SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, point.X, point.Y, 0));
+            if (!OptionsTests.Send(mouse))
                 return false;
-            }
             if (GameHost.CurrentMode == GameMode.RankingVs)
             {
                 ranked = MultiplayerRoom2.Players.FindAll(p => p != null).ConvertAll(p => p.PlayerName + " " + p.Score).ToArray();

@@ -90,8 +90,14 @@ public class OptionsTests
     internal static void Click(System.Collections.Generic.Queue<Func<bool>> input, AnimatedSprite2 sprite)
     {
         FloatRectangle at = sprite.BlendMode;
+        Click(input, (int)Math.Ceiling(at.X) + (int)(at.Width / 2), (int)Math.Ceiling(at.Y) + (int)(at.Height / 2));
+    }
+
+    // Queues a click at a point of the window.
+    internal static void Click(System.Collections.Generic.Queue<Func<bool>> input, int x, int y)
+    {
         foreach (string action in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
-            input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, (int)Math.Ceiling(at.X) + (int)(at.Width / 2), (int)Math.Ceiling(at.Y) + (int)(at.Height / 2), 0)));
+            input.Enqueue(() => SongSelectionTests.Window(action, new System.Windows.Forms.MouseEventArgs(action == "OnMouseMove" ? System.Windows.Forms.MouseButtons.None : System.Windows.Forms.MouseButtons.Left, 1, x, y, 0)));
     }
 
     private static string[] ConfigFile()
