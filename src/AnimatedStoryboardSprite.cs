@@ -66,12 +66,12 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             Kind = ElementKind.Animation;
             FilePath = filename;
 
-            // One path per frame. The "<INDEX>" placeholder becomes the frame index plus an
-            // underscore, so frame 0 uses "0_".
+            // One path per frame. The "<INDEX>" placeholder becomes the frame index, so frame 0
+            // uses "0".
             framePaths = new string[this.frameCount];
             for (int i = 0; i < this.frameCount; i++)
             {
-                string path = FilePath.Replace("<INDEX>", i.ToString() + "_");
+                string path = FilePath.Replace("<INDEX>", i.ToString());
                 SkinManager.AddReference(path);
                 framePaths[i] = path;
             }

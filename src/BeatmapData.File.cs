@@ -210,13 +210,14 @@ internal partial class BeatmapData
                             break;
                         case "Sprite":
                         case "Animation":
-                            // "kind,layer,origin,file,x,y", and for an animation "frames,delay[,loop]".
+                            // "kind,layer,origin,file,x,y", and for an animation "frames,delay[,loop]";
+                            // an animation's frames are its file name with the frame number before the extension.
                             string file = parts[3].Trim('"');
                             Vector2 position = new Vector2(float.Parse(parts[4], Invariant), float.Parse(parts[5], Invariant));
                             Anchor origin = (Anchor)Enum.Parse(typeof(Anchor), parts[2]);
                             StoryLayer layer = (StoryLayer)Enum.Parse(typeof(StoryLayer), parts[1]);
                             element = parts[0] == "Sprite" ? new StoryboardSprite(file, position, origin, layer)
-                                : (StoryboardObject)new AnimatedStoryboardSprite(file, position, origin, layer, int.Parse(parts[6], Invariant), double.Parse(parts[7], Invariant), false,
+                                : (StoryboardObject)new AnimatedStoryboardSprite(file.Insert(file.Length - Path.GetExtension(file).Length, "<INDEX>"), position, origin, layer, int.Parse(parts[6], Invariant), double.Parse(parts[7], Invariant), false,
                                     parts.Length > 8 ? (LoopMode)Enum.Parse(typeof(LoopMode), parts[8]) : default(LoopMode));
                             break;
                     }

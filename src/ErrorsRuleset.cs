@@ -56,15 +56,14 @@ internal class ErrorsRuleset : AiModRuleset
             HitObject currentObject = hitObjects[i];
 
             // An object starting less than 10 ms after the previous one ends is flagged. Example:
-            // an end at 5000 and a start at 5005. The re-check only tests that the two start times
-            // differ.
+            // an end at 5000 and a start at 5005. The re-check tests that the gap is now 10 ms or more.
             if (i > 0 && hitObjects[i].StartTime < hitObjects[i - 1].EndTime + 10)
             {
                 HitObject prevObjectCached = hitObjects[i - 1];
                 HitObject currentObjectCached = currentObject;
                 BeenCorrectedDelegate beenCorrectedDelegate = delegate
                 {
-                    return prevObjectCached.StartTime != currentObjectCached.StartTime;
+                    return currentObjectCached.StartTime >= prevObjectCached.EndTime + 10;
                 };
 
                 AiReportTwoObjects aiReportTwoObjects = new AiReportTwoObjects(hitObjects[i - 1], currentObject, beenCorrectedDelegate, Severity.Unacceptable, Module1.rx<string>(-1452241411), -1);

@@ -829,11 +829,12 @@ internal class SpriteManager3 : IDisposable
                                     // repeat. Example: StartTime 0, EndTime 100, Duration 100,
                                     // LoopDelay 50 and clock 400 give loopCount = 400 / 150 - 1 =
                                     // 1. The new StartTime is 100 + 100 + 150 * 1 = 350, and the
-                                    // new EndTime is 350 + 50 = 400. Duration is read before
+                                    // new EndTime is 350 + 100 = 450. Duration is read before
                                     // StartTime is overwritten.
-                                    int loopCount = Math.Max(0, (clockTime - command.StartTime) / (command.Duration + repeatDuration) - 1);
-                                    command.StartTime = command.EndTime + command.Duration + (command.Duration + repeatDuration) * loopCount;
-                                    command.EndTime = command.StartTime + repeatDuration;
+                                    int duration = command.Duration;
+                                    int loopCount = Math.Max(0, (clockTime - command.StartTime) / (duration + repeatDuration) - 1);
+                                    command.StartTime = command.EndTime + duration + (duration + repeatDuration) * loopCount;
+                                    command.EndTime = command.StartTime + duration;
                                 }
                             }
 

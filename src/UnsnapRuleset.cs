@@ -56,7 +56,7 @@ internal class UnsnapRuleset : AiModRuleset
                 int cachedObjectIndex = objectIndex;
                 AiReport aiReportOneObject = new AiReportOneObject(hitObjects[objectIndex], delegate
                 {
-                    return IsUnsnapped(hitObjects[cachedObjectIndex]);
+                    return !IsUnsnapped(hitObjects[cachedObjectIndex]);
                 }, Severity.Warning, Module1.rz<string>(1845244083), 0);
                 Reports.Add(aiReportOneObject);
             }

@@ -139,6 +139,7 @@ public class EditorTests
     {
         var broken = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
         var mended = new System.Collections.Generic.Dictionary<osu.GameModes.Edit.AiMod.AiModType, int[]>();
+        var greyed = new System.Collections.Generic.List<int>();
         EditAlpha(
             () =>
             {
@@ -154,8 +155,14 @@ public class EditorTests
                 editor.fpx();
                 foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
                     broken[type] = Reported(type);
+                // The window greys a report once its re-check finds it mended: not while the
+                // chart is unchanged, and both once the circle is on the beat, clear of the spinner.
+                osu.GameModes.Edit.AiMod.AiReport[] moved = editor.HelpOverlay.ReportsByType[osu.GameModes.Edit.AiMod.AiModType.Timing]
+                    .Concat(editor.HelpOverlay.ReportsByType[osu.GameModes.Edit.AiMod.AiModType.Errors].Where(r => r.Time == 4000)).ToArray();
+                greyed.Add(moved.Count(r => r.HasBeenCorrected));
 
                 last.SetStartTime(7000);
+                greyed.Add(moved.Count(r => r.HasBeenCorrected));
                 editor.Beatmap.HitObjects.Remove(added);
                 editor.Beatmap.Sort(true);
                 BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = 2000;
@@ -172,6 +179,7 @@ public class EditorTests
         // whole-map error is the missing background image.
         Assert.Equal(new[] { -1, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
         Assert.Equal(new[] { -1 }, broken[osu.GameModes.Edit.AiMod.AiModType.Style]);
+        Assert.Equal(new[] { 0, 2 }, greyed);
         Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Timing]);
         Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Compose]);
         Assert.Equal(new[] { -1 }, mended[osu.GameModes.Edit.AiMod.AiModType.Errors]);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using osu_common;
 using Xunit;
@@ -92,6 +93,7 @@ public class MainMenuTests
         TextContainer panel = null;
         float openX = -1, openOpacity = -1;
         bool drawn = false, closed = false;
+        int[] turns = null;
         double at = 0;
         string saved = Environment.CurrentDirectory;
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
@@ -101,8 +103,10 @@ public class MainMenuTests
                 () => GameHost.CurrentMode == GameMode.Menu, press, send,
                 () => (panel = (TextContainer)GameHost.OverlaySpriteManager.Sprites.FindLast(s => s is TextContainer)) != null && (at = GameHost.Time) > 0,
                 () => GameHost.Time > at + 800 && (openX = panel.Position.X) > -1000 && (openOpacity = panel.Opacity) >= 0 && (drawn = panel.isFinishedFlag) | true,
+                // The panel's spinner turns once every 1500 ms, each repeat as long as the first.
+                () => GameHost.Time > at + 3500 && (turns = Spinner().transformations.Where(t => t.Type == osu.Graphics.Sprites.TransformationType.Rotation).Select(t => t.Duration).ToArray()).Length > 0,
                 press, send,
-                () => GameHost.Time > at + 1800 && (closed = !panel.isFinishedFlag) | true);
+                () => GameHost.Time > at + 4500 && (closed = !panel.isFinishedFlag) | true);
         }
         finally
         {
@@ -114,6 +118,14 @@ public class MainMenuTests
         Assert.Equal(1f, openOpacity);
         Assert.True(drawn);
         Assert.True(closed);
+        Assert.Equal(new[] { 1500 }, turns);
+    }
+
+    private static AnimatedSprite2 Spinner()
+    {
+        System.Reflection.BindingFlags field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+        object help = typeof(GameHost).GetField("help", field).GetValue(null);
+        return (AnimatedSprite2)typeof(HelpOverlay).GetField("spinnerSprite", field).GetValue(help);
     }
 
     [Fact]

@@ -128,6 +128,13 @@ public class SongSelectionTests
             package.SetMapID(name, set * 10 + i);
         }
         package.AddFile("audio.wav", Wav(20), DateTime.UtcNow, DateTime.UtcNow, false);
+        // The frames of Bravo's storyboard animation, 2 and 3 pixels wide.
+        for (int i = 0; title == "Bravo" && i < 2; i++)
+        {
+            MemoryStream png = new MemoryStream();
+            new System.Drawing.Bitmap(i + 2, 1).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            package.AddFile("anim" + i + ".png", png.ToArray(), DateTime.UtcNow, DateTime.UtcNow, false);
+        }
         package.Save();
         package.Close();
     }
@@ -166,9 +173,11 @@ public class SongSelectionTests
     // Bravo's storyboard: a sprite fades in from 1000 to 2000, turns a radian slowing toward the
     // end (easing 1) meanwhile and moves from 100,100 to 300,200 between 1000 and 3000, then fades
     // out twice in a loop from 3000 (500 ms each); each hit before 10000 makes it shrink from
-    // twice its size over 200 ms.
+    // twice its size over 200 ms. An animation of two frames (anim0.png, anim1.png) shows from
+    // 1000 to 3000.
     internal const string Storyboard = "[Events]\nSprite,Foreground,Centre,\"sb.png\",320,240\n F,0,1000,2000,0,1\n R,1,1000,2000,0,1\n M,0,1000,3000,100,100,300,200\n" +
-        " L,3000,2\n  F,0,0,500,1,0\n T,HitObjectHit,0,10000\n  S,0,0,200,2,1\n\n";
+        " L,3000,2\n  F,0,0,500,1,0\n T,HitObjectHit,0,10000\n  S,0,0,200,2,1\n" +
+        "Animation,Foreground,Centre,\"anim.png\",320,240,2,100,LoopForever\n F,0,1000,3000,1,1\n\n";
 
     // Charlie is a chart of the drum mode: a large centre note, a large rim note, a small centre
     // and a small rim note. The others are standard charts: two circles, a slider and a spinner

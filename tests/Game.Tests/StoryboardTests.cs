@@ -43,6 +43,24 @@ public class StoryboardTests
     }
 
     [Fact]
+    public void AStoryboardAnimationReadsEachNumberedFrame()
+    {
+        int[] widths = null;
+        GameplayTests.Play("Bravo", PlayModes.Osu, Mods.NoFail,
+            () =>
+            {
+                if (GameplayTests.Time() < 2000)
+                    return false;
+                AnimatedSprite sprite = (AnimatedSprite)GameplayComponent.Instance.Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb.AllElements
+                    .Single(e => e.Kind == ElementKind.Animation).Container;
+                widths = sprite.Textures.Select(t => t.Width).ToArray();
+                return true;
+            });
+
+        Assert.Equal(new[] { 2, 3 }, widths);
+    }
+
+    [Fact]
     public void AStoryboardSampleIsLoadedFromTheSetsFolderAndQueuedAtItsTime()
     {
         // Alpha's storyboard plays drum.wav (beside the chart) at 2500.
