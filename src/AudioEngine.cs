@@ -44,6 +44,12 @@ internal static class AudioEngine
     private static bool heldByUser;
 
     private static bool wasPlaying;
+
+    /// <summary>
+    /// The game time at which the track ended in play, -1 otherwise: from then on the song's time
+    /// goes on past the track's length by the game's clock.
+    /// </summary>
+    private static int endedAt = -1;
     private static int lastTime;
     private static int lastBeatIndex;
     private static int musicFade = 100;
@@ -241,6 +247,10 @@ internal static class AudioEngine
         }
         long bytes = Bass.BASS_ChannelGetPosition(stream);
         position = bytes < 0 ? 0 : Bass.BASS_ChannelBytes2Seconds(stream, bytes) * 1000;
+        if (GameHost.CurrentMode != GameMode.Play)
+            endedAt = -1;
+        else if (endedAt >= 0)
+            position += (GameHost.Time - endedAt) * PlaybackRate / 100d;
     }
 
     internal static TransportState PlaybackStatus
@@ -380,6 +390,7 @@ internal static class AudioEngine
         TagTitle = string.Empty;
         TagArtist = string.Empty;
         wasPlaying = false;
+        endedAt = -1;
         lastTime = 0;
     }
 
@@ -430,6 +441,7 @@ internal static class AudioEngine
             return;
         Bass.BASS_ChannelStop(stream);
         Bass.BASS_ChannelSetPosition(stream, 0);
+        endedAt = -1;
         RefreshPosition();
         GameEvents.OnPlaybackStopped();
     }
@@ -475,6 +487,7 @@ internal static class AudioEngine
             return;
         double seconds = Math.Max(0, Math.Min(AudioLength, time - AudioOffset)) / 1000;
         Bass.BASS_ChannelSetPosition(stream, Bass.BASS_ChannelSeconds2Bytes(stream, seconds));
+        endedAt = -1;
         RefreshPosition();
         YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
     }
@@ -922,8 +935,8 @@ internal static class AudioEngine
     }
 
     /// <summary>
-    /// In the menu the next track follows; elsewhere, out of play and the editor, the track starts
-    /// over.
+    /// In the menu the next track follows; in play the song's time goes on; elsewhere, out of the
+    /// editor, the track starts over.
     /// </summary>
     private static void OnTrackEnded()
     {
@@ -932,6 +945,8 @@ internal static class AudioEngine
             GameHost.PlayNextTrack();
             return;
         }
+        if (GameHost.CurrentMode == GameMode.Play)
+            endedAt = GameHost.Time;
         if (GameHost.CurrentMode == GameMode.Play || GameHost.CurrentMode == GameMode.Edit)
             return;
         Bass.BASS_ChannelPlay(stream, true);

@@ -384,7 +384,9 @@ internal class GameHost : Game
             case GameMode.OnlineSelection:
                 return new MessageListScreen(Instance);
             case GameMode.BeatmapImport:
-                return new BeatmapImportComponent(Instance, PU78zpGhT8qbhKwNPkloPkM);
+                // Song selection left with nothing to import (Escape in the other play modes)
+                // ends on the menu; an import returns where it came from.
+                return new BeatmapImportComponent(Instance, PU78zpGhT8qbhKwNPkloPkM == GameMode.SelectPlay && !BeatmapImportComponent.pendingImport ? GameMode.Menu : PU78zpGhT8qbhKwNPkloPkM);
             case GameMode.PackageUpdater:
                 return new MapDownloader(Instance, PU78zpGhT8qbhKwNPkloPkM);
             case GameMode.Special:
@@ -906,6 +908,11 @@ internal class GameHost : Game
     private static HelpOverlay help;
 
     /// <summary>
+    /// The downloads in progress, and the rankings list's panel of a set.
+    /// </summary>
+    private static NotificationOverlay notifications;
+
+    /// <summary>
     /// The chat's button, moved up while the chat shows.
     /// </summary>
     internal static AnimatedSprite2 ChatButton;
@@ -1201,7 +1208,7 @@ internal class GameHost : Game
 
         chat = new ChatComponent(this);
         Components.Add(chat);
-        Components.Add(new NotificationOverlay(this));
+        Components.Add(notifications = new NotificationOverlay(this));
         eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT = new HudOverlay(this);
         help = new HelpOverlay();
         Components.Add(eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT);
@@ -1274,6 +1281,8 @@ internal class GameHost : Game
         EffectSpriteManager.DrawSprites();
         XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN.DrawSprites();
         HudOverlay.ResetOverlays();
+        // In the rankings list the panel is the list's; elsewhere it shows the downloads.
+        notifications.LayoutPanel(CurrentMode == GameMode.OnlineSelection);
         chat.Draw();
         MainRegistry.DrawSprites();
         help.ResetClock();

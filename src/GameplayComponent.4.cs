@@ -87,7 +87,7 @@ internal partial class GameplayComponent : DrawableGameComponent
             isScoreSaved = true;
         }
 
-        IsBeatmapCompleted = Health.IsPerfect && !IsAudioReset;
+        IsBeatmapCompleted = Health.IsFinished && !IsAudioReset;
 
         if (InputState.ReplayMode)
         {

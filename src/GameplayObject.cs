@@ -149,6 +149,14 @@ internal abstract class GameplayObject : IDisposable
         }
     }
 
+    /// <summary>
+    /// True once every object is judged or passed over (a play started past it).
+    /// </summary>
+    internal bool IsFinished
+    {
+        get { return Beatmap.HitObjects.TrueForAll(hitObject => hitObject.isHitFinished); }
+    }
+
     internal virtual bool ShowsAccuracy
     {
         get

@@ -53,14 +53,14 @@ internal class KeyPromptScreen : ScoreListComponent
 	}
 
 	/// <summary>
-	/// The base gets the key first. If it handles the key, false is returned and the binding stays
-	/// unchanged. Otherwise the key goes to keyHandler as the sender, and then the prompt closes.
+	/// The base gets the key first. If it handles the key, it is reported handled and the binding
+	/// stays unchanged. Otherwise the key goes to keyHandler as the sender, and then the prompt closes.
 	/// </summary>
 	internal override bool OnKeyDown(Keys A_1)
 	{
 		if (base.OnKeyDown(A_1))
 		{
-			return false;
+			return true;
 		}
 		this.keyHandler(A_1, null);
 		this.Close();

@@ -37,6 +37,17 @@ internal class ModeBaseB : GameplayObject
     }
 
     /// <summary>
+    /// The full combo: one for each circle and spinner, and a slider's head, ticks, repeats and end.
+    /// </summary>
+    internal override void ApplyStartOffset()
+    {
+        MaxCombo = 0;
+        foreach (HitObject hitObject in Beatmap.HitObjects)
+            MaxCombo += hitObject is SliderObject ? ((SliderObject)hitObject).TickTimes.Count + 1 : 1;
+        base.ApplyStartOffset();
+    }
+
+    /// <summary>
     /// A slider's head takes a press as a circle does, and scores as one of the slider's nodes
     /// (its final judgement counts the head); after it the slider checks its ball each frame.
     /// </summary>

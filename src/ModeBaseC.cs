@@ -67,6 +67,17 @@ internal class ModeBaseC : GameplayObject
         ComboCounter = new ScoreCounter2(Skin);
     }
 
+    /// <summary>
+    /// The full combo: one for each fruit.
+    /// </summary>
+    internal override void ApplyStartOffset()
+    {
+        MaxCombo = 0;
+        foreach (HitObject hitObject in Beatmap.HitObjects)
+            MaxCombo += Fruits(hitObject).Count;
+        base.ApplyStartOffset();
+    }
+
     internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
     {
         catcher = new AnimatedSprite2(SkinManager.LoadTexture("fruit-catcher-idle", true, false, true, osu_common.SkinSource.All), FieldType.Gamefield512x384, Anchor.TopCentre, RestartTarget.Audio, new Vector2(CatcherX, CatcherY), 0.9f, true, Color.White);

@@ -82,6 +82,7 @@ internal class TextBox2 : IDisposable
 
         background = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, depth, true, new Color(0, 0, 0, 120));
         background.Scale = new Vector2(width, height) * 1.6f;
+        background.isCulledOnScreen = true;
         background.hasAnimations = true;
         background.isActive = true;
         background.Completed += OnClicked;

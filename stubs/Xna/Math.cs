@@ -178,7 +178,7 @@ namespace Microsoft.Xna.Framework
         public const float TwoPi = (float)(Math.PI * 2);
         public const float PiOver2 = (float)(Math.PI / 2);
 
-        public static float Clamp(float value, float min, float max) => value > max ? max : value < min ? min : value;
+        public static float Clamp(float value, float min, float max) => Math.Max(min, Math.Min(value, max));
         public static float Lerp(float a, float b, float amount) => a + (b - a) * amount;
 
         public static float CatmullRom(float p1, float p2, float p3, float p4, float t)
