@@ -150,8 +150,10 @@ internal partial class GameplayComponent : Microsoft.Xna.Framework.DrawableGameC
 		}
 		if (!InputState.ReplayMode)
 		{
-			// Only live plays get a new date, and this happens even when submission is disabled.
+			// Only live plays get a new date and checksum, and this happens even when submission
+			// is disabled.
 			ActiveMods.Date = System.DateTime.Now;
+			FinalizeScore();
 		}
 		if (!AllowScoreSubmission)
 		{

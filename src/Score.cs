@@ -15,9 +15,10 @@ using SevenZip.Compression.LZMA;
 /// <summary>
 /// A play's score: the count of each judgement, combo, total, accuracy and grade, the mods, the
 /// player, the date and the replay. The score store keeps it through ReadFromStream and
-/// WriteToStream; the mode's byte comes first and is read by the store to pick the subclass.
+/// WriteToStream; the mode's byte comes first and is read by the store to pick the subclass. The
+/// store keeps a beatmap's scores in order, the highest total first.
 /// </summary>
-internal class Score : bSerializable
+internal class Score : bSerializable, IComparable<Score>
 {
     /// <summary>
     /// The player an online score belongs to.
@@ -313,6 +314,11 @@ internal class Score : bSerializable
                 return Rankings.C;
             return Rankings.D;
         }
+    }
+
+    public int CompareTo(Score other)
+    {
+        return other.TotalScore.CompareTo(TotalScore);
     }
 
     internal bool HasReplayFile

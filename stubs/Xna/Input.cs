@@ -95,6 +95,15 @@ namespace Microsoft.Xna.Framework.Input
             form.MouseUp += (sender, e) => SetMouse(e.X, e.Y, buttons & ~e.Button, 0);
             form.MouseWheel += (sender, e) => SetMouse(e.X, e.Y, buttons, e.Delta);
             form.Deactivate += (sender, e) => { lock (sync) { keys.Clear(); buttons = MouseButtons.None; } };
+            // XNA reads the keyboard whatever has the focus. Mono raises no Deactivate for a dialog
+            // the window opens, only LostFocus: the keys held then are let go. A child control
+            // removed while it held the focus hands it back to the window, which hears the keys.
+            form.LostFocus += (sender, e) => { lock (sync) keys.Clear(); };
+            form.ControlRemoved += (sender, e) =>
+            {
+                if (e.Control.ContainsFocus)
+                    form.BeginInvoke((MethodInvoker)(() => form.Focus()));
+            };
         }
 
         private static void SetKey(System.Windows.Forms.Keys code, bool down)

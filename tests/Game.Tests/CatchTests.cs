@@ -37,6 +37,7 @@ public class CatchTests
         Assert.Equal(4, score.Count300);
         Assert.Equal(1, score.Count100);
         Assert.Equal(1, score.CountMiss);
+        Assert.False(score.Perfect);
         // The combo stands over the catcher (the 512-wide field lies 64 in from the 640-wide screen).
         Assert.Equal(catcherX + 64, comboX, 1);
     }

@@ -29,6 +29,38 @@ public class DrumTests
         Assert.Equal(2, score.MaxCombo);
     }
 
+    // Escape leaves the drum mode's song selection, by the import screen, for the menu (not for
+    // song selection again).
+    [Fact]
+    public void EscapeLeavesTheDrumModesSongSelectionForTheMenu()
+    {
+        double at = 0;
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
+        try
+        {
+            SongSelectionTests.RunSteps(new GameHost(null), 20,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () => { GameplayComponent.PlayMode2 = PlayModes.Taiko; GameHost.ChangeMode(GameMode.SelectPlay); return (at = GameHost.Time) > 0; },
+                // Escape closes what song selection has open (its search), then leaves it.
+                () =>
+                {
+                    if (GameHost.CurrentMode == GameMode.SelectPlay && GameHost.Time > at + 1000)
+                    {
+                        KeyboardHandler.OnKeyPressed.Raise(Microsoft.Xna.Framework.Input.Keys.Escape, true);
+                        at = GameHost.Time;
+                    }
+                    return GameHost.CurrentMode == GameMode.Menu;
+                });
+            Assert.Equal(GameMode.Menu, GameHost.CurrentMode);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+            GameplayComponent.PlayMode2 = PlayModes.Osu;
+        }
+    }
+
     [Fact]
     public void BothHandsOnALargeNoteScoreItTwiceAndTheWrongColourIsAMiss()
     {

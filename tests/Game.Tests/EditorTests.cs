@@ -111,11 +111,16 @@ public class EditorTests
     {
         int objects = 0;
         GameMode testPlay = GameMode.Unknown;
+        bool menuFocused = false, windowFocused = false;
         EditAlpha(
             () => { objects = Objects(); return true; },
-            // F5 plays the map from the editor; the pause menu's back row returns to it.
+            // A click on the editor's menu gives it the focus.
+            () => { menuFocused = GameHost.EditorMenu.Focus(); return true; },
+            // F5 plays the map from the editor, which takes the menu away; the window has the
+            // focus back and hears the keys: the pause menu's back row returns to the editor.
             () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); testPlay = GameHost.CurrentMode; return true; },
             () => GameplayComponent.Instance != null && Clock<int>.Read(AudioEngine.CurrentTime) > 0,
+            () => (windowFocused = GameHost.MainWindow.Focused) || Clock<int>.Read(AudioEngine.CurrentTime) > 1500,
             () =>
             {
                 foreach (Keys key in new[] { Keys.Escape, Keys.Up, Keys.Enter })
@@ -124,6 +129,22 @@ public class EditorTests
             },
             () => GameHost.CurrentMode == GameMode.Edit);
         Assert.Equal(4, objects);
+        Assert.True(menuFocused);
+        Assert.True(windowFocused);
+        Assert.Equal(GameMode.Play, testPlay);
+        Assert.Equal(GameMode.Edit, GameHost.CurrentMode);
+    }
+
+    // A test play started past the first objects (the song at 5 s, in the spinner) ends by itself
+    // 3 s after the last one and returns to the editor.
+    [Fact]
+    public void ATestPlayStartedPastObjectsEndsByItselfInTheEditor()
+    {
+        GameMode testPlay = GameMode.Unknown;
+        EditAlpha(
+            () => { AudioEngine.Pause(); AudioEngine.SeekTo(5000); return true; },
+            () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); testPlay = GameHost.CurrentMode; return true; },
+            () => GameHost.CurrentMode == GameMode.Edit);
         Assert.Equal(GameMode.Play, testPlay);
         Assert.Equal(GameMode.Edit, GameHost.CurrentMode);
     }

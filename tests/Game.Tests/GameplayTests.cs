@@ -19,6 +19,27 @@ public class GameplayTests
         Assert.True(score.Count300 >= 3);
         Assert.Equal(0, score.CountMiss);
         Assert.Equal(5, score.MaxCombo);
+        Assert.True(score.Perfect);
+    }
+
+    // Alpha's track cut to 9 s: its last circle (7000) ends less than 3 s before the track does;
+    // the song's time goes on past the track's end, and the play ends on the results.
+    [Fact]
+    public void APlayWhoseTrackEndsFirstStillEndsOnTheResults()
+    {
+        SongSelectionTests.AlphaSeconds = 9;
+        // The track of an earlier game of this process, at the same relative path, goes.
+        AudioEngine.Unload();
+        try
+        {
+            int length = 0;
+            Assert.Equal(GameMode.Rank, Play(Mods.Autoplay, () => Time() > 1000 && (length = AudioEngine.AudioLength) > 0, () => GameHost.CurrentMode != GameMode.Play));
+            Assert.Equal(9000, length);
+        }
+        finally
+        {
+            SongSelectionTests.AlphaSeconds = 20;
+        }
     }
 
     private static GameMode Play(Mods mods, params Func<bool>[] steps)

@@ -383,14 +383,22 @@ public class OnlineTests
         }
     }
 
-    // The lobby lists a match that another user made with a password; a click on it asks for
-    // the password: a wrong one is refused and the game stays in the lobby, the right one joins
-    // the match in its second slot; leaving goes back to the lobby, where the match has one player.
+    private static object DialogField(string name)
+    {
+        return GameHost.ActiveDialog.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.ActiveDialog);
+    }
+
+    // The lobby lists a match that another user made with a password (its filter set to list
+    // such matches); a click on its row asks for the password: a wrong one is refused and the game stays in the lobby, the right one
+    // joins the match in its second slot; leaving goes back to the lobby, where the match has one
+    // player.
     [Fact]
     public void TheLobbyListsAProtectedMatchAndJoinsItWithItsPassword()
     {
         int step = 0;
         var typing = new System.Collections.Generic.Queue<System.Windows.Forms.Keys>();
+        var clicks = new System.Collections.Generic.Queue<Func<bool>>();
+        float listTop = -1;
         bool down = true;
         GameMode refusedIn = GameMode.Unknown;
         int joinedSlot = -1;
@@ -398,7 +406,8 @@ public class OnlineTests
         Online("joiner", "owner", owner =>
         {
             MatchListItem item = MultiplayerLobbyComponent.Rooms.Count > 0 ? MultiplayerLobbyComponent.Rooms[0] : null;
-            Action click = () => typeof(MatchListItem).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(item, new object[] { null, EventArgs.Empty });
+            if (clicks.Count > 0)
+                return OptionsTests.Send(clicks);
             if (typing.Count > 0)
             {
                 // A key down in one poll, up in the next.
@@ -408,11 +417,16 @@ public class OnlineTests
             }
             if (step == 0)
             {
+                // The lobby's filter that lists protected matches.
+                ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh = true;
                 GameHost.ChangeMode(GameMode.Lobby);
                 Send(owner, RequestType.Osu_MatchCreate, new bMatch(osu_common.MatchTypes.Standard, osu_common.MatchScoringTypes.Score, osu_common.MatchTeamTypes.HeadToHead, osu_common.PlayModes.Osu, "owned", "pw", 4, "Alpha", BeatmapLibrary.Beatmaps[0].Hash, 11, osu_common.Mods.None, 0) { SendPassword = true });
             }
-            else if ((step == 1 || step == 3) && item != null)
-                click();
+            else if ((step == 1 || step == 3) && item != null && item.Sprites != null && item.Sprites[item.Sprites.Count - 1].isFinishedFlag)
+            {
+                listTop = ((ScrollBar)typeof(MultiplayerLobbyComponent).GetField("gameList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.RunningComponent)).Track.ViewOrigin.Y;
+                OptionsTests.Click(clicks, item.Sprites[item.Sprites.Count - 1]);
+            }
             else if ((step == 2 || step == 4) && GameHost.ActiveDialog is MatchJoinScreen)
             {
                 foreach (System.Windows.Forms.Keys key in step == 2 ? new[] { System.Windows.Forms.Keys.X } : new[] { System.Windows.Forms.Keys.P, System.Windows.Forms.Keys.W })
@@ -439,6 +453,9 @@ public class OnlineTests
             return false;
         });
 
+        ConfigManager.KoUGb2iJTXjqGbRkZxi1sN2hn6rxLyvafbMC_tN7aDCh = false;
+        // The list, shorter than its view, stands at its top.
+        Assert.Equal(0f, listTop);
         Assert.Equal(GameMode.Lobby, refusedIn);
         Assert.Equal(1, joinedSlot);
         Assert.True(left);
@@ -579,10 +596,11 @@ public class OnlineTests
         Assert.False(replayInOwnTurn);
     }
 
-    // A match from the lobby: the game creates it (a click on the lobby's create button, Enter in
-    // its dialog), another user joins it over the wire, the host chooses Bravo in song selection,
-    // starts the match, both play it (the host hits the first circle with Z, the other's score
-    // comes in its frames) and the ranking lists both scores.
+    // A match from the lobby: the game creates it (a click on the lobby's create button, a
+    // password typed in its dialog, Enter), another user joins it over the wire with the
+    // password, the host chooses Bravo in song selection, starts the match, both play it (the
+    // host hits the first circle with Z, the other's score comes in its frames) and the ranking
+    // lists both scores.
     [Fact]
     public void AMatchIsCreatedJoinedPlayedAndRanked()
     {
@@ -612,10 +630,21 @@ public class OnlineTests
                 GameHost.ChangeMode(GameMode.Lobby);
             else if (step == 1 && GameHost.Time > 1000)
                 click(712, 480);
-            else if (step == 2 || step == 3)
-                SongSelectionTests.Window(step == 2 ? "OnKeyDown" : "OnKeyUp", new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter));
+            else if (step == 2 && GameHost.ActiveDialog is MatchCreateScreen && GameHost.Time > at + 1000)
+            {
+                // The dialog's password toggle shows the password box; a click in its middle
+                // takes the typing, and Enter creates the match.
+                OptionsTests.Click(mouse, ((ToggleButton)DialogField("match_checkpass")).Items[1]);
+                at = GameHost.Time;
+            }
+            else if (step == 3 && GameHost.Time > at + 500)
+            {
+                OptionsTests.Click(mouse, ((TextBox2)DialogField("match_pass")).Sprites[0]);
+                foreach (System.Windows.Forms.Keys key in new[] { System.Windows.Forms.Keys.P, System.Windows.Forms.Keys.W, System.Windows.Forms.Keys.Enter })
+                    OptionsTests.Press(mouse, key);
+            }
             else if (step == 4 && GameHost.CurrentMode == GameMode.MatchSetup && CurrentLobby.Room != null)
-                Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, null));
+                Send(guest, RequestType.Osu_MatchJoin, new bMatchJoin(CurrentLobby.Room.matchId, "pw"));
             else if (step == 5 && CurrentLobby.Room.slotUsedCount == 2)
                 click(848, 248);
             else if (step == 6 && GameHost.CurrentMode == GameMode.SelectMulti && GameHost.Time > at + 1000)
@@ -724,7 +753,10 @@ public class OnlineTests
 
     // The online rankings list (a supporter's, set by the test itself: the server stand-in grants
     // no paid status) from the menu's D: the text typed is searched on the web stand-in, and the
-    // list holds the archive of its folder that matches, with the set id and title of its name.
+    // list holds the archive of its folder that matches, with the set id and title of its name. A
+    // click on its row opens its panel, whose first button downloads it: the downloads panel
+    // tracks it until it ends, failed (its address is a hidden string, which the stand-in does
+    // not serve).
     [Fact]
     public void TheRankingsListShowsTheSetsTheServerFindsForASearch()
     {
@@ -734,6 +766,8 @@ public class OnlineTests
         var keys = new System.Collections.Generic.Queue<Func<bool>>();
         string status = null;
         BeatmapSet[] found = null;
+        DownloadEntry download = null;
+        bool? succeeded = null;
         try
         {
             Online("searcher", "lister", other =>
@@ -750,13 +784,37 @@ public class OnlineTests
                         OptionsTests.Press(keys, (System.Windows.Forms.Keys)key);
                     status = string.Empty;
                 }
-                else if (status != null)
+                else if (status != null && (found == null || found.Length == 0))
                 {
                     object screen = GameHost.RunningComponent;
                     status = ((TextSprite)typeof(MessageListScreen).GetField("statusText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen)).Text;
                     found = ((System.Collections.Generic.List<BeatmapSet>)typeof(MessageListScreen).GetField("results", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen)).ToArray();
-                    return found.Length > 0;
+                    // A click on the found set's row, once placed, opens its panel; the download
+                    // it starts is tracked by the downloads panel.
+                    TextButton row = found.Length == 0 ? null : (TextButton)typeof(BeatmapSet).GetField("row", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(found[0]);
+                    if (row == null || !row.Buttons[0].isFinishedFlag)
+                        found = null;
+                    else
+                    {
+                        OptionsTests.Click(keys, row.Buttons[0]);
+                        found[0].huh += delegate
+                        {
+                            download = NotificationOverlay.ActiveDownloads.Find(entry => entry.Source.SetId == 77);
+                            download.OnComplete += ok => succeeded = ok;
+                        };
+                    }
                 }
+                else if (found != null && download == null)
+                {
+                    // The panel's first button, once drawn, downloads the set.
+                    var panel = (System.Collections.Generic.List<AnimatedSprite2>)typeof(NotificationOverlay).GetField("Notifications", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+                    AnimatedSprite2 button = NotificationOverlay.ActiveSet == null || panel == null ? null : panel.Find(sprite => sprite.Tag is TextButton);
+                    if (button != null && button.isFinishedFlag && button.Opacity == 1)
+                        OptionsTests.Click(keys, button);
+                }
+                // The stand-in answers 404: the download ends failed and leaves the overlay.
+                else if (download != null && !NotificationOverlay.ActiveDownloads.Contains(download))
+                    return true;
                 return false;
             });
         }
@@ -769,6 +827,8 @@ public class OnlineTests
         Assert.Equal("1 result found", status);
         Assert.Equal(77, found[0].SetId);
         Assert.Equal("Delta", found[0].Title);
+        Assert.Equal(DownloadState.Completed, download.State);
+        Assert.Equal(false, succeeded);
     }
 
     // The lines of a channel of the chat (none when it is not open).

@@ -134,16 +134,27 @@ public class OptionsTests
     }
 
     // Key bindings from the options' input tab: a click on the pause row of their list opens
-    // the prompt, and the key then pressed (P) becomes the pause key, which the configuration file
-    // holds at exit; in a play of the next start P pauses it.
+    // the prompt (Escape closes it, and the options stay), and the key then pressed (P) becomes
+    // the pause key, which the configuration file holds at exit; in a play of the next start P
+    // pauses it.
     [Fact]
     public void AKeyBoundInTheOptionsIsSavedAndUsedInPlay()
     {
         try
         {
             var input = new System.Collections.Generic.Queue<Func<bool>>();
+            GameMode afterEscape = GameMode.Unknown;
             InOptions(input,
                 () => Click(input, Messages.InputTab),
+                () => Click(input, KeyBindings.bfs[(int)osu.Input.Bindings.Pause]),
+                () =>
+                {
+                    if (!(GameHost.ActiveDialog is KeyPromptScreen))
+                        return false;
+                    Press(input, System.Windows.Forms.Keys.Escape);
+                    return true;
+                },
+                () => GameHost.ActiveDialog == null && (afterEscape = GameHost.CurrentMode) != GameMode.Unknown,
                 () => Click(input, KeyBindings.bfs[(int)osu.Input.Bindings.Pause]),
                 () =>
                 {
@@ -159,6 +170,7 @@ public class OptionsTests
                 () => GameplayTests.Time() > 500, ScoreTests.Tap(System.Windows.Forms.Keys.P),
                 () => paused = GameplayComponent.IsAudioReset);
 
+            Assert.Equal(GameMode.Options, afterEscape);
             Assert.Contains("KeyPause = P", file);
             Assert.True(paused);
         }

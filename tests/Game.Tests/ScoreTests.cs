@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -39,33 +40,41 @@ public class ScoreTests
         Environment.CurrentDirectory = SongSelectionTests.MakeFolder();
         try
         {
-            // Alpha with NoFail: the first circle is clicked, the rest is missed; closing the
-            // results popup stores the score.
+            // Alpha with NoFail, three times: the first circle is clicked (10, 70 and 130 ms late,
+            // so each play scores apart), the rest is missed; closing the results popup stores the
+            // score.
             Score played = null;
-            SongSelectionTests.RunSteps(new GameHost(null), 40,
-                () => GameHost.CurrentMode == GameMode.Menu,
-                () =>
+            var steps = new System.Collections.Generic.List<Func<bool>> { () => GameHost.CurrentMode == GameMode.Menu };
+            foreach (int late in new[] { 130, 70, 10 })
+                steps.AddRange(new Func<bool>[]
                 {
-                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
-                    ModFlags.ActiveMods = Mods.NoFail;
-                    GameHost.ChangeMode(GameMode.Play);
-                    return true;
-                },
-                () => GameplayTests.Time() > 1990,
-                () => { Mouse(true); return true; },
-                () => GameplayTests.Time() > 2100,
-                () => { Mouse(false); return true; },
-                () => GameHost.CurrentMode == GameMode.Rank,
-                () => { played = GameplayComponent.ActiveMods; return true; },
-                () => GameHost.ActiveDialog is ResultsScreen,
-                () => { KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true); return true; });
+                    () =>
+                    {
+                        BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                        ModFlags.ActiveMods = Mods.NoFail;
+                        GameHost.ChangeMode(GameMode.Play);
+                        return true;
+                    },
+                    () => GameplayTests.Time() > 2000 + late,
+                    () => { Mouse(true); return true; },
+                    () => GameplayTests.Time() > 2200,
+                    () => { Mouse(false); return true; },
+                    () => GameHost.CurrentMode == GameMode.Rank,
+                    () => { played = GameplayComponent.ActiveMods; return true; },
+                    () => GameHost.ActiveDialog is ResultsScreen,
+                    () => { KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true); return true; },
+                    () => GameHost.ActiveDialog == null,
+                });
+            SongSelectionTests.RunSteps(new GameHost(null), 90, steps.ToArray());
             Assert.Equal(1, played.Count300 + played.Count100 + played.Count50);
             Assert.Equal(3, played.CountMiss);
+            Assert.False(played.Perfect);
 
             // After a restart song selection lists it; its row opens it, and its replay plays.
             ScoreStore.scoresByBeatmap = null;
             ModFlags.ActiveMods = Mods.None;
             Score listed = null, watched = null;
+            int rows = 0, storedAfterWatching = 0;
             SongSelectionTests.RunSteps(new GameHost(null), 40,
                 () => GameHost.CurrentMode == GameMode.Menu,
                 () =>
@@ -81,6 +90,7 @@ public class ScoreTests
                     AnimatedSprite2 row = scores == null ? null : scores.Track.Sprites.Find(sprite => sprite.Tag is Score);
                     if (row == null)
                         return false;
+                    rows = scores.Track.Sprites.FindAll(sprite => sprite.Tag is Score).ConvertAll(sprite => sprite.Tag).Distinct().Count();
                     listed = (Score)row.Tag;
                     row.TriggerCompleted();
                     return true;
@@ -89,8 +99,14 @@ public class ScoreTests
                 // A click on the replay button may first skip the screen's intro.
                 () => { Field(typeof(GameplayScreen), "continueButton").TriggerCompleted(); return GameHost.CurrentMode == GameMode.Play; },
                 () => GameHost.CurrentMode == GameMode.Rank,
-                () => { watched = GameplayComponent.ActiveMods; return true; });
+                () => { watched = GameplayComponent.ActiveMods; return true; },
+                // Watching a stored play stores nothing.
+                () => GameHost.Time > 0 && (storedAfterWatching = ScoreStore.GetScoresForMode(listed.BeatmapHash, PlayModes.Osu).Count) > 0);
+            Assert.Equal(3, rows);
+            Assert.Equal(3, storedAfterWatching);
             Assert.Equal(Mods.NoFail, listed.EnabledMods);
+            Assert.False(listed.Perfect);
+            // The best of the three is listed first.
             Assert.Equal(played.TotalScore, listed.TotalScore);
             // The press is read again at the frame its time comes, which may grade it apart.
             Assert.Equal(1, watched.Count300 + watched.Count100 + watched.Count50);

@@ -161,11 +161,14 @@ public class SongSelectionTests
         return stream.ToArray();
     }
 
+    // The length of Alpha's track in seconds.
+    internal static int AlphaSeconds = 20;
+
     internal static void WriteMap(string folder, string title, string version, int set)
     {
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, Chart), Map(title, version, set));
-        File.WriteAllBytes(Path.Combine(folder, "audio.wav"), Wav(20));
+        File.WriteAllBytes(Path.Combine(folder, "audio.wav"), Wav(AlphaSeconds));
         // The sample of Alpha's storyboard.
         File.WriteAllBytes(Path.Combine(folder, "drum.wav"), Wav(1));
     }
