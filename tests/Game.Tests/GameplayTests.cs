@@ -28,7 +28,8 @@ public class GameplayTests
     public void APlayWhoseTrackEndsFirstStillEndsOnTheResults()
     {
         SongSelectionTests.AlphaSeconds = 9;
-        // The track of an earlier game of this process, at the same relative path, goes.
+        // A game of this process keeps a loaded track of the same relative path: the track goes
+        // before and after.
         AudioEngine.Unload();
         try
         {
@@ -39,6 +40,7 @@ public class GameplayTests
         finally
         {
             SongSelectionTests.AlphaSeconds = 20;
+            AudioEngine.Unload();
         }
     }
 

@@ -768,6 +768,7 @@ public class OnlineTests
         BeatmapSet[] found = null;
         DownloadEntry download = null;
         bool? succeeded = null;
+        int ended = 0;
         try
         {
             Online("searcher", "lister", other =>
@@ -812,9 +813,10 @@ public class OnlineTests
                     if (button != null && button.isFinishedFlag && button.Opacity == 1)
                         OptionsTests.Click(keys, button);
                 }
-                // The stand-in answers 404: the download ends failed and leaves the overlay.
+                // The stand-in answers 404: the download ends failed and leaves the overlay; its
+                // row fades out.
                 else if (download != null && !NotificationOverlay.ActiveDownloads.Contains(download))
-                    return true;
+                    return (ended = ended > 0 ? ended : GameHost.Time) + 4000 < GameHost.Time;
                 return false;
             });
         }
