@@ -389,9 +389,9 @@ public class OnlineTests
     }
 
     // The lobby lists a match that another user made with a password (its filter set to list
-    // such matches); a click on its row asks for the password: a wrong one is refused and the game stays in the lobby, the right one
-    // joins the match in its second slot; leaving goes back to the lobby, where the match has one
-    // player.
+    // such matches); a click on its row asks for the password: a wrong one is refused and the
+    // game stays in the lobby, the right one joins the match in its second slot; leaving goes back
+    // to the lobby, where the match has one player.
     [Fact]
     public void TheLobbyListsAProtectedMatchAndJoinsItWithItsPassword()
     {
@@ -785,7 +785,7 @@ public class OnlineTests
                         OptionsTests.Press(keys, (System.Windows.Forms.Keys)key);
                     status = string.Empty;
                 }
-                else if (status != null && (found == null || found.Length == 0))
+                else if (status != null && found == null)
                 {
                     object screen = GameHost.RunningComponent;
                     status = ((TextSprite)typeof(MessageListScreen).GetField("statusText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen)).Text;
