@@ -50,6 +50,13 @@ internal static class AudioEngine
     /// goes on past the track's length by the game's clock.
     /// </summary>
     private static int endedAt = -1;
+
+    /// <summary>
+    /// In play, how long before the track starts the song's time still is (a chart's lead-in), in
+    /// milliseconds; it counts down by the game's clock from leadInTick, -1 while it waits.
+    /// </summary>
+    private static double leadIn;
+    private static int leadInTick = -1;
     private static int lastTime;
     private static int lastBeatIndex;
     private static int musicFade = 100;
@@ -248,14 +255,19 @@ internal static class AudioEngine
         long bytes = Bass.BASS_ChannelGetPosition(stream);
         position = bytes < 0 ? 0 : Bass.BASS_ChannelBytes2Seconds(stream, bytes) * 1000;
         if (GameHost.CurrentMode != GameMode.Play)
+        {
             endedAt = -1;
+            ClearLeadIn();
+        }
         else if (endedAt >= 0)
             position += (GameHost.Time - endedAt) * PlaybackRate / 100d;
+        if (leadIn > 0)
+            position = -leadIn;
     }
 
     internal static TransportState PlaybackStatus
     {
-        get { return IsPlaying(stream) ? TransportState.Playing : TransportState.Stopped; }
+        get { return IsPlaying(stream) || leadInTick >= 0 ? TransportState.Playing : TransportState.Stopped; }
     }
 
     /// <summary>
@@ -391,15 +403,19 @@ internal static class AudioEngine
         TagArtist = string.Empty;
         wasPlaying = false;
         endedAt = -1;
+        ClearLeadIn();
         lastTime = 0;
     }
 
     internal static void Play()
     {
         heldByUser = false;
-        if (stream == 0 || IsPlaying(stream))
+        if (stream == 0 || IsPlaying(stream) || leadInTick >= 0)
             return;
-        Bass.BASS_ChannelPlay(stream, false);
+        if (leadIn > 0)
+            leadInTick = GameHost.Time;
+        else
+            Bass.BASS_ChannelPlay(stream, false);
         PlaybackStarted?.Invoke();
     }
 
@@ -411,7 +427,10 @@ internal static class AudioEngine
     internal static void Pause(int channel)
     {
         if (channel == stream)
+        {
             heldByUser = true;
+            leadInTick = -1;
+        }
         if (IsPlaying(channel))
             Bass.BASS_ChannelPause(channel);
         RefreshPosition();
@@ -422,7 +441,7 @@ internal static class AudioEngine
     /// </summary>
     internal static bool TogglePause()
     {
-        if (IsPlaying(stream))
+        if (!IsPaused)
         {
             Pause();
             return true;
@@ -442,6 +461,7 @@ internal static class AudioEngine
         Bass.BASS_ChannelStop(stream);
         Bass.BASS_ChannelSetPosition(stream, 0);
         endedAt = -1;
+        ClearLeadIn();
         RefreshPosition();
         GameEvents.OnPlaybackStopped();
     }
@@ -473,9 +493,30 @@ internal static class AudioEngine
             Play();
     }
 
+    /// <summary>
+    /// Puts the track at its start; in play at the time a resumed play starts from, or at minus
+    /// the chart's lead-in, from which the song's time runs up to 0 before the track plays.
+    /// </summary>
     internal static void ResetPosition()
     {
-        SeekTo(0);
+        bool play = GameHost.CurrentMode == GameMode.Play;
+        SeekTo(play && GameHost.IsResuming ? GameHost.ResumeTime : 0);
+        if (!play || GameHost.IsResuming || CurrentTrack == null || CurrentTrack.AudioLeadIn <= 0)
+            return;
+        if (IsPlaying(stream))
+        {
+            Bass.BASS_ChannelPause(stream);
+            leadInTick = GameHost.Time;
+        }
+        leadIn = CurrentTrack.AudioLeadIn;
+        RefreshPosition();
+        YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
+    }
+
+    private static void ClearLeadIn()
+    {
+        leadIn = 0;
+        leadInTick = -1;
     }
 
     /// <summary>
@@ -488,6 +529,10 @@ internal static class AudioEngine
         double seconds = Math.Max(0, Math.Min(AudioLength, time - AudioOffset)) / 1000;
         Bass.BASS_ChannelSetPosition(stream, Bass.BASS_ChannelSeconds2Bytes(stream, seconds));
         endedAt = -1;
+        // A seek during a lead-in that counts (a skip) starts the track there.
+        if (leadInTick >= 0)
+            Bass.BASS_ChannelPlay(stream, false);
+        ClearLeadIn();
         RefreshPosition();
         YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
     }
@@ -907,6 +952,13 @@ internal static class AudioEngine
     internal static void Update()
     {
         Bass.BASS_SetVolume(MasterVolume / 100f);
+        if (leadInTick >= 0)
+        {
+            leadIn -= (GameHost.Time - leadInTick) * PlaybackRate / 100d;
+            leadInTick = GameHost.Time;
+            if (leadIn <= 0)
+                SeekTo(0);
+        }
         bool playing = IsPlaying(stream);
         RefreshPosition();
         if (wasPlaying && !playing && !heldByUser && stream != 0 && position >= AudioLength - 1)

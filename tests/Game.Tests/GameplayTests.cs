@@ -9,7 +9,19 @@ public class GameplayTests
     [Fact]
     public void AutoplayHitsEveryObjectAndTheResultsShowTheScore()
     {
-        GameMode end = Play(Mods.Autoplay, () => GameHost.CurrentMode != GameMode.Play);
+        // With a lead-in of 3 s the song's time starts at -3000 and runs up to the track.
+        SongSelectionTests.AlphaLeadIn = 3000;
+        int start = 0;
+        GameMode end;
+        try
+        {
+            end = Play(Mods.Autoplay, () => AudioEngine.PlaybackStatus == TransportState.Playing && (start = Time()) < 1, () => GameHost.CurrentMode != GameMode.Play);
+        }
+        finally
+        {
+            SongSelectionTests.AlphaLeadIn = 0;
+        }
+        Assert.InRange(start, -3000, -2500);
 
         // Two circles, a slider (its head and end) and a spinner, all hit; how many turns the
         // spinner gets (its grade) follows the frame rate.

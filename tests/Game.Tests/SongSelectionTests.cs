@@ -164,6 +164,9 @@ public class SongSelectionTests
     // The length of Alpha's track in seconds.
     internal static int AlphaSeconds = 20;
 
+    // Alpha's lead-in in milliseconds.
+    internal static int AlphaLeadIn;
+
     internal static void WriteMap(string folder, string title, string version, int set)
     {
         Directory.CreateDirectory(folder);
@@ -189,7 +192,7 @@ public class SongSelectionTests
     {
         string objects = title == "Charlie" ? "256,192,2000,1,4\n256,192,2500,1,6\n256,192,3000,1,0\n256,192,3500,1,8\n"
             : "256,192,2000,1,0\n100,100,3000,2,0,L|200:100,1,70\n256,192,4000,12,0,6000\n400,300,7000,5,0\n";
-        return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: " + (title == "Charlie" ? 1 : 0) + "\n\n[Metadata]\n" +
+        return "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nAudioLeadIn: " + (title == "Alpha" ? AlphaLeadIn : 0) + "\nMode: " + (title == "Charlie" ? 1 : 0) + "\n\n[Metadata]\n" +
             "Title:" + title + "\nArtist:Tester\nCreator:me\nVersion:" + version + "\nBeatmapSetID:" + set + "\n\n[Difficulty]\n" +
             "HPDrainRate:5\nCircleSize:4\nOverallDifficulty:" + (Array.IndexOf(new[] { "Easy", "Normal", "Hard", "Insane" }, version) * 2 + 2) + "\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n" +
             (title == "Bravo" ? Storyboard : title == "Alpha" ? "[Events]\nSample,2500,3,\"drum.wav\",80\n\n" : "") + "[TimingPoints]\n1000,500,4,1,0,100,1,0\n\n[HitObjects]\n" + objects;
