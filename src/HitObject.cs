@@ -252,17 +252,15 @@ internal abstract class HitObject : IComparable<HitObject>
     }
 
     /// <summary>
-    /// The combo the object adds when played through: one for a circle or spinner, one per tick,
-    /// repeat and end for a slider.
+    /// The combo the object adds when played through: one for a circle or spinner; for a slider
+    /// one for its head and one per tick, repeat and end.
     /// </summary>
     internal virtual int ComboValue
     {
         get
         {
             SliderObject slider = this as SliderObject;
-            if (slider != null && slider.TickTimes.Count > 0)
-                return slider.TickTimes.Count;
-            return 1;
+            return slider == null ? 1 : slider.TickTimes.Count + 1;
         }
     }
 

@@ -43,7 +43,7 @@ internal class ModeBaseB : GameplayObject
     {
         MaxCombo = 0;
         foreach (HitObject hitObject in Beatmap.HitObjects)
-            MaxCombo += hitObject is SliderObject ? ((SliderObject)hitObject).TickTimes.Count + 1 : 1;
+            MaxCombo += hitObject.ComboValue;
         base.ApplyStartOffset();
     }
 

@@ -141,15 +141,18 @@ public class EditorTests
     public void ATestPlayStartedPastObjectsEndsByItselfInTheEditor()
     {
         GameMode testPlay = GameMode.Unknown;
-        int start = 0;
+        int start = 0, combo = 0;
         EditAlpha(
             () => { AudioEngine.Pause(); AudioEngine.SeekTo(5000); return true; },
             () => { KeyboardHandler.OnKeyPressed.Raise(Keys.F5, true); testPlay = GameHost.CurrentMode; return true; },
-            () => GameHost.CurrentMode == GameMode.Play && AudioEngine.PlaybackStatus == TransportState.Playing && (start = GameplayTests.Time()) > -1,
+            () => GameHost.CurrentMode == GameMode.Play && AudioEngine.PlaybackStatus == TransportState.Playing && (start = GameplayTests.Time()) > -1
+                && (combo = GameplayComponent.Instance.Health.ComboCounter.TargetCount) > -1,
             () => GameHost.CurrentMode == GameMode.Edit);
         Assert.Equal(GameMode.Play, testPlay);
         // The play's track starts at the editor's time.
         Assert.InRange(start, 5000, 5500);
+        // The objects passed over count as played: the first circle and the slider's head and end.
+        Assert.Equal(3, combo);
         Assert.Equal(GameMode.Edit, GameHost.CurrentMode);
     }
 
