@@ -255,10 +255,7 @@ internal static class AudioEngine
         long bytes = Bass.BASS_ChannelGetPosition(stream);
         position = bytes < 0 ? 0 : Bass.BASS_ChannelBytes2Seconds(stream, bytes) * 1000;
         if (GameHost.CurrentMode != GameMode.Play)
-        {
-            endedAt = -1;
-            ClearLeadIn();
-        }
+            ClearSongTime();
         else if (endedAt >= 0)
             position += (GameHost.Time - endedAt) * PlaybackRate / 100d;
         if (leadIn > 0)
@@ -402,8 +399,7 @@ internal static class AudioEngine
         TagTitle = string.Empty;
         TagArtist = string.Empty;
         wasPlaying = false;
-        endedAt = -1;
-        ClearLeadIn();
+        ClearSongTime();
         lastTime = 0;
     }
 
@@ -460,8 +456,7 @@ internal static class AudioEngine
             return;
         Bass.BASS_ChannelStop(stream);
         Bass.BASS_ChannelSetPosition(stream, 0);
-        endedAt = -1;
-        ClearLeadIn();
+        ClearSongTime();
         RefreshPosition();
         GameEvents.OnPlaybackStopped();
     }
@@ -513,8 +508,12 @@ internal static class AudioEngine
         YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
     }
 
-    private static void ClearLeadIn()
+    /// <summary>
+    /// Back to the track's own time: no lead-in before it, no time past its end.
+    /// </summary>
+    private static void ClearSongTime()
     {
+        endedAt = -1;
         leadIn = 0;
         leadInTick = -1;
     }
@@ -528,11 +527,10 @@ internal static class AudioEngine
             return;
         double seconds = Math.Max(0, Math.Min(AudioLength, time - AudioOffset)) / 1000;
         Bass.BASS_ChannelSetPosition(stream, Bass.BASS_ChannelSeconds2Bytes(stream, seconds));
-        endedAt = -1;
         // A seek during a lead-in that counts (a skip) starts the track there.
         if (leadInTick >= 0)
             Bass.BASS_ChannelPlay(stream, false);
-        ClearLeadIn();
+        ClearSongTime();
         RefreshPosition();
         YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
     }
