@@ -30,6 +30,7 @@ internal class AiModLoader : IDisposable
     {
         // Domains from an earlier scan are unloaded before any new ones are created.
         UnloadAll();
+        Rulesets.Clear();
 
         // Plugin assemblies are opened here only to read their attributes. Unloading this domain
         // at the end keeps them out of the current domain.
@@ -43,7 +44,7 @@ internal class AiModLoader : IDisposable
                 ApplicationName = "osu!aireverb Plugin Loader"
             });
 
-        if (Directory.Exists(AiModRulesetDomainFactory.PluginBasePath))
+        if (Directory.Exists(AiModRulesetDomainFactory.GamemodesFolder))
         {
             foreach (var plugin in Directory.GetFiles(AiModRulesetDomainFactory.GamemodesFolder, "AiMod*.dll"))
             {
