@@ -257,7 +257,7 @@ internal partial class AiModSettingsForm : BaseForm
         BaseForm.EndControlUpdate(pointList);
         RefreshControls(false);
 
-        if (pointList.Items.Count > 0)
+        if (pointList.SelectedIndices.Count > 0)
             EnsureItemVisible(pointList.SelectedIndices[0]);
 
         // Only the first tab present in this order sets focus; each branch returns.
@@ -331,10 +331,10 @@ internal partial class AiModSettingsForm : BaseForm
     /// </summary>
     private void RefreshSelectedRows()
     {
-        isUpdating = true;
-
         if (pointList.SelectedIndices.Count == 0)
             return;
+
+        isUpdating = true;
 
         var index = ColorMath.Blend(System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Control),
             System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Window), .5f);
