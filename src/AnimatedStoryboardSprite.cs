@@ -150,6 +150,7 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             {
                 FrameDelay = FrameDelay,
                 frameCount = frameCount,
+                framePaths = framePaths,
                 zoomSpriteToWidescreen = zoomSpriteToWidescreen,
                 Layer = Layer,
                 Persistent = Persistent
