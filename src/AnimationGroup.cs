@@ -76,7 +76,7 @@ class AnimationGroup : IDisposable
         if (IsActive && !justActivated)
         {
             DeactivateItems();
-            Changed(this, EventArgs.Empty);
+            if (Changed != null) Changed(this, EventArgs.Empty);
         }
         justActivated = false;
     }
