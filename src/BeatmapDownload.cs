@@ -9,6 +9,8 @@ internal class BeatmapDownload : DownloadEntry
 
     TorrentItem progress_Download;
 
+    Action retryRequest;
+
     /// <summary>
     /// The expected length follows the chosen variant, using the no-video size only when noVideo is
     /// set.
@@ -32,10 +34,14 @@ internal class BeatmapDownload : DownloadEntry
         DisplayName = displayName;
         State = DownloadState.Downloading;
 
-        BeatmapTools.RequestBeatmapDownload(downloadId, noVideo, new MagnetHandler(delegate (BeatmapTorrent torrent)
-            {
-                TorrentService.FinishTorrentImport(torrent, new KeyResultCallback(GotUploadResponse));
-            }));
+        retryRequest = delegate
+        {
+            BeatmapTools.RequestBeatmapDownload(downloadId, noVideo, new MagnetHandler(delegate (BeatmapTorrent torrent)
+                {
+                    TorrentService.FinishTorrentImport(torrent, new KeyResultCallback(GotUploadResponse));
+                }));
+        };
+        retryRequest();
     }
 
     public BeatmapDownload(string url, bool localOnly)
@@ -44,10 +50,12 @@ internal class BeatmapDownload : DownloadEntry
         State = DownloadState.Downloading;
         if (localOnly)
         {
-            TorrentService.QueueTorrentImport(url, new KeyResultCallback(GotUploadResponse));
+            retryRequest = delegate { TorrentService.QueueTorrentImport(url, new KeyResultCallback(GotUploadResponse)); };
+            retryRequest();
         }
         else
         {
+            retryRequest = delegate { GotUploadResponse(true, url); };
             // Without a scheduler yet, the lookup is deferred to the startup hook instead of
             // running now.
             if (TorrentService.HasScheduler)
@@ -119,7 +127,8 @@ internal class BeatmapDownload : DownloadEntry
             ScoreListComponent _banner = new ScoreListComponent("The Update Request Failed! Server could not be contacted or returned an erroneous response. Retry?", true);
             _banner.AddButton("Retry", Color.OrangeRed, delegate (object sender, EventArgs b)
             {
-                RequestError(false);
+                updateManager.Refreshed -= Update_DownloadListener;
+                retryRequest();
             });
             _banner.AddButton("Dismiss", Color.YellowGreen, delegate (object sender, EventArgs b)
             {
