@@ -195,7 +195,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
 
     internal void Undo()
     {
-        if (this.selectedItems.Count <= 0)
+        if (this.selectedItems.Count <= 0 || ConfigManager.UndoDisabled)
         {
             return;
         }
