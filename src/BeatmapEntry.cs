@@ -1183,12 +1183,21 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
                     return;
 
                 // A failed lock only shows a notification, and the hashes are still compared.
-                if (!MapPackage.AcquireLock(100, false))
+                bool locked = MapPackage.AcquireLock(100, false);
+                if (!locked)
                 {
                     NotificationManager.ShowErrorNotification("Beatmap static vars update lock failure!");
                 }
 
-                NeedsUpdate = !MonoTorrent.Common.Toolbox.ByteMatch(MapPackage.hash_body, bodyHash) || !MonoTorrent.Common.Toolbox.ByteMatch(MapPackage.hash_meta, metaHash);
+                try
+                {
+                    NeedsUpdate = !MonoTorrent.Common.Toolbox.ByteMatch(MapPackage.hash_body, bodyHash) || !MonoTorrent.Common.Toolbox.ByteMatch(MapPackage.hash_meta, metaHash);
+                }
+                finally
+                {
+                    if (locked)
+                        MapPackage.Unlock();
+                }
 
                 callback(bodyHash, metaHash);
             });
