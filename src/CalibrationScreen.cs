@@ -135,6 +135,7 @@ class CalibrationScreen : DrawableGameComponent
             if (NotificationOverlay.AddTracked(m))
             {
                 m.OnComplete += new ResultHandler(StarskyMurders);
+                BeatmapLibrary.Updated += BeatmapLibrary_Updated;
                 NotificationManager.ShowMessage("Downloading beatmap (required)...", 4000);
             }
         }
