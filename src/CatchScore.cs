@@ -55,12 +55,12 @@ internal class CatchScore : Score
                 return ModFlags.ContainsFlag(EnabledMods, Mods.Hidden) || ModFlags.ContainsFlag(EnabledMods, Mods.Flashlight) ? Rankings.XH : Rankings.X;
 
             // The limits are strict, so exactly 0.98 ranks A and exactly 0.94 ranks B.
-            if (acc > 0.98)
+            if (acc > 0.98f)
                 return ModFlags.ContainsFlag(EnabledMods, Mods.Hidden) || ModFlags.ContainsFlag(EnabledMods, Mods.Flashlight) ? Rankings.SH : Rankings.S;
 
             if (acc > 0.94) return Rankings.A;
             if (acc > 0.9) return Rankings.B;
-            if (acc > 0.85) return Rankings.C;
+            if (acc > 0.85f) return Rankings.C;
             return Rankings.D;
         }
     }

@@ -41,4 +41,15 @@ public class CatchTests
         // The combo stands over the catcher (the 512-wide field lies 64 in from the 640-wide screen).
         Assert.Equal(catcherX + 64, comboX, 1);
     }
+
+    // A passed catching play's rank by its caught share, each limit strict: exactly 98% is an A
+    // and exactly 85% a D.
+    [Fact]
+    public void ACatchingPlaysRankTakesItsLimitsStrictly()
+    {
+        Func<int, Rankings> rank = caught => new CatchScore { Count300 = caught, CountMiss = 100 - caught }.Rank;
+        Assert.Equal(Rankings.S, rank(99));
+        Assert.Equal(Rankings.A, rank(98));
+        Assert.Equal(Rankings.D, rank(85));
+    }
 }
