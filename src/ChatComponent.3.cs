@@ -452,7 +452,7 @@ internal partial class ChatComponent : GameComponent
         // For "hi pe" with the caret at 5, start becomes 3 and end 5, so the prefix is "pe".
         int start = text.LastIndexOf(' ', cursor - 1);
         int end = text.IndexOf(' ', cursor - 1);
-        end = end == -1 ? text.Length : end - 1;
+        end = end == -1 ? text.Length : end;
         start = start == -1 ? 0 : start + 1;
         if (end < start)
             end = start;
