@@ -373,7 +373,7 @@ internal partial class ChatComponent : GameComponent
                 int count = 0;
                 int userRow = 0;
                 int otherUsers = 0;
-                column = userCount;
+                column = 0;
                 string filter = Clock.Text.ToLower();
                 List<UserPanel> processBatch = new List<UserPanel>();
 
