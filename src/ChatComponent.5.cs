@@ -449,7 +449,7 @@ internal partial class ChatComponent : GameComponent
             if (linkType != null && ((int)Clock<Permissions>.Read(BanchoClient.UserPermissions) & 4) > 0)
                 if (linkType == "MODE_REGULAR")
                 {
-                    NotificationOverlay.ShowLinkWithHandler(LinkId.Set, int.Parse(matched.Groups[2].Value), null, command.OnOpen);
+                    NotificationOverlay.ShowLinkWithHandler(LinkId.Set, int.Parse(matched.Groups[1].Value), null, command.OnOpen);
                     return;
                 }
                 else if (linkType == "MODE_TAIKO")
