@@ -232,8 +232,9 @@ internal partial class ChatComponent : GameComponent
                 }
                 while (length > 0 && size.X + prefixSize.X > GameHost.WindowWidth);
 
-                // This block sits inside the wrap loop, so it runs once for each wrapped line.
-                if (this.Message.isprivate && !this.IsSystemSender)
+                // This block sits inside the wrap loop, so it is limited to the first line, when
+                // text still holds the whole message.
+                if (firstLine && this.Message.isprivate && !this.IsSystemSender)
                 {
                     if (!ChatComponent.InMultiplayerRoom)
                         NotificationManager.ShowNotification(Module1.rx<string>(613491009) + sender + Module1.sa<string>(-1671961013), Microsoft.Xna.Framework.Graphics.Color.DarkOrchid, 6000);
