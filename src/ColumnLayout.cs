@@ -278,8 +278,8 @@ static class ColumnLayout
                 case 8:
                     SpecialColumnState = 1;
                     int startIndex = 0;
-                    // Key sprite names are the same whichever side holds the special column:
-                    // tertiary at 0, then alternating from 1.
+                    // Key sprite names start as tertiary at 0, then alternating from 1. They shift
+                    // left by one below when the special column is last.
                     ColumnKeySpriteNames[0] = details.secondaryLabel + details.tertiaryLabel;
                     for (int i = 1; i < 8; i++)
                     {
@@ -309,6 +309,8 @@ static class ColumnLayout
                       SpecialColumnIndex = 7;
                       ColumnKeys[7] = KeyBindings.GetKey(Bindings.KeySpecial);
                       ColumnSpriteNames[7] = details.primaryLabel + details.tertiaryLabel;
+                      Array.Copy(ColumnKeySpriteNames, 1, ColumnKeySpriteNames, 0, 7);
+                      ColumnKeySpriteNames[7] = details.secondaryLabel + details.tertiaryLabel;
                       for (int i = 0; i < 7; i++)
                       {
                         if (i % 2 == 1)
