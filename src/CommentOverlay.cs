@@ -240,8 +240,8 @@ internal class CommentOverlay : DrawableGameComponent
         osu_common.Libraries.NetLib.FormNetRequest formNetRequest = new osu_common.Libraries.NetLib.FormNetRequest(AppConstants.RootDirectory + "Comments/send");
         formNetRequest.AddField("u", ConfigManager.Username);
         formNetRequest.AddField("h", ConfigManager.PasswordHash);
-        formNetRequest.AddField("s", BeatmapLibrary.SelectedBeatmapEntry.BeatmapId.ToString());
-        formNetRequest.AddField("b", BeatmapLibrary.SelectedBeatmapEntry.BeatmapSetId.ToString());
+        formNetRequest.AddField("s", BeatmapLibrary.SelectedBeatmapEntry.BeatmapSetId.ToString());
+        formNetRequest.AddField("b", BeatmapLibrary.SelectedBeatmapEntry.BeatmapId.ToString());
         formNetRequest.AddField("m", InputState.CurrentScore.EnabledMods.ToString(GameHost.Culture));
         formNetRequest.AddField("t", ((int)InputState.CurrentScore.PlayMode).ToString(GameHost.Culture));
         formNetRequest.AddField("a", "sjasayaaa");
@@ -384,8 +384,9 @@ internal class CommentOverlay : DrawableGameComponent
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnInputFocused(TextBox2 sender, bool focused)
     {
-        // The placeholder shown after a send or after the re-enable timeout is cleared on focus.
-        if (sender.Text == "Insert comment here...")
+        // The placeholder shown after a send, after the re-enable timeout or for empty input is
+        // cleared on focus.
+        if (sender.Text == "Insert comment here..." || sender.Text == DefaultInputText)
         {
             sender.Text = string.Empty;
         }
@@ -528,7 +529,7 @@ internal class CommentOverlay : DrawableGameComponent
         {
             text.transformations.Add(new Transformation(TransformationType.Fade, 0f, 1f, comment.Time, comment.Time + 200));
             text.transformations.Add(new Transformation(TransformationType.Scale, 1.8f, 1f, comment.Time, comment.Time + 200, FadeDirection.In));
-            text.transformations.Add(new Transformation(TransformationType.Fade, 1f, 1f, comment.Time + num, comment.Time + num + 100));
+            text.transformations.Add(new Transformation(TransformationType.Fade, 1f, 0f, comment.Time + num, comment.Time + num + 100));
         }
         commentSprites.Add(text);
         spriteManager.AddSprite(text);

@@ -17,7 +17,7 @@ using System.Threading;
 /// - GET web/maps/{file name}: a file of that name in the folder.
 /// - POST web/submit: a score, as form fields; kept, answered "ok".
 /// - POST Comments/send: with a "mybo" field, a comment (fields b beatmap id, target, c time,
-///   mybo text, u user); without, the comments of beatmap s, a line each, "time\ttarget\tuser\ttext".
+///   mybo text, u user); without, the comments of beatmap b, a line each, "time\ttarget\tuser\ttext".
 /// - GET web/marked-sets, web/replay-request: answered empty (nothing marked, nothing to say).
 /// - GET pages/...: the pages the game opens in a browser, a line of text each.
 /// Anything else (avatars, package and torrent downloads) is 404, which the game handles as
@@ -121,7 +121,7 @@ internal class WebServer
                 CommentsOf(form["b"]).Add(string.Join("\t", form["c"], form["target"], form["u"], text.Replace('\t', ' ').Replace('\n', ' ')));
                 return "ok";
             }
-            return string.Join("\n", CommentsOf(form["s"]));
+            return string.Join("\n", CommentsOf(form["b"]));
         }
     }
 
