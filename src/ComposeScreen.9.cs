@@ -257,7 +257,9 @@ internal partial class ComposeScreen : ScreenBase
         }
         ComboLabels[0].Texture = SkinManager.LoadTexture(Module1.rw<string>(-476071530));
         Scoreboard.hasAnimations = true;
+        Scoreboard.Reset -= OnScoreboardCleared;
         Scoreboard.Reset += new EventHandler(OnScoreboardCleared);
+        Scoreboard.Updated -= OnScoreboardChanged;
         Scoreboard.Updated += new EventHandler(OnScoreboardChanged);
         Scoreboard.FadeTo(1f / 255f, 0, FadeDirection.None);
         cursorSnapper.DisposeItems();
