@@ -352,7 +352,7 @@ internal abstract class GameplayObject : IDisposable
     {
         GameplayComponent.IsPaused = ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax);
         GameplayComponent.IsAutopilotEnabled = ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Relax2);
-        SpeedScale = BeatmapLibrary.SelectedBeatmapEntry.DisplayDifficulty * ModFlags.GetScoreMultiplier(Score.EnabledMods);
+        SpeedScale = BeatmapLibrary.SelectedBeatmapEntry.DisplayDifficulty * ModFlags.GetScoreMultiplier(GameplayComponent.ActiveMods.EnabledMods);
 
         // Two retries are granted only with Easy and without SuddenDeath.
         if (!ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.SuddenDeath) && ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Easy))
