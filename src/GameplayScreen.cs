@@ -876,6 +876,7 @@ internal class GameplayScreen : DrawableGameComponent
 		if (retryPending)
 		{
 			currentScore.Submitted -= OnRetryTimeout;
+			currentScore.Submitted -= OnExportSubmitted;
 		}
 		currentScore.ClearReplayData();
 		// Clearing ActiveMods after leaving means the next results screen cannot pick up this
