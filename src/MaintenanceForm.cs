@@ -36,6 +36,11 @@ public class MaintenanceForm : BaseForm {
 	private void Worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 	{
 
+		if (e.Error != null) {
+			MessageBox.Show(this, e.Error.Message);
+			this.DialogResult = DialogResult.Abort;
+		}
+
 		Close();
 
 	}
