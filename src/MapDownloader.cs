@@ -179,7 +179,7 @@ internal class MapDownloader : DrawableGameComponent
 
         int newDirSize = 0;
 
-        webFileInfo.ForEach(i => newDirSize += i.Offset);
+        webFileInfo.ForEach(i => newDirSize += i.Length);
 
         MapPackage.Pad(beatmap.Folder, webFileInfo, expectedCrc, (long)(expectedCrc + newDirSize));
 
