@@ -176,6 +176,7 @@ class MatchScoreOverlay : DrawableGameComponent
         Sprites.AddSprite(scorebarLeft);
         Sprites.AddSprite(scorebarRight);
 
+        playMode = GameplayComponent.PlayMode2;
         _InitSlideoutSprites();
 
         _ScoreSetLeft = _CreateScoreSet(SlotTeams.Blue);
@@ -187,7 +188,6 @@ class MatchScoreOverlay : DrawableGameComponent
 
         base.Initialize();
 
-        playMode = GameplayComponent.PlayMode2;
         GameHost.LoadComplete();
     }
 
