@@ -223,7 +223,10 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			return;
 		}
 		lobbyJoined = true;
-		Rooms.Clear();
+		lock (Rooms)
+		{
+			Rooms.Clear();
+		}
 		MatchState = MultiplayerState.Idle;
 		BanchoClient.SendRequest(RequestType.Osu_LobbyJoin, null);
 		ChatComponent.AddChannel(ChatComponent.GetOrCreateChannel(Module1.rx<string>(-287149491), false, true));
@@ -237,7 +240,10 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 			return;
 		}
 		lobbyJoined = false;
-		Rooms.Clear();
+		lock (Rooms)
+		{
+			Rooms.Clear();
+		}
 		BanchoClient.SendRequest(RequestType.Osu_LobbyPart, null);
 		// The channel is closed and the state reset only when no match is pending or active.
 		// Otherwise the match state survives leaving the lobby.
@@ -269,7 +275,10 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		this.spriteManager.Dispose();
 		this.filterSpriteManager.Dispose();
 		this.gameList.Dispose();
-		Rooms.Clear();
+		lock (Rooms)
+		{
+			Rooms.Clear();
+		}
 		this.searchBox.Dispose();
 		BanchoClient.Users.ForEach(user => user.IsLoaded = false);
 		base.Dispose(disposing);
