@@ -520,12 +520,12 @@ internal class ResultsScreen : ScoreListComponent
                         // Rating and pp below are parsed as long.
                         long current = int.Parse(currentFields["score"]);
                         long previous = int.Parse(currentFields["last-score"]);
-                        // difference is previous minus current here, so it is positive when the
-                        // new score is lower.
-                        long difference = previous - current;
+                        // difference is current minus previous here, so it is positive when the
+                        // new score is higher.
+                        long difference = current - previous;
                         // This branch covers no previous score and an unchanged score. difference
                         // is non-zero here only when previous is 0. For example, previous 0 and
-                        // current 500000 gives difference -500000, which triggers the highlight
+                        // current 500000 gives difference 500000, which triggers the highlight
                         // background and the last constructor flag.
                         if (previous == 0L || difference == 0L)
                         {
@@ -542,7 +542,7 @@ internal class ResultsScreen : ScoreListComponent
                         }
                         else if (current < previous)
                         {
-                            label = new TextSprite(string.Format("{0:#,###,##0}" + ((difference != 0L) ? " ({1}{2:#,###,##0})" : ""), current, (difference > 0L) ? "+" : "", previous - current), 11f, new Vector2((float)columnX, (float)rowY), new Vector2(69f, 0f), 0.95f, true, Color.White, false);
+                            label = new TextSprite(string.Format("{0:#,###,##0}" + ((difference != 0L) ? " ({1}{2:#,###,##0})" : ""), current, (difference > 0L) ? "+" : "", current - previous), 11f, new Vector2((float)columnX, (float)rowY), new Vector2(69f, 0f), 0.95f, true, Color.White, false);
                             label.BackgroundColour = ((difference > 0L) ? increaseColour : ((difference < 0L) ? decreaseColour : rowColour));
                             label.transformations.Add(new Transformation(TransformationType.Fade, 0f, 0.9f, startTime + 200 + (columnX + rowY - 150) / 4, startTime + 200 + (columnX + rowY - 150) * 2));
                             label.Opacity = 0f;
@@ -586,8 +586,8 @@ internal class ResultsScreen : ScoreListComponent
                         previous = int.Parse(currentFields["last_max_combo"]);
                         // With no previous combo the delta is forced to 0, so no bracket or colour
                         // is shown.
-                        difference = ((previous == 0L) ? 0 : (previous - current));
-                        label = new TextSprite(string.Format("{0:#,###,##0}" + ((difference != 0L) ? " ({1}{2:#,###,##0})" : ""), current, (difference > 0L) ? "+" : "", previous - current), 11f, new Vector2((float)columnX, (float)rowY), new Vector2(69f, 0f), 0.95f, true, Color.White, false);
+                        difference = ((previous == 0L) ? 0 : (current - previous));
+                        label = new TextSprite(string.Format("{0:#,###,##0}" + ((difference != 0L) ? " ({1}{2:#,###,##0})" : ""), current, (difference > 0L) ? "+" : "", current - previous), 11f, new Vector2((float)columnX, (float)rowY), new Vector2(69f, 0f), 0.95f, true, Color.White, false);
                         label.BackgroundColour = ((difference > 0L) ? increaseColour : ((difference < 0L) ? decreaseColour : rowColour));
                         label.transformations.Add(new Transformation(TransformationType.Fade, 0f, 0.9f, startTime + 200 + (columnX + rowY - 150) / 4, startTime + 200 + (columnX + rowY - 150) * 2));
                         label.Opacity = 0f;
@@ -1019,7 +1019,7 @@ internal class ResultsScreen : ScoreListComponent
         });
         int startTime = GetRowCount();
         // The first line is a status code. Only "loadstat_success" makes the stars clickable.
-        starsInteractive = (array[0] == "loadstat_success");
+        starsInteractive = (array[0] == "loadstat_success" && score.PlayMode == BeatmapLibrary.SelectedBeatmapEntry.Mode);
         // Voting also needs the score's play mode to match the beatmap's. Success with a different
         // mode falls through to the display-only path with no error line added.
         if (starsInteractive && score.PlayMode == BeatmapLibrary.SelectedBeatmapEntry.Mode)
