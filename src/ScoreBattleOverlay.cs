@@ -99,7 +99,7 @@ internal class ScoreBattleOverlay : IDisposable
 			this.rightScoreBar.SetAccuracy(num2 * 100f);
 			// Math.Max(1f, ...) keeps the divisor at least 1, so a team at zero accuracy cannot
 			// cause a divide by zero. Math.Min keeps the offset at or below 300 px.
-			float num3 = (num > num2) ? (-Math.Min(300f, (num / Math.Max(1f, num2) - 1f) * 300f)) : Math.Min(300f, (num2 / Math.Max(1f, num) - 1f) * 300f);
+			float num3 = (num > num2) ? (-Math.Min(300f, (num * 100f / Math.Max(1f, num2 * 100f) - 1f) * 300f)) : Math.Min(300f, (num2 * 100f / Math.Max(1f, num * 100f) - 1f) * 300f);
 			float xPosition = (float)(GameHost.ScaledWidth / 2) + num3;
 			// Marker and glow get the same target and duration, so they stay on top of each other.
 			this.indicator.MoveToWithEasing(new Vector2(xPosition, 90f), 1000, FadeDirection.In);
@@ -179,7 +179,7 @@ internal class ScoreBattleOverlay : IDisposable
 		this.indicatorGlow.MoveToWithEasing(this.indicatorGlow.Position + new Vector2(0f, -20f), 1000, FadeDirection.In);
 		this.leftLabel.Position += new Vector2(0f, -20f);
 		this.rightLabel.Position += new Vector2(0f, -20f);
-		foreach (ScoreEntry entry in this.room.ekk)
+		foreach (ScoreEntry entry in this.room.ekk ?? MultiplayerRoom2.Players)
 		{
 			if (entry != null)
 			{
