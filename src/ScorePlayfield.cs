@@ -506,6 +506,7 @@ internal class ScorePlayfield : GameplayObject
             // Every pass starts from a fresh clock, combo and score so that passes do not build on
             // each other.
             MaxCombo = 0;
+            bonusMeter = 0;
             GameplayClock.OnEnter();
             ComboCounter.TargetCount = 0;
             GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A = 0;
@@ -574,6 +575,7 @@ internal class ScorePlayfield : GameplayObject
                 HitScale *= 1.01;
             }
         } while (flag);
+        bonusMeter = 0;
 
         // Count50 and Count100 receive the score and combo left by the last simulated pass.
         if (GameHost.IsTestMode)
