@@ -140,7 +140,7 @@ internal class ScoreStore
         Score lowestBetterScore = null;
         Score lowestWorseScore = null;
         var scores = GetScoresForMode(score.BeatmapHash,
-            GameplayComponent.PlayMode2);
+            score.PlayMode);
         if (scores == null)
         {
             scores =
