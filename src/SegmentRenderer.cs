@@ -420,7 +420,7 @@ internal class SegmentRenderer : ISpriteRenderer, IDisposable
             // loop.
             effectMatrixParam.SetValue(thickness);
 
-            Color prevColour = defaultColour;
+            Color prevColour = colour;
 
             foreach (Segment path in paths)
             {
@@ -429,13 +429,15 @@ internal class SegmentRenderer : ISpriteRenderer, IDisposable
                 Matrix worldMatrix = path.CalculateVectorTransformation() * Matrix.Identity * BeatmapData.ViewMatrix;
                 cylinderEffectMatrixParam.SetValue(worldMatrix);
 
-                if (path.ColourOuter != defaultColour && path.ColourOuter != prevColour)
+                Color segmentColour = path.ColourOuter != defaultColour ? path.ColourOuter : colour;
+                if (segmentColour != prevColour)
                 {
                     effectColourParam.SetValue(new Vector4(
-                        (float)path.ColourOuter.R / 255,
-                        (float)path.ColourOuter.G / 255,
-                        (float)path.ColourOuter.B / 255,
-                        (float)path.ColourOuter.A / 255));
+                        (float)segmentColour.R / 255,
+                        (float)segmentColour.G / 255,
+                        (float)segmentColour.B / 255,
+                        (float)segmentColour.A / 255));
+                    prevColour = segmentColour;
                 }
 
                 effectTextureParam.SetValue(path.UnitRotationMatrix);
@@ -452,6 +454,7 @@ internal class SegmentRenderer : ISpriteRenderer, IDisposable
             Gl.glColor4ub(colour.R, colour.G, colour.B, colour.A);
 
             bool drawCirclesBetween = (shader == "Combo Colours");
+            Color baseColour = colour;
 
             foreach (Segment path in paths)
             {
@@ -461,10 +464,8 @@ internal class SegmentRenderer : ISpriteRenderer, IDisposable
                 // side of the line.
                 Vector2 norm = new Vector2(thickness * area.Y, -thickness * area.X);
 
-                if (path.ColourOuter != defaultColour)
-                {
-                    colour = path.ColourOuter;
-                }
+                colour = path.ColourOuter != defaultColour ? path.ColourOuter : baseColour;
+                Gl.glColor4ub(colour.R, colour.G, colour.B, colour.A);
 
                 Gl.glBegin(GL_QUADS);
 
