@@ -88,6 +88,7 @@ internal class HighlightOverlay : IDisposable
 		}
 		set
 		{
+			isClickable = value;
 			if (value)
 			{
 				// Clearing first stops queued fades from overriding the new colour.
