@@ -178,6 +178,8 @@ internal class SkinImportScreen : ScoreListComponent
                         // The postfix increment tries index 0 first, and the loop ends at the
                         // first index that fails to load.
                         string framePath = itemState.FilePath.Replace("[0]", (skinindex++)+".osu");
+                        if (framePath == itemState.FilePath)
+                            break;
 
                         SkinTexture skindoll = SkinManager.LoadTexture(framePath, true, true, true, SkinSource.Beatmap);
                         if (skindoll == null)
