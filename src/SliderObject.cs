@@ -1122,9 +1122,9 @@ internal class SliderObject : SliderObjectBase
 			Gl.glDisable(GlConstants.TextureTarget);
 			if (RenderSprite == null)
 			{
-				GlTexture glTexture = new GlTexture(width, height);
+				GlTexture glTexture = new GlTexture(num14, num15);
 				glTexture.SetId(value3);
-				SkinTexture pixel3 = new SkinTexture(null, glTexture, width, height);
+				SkinTexture pixel3 = new SkinTexture(null, glTexture, num14, num15);
 				RenderSprite = new AnimatedSprite2(pixel3, FieldType.Native, Anchor.TopLeft, RestartTarget.Audio, new Vector2((float)left, (float)top), SpriteManager3.ComputeLowTint(EndTime + 10), false, Color.White);
 				RenderSprite.ownsTexture = true;
 				SpriteCollection.Add(RenderSprite);
