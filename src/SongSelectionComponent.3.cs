@@ -41,6 +41,7 @@ partial class SongSelectionComponent : DrawableGameComponent
         {
             hasNoBeatmaps = true;
             GameHost.ChangeMode(GameMode.Menu);
+            return;
         }
         // If only nodes without a beatmap remain, the tree is rebuilt in Search grouping.
         if (BeatmapCollection.Nodes.Find(k => k.Beatmap != null) == null)
@@ -60,7 +61,7 @@ partial class SongSelectionComponent : DrawableGameComponent
                 firstSet = false;
                 jumpCarouselSetsTo = selectedIndex;
             }
-            if (!firstSet && jumpCarouselSetsTo == selectedIndex)
+            else if (jumpCarouselSetsTo == selectedIndex)
             {
                 break;
             }
