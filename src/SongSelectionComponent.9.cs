@@ -159,7 +159,9 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 			}
 		}
 		catch (Exception)
-		{ }
+		{
+			SetOverlayVisible(false);
+		}
 	}
 
 	private void SetOverlayVisible(bool visible)
