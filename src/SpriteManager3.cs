@@ -230,7 +230,7 @@ internal class SpriteManager3 : IDisposable
 
     internal void SortSprites()
     {
-        lock (Sprites)
+        lock (SyncLock)
         {
             Sprites.Sort(depthComparer);
         }
@@ -1656,10 +1656,11 @@ internal class SpriteManager3 : IDisposable
         if (list == null || list.Count == 0)
             return;
 
-        // The complement of the search result is the insertion point of the list's last element.
-        // Everything from there on is set aside, the list is appended, and the tail is put back
-        // after it.
-        int index = ~Sprites.BinarySearch(list[list.Count - 1], depthComparer);
+        // The insertion point of the list's last element is the complement of a negative search
+        // result, or the found index itself. Everything from there on is set aside, the list is
+        // appended, and the tail is put back after it.
+        int index = Sprites.BinarySearch(list[list.Count - 1], depthComparer);
+        if (index < 0) index = ~index;
         List<AnimatedSprite2> temp = Sprites.GetRange(index, Sprites.Count - index);
         Sprites.RemoveRange(index, Sprites.Count - index);
 
