@@ -776,6 +776,8 @@ partial class StoryboardController : System.IDisposable
         }
         catch
         {
+            if (force)
+                isLoading = false;
         }
     }
 
