@@ -13,6 +13,8 @@ internal class StoryboardSprite : StoryboardObject {
         clonedStartTime = 0;
         clonedStartTime = startTime;
         clonedEndTime = endTime;
+        StartTime = startTime;
+        EndTime = endTime;
         Kind = ElementKind.Sprite;
         // Replace drops every occurrence of the session path prefix joined with the rx value, so
         // FilePath keeps only what follows it.
@@ -85,6 +87,7 @@ internal class StoryboardSprite : StoryboardObject {
         b.Layer = Layer;
         b.Persistent = Persistent;
         b.EventsByTrigger = EventsByTrigger;
+        b.fromSkin = fromSkin;
         return b;
     }
 
@@ -92,7 +95,7 @@ internal class StoryboardSprite : StoryboardObject {
 
     private readonly Anchor origin;
 
-    private readonly bool fromSkin;
+    private bool fromSkin;
 
     private int clonedEndTime;
 
