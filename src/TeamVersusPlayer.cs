@@ -354,7 +354,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                             }
                         }
                     }
-                    if (index == count - 1) {
+                    if (index >= count - 2) {
                         break;
                     }
                     filter.currentFrame = frames[++index];
