@@ -1278,7 +1278,8 @@ internal class TimingEditorScreen : ScreenBase
                 {
                     if (moveNotes && hitObject.StartTime < sectionEnd && hitObject.StartTime >= sectionStart)
                     {
-                        hitObject.SetStartTime(GetNearestGridTime((hitObject.StartTime - sectionStart) * ratio + sectionStart, 8, 0.0));
+                        double scaled = (hitObject.StartTime - sectionStart) * ratio + sectionStart;
+                        hitObject.SetStartTime(GetNearestGridTime(scaled, 8, scaled));
                     }
                 }
             }
