@@ -346,6 +346,8 @@ internal static class TorrentService
     clientEngine.Register(torrentManager);
     torrents.Add(torrentManager);
     // When the service is not running, StartAllTorrents starts this manager later.
+    if (IsRunning)
+      torrentManager.TorrentStateChanged += new EventHandler<TorrentStateChangedEventArgs>(torrentStateChanged);
     if (addingIsImportant && IsRunning)
       torrentManager.Start();
     return Catalog.CreateSnapshot(torrentManager, waitForHash);
@@ -360,7 +362,7 @@ internal static class TorrentService
   {
     scheduler.Add(delegate
     {
-      if (IsRunning)
+      if (IsRunning || a.State == TorrentState.Paused)
         a.Stop();
       // Runs on the scheduler thread and blocks it until the torrent reports Stopped.
       while (a.State != TorrentState.Stopped)
@@ -585,7 +587,8 @@ internal static class TorrentService
       return;
     shutdownStarted = true;
     PauseAllTorrents();
-    while (loopThread != null)
+    Thread waitThread = loopThread;
+    while (waitThread != null && waitThread.IsAlive)
       Thread.Sleep(1);
     BEncodedDictionary dictionary = new BEncodedDictionary();
     foreach (TorrentManager torrent in torrents)
