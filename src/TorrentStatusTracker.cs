@@ -92,9 +92,9 @@ internal class TorrentStatusTracker
 		torrentItem.Location = torrent.Torrent.Comment;
 		torrentItem.Progress = torrent.Progress;
 		torrentItem.DownloadSpeed = torrent.Monitor.DownloadSpeed;
-		torrentItem.Peers = torrent.Monitor.UploadSpeed;
-		torrentItem.Uploaded = torrent.Monitor.DataBytesDownloaded;
-		torrentItem.Downloaded = torrent.Monitor.DataBytesUploaded;
+		torrentItem.Peers = torrent.OpenConnections;
+		torrentItem.Uploaded = torrent.Monitor.DataBytesUploaded;
+		torrentItem.Downloaded = torrent.Monitor.DataBytesDownloaded;
 		torrentItem.IsSeeding = v;
 		// Size counts only the first file.
 		torrentItem.Size = torrent.Torrent.Files[0].Length;
@@ -197,9 +197,9 @@ internal class TorrentStatusTracker
             torrentItem.Progress = torrentManager.Progress;
             var monitor = torrentManager.Monitor;
             torrentItem.DownloadSpeed = monitor.DownloadSpeed;
-            torrentItem.Peers = monitor.UploadSpeed;
-            torrentItem.Uploaded = monitor.DataBytesDownloaded;
-            torrentItem.Downloaded = monitor.DataBytesUploaded;
+            torrentItem.Peers = torrentManager.OpenConnections;
+            torrentItem.Uploaded = monitor.DataBytesUploaded;
+            torrentItem.Downloaded = monitor.DataBytesDownloaded;
         }
         lock (list_lock)
         {
@@ -214,7 +214,7 @@ internal class TorrentStatusTracker
             // else, if it's been removed, remove the tracker
             else if (count2 < count3)
             {
-                list.RemoveAt(count2 - 1);
+                list = new List<TorrentItem>(this._torrentItems);
             }
             _torrentItems = list;
         }

@@ -127,6 +127,8 @@ namespace MonoTorrent.Client
         /// <summary>Percent done: no piece is hashed or downloaded, so it stays 0.</summary>
         public double Progress => 0;
         public ConnectionMonitor Monitor { get; } = new ConnectionMonitor();
+        /// <summary>Peers connected for this torrent: there are none.</summary>
+        public int OpenConnections => 0;
 
         public event EventHandler<TorrentStateChangedEventArgs> TorrentStateChanged;
         /// <summary>Never raised: no piece is hashed.</summary>
