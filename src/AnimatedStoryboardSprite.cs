@@ -148,6 +148,8 @@ internal class AnimatedStoryboardSprite : StoryboardObject
             AnimatedSprite sprite = (AnimatedSprite)Sprite.Clone();
             var toReturn = new AnimatedStoryboardSprite(sprite, FilePath, StartTime, EndTime)
             {
+                StartTime = StartTime,
+                EndTime = EndTime,
                 FrameDelay = FrameDelay,
                 frameCount = frameCount,
                 framePaths = framePaths,
