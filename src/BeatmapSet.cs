@@ -110,7 +110,7 @@ internal class BeatmapSet : IDisposable
     /// Places the row at the position in the list (it is made on the first call). True when its
     /// sprites are new and still have to be added to the list's sprites.
     /// </summary>
-    internal bool IsMouseOver(Vector2 position)
+    internal bool PlaceRow(Vector2 position)
     {
         if (row == null)
         {

@@ -256,7 +256,7 @@ internal class MessageListScreen : DrawableGameComponent
             lock (results)
                 foreach (BeatmapSet r in results)
                 {
-                    if (r.IsMouseOver(new Vector2(10, (float)drawDisplacement)))
+                    if (r.PlaceRow(new Vector2(10, (float)drawDisplacement)))
                         resultsScrollBox.Track.AddSpriteList(r.resultsContainer);
                     drawDisplacement += 30;
                 }
