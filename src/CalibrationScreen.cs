@@ -134,7 +134,7 @@ class CalibrationScreen : DrawableGameComponent
             // The completion handler is attached only when the download was newly tracked.
             if (NotificationOverlay.AddTracked(m))
             {
-                m.OnComplete += new ResultHandler(StarskyMurders);
+                m.OnComplete += new ResultHandler(OnDownloadComplete);
                 BeatmapLibrary.Updated += BeatmapLibrary_Updated;
                 NotificationManager.ShowMessage("Downloading beatmap (required)...", 4000);
             }
@@ -147,7 +147,7 @@ class CalibrationScreen : DrawableGameComponent
         GameHost.LoadComplete();
     }
 
-    void StarskyMurders(bool a)
+    void OnDownloadComplete(bool a)
     {
         // A download that finishes after the player has left this screen does nothing.
         if (GameHost.CurrentMode == GameMode.OptionsOffsetWizard)
