@@ -43,7 +43,7 @@ internal class MultiplayerRoom2 : GameplayComponent
     /// <summary>
     /// The entries of this game by slot; see Players.
     /// </summary>
-    internal List<PlayerSlot2> ekk = new List<PlayerSlot2>();
+    internal List<PlayerSlot2> PlayingSlots = new List<PlayerSlot2>();
 
     /// <summary>
     /// The local player's slot.
@@ -112,7 +112,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         GameContext = state.CreateSlotPanel();
         GameContext.IsTeamMode = K76bokKteJwUNI8R6BF9vbc;
         state.RebuildSlots();
-        Players = ekk;
+        Players = PlayingSlots;
 
         mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen = new TextSprite(string.Empty, 20f, GameContext.Origin - new Vector2(0f, 30f), 1f, true, Color.White);
         mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.TextBold = true;
@@ -224,7 +224,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         if (completed)
             return;
         completed = true;
-        Players = ekk;
+        Players = PlayingSlots;
         LocalSlot = ModeWatcher;
         if (MultiplayerLobbyComponent.MatchState == MultiplayerState.Play)
             MultiplayerLobbyComponent.MatchState = MultiplayerState.Results;
@@ -296,7 +296,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         {
             // A player whose frame says failed is marked so on the board once; the room state
             // may end the game for a team that failed.
-            PlayerSlot2 entry = frame.id < current.ekk.Count ? current.ekk[frame.id] : null;
+            PlayerSlot2 entry = frame.id < current.PlayingSlots.Count ? current.PlayingSlots[frame.id] : null;
             bool newlyFailed = entry != null && entry.Passed && !frame.pass && frame.id != current.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT;
             current.state.ApplyScoreFrame(frame);
             if (newlyFailed)

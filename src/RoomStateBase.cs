@@ -74,7 +74,7 @@ internal abstract class RoomStateBase : IDisposable
     {
         // frame.id is used directly as a slot number. Frames for slots that are not playing find
         // null and are dropped.
-        ScoreEntry entry = this.Room.ekk[(int)frame.id];
+        ScoreEntry entry = this.Room.PlayingSlots[(int)frame.id];
         if (entry == null)
         {
             return;
@@ -85,9 +85,9 @@ internal abstract class RoomStateBase : IDisposable
     }
 
     /// <summary>
-    /// Adds exactly eight entries to ekk, with null for every slot that is not Playing. An entry's
-    /// position then equals its slot number, which ApplyScoreFrame relies on. This only holds if
-    /// ekk is empty before the call.
+    /// Adds exactly eight entries to PlayingSlots, with null for every slot that is not Playing. An
+    /// entry's position then equals its slot number, which ApplyScoreFrame relies on. This only
+    /// holds if PlayingSlots is empty before the call.
     /// </summary>
     internal virtual void RebuildSlots()
     {
@@ -96,19 +96,19 @@ internal abstract class RoomStateBase : IDisposable
         {
             if (MultiplayerRoom2.eki.slotStatus[i] != SlotStatus.Playing)
             {
-                this.Room.ekk.Add(null);
+                this.Room.PlayingSlots.Add(null);
             }
             else
             {
                 PlayerSlot2 slot = new PlayerSlot2(i, MultiplayerRoom2.eki.slots[i], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[i]);
                 slot.Background.Colour = new Color(0, 0, 0, 180);
-                this.Room.ekk.Add(slot);
+                this.Room.PlayingSlots.Add(slot);
                 GameplayComponent.GameContext.AddItem(slot);
             }
         }
         // The focused entry is looked up in the list just built. It is null if that slot is not
         // Playing.
-        this.Room.ModeWatcher = this.Room.ekk[this.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
+        this.Room.ModeWatcher = this.Room.PlayingSlots[this.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
         GameplayComponent.GameContext.SetFocusedItem(this.Room.ModeWatcher);
         GameplayComponent.GameContext.UpdateFocus(false);
     }
@@ -126,22 +126,22 @@ internal abstract class RoomStateBase : IDisposable
     internal virtual void ClearSlotText(int index)
     {
         // Guards against a missing list or an empty slot. The index must still be within the list.
-        if (this.Room.ekk == null || this.Room.ekk[index] == null)
+        if (this.Room.PlayingSlots == null || this.Room.PlayingSlots[index] == null)
         {
             return;
         }
-        this.Room.ekk[index].RankText.Text = Module1.rw<string>(-122699030);
-        this.Room.ekk[index].Passed = false;
+        this.Room.PlayingSlots[index].RankText.Text = Module1.rw<string>(-122699030);
+        this.Room.PlayingSlots[index].Passed = false;
     }
 
     internal virtual void ResetSlotProgress(int index)
     {
-        if (this.Room.ekk == null || this.Room.ekk[index] == null)
+        if (this.Room.PlayingSlots == null || this.Room.PlayingSlots[index] == null)
         {
             return;
         }
-        this.Room.ekk[index].Label.isClipped = false;
-        this.Room.ekk[index].Label.FadeInFromZero(100);
+        this.Room.PlayingSlots[index].Label.isClipped = false;
+        this.Room.PlayingSlots[index].Label.FadeInFromZero(100);
     }
 
     internal virtual void ShowRankingMode()
@@ -195,12 +195,12 @@ internal abstract class RoomStateBase : IDisposable
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal virtual void ResetSlotText(int index)
     {
-        if (this.Room.ekk == null || this.Room.ekk[index] == null)
+        if (this.Room.PlayingSlots == null || this.Room.PlayingSlots[index] == null)
         {
             return;
         }
-        this.Room.ekk[index].RankText.Text = Module1.rw<string>(-957060820);
-        this.Room.ekk[index].Passed = false;
+        this.Room.PlayingSlots[index].RankText.Text = Module1.rw<string>(-957060820);
+        this.Room.PlayingSlots[index].Passed = false;
     }
 
     internal virtual void OnResume()

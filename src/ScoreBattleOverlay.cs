@@ -128,7 +128,7 @@ internal class ScoreBattleOverlay : IDisposable
 	{
 		int result = 0;
 		// Falls back to the static slot list when the room has none.
-		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.Players;
+		List<PlayerSlot2> list = this.room.PlayingSlots ?? MultiplayerRoom2.Players;
 		int count = list.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -150,7 +150,7 @@ internal class ScoreBattleOverlay : IDisposable
 	{
 		float result = 0f;
 		int num = 0;
-		List<PlayerSlot2> list = this.room.ekk ?? MultiplayerRoom2.Players;
+		List<PlayerSlot2> list = this.room.PlayingSlots ?? MultiplayerRoom2.Players;
 		int count = list.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -179,7 +179,7 @@ internal class ScoreBattleOverlay : IDisposable
 		this.indicatorGlow.MoveToWithEasing(this.indicatorGlow.Position + new Vector2(0f, -20f), 1000, FadeDirection.In);
 		this.leftLabel.Position += new Vector2(0f, -20f);
 		this.rightLabel.Position += new Vector2(0f, -20f);
-		foreach (ScoreEntry entry in this.room.ekk ?? MultiplayerRoom2.Players)
+		foreach (ScoreEntry entry in this.room.PlayingSlots ?? MultiplayerRoom2.Players)
 		{
 			if (entry != null)
 			{

@@ -136,7 +136,7 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     internal override void ApplyScoreFrame(osu_common.Bancho.Objects.bScoreFrame frame) {
-        ScoreEntry entry = Room.ekk[(int)frame.id];
+        ScoreEntry entry = Room.PlayingSlots[(int)frame.id];
         entry.ApplyFrame(frame);
         // Only entries on the local player's team trigger a recount of the team score.
         if (entry.Team != Room.ModeWatcher.Team) {
@@ -156,7 +156,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         teamScore.HpGraph = GameplayComponent.ActiveMods.HpGraph;
         teamScore.ResetStats();
         foreach (var slot in teamSlots) {
-            var player = Room.ekk[slot].Player;
+            var player = Room.PlayingSlots[slot].Player;
             if (player != null) {
                 teamScore.TotalScore += player.TotalScore;
                 teamScore.Count50 += player.Count50;
@@ -488,7 +488,7 @@ internal class TeamVersusPlayer : RoomStateBase {
             if (slot == -2) {
                 slotDisplay.o44wiC9wI4qZzWpHM8O96Z_9NqMKnDRCayyIEQp2Kocp();
             } else {
-                slotDisplay.ezh(slot == -1 ? null : Room.ekk[slot]);
+                slotDisplay.ezh(slot == -1 ? null : Room.PlayingSlots[slot]);
             }
             if (InputState.ReplayMode == playerTurn) {
                 InputState.ReplayMode = !playerTurn;
@@ -546,14 +546,14 @@ internal class TeamVersusPlayer : RoomStateBase {
             if (MultiplayerRoom2.eki.slotStatus[slot] != SlotStatus.Playing) {
                 // Always adds 8 entries, with null for slots that are not playing, so the list
                 // index equals the slot number.
-                Room.ekk.Add(null);
+                Room.PlayingSlots.Add(null);
             } else {
                 var player = new PlayerSlot2(slot, MultiplayerRoom2.eki.slots[slot], MultiplayerRoom2.eki.matchScoringType, GameplayComponent.PlayMode2, MultiplayerRoom2.eki.slotTeam[slot]);
-                Room.ekk.Add(player);
+                Room.PlayingSlots.Add(player);
                 GameplayComponent.GameContext.AddItem(player);
             }
         }
-        Room.ModeWatcher = Room.ekk[(int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
+        Room.ModeWatcher = Room.PlayingSlots[(int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
         if (Room.ModeWatcher != null) {
             GameplayComponent.GameContext.SetFocusedItem(Room.ModeWatcher);
         } else {
@@ -571,7 +571,7 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     internal override void UpdateStatusText() {
         // Any negative shownSlot (-1, -2, -3) shows empty text.
-        Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = shownSlot < 0 ? "" : Room.ekk[shownSlot].PlayerName;
+        Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = shownSlot < 0 ? "" : Room.PlayingSlots[shownSlot].PlayerName;
         Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.ChangeColourFromMarker(Color.White, 300);
     }
 
