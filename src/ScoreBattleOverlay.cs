@@ -93,33 +93,33 @@ internal class ScoreBattleOverlay : IDisposable
 	{
 		if (this.isAccuracyScoring)
 		{
-			float num = this.GetTeamAccuracy(SlotTeams.Blue);
-			float num2 = this.GetTeamAccuracy(SlotTeams.Red);
-			this.leftScoreBar.SetAccuracy(num * 100f);
-			this.rightScoreBar.SetAccuracy(num2 * 100f);
+			float blueAccuracy = this.GetTeamAccuracy(SlotTeams.Blue);
+			float redAccuracy = this.GetTeamAccuracy(SlotTeams.Red);
+			this.leftScoreBar.SetAccuracy(blueAccuracy * 100f);
+			this.rightScoreBar.SetAccuracy(redAccuracy * 100f);
 			// Math.Max(1f, ...) keeps the divisor at least 1, so a team at zero accuracy cannot
 			// cause a divide by zero. Math.Min keeps the offset at or below 300 px.
-			float num3 = (num > num2) ? (-Math.Min(300f, (num * 100f / Math.Max(1f, num2 * 100f) - 1f) * 300f)) : Math.Min(300f, (num2 * 100f / Math.Max(1f, num * 100f) - 1f) * 300f);
-			float xPosition = (float)(GameHost.ScaledWidth / 2) + num3;
+			float accuracyOffset = (blueAccuracy > redAccuracy) ? (-Math.Min(300f, (blueAccuracy * 100f / Math.Max(1f, redAccuracy * 100f) - 1f) * 300f)) : Math.Min(300f, (redAccuracy * 100f / Math.Max(1f, blueAccuracy * 100f) - 1f) * 300f);
+			float xPosition = (float)(GameHost.ScaledWidth / 2) + accuracyOffset;
 			// Marker and glow get the same target and duration, so they stay on top of each other.
 			this.indicator.MoveToWithEasing(new Vector2(xPosition, 90f), 1000, FadeDirection.In);
 			this.indicatorGlow.MoveToWithEasing(new Vector2(xPosition, 90f), 1000, FadeDirection.In);
 			return;
 		}
-		int value = this.GetTeamScore(SlotTeams.Blue);
-		int value2 = this.GetTeamScore(SlotTeams.Red);
-		this.leftScoreBar.SetTargetCount(value);
-		this.rightScoreBar.SetTargetCount(value2);
+		int blueScore = this.GetTeamScore(SlotTeams.Blue);
+		int redScore = this.GetTeamScore(SlotTeams.Red);
+		this.leftScoreBar.SetTargetCount(blueScore);
+		this.rightScoreBar.SetTargetCount(redScore);
 		this.leftScoreBar.SetAccuracy(this.GetTeamAccuracy(SlotTeams.Blue) * 100f);
 		this.rightScoreBar.SetAccuracy(this.GetTeamAccuracy(SlotTeams.Red) * 100f);
 		// Blue counts as leading only with the higher score and no eks flag. An eks flag on Red
 		// selects this branch whatever the scores.
-		bool flag = (value > value2 && !MultiplayerRoom2.eks(SlotTeams.Blue)) || MultiplayerRoom2.eks(SlotTeams.Red);
+		bool blueLeads = (blueScore > redScore && !MultiplayerRoom2.eks(SlotTeams.Blue)) || MultiplayerRoom2.eks(SlotTeams.Red);
 		// The offset is 100 px per whole multiple of the lead, capped at 300. Blue 150000 against
 		// Red 100000 gives (1.5 - 1) * 100 = 50 px left, and equal scores give 0. Math.Max(1, ...)
 		// stops a zero score from dividing by zero.
-		float num4 = flag ? (-Math.Min(300f, ((float)value / (float)Math.Max(1, value2) - 1f) * 100f)) : Math.Min(300f, ((float)value2 / (float)Math.Max(1, value) - 1f) * 100f);
-		float xposition = (float)(GameHost.ScaledWidth / 2) + num4;
+		float scoreOffset = blueLeads ? (-Math.Min(300f, ((float)blueScore / (float)Math.Max(1, redScore) - 1f) * 100f)) : Math.Min(300f, ((float)redScore / (float)Math.Max(1, blueScore) - 1f) * 100f);
+		float xposition = (float)(GameHost.ScaledWidth / 2) + scoreOffset;
 		this.indicator.MoveToWithEasing(new Vector2(xposition, 90f), 1000, FadeDirection.In);
 		this.indicatorGlow.MoveToWithEasing(new Vector2(xposition, 90f), 1000, FadeDirection.In);
 	}
