@@ -232,6 +232,7 @@ public class OnlineTests
     [Fact]
     public void ChatMessagesGoToTheChannelAndToOneUserAndArriveFiltered()
     {
+        string longMessage = "wrap" + string.Concat(System.Linq.Enumerable.Repeat(" a long private message", 20));
         var received = new System.Collections.Generic.List<bMessage>();
         var keys = new System.Collections.Generic.List<System.Windows.Forms.Keys> { System.Windows.Forms.Keys.F8, System.Windows.Forms.Keys.H, System.Windows.Forms.Keys.I, System.Windows.Forms.Keys.Enter };
         int step = -1;
@@ -271,6 +272,7 @@ public class OnlineTests
                     ChatComponent.HandleChatInput("just you", true);
                     ChatComponent.HandleChatInput("/mp waves", true);
                     Send(other, RequestType.Osu_SendIrcMessage, new bMessage(null, "#-816351357", "no badword here"));
+                    Send(other, RequestType.Osu_SendIrcMessagePrivate, new bMessage(null, "chatter", longMessage));
                     Send(other, RequestType.Osu_SendIrcMessagePrivate, new bMessage(null, "chatter", "psst"));
                     step++;
                 }
@@ -292,6 +294,9 @@ public class OnlineTests
             Assert.Contains(own, m => m.Body.Contains("psst"));
             Assert.Contains(log, line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[\d\d\.\d\d\.\d\d \d\d:\d\d:\d\d\] <chatter> just you$"));
             Assert.Contains(log, line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[\d\d\.\d\d\.\d\d \d\d:\d\d:\d\d\] <second> psst$"));
+            // A private message wrapped over several lines is logged once, whole.
+            Assert.Single(log, line => line.Contains("long private"));
+            Assert.Contains(log, line => line.EndsWith("<second> " + longMessage));
         }
         finally
         {
