@@ -74,7 +74,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 
 				breakPeriod.IsDisplayed = false;
 			} else if (breakPeriod.EndTime + 5000 - BeatmapData.PreEmptTime < newEndTime) {
-				// A pinned end may sit at most 5000 minus AakKqj9aKXWlOfMqfYyObnI before its
+				// A pinned end may sit at most 5000 minus PreEmptTime before its
 				// snapped end; past that it is pulled forward.
 				breakPeriod.EndTime = System.Math.Max(breakPeriod.StartTime, newEndTime) - 5000 + BeatmapData.PreEmptTime;
 			}
@@ -160,7 +160,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		if (SeekState == ScrollFollowTarget.SeekbarFollow) {
 			if (GameHost.Time % 125 < 16 || AudioEngine.PlaybackStatus == TransportState.Stopped) {
 				// Pointer X maps linearly across bounds, so a quarter of the width seeks to a
-				// quarter of p9mjrtyPYbpv5HMXnk5KNqE. While stopped, this seeks on every frame.
+				// quarter of AudioLength. While stopped, this seeks on every frame.
 				AudioEngine.SeekTo((int) (AudioEngine.AudioLength * ((float) (InputManager.MousePosition.X - bounds.Left) / (float) bounds.Width)));
 			}
 		}

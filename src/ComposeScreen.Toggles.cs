@@ -302,7 +302,7 @@ internal partial class ComposeScreen : ScreenBase
                                 }
                             }
                         }
-                        // Turning new combo off also resets VkCEtd7CRijvJgbQRhTy9wY to 0.
+                        // Turning new combo off also resets ComboOffset to 0.
                         // Timeline.cvw gets the object's index in Timeline.HitObjects.
                         if (modifier == HitObjectFlags2.NewCombo)
                         {

@@ -197,7 +197,7 @@ internal class GameplayOverlay : GameplayComponent
             bwo = true
         };
         BackgroundLayer.AddSprite (this.statsText);
-        // i is the stats text height scaled by _3VucJptcWY6yC9O97l3llU. infoText starts just below
+        // i is the stats text height scaled by WindowRatio. infoText starts just below
         // it, and beatmapText sits i * 9 + 6 below infoText.
         int i = (int) (this.statsText.MeasureText ().Y * 1f / GameHost.WindowRatio);
         this.infoText = new TextSprite ("", 10f, new Vector2 (1f,

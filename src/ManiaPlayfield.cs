@@ -497,7 +497,7 @@ internal class ManiaPlayfield : BeatmapData
                 if (holdEffectSprites[i] != null)
                     holdEffectSprites[i].FadeOutImmediately();
                 // For a press no object claimed, the next note in this column within cut gets
-                // KKk5uOXzkHmDl9y6SMRdDqdAh5X4G4c6zxWLKsMzz8Yn. With none, the sample gets max(5,
+                // PlayHitSound. With none, the sample gets max(5,
                 // hwa * 3 / 5): hwa 100 gives 60, and hwa 5 gives 5.
                 if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i])
                 { 

@@ -414,7 +414,7 @@ internal class NotificationOverlay : GameComponent
         viewedTillElement += 22;
 
         // A positive eit links the ranking page. Otherwise the replays page opens for
-        // VqL0msu1ZSV2ClIUbjcwzog.
+        // SetId.
         if (set.eit > 0)
         {
             sprite = new TextButton(Module1.rz<string>(709472489), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
@@ -488,7 +488,7 @@ internal class NotificationOverlay : GameComponent
             AudioEngine.Fpt5rdUXZm1CVGp2KFdBl8FhEIzAbQgm7F717kDfVKUO(previewChannel, true);
             previewChannel = 0;
 
-            // Audio is restored only if the preview paused it. PW1JVpw59K5qiSUfNm4Tq7U is called
+            // Audio is restored only if the preview paused it. Play is called
             // only outside Play mode.
             if (pausedForPreview)
             {

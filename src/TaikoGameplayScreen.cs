@@ -474,8 +474,8 @@ internal class TaikoGameplayScreen : GameplayObject
 	/// <summary>
 	/// Pausing is refused while the first object found by IsDrumHit is unfinished, and also while
 	/// the last object is unfinished unless SuddenDeath is on. Beyond that it needs
-	/// xgRTJLhAYX3TX0bBqpY1SJI below 100 without NoFail, or hsi &gt; 0 with
-	/// Y2FxXUOUsxtBu9zQVtILgCWATzsBexqmMNGtTbXU7tEd at 0. Even then, the base class gets the final
+	/// Hp below 100 without NoFail, or hsi &gt; 0 with
+	/// CountMiss at 0. Even then, the base class gets the final
 	/// say.
 	/// </summary>
 	internal override bool HandlePause(bool a)
@@ -758,7 +758,7 @@ internal class TaikoGameplayScreen : GameplayObject
 				int j;
 				// Spinner-type objects get a press every 85 ms, cycling through Left1, Right1,
 				// Left2, Right2. This stops at EndTime or after
-				// W7GFfe9BiSkZtaMc7mzif__2BT3DCKZgx0FnwxP2SCZh + 2 presses, whichever comes first.
+				// requiredSpins + 2 presses, whichever comes first.
 				// For example, a value of 3 allows 5 presses; over 1000 ms, 12 would otherwise
 				// fit.
 				for (j = hitObject.StartTime; j < hitObject.EndTime; j += 85)

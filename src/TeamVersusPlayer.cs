@@ -471,7 +471,7 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     internal override void OnPause() {
-        // Once yf0laRRIY3UTNL1dWs5YWsA is set and health is not draining, no switch happens until
+        // Once ReplayMode is set and health is not draining, no switch happens until
         // vJcYiac4bJWEXX_R8UnIpjo after autoplayStartTime. This keeps the switch from flipping
         // straight back.
         if (InputState.ReplayMode && !Room.IsHealthDraining && Clock<int>.Read(AudioEngine.CurrentTime) < autoplayStartTime + BeatmapData.HitWindow50) {
@@ -479,7 +479,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         }
         int slot = ActiveSlot;
         bool playerTurn = slot == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT || IsPlayerTurnNow;
-        // yf0laRRIY3UTNL1dWs5YWsA is kept equal to !playerTurn. The display refreshes when it
+        // ReplayMode is kept equal to !playerTurn. The display refreshes when it
         // disagrees or when the active slot changes.
         if (shownSlot != slot || InputState.ReplayMode == playerTurn) {
             shownSlot = slot;
