@@ -233,7 +233,7 @@ internal partial class AiModSettingsForm : BaseForm
     {
         // Skips the update while the flag is set, so programmatic checkbox changes do not rewrite
         // points.
-        if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI) return;
+        if (this.SuppressControlEvents) return;
 
         foreach (TimingPoint point in this.copiedItems)
         {

@@ -9,18 +9,18 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.quadrupleMeterRadio.Checked)
       {
         this.stepRadioC.Checked = false;
         this.customMeterRadio.Checked = false;
         this.meterSpin.Enabled = false;
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.SuppressControlEvents = true;
         // The guard stops OnMeterSpinChanged from overwriting the meter that is set on the points
         // below.
         this.meterSpin.Value = new Decimal(5);
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        this.SuppressControlEvents = false;
         foreach (TimingPoint point in this.copiedItems)
           point.TimeSignature = TimeSignature.SimpleQuadruple;
         this.RefreshSelectedRows();
@@ -29,7 +29,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnCustomMeterChecked(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.customMeterRadio.Checked)
       {
@@ -42,7 +42,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnMeterSpinChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       foreach (TimingPoint point in this.copiedItems)
         point.TimeSignature = (TimeSignature) (int) this.meterSpin.Value;
@@ -53,7 +53,7 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.scaleRadioD.Checked)
       {
@@ -63,9 +63,9 @@ internal partial class AiModSettingsForm : BaseForm
         this.scaleInput.Enabled = false;
         // The guard stops OnVelocitySpinChanged from recomputing the beat length from the preset
         // scale.
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.SuppressControlEvents = true;
         this.scaleInput.Value = new Decimal(-74129406, 174622, 0, false, (byte) 15);
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        this.SuppressControlEvents = false;
         foreach (TimingPoint point in this.copiedItems)
         {
           // Points with hvp set hold a real beat length in milliseconds, so only the other points
@@ -79,7 +79,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnVelocityMinus100Checked(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.scaleRadioC.Checked)
       {
@@ -87,9 +87,9 @@ internal partial class AiModSettingsForm : BaseForm
         this.scaleRadioB.Checked = false;
         this.customVelocityRadio.Checked = false;
         this.scaleInput.Enabled = false;
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.SuppressControlEvents = true;
         this.scaleInput.Value = new Decimal(10, 0, 0, false, (byte) 1);
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        this.SuppressControlEvents = false;
         foreach (TimingPoint point in this.copiedItems)
         {
           if (!point.TimingChange)
@@ -101,7 +101,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnVelocityMinus66Checked(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.scaleRadioB.Checked)
       {
@@ -109,9 +109,9 @@ internal partial class AiModSettingsForm : BaseForm
         this.scaleRadioC.Checked = false;
         this.customVelocityRadio.Checked = false;
         this.scaleInput.Enabled = false;
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+        this.SuppressControlEvents = true;
         this.scaleInput.Value = new Decimal(15, 0, 0, false, (byte) 1);
-        this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+        this.SuppressControlEvents = false;
         foreach (TimingPoint point in this.copiedItems)
         {
           if (!point.TimingChange)
@@ -123,7 +123,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnCustomVelocityChecked(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.customVelocityRadio.Checked)
       {
@@ -137,7 +137,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnVelocitySpinChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       foreach (TimingPoint point in this.copiedItems)
       {
@@ -149,7 +149,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnDefaultSampleChecked(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.defaultSampleRadio.Checked)
       {
@@ -165,7 +165,7 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.customSampleRadio.Checked)
       {
@@ -181,7 +181,7 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       if (this.numberedSampleRadio.Checked)
       {
@@ -205,12 +205,12 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnVolumeTrackScrolled(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      this.SuppressControlEvents = true;
       // The guard stops OnVolumeSpinChanged from running again when the spin is set here.
       this.shiftInput.Value = (Decimal) this.volumeTrackBar.Value;
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.SuppressControlEvents = false;
       foreach (TimingPoint point in this.copiedItems)
         point.Volume = this.volumeTrackBar.Value;
       this.RefreshSelectedRows();
@@ -218,13 +218,13 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnVolumeSpinChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      this.SuppressControlEvents = true;
       // Clamps to 5..100 before the value is copied to the track bar. For example, 3 becomes 5.
       this.shiftInput.Value = Math.Min(new Decimal(100), Math.Max(new Decimal(5), this.shiftInput.Value));
       this.volumeTrackBar.Value = (int) this.shiftInput.Value;
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.SuppressControlEvents = false;
       foreach (TimingPoint point in this.copiedItems)
         point.Volume = (int) this.shiftInput.Value;
       this.RefreshSelectedRows();
@@ -234,7 +234,7 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       // Converts BPM to milliseconds per beat, so 120 BPM gives 60000 / 120 = 500. Only the
       // current point changes, not every selected point.
@@ -244,7 +244,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnOffsetSpinChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       // Offset edits move only the current point, not the whole selection.
       this.currentPoint.Offset = (double) this.offsetSpin.Value;
@@ -264,7 +264,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnOffsetIntSpinChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       this.currentPoint.Offset = (double) this.offsetIntSpin.Value;
       this.BZZXCopBQLIDN_gRubtskPI();
@@ -289,7 +289,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnSampleSetSelected(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI || this.audioList.SelectedItem == null)
+      if (this.SuppressControlEvents || this.audioList.SelectedItem == null)
         return;
       // Every audio list item's text must be a SampleSet name, or Enum.Parse throws
       // ArgumentException.
@@ -332,7 +332,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnKiaiCheckChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       bool flag = true;
       foreach (TimingPoint point in this.copiedItems)
@@ -358,7 +358,7 @@ internal partial class AiModSettingsForm : BaseForm
 
     private void OnInheritCheckChanged(object sender, EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI || this.currentPoint == null)
+      if (this.SuppressControlEvents || this.currentPoint == null)
         return;
       foreach (TimingPoint point in this.copiedItems)
       {
@@ -418,10 +418,10 @@ internal partial class AiModSettingsForm : BaseForm
       this.RebuildItems(false);
       // Suppresses the handlers while the selection is set by code. LoadSelectedObjects is called
       // explicitly further down.
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      this.SuppressControlEvents = true;
       int newIndex = this.points.IndexOf(point);
       this.pointList.SelectedIndices.Add(newIndex);
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.SuppressControlEvents = false;
       this.EnsureLastAndItemVisible(topIndex);
       this.EnsureItemVisible(newIndex);
       this.pointList.Focus();
@@ -440,13 +440,13 @@ internal partial class AiModSettingsForm : BaseForm
       foreach (TimingPoint point in this.copiedItems)
         this.points.Remove(point);
       BaseForm.BeginControlUpdate(this.pointList);
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = true;
+      this.SuppressControlEvents = true;
       foreach (ListViewItem listViewItem in this.pointList.Items)
       {
         if (listViewItem.Selected)
           this.pointList.Items.Remove(listViewItem);
       }
-      this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI = false;
+      this.SuppressControlEvents = false;
       this.ApplyStripedRows();
       // Falls back to the last row when the chosen row is gone. Nothing is selected once the list
       // is empty.
@@ -467,7 +467,7 @@ internal partial class AiModSettingsForm : BaseForm
       object sender,
       EventArgs e)
     {
-      if (this.AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI)
+      if (this.SuppressControlEvents)
         return;
       this.LoadSelectedObjects();
       // Setting isDirty makes the next added point go 100 ms after the current one instead of at

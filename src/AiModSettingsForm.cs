@@ -20,7 +20,7 @@ internal partial class AiModSettingsForm : BaseForm
     /// The same guard as isUpdating, under the name the control handlers use: set while the
     /// controls are filled from the points, so their change events do not write back.
     /// </summary>
-    private bool AD6j67vwp0fs8lfCkUZg79dng_4TEp3TUVFcCWJxSOMI
+    private bool SuppressControlEvents
     {
         get { return isUpdating; }
         set { isUpdating = value; }

@@ -76,7 +76,7 @@ internal class AnimatedSprite : AnimatedSprite2
     /// <summary>
     /// The number of frames.
     /// </summary>
-    internal int FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg
+    internal int FrameCount
     {
         get { return textures != null ? textures.Length : 0; }
     }
@@ -97,7 +97,7 @@ internal class AnimatedSprite : AnimatedSprite2
     /// <summary>
     /// Paused: the opposite of IsPlaying.
     /// </summary>
-    internal bool fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA
+    internal bool IsPaused
     {
         get { return !IsPlaying; }
         set { IsPlaying = !value; }

@@ -505,7 +505,7 @@ internal static class AudioEngine
         }
         leadIn = CurrentTrack.AudioLeadIn;
         RefreshPosition();
-        YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
+        ResetBeatState();
     }
 
     /// <summary>
@@ -532,14 +532,14 @@ internal static class AudioEngine
             Bass.BASS_ChannelPlay(stream, false);
         ClearSongTime();
         RefreshPosition();
-        YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
+        ResetBeatState();
     }
 
     /// <summary>
     /// Forgets the beat and sample-event state, so that after a jump neither a beat nor a
     /// storyboard sample between the old and the new time counts as passed.
     /// </summary>
-    internal static void YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6()
+    internal static void ResetBeatState()
     {
         lastTime = CurrentTime;
         lastBeatIndex = CurrentBeatIndex();
@@ -755,7 +755,7 @@ internal static class AudioEngine
     /// <summary>
     /// The beat length in whole milliseconds, the gap left before pasted objects.
     /// </summary>
-    internal static int eSAYpYDD9HNWB0zV8jIhqAk
+    internal static int WholeBeatLength
     {
         get { return (int)beatLength; }
     }
@@ -975,7 +975,7 @@ internal static class AudioEngine
 
         if (playing && now > previous)
         {
-            foreach (SampleEffect effect in rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.ToArray())
+            foreach (SampleEffect effect in StoryboardSamples.ToArray())
             {
                 if (effect.Time > previous && effect.Time <= now && (!effect.Storyboard || ConfigManager.ShowStoryboard))
                     PlaySample(effect.Sample, effect.Volume * EffectVolume / 100);
@@ -1002,7 +1002,7 @@ internal static class AudioEngine
         Bass.BASS_ChannelPlay(stream, true);
         RefreshPosition();
         Looped = true;
-        YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
+        ResetBeatState();
     }
 
     #region Samples
@@ -1065,7 +1065,7 @@ internal static class AudioEngine
     /// <summary>
     /// The centre drum of taiko.
     /// </summary>
-    internal static int RdqrXLdks_1orIEQ4ZVA24E
+    internal static int DrumCentreSample
     {
         get { return SkinSample("normal-hitnormal", false); }
     }
@@ -1073,7 +1073,7 @@ internal static class AudioEngine
     /// <summary>
     /// The rim of taiko.
     /// </summary>
-    internal static int EjA3MuMHvrkkGLInIj26RfQ
+    internal static int DrumRimSample
     {
         get { return SkinSample("normal-hitclap", false); }
     }
@@ -1117,7 +1117,7 @@ internal static class AudioEngine
     /// <summary>
     /// Storyboard samples that play when the time passes theirs.
     /// </summary>
-    internal static readonly List<SampleEffect> rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9 = new List<SampleEffect>();
+    internal static readonly List<SampleEffect> StoryboardSamples = new List<SampleEffect>();
 
     /// <summary>
     /// Plays the sample at the effect volume and returns its channel (0 if nothing plays).
@@ -1179,15 +1179,15 @@ internal static class AudioEngine
     /// <summary>
     /// Plays the skin sample of that name at the effect volume.
     /// </summary>
-    internal static void Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(string name)
+    internal static void PlaySkinSample(string name)
     {
-        cpWOMeH8zQGabWHwvkqqDV4FjQGyHKWxsGwzF0rNIR4G(name, EffectVolume);
+        PlaySkinSample(name, EffectVolume);
     }
 
     /// <summary>
     /// Plays the skin sample of that name at the volume, in percent.
     /// </summary>
-    internal static void cpWOMeH8zQGabWHwvkqqDV4FjQGyHKWxsGwzF0rNIR4G(string name, int volume)
+    internal static void PlaySkinSample(string name, int volume)
     {
         PlaySample(SkinSample(name, false), volume);
     }
@@ -1258,9 +1258,9 @@ internal static class AudioEngine
 
     /// <summary>
     /// Plays a sound file held in memory (a download's preview) at the volume, in percent, and
-    /// returns its stream; Fpt5rdUXZm1CVGp2KFdBl8FhEIzAbQgm7F717kDfVKUO stops it.
+    /// returns its stream; StopStream stops it.
     /// </summary>
-    internal static int COr_Y5DkbODay5TCPyaZmDiOeeANu9OvXRZ_d0BAkZQt(byte[] data, int volume)
+    internal static int PlayFromMemory(byte[] data, int volume)
     {
         if (data == null || data.Length == 0)
             return 0;
@@ -1280,7 +1280,7 @@ internal static class AudioEngine
     /// <summary>
     /// Stops a channel; with free, also frees the stream and the memory it played from.
     /// </summary>
-    internal static void Fpt5rdUXZm1CVGp2KFdBl8FhEIzAbQgm7F717kDfVKUO(int channel, bool free)
+    internal static void StopStream(int channel, bool free)
     {
         if (channel == 0)
             return;

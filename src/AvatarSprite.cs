@@ -6,7 +6,7 @@ using osu_common.Helpers;
 using osu_common.Libraries.NetLib;
 
 /// <summary>
-/// A user's picture: read from its file in the avatar cache (marQ_EmRB5GhcCASSpOQRKA) when there
+/// A user's picture: read from its file in the avatar cache (CachePath) when there
 /// is one, otherwise downloaded from its address (hqg) and kept in that file. Loading starts the
 /// first time the texture is needed; TextureLoaded tells when the picture is there.
 /// </summary>
@@ -20,14 +20,14 @@ internal class AvatarSprite : AnimatedSprite2
     /// <summary>
     /// The cache file of the picture, relative to the game's folder, without extension.
     /// </summary>
-    internal string marQ_EmRB5GhcCASSpOQRKA;
+    internal string CachePath;
 
     /// <summary>
     /// The size the picture is fitted into, its longer side this many units; 0 leaves it as it is.
     /// </summary>
-    internal float yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah;
+    internal float FitSize;
 
-    internal LoadState FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Unknown;
+    internal LoadState LoadStatus = LoadState.Unknown;
 
     internal event VoidDelegate TextureLoaded;
 
@@ -35,14 +35,14 @@ internal class AvatarSprite : AnimatedSprite2
         : base((SkinTexture)null, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, position, depth, true, Color.White)
     {
         hqg = url;
-        marQ_EmRB5GhcCASSpOQRKA = cachePath;
-        yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah = size;
+        CachePath = cachePath;
+        FitSize = size;
         ownsTexture = true;
     }
 
     private string CacheFile
     {
-        get { return string.IsNullOrEmpty(marQ_EmRB5GhcCASSpOQRKA) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, marQ_EmRB5GhcCASSpOQRKA.Replace('\\', Path.DirectorySeparatorChar) + ".png"); }
+        get { return string.IsNullOrEmpty(CachePath) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CachePath.Replace('\\', Path.DirectorySeparatorChar) + ".png"); }
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ internal class AvatarSprite : AnimatedSprite2
     {
         get
         {
-            if (FfNBNQFcqEWLIG4H2HKVH_Q == LoadState.Unknown)
+            if (LoadStatus == LoadState.Unknown)
             {
                 StartLoading();
             }
@@ -82,11 +82,11 @@ internal class AvatarSprite : AnimatedSprite2
 
         if (string.IsNullOrEmpty(hqg))
         {
-            FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Error;
+            LoadStatus = LoadState.Error;
             return;
         }
 
-        FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Retrieving;
+        LoadStatus = LoadState.Retrieving;
         DataNetRequest request = new DataNetRequest(hqg);
         request.onFinish += delegate (byte[] data, Exception error)
         {
@@ -94,12 +94,12 @@ internal class AvatarSprite : AnimatedSprite2
             {
                 if (error != null || data == null || data.Length == 0)
                 {
-                    FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Error;
+                    LoadStatus = LoadState.Error;
                     return;
                 }
                 try
                 {
-                    SkinTexture texture = SkinTexture.lCBmGvkSJzEYyeTLnk_gDaQYyrQ8AcWGEn5O10MZD7SA(data);
+                    SkinTexture texture = SkinTexture.FromBytes(data);
                     if (cacheFile != null)
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(cacheFile));
@@ -109,7 +109,7 @@ internal class AvatarSprite : AnimatedSprite2
                 }
                 catch (Exception)
                 {
-                    FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Error;
+                    LoadStatus = LoadState.Error;
                 }
             });
         };
@@ -118,11 +118,11 @@ internal class AvatarSprite : AnimatedSprite2
 
     private void Loaded(SkinTexture texture)
     {
-        FfNBNQFcqEWLIG4H2HKVH_Q = LoadState.Loaded;
+        LoadStatus = LoadState.Loaded;
         base.Texture = texture;
-        if (yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah > 0 && Math.Max(textureWidth, textureHeight) > 0)
+        if (FitSize > 0 && Math.Max(textureWidth, textureHeight) > 0)
         {
-            scaleValue = yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah / Math.Max(textureWidth, textureHeight);
+            scaleValue = FitSize / Math.Max(textureWidth, textureHeight);
         }
         if (TextureLoaded != null)
         {

@@ -34,7 +34,7 @@ internal static class BanchoClient
     /// The answer to a login, raised on the connection's thread. The sender is a bool, true when
     /// the login was accepted.
     /// </summary>
-    internal static event EventHandler _B0iwf8VmswclQ5POpCm9d8;
+    internal static event EventHandler LoginResult;
 
     /// <summary>
     /// The online users, the local one among them; used on the game's thread only.
@@ -60,7 +60,7 @@ internal static class BanchoClient
     /// Connection attempts that failed in a row. The next one waits a second for each (at most
     /// 30); at 0 it is made at once.
     /// </summary>
-    internal static volatile int fe_gMyPpqgvle7pfup4n7TU;
+    internal static volatile int FailedAttempts;
 
     /// <summary>
     /// Set when the server refused the stored login or the user logged out: no attempt is made
@@ -154,7 +154,7 @@ internal static class BanchoClient
         if (reconnectNow)
         {
             dropRequested = true;
-            fe_gMyPpqgvle7pfup4n7TU = 0;
+            FailedAttempts = 0;
         }
         CloseConnection();
     }
@@ -278,7 +278,7 @@ internal static class BanchoClient
     {
         while (true)
         {
-            if (!HasLogin || clock.ElapsedMilliseconds - lastFailure < Math.Min(30, fe_gMyPpqgvle7pfup4n7TU) * 1000L)
+            if (!HasLogin || clock.ElapsedMilliseconds - lastFailure < Math.Min(30, FailedAttempts) * 1000L)
             {
                 Thread.Sleep(100);
                 continue;
@@ -301,7 +301,7 @@ internal static class BanchoClient
             CloseConnection();
             if (!dropRequested)
             {
-                fe_gMyPpqgvle7pfup4n7TU++;
+                FailedAttempts++;
                 lastFailure = clock.ElapsedMilliseconds;
             }
             if (wasConnected)
@@ -404,7 +404,7 @@ internal static class BanchoClient
                 if (LoginChanged())
                 {
                     dropRequested = true;
-                    fe_gMyPpqgvle7pfup4n7TU = 0;
+                    FailedAttempts = 0;
                     return;
                 }
             }
@@ -547,14 +547,14 @@ internal static class BanchoClient
         {
             als = true;
             Logger.Log("The server refused the login of " + sentUsername + ".");
-            _B0iwf8VmswclQ5POpCm9d8?.Invoke(false, EventArgs.Empty);
+            LoginResult?.Invoke(false, EventArgs.Empty);
             throw new IOException("The server refused the login.");
         }
 
         localUserId = userId;
-        fe_gMyPpqgvle7pfup4n7TU = 0;
+        FailedAttempts = 0;
         isConnected = true;
-        _B0iwf8VmswclQ5POpCm9d8?.Invoke(true, EventArgs.Empty);
+        LoginResult?.Invoke(true, EventArgs.Empty);
         Schedule(OnLoggedIn);
     }
 

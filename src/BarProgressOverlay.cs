@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 /// The song's progress as a thin bar: along the bottom of the screen, at the bottom right, or
 /// under the score at the top right, as the progress setting says.
 /// </summary>
-internal class BarProgressOverlay : g98PtHMirFSl7cEwK8YX7II7B2IubJMF0LV_UZgmRgP9AMSTh4Af1oc5OF9decEvuA
+internal class BarProgressOverlay : ProgressOverlayBase
 {
     private static readonly Color LeadInColour = new Color(146, 204, 24, 180);
     private static readonly Color SongColour = new Color(255, 255, 255, 180);

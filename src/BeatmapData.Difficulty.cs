@@ -150,7 +150,7 @@ internal partial class BeatmapData
     /// <summary>
     /// Set when bookmarks were added during play, so the editor saves them.
     /// </summary>
-    internal static bool B4HJe0wSS8uePHIoG4Bi8Ha5LilXCJLzylEbDH2HyWfl;
+    internal static bool BookmarksChanged;
 
     /// <summary>
     /// The last hit sound played, and when.

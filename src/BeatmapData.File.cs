@@ -53,8 +53,8 @@ internal partial class BeatmapData
         timingPoints.Sort((a, b) => a.Offset.CompareTo(b.Offset));
         AudioEngine.TimingPoints = timingPoints;
 
-        if (WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb == null)
-            WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb = new StoryboardController(this);
+        if (Events == null)
+            Events = new StoryboardController(this);
         ReadHeaders();
 
         UpdateState(true, false);
@@ -137,7 +137,7 @@ internal partial class BeatmapData
         ComboColours.Clear();
         ComboColours.AddRange(colours.Values);
 
-        StoryboardController events = WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
+        StoryboardController events = Events;
         if (events != null)
         {
             if (events.BreakPeriods == null)
@@ -710,7 +710,7 @@ internal partial class BeatmapData
             return false;
         }
         fileLines = new List<string>(text.ToString().Replace("\r\n", "\n").Split('\n'));
-        B4HJe0wSS8uePHIoG4Bi8Ha5LilXCJLzylEbDH2HyWfl = false;
+        BookmarksChanged = false;
         return true;
     }
 

@@ -41,7 +41,7 @@ internal partial class BeatmapData : IDisposable
     /// <summary>
     /// The number of objects in cut.
     /// </summary>
-    internal int Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL;
+    internal int VisibleObjectCount;
 
     /// <summary>
     /// The sprites of all hit objects and judgements.
@@ -53,7 +53,7 @@ internal partial class BeatmapData : IDisposable
     /// <summary>
     /// The beatmap's events: breaks and storyboard.
     /// </summary>
-    internal StoryboardController WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
+    internal StoryboardController Events;
 
     /// <summary>
     /// Index in HitObjects of the object judged last; -1 before any.
@@ -203,7 +203,7 @@ internal partial class BeatmapData : IDisposable
         SpriteManager.RemoveSpriteList(hitObject.SpriteCollection);
         hitObject.DisposeElements();
         cut.Remove(hitObject);
-        Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = cut.Count;
+        VisibleObjectCount = cut.Count;
         if (refresh)
             Refresh(true);
     }
@@ -226,7 +226,7 @@ internal partial class BeatmapData : IDisposable
     /// <summary>
     /// Rebuilds the given objects' sprites after their kind or sounds changed.
     /// </summary>
-    internal void y8vEMX3mRXovcXiEBAaTeac(HitObject[] hitObjects)
+    internal void RefreshObjects(HitObject[] hitObjects)
     {
         foreach (HitObject hitObject in hitObjects)
             RefreshObject(hitObject);
@@ -550,7 +550,7 @@ internal partial class BeatmapData : IDisposable
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
         HitObject current = null;
         HitObject next = null;
-        for (int i = 0; i < Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL; i++)
+        for (int i = 0; i < VisibleObjectCount; i++)
         {
             HitObject hitObject = cut[i];
             UpdateVisibility(hitObject);
@@ -597,7 +597,7 @@ internal partial class BeatmapData : IDisposable
         if (first == count)
         {
             cut.Clear();
-            Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = 0;
+            VisibleObjectCount = 0;
             return;
         }
         int last = first;
@@ -607,7 +607,7 @@ internal partial class BeatmapData : IDisposable
                 break;
         }
         cut = HitObjects.GetRange(first, last - first + 1);
-        Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = cut.Count;
+        VisibleObjectCount = cut.Count;
     }
 
     /// <summary>
@@ -617,7 +617,7 @@ internal partial class BeatmapData : IDisposable
     internal virtual void UpdateHitObjects()
     {
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
-        for (int i = 0; i < Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL; i++)
+        for (int i = 0; i < VisibleObjectCount; i++)
         {
             HitObject hitObject = cut[i];
             if (hitObject.isHitFinished)
@@ -652,7 +652,7 @@ internal partial class BeatmapData : IDisposable
     internal virtual void PauseChannelsWhenIdle()
     {
         int time = Clock<int>.Read(AudioEngine.CurrentTime);
-        for (int i = 0; i < Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL; i++)
+        for (int i = 0; i < VisibleObjectCount; i++)
         {
             HitObject hitObject = cut[i];
             if ((hitObject.Type & HitObjectType.Slider) > 0 && !hitObject.isHitFinished && time >= hitObject.StartTime && time <= hitObject.EndTime)
@@ -809,7 +809,7 @@ internal partial class BeatmapData : IDisposable
     /// <summary>
     /// Rebuilds every object's sprites (after the skin changed).
     /// </summary>
-    internal void bTozPJnMX6WA6fhFo5Hc4ir6nmpw_WtjAvdj6D7kqYjb()
+    internal void RefreshAllObjects()
     {
         foreach (HitObject hitObject in HitObjects)
             RefreshObject(hitObject);
@@ -819,7 +819,7 @@ internal partial class BeatmapData : IDisposable
     /// Drops objects that fall outside the song (negative times or overlapping duplicates) and
     /// recomputes the rest.
     /// </summary>
-    internal void SIvSymKtccmHqjfqebAbNd0()
+    internal void RemoveInvalidObjects()
     {
         List<HitObject> remove = new List<HitObject>();
         for (int i = 0; i < HitObjects.Count; i++)
@@ -833,7 +833,7 @@ internal partial class BeatmapData : IDisposable
 
     internal void Draw()
     {
-        for (int i = 0; i < Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL; i++)
+        for (int i = 0; i < VisibleObjectCount; i++)
         {
             HitObject hitObject = cut[i];
             if ((hitObject.Type & HitObjectType.Slider) > 0 && hitObject.IsWithinDisplayWindow)
@@ -851,15 +851,15 @@ internal partial class BeatmapData : IDisposable
                 hitObject.DisposeElements();
         HitObjects.Clear();
         cut.Clear();
-        Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = 0;
+        VisibleObjectCount = 0;
         loaded = false;
     }
 
     internal virtual void Dispose()
     {
         Unload();
-        if (WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb != null)
-            ((IDisposable)WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb).Dispose();
+        if (Events != null)
+            ((IDisposable)Events).Dispose();
         if (SpriteManager != null)
             SpriteManager.Dispose();
     }

@@ -307,7 +307,7 @@ internal partial class BeatmapEditorHost : Microsoft.Xna.Framework.DrawableGameC
 		DrawGrid();
 
 		if (HelpOverlay != null) {
-			HelpOverlay.tG5tmLm1bIHuhK6DffNNXus();
+			HelpOverlay.DrawReportHighlights();
 		}
 
 		BackLayer.DrawSprites();

@@ -177,7 +177,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         SkinManager.ReloadBeatmapSkin();
         if (forceSkinReload)
         {
-            SkinManager.iquyfdtYZhQotB7LWMs7WTuV0oUI2akgPlxllBjOxvCf();
+            SkinManager.ReloadSkin();
         }
         AudioEngine.LoadAudio(BeatmapLibrary.SelectedBeatmapEntry, false, false);
         SetVolumePercent(100);
@@ -194,7 +194,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             return false;
         }
         // Notes is read only after the load, because the load may replace it.
-        Notes = Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
+        Notes = Beatmap.Events;
         Notes.ForegroundLayer.CountPixels = true;
         Notes.OverlayLayer.CountPixels = true;
         // A failed load, or an empty array on the entry, opens the options dialog in its
@@ -226,7 +226,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         ResetHistory();
         if (HelpOverlay != null)
         {
-            HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+            HelpOverlay.RefreshReports();
         }
         SnapCues(false, true);
         GameHost.EditorMenu.UpdateMenuState();
@@ -251,11 +251,11 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         OptionsDialog optionsDialog = new OptionsDialog(false, isClosing);
         optionsDialog.ShowDialog(GameHost.MainWindow);
         GameHost.ModalOpen = false;
-        if (!BeatmapLibrary.SelectedBeatmapEntry.afYmC3xDi9ryI96f9YsAY_CotcEFri10uBc3TLkzqICC)
+        if (!BeatmapLibrary.SelectedBeatmapEntry.KeepBeatmapSkin)
         {
             SkinManager.ReloadBeatmapSkin();
         }
-        Beatmap.bTozPJnMX6WA6fhFo5Hc4ir6nmpw_WtjAvdj6D7kqYjb();
+        Beatmap.RefreshAllObjects();
         Beatmap.Refresh(true);
     }
 
@@ -360,7 +360,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
             DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(Module1.sa<string>(-1515766020), Module1.rx<string>(-250579550), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1);
             if (dialogResult == System.Windows.Forms.DialogResult.Yes)
             {
-                Beatmap.SIvSymKtccmHqjfqebAbNd0();
+                Beatmap.RemoveInvalidObjects();
             }
         }
         // The flag is cleared whether or not the dialog returned OK.
@@ -372,13 +372,13 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     internal void OpenEditorWindow()
     {
         bool canOpen = true;
-        if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg)
+        if (!GameHost.IsLoggedIn)
         {
             LoginForm loginForm = new LoginForm();
             loginForm.ShowDialog(GameHost.MainWindow);
             // Login is checked again after the dialog, so closing it without logging in blocks
             // opening.
-            if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg)
+            if (!GameHost.IsLoggedIn)
             {
                 System.Windows.Forms.MessageBox.Show(GameHost.MainWindow, Module1.rz<string>(-915942079));
                 canOpen = false;
@@ -566,7 +566,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     /// <summary>
     /// Whether the selected map is a taiko map, the only kind where the drum keys place hits.
     /// </summary>
-    internal bool tcfE2RKoo_cXBjWy69qAV7o
+    internal bool IsTaikoMap
     {
         get { return BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.Taiko; }
     }
@@ -586,7 +586,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     /// <summary>
     /// The window changed size; the areas are laid out again.
     /// </summary>
-    internal void k1QhKMo8qzy69fNRhrcY8QRh6JNfubgDTRzTEiJNfulR()
+    internal void OnResolutionChanged()
     {
         LoadSprites();
     }
@@ -758,7 +758,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     /// <summary>
     /// Edit > Copy: what the shown screen has selected.
     /// </summary>
-    internal void gpywaZmAocQiclP87_lOAQZ7St8M5ksmT8T4SD6zLFV8()
+    internal void Copy()
     {
         cursorTicker.OnCopy();
     }
@@ -797,7 +797,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
         {
             HelpOverlay = new ObjectEditor(this);
         }
-        HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+        HelpOverlay.RefreshReports();
         if (!HelpOverlay.Visible)
         {
             HelpOverlay.Show(GameHost.MainWindow);
@@ -851,7 +851,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     /// Compose > polygon circles: replaces the selection with circles in a ring around the middle
     /// of the field, one beat division apart, as many sides as entered.
     /// </summary>
-    internal void NKSJ3JUZSutLUYrN12fEdzthgjDg3LNtF5_3Nbqowi56()
+    internal void CreatePolygonCircles()
     {
         if (Mode != EditorMode.Compose)
         {
@@ -869,7 +869,7 @@ internal partial class BeatmapEditorHost : DrawableGameComponent
     /// <summary>
     /// Compose > slider to stream: opens the dialog that turns the one selected slider into circles.
     /// </summary>
-    internal void MH4ybInTMZGurvHnHqz7tqv9TbTawbe1ket5j_w1yhCP()
+    internal void ConvertSliderToStream()
     {
         if (Selection.SelectedObjects.Count != 1 || !(Selection.SelectedObjects[0] is SliderObject))
         {

@@ -179,22 +179,22 @@ internal class BeatmapEntry : bSerializable, IComparable<BeatmapEntry>
     /// <summary>
     /// Cleared when the background image could not be loaded during play.
     /// </summary>
-    internal bool A6TvUGoYs9inZTYleLxX_4hn7EmWbJLV06ExTXxfY35F = true;
+    internal bool BackgroundLoaded = true;
 
     /// <summary>
     /// The background colour stays behind a background image.
     /// </summary>
-    internal bool OeR0IfVmxspgxzzoXHOo9QoES7uPE1QxtoFxWNjwB8o9;
+    internal bool KeepBackgroundColour;
 
     /// <summary>
     /// A background replaced by the storyboard is still drawn.
     /// </summary>
-    internal bool zJd1Iv5ZQ4L2JobprDKFvXc48xj8F8hzNOhNUjxcz9FY;
+    internal bool KeepReplacedBackground;
 
     /// <summary>
     /// The beatmap's skin is kept as it is when the song setup closes.
     /// </summary>
-    internal bool afYmC3xDi9ryI96f9YsAY_CotcEFri10uBc3TLkzqICC;
+    internal bool KeepBeatmapSkin;
 
     /// <summary>
     /// Shown first in the beatmap line of the test-play overlay.

@@ -23,7 +23,7 @@ internal partial class SongSelectionComponent : Microsoft.Xna.Framework.Drawable
             {
                 try
                 {
-                    File.Delete(owner.mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu);
+                    File.Delete(owner.backupFileName);
                 }
                 catch { }
             }
@@ -69,8 +69,8 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
 
         messageTicker = new MessageTicker(Module1.ry<string>(1204956655));
 
-        if (GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT != null)
-            GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT.DisposeBeatmapSearch();
+        if (GameHost.Hud != null)
+            GameHost.Hud.DisposeBeatmapSearch();
     }
 
     protected override void Dispose(bool disposing)
@@ -154,7 +154,7 @@ internal class BeatmapImportComponent : Microsoft.Xna.Framework.DrawableGameComp
             // The handler is cached in a static field, so the same delegate instance is reused on
             // every dialog.
             dialogWip.Dismissed += ImportCallbacks.importedHandler ?? (ImportCallbacks.importedHandler = ImportCallbacks.Instance.ClearImportFlag);
-            dialogWip.AddButton(Messages.xjdGtR7CJBYvIhNeIq_2EXOED1A7qE4etOhuEQCMlEAp, Color.YellowGreen, delegate { result = true; awaitingConfirmation = false; });
+            dialogWip.AddButton(Messages.Yes, Color.YellowGreen, delegate { result = true; awaitingConfirmation = false; });
             dialogWip.AddButton(Messages.hjr, Color.OrangeRed, delegate { result = false; awaitingConfirmation = false; });
 
             // The dialog is handed to GameHost.Scheduler instead of being shown from this background

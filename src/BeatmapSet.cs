@@ -23,7 +23,7 @@ internal class BeatmapSet : IDisposable
     /// <summary>
     /// The artist.
     /// </summary>
-    internal string gKr27eUk3c_gATQKpSxTiM0 = string.Empty;
+    internal string Artist = string.Empty;
 
     internal string Title = string.Empty;
 
@@ -78,7 +78,7 @@ internal class BeatmapSet : IDisposable
         if (parts.Length > 1)
             Filename = parts[1];
         if (parts.Length > 2)
-            gKr27eUk3c_gATQKpSxTiM0 = parts[2];
+            Artist = parts[2];
         if (parts.Length > 3)
             Title = parts[3];
         if (parts.Length > 4)
@@ -91,7 +91,7 @@ internal class BeatmapSet : IDisposable
     /// <summary>
     /// The set is in the local library already.
     /// </summary>
-    internal bool AY18id6QmTQqi7cGPva3BYb0gFMmPgZDGsW16hs29vWb
+    internal bool IsInLibrary
     {
         get { return LocalBeatmap != null; }
     }
@@ -115,8 +115,8 @@ internal class BeatmapSet : IDisposable
         if (row == null)
         {
             rowPosition = position;
-            string text = gKr27eUk3c_gATQKpSxTiM0 + " - " + Title + " (" + eio + ")";
-            row = new TextButton(text, position, new Vector2(600, 26), 0.9f, AY18id6QmTQqi7cGPva3BYb0gFMmPgZDGsW16hs29vWb ? Color.YellowGreen : Color.LightBlue, OnRowClicked);
+            string text = Artist + " - " + Title + " (" + eio + ")";
+            row = new TextButton(text, position, new Vector2(600, 26), 0.9f, IsInLibrary ? Color.YellowGreen : Color.LightBlue, OnRowClicked);
             resultsContainer.AddRange(row.Buttons);
             return true;
         }
@@ -145,7 +145,7 @@ internal class BeatmapSet : IDisposable
         BeatmapEntry local = LocalBeatmap;
         if (local == null)
         {
-            R2LGea9CyzDV38pSpiAtQwc(false);
+            StartDownload(false);
             return;
         }
         BeatmapLibrary.SelectedBeatmapEntry = local;
@@ -157,7 +157,7 @@ internal class BeatmapSet : IDisposable
     /// <summary>
     /// Starts the download of the set, without its video when asked.
     /// </summary>
-    internal void R2LGea9CyzDV38pSpiAtQwc(bool noVideo)
+    internal void StartDownload(bool noVideo)
     {
         NotificationOverlay.ShowWithConfirmation(this, noVideo, delegate
         {

@@ -61,7 +61,7 @@ internal class ClockControl
     /// Health drained a millisecond of the track as it plays: the rate the key mode works out for
     /// its chart; the other modes set none.
     /// </summary>
-    internal double woXQDNzlbBixQk0w_rh3OoU;
+    internal double TrackDrainRate;
 
     /// <summary>
     /// The track time from which the bar drains.
@@ -259,7 +259,7 @@ internal class ClockControl
     /// </summary>
     internal virtual void AdvanceTime(double timeDifference)
     {
-        Decrease((ForcedDrain ? DrainRate : woXQDNzlbBixQk0w_rh3OoU) * timeDifference);
+        Decrease((ForcedDrain ? DrainRate : TrackDrainRate) * timeDifference);
     }
 
     /// <summary>

@@ -343,7 +343,7 @@ static class ColumnLayout
         return (int)(21 * MANIA_SCROLL_SPEED * padding / offset);
     }
 
-    internal static int J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(double offset, int padding)
+    internal static int ComputeScrollDistance(double offset, int padding)
     {
         return (int)(21 * MANIA_SCROLL_SPEED * padding / offset);
     }

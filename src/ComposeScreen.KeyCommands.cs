@@ -51,8 +51,8 @@ internal partial class ComposeScreen : ScreenBase
 		if (this.IsPanelOpen)
 		{
 			GameHost.LineBatch.Begin();
-			float originX = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.Left;
-			float originY = this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.BlendMode.Top;
+			float originX = this.LanePanel.BlendMode.Left;
+			float originY = this.LanePanel.BlendMode.Top;
 			// Guide spacing is 30 units times the scale factor, so a scale of 2 spaces the guides
 			// 60 apart.
 			float rowHeight = 30f * GameHost.WindowRatio;
@@ -92,9 +92,9 @@ internal partial class ComposeScreen : ScreenBase
 		if (pressed)
 		{
 			Bindings bindings = KeyBindings.GetBinding(key, BindingTarget.Universal);
-			// Drum placement needs fnh and tcfE2RKoo_cXBjWy69qAV7o both set and a playback status
+			// Drum placement needs fnh and IsTaikoMap both set and a playback status
 			// of zero. Otherwise the drum bindings fall through to the shortcuts below.
-			if (this.Session.fnh && this.Session.tcfE2RKoo_cXBjWy69qAV7o && (int)AudioEngine.PlaybackStatus == 0)
+			if (this.Session.fnh && this.Session.IsTaikoMap && (int)AudioEngine.PlaybackStatus == 0)
 			{
 				switch (bindings)
 				{
@@ -417,7 +417,7 @@ internal partial class ComposeScreen : ScreenBase
 		}
 		// Copies are placed after the selection's last end time, offset by an AudioEngine value
 		// and passed through frl.
-		latestEnd = this.Session.ObjectToolPanel.SnapTimeToGrid(latestEnd + AudioEngine.eSAYpYDD9HNWB0zV8jIhqAk);
+		latestEnd = this.Session.ObjectToolPanel.SnapTimeToGrid(latestEnd + AudioEngine.WholeBeatLength);
 		foreach (HitObject current in this.SelectedObjects)
 		{
 			HitObject copy = current.Clone();

@@ -192,20 +192,20 @@ internal partial class ComposeScreen : ScreenBase
         this.isFinished = (BeatmapLibrary.SelectedBeatmapEntry.Mode == PlayModes.OsuMania);
         // The sprite's height spans the gaps between lanes. For example, 7 columns give 30 * 6 =
         // 180.
-        this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.Y = 30 * (ColumnLayout.ColumnCount - 1);
-        this.playfieldBounds = new Rectangle(Session.TimelineArea.X, Session.TimelineArea.Y, Session.TimelineArea.Width, (int)((float)Session.TimelineArea.Y + this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.Y * GameHost.WindowRatio));
+        this.LanePanel.Scale.Y = 30 * (ColumnLayout.ColumnCount - 1);
+        this.playfieldBounds = new Rectangle(Session.TimelineArea.X, Session.TimelineArea.Y, Session.TimelineArea.Width, (int)((float)Session.TimelineArea.Y + this.LanePanel.Scale.Y * GameHost.WindowRatio));
         if (!this.isFinished)
         {
-            this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0f;
+            this.LanePanel.Opacity = 0f;
             this.IsPanelOpen = false;
         }
         if (!this.IsPanelOpen)
         {
-            this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0f;
+            this.LanePanel.Opacity = 0f;
         }
         else
         {
-            this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0.7f;
+            this.LanePanel.Opacity = 0.7f;
         }
         base.Resume();
     }
@@ -215,7 +215,7 @@ internal partial class ComposeScreen : ScreenBase
         this.fyu(true);
         this.fyt();
         this.DisableHitSounds();
-        this.xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0f;
+        this.LanePanel.Opacity = 0f;
         base.Pause();
     }
 

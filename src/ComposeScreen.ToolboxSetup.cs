@@ -21,7 +21,7 @@ internal partial class ComposeScreen : ScreenBase {
         bottomInfo = new TextSprite("", 10 * dpiScale, new Microsoft.Xna.Framework.Vector2(70, 120), new Microsoft.Xna.Framework.Vector2((float)GameHost.WindowWidth, (float)GameHost.WindowHeight), 1, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, true);
         bottomInfo.Colour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 180);
         bottomInfo.isInteractive = true;
-        bottomInfo.QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false;
+        bottomInfo.ClipToBounds = false;
         bottomInfo.TextAlignment = HorizontalAnchor.Centre;
         bottomInfo.Multiline = false;
         Canvas.AddSprite(bottomInfo);
@@ -176,22 +176,22 @@ internal partial class ComposeScreen : ScreenBase {
             if (IsPanelOpen) {
                 // Opening fades back to 0.7 over 200 ms, the same opacity the panel is given when
                 // it is created.
-                xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.FadeTo(0.7f, 200, FadeDirection.In);
+                LanePanel.FadeTo(0.7f, 200, FadeDirection.In);
                 overlayArrow.rotation = -1.5707964f;
                 return;
             }
-            xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.FadeOut(200);
+            LanePanel.FadeOut(200);
             overlayArrow.rotation = 1.5707964f;
         });
         Canvas.AddSprite(overlayArrow);
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18, 60), 0.68f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
+        LanePanel = new AnimatedSprite2(GameHost.WhitePixel, FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18, 60), 0.68f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
         // This opacity is the value the open panel fades back to.
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Opacity = 0.7f;
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.isCulledOnScreen = true;
+        LanePanel.Opacity = 0.7f;
+        LanePanel.isCulledOnScreen = true;
         // The panel's width is the session value plus 20.
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.Scale.X = Session.DefaultBeatLength + 20;
-        xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X.scaleValue = 1.6f;
-        Session.BackLayer.AddSprite(xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X);
+        LanePanel.Scale.X = Session.DefaultBeatLength + 20;
+        LanePanel.scaleValue = 1.6f;
+        Session.BackLayer.AddSprite(LanePanel);
         base.OnStart();
     }
 }

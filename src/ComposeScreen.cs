@@ -104,7 +104,7 @@ internal partial class ComposeScreen : ScreenBase {
     /// <summary>
     /// The dark panel behind the lane rows of the timeline, shown in mania maps while IsPanelOpen.
     /// </summary>
-    internal AnimatedSprite2 xHRmJDllrXA8EecaAC7NIceAnsVnLfoSEY44AOh9t25X;
+    internal AnimatedSprite2 LanePanel;
 
     /// <summary>
     /// The corner of the drag selection box opposite cursorPosition, in window pixels.

@@ -30,7 +30,7 @@ internal class CurrentLobby : DrawableGameComponent
     /// <summary>
     /// True when the local user created the current match, false when they joined it.
     /// </summary>
-    internal static bool mWy2_aobBuLaQU9WCQYBn20;
+    internal static bool IsMatchCreator;
 
     /// <summary>
     /// Set by a screen that hands the match back to the setup screen; cleared when it opens.
@@ -73,7 +73,7 @@ internal class CurrentLobby : DrawableGameComponent
     /// The server sent the current match again (a player came, went or moved, or the settings
     /// changed).
     /// </summary>
-    internal static void wnW0EFZQyXAmAulIat_jLlrlQMnbng_bC1BxHwZ5U9ci(MatchCreateRequest match)
+    internal static void OnMatchUpdated(MatchCreateRequest match)
     {
         Room = match;
         flh = TeamColour(match);
@@ -83,7 +83,7 @@ internal class CurrentLobby : DrawableGameComponent
     /// <summary>
     /// The current match was disbanded: the local user is back in the lobby.
     /// </summary>
-    internal static void YaqleHiQz6p2Cybj7KkF684LbjVfefRjEdUkYr_Du_Un()
+    internal static void OnMatchDisbanded()
     {
         Room = null;
         flh = Color.TransparentWhite;
@@ -187,7 +187,7 @@ internal class CurrentLobby : DrawableGameComponent
 
         // The host is back from song selection: the match takes the beatmap and mods chosen there.
         BeatmapEntry chosen = BeatmapLibrary.SelectedBeatmapEntry;
-        if (IsHost && GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.SelectMulti && chosen != null &&
+        if (IsHost && GameHost.PreviousMode == GameMode.SelectMulti && chosen != null &&
             (chosen.Hash != Room.beatmapChecksum || ModFlags.ActiveMods != Room.activeMods))
         {
             Room.beatmapName = chosen.Title;

@@ -226,7 +226,7 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
                 success &= (fileInfo.Length > 0L);
                 if (success)
                 {
-                    AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rz<string>(-518974068));
+                    AudioEngine.PlaySkinSample(Module1.rz<string>(-518974068));
                     File.Move(path, Module1.rz<string>(-426563338) + this.LocalFileName);
                 }
                 else

@@ -374,7 +374,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnCopyClick(object sender, EventArgs e)
 	{
-		editor.gpywaZmAocQiclP87_lOAQZ7St8M5ksmT8T4SD6zLFV8();
+		editor.Copy();
 	}
 
 	private void OnPasteClick(object sender, EventArgs e)
@@ -626,7 +626,7 @@ internal class EditorMenuControl : UserControl
 		// The editor is null before BindController and after UnbindController or Dispose.
 		if (editor != null)
 		{
-			editor.k1QhKMo8qzy69fNRhrcY8QRh6JNfubgDTRzTEiJNfulR();
+			editor.OnResolutionChanged();
 		}
 	}
 
@@ -773,13 +773,13 @@ internal class EditorMenuControl : UserControl
 		// nothing opens when extraction returns null.
 		if (!BeatmapLibrary.SelectedBeatmapEntry.IsPackaged)
 		{
-			GameHost.vHv3ZpUJzIYNTY8ykS5foXmXwpQ4i8na9GVMbn38B6GG(Module1.rz<string>(-1091851868), BeatmapLibrary.SelectedBeatmapEntry.FullFilePath);
+			GameHost.OpenWithProgram(Module1.rz<string>(-1091851868), BeatmapLibrary.SelectedBeatmapEntry.FullFilePath);
 			return;
 		}
 		string path = BeatmapLibrary.SelectedBeatmapEntry.ExtractFile(BeatmapLibrary.SelectedBeatmapEntry.FileName, false);
 		if (path != null)
 		{
-			GameHost.vHv3ZpUJzIYNTY8ykS5foXmXwpQ4i8na9GVMbn38B6GG(Module1.rz<string>(-1091851868), path);
+			GameHost.OpenWithProgram(Module1.rz<string>(-1091851868), path);
 		}
 	}
 
@@ -909,13 +909,13 @@ internal class EditorMenuControl : UserControl
 		}
 		if (!BeatmapLibrary.SelectedBeatmapEntry.IsPackaged)
 		{
-			GameHost.vHv3ZpUJzIYNTY8ykS5foXmXwpQ4i8na9GVMbn38B6GG(Module1.rx<string>(1133926996), BeatmapLibrary.SelectedBeatmapEntry.Folder + Module1.rw<string>(-1121543614) + BeatmapLibrary.SelectedBeatmapEntry.TitleFolder);
+			GameHost.OpenWithProgram(Module1.rx<string>(1133926996), BeatmapLibrary.SelectedBeatmapEntry.Folder + Module1.rw<string>(-1121543614) + BeatmapLibrary.SelectedBeatmapEntry.TitleFolder);
 			return;
 		}
 		string path = BeatmapLibrary.SelectedBeatmapEntry.ExtractFile(BeatmapLibrary.SelectedBeatmapEntry.TitleFolder, false);
 		if (path != null)
 		{
-			GameHost.vHv3ZpUJzIYNTY8ykS5foXmXwpQ4i8na9GVMbn38B6GG(Module1.ry<string>(1504102403), path);
+			GameHost.OpenWithProgram(Module1.ry<string>(1504102403), path);
 		}
 	}
 
@@ -930,7 +930,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnComposeToolClick(object sender, EventArgs e)
 	{
-		editor.NKSJ3JUZSutLUYrN12fEdzthgjDg3LNtF5_3Nbqowi56();
+		editor.CreatePolygonCircles();
 	}
 
 	private void UpdateAdditionalItems()
@@ -939,7 +939,7 @@ internal class EditorMenuControl : UserControl
 
 	private void OnGamepadClick(object sender, EventArgs e)
 	{
-		editor.MH4ybInTMZGurvHnHqz7tqv9TbTawbe1ket5j_w1yhCP();
+		editor.ConvertSliderToStream();
 	}
 
 	/// <summary>

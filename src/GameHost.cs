@@ -110,7 +110,7 @@ internal class GameHost : Game
     /// <summary>
     /// The frame's game time in frames of 60 per second.
     /// </summary>
-    internal static double StHjeXDn7s5za5VvPiyJqiQ;
+    internal static double ElapsedFrames;
 
     /// <summary>
     /// How fast game time runs against real time; 0 stops it.
@@ -197,7 +197,7 @@ internal class GameHost : Game
         }
 
         ElapsedTime = realElapsed * SpeedFactor;
-        StHjeXDn7s5za5VvPiyJqiQ = ElapsedTime / (1000d / 60);
+        ElapsedFrames = ElapsedTime / (1000d / 60);
         exactTime += ElapsedTime;
         Time = (int)exactTime;
 
@@ -225,7 +225,7 @@ internal class GameHost : Game
     /// The mode before the current one; a screen entered for a while (import, package update)
     /// returns to it.
     /// </summary>
-    internal static GameMode PU78zpGhT8qbhKwNPkloPkM = GameMode.Unknown;
+    internal static GameMode PreviousMode = GameMode.Unknown;
 
     internal const GameMode PlayingMode = GameMode.Play;
 
@@ -321,7 +321,7 @@ internal class GameHost : Game
         }
 
         if (mode != CurrentMode)
-            PU78zpGhT8qbhKwNPkloPkM = CurrentMode;
+            PreviousMode = CurrentMode;
         if (mode == GameMode.Edit && CurrentMode == GameMode.Play)
             HasPendingSeek = true;
         if (mode == GameMode.Play)
@@ -386,9 +386,9 @@ internal class GameHost : Game
             case GameMode.BeatmapImport:
                 // Song selection left with nothing to import (Escape in the other play modes)
                 // ends on the menu; an import returns where it came from.
-                return new BeatmapImportComponent(Instance, PU78zpGhT8qbhKwNPkloPkM == GameMode.SelectPlay && !BeatmapImportComponent.pendingImport ? GameMode.Menu : PU78zpGhT8qbhKwNPkloPkM);
+                return new BeatmapImportComponent(Instance, PreviousMode == GameMode.SelectPlay && !BeatmapImportComponent.pendingImport ? GameMode.Menu : PreviousMode);
             case GameMode.PackageUpdater:
-                return new MapDownloader(Instance, PU78zpGhT8qbhKwNPkloPkM);
+                return new MapDownloader(Instance, PreviousMode);
             case GameMode.Special:
                 // The menu's "special" button: the picker of the other three play modes.
                 return new MainMenuComponent(Instance);
@@ -399,7 +399,7 @@ internal class GameHost : Game
                 // benchmark of the renderer (which this build stands in for) and its online
                 // leaderboard are not part of this build; it says so and goes back.
                 NotificationManager.ShowMessage(string.Format(Messages.NotInThisBuild, mode), 3000);
-                GameMode back = PU78zpGhT8qbhKwNPkloPkM;
+                GameMode back = PreviousMode;
                 Scheduler.Add(delegate { ChangeMode(back); }, true);
                 return null;
             default:
@@ -878,7 +878,7 @@ internal class GameHost : Game
     /// <summary>
     /// The layer user panels are drawn in.
     /// </summary>
-    internal static SpriteManager3 XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN;
+    internal static SpriteManager3 UserPanelSpriteManager;
 
     /// <summary>
     /// The chat's layer, which also holds the cursor.
@@ -937,7 +937,7 @@ internal class GameHost : Game
     /// <summary>
     /// The music controls and beatmap picker.
     /// </summary>
-    internal static HudOverlay eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT;
+    internal static HudOverlay Hud;
 
     /// <summary>
     /// Binds the editor's menu to the editor and shows it at the top of the window.
@@ -1078,7 +1078,7 @@ internal class GameHost : Game
     /// <summary>
     /// Opens a file with the given program.
     /// </summary>
-    internal static void vHv3ZpUJzIYNTY8ykS5foXmXwpQ4i8na9GVMbn38B6GG(string program, string path)
+    internal static void OpenWithProgram(string program, string path)
     {
         Process.Start(program, "\"" + path + "\"");
     }
@@ -1094,7 +1094,7 @@ internal class GameHost : Game
     /// <summary>
     /// Whether the player is logged in.
     /// </summary>
-    internal static bool z_W80kTTWpC9kwa3FGjG_eg
+    internal static bool IsLoggedIn
     {
         get { return BanchoClient.IsConnected; }
     }
@@ -1196,7 +1196,7 @@ internal class GameHost : Game
         OverlaySpriteManager = new SpriteManager3(true);
         InfoSpriteManager = new SpriteManager3(true);
         EffectSpriteManager = new SpriteManager3();
-        XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN = new SpriteManager3(true);
+        UserPanelSpriteManager = new SpriteManager3(true);
         MainRegistry = new SpriteManager3(true);
         tooltipLayer = new SpriteManager3(true);
         LocalUser = new UserPanel(ConfigManager.Username);
@@ -1209,9 +1209,9 @@ internal class GameHost : Game
         chat = new ChatComponent(this);
         Components.Add(chat);
         Components.Add(notifications = new NotificationOverlay(this));
-        eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT = new HudOverlay(this);
+        Hud = new HudOverlay(this);
         help = new HelpOverlay();
-        Components.Add(eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT);
+        Components.Add(Hud);
 
         // The game opens on the import screen, which reads new files into the library and then
         // returns to the menu.
@@ -1279,7 +1279,7 @@ internal class GameHost : Game
         base.Draw(gameTime);
 
         EffectSpriteManager.DrawSprites();
-        XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN.DrawSprites();
+        UserPanelSpriteManager.DrawSprites();
         HudOverlay.ResetOverlays();
         // In the rankings list the panel is the list's; elsewhere it shows the downloads.
         notifications.LayoutPanel(CurrentMode == GameMode.OnlineSelection);

@@ -87,7 +87,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		// offset.
 		if ((GameplayComponent.IsPaused || GameplayComponent.IsAutopilotEnabled || GameplayComponent.IsCursorHidden) && !StoryboardController.WasPlaying)
 		{
-			if (!GameplayComponent.IsAlternateMode && !GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE)
+			if (!GameplayComponent.IsAlternateMode && !GameplayComponent.IsSpinning)
 			{
 				sprite.Scale = new Vector2((float)GameHost.Random.Next(-500, 500), (float)GameHost.Random.Next(-500, 500));
 			}
@@ -238,7 +238,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		{
 			this.HasPendingPulse = true;
 		}
-		if (this.Health is TaikoGameplayScreen || !SkinManager.Current.AllowMilestoneEffects || !GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE || this.BeatmapState.SpriteCollection[0].Opacity != 1f)
+		if (this.Health is TaikoGameplayScreen || !SkinManager.Current.AllowMilestoneEffects || !GameplayComponent.IsSpinning || this.BeatmapState.SpriteCollection[0].Opacity != 1f)
 		{
 			this.Camera.ResetForeground();
 			// The overlay is reset before the pulse when it sits in front, and after it otherwise.
@@ -246,7 +246,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			{
 				this.Camera.ResetOverlay();
 			}
-			if (!GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE)
+			if (!GameplayComponent.IsSpinning)
 			{
 				// Pulse strength is the combo beyond 29 per 300, times the bar opacity, capped by
 				// a difficulty-interpolated limit. E.g. combo 179 at full opacity gives 0.5 before
@@ -338,7 +338,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			else
 			{
-				if (GameplayComponent.xmosVkOyA_BlxwHtzlI9eLE && !BlurEffectManager.EffectEnabled)
+				if (GameplayComponent.IsSpinning && !BlurEffectManager.EffectEnabled)
 				{
 					Spinner spinner = (Spinner)this.BeatmapState;
 					BlurEffectManager.PixelSize = 0.008f;

@@ -257,7 +257,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 			}
 			else
 			{
-				if (key == Keys.F && InputState.ReplayMode && InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF && !GameHost.IsTestMode && OverlayHost.replayModeBadge != null)
+				if (key == Keys.F && InputState.ReplayMode && InputState.AllowSpeedOverrideKey && !GameHost.IsTestMode && OverlayHost.replayModeBadge != null)
 				{
 					OverlayHost.replayModeBadge.TriggerCompleted();
 				}
@@ -304,7 +304,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 					TogglePause();
 					break;
 				case 0:
-					LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m(null, null);
+					OnContinueClicked(null, null);
 					break;
 				case 1:
 					eoe(null, null);
@@ -372,7 +372,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				SelectionIndex = (ExitRequested ? (((SelectionIndex + direction + 1) % 2) + 1) : ((SelectionIndex + direction + 3) % 3));
 				FloatingSprites.ForEach(delegate(AnimatedSprite2 floating)
 				{
-					floating.transformations.RemoveAll(GameplayComponent.CDpQgFu14natgM09gHoLexw.epi ?? (GameplayComponent.CDpQgFu14natgM09gHoLexw.epi = new Predicate<Transformation>(GameplayComponent.CDpQgFu14natgM09gHoLexw.epg.epw)));
+					floating.transformations.RemoveAll(GameplayComponent.DelegateCache.epi ?? (GameplayComponent.DelegateCache.epi = new Predicate<Transformation>(GameplayComponent.DelegateCache.epg.epw)));
 					// Both pointers glide vertically to the newly selected row over 100 ms.
 					floating.transformations.Add(new Transformation(TransformationType.MovementY, floating.Position.Y, ActiveEffects[SelectionIndex + 2].Position.Y, GameHost.Time, GameHost.Time + 100, FadeDirection.In));
 				});
@@ -448,7 +448,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				{
 					AudioEngine.Stop();
 				}
-				AudioEngine.YEnnXqAT6gHBer_KZAJ9BJCB7nXZG8wRcSjl2ucaTTq6();
+				AudioEngine.ResetBeatState();
 				if (IsLoading)
 				{
 					IsLoading = false;

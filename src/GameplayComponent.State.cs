@@ -135,7 +135,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 
 	private List<AnimatedSprite2> ActiveEffects;
 
-	private g98PtHMirFSl7cEwK8YX7II7B2IubJMF0LV_UZgmRgP9AMSTh4Af1oc5OF9decEvuA ProgressOverlay;
+	private ProgressOverlayBase ProgressOverlay;
 
 	private bool isScoreSaved;
 
@@ -262,7 +262,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// <summary>
 	/// Set while a spinner is being spun, for the spinner's blur.
 	/// </summary>
-	internal static bool xmosVkOyA_BlxwHtzlI9eLE;
+	internal static bool IsSpinning;
 
 	/// <summary>
 	/// The score whose play this screen shows; it is the one kept when the screen closes.
@@ -301,7 +301,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 				PlayMode = value;
 				// The beatmap pass runs only when the mode actually changes. The delegate is built
 				// on first use and cached in the static field, so later changes reuse it.
-				BeatmapLibrary.Beatmaps.ForEach(GameplayComponent.CDpQgFu14natgM09gHoLexw.eph ?? (GameplayComponent.CDpQgFu14natgM09gHoLexw.eph = new Action<BeatmapEntry>(GameplayComponent.CDpQgFu14natgM09gHoLexw.epg.epv)));
+				BeatmapLibrary.Beatmaps.ForEach(GameplayComponent.DelegateCache.eph ?? (GameplayComponent.DelegateCache.eph = new Action<BeatmapEntry>(GameplayComponent.DelegateCache.epg.epv)));
 			}
 		}
 	}
@@ -500,7 +500,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		}
 		else
 		{
-			Camera = Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb;
+			Camera = Beatmap.Events;
 			InitializeOverlayText();
 			AddFadeOutSprite();
 			Health.Initialize();
@@ -560,8 +560,8 @@ internal partial class GameplayComponent : DrawableGameComponent
 						HitShake = new AudioVolumeController();
 					}
 					SetupIntroSequence();
-					pBUroy1eAPPwdIUzCtM4mRtQCtqDgCFoLwq5rr1fuYVt();
-					GAnse69Mn_jT8g2FNmpweypXiHhrJgRMTtA4urOQkX8E();
+					CreateCursor();
+					EnableLowLatency();
 					// Evaluated once at this point; later changes to the conditions in
 					// CanSubmitScore do not update IsSessionReady here.
 					IsSessionReady = CanSubmitScore;
@@ -576,7 +576,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 					GameHost.SetWindowTitle(BeatmapLibrary.SelectedBeatmapEntry.LongTitle);
 					epa();
 					base.Initialize();
-					cRI2whPzyP1Db2VCHxqp9frqc27BqlBdmmOwj49e826U();
+					MarkInitialized();
 					IsIntroShown = false;
 				}
 			}
@@ -636,9 +636,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// Cached delegates of the play screen's lambdas.
 	/// </summary>
 	[Serializable]
-	private sealed class CDpQgFu14natgM09gHoLexw
+	private sealed class DelegateCache
 	{
-		public static readonly CDpQgFu14natgM09gHoLexw epg = new CDpQgFu14natgM09gHoLexw();
+		public static readonly DelegateCache epg = new DelegateCache();
 
 		public static Action<BeatmapEntry> eph;
 
@@ -680,7 +680,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// <summary>
 	/// Creates the play cursor, which follows the mouse in live play.
 	/// </summary>
-	private void pBUroy1eAPPwdIUzCtM4mRtQCtqDgCFoLwq5rr1fuYVt()
+	private void CreateCursor()
 	{
 		InputState.CursorSprite = new AnimatedSprite2(SkinManager.LoadTexture("cursor", true, false, true, SkinSource.All), FieldType.Native, Anchor.Centre, RestartTarget.Game, new Vector2(InputManager.MousePosition.X, InputManager.MousePosition.Y), 1f, true, Color.White);
 		CursorLayer.AddSprite(InputState.CursorSprite);
@@ -690,7 +690,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// Play holds back full garbage collections, which would stall frames; the editor's test play
 	/// keeps the normal collection.
 	/// </summary>
-	protected virtual void GAnse69Mn_jT8g2FNmpweypXiHhrJgRMTtA4urOQkX8E()
+	protected virtual void EnableLowLatency()
 	{
 		SetLowLatency(true);
 	}
@@ -721,7 +721,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// <summary>
 	/// The screen is set up: once it has faded in, Update starts the track.
 	/// </summary>
-	private void cRI2whPzyP1Db2VCHxqp9frqc27BqlBdmmOwj49e826U()
+	private void MarkInitialized()
 	{
 		isCompleted = true;
 	}
@@ -777,9 +777,9 @@ internal partial class GameplayComponent : DrawableGameComponent
 		if (PlayMode2 == PlayModes.OsuMania)
 		{
 			position = Vector2.Zero;
-			for (int i = 0; i < InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267.Length; i++)
+			for (int i = 0; i < InputState.ColumnKeysDown.Length; i++)
 			{
-				position.X += InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] ? ColumnLayout.PowerOfTwo(i) : 0;
+				position.X += InputState.ColumnKeysDown[i] ? ColumnLayout.PowerOfTwo(i) : 0;
 			}
 		}
 		int time = Clock<int>.Read(AudioEngine.CurrentTime);
@@ -807,7 +807,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	{
 		int time = Clock<int>.Read(AudioEngine.CurrentTime);
 		Spinner spinner = BeatmapState as Spinner;
-		xmosVkOyA_BlxwHtzlI9eLE = spinner != null && !spinner.isHitFinished && time >= spinner.StartTime && time <= spinner.EndTime;
+		IsSpinning = spinner != null && !spinner.isHitFinished && time >= spinner.StartTime && time <= spinner.EndTime;
 		if (ActiveMods == null || ActiveMods.HpGraph == null || CurrentState != GamePhase.Playing || time < Beatmap.HitObjects[0].StartTime)
 		{
 			return;
@@ -1098,7 +1098,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 		cover.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight);
 		ActiveEffects.Add(background);
 		ActiveEffects.Add(cover);
-		ActiveEffects.Add(MenuRow("pause-continue", -100f, LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m, !failed));
+		ActiveEffects.Add(MenuRow("pause-continue", -100f, OnContinueClicked, !failed));
 		ActiveEffects.Add(MenuRow("pause-retry", 0f, eoe, true));
 		ActiveEffects.Add(MenuRow("pause-back", 100f, eod, true));
 		background.FadeInFromZero(failed ? 800 : 200);
@@ -1145,7 +1145,7 @@ internal partial class GameplayComponent : DrawableGameComponent
 	/// <summary>
 	/// Continue: the pause menu closes.
 	/// </summary>
-	private void LjpnjVPr3GEi4_kB9YhCecl5lCphEs1sAn93jHmIvx_m(object sender, EventArgs e)
+	private void OnContinueClicked(object sender, EventArgs e)
 	{
 		if (!ExitRequested && IsAudioReset)
 		{

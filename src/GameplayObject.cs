@@ -247,7 +247,7 @@ internal abstract class GameplayObject : IDisposable
         CreateHud();
         ApplyStartOffset();
         PreloadSkinAssets();
-        kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+        CreatePlayfieldSprites();
         // IsLoaded is set last. Until then UpdateFrame and FinishUpdate do nothing, and SyncScore
         // skips its resets.
         IsLoaded = true;
@@ -257,7 +257,7 @@ internal abstract class GameplayObject : IDisposable
     /// Builds the mode's own playfield sprites (keys, lanes, mascot), once the clock, counters and
     /// HUD exist. The modes without any add nothing.
     /// </summary>
-    internal virtual void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    internal virtual void CreatePlayfieldSprites()
     {
     }
 

@@ -112,7 +112,7 @@ internal class GameplayOverlay : GameplayComponent
         // The beatmap data flag is raised only when a bookmark was added during this session.
         if (this.bookmarksChanged)
         {
-            BeatmapData.B4HJe0wSS8uePHIoG4Bi8Ha5LilXCJLzylEbDH2HyWfl = true;
+            BeatmapData.BookmarksChanged = true;
         }
 
         // Automatic play is cleared on exit so it does not carry into the next screen.
@@ -193,7 +193,7 @@ internal class GameplayOverlay : GameplayComponent
        this.statsText = new TextSprite (Module1.rw<string> (1748009907), 10f, new Vector2 (1f, 44f), Vector2.Zero, 1f, true, Color.White, true)
         {
             Multiline = false,
-            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            ClipToBounds = false,
             bwo = true
         };
         BackgroundLayer.AddSprite (this.statsText);
@@ -205,7 +205,7 @@ internal class GameplayOverlay : GameplayComponent
             true)
         {
             Multiline = false,
-            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            ClipToBounds = false,
             bwo = true
         };
         BackgroundLayer.AddSprite (this.infoText);
@@ -215,7 +215,7 @@ internal class GameplayOverlay : GameplayComponent
             true)
         {
             Multiline = false,
-            QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = false,
+            ClipToBounds = false,
             bwo = true
         };
         BackgroundLayer.AddSprite (this.beatmapText);
@@ -276,7 +276,7 @@ internal class GameplayOverlay : GameplayComponent
 {
 }
 
-protected override void GAnse69Mn_jT8g2FNmpweypXiHhrJgRMTtA4urOQkX8E()
+protected override void EnableLowLatency()
 {
 }
 }

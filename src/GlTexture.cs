@@ -15,7 +15,7 @@ internal class GlTexture : IDisposable
     /// <summary>
     /// The OpenGL texture name, 0 until SetId.
     /// </summary>
-    internal int vmftRKFQyXc4FHDSx0ALddo;
+    internal int TextureId;
 
     private bool disposed;
 
@@ -27,12 +27,12 @@ internal class GlTexture : IDisposable
 
     internal void SetId(int id)
     {
-        vmftRKFQyXc4FHDSx0ALddo = id;
+        TextureId = id;
     }
 
     internal bool IsValid
     {
-        get { return !disposed && vmftRKFQyXc4FHDSx0ALddo > 0; }
+        get { return !disposed && TextureId > 0; }
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ internal class GlTexture : IDisposable
         float y1 = (part.Height - origin.Y) * scale.Y;
 
         Gl.glEnable(GlConstants.TextureTarget);
-        Gl.glBindTexture(GlConstants.TextureTarget, vmftRKFQyXc4FHDSx0ALddo);
+        Gl.glBindTexture(GlConstants.TextureTarget, TextureId);
         Gl.glColor4ub(colour.R, colour.G, colour.B, colour.A);
         Gl.glBegin(7u);
         Gl.glTexCoord2f(left, top);

@@ -121,18 +121,18 @@ internal abstract class HitObject : IComparable<HitObject>
     /// <summary>
     /// The multiplayer slot this object belongs to in a tag play; -2 is everyone's.
     /// </summary>
-    internal int ZmRbsgY5p_6SSCweN6GuztA = -2;
+    internal int OwnerSlot = -2;
 
     /// <summary>
     /// Set in a tag play on an object that another player of the team hits.
     /// </summary>
-    internal bool cDsI657Xv9jiv1vrdwzldDs;
+    internal bool IsTeammateObject;
 
     /// <summary>
     /// Set when the match gave the object its colour (the team's), which the skin's colours
     /// then leave alone.
     /// </summary>
-    internal bool Nd3dt52dXM4m4bgDETVk5EUzes8eOtmckrX8lK6HTGdf;
+    internal bool HasLobbyColour;
 
     /// <summary>
     /// Cleared in a tag play on an object that another player of the team hits.

@@ -170,7 +170,7 @@ internal static class InputState
     internal static bool IsSpectating;
     internal static bool IsSpectatorReplay;
     internal static bool SpeedOverride;
-    internal static bool NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF;
+    internal static bool AllowSpeedOverrideKey;
 
     /// <summary>
     /// Playback starts again from the replay's first frame.
@@ -213,8 +213,8 @@ internal static class InputState
     /// The drum parts hit by the last large hit: the centre (kAwl…, k2eL…) and the rim (bid,
     /// bif), left and right.
     /// </summary>
-    internal static bool kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9;
-    internal static bool k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv;
+    internal static bool LeftCentreHit;
+    internal static bool RightCentreHit;
     internal static bool bid;
     internal static bool bif;
 
@@ -222,8 +222,8 @@ internal static class InputState
     /// The column keys of the key mode, this frame (vywX…) and the frame before (qZCd…), in the
     /// order of ColumnLayout.ColumnKeys.
     /// </summary>
-    internal static bool[] vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267 = new bool[0];
-    internal static bool[] qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF = new bool[0];
+    internal static bool[] ColumnKeysDown = new bool[0];
+    internal static bool[] LastColumnKeysDown = new bool[0];
 
     internal static bool GameActive
     {
@@ -378,15 +378,15 @@ internal static class InputState
             | DrumKey(Bindings.TaikoOuterLeft, pButtonState.Right1) | DrumKey(Bindings.TaikoOuterRight, pButtonState.Right2));
 
         Keys[] columns = ColumnLayout.ColumnKeys;
-        if (vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267.Length != columns.Length)
+        if (ColumnKeysDown.Length != columns.Length)
         {
-            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267 = new bool[columns.Length];
-            qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF = new bool[columns.Length];
+            ColumnKeysDown = new bool[columns.Length];
+            LastColumnKeysDown = new bool[columns.Length];
         }
         for (int i = 0; i < columns.Length; i++)
         {
-            qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] = vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i];
-            vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] = frame != null ? ((int)frame.mouseX & ColumnLayout.PowerOfTwo(i)) != 0 : columns[i] != Keys.None && KeyboardHandler.IsKeyDown(columns[i]);
+            LastColumnKeysDown[i] = ColumnKeysDown[i];
+            ColumnKeysDown[i] = frame != null ? ((int)frame.mouseX & ColumnLayout.PowerOfTwo(i)) != 0 : columns[i] != Keys.None && KeyboardHandler.IsKeyDown(columns[i]);
         }
 
         bool capsLock = CapsLockOn();

@@ -182,15 +182,15 @@ internal static class KeyBindings
     /// <summary>
     /// The name of the binding's key as the player reads it.
     /// </summary>
-    internal static string O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(Bindings binding)
+    internal static string GetBindingKeyName(Bindings binding)
     {
-        return agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(GetKey(binding));
+        return GetKeyName(GetKey(binding));
     }
 
     /// <summary>
     /// The name of a key as the player reads it: "Z", "1", "Space", "Left Shift".
     /// </summary>
-    internal static string agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(Keys key)
+    internal static string GetKeyName(Keys key)
     {
         if (key >= Keys.D0 && key <= Keys.D9)
             return ((int)(key - Keys.D0)).ToString();

@@ -79,7 +79,7 @@ internal class KeyBindingsScreen
 				row.TextAlignment = HorizontalAnchor.LeftFixed;
 				// The key label is 15 px tall and sits 2 px down at x 305, inside the right end of
 				// its 402 px row.
-				TextSprite keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA((Bindings)i), 12f, new Vector2(305f, (float)((i - 1) * 17 + 2)), new Vector2(100f, 15f), 1f, true, Color.Gold, false);
+				TextSprite keyLabel = new TextSprite(KeyBindings.GetBindingKeyName((Bindings)i), 12f, new Vector2(305f, (float)((i - 1) * 17 + 2)), new Vector2(100f, 15f), 1f, true, Color.Gold, false);
 				keyLabel.BackgroundColour = new Color(0, 0, 0, 160);
 				keyLabel.BorderWidth = 2;
 				keyLabel.BorderColour = Color.LightGray;

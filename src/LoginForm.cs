@@ -55,11 +55,11 @@ internal class LoginForm : BaseForm {
 	internal LoginForm()
 	{
 		InitializeComponent();
-		BanchoClient._B0iwf8VmswclQ5POpCm9d8 += new System.EventHandler(this.BanchoClient_LoginResult);
+		BanchoClient.LoginResult += new System.EventHandler(this.BanchoClient_LoginResult);
 		this.originalUsername = ConfigManager.Username;
 		this.originalPasswordHash = ConfigManager.PasswordHash;
 		this.usernameTextBox.Text = ConfigManager.Username;
-		if (!GameHost.z_W80kTTWpC9kwa3FGjG_eg) {
+		if (!GameHost.IsLoggedIn) {
 			this.singleButtonMode = true;
 			this.logoutButton.Text = "\u004c\u006f\u0067X\u7980A\u234f\xffc\u272c\x00c3\u060e(\u06dbC\u04f3'\u0652B\u04c1qz\u2ee3\u25f9";
 			this.CancelButton = this.logoutButton;
@@ -89,7 +89,7 @@ internal class LoginForm : BaseForm {
 			ConfigManager.PasswordHash = CryptoHelper.GetMd5String(this.passwordTextBox.Text);
 		}
 		ConfigManager.Username = this.usernameTextBox.Text;
-		BanchoClient.fe_gMyPpqgvle7pfup4n7TU = 0;
+		BanchoClient.FailedAttempts = 0;
 		BanchoClient.als = false;
 	}
 
@@ -174,7 +174,7 @@ internal class LoginForm : BaseForm {
 	private void LoginForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
 	{
 
-		BanchoClient._B0iwf8VmswclQ5POpCm9d8 -= new System.EventHandler(this.BanchoClient_LoginResult);
+		BanchoClient.LoginResult -= new System.EventHandler(this.BanchoClient_LoginResult);
 		GameHost.LocalUser.Username = ConfigManager.Username;
 		GameHost.LocalUser.ForceRefresh();
 

@@ -153,7 +153,7 @@ internal class ManiaPlayfield : BeatmapData
 
     protected override void ApplyHitObject(HitJudgementBase judgement)
     {
-        foreach (ManiaHitObject hitObject in ((kl)judgement).ONHuRqcsTh0mwKCm2aEPQMg)
+        foreach (ManiaHitObject hitObject in ((kl)judgement).Notes)
         {
             if (hitObject.StartTime < firstObjectTime)
                 firstObjectTime = hitObject.StartTime;
@@ -278,7 +278,7 @@ internal class ManiaPlayfield : BeatmapData
             double beatLength = listNotesTexts[sectionIndex].BeatLength;
             double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].Offset;
             double sectionLength = sectionEnd - sectionStart;
-            double sectionDistance = ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)sectionLength);
+            double sectionDistance = ColumnLayout.ComputeScrollDistance(beatLength, (int)sectionLength);
             for (int i = 0; i < list.Count; i++)
             {
                 var note = (ManiaHitObject)list[i];
@@ -287,7 +287,7 @@ internal class ManiaPlayfield : BeatmapData
                 // Y starts at 400 and rises by the distance from the section start plus all
                 // earlier sections' distance in scrollOffset. Later notes therefore sit higher,
                 // and the per-section moves below carry them down.
-                note.Position.Y = 400 - ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)(note.StartTime - sectionStart)) - (float)scrollOffset;
+                note.Position.Y = 400 - ColumnLayout.ComputeScrollDistance(beatLength, (int)(note.StartTime - sectionStart)) - (float)scrollOffset;
             }
 
             // Lines start at the timing point itself, not at the pulled-back start of the first
@@ -300,7 +300,7 @@ internal class ManiaPlayfield : BeatmapData
                 barLine.Opacity = 0f;
                 barLine.isCulledOnScreen = true;
                 barLine.Scale = new Vector2(ColumnLayout.AccumulatedWidth * 1.6f, 1.2f);
-                barLine.InitialPosition.Y = 400 - ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)(lineTime - sectionStart)) - (float)scrollOffset;
+                barLine.InitialPosition.Y = 400 - ColumnLayout.ComputeScrollDistance(beatLength, (int)(lineTime - sectionStart)) - (float)scrollOffset;
                 barLine.Tag = (int)lineTime;
                 barLines.Add(barLine);
                 SpriteManager.AddSprite(barLine);
@@ -313,7 +313,7 @@ internal class ManiaPlayfield : BeatmapData
             double beatLength = listNotesTexts[sectionIndex].BeatLength;
             double sectionEnd = sectionIndex == listNotesTexts.Count - 1 ? lastObjectEndTime : listNotesTexts[sectionIndex + 1].Offset;
             double sectionLength = sectionEnd - sectionStart;
-            double sectionDistance = ColumnLayout.J5O7f_ld1I7Rg7PRdB5vLEYI4KqQb54OQCoinrs4AiM5(beatLength, (int)sectionLength);
+            double sectionDistance = ColumnLayout.ComputeScrollDistance(beatLength, (int)sectionLength);
             for (int i = 0; i < list.Count; i++)
             {
                 var note = (ManiaHitObject)list[i];
@@ -384,11 +384,11 @@ internal class ManiaPlayfield : BeatmapData
         if (first == HitObjectCount) 
         {
             cut.Clear();
-            Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = 0;
+            VisibleObjectCount = 0;
             return;
         }
         cut = HitObjects.GetRange(first, 1 + (last - first));
-        Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL = cut.Count;
+        VisibleObjectCount = cut.Count;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -402,7 +402,7 @@ internal class ManiaPlayfield : BeatmapData
         GameplayComponent.IsAlternateMode = false;
 
         int index;
-        for (index = 0; index < Wa1MAPxWy5y_Uyhu5EQzC0Z6C9jzDMe6dsndP2gioAOL; index++)
+        for (index = 0; index < VisibleObjectCount; index++)
         {
             ManiaHitObject e = (ManiaHitObject)cut[index];
             // Sprites are removed once the object ended more than 20 ms ago. Clearing dii keeps
@@ -430,7 +430,7 @@ internal class ManiaPlayfield : BeatmapData
                         ProcessHitResult(e);
                         columnHandled[e.Column] = true;
                     }
-                    else if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column])
+                    else if (InputState.ColumnKeysDown[e.Column] && !InputState.LastColumnKeysDown[e.Column])
                     { 
                         if (e.NoteType == NoteType.Normal)
                         {
@@ -463,7 +463,7 @@ internal class ManiaPlayfield : BeatmapData
                             }
                         }
                     }
-                    else if (!InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column])
+                    else if (!InputState.ColumnKeysDown[e.Column] && InputState.LastColumnKeysDown[e.Column])
                     {
                         // A release during a started, unreleased hold records the time and judges
                         // it.
@@ -475,7 +475,7 @@ internal class ManiaPlayfield : BeatmapData
                         }
                     }
                     else
-                        if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[e.Column] && InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[e.Column] &&
+                        if (InputState.ColumnKeysDown[e.Column] && InputState.LastColumnKeysDown[e.Column] &&
                             e.NoteType == NoteType.Long && e.WasPressed && !e.WasReleased)
                         {
                             // A hold kept down keeps claiming the column, which stops its hold
@@ -499,13 +499,13 @@ internal class ManiaPlayfield : BeatmapData
                 // For a press no object claimed, the next note in this column within cut gets
                 // PlayHitSound. With none, the sample gets max(5,
                 // hwa * 3 / 5): hwa 100 gives 60, and hwa 5 gives 5.
-                if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] && !InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i])
+                if (InputState.ColumnKeysDown[i] && !InputState.LastColumnKeysDown[i])
                 { 
                     ManiaHitObject nextNote = (ManiaHitObject)cut.Find(hitObject => hitObject.StartTime > AudioEngine.CurrentTime && ((ManiaHitObject)hitObject).Column == i);
                     if (nextNote != null) 
                         nextNote.PlayHitSound();
                     else
-                        AudioEngine.cpWOMeH8zQGabWHwvkqqDV4FjQGyHKWxsGwzF0rNIR4G("lostAHitObject", Math.Max(5, AudioEngine.EffectVolume * 3 / 5));
+                        AudioEngine.PlaySkinSample("lostAHitObject", Math.Max(5, AudioEngine.EffectVolume * 3 / 5));
                 }
             }
     }

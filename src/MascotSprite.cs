@@ -31,7 +31,7 @@ internal class MascotSprite : IDisposable
     /// <summary>
     /// Where the mascot stands, in design units.
     /// </summary>
-    internal Vector2 DPhlJlYIUx506mvCdMtYjBo
+    internal Vector2 Position
     {
         get { return position; }
         set
@@ -111,7 +111,7 @@ internal class MascotSprite : IDisposable
     /// <summary>
     /// Per frame: a mood played once gives way to the lasting mood when its frames are through.
     /// </summary>
-    internal void o0REqePvOGKmv2eeL9SQdwk()
+    internal void Update()
     {
         if (once && GameHost.Time >= onceEnd)
         {

@@ -214,14 +214,14 @@ internal static class Messages
     /// </summary>
     internal const string hno = "{0} matches";
     internal const string hnp = "{0} match";
-    internal const string WBYKR3n9ro4V6AOj4IGHShiOLV80GHsZ6bVrQOHb2pw_ = "No matches";
+    internal const string NoMatches = "No matches";
     internal const string hof = "Searching...";
     internal const string hna = "The beatmap could not be loaded.";
 
     /// <summary>
     /// The buttons of the question whether to import the beatmaps again.
     /// </summary>
-    internal const string xjdGtR7CJBYvIhNeIq_2EXOED1A7qE4etOhuEQCMlEAp = "Yes";
+    internal const string Yes = "Yes";
     internal const string hjr = "No";
 
     #endregion

@@ -78,12 +78,12 @@ internal class ModeBaseC : GameplayObject
         base.ApplyStartOffset();
     }
 
-    internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    internal override void CreatePlayfieldSprites()
     {
         catcher = new AnimatedSprite2(SkinManager.LoadTexture("fruit-catcher-idle", true, false, true, osu_common.SkinSource.All), FieldType.Gamefield512x384, Anchor.TopCentre, RestartTarget.Audio, new Vector2(CatcherX, CatcherY), 0.9f, true, Color.White);
         Beatmap.SpriteManager.AddSprite(catcher);
         lastFrameTime = Clock<int>.Read(AudioEngine.CurrentTime);
-        base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+        base.CreatePlayfieldSprites();
     }
 
     /// <summary>

@@ -481,7 +481,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		// When the updated match is the one stored in CurrentLobby, it is also forwarded there.
 		if (CurrentLobby.Room != null && CurrentLobby.Room.matchId == match.matchId)
 		{
-			CurrentLobby.wnW0EFZQyXAmAulIat_jLlrlQMnbng_bC1BxHwZ5U9ci(match);
+			CurrentLobby.OnMatchUpdated(match);
 		}
 		lock (Rooms)
 		{
@@ -503,7 +503,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	{
 		if (CurrentLobby.Room != null && CurrentLobby.Room.matchId == matchId)
 		{
-			CurrentLobby.YaqleHiQz6p2Cybj7KkF684LbjVfefRjEdUkYr_Du_Un();
+			CurrentLobby.OnMatchDisbanded();
 		}
 		lock (Rooms)
 		{
@@ -554,7 +554,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 		if (match.slotOpenCount <= match.slotUsedCount || MatchState != MultiplayerState.Idle)
 		{
 			NotificationManager.ShowErrorNotification(Module1.rw<string>(-999735583));
-			AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rx<string>(-1159985929));
+			AudioEngine.PlaySkinSample(Module1.rx<string>(-1159985929));
 			return;
 		}
 		else if (match.passwordRequired && string.IsNullOrEmpty(password))
@@ -578,7 +578,7 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	{
 		CurrentLobby.Room = null;
 		NotificationManager.ShowMessage(Module1.sa<string>(61518956), 2000);
-		AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rw<string>(-33884497));
+		AudioEngine.PlaySkinSample(Module1.rw<string>(-33884497));
 		// The state returns to Idle only while the current mode is still Lobby.
 		MatchState = GameHost.CurrentMode == GameMode.Lobby ? MultiplayerState.Idle : MultiplayerState.NotJoined;
 	}
@@ -586,17 +586,17 @@ internal class MultiplayerLobbyComponent : DrawableGameComponent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static void BeginMatchSetup()
 	{
-		AudioEngine.Fak7C5iHUEMGVjoVfuWdY5vYWdgpwaBS9VkokyDPx3UO(Module1.rz<string>(-982520698));
+		AudioEngine.PlaySkinSample(Module1.rz<string>(-982520698));
 		// Only a pending join or create changes the state. The switch to MatchSetup happens in
 		// every case.
 		switch (MatchState)
 		{
 		case MultiplayerState.PendingJoin:
-			CurrentLobby.mWy2_aobBuLaQU9WCQYBn20 = false;
+			CurrentLobby.IsMatchCreator = false;
 			MatchState = MultiplayerState.Setup;
 			break;
 		case MultiplayerState.PendingCreate:
-			CurrentLobby.mWy2_aobBuLaQU9WCQYBn20 = true;
+			CurrentLobby.IsMatchCreator = true;
 			MatchState = MultiplayerState.Setup;
 			break;
 		}

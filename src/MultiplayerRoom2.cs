@@ -48,17 +48,17 @@ internal class MultiplayerRoom2 : GameplayComponent
     /// <summary>
     /// The local player's slot.
     /// </summary>
-    internal int Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT;
+    internal int LocalSlotIndex;
 
     /// <summary>
     /// The local player's place, shown beside the scoreboard.
     /// </summary>
-    internal TextSprite mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen;
+    internal TextSprite StatusText;
 
     /// <summary>
     /// Set while the local player has failed; the place text then says so.
     /// </summary>
-    internal bool ewsdyEm9dH3BF4W0ogUhNSI;
+    internal bool HasFailed;
 
     /// <summary>
     /// Set while the local player has failed and plays on.
@@ -73,7 +73,7 @@ internal class MultiplayerRoom2 : GameplayComponent
     internal MultiplayerRoom2()
     {
         eki = CurrentLobby.Room;
-        Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT = Math.Max(0, CurrentLobby.LocalSlot(eki));
+        LocalSlotIndex = Math.Max(0, CurrentLobby.LocalSlot(eki));
         state = CreateState();
         current = this;
     }
@@ -81,7 +81,7 @@ internal class MultiplayerRoom2 : GameplayComponent
     /// <summary>
     /// True in a match of teams: the teams' totals decide it rather than each player's.
     /// </summary>
-    internal static bool K76bokKteJwUNI8R6BF9vbc
+    internal static bool IsTeamMatch
     {
         get { return eki != null && eki.matchTeamType != MatchTeamTypes.HeadToHead; }
     }
@@ -110,15 +110,15 @@ internal class MultiplayerRoom2 : GameplayComponent
         if (GameContext != null)
             GameContext.Dispose();
         GameContext = state.CreateSlotPanel();
-        GameContext.IsTeamMode = K76bokKteJwUNI8R6BF9vbc;
+        GameContext.IsTeamMode = IsTeamMatch;
         state.RebuildSlots();
         Players = PlayingSlots;
 
-        mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen = new TextSprite(string.Empty, 20f, GameContext.Origin - new Vector2(0f, 30f), 1f, true, Color.White);
-        mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.TextBold = true;
-        GameContext.container.AddSprite(mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen);
+        StatusText = new TextSprite(string.Empty, 20f, GameContext.Origin - new Vector2(0f, 30f), 1f, true, Color.White);
+        StatusText.TextBold = true;
+        GameContext.container.AddSprite(StatusText);
 
-        if (K76bokKteJwUNI8R6BF9vbc)
+        if (IsTeamMatch)
             battleOverlay = new ScoreBattleOverlay(this, GameContext.container);
 
         state.Start();
@@ -139,7 +139,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         {
             if (!IsFailing && Health.GameplayClock.CurrentValue <= 0)
             {
-                state.ClearSlotText(Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT);
+                state.ClearSlotText(LocalSlotIndex);
                 Fail();
             }
             else if (IsFailing)
@@ -150,7 +150,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         {
             lastScoreFrameTime = GameHost.Time;
             bScoreFrame frame = GetScoreFrame();
-            frame.id = (byte)Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT;
+            frame.id = (byte)LocalSlotIndex;
             frame.pass = frame.pass && !IsFailing;
             BanchoClient.SendRequest(RequestType.Osu_MatchScoreUpdate, frame);
         }
@@ -175,7 +175,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         state.OnEnd();
         if (GameHost.CurrentMode != GameMode.Play)
             return;
-        dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL();
+        CompleteMatch();
         state.ShowRankingMode();
     }
 
@@ -197,7 +197,7 @@ internal class MultiplayerRoom2 : GameplayComponent
         if (IsFailing)
             return;
         IsFailing = true;
-        ewsdyEm9dH3BF4W0ogUhNSI = true;
+        HasFailed = true;
         if (ModeWatcher != null)
             ModeWatcher.Passed = false;
         state.UpdateStatusText();
@@ -209,7 +209,7 @@ internal class MultiplayerRoom2 : GameplayComponent
     internal void Recover()
     {
         IsFailing = false;
-        ewsdyEm9dH3BF4W0ogUhNSI = false;
+        HasFailed = false;
         if (ModeWatcher != null)
             ModeWatcher.Passed = true;
         state.UpdateStatusText();
@@ -233,7 +233,7 @@ internal class MultiplayerRoom2 : GameplayComponent
     /// <summary>
     /// Tells the match that the local game ended, and ends it.
     /// </summary>
-    internal void dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL()
+    internal void CompleteMatch()
     {
         if (!completed)
             BanchoClient.SendRequest(RequestType.Osu_MatchComplete, null);
@@ -297,7 +297,7 @@ internal class MultiplayerRoom2 : GameplayComponent
             // A player whose frame says failed is marked so on the board once; the room state
             // may end the game for a team that failed.
             PlayerSlot2 entry = frame.id < current.PlayingSlots.Count ? current.PlayingSlots[frame.id] : null;
-            bool newlyFailed = entry != null && entry.Passed && !frame.pass && frame.id != current.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT;
+            bool newlyFailed = entry != null && entry.Passed && !frame.pass && frame.id != current.LocalSlotIndex;
             current.state.ApplyScoreFrame(frame);
             if (newlyFailed)
             {

@@ -210,7 +210,7 @@ internal class NotificationOverlay : GameComponent
                             else
                             {
                                 scrollBar.Track.RemoveSprite(s);
-                                GameHost.XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN.AddSprite(s);
+                                GameHost.UserPanelSpriteManager.AddSprite(s);
                                 s.LayoutMode = FieldType.StandardSnapRight;
                                 s.Position = new Vector2(2, s.Position.Y + 50 + 20);
                                 s.FadeOut(2500);
@@ -269,7 +269,7 @@ internal class NotificationOverlay : GameComponent
         // 212 with 22 units each.
         int viewedTillElement = 24;
 
-        TextSprite textSprite = new TextSprite(set.gKr27eUk3c_gATQKpSxTiM0, 12.0f, new Vector2(indicator.Position.X, 50 + viewedTillElement),
+        TextSprite textSprite = new TextSprite(set.Artist, 12.0f, new Vector2(indicator.Position.X, 50 + viewedTillElement),
                 1f, true, Color.Orchid
             )
             {
@@ -318,7 +318,7 @@ internal class NotificationOverlay : GameComponent
 
             GameHost.Scheduler.Add(delegate
             {
-                headerSprite.Texture = SkinTexture.lCBmGvkSJzEYyeTLnk_gDaQYyrQ8AcWGEn5O10MZD7SA(data);
+                headerSprite.Texture = SkinTexture.FromBytes(data);
                 SkinManager.RegisterTexture(headerSprite.Texture);
                 headerSprite.Opacity = 0;
                 // The banner zoom plays only when no preview is running, since the preview
@@ -363,7 +363,7 @@ internal class NotificationOverlay : GameComponent
                         pausedForPreview = true;
                     }
 
-                    previewChannel = AudioEngine.COr_Y5DkbODay5TCPyaZmDiOeeANu9OvXRZ_d0BAkZQt(data, (int)(AudioEngine.EffectVolume * 0.8f));
+                    previewChannel = AudioEngine.PlayFromMemory(data, (int)(AudioEngine.EffectVolume * 0.8f));
 
                     headerSprite.FadeIn(500);
                     // The banner's own scale transforms are removed first so the preview pulse
@@ -382,7 +382,7 @@ internal class NotificationOverlay : GameComponent
 
         TextButton sprite;
 
-        sprite = new TextButton(set.AY18id6QmTQqi7cGPva3BYb0gFMmPgZDGsW16hs29vWb ? Module1.rw<string>(169272736) : Module1.rx<string>(-956585341),
+        sprite = new TextButton(set.IsInLibrary ? Module1.rw<string>(169272736) : Module1.rx<string>(-956585341),
             new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
             Color.Bisque, delegate
             {
@@ -394,12 +394,12 @@ internal class NotificationOverlay : GameComponent
         viewedTillElement += 22;
 
         // The second button appears only when the first flag is false and eix is true.
-        if (!set.AY18id6QmTQqi7cGPva3BYb0gFMmPgZDGsW16hs29vWb && set.eix)
+        if (!set.IsInLibrary && set.eix)
         {
             sprite = new TextButton(Module1.sa<string>(1116302973), new Vector2(indicator.Position.X, 50 + viewedTillElement), new Vector2(IndicatorWidth, 20), 0.92f,
                 Color.BlueViolet, delegate
                 {
-                    set.R2LGea9CyzDV38pSpiAtQwc(true);
+                    set.StartDownload(true);
                     CloseActiveSet();
                 }, false, true);
             Notifications.AddRange(sprite.Buttons);
@@ -485,7 +485,7 @@ internal class NotificationOverlay : GameComponent
     {
         if (previewChannel != 0)
         {
-            AudioEngine.Fpt5rdUXZm1CVGp2KFdBl8FhEIzAbQgm7F717kDfVKUO(previewChannel, true);
+            AudioEngine.StopStream(previewChannel, true);
             previewChannel = 0;
 
             // Audio is restored only if the preview paused it. Play is called

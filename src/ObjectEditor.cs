@@ -59,7 +59,7 @@ internal class ObjectEditor : BaseForm
         Button refreshButton = new Button();
         refreshButton.Text = "Check again";
         refreshButton.Dock = DockStyle.Bottom;
-        refreshButton.Click += delegate { QTpcdTogB2g_H_XNpC4Azk8(); };
+        refreshButton.Click += delegate { RefreshReports(); };
 
         Controls.Add(reportList);
         Controls.Add(summaryLabel);
@@ -78,7 +78,7 @@ internal class ObjectEditor : BaseForm
     /// <summary>
     /// Checks the open difficulty again with every ruleset and lists the reports.
     /// </summary>
-    internal void QTpcdTogB2g_H_XNpC4Azk8()
+    internal void RefreshReports()
     {
         ReportsByType.Clear();
         foreach (AiModType type in Enum.GetValues(typeof(AiModType)))
@@ -152,7 +152,7 @@ internal class ObjectEditor : BaseForm
     /// Called as the editor draws: outlines on the playfield the objects of the selected report,
     /// and every half second greys out the reports whose problems have been mended.
     /// </summary>
-    internal void tG5tmLm1bIHuhK6DffNNXus()
+    internal void DrawReportHighlights()
     {
         if (IsDisposed || !Visible)
             return;

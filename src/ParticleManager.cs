@@ -21,7 +21,7 @@ internal class ParticleManager {
                     particles.RemoveAt(i);
                 }
             } else {
-                sprite.Scale.Y = sprite.Scale.Y + 8f * (float)GameHost.StHjeXDn7s5za5VvPiyJqiQ * (1f + sprite.Lifetime / 100f);
+                sprite.Scale.Y = sprite.Scale.Y + 8f * (float)GameHost.ElapsedFrames * (1f + sprite.Lifetime / 100f);
                 sprite.Position = sprite.Position + sprite.Scale * (float)(GameHost.ElapsedTime / 1000d);
                 if(sprite.isTransformationEnabled && sprite.LayoutMode == FieldType.Standard && ((sprite.Position.X < 0f && sprite.Scale.X < 0f) || (sprite.Position.X > GameHost.ScaledWidth && sprite.Scale.X > 0f))) {
                     sprite.Scale.X = -sprite.Scale.X;

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 /// The song's progress as a pie beside the score: spokes from the centre light up clockwise from
 /// the top. The lead-in fills it in green, the song in the given colour.
 /// </summary>
-internal class PieProgressOverlay : g98PtHMirFSl7cEwK8YX7II7B2IubJMF0LV_UZgmRgP9AMSTh4Af1oc5OF9decEvuA
+internal class PieProgressOverlay : ProgressOverlayBase
 {
     private const int SpokeCount = 48;
     private const float Radius = 8f;

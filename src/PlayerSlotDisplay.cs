@@ -44,7 +44,7 @@ internal class PlayerSlotDisplay : ScoreColumn
     /// <summary>
     /// Marks every player of the team: an object that all of them may hit.
     /// </summary>
-    internal void o44wiC9wI4qZzWpHM8O96Z_9NqMKnDRCayyIEQp2Kocp()
+    internal void MarkWholeTeam()
     {
         foreach (ScoreEntry item in Items)
         {

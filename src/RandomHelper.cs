@@ -52,12 +52,12 @@ internal class RandomHelper : HitObjectFactory
     internal override HitJudgementBase CreateHitCircle(Vector2 position, int startTime, bool newCombo, HitObjectSoundType soundType, int comboNumber, SampleSet sampleSet, SampleSet additionSet)
     {
         kl circle = new kl(position, startTime, newCombo, soundType);
-        foreach (ManiaHitObject note in circle.ONHuRqcsTh0mwKCm2aEPQMg)
+        foreach (ManiaHitObject note in circle.Notes)
         {
             note.SampleSet = sampleSet;
             note.SampleSetAdditions = additionSet;
         }
-        RememberColumns(circle.ONHuRqcsTh0mwKCm2aEPQMg);
+        RememberColumns(circle.Notes);
         return circle;
     }
 

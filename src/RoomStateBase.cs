@@ -108,7 +108,7 @@ internal abstract class RoomStateBase : IDisposable
         }
         // The focused entry is looked up in the list just built. It is null if that slot is not
         // Playing.
-        this.Room.ModeWatcher = this.Room.PlayingSlots[this.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
+        this.Room.ModeWatcher = this.Room.PlayingSlots[this.Room.LocalSlotIndex];
         GameplayComponent.GameContext.SetFocusedItem(this.Room.ModeWatcher);
         GameplayComponent.GameContext.UpdateFocus(false);
     }
@@ -119,7 +119,7 @@ internal abstract class RoomStateBase : IDisposable
 
     internal virtual void SetChatScroll()
     {
-        this.Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.FadeOut(100);
+        this.Room.StatusText.FadeOut(100);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -155,11 +155,11 @@ internal abstract class RoomStateBase : IDisposable
     {
         string suffix;
         // While this flag is set, the status text is left as it is.
-        if (MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc)
+        if (MultiplayerRoom2.IsTeamMatch)
         {
             return;
         }
-        if (!this.Room.ewsdyEm9dH3BF4W0ogUhNSI)
+        if (!this.Room.HasFailed)
         {
             // Slots 1 to 3 each get their own suffix; every other number shares the default one.
             switch (this.Room.ModeWatcher.SlotIndex)
@@ -185,11 +185,11 @@ internal abstract class RoomStateBase : IDisposable
                 break;
             }
             }
-            this.Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = this.Room.ModeWatcher.SlotIndex.ToString() + suffix;
+            this.Room.StatusText.Text = this.Room.ModeWatcher.SlotIndex.ToString() + suffix;
             return;
         }
-        // Used instead of the slot number when ewsdyEm9dH3BF4W0ogUhNSI is set.
-        this.Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = Module1.rz<string>(1603797204);
+        // Used instead of the slot number when HasFailed is set.
+        this.Room.StatusText.Text = Module1.rz<string>(1603797204);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -142,7 +142,7 @@ internal class Score : bSerializable, IComparable<Score>
     /// <summary>
     /// The bonus score of the key mode.
     /// </summary>
-    internal int ZdqIFPwgFjY4zuO2j8SDF_A;
+    internal int BonusScore;
 
     /// <summary>
     /// A problem of the play still to be reported once.
@@ -370,7 +370,7 @@ internal class Score : bSerializable, IComparable<Score>
         Passed = true;
         IsComplete = false;
         Hp = 200;
-        ZdqIFPwgFjY4zuO2j8SDF_A = 0;
+        BonusScore = 0;
         if (HpGraph != null)
             HpGraph.Clear();
     }

@@ -52,9 +52,9 @@ internal class ScorePlayfield : GameplayObject
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+    internal override void CreatePlayfieldSprites()
     {
-        base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+        base.CreatePlayfieldSprites();
 
         var inputSettings = SkinManager.CurrentSettings;
         var num = inputSettings.keyCodes.Count;
@@ -164,9 +164,9 @@ internal class ScorePlayfield : GameplayObject
         {
             lightingSprites[i] = new AnimatedSprite(SkinManager.LoadAnimation(Module1.rx<string>(602912149), destinationSource, true), FieldType.Standard, Anchor.BottomLeft, RestartTarget.Audio, new Vector2(ColumnLayout.ColumnPositions[i], 413f), 0.72f, true, Color.TransparentWhite);
             // The 140 here matches the 140 ms release fade in CheckPlayerFlag.
-            lightingSprites[i].SetFrameDelay(140f / lightingSprites[i].FWKYYZfX0B12coZKRP5rXo5luaJlkDCUPjqiV5ekngtg);
+            lightingSprites[i].SetFrameDelay(140f / lightingSprites[i].FrameCount);
             lightingSprites[i].isCulledOnScreen = true;
-            lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
+            lightingSprites[i].IsPaused = false;
             lightingSprites[i].LoopType = LoopMode.LoopForever;
             lightingSprites[i].Scale = new Vector2(ColumnLayout.ColumnWeights[i] * 1.6f / lightingSprites[i].textureWidth, 1);
             Beatmap.SpriteManager.AddSprite(lightingSprites[i]);
@@ -174,7 +174,7 @@ internal class ScorePlayfield : GameplayObject
 
         for(int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            var keyLabel = new TextSprite(KeyBindings.agGIQewJra_KSXdW6IiLz9uZKllDq4dJfi82GkxUQn8a(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { TextBold = true };
+            var keyLabel = new TextSprite(KeyBindings.GetKeyName(ColumnLayout.ColumnKeys[i]), ColumnLayout.ColumnWeights[i] / 1.5f, new Vector2(ColumnLayout.ColumnPositions[i] + ColumnLayout.ColumnWeights[i] / 2f, 433f), 0.93f, true, Color.Black) { TextBold = true };
             keyLabel.Anchor = Anchor.Centre;
             // Labels stay fully visible for 500 ms and then fade to 0 over the next 3000 ms.
             keyLabel.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 500, GameHost.Time + 3500));
@@ -191,18 +191,18 @@ internal class ScorePlayfield : GameplayObject
         // key texture and fades lighting out over 140 ms.
         for (int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            if (!InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] && InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i])
+            if (!InputState.LastColumnKeysDown[i] && InputState.ColumnKeysDown[i])
             {
                 keySprites[i].Texture = pressedKeyTextures[i];
-                lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = false;
+                lightingSprites[i].IsPaused = false;
                 lightingSprites[i].Texture = lightingSprites[i].Textures[0];
 
                 lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0.5f, 1f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 10, FadeDirection.Out));
             }
-            else if (InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i] && !InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i])
+            else if (InputState.LastColumnKeysDown[i] && !InputState.ColumnKeysDown[i])
             {
                 keySprites[i].Texture = keyTextures[i];
-                lightingSprites[i].fs_tJgs9CNn7fvqCoqwRo2L8lzuIgG5z86fZ_k9LJoKA = true;
+                lightingSprites[i].IsPaused = true;
                 lightingSprites[i].ResetAnimation();
 
                 lightingSprites[i].transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, Clock<int>.Read(AudioEngine.CurrentTime), Clock<int>.Read(AudioEngine.CurrentTime) + 140, FadeDirection.Out));
@@ -212,11 +212,11 @@ internal class ScorePlayfield : GameplayObject
 
     internal override void ApplyStartOffset()
     {
-        GameplayClock.woXQDNzlbBixQk0w_rh3OoU = CalculateReplayRate();
+        GameplayClock.TrackDrainRate = CalculateReplayRate();
 
         // HalfTime is applied after the simulated rate, so it scales the final value by 0.75.
         if (ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.HalfTime))
-            GameplayClock.woXQDNzlbBixQk0w_rh3OoU *= 0.75d;
+            GameplayClock.TrackDrainRate *= 0.75d;
 
         base.ApplyStartOffset();
     }
@@ -336,7 +336,7 @@ internal class ScorePlayfield : GameplayObject
         if (StoryboardController.WasPlaying) return false;
         for (int i = 0; i < ColumnLayout.ColumnCount; i++)
         {
-            if (InputState.vywX1uIkjCVq9plymAeLELeMQlNqVhGkjMJ26kYAM267[i] != InputState.qZCdhGHiobg9Kl0jUzmwIzWY7Wvlxru21hdcIhux8AiF[i])
+            if (InputState.ColumnKeysDown[i] != InputState.LastColumnKeysDown[i])
                 return true;
         }
 
@@ -402,7 +402,7 @@ internal class ScorePlayfield : GameplayObject
                 break;
         }
         bonusMeter = System.Math.Max(0, Math.Min(bonusMeter, 64));
-        Score.ZdqIFPwgFjY4zuO2j8SDF_A += (int)Math.Floor(Math.Sqrt(bonusMeter) * points * SpeedScale / GameConstants.Points320);
+        Score.BonusScore += (int)Math.Floor(Math.Sqrt(bonusMeter) * points * SpeedScale / GameConstants.Points320);
 
         ProcessedCount++;
         Controller.epa();
@@ -509,7 +509,7 @@ internal class ScorePlayfield : GameplayObject
             bonusMeter = 0;
             GameplayClock.OnEnter();
             ComboCounter.TargetCount = 0;
-            GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A = 0;
+            GameplayComponent.ActiveMods.BonusScore = 0;
 
             double num5 = GameplayClock.CurrentValue;
             var num6 = Beatmap.HitObjects[0].StartTime - BeatmapData.PreEmptTime;
@@ -582,7 +582,7 @@ internal class ScorePlayfield : GameplayObject
         {
             if (Controller is GameplayOverlay overlay)
             {
-                overlay.Count50 = GameplayComponent.ActiveMods.ZdqIFPwgFjY4zuO2j8SDF_A;
+                overlay.Count50 = GameplayComponent.ActiveMods.BonusScore;
                 overlay.Count100 = ComboCounter.TargetCount;
             }
         }

@@ -86,7 +86,7 @@ internal class SkinConfig
             }
             if (colours.Count == 0)
             {
-                colours.AddRange(SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw);
+                colours.AddRange(SkinManager.DefaultComboColours);
             }
             return colours;
         }

@@ -45,7 +45,7 @@ internal static class SkinManager
     /// <summary>
     /// The default combo colours: a skin's Combo1 to Combo5 replace them.
     /// </summary>
-    internal static Color[] IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw =
+    internal static Color[] DefaultComboColours =
     {
         new Color(255, 192, 0),
         new Color(0, 202, 0),
@@ -162,8 +162,8 @@ internal static class SkinManager
                 else
                 {
                     SliderTextureGenerator generator = new SliderTextureGenerator();
-                    generator.hLCsBAWHQNPBBT8JMFAlW6o = Device;
-                    generator.A3l36WCjwQIMHXLrFG76HuE = new BasicEffect(Device, null);
+                    generator.Device = Device;
+                    generator.Effect = new BasicEffect(Device, null);
                     sliderRenderer = generator;
                 }
                 ApplySliderColours();
@@ -458,7 +458,7 @@ internal static class SkinManager
         }
     }
 
-    internal static void OAVWlrioBJ6NCAAH_ESbu8M()
+    internal static void RestoreConfiguredSkin()
     {
         LoadDefaultBackground(false);
     }
@@ -466,7 +466,7 @@ internal static class SkinManager
     /// <summary>
     /// Reads the configured skin again, after it was changed or edited.
     /// </summary>
-    internal static void iquyfdtYZhQotB7LWMs7WTuV0oUI2akgPlxllBjOxvCf()
+    internal static void ReloadSkin()
     {
         LoadDefaultBackground(true);
     }
@@ -516,7 +516,7 @@ internal static class SkinManager
 
     private static void ApplySliderColours()
     {
-        JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg renderer = sliderRenderer as JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg;
+        IPathRendererColors renderer = sliderRenderer as IPathRendererColors;
         if (renderer == null)
         {
             return;

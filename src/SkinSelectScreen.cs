@@ -24,7 +24,7 @@ internal class SkinSelectScreen : DrawableGameComponent
             dialog.AddButton(name, name.Equals(SkinManager.ActiveSkin, StringComparison.OrdinalIgnoreCase) ? Color.YellowGreen : Color.Gray, delegate
             {
                 ConfigManager.Skin = name;
-                SkinManager.iquyfdtYZhQotB7LWMs7WTuV0oUI2akgPlxllBjOxvCf();
+                SkinManager.ReloadSkin();
             });
         }
         dialog.Dismissed += delegate { GameHost.ChangeMode(GameMode.Options); };

@@ -57,11 +57,11 @@ internal class SkinSettings {
     // Dictionary.Add throws on a duplicate key, so each name must appear only once here. The first
     // five entries copy indices 0 to 4 of the SkinManager array, which therefore needs at least
     // five elements.
-    colorsByName.Add("DColour1", SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw[0]);
-    colorsByName.Add("DColour2", SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw[1]);
-    colorsByName.Add("DColour3", SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw[2]);
-    colorsByName.Add("KeyImageColor1", SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw[3]);
-    colorsByName.Add("KeyImageColor2", SkinManager.IlaJBOBcakibZPFLXxNBltCAmcWxq5noxWh8ef5EDYKw[4]);
+    colorsByName.Add("DColour1", SkinManager.DefaultComboColours[0]);
+    colorsByName.Add("DColour2", SkinManager.DefaultComboColours[1]);
+    colorsByName.Add("DColour3", SkinManager.DefaultComboColours[2]);
+    colorsByName.Add("KeyImageColor1", SkinManager.DefaultComboColours[3]);
+    colorsByName.Add("KeyImageColor2", SkinManager.DefaultComboColours[4]);
     colorsByName.Add("KeyImageFlashingColour", new Color(255, 255, 255));
     colorsByName.Add("DColourS", new Color(77, 139, 217));
     colorsByName.Add("DColourN", Color.Black);

@@ -62,7 +62,7 @@ internal class SkinTexture : IDisposable
     /// <summary>
     /// Reads an image from the bytes of its file, as downloaded.
     /// </summary>
-    internal static SkinTexture lCBmGvkSJzEYyeTLnk_gDaQYyrQ8AcWGEn5O10MZD7SA(byte[] data)
+    internal static SkinTexture FromBytes(byte[] data)
     {
         using (MemoryStream stream = new MemoryStream(data))
         {

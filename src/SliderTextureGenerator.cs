@@ -23,7 +23,7 @@ internal class SliderTextureGenerator : TextureGeneratorBase {
     private Microsoft.Xna.Framework.Graphics.Texture2D RenderGradientTexture(Microsoft.Xna.Framework.Graphics.Color shadowColor, Microsoft.Xna.Framework.Graphics.Color borderColor, Microsoft.Xna.Framework.Graphics.Color innerColor, Microsoft.Xna.Framework.Graphics.Color outerColor, float blur) {
         // One texel high and 128 wide. Positions 0..1 span it, so 0.078125 is texel 10 and 0.1875
         // is texel 24.
-        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(this.hLCsBAWHQNPBBT8JMFAlW6o, TextureWidth, 1, 1, Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
+        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(this.Device, TextureWidth, 1, 1, Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
         Microsoft.Xna.Framework.Graphics.VertexPositionColor[] array = new Microsoft.Xna.Framework.Graphics.VertexPositionColor[13];
         // Two intermediate colours at 1/3 and 2/3 give four bands between outer and inner.
         Microsoft.Xna.Framework.Graphics.Color color = ColorMath.Blend(outerColor, innerColor, 0.333333343f);
@@ -51,35 +51,35 @@ internal class SliderTextureGenerator : TextureGeneratorBase {
         array[11] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(value3 + blur, 0f, 0f), innerColor);
         array[12] = new Microsoft.Xna.Framework.Graphics.VertexPositionColor(new Microsoft.Xna.Framework.Vector3(1.5f, 0f, 0f), innerColor);
         // The current render target is saved so it can be restored after baking.
-        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D2 = (Microsoft.Xna.Framework.Graphics.RenderTarget2D)this.hLCsBAWHQNPBBT8JMFAlW6o.GetRenderTarget(0);
-        this.hLCsBAWHQNPBBT8JMFAlW6o.SetRenderTarget(0, renderTarget2D);
+        Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2D2 = (Microsoft.Xna.Framework.Graphics.RenderTarget2D)this.Device.GetRenderTarget(0);
+        this.Device.SetRenderTarget(0, renderTarget2D);
         // Blending is off so colour and alpha are written as given, not mixed with the clear
         // colour.
-        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaBlendEnable = false;
-        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.DepthBufferEnable = false;
-        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaTestEnable = false;
-        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.BlendFunction = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
-        this.hLCsBAWHQNPBBT8JMFAlW6o.RenderState.AlphaBlendOperation = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
-        this.hLCsBAWHQNPBBT8JMFAlW6o.VertexDeclaration = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(this.hLCsBAWHQNPBBT8JMFAlW6o, Microsoft.Xna.Framework.Graphics.VertexPositionColor.VertexElements);
+        this.Device.RenderState.AlphaBlendEnable = false;
+        this.Device.RenderState.DepthBufferEnable = false;
+        this.Device.RenderState.AlphaTestEnable = false;
+        this.Device.RenderState.BlendFunction = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
+        this.Device.RenderState.AlphaBlendOperation = Microsoft.Xna.Framework.Graphics.BlendFunction.Add;
+        this.Device.VertexDeclaration = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(this.Device, Microsoft.Xna.Framework.Graphics.VertexPositionColor.VertexElements);
         // Any texel left uncovered keeps this colour.
-        this.hLCsBAWHQNPBBT8JMFAlW6o.Clear(Microsoft.Xna.Framework.Graphics.Color.PaleVioletRed);
-        this.A3l36WCjwQIMHXLrFG76HuE.World = Microsoft.Xna.Framework.Matrix.Identity;
+        this.Device.Clear(Microsoft.Xna.Framework.Graphics.Color.PaleVioletRed);
+        this.Effect.World = Microsoft.Xna.Framework.Matrix.Identity;
         // x runs 0 to 1 across the target, and y 0 is the middle of the single row.
-        this.A3l36WCjwQIMHXLrFG76HuE.Projection = Microsoft.Xna.Framework.Matrix.CreateOrthographicOffCenter(0f, 1f, 1f, -1f, -1f, 1f);
-        this.A3l36WCjwQIMHXLrFG76HuE.View = Microsoft.Xna.Framework.Matrix.Identity;
-        this.A3l36WCjwQIMHXLrFG76HuE.TextureEnabled = false;
-        this.A3l36WCjwQIMHXLrFG76HuE.Texture = null;
-        this.A3l36WCjwQIMHXLrFG76HuE.VertexColorEnabled = true;
-        this.A3l36WCjwQIMHXLrFG76HuE.Begin();
-        this.A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].Begin();
+        this.Effect.Projection = Microsoft.Xna.Framework.Matrix.CreateOrthographicOffCenter(0f, 1f, 1f, -1f, -1f, 1f);
+        this.Effect.View = Microsoft.Xna.Framework.Matrix.Identity;
+        this.Effect.TextureEnabled = false;
+        this.Effect.Texture = null;
+        this.Effect.VertexColorEnabled = true;
+        this.Effect.Begin();
+        this.Effect.CurrentTechnique.Passes[0].Begin();
         // 13 vertices make 12 line primitives.
-        this.hLCsBAWHQNPBBT8JMFAlW6o.DrawUserPrimitives<Microsoft.Xna.Framework.Graphics.VertexPositionColor>(Microsoft.Xna.Framework.Graphics.PrimitiveType.LineStrip, array, 0, 12);
-        this.A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].End();
-        this.A3l36WCjwQIMHXLrFG76HuE.End();
+        this.Device.DrawUserPrimitives<Microsoft.Xna.Framework.Graphics.VertexPositionColor>(Microsoft.Xna.Framework.Graphics.PrimitiveType.LineStrip, array, 0, 12);
+        this.Effect.CurrentTechnique.Passes[0].End();
+        this.Effect.End();
         // Resolve comes before GetTexture so the texture holds the drawn strip.
-        this.hLCsBAWHQNPBBT8JMFAlW6o.ResolveRenderTarget(0);
+        this.Device.ResolveRenderTarget(0);
         Microsoft.Xna.Framework.Graphics.Texture2D texture = renderTarget2D.GetTexture();
-        this.hLCsBAWHQNPBBT8JMFAlW6o.SetRenderTarget(0, renderTarget2D2);
+        this.Device.SetRenderTarget(0, renderTarget2D2);
         return texture;
     }
 

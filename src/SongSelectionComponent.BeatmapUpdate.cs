@@ -140,7 +140,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 		{
 			if (!beatmap.IsPackaged)
 			{
-				mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu = beatmap.FileName + Module1.ry<string>(1062956269);
+				backupFileName = beatmap.FileName + Module1.ry<string>(1062956269);
 				FileNetRequest req = new FileNetRequest(string.Format(Module1.rz<string>(1660438026), beatmap.Folder, beatmap.FileName),
 					EndpointUrls.ModsUrl + Path.GetFileName(beatmap.FileName.Replace(Module1.rx<string>(-66522446), Module1.sa<string>(1837498781))));
 				req.onFinish += state.OnImportFinished;

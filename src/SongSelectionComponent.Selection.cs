@@ -243,12 +243,12 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             return;
         }
 
-        scrollSetter.Text = Messages.WBYKR3n9ro4V6AOj4IGHShiOLV80GHsZ6bVrQOHb2pw_;
+        scrollSetter.Text = Messages.NoMatches;
     }
 
     internal void SelectBeatmap(BeatmapEntry beatmap, bool instant = false)
     {
-        var matcher = new ETMB7zYexKi6j792ix2kKkglCQ26HcAl5UvINApwe4N_();
+        var matcher = new BeatmapMatcher();
         matcher.targetBeatmap = beatmap;
         // FindIndex returns -1 when the entry is absent. ApplySelection then skips the node
         // handling and keeps the current entry.
@@ -363,7 +363,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
 
         // A pending change that arrives while the host is in one of these modes keeps the current
         // audio.
-        bool keepAudio = hasPendingChange && (GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.Menu || GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.MatchSetup || GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.BeatmapImport || GameHost.PU78zpGhT8qbhKwNPkloPkM == GameMode.Special);
+        bool keepAudio = hasPendingChange && (GameHost.PreviousMode == GameMode.Menu || GameHost.PreviousMode == GameMode.MatchSetup || GameHost.PreviousMode == GameMode.BeatmapImport || GameHost.PreviousMode == GameMode.Special);
 
         if (!isLayoutDone && beatmapChanged)
         {
@@ -399,7 +399,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
             // still run.
             try
             {
-                RWfy9yr5ZHf0CEue6Vyl0oOLUDfS1eoeKqGTNAg8wAfQ(BeatmapLibrary.SelectedBeatmapEntry, keepAudio);
+                PlayTrack(BeatmapLibrary.SelectedBeatmapEntry, keepAudio);
             }
             catch
             {

@@ -74,7 +74,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     /// <summary>
     /// The backup name of a beatmap file whose update is downloading.
     /// </summary>
-    private string mpd1UTxWzRm6BrEx_j4A8M0zdpa0rngikkAy4Y4oekvu;
+    private string backupFileName;
 
     // Sprites of the screen.
     private SpriteManager3 audioSample;
@@ -812,7 +812,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
     /// Plays the newly selected beatmap's track from its preview point; with keepAudio the track
     /// that plays goes on where it is.
     /// </summary>
-    private void RWfy9yr5ZHf0CEue6Vyl0oOLUDfS1eoeKqGTNAg8wAfQ(BeatmapEntry beatmap, bool keepAudio)
+    private void PlayTrack(BeatmapEntry beatmap, bool keepAudio)
     {
         AudioEngine.LoadAudio(beatmap, !keepAudio, false);
         AudioEngine.Play();
@@ -938,7 +938,7 @@ internal partial class SongSelectionComponent : DrawableGameComponent
         }
     }
 
-    private sealed class ETMB7zYexKi6j792ix2kKkglCQ26HcAl5UvINApwe4N_
+    private sealed class BeatmapMatcher
     {
         public BeatmapEntry targetBeatmap;
 

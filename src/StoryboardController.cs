@@ -119,7 +119,7 @@ partial class StoryboardController : System.IDisposable
         bottomLetterbox.Scale = new Vector2(GameHost.WindowWidth, GameHost.WindowHeight * 0.125f);
 
         // Same reset call ReloadElements makes before re-registering elements.
-        LUyW3tRl0ud77aBkhqDcMqo();
+        ClearElements();
     }
 
     public List<StoryboardObject> VisibleElements
@@ -212,7 +212,7 @@ partial class StoryboardController : System.IDisposable
                 StoryboardSample ev = (StoryboardSample)element;
                 // Registered samples start playing at once. Update removes or re-adds the Failing
                 // and Passing ones as play state changes.
-                AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Add(ev.SampleSource);
+                AudioEngine.StoryboardSamples.Add(ev.SampleSource);
                 Samples.Add(ev);
                 break;
             case ElementKind.Sprite:
@@ -287,7 +287,7 @@ partial class StoryboardController : System.IDisposable
                         // A missing texture in play mode only clears the entry flag, and the
                         // sprite stays null.
                         if (texture == null && GameHost.CurrentMode == GameMode.Play && !GameHost.IsTestMode)
-                            BeatmapLibrary.SelectedBeatmapEntry.A6TvUGoYs9inZTYleLxX_4hn7EmWbJLV06ExTXxfY35F = false;
+                            BeatmapLibrary.SelectedBeatmapEntry.BackgroundLoaded = false;
                         else
                             sprite = new AnimatedSprite2(texture, FieldType.Gamefield640x480, Anchor.Centre, RestartTarget.Audio, size);
 
@@ -304,7 +304,7 @@ partial class StoryboardController : System.IDisposable
 
                         Background = backgroundElement;
 
-                        if (!BeatmapLibrary.SelectedBeatmapEntry.OeR0IfVmxspgxzzoXHOo9QoES7uPE1QxtoFxWNjwB8o9)
+                        if (!BeatmapLibrary.SelectedBeatmapEntry.KeepBackgroundColour)
                             ForegroundLayer.RemoveSprite(ColourSprite);
 
                         AllElements.Add(backgroundElement);
@@ -346,7 +346,7 @@ partial class StoryboardController : System.IDisposable
                             // Fades in over the first second from time, and out over the last
                             // second before hvLY...8 ends.
                             video.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 0, 1f, time, time + 1000));
-                            video.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0, video.hvLYX42qgt_OuAVI0Js93c8 - 1000, video.hvLYX42qgt_OuAVI0Js93c8));
+                            video.transformations.Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0, video.EndTime - 1000, video.EndTime));
 
                             ForegroundLayer.InsertSprite(video);
                             videoElement.Container.DrawDepth = backgroundDepth;
@@ -478,9 +478,9 @@ partial class StoryboardController : System.IDisposable
             {
                 StoryboardObject element = LayerSamples[(int)StoryLayer.Fail][i];
                 if (isFailing)
-                    AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(((StoryboardSample)element).SampleSource);
+                    AudioEngine.StoryboardSamples.Remove(((StoryboardSample)element).SampleSource);
                 else
-                    AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Add(((StoryboardSample)element).SampleSource);
+                    AudioEngine.StoryboardSamples.Add(((StoryboardSample)element).SampleSource);
             }
 
             // The first change leaves the Passing layer as registration set it. Only later changes
@@ -497,9 +497,9 @@ partial class StoryboardController : System.IDisposable
                 {
                     StoryboardObject element = LayerSamples[(int)StoryLayer.Pass][i];
                     if (isFailing)
-                        AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Add(((StoryboardSample)element).SampleSource);
+                        AudioEngine.StoryboardSamples.Add(((StoryboardSample)element).SampleSource);
                     else
-                        AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(((StoryboardSample)element).SampleSource);
+                        AudioEngine.StoryboardSamples.Remove(((StoryboardSample)element).SampleSource);
                 }
             }
 
@@ -678,7 +678,7 @@ partial class StoryboardController : System.IDisposable
 
     internal void ReloadElements(List<StoryboardObject> elements)
     {
-        LUyW3tRl0ud77aBkhqDcMqo();
+        ClearElements();
         foreach (StoryboardObject element in elements)
         {
             if (element.Persistent)
@@ -691,7 +691,7 @@ partial class StoryboardController : System.IDisposable
         ForegroundLayer.Sprites.ForEach(h => h.RefreshTriggers());
 
         OverlayLayer.Sprites.ForEach(h => h.RefreshTriggers());
-        if (BackgroundReplaced && Background != null && Background.Container != null && !BeatmapLibrary.SelectedBeatmapEntry.zJd1Iv5ZQ4L2JobprDKFvXc48xj8F8hzNOhNUjxcz9FY)
+        if (BackgroundReplaced && Background != null && Background.Container != null && !BeatmapLibrary.SelectedBeatmapEntry.KeepReplacedBackground)
             Background.Container.isClipped = true;
     }
 
@@ -834,7 +834,7 @@ partial class StoryboardController : System.IDisposable
     /// letterbox bars in the upper one. Later calls keep the persistent elements (background and
     /// video) and drop the rest.
     /// </summary>
-    private void LUyW3tRl0ud77aBkhqDcMqo()
+    private void ClearElements()
     {
         int layerCount = Enum.GetValues(typeof(StoryLayer)).Length;
         if (AllElements == null)
@@ -868,7 +868,7 @@ partial class StoryboardController : System.IDisposable
                 if (element.Kind == ElementKind.Sample)
                 {
                     LayerSamples[(int)element.Layer].Remove(element);
-                    AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(((StoryboardSample)element).SampleSource);
+                    AudioEngine.StoryboardSamples.Remove(((StoryboardSample)element).SampleSource);
                 }
             }
         }
@@ -883,7 +883,7 @@ partial class StoryboardController : System.IDisposable
     public void Dispose()
     {
         foreach (StoryboardSample sample in Samples)
-            AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Remove(sample.SampleSource);
+            AudioEngine.StoryboardSamples.Remove(sample.SampleSource);
         foreach (StoryboardObject element in AllElements)
             element.UnregisterEvents();
         ForegroundLayer.Dispose();

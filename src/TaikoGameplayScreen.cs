@@ -177,7 +177,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		base.UpdateFrame();
 		mascot.btm.Alpha = SpriteLayer.Alpha;
-		mascot.o0REqePvOGKmv2eeL9SQdwk();
+		mascot.Update();
 		ExtendScrollingBackground();
 	}
 
@@ -338,28 +338,28 @@ internal class TaikoGameplayScreen : GameplayObject
 		// rerouted ones.
 		if (GameplayComponent.IsPaused && largeHit != null)
 		{
-			innerLeft = InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9;
-			innerRight = InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv;
+			innerLeft = InputState.LeftCentreHit;
+			innerRight = InputState.RightCentreHit;
 			outerLeft = InputState.bid;
 			outerRight = InputState.bif;
-			InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 = largeHit.IsCentreHit && (outerLeft | innerLeft);
-			InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv = largeHit.IsCentreHit && (outerRight | innerRight);
+			InputState.LeftCentreHit = largeHit.IsCentreHit && (outerLeft | innerLeft);
+			InputState.RightCentreHit = largeHit.IsCentreHit && (outerRight | innerRight);
 			InputState.bid = !largeHit.IsCentreHit && (outerLeft | innerLeft);
 			InputState.bif = !largeHit.IsCentreHit && (outerRight | innerRight);
 		}
-		if (InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 || InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv)
+		if (InputState.LeftCentreHit || InputState.RightCentreHit)
 		{
 			// Each flash clears its old transformations so a repeat press restarts it. The fade-in
 			// takes time in proportion to the remaining opacity: at opacity 0.5 it takes 40 ms, at
 			// 0 it takes 80 ms. The flash then fades out between +100 and +150 ms.
-			AudioEngine.PlaySample(AudioEngine.RdqrXLdks_1orIEQ4ZVA24E, AudioEngine.EffectVolume);
-			if (InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9)
+			AudioEngine.PlaySample(AudioEngine.DrumCentreSample, AudioEngine.EffectVolume);
+			if (InputState.LeftCentreHit)
 			{
 				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Clear();
 				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerLeftFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - innerLeftFlash.Opacity) * 80f), FadeDirection.In));
 				((System.Collections.Generic.List<Transformation>)innerLeftFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, 1f, 0f, GameHost.Time + 100, GameHost.Time + 150));
 			}
-			if (InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv)
+			if (InputState.RightCentreHit)
 			{
 				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Clear();
 				((System.Collections.Generic.List<Transformation>)innerRightFlash.transformations).Add(new Transformation(osu.Graphics.Sprites.TransformationType.Fade, innerRightFlash.Opacity, 1f, GameHost.Time, GameHost.Time + (int)((1f - innerRightFlash.Opacity) * 80f), FadeDirection.In));
@@ -368,7 +368,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		if (InputState.bid || InputState.bif)
 		{
-			AudioEngine.PlaySample(AudioEngine.EjA3MuMHvrkkGLInIj26RfQ, AudioEngine.EffectVolume);
+			AudioEngine.PlaySample(AudioEngine.DrumRimSample, AudioEngine.EffectVolume);
 			if (InputState.bid)
 			{
 				((System.Collections.Generic.List<Transformation>)outerLeftFlash.transformations).Clear();
@@ -387,8 +387,8 @@ internal class TaikoGameplayScreen : GameplayObject
 		{
 			return;
 		}
-		InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 = innerLeft;
-		InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv = innerRight;
+		InputState.LeftCentreHit = innerLeft;
+		InputState.RightCentreHit = innerRight;
 		InputState.bid = outerLeft;
 		InputState.bif = outerRight;
 	}
@@ -432,11 +432,11 @@ internal class TaikoGameplayScreen : GameplayObject
 	/// </summary>
 	internal override void CheckPlayerFlag()
 	{
-		InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 = InputState.LeftCentrePressed;
-		InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv = InputState.RightCentrePressed;
+		InputState.LeftCentreHit = InputState.LeftCentrePressed;
+		InputState.RightCentreHit = InputState.RightCentrePressed;
 		InputState.bid = InputState.LeftRimPressed;
 		InputState.bif = InputState.RightRimPressed;
-		if (!IsLoaded || !Controller.CanAcceptInput() || !(InputState.kAwlW5AXFdwCNzv3fNrU_W9REW8hIe9LK8L3ULW3T7y9 || InputState.k2eLzgc9iIG6X6LzbaJLNBbbQ0F7IK4399L6wwny_iWv || InputState.bid || InputState.bif))
+		if (!IsLoaded || !Controller.CanAcceptInput() || !(InputState.LeftCentreHit || InputState.RightCentreHit || InputState.bid || InputState.bif))
 		{
 			return;
 		}
@@ -533,7 +533,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		}
 		else
 		{
-			SkinManager.OAVWlrioBJ6NCAAH_ESbu8M();
+			SkinManager.RestoreConfiguredSkin();
 		}
 	}
 
@@ -559,14 +559,14 @@ internal class TaikoGameplayScreen : GameplayObject
 	}
 
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-	internal override void kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0()
+	internal override void CreatePlayfieldSprites()
 	{
 		// layerSprite is reassigned several times. Only the one created at the later assignment
 		// stays referenced, and that is the sprite OnIntroStart retextures.
 		Beatmap.SpriteManager.HoldSprites = false;
 		mascot = new MascotSprite();
 		mascot.__n249e5513a4f2e8cff5c7075a();
-		mascot.DPhlJlYIUx506mvCdMtYjBo = new Microsoft.Xna.Framework.Vector2(0f, 160f);
+		mascot.Position = new Microsoft.Xna.Framework.Vector2(0f, 160f);
 		layerSprite = new AnimatedSprite2(SkinManager.LoadTexture(Module1.sa<string>(-648770933), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Gamefield512x384Wide, Anchor.Centre, RestartTarget.Game, BarLinePlayfield.CentrePosition, 0.021f, true, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)180));
 		layerSprite.scaleValue = 0.73f;
 		Beatmap.SpriteManager.AddSprite(layerSprite);
@@ -595,7 +595,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		Beatmap.SpriteManager.AddSprite(layerSprite);
 		innerLeftFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rz<string>(1174278672), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(18f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		Beatmap.SpriteManager.AddSprite(innerLeftFlash);
-		TextSprite keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerLeft), 18f, new Microsoft.Xna.Framework.Vector2(25f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
+		TextSprite keyLabel = new TextSprite(KeyBindings.GetBindingKeyName(osu.Input.Bindings.TaikoInnerLeft), 18f, new Microsoft.Xna.Framework.Vector2(25f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.TextBold = true;
 		// Key labels show the current bindings and fade out over 5 seconds.
 		keyLabel.FadeOut(5000);
@@ -603,20 +603,20 @@ internal class TaikoGameplayScreen : GameplayObject
 		innerRightFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-1905583296), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(54f, 166f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		innerRightFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
 		Beatmap.SpriteManager.AddSprite(innerRightFlash);
-		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoInnerRight), 18f, new Microsoft.Xna.Framework.Vector2(64f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
+		keyLabel = new TextSprite(KeyBindings.GetBindingKeyName(osu.Input.Bindings.TaikoInnerRight), 18f, new Microsoft.Xna.Framework.Vector2(64f, 185f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
 		outerLeftFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rx<string>(-560667071), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(8f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		outerLeftFlash.FlipEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
 		Beatmap.SpriteManager.AddSprite(outerLeftFlash);
-		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterLeft), 18f, new Microsoft.Xna.Framework.Vector2(8f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
+		keyLabel = new TextSprite(KeyBindings.GetBindingKeyName(osu.Input.Bindings.TaikoOuterLeft), 18f, new Microsoft.Xna.Framework.Vector2(8f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
 		outerRightFlash = new AnimatedSprite2(SkinManager.LoadTexture(Module1.rw<string>(198215289), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin), FieldType.Standard, Anchor.TopLeft, RestartTarget.Game, new Microsoft.Xna.Framework.Vector2(53f, 158f), 0.96f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite);
 		Beatmap.SpriteManager.AddSprite(outerRightFlash);
-		keyLabel = new TextSprite(KeyBindings.O6ZGmnsWJeTvertyh35H1NYT0LbZAOHgl6s83X9HR9KA(osu.Input.Bindings.TaikoOuterRight), 18f, new Microsoft.Xna.Framework.Vector2(75f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
+		keyLabel = new TextSprite(KeyBindings.GetBindingKeyName(osu.Input.Bindings.TaikoOuterRight), 18f, new Microsoft.Xna.Framework.Vector2(75f, 158f), Microsoft.Xna.Framework.Vector2.Zero, 0.98f, false, Microsoft.Xna.Framework.Graphics.Color.White, true);
 		keyLabel.TextBold = true;
 		keyLabel.FadeOut(5000);
 		Beatmap.SpriteManager.AddSprite(keyLabel);
@@ -644,7 +644,7 @@ internal class TaikoGameplayScreen : GameplayObject
 		SkinManager.LoadTexture(Module1.rx<string>(1330980268), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 		passTexture = SkinManager.LoadTexture(Module1.rz<string>(1887001314), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
 		failTexture = SkinManager.LoadTexture(Module1.sa<string>(-557235121), true, false, true, osu_common.SkinSource.Osu | osu_common.SkinSource.Skin);
-		base.kacGSMnI9hn8_koTJU6A_hz0vgVAxxk7Wh8mpArnsYq0();
+		base.CreatePlayfieldSprites();
 	}
 
 	internal override void ApplyJudgement(HitResult a, HitObject b)

@@ -22,7 +22,7 @@ internal class TeamVersusPlayer : RoomStateBase {
     internal TeamVersusPlayer(MultiplayerRoom2 room)
         : base(room) {
         BanchoClient.ale = true;
-        InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF = false;
+        InputState.AllowSpeedOverrideKey = false;
         teamScore.IsEnabled = false;
         teamScore.Passed = true;
     }
@@ -64,14 +64,14 @@ internal class TeamVersusPlayer : RoomStateBase {
                 return -1;
             }
 
-            return current.ZmRbsgY5p_6SSCweN6GuztA;
+            return current.OwnerSlot;
         }
     }
 
     public override void Dispose() {
         InputState.CursorSprite.Colour = Color.White;
         // Restores the value the constructor set to false.
-        InputState.NbF3Of14Vpjj54mRfS4cClRCAtlyyjkkeItU5p7afVXF = true;
+        InputState.AllowSpeedOverrideKey = true;
         InputState.ReplayMode = false;
         ResetHitObjectAnimations();
         slotDisplay.ezh(null);
@@ -79,8 +79,8 @@ internal class TeamVersusPlayer : RoomStateBase {
     }
 
     internal override void OnEnd() {
-        Room.dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL();
-        if (MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc) {
+        Room.CompleteMatch();
+        if (MultiplayerRoom2.IsTeamMatch) {
             GameHost.ChangeMode(GameMode.RankingTeam);
             NotificationManager.OnLayoutChanged(null, null);
             return;
@@ -118,9 +118,9 @@ internal class TeamVersusPlayer : RoomStateBase {
             return;
         }
 
-        if (MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc) {
+        if (MultiplayerRoom2.IsTeamMatch) {
             GameHost.ChangeMode(GameMode.RankingTeam);
-            Room.dxo3xiYwW7TKskSo3MqIvd4R1sJWjKPOcHNwzMCsCrOL();
+            Room.CompleteMatch();
             NotificationManager.OnLayoutChanged(null, null);
             return;
         }
@@ -130,8 +130,8 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     internal override ScoreColumn CreateSlotPanel() {
         // The panel sits 40 down in Taiko and 150 otherwise. It uses Blue when
-        // K76bokKteJwUNI8R6BF9vbc is false.
-        slotDisplay = new PlayerSlotDisplay(MultiplayerRoom2.eki.slotUsedCount, null, new Vector2(0, (GameplayComponent.PlayMode2 == PlayModes.Taiko ? 40 : 150)), true, MultiplayerRoom2.K76bokKteJwUNI8R6BF9vbc ? MultiplayerRoom2.eki.slotTeam[(int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT] : SlotTeams.Blue);
+        // IsTeamMatch is false.
+        slotDisplay = new PlayerSlotDisplay(MultiplayerRoom2.eki.slotUsedCount, null, new Vector2(0, (GameplayComponent.PlayMode2 == PlayModes.Taiko ? 40 : 150)), true, MultiplayerRoom2.IsTeamMatch ? MultiplayerRoom2.eki.slotTeam[(int)Room.LocalSlotIndex] : SlotTeams.Blue);
         return slotDisplay;
     }
 
@@ -381,7 +381,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         // Team slots are collected in slot order 0 to 7. That order fixes the turn rotation in the
         // loop below.
         for (int slot = 0; slot < 8; slot++) {
-            if ((match.slotStatus[slot] & SlotStatus.Playing) > 0 && match.slotTeam[slot] == match.slotTeam[(int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT]) {
+            if ((match.slotStatus[slot] & SlotStatus.Playing) > 0 && match.slotTeam[slot] == match.slotTeam[(int)Room.LocalSlotIndex]) {
                 teamSlots.Add(slot);
                 teamSize++;
             }
@@ -413,7 +413,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                     turnIndex = (turnIndex + 1) % teamSize;
                     firstCombo = false;
                 }
-                if (shared || teamSlots[turnIndex] == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT) {
+                if (shared || teamSlots[turnIndex] == (int)Room.LocalSlotIndex) {
                     // The window opens BeatmapData.HitWindow50 before the object, but
                     // never before the previous object ends. With a start of 5000, a previous end
                     // of 4900 and a lead of 200, the result is max(4800, 4901) = 4901.
@@ -426,24 +426,24 @@ internal class TeamVersusPlayer : RoomStateBase {
                 }
             }
 
-            if (shared || teamSlots[turnIndex] == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT) {
-                hitObject.cDsI657Xv9jiv1vrdwzldDs = false;
+            if (shared || teamSlots[turnIndex] == (int)Room.LocalSlotIndex) {
+                hitObject.IsTeammateObject = false;
                 if (window != null) {
                     // The window is kept open through every object of the turn, ending
-                    // vJcYiac4bJWEXX_R8UnIpjo after the last one.
+                    // HitWindow50 after the last one.
                     window.SetEndTime(hitObject.EndTime + BeatmapData.HitWindow50);
                 }
                 if (useLobbyColour) {
                     hitObject.ApplyColour(CurrentLobby.flh, true);
-                    hitObject.Nd3dt52dXM4m4bgDETVk5EUzes8eOtmckrX8lK6HTGdf = true;
+                    hitObject.HasLobbyColour = true;
                 }
             } else {
                 hitObject.dcm = false;
-                hitObject.cDsI657Xv9jiv1vrdwzldDs = true;
+                hitObject.IsTeammateObject = true;
             }
             // Tags each object with -2 for shared or with its owner's slot. ActiveSlot and
             // IsUnclaimedInWindow read this tag.
-            hitObject.ZmRbsgY5p_6SSCweN6GuztA = shared ? -2 : teamSlots[turnIndex];
+            hitObject.OwnerSlot = shared ? -2 : teamSlots[turnIndex];
         }
         ScheduleTurnFlashes();
     }
@@ -472,13 +472,13 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     internal override void OnPause() {
         // Once ReplayMode is set and health is not draining, no switch happens until
-        // vJcYiac4bJWEXX_R8UnIpjo after autoplayStartTime. This keeps the switch from flipping
+        // HitWindow50 after autoplayStartTime. This keeps the switch from flipping
         // straight back.
         if (InputState.ReplayMode && !Room.IsHealthDraining && Clock<int>.Read(AudioEngine.CurrentTime) < autoplayStartTime + BeatmapData.HitWindow50) {
             return;
         }
         int slot = ActiveSlot;
-        bool playerTurn = slot == (int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT || IsPlayerTurnNow;
+        bool playerTurn = slot == (int)Room.LocalSlotIndex || IsPlayerTurnNow;
         // ReplayMode is kept equal to !playerTurn. The display refreshes when it
         // disagrees or when the active slot changes.
         if (shownSlot != slot || InputState.ReplayMode == playerTurn) {
@@ -486,7 +486,7 @@ internal class TeamVersusPlayer : RoomStateBase {
             UpdateStatusText();
             InputState.CursorSprite.FadeColourTo(playerTurn ? Color.White : Color.Gray, 50);
             if (slot == -2) {
-                slotDisplay.o44wiC9wI4qZzWpHM8O96Z_9NqMKnDRCayyIEQp2Kocp();
+                slotDisplay.MarkWholeTeam();
             } else {
                 slotDisplay.ezh(slot == -1 ? null : Room.PlayingSlots[slot]);
             }
@@ -497,9 +497,9 @@ internal class TeamVersusPlayer : RoomStateBase {
                     var filter = new TargetTimeFilter();
                     autoplayStartTime = Clock<int>.Read(AudioEngine.CurrentTime);
                     // Targets the next unfinished object of the shown slot,
-                    // vJcYiac4bJWEXX_R8UnIpjo ahead of its start. If there is none, it targets
+                    // HitWindow50 ahead of its start. If there is none, it targets
                     // now.
-                    var nextObject = Room.Beatmap.cut.Find(hitObject => hitObject.StartTime >= Clock<int>.Read(AudioEngine.CurrentTime) - BeatmapData.HitWindow50 && hitObject.ZmRbsgY5p_6SSCweN6GuztA == shownSlot && !hitObject.isHitFinished);
+                    var nextObject = Room.Beatmap.cut.Find(hitObject => hitObject.StartTime >= Clock<int>.Read(AudioEngine.CurrentTime) - BeatmapData.HitWindow50 && hitObject.OwnerSlot == shownSlot && !hitObject.isHitFinished);
                     filter.targetTime = nextObject != null ? nextObject.StartTime - BeatmapData.HitWindow50 : Clock<int>.Read(AudioEngine.CurrentTime);
                     // Moves bhx to the first frame at or after the target, or to the last frame.
                     while (InputState.ReplayFrameIndex < InputState.ReplayScore.ReplayFrames.Count - 1 && InputState.ReplayScore.ReplayFrames[InputState.ReplayFrameIndex].time < filter.targetTime) {
@@ -520,7 +520,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                     nextObject = Room.Beatmap.cut.Find(filter.MatchesTargetTime);
                     // If the frame lands exactly on another slot's object, playback starts one
                     // frame later.
-                    if (nextObject != null && nextObject.ZmRbsgY5p_6SSCweN6GuztA != shownSlot) {
+                    if (nextObject != null && nextObject.OwnerSlot != shownSlot) {
                         InputState.ReplayFrameIndex++;
                     }
 
@@ -553,7 +553,7 @@ internal class TeamVersusPlayer : RoomStateBase {
                 GameplayComponent.GameContext.AddItem(player);
             }
         }
-        Room.ModeWatcher = Room.PlayingSlots[(int)Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT];
+        Room.ModeWatcher = Room.PlayingSlots[(int)Room.LocalSlotIndex];
         if (Room.ModeWatcher != null) {
             GameplayComponent.GameContext.SetFocusedItem(Room.ModeWatcher);
         } else {
@@ -571,8 +571,8 @@ internal class TeamVersusPlayer : RoomStateBase {
 
     internal override void UpdateStatusText() {
         // Any negative shownSlot (-1, -2, -3) shows empty text.
-        Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.Text = shownSlot < 0 ? "" : Room.PlayingSlots[shownSlot].PlayerName;
-        Room.mGPWQhETs0kRKL9dJEAcl0zsjJyvIpDtLzgivJpHunen.ChangeColourFromMarker(Color.White, 300);
+        Room.StatusText.Text = shownSlot < 0 ? "" : Room.PlayingSlots[shownSlot].PlayerName;
+        Room.StatusText.ChangeColourFromMarker(Color.White, 300);
     }
 
     private sealed class TeamWindowFilter {
@@ -588,7 +588,7 @@ internal class TeamVersusPlayer : RoomStateBase {
         }
 
         internal bool IsUnclaimedInWindow(HitObject hitObject) {
-            if (hitObject.ZmRbsgY5p_6SSCweN6GuztA == owner.Room.Cwvsnbw7Fv93WbvDEmGqESTqb0MX18zsOVIkEr3nwLaT || hitObject.ZmRbsgY5p_6SSCweN6GuztA == -2) {
+            if (hitObject.OwnerSlot == owner.Room.LocalSlotIndex || hitObject.OwnerSlot == -2) {
                 if (hitObject.EndTime <= window.EndTime + BeatmapData.HitWindow50) {
                     return !hitObject.isHitFinished;
                 }

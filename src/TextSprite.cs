@@ -87,7 +87,7 @@ internal class TextSprite : AnimatedSprite2
     /// <summary>
     /// Text that does not fit the box is cut off at its edges.
     /// </summary>
-    internal bool QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = true;
+    internal bool ClipToBounds = true;
 
     internal bool AlwaysRender = true;
 
@@ -279,7 +279,7 @@ internal class TextSprite : AnimatedSprite2
             int padding = BorderWidth + (TextBorder || TextShadow ? 2 : 0);
             int width = TextBounds.X > 0 ? (int)Math.Ceiling(TextBounds.X * PixelsPerUnit) : (int)Math.Ceiling(measured.Width) + padding * 2;
             int height = TextBounds.Y > 0 ? (int)Math.Ceiling(TextBounds.Y * PixelsPerUnit) : (int)Math.Ceiling(measured.Height) + padding * 2;
-            if (!QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC)
+            if (!ClipToBounds)
             {
                 width = Math.Max(width, (int)Math.Ceiling(measured.Width) + padding * 2);
                 height = Math.Max(height, (int)Math.Ceiling(measured.Height) + padding * 2);
@@ -389,7 +389,7 @@ internal class TextSprite : AnimatedSprite2
         clone.BorderColour = BorderColour;
         clone.TextAlignment = TextAlignment;
         clone.Multiline = Multiline;
-        clone.QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC = QjhyNmN3guTpDlVYRuzzS61sCWzOMIaJf1l0eBlUskfC;
+        clone.ClipToBounds = ClipToBounds;
         foreach (Transformation transformation in transformations)
         {
             if (!transformation.FromTrigger)

@@ -9,19 +9,19 @@ using Microsoft.Xna.Framework.Graphics;
 /// line carries its end, with round joins and caps. The subclass bakes one border texture per
 /// colour; they exist after Initialize.
 /// </summary>
-internal abstract class TextureGeneratorBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg, IDisposable
+internal abstract class TextureGeneratorBase : IBatchRenderer, IPathRendererColors, IDisposable
 {
     private const int CapSegmentCount = 24;
 
     /// <summary>
     /// The device the textures are baked and the bodies drawn on.
     /// </summary>
-    internal GraphicsDevice hLCsBAWHQNPBBT8JMFAlW6o;
+    internal GraphicsDevice Device;
 
     /// <summary>
     /// The effect the textures are baked and the bodies drawn with.
     /// </summary>
-    internal BasicEffect A3l36WCjwQIMHXLrFG76HuE;
+    internal BasicEffect Effect;
 
     private Texture2D[] segmentTextures;
 
@@ -122,7 +122,7 @@ internal abstract class TextureGeneratorBase : IBatchRenderer, JFQPO_m30JbQ51zeW
 
     public bool IsEnabled
     {
-        get { return hLCsBAWHQNPBBT8JMFAlW6o != null; }
+        get { return Device != null; }
     }
 
     private void RebuildTextures()
@@ -210,8 +210,8 @@ internal abstract class TextureGeneratorBase : IBatchRenderer, JFQPO_m30JbQ51zeW
     /// </summary>
     private void DrawSegments(List<Segment> segments, Segment previous, float width, Texture2D texture)
     {
-        GraphicsDevice device = hLCsBAWHQNPBBT8JMFAlW6o;
-        if (device == null || A3l36WCjwQIMHXLrFG76HuE == null || segments == null || segments.Count == 0)
+        GraphicsDevice device = Device;
+        if (device == null || Effect == null || segments == null || segments.Count == 0)
         {
             return;
         }
@@ -237,20 +237,20 @@ internal abstract class TextureGeneratorBase : IBatchRenderer, JFQPO_m30JbQ51zeW
         }
 
         Viewport viewport = device.Viewport;
-        A3l36WCjwQIMHXLrFG76HuE.World = Matrix.Identity;
-        A3l36WCjwQIMHXLrFG76HuE.View = Matrix.Identity;
-        A3l36WCjwQIMHXLrFG76HuE.Projection = Matrix.CreateOrthographicOffCenter(0, viewport.Width, viewport.Height, 0, -1, 1);
-        A3l36WCjwQIMHXLrFG76HuE.TextureEnabled = true;
-        A3l36WCjwQIMHXLrFG76HuE.Texture = texture;
-        A3l36WCjwQIMHXLrFG76HuE.VertexColorEnabled = false;
+        Effect.World = Matrix.Identity;
+        Effect.View = Matrix.Identity;
+        Effect.Projection = Matrix.CreateOrthographicOffCenter(0, viewport.Width, viewport.Height, 0, -1, 1);
+        Effect.TextureEnabled = true;
+        Effect.Texture = texture;
+        Effect.VertexColorEnabled = false;
 
         device.RenderState.DepthBufferEnable = true;
         device.VertexDeclaration = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
-        A3l36WCjwQIMHXLrFG76HuE.Begin();
-        A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].Begin();
+        Effect.Begin();
+        Effect.CurrentTechnique.Passes[0].Begin();
         device.DrawUserPrimitives(PrimitiveType.TriangleList, vertices.ToArray(), 0, vertices.Count / 3);
-        A3l36WCjwQIMHXLrFG76HuE.CurrentTechnique.Passes[0].End();
-        A3l36WCjwQIMHXLrFG76HuE.End();
+        Effect.CurrentTechnique.Passes[0].End();
+        Effect.End();
         device.RenderState.DepthBufferEnable = false;
     }
 

@@ -3,7 +3,7 @@
 /// the next segment and, where the chain starts, a round start cap. Cached textures exist only
 /// after Initialize, and DrawSpriteGradient builds a throwaway texture per call.
 /// </summary>
-internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg, System.IDisposable {
+internal abstract class TrailRendererBase : IBatchRenderer, IPathRendererColors, System.IDisposable {
     private const int CapSegmentCount = 24;
 
     private const float EdgeOverlap = 0.0003f;
@@ -333,7 +333,7 @@ internal abstract class TrailRendererBase : IBatchRenderer, JFQPO_m30JbQ51zeWOX7
         // Modelview is replaced per segment and reset to identity afterwards.
         osu.Graphics.OpenGl.Gl.glMatrixMode(5888u);
         osu.Graphics.OpenGl.Gl.glLoadIdentity();
-        osu.Graphics.OpenGl.Gl.glBindTexture(GlConstants.TextureTarget, texture.vmftRKFQyXc4FHDSx0ALddo);
+        osu.Graphics.OpenGl.Gl.glBindTexture(GlConstants.TextureTarget, texture.TextureId);
         // Linear min and mag filtering (9729) smooths the edge-to-centre ramp.
         osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.TextureTarget, 10241u, 9729);
         osu.Graphics.OpenGl.Gl.glTexParameteri(GlConstants.TextureTarget, 10240u, 9729);

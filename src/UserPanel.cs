@@ -413,7 +413,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 
 	private string statsText = string.Empty;
 
-	internal SpriteManager3 Container = GameHost.XEwOXJM_mNMLlENcu4FI9s1xvOU9olVa5g0HoL2AiLiN;
+	internal SpriteManager3 Container = GameHost.UserPanelSpriteManager;
 
 	private string infoText = "Cs";
 
@@ -452,7 +452,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			{
 				// Re-applies the avatar with its current size so a changed extension updates the
 				// URL and cache name.
-				this.ApplyAvatar(this.avatar, this.avatar.yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah);
+				this.ApplyAvatar(this.avatar, this.avatar.FitSize);
 			}
 		}
 	}
@@ -558,9 +558,9 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		{
 			this.AvatarFileName
 		});
-		dynamicSprite.marQ_EmRB5GhcCASSpOQRKA = "Avatars/" + Path.GetFileNameWithoutExtension(this.AvatarFileName);
-		dynamicSprite.yPD8mhjRUUEiWpp2S3nEhrF00rbsyNLodCtHVwbVMIah = size;
-		return dynamicSprite.FfNBNQFcqEWLIG4H2HKVH_Q == LoadState.Unknown;
+		dynamicSprite.CachePath = "Avatars/" + Path.GetFileNameWithoutExtension(this.AvatarFileName);
+		dynamicSprite.FitSize = size;
+		return dynamicSprite.LoadStatus == LoadState.Unknown;
 	}
 
 	internal UserPanel()

@@ -37,7 +37,7 @@ internal class VideoElement : AnimatedSprite2
     /// <summary>
     /// When the video ends on the track's clock.
     /// </summary>
-    internal int hvLYX42qgt_OuAVI0Js93c8
+    internal int EndTime
     {
         get { return StartTime + Length; }
     }

@@ -11,7 +11,7 @@ internal class kl : HitJudgementBase
     /// <summary>
     /// The notes the circle became.
     /// </summary>
-    internal List<ManiaHitObject> ONHuRqcsTh0mwKCm2aEPQMg = new List<ManiaHitObject>();
+    internal List<ManiaHitObject> Notes = new List<ManiaHitObject>();
 
     internal kl(Vector2 position, int startTime, bool newCombo, HitObjectSoundType soundType)
     {
@@ -21,7 +21,7 @@ internal class kl : HitJudgementBase
         SoundType = soundType;
         Type = HitObjectType.Circle;
         NewCombo = newCombo;
-        ONHuRqcsTh0mwKCm2aEPQMg.Add(new ManiaHitObject(ColumnLayout.GetColumnFromPosition(position, false), startTime, soundType));
+        Notes.Add(new ManiaHitObject(ColumnLayout.GetColumnFromPosition(position, false), startTime, soundType));
     }
 
     internal override void OnJudged(bool wasHit)

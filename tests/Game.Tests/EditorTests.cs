@@ -195,7 +195,7 @@ public class EditorTests
                 editor.Beatmap.Sort(true);
                 BeatmapLibrary.SelectedBeatmapEntry.PreviewTime = 2000;
                 // Its window's "check again".
-                editor.HelpOverlay.QTpcdTogB2g_H_XNpC4Azk8();
+                editor.HelpOverlay.RefreshReports();
                 foreach (var type in editor.HelpOverlay.ReportsByType.Keys)
                     mended[type] = Reported(type);
                 return true;

@@ -8,7 +8,7 @@ public class MusicTests
     private static void Hud(string control)
     {
         typeof(HudOverlay).GetMethod(control, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(GameHost.eHXp2vrDIB1dC7KHHiHPH8Eb1yVgdKJ82j_i3Ghd8wBT, new object[] { null, EventArgs.Empty });
+            .Invoke(GameHost.Hud, new object[] { null, EventArgs.Empty });
     }
 
     private static bool Next()

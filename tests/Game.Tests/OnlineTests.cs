@@ -76,7 +76,7 @@ public class OnlineTests
             GameHost host = new GameHost(null);
             bool sawOther = false, dropped = false, reconnected = false, refused = false;
             EventHandler onLogin = (sender, e) => { if (!(bool)sender) refused = true; };
-            BanchoClient._B0iwf8VmswclQ5POpCm9d8 += onLogin;
+            BanchoClient.LoginResult += onLogin;
             Stopwatch clock = Stopwatch.StartNew();
             osu_common.Helpers.VoidDelegate poll = null;
             poll = delegate
@@ -110,7 +110,7 @@ public class OnlineTests
             };
             GameHost.Scheduler.Add(poll, 500);
             host.Run();
-            BanchoClient._B0iwf8VmswclQ5POpCm9d8 -= onLogin;
+            BanchoClient.LoginResult -= onLogin;
 
             Assert.True(sawOther);
             Assert.True(reconnected);
@@ -577,7 +577,7 @@ public class OnlineTests
                     Send(first, RequestType.Osu_MatchStart, new bInt(0));
                 else if (step == 3 && room != null && GameplayTests.Time() > 1500)
                 {
-                    owners = room.Beatmap.HitObjects.ConvertAll(h => h.ZmRbsgY5p_6SSCweN6GuztA).ToArray();
+                    owners = room.Beatmap.HitObjects.ConvertAll(h => h.OwnerSlot).ToArray();
                     replayInOthersTurn = InputState.ReplayMode;
                 }
                 else if (step == 4 && GameplayTests.Time() > 7050)

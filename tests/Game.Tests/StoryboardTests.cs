@@ -15,7 +15,7 @@ public class StoryboardTests
         {
             if (GameplayTests.Time() < time)
                 return false;
-            AnimatedSprite2 sprite = GameplayComponent.Instance.Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb.AllElements
+            AnimatedSprite2 sprite = GameplayComponent.Instance.Beatmap.Events.AllElements
                 .Single(e => e.Kind == ElementKind.Sprite && e.FilePath == "sb.png").Container;
             seen.Add(Tuple.Create(GameplayTests.Time(), sprite.Opacity, sprite.Position, sprite.scaleValue, sprite.rotation));
             return true;
@@ -51,7 +51,7 @@ public class StoryboardTests
             {
                 if (GameplayTests.Time() < 2000)
                     return false;
-                AnimatedSprite sprite = (AnimatedSprite)GameplayComponent.Instance.Beatmap.WdCuWKaSrLyXkCA9uz4QAZuYXliyUStjpTXh83_sFdZb.AllElements
+                AnimatedSprite sprite = (AnimatedSprite)GameplayComponent.Instance.Beatmap.Events.AllElements
                     .Single(e => e.Kind == ElementKind.Animation).Container;
                 widths = sprite.Textures.Select(t => t.Width).ToArray();
                 return true;
@@ -66,7 +66,7 @@ public class StoryboardTests
         // Alpha's storyboard plays drum.wav (beside the chart) at 2500.
         SampleEffect queued = null;
         GameplayTests.Play("Alpha", PlayModes.Osu, Mods.NoFail,
-            () => { queued = AudioEngine.rHPAFG4N7NEpoFlb4y2IoFcCP1t4D4gZpP9Rg52B1AY9.Find(e => e.Storyboard); return true; });
+            () => { queued = AudioEngine.StoryboardSamples.Find(e => e.Storyboard); return true; });
 
         Assert.Equal(2500, queued.Time);
         Assert.NotEqual(0, queued.Sample);

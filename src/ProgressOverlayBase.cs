@@ -4,13 +4,13 @@ using System;
 /// Shows how far the song has played. Progress runs from -1 to 0 before the first object (the
 /// lead-in) and from 0 to 1 from the first object to the end of the last.
 /// </summary>
-internal abstract class g98PtHMirFSl7cEwK8YX7II7B2IubJMF0LV_UZgmRgP9AMSTh4Af1oc5OF9decEvuA : IDisposable
+internal abstract class ProgressOverlayBase : IDisposable
 {
     protected readonly SpriteManager3 layer;
 
     protected float progress;
 
-    protected g98PtHMirFSl7cEwK8YX7II7B2IubJMF0LV_UZgmRgP9AMSTh4Af1oc5OF9decEvuA(SpriteManager3 layer)
+    protected ProgressOverlayBase(SpriteManager3 layer)
     {
         this.layer = layer;
     }

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 /// EndColor, all edged in TintColor and made
 /// for bodies BodyWidth wide.
 /// </summary>
-internal interface JFQPO_m30JbQ51zeWOX7MEG__5oYgOxzLnqcMzzGoRVS8wlN_DbAiGlco7oi4q_4Pg
+internal interface IPathRendererColors
 {
     List<Color> Colors { get; set; }
 
