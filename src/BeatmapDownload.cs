@@ -60,14 +60,11 @@ internal class BeatmapDownload : DownloadEntry
             // running now.
             if (TorrentService.HasScheduler)
             {
-                GotUploadResponse(true, url);
+                retryRequest();
             }
             else
             {
-                TorrentService.StartupHook += new EmptyCallback(delegate
-                {
-                    GotUploadResponse(true, url);
-                });
+                TorrentService.StartupHook += new EmptyCallback(retryRequest);
             }
         }
     }
