@@ -546,8 +546,8 @@ internal static class TorrentService
     {
       BanchoClient.SendMessage(ex, Module1.rz<string>(-58646825));
       GameHost.Scheduler.Add(delegate { NotificationManager.ShowMessage(Module1.sa<string>(-2002547300), 2000); });
-      // Cleared before calling Shutdown, which waits for this field to become null. Otherwise
-      // Shutdown, running on this same thread, would spin forever.
+      // Cleared before calling Shutdown, which waits for the thread in this field to end.
+      // Otherwise Shutdown, running on this same thread, would spin forever.
       loopThread = null;
       try
       {
@@ -559,7 +559,7 @@ internal static class TorrentService
     }
     finally
     {
-      // Always cleared so Shutdown's wait ends even when the loop exits normally.
+      // Always cleared when the loop ends, so PauseAllTorrents finds no loop to pause.
       loopThread = null;
       scheduler = null;
     }
