@@ -8,7 +8,8 @@ namespace osu_common.Helpers
 {
     /// <summary>
     /// Reads an object graph written by BinaryFormatter in an older build (legacy score files).
-    /// Type names are resolved in this assembly whatever assembly name or version they carry.
+    /// Type names are resolved in this assembly whatever assembly name or version they carry; only
+    /// a score's types are bound, and any other type name ends the read.
     /// </summary>
     internal static class DynamicDeserializer
     {
@@ -24,17 +25,11 @@ namespace osu_common.Helpers
 
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return Type.GetType(typeName + ", " + assemblyName, Resolve, Find, false) ?? local.GetType(typeName, false);
-            }
-
-            private static Assembly Resolve(AssemblyName name)
-            {
-                return name.Name == "mscorlib" ? typeof(object).Assembly : local;
-            }
-
-            private static Type Find(Assembly assembly, string name, bool ignoreCase)
-            {
-                return (assembly ?? local).GetType(name, false, ignoreCase);
+                // A null answer would let the formatter load the type itself, so a refusal throws.
+                Type type = local.GetType(typeName, false);
+                if (type == null || !typeof(Score).IsAssignableFrom(type))
+                    throw new SerializationException("A score file may not hold " + typeName + ".");
+                return type;
             }
         }
     }
