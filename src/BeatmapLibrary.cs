@@ -129,18 +129,23 @@ internal static partial class BeatmapLibrary
 
 	/// <summary>
 	/// Ends a rankings fetch on the main thread: Refreshed is raised once, and its handlers are
-	/// dropped, since each fetch subscribes anew.
+	/// dropped, since each fetch subscribes anew. The flag stays set while they run, so they
+	/// rebuild the tree without fetching again; a fetched list stands until an import clears the
+	/// flag, and a failed fetch clears it so that the next one is tried.
 	/// </summary>
-	private static void OnRankingsFetched()
+	private static void OnRankingsFetched(bool failed)
 	{
 		GameHost.Scheduler.Add(delegate
 		{
-			IsFetchingRankings = false;
 			VoidDelegate refreshed = Refreshed;
 			Refreshed = null;
 			if (refreshed != null)
 			{
 				refreshed();
+			}
+			if (failed)
+			{
+				IsFetchingRankings = false;
 			}
 		});
 	}
@@ -161,16 +166,20 @@ internal static partial class BeatmapLibrary
 			{
 				if (line.Length != 0)
 				{
-					// Each non-empty line is one set id. int.Parse accepts trailing whitespace, so
-					// "\r\n" line endings still parse, but any other text throws.
-					int setId = int.Parse(line);
+					// Each non-empty line is one set id. int.TryParse accepts trailing whitespace,
+					// so "\r\n" line endings still parse; a line of other text is skipped.
+					int setId;
+					if (!int.TryParse(line, out setId))
+					{
+						continue;
+					}
 					Beatmaps.FindAll((BeatmapEntry beatmap) => beatmap.BeatmapSetId == setId).ForEach(delegate(BeatmapEntry beatmap)
 					{
 						beatmap.HasSkin = true;
 					});
 				}
 			}
-			OnRankingsFetched();
+			OnRankingsFetched(error != null);
 		};
 		NetManager.AddRequest(stringNetRequest);
 	}
@@ -959,11 +968,13 @@ internal static partial class BeatmapLibrary
 				}
 			}
 			Beatmaps.RemoveAll((BeatmapEntry entry) => entry.Folder == beatmap.Folder);
+			// RemoveAll bypasses RemoveBeatmap, so both indexes are rebuilt here.
+			RebuildIndexes();
 		}
 		else
 		{
-			Beatmaps.Remove(SelectedBeatmapEntry);
-			beatmap.RemoveStoredFile(SelectedBeatmapEntry.FileName);
+			RemoveBeatmap(beatmap);
+			beatmap.RemoveStoredFile(beatmap.FileName);
 		}
 		Watcher.EnableRaisingEvents = true;
 	}

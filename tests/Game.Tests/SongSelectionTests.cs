@@ -67,6 +67,79 @@ public class SongSelectionTests
         }
     }
 
+    // Deleting a chart that is not the selected one, without its files, removes that one; deleting
+    // a chart with its files also drops it from the lookups by hash and by id.
+    [Fact]
+    public void ADeletedChartLeavesTheListAndItsLookups()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = MakeFolder();
+        try
+        {
+            BeatmapEntry hard = null, charlie = null;
+            RunSteps(new GameHost(null), 20,
+                () => GameHost.CurrentMode == GameMode.Menu && BeatmapLibrary.Beatmaps.Count == 4,
+                () =>
+                {
+                    hard = BeatmapLibrary.Beatmaps.Find(b => b.Version == "Hard");
+                    charlie = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Charlie");
+                    BeatmapLibrary.SelectedBeatmapEntry = BeatmapLibrary.Beatmaps.Find(b => b.Title == "Alpha");
+                    BeatmapLibrary.DeleteBeatmap(hard, false);
+                    BeatmapLibrary.DeleteBeatmap(charlie, true);
+                    return true;
+                });
+
+            Assert.Equal(new[] { "Alpha Normal", "Bravo Easy" }, BeatmapLibrary.Beatmaps.Select(b => b.Title + " " + b.Version));
+            Assert.Null(BeatmapLibrary.GetBeatmapById(hard.BeatmapId));
+            Assert.Null(BeatmapLibrary.FindBeatmapByHash(charlie.Hash));
+            Assert.Null(BeatmapLibrary.GetBeatmapById(charlie.BeatmapId));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+        }
+    }
+
+    // Grouping by the online favourites fetches the marked sets once and rebuilds the tree when
+    // they come (here the fetch fails, as no server runs): no second fetch waits on the first.
+    [Fact]
+    public void TheOnlineFavouritesGroupingFetchesOnce()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = MakeFolder();
+        try
+        {
+            System.Reflection.FieldInfo refreshed = typeof(BeatmapLibrary).GetField("Refreshed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object pending = "unread";
+            double chosenAt = 0;
+            RunSteps(new GameHost(null), 20,
+                () => GameHost.CurrentMode == GameMode.Menu,
+                () => { GameHost.ChangeMode(GameMode.SelectPlay); return true; },
+                () => GameHost.Time > 1000,
+                () =>
+                {
+                    // The grouping list's choice, as a click on it hands it on.
+                    typeof(SongSelectionComponent).GetMethod("HandleSelectionChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(GameHost.RunningComponent, new object[] { TreeGroupMode.Online_Favourites, null });
+                    chosenAt = GameHost.Time;
+                    return true;
+                },
+                () => GameHost.Time > chosenAt + 3000,
+                () =>
+                {
+                    pending = refreshed.GetValue(null);
+                    return true;
+                });
+
+            Assert.Equal(TreeGroupMode.Online_Favourites, BeatmapCollection.ActiveGroupMode);
+            Assert.Null(pending);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = saved;
+        }
+    }
+
     private static string[] Versions(bool visibleOnly)
     {
         return BeatmapCollection.Nodes.Where(n => n.Beatmap != null && !(visibleOnly && n.IsHidden))
