@@ -97,7 +97,8 @@ internal partial class ChatComponent : GameComponent
 					{
 						a = a.Replace("/np", "ACTION is listening to \uE000 https://osu.ppy.sh/b/");
 					}
-					bool flag11 = flag8;
+					// The now-playing text is sent as it was rewritten, not parsed as a command.
+					bool flag11 = flag8 && !flag10;
 					if (flag11)
 					{
 						int num = a.IndexOf(' ');
@@ -379,22 +380,23 @@ internal partial class ChatComponent : GameComponent
 		}
 		else
 		{
-			// True when the username is in any of the three lists.
-			bool flag2 = ChatComponent.highlightedChannels.Contains(a.Username);
+			// True when the username is in any of the three lists, where it is kept with spaces
+			// replaced by '_'.
+			bool flag2 = ChatComponent.highlightedChannels.Contains(a.Username.Replace(' ', '_'));
 			if (flag2)
 			{
 				result = true;
 			}
 			else
 			{
-				bool flag3 = ChatComponent.hiddenChannels.Contains(a.Username);
+				bool flag3 = ChatComponent.hiddenChannels.Contains(a.Username.Replace(' ', '_'));
 				if (flag3)
 				{
 					result = true;
 				}
 				else
 				{
-					bool flag4 = ChatComponent.ignoredUsers.Contains(a.Username);
+					bool flag4 = ChatComponent.ignoredUsers.Contains(a.Username.Replace(' ', '_'));
 					if (flag4)
 					{
 						result = true;
@@ -418,9 +420,9 @@ internal partial class ChatComponent : GameComponent
 			bool flag2 = false;
 			// Uses |= rather than || so all three removals always run; a short-circuit would leave
 			// the name in the later lists once an earlier one matched.
-			flag2 |= ChatComponent.highlightedChannels.Remove(a.Username);
-			flag2 |= ChatComponent.hiddenChannels.Remove(a.Username);
-			flag2 |= ChatComponent.ignoredUsers.Remove(a.Username);
+			flag2 |= ChatComponent.highlightedChannels.Remove(a.Username.Replace(' ', '_'));
+			flag2 |= ChatComponent.hiddenChannels.Remove(a.Username.Replace(' ', '_'));
+			flag2 |= ChatComponent.ignoredUsers.Remove(a.Username.Replace(' ', '_'));
 			bool flag3 = flag2;
 			if (flag3)
 			{
@@ -447,21 +449,21 @@ internal partial class ChatComponent : GameComponent
 			string value = "";
 			// Each list gains the name only when b contains that list's marker and the name is not
 			// already present. Names are stored with spaces replaced by '_'.
-			bool flag3 = b.Contains("c1P6XChtaeC7D2UYKyafOtBytGX82o4hx") && !ChatComponent.highlightedChannels.Contains(a.Username);
+			bool flag3 = b.Contains("c1P6XChtaeC7D2UYKyafOtBytGX82o4hx") && !ChatComponent.highlightedChannels.Contains(a.Username.Replace(' ', '_'));
 			if (flag3)
 			{
 				flag2 = true;
 				ChatComponent.highlightedChannels.Add(a.Username.Replace(' ', '_'));
 				value += ", critical point mod";
 			}
-			bool flag4 = b.Contains("c3ol0a3Qy5yjHhPeoadstFUANaUeeo18M") && !ChatComponent.hiddenChannels.Contains(a.Username);
+			bool flag4 = b.Contains("c3ol0a3Qy5yjHhPeoadstFUANaUeeo18M") && !ChatComponent.hiddenChannels.Contains(a.Username.Replace(' ', '_'));
 			if (flag4)
 			{
 				flag2 = true;
 				ChatComponent.hiddenChannels.Add(a.Username.Replace(' ', '_'));
 				value += ", ARMAGEDDON pro max mod";
 			}
-			bool flag5 = b.Contains("czaDkPXYzfH7YAQgCV3prDTGkKTsahWa") && !ChatComponent.ignoredUsers.Contains(a.Username);
+			bool flag5 = b.Contains("czaDkPXYzfH7YAQgCV3prDTGkKTsahWa") && !ChatComponent.ignoredUsers.Contains(a.Username.Replace(' ', '_'));
 			if (flag5)
 			{
 				flag2 = true;

@@ -123,6 +123,16 @@ public class OnlineTests
         }
     }
 
+    // A user's level from the stats the server sends: the whole part counts the levels passed, the
+    // rest is the part of the current level reached (a total of 12 is 7 of level 2's 10).
+    [Fact]
+    public void AUsersLevelProgressIsThePartOfItsLevelReached()
+    {
+        UserPanel user = new UserPanel(2, "second");
+        user.ApplyStats(new bUserStats { totalScore = 12 });
+        Assert.Equal(2.7, user.LevelProgress, 3);
+    }
+
     private static void Send(TcpClient client, RequestType type, osu_common.Bancho.bSerializable payload)
     {
         MemoryStream data = new MemoryStream();
@@ -228,7 +238,8 @@ public class OnlineTests
 
     // The chat from the start: Escape closes the first-run question (asked once a process), F8
     // opens the chat, a line typed and Enter go to the channel it opened on; "/pm" opens a
-    // private chat, "/mp" sends an action. Another user's messages arrive, a listed word masked.
+    // private chat, "/mp" and "/np" send actions. Another user's messages arrive, a listed word
+    // masked.
     [Fact]
     public void ChatMessagesGoToTheChannelAndToOneUserAndArriveFiltered()
     {
@@ -271,12 +282,13 @@ public class OnlineTests
                     ChatComponent.HandleChatInput("/pm second", true);
                     ChatComponent.HandleChatInput("just you", true);
                     ChatComponent.HandleChatInput("/mp waves", true);
+                    ChatComponent.HandleChatInput("/np", true);
                     Send(other, RequestType.Osu_SendIrcMessage, new bMessage(null, "#-816351357", "no badword here"));
                     Send(other, RequestType.Osu_SendIrcMessagePrivate, new bMessage(null, "chatter", longMessage));
                     Send(other, RequestType.Osu_SendIrcMessagePrivate, new bMessage(null, "chatter", "psst"));
                     step++;
                 }
-                else if (Lines("#-816351357").Exists(m => m.Body.Contains("here")) && Lines("second").Exists(m => m.Body.Contains("psst")) && received.Count >= 3)
+                else if (Lines("#-816351357").Exists(m => m.Body.Contains("here")) && Lines("second").Exists(m => m.Body.Contains("psst")) && received.Count >= 4)
                 {
                     channel = Lines("#-816351357");
                     own = Lines("second");
@@ -288,7 +300,11 @@ public class OnlineTests
             });
 
             lock (received)
-                Assert.Equal(new[] { "chatter #-816351357 hi", "chatter second just you", "chatter second ACTION is waves." }, received.ConvertAll(m => m.sendingClient + " " + m.target + " " + m.message));
+            {
+                Assert.Equal(new[] { "chatter #-816351357 hi", "chatter second just you", "chatter second ACTION is waves." }, received.GetRange(0, 3).ConvertAll(m => m.sendingClient + " " + m.target + " " + m.message));
+                // The now-playing command is sent as the action it is rewritten to.
+                Assert.StartsWith("ACTION is listening to", received[3].message);
+            }
             Assert.Contains(channel, m => m.Body.Contains("no #2137662473 here"));
             Assert.DoesNotContain(channel, m => m.Body.Contains("badword"));
             Assert.Contains(own, m => m.Body.Contains("psst"));
