@@ -121,11 +121,12 @@ internal partial class ComposeScreen : ScreenBase {
             NotificationManager.ShowMessageBox("Circle too large!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return false;
         }
+        // The snapshot is taken before the selection is removed, so an undo brings it back.
+        Session.CommitEditState();
         if (SelectedObjects.Count != 0) {
             Timeline.Remove(SelectedObjects.ToArray ());
             SelectedObjects.Clear ();
         }
-        Session.CommitEditState();
         bool firstObject = true;
         for (int i = 1; i <= sides * repeats; i++) {
             // Angles are in radians and i starts at 1, so the first circle sits one step past

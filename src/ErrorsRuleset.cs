@@ -77,13 +77,13 @@ internal class ErrorsRuleset : AiModRuleset
             {
                 HoldObjectBase cachedPrevObject = (HoldObjectBase)hitObjects[i - 1];
                 HitObject cachedCurrentObject = currentObject;
-                // The previous hold's start time, not its end time, is compared with the current
-                // start minus HoldGap plus HoldGapLeniency.
-                if (cachedPrevObject.StartTime > cachedCurrentObject.StartTime - BeatmapData.HoldGap + BeatmapData.HoldGapLeniency)
+                // The previous hold's end time is compared with the current start minus HoldGap
+                // plus HoldGapLeniency.
+                if (cachedPrevObject.EndTime > cachedCurrentObject.StartTime - BeatmapData.HoldGap + BeatmapData.HoldGapLeniency)
                 {
                     BeenCorrectedDelegate beenCorrectedDelegate2 = delegate
                     {
-                        return cachedPrevObject.StartTime <= cachedCurrentObject.StartTime - BeatmapData.HoldGap + BeatmapData.HoldGapLeniency;
+                        return cachedPrevObject.EndTime <= cachedCurrentObject.StartTime - BeatmapData.HoldGap + BeatmapData.HoldGapLeniency;
                     };
 
                     AiReportTwoObjects aiReportTwoObjects = new AiReportTwoObjects(cachedPrevObject, currentObject, beenCorrectedDelegate2, Severity.Unacceptable, Module1.rz<string>(1976410681), -1);

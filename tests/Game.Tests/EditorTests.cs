@@ -203,11 +203,12 @@ public class EditorTests
 
         Assert.Equal(new[] { 6005 }, broken[osu.GameModes.Edit.AiMod.AiModType.Timing]);
         Assert.Equal(new[] { 2500 }, broken[osu.GameModes.Edit.AiMod.AiModType.Compose]);
-        // The pair too close together is reported at its first object, the spinner; the
-        // whole-map error is the missing background image.
-        Assert.Equal(new[] { -1, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
+        // The pair too close together is reported at its first object, the spinner, twice: under
+        // 10 ms apart, and under the gap a hold's end wants; the whole-map error is the missing
+        // background image.
+        Assert.Equal(new[] { -1, 4000, 4000 }, broken[osu.GameModes.Edit.AiMod.AiModType.Errors].OrderBy(t => t));
         Assert.Equal(new[] { -1 }, broken[osu.GameModes.Edit.AiMod.AiModType.Style]);
-        Assert.Equal(new[] { 0, 2 }, greyed);
+        Assert.Equal(new[] { 0, 3 }, greyed);
         Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Timing]);
         Assert.Empty(mended[osu.GameModes.Edit.AiMod.AiModType.Compose]);
         Assert.Equal(new[] { -1 }, mended[osu.GameModes.Edit.AiMod.AiModType.Errors]);
