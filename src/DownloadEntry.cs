@@ -186,17 +186,18 @@ internal class DownloadEntry : IComparer<DownloadEntry>, IComparable<DownloadEnt
             // dividing by zero.
             long length = Math.Max((long)this.ExpectedLength, total);
             double progress = (length == 0L) ? 0.0 : ((double)current / (double)length);
-            this.StatusText.Text = string.Format(Module1.sa<string>(386264117), progress);
+            // The sprites are built by the first UpdateLayout; an update before it only reports.
             bool hasSprites = this.Sprites != null;
             if (hasSprites)
             {
+                this.StatusText.Text = string.Format(Module1.sa<string>(386264117), progress);
                 // A full bar is 110 wide, so a progress of 0.5 gives 55.
                 this.ProgressBar.Scale.X = (float)progress * ProgressBarWidth;
+                // The status text follows the right end of the bar but stops at 88, so it stays
+                // inside the 120-wide box.
+                this.StatusText.Position = new Vector2(this.ProgressBar.InitialPosition.X + Math.Min(this.ProgressBar.Scale.X, 88f), this.ProgressBar.Position.Y - 2f);
+                this.StatusText.InitialPosition = this.StatusText.Position;
             }
-            // The status text follows the right end of the bar but stops at 88, so it stays inside
-            // the 120-wide box.
-            this.StatusText.Position = new Vector2(this.ProgressBar.InitialPosition.X + Math.Min(this.ProgressBar.Scale.X, 88f), this.ProgressBar.Position.Y - 2f);
-            this.StatusText.InitialPosition = this.StatusText.Position;
             this.OnProgress(progress);
         }
     }
