@@ -58,7 +58,7 @@ internal class HitResultProcessor : BeatmapData
         currentHitObject = currentHitIndex < 0 ? ~currentHitIndex : currentHitIndex;
         String currSessRating = String.Empty;
         // A combo ends on the last object or when the next object starts a new combo.
-        if (currentHitIndex == HitObjectCount - 1 || HitObjects[currentHitIndex + 1].NewCombo)
+        if (currentHitObject == HitObjectCount - 1 || HitObjects[currentHitObject + 1].NewCombo)
         {
             //This is the last hitobject in the combo
             currSessRating = MissCount == 0
