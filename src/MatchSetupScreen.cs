@@ -6,7 +6,8 @@ using Microsoft.Xna.Framework.Input;
 using osu_common.Bancho.Objects;
 
 /// <summary>
-/// Prompts for a room text. After closing, submittedText holds whatever was typed.
+/// Prompts for a room text. After closing, submittedText holds what was typed, or after Cancel
+/// the name the dialog began with.
 /// </summary>
 class MatchSetupScreen : ScoreListComponent
 {
@@ -38,7 +39,7 @@ class MatchSetupScreen : ScoreListComponent
         entries.AddRange(match_title.Sprites);
 
         AddButtonCore("OK", Color.LimeGreen, sizeChange, false);
-        AddButtonCore("Cancel", Color.LightGray, sizeChange, false);
+        AddButtonCore("Cancel", Color.LightGray, delegate { match_title.Text = roomName; Close(); }, false);
 
         base.FadeInEntries();
 
@@ -54,8 +55,7 @@ class MatchSetupScreen : ScoreListComponent
 
     internal override void Close()
     {
-        // OK and Cancel both end here, so the typed text is kept whichever button closed the
-        // dialog.
+        // OK and Cancel both end here; Cancel has put the first name back in the box.
         submittedText = match_title.Text;
         base.Close();
     }
