@@ -114,7 +114,7 @@ internal class ScoreColumn : IDisposable
 		int num4 = 0;
 		// This is the last slot index that gets a numeric rank; entries past it get the other
 		// text. Online play that is not spectated and not Autoplay ranks only SlotCount entries.
-		int num5 = (InputState.IsOnline && !InputState.IsSpectating && !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Autoplay)) ? (this.SlotCount - 1) : (this.Items.Count - 1);
+		int num5 = (InputState.IsOnline && !InputState.IsSpectating && !ModFlags.ContainsFlag(GameplayComponent.ActiveMods.EnabledMods, Mods.Autoplay)) ? this.SlotCount : this.Items.Count;
 		if(!InputState.IsOnline && this.Items.Count > 0 && this.Items[this.Items.Count - 1].Player != null && (object)this.Items[this.Items.Count - 1].Player == (object)InputState.ReplayScore)
 		{
 			num5--;

@@ -321,7 +321,7 @@ internal class ScoreEntry : IComparable<ScoreEntry> {
                     (int) (GameHost.Time + BeatmapData.FadeInTime * 1.4)));
                 reactionSprite.transformations.Add(new Transformation(TransformationType.Fade, 1, 0,
                     GameHost.Time + BeatmapData.PreEmptTime,
-                    GameHost.Time + BeatmapData.PreEmptTime / 2 + BeatmapData.FadeOutTime));
+                    GameHost.Time + BeatmapData.PreEmptTime + BeatmapData.FadeOutTime));
             }
 
             Manager.container.AddSprite(reactionSprite);
