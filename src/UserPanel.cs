@@ -719,10 +719,10 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			num += UserPanel.LevelThresholds[num2];
 			num2++;
 		}
-		// Whole part is num2 + 1, and the remainder is divided by the entry after the one the loop
-		// stopped on. Example: total 12 gives 2 + (12 - 5) / 50 = 2.14. A total of 0 gives exactly
-		// 1.0.
-		this.LevelProgress = (float)(num2 + 1) + (float)((double)stats.totalScore - (double)num) / (float)UserPanel.LevelThresholds[num2 + 1];
+		// Whole part is num2 + 1, and the remainder is divided by the width of that level, the entry
+		// the loop stopped on. Example: total 12 gives 2 + (12 - 5) / 10 = 2.7. A total of 0 gives
+		// exactly 1.0.
+		this.LevelProgress = (float)(num2 + 1) + (float)((double)stats.totalScore - (double)num) / (float)UserPanel.LevelThresholds[num2];
 		this.rankedScore = stats.rankedScore;
 		this.Accuracy = Math.Round((double)(stats.accuracy * 100f), 2);
 		this.PlayCount = stats.playcount;
@@ -738,7 +738,7 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 			if (this.rankedScore != previousRankedScore)
 			{
 				bool flag2 = previousRankedScore < this.rankedScore;
-				TextSprite scorePopup = new TextSprite(((!flag2) ? "" : "-") + (this.rankedScore - previousRankedScore).ToString("#,0", GameHost.Culture), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, Color.YellowGreen, true)
+				TextSprite scorePopup = new TextSprite(((!flag2) ? "" : "+") + (this.rankedScore - previousRankedScore).ToString("#,0", GameHost.Culture), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, Color.YellowGreen, true)
 				{
 					isInteractive = true,
 					Tag = this
@@ -754,8 +754,8 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 				TextSprite accuracyPopup = new TextSprite(string.Concat(new object[]
 				{
 					"Accuracy: ",
-					(!flag3) ? "" : "-",
-					string.Format("+{0:N}%", Math.Round(this.Accuracy - previousAccuracy, 2))
+					(!flag3) ? "" : "+",
+					string.Format("{0:N}%", Math.Round(this.Accuracy - previousAccuracy, 2))
 				}), 10f, this.PerformanceText.Position + new Vector2(this.PerformanceText.GetInitialOffset().X, 0f) / 2f, Vector2.Zero, 0.98f, false, (!flag3) ? Color.OrangeRed : Color.YellowGreen, true)
 				{
 					isInteractive = true
