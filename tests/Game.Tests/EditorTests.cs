@@ -106,6 +106,29 @@ public class EditorTests
         Assert.Contains("Title:Alpha", lines);
     }
 
+    // Compose > polygon circles replaces the selected objects with a ring of circles; an undo
+    // brings the selection back.
+    [Fact]
+    public void PolygonCirclesReplaceTheSelectionAndAnUndoBringsItBack()
+    {
+        int before = 0, ring = 0, undone = 0;
+        EditAlpha(() =>
+        {
+            BeatmapEditorHost editor = (BeatmapEditorHost)GameHost.RunningComponent;
+            AudioEngine.Pause();
+            AudioEngine.SeekTo(0);
+            before = Objects();
+            editor.Selection.SelectedObjects.Add(editor.Beatmap.HitObjects[0]);
+            editor.Selection.ArrangeInCircle(6, 1, 0, ConfigManager.DistanceSpacing);
+            ring = Objects();
+            editor.Undo();
+            undone = Objects();
+            return true;
+        });
+        Assert.Equal(before - 1 + 6, ring);
+        Assert.Equal(before, undone);
+    }
+
     [Fact]
     public void TheEditorOpensADifficultyItsTestPlayReturnsToItAndTheGameEndsInIt()
     {
