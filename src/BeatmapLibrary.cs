@@ -967,9 +967,10 @@ internal static partial class BeatmapLibrary
 				{
 				}
 			}
-			Beatmaps.RemoveAll((BeatmapEntry entry) => entry.Folder == beatmap.Folder);
-			// RemoveAll bypasses RemoveBeatmap, so both indexes are rebuilt here.
-			RebuildIndexes();
+			Beatmaps.FindAll((BeatmapEntry entry) => entry.Folder == beatmap.Folder).ForEach(delegate(BeatmapEntry entry)
+			{
+				RemoveBeatmap(entry);
+			});
 		}
 		else
 		{
