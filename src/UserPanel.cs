@@ -662,14 +662,17 @@ internal class UserPanel : IDisposable, IComparable<UserPanel>, ICloneable
 		else
 		{
 			// An empty name falls back to placeholder text. This branch writes to the sprites
-			// without a check, so BuildSprites must have run first.
+			// without a check, so BuildSprites must have run first; only a plain panel has a level bar.
 			this.Username = "Unknown user";
 			this.statsText = "Unknown user";
 			this.nameText.Text = this.Username;
 			this.PerformanceText.Text = this.statsText;
 			this.rankTextSprite.Text = string.Empty;
 			this.AvatarType = AvatarExtension.None;
-			this.levelBar.layoutWidth = 0;
+			if (this.levelBar != null)
+			{
+				this.levelBar.layoutWidth = 0;
+			}
 		}
 		return true;
 	}
