@@ -382,21 +382,22 @@ internal partial class ChatComponent : GameComponent
 		{
 			// True when the username is in any of the three lists, where it is kept with spaces
 			// replaced by '_'.
-			bool flag2 = ChatComponent.highlightedChannels.Contains(a.Username.Replace(' ', '_'));
+			string name = a.Username.Replace(' ', '_');
+			bool flag2 = ChatComponent.highlightedChannels.Contains(name);
 			if (flag2)
 			{
 				result = true;
 			}
 			else
 			{
-				bool flag3 = ChatComponent.hiddenChannels.Contains(a.Username.Replace(' ', '_'));
+				bool flag3 = ChatComponent.hiddenChannels.Contains(name);
 				if (flag3)
 				{
 					result = true;
 				}
 				else
 				{
-					bool flag4 = ChatComponent.ignoredUsers.Contains(a.Username.Replace(' ', '_'));
+					bool flag4 = ChatComponent.ignoredUsers.Contains(name);
 					if (flag4)
 					{
 						result = true;
@@ -420,9 +421,10 @@ internal partial class ChatComponent : GameComponent
 			bool flag2 = false;
 			// Uses |= rather than || so all three removals always run; a short-circuit would leave
 			// the name in the later lists once an earlier one matched.
-			flag2 |= ChatComponent.highlightedChannels.Remove(a.Username.Replace(' ', '_'));
-			flag2 |= ChatComponent.hiddenChannels.Remove(a.Username.Replace(' ', '_'));
-			flag2 |= ChatComponent.ignoredUsers.Remove(a.Username.Replace(' ', '_'));
+			string name = a.Username.Replace(' ', '_');
+			flag2 |= ChatComponent.highlightedChannels.Remove(name);
+			flag2 |= ChatComponent.hiddenChannels.Remove(name);
+			flag2 |= ChatComponent.ignoredUsers.Remove(name);
 			bool flag3 = flag2;
 			if (flag3)
 			{
@@ -449,25 +451,26 @@ internal partial class ChatComponent : GameComponent
 			string value = "";
 			// Each list gains the name only when b contains that list's marker and the name is not
 			// already present. Names are stored with spaces replaced by '_'.
-			bool flag3 = b.Contains("c1P6XChtaeC7D2UYKyafOtBytGX82o4hx") && !ChatComponent.highlightedChannels.Contains(a.Username.Replace(' ', '_'));
+			string name = a.Username.Replace(' ', '_');
+			bool flag3 = b.Contains("c1P6XChtaeC7D2UYKyafOtBytGX82o4hx") && !ChatComponent.highlightedChannels.Contains(name);
 			if (flag3)
 			{
 				flag2 = true;
-				ChatComponent.highlightedChannels.Add(a.Username.Replace(' ', '_'));
+				ChatComponent.highlightedChannels.Add(name);
 				value += ", critical point mod";
 			}
-			bool flag4 = b.Contains("c3ol0a3Qy5yjHhPeoadstFUANaUeeo18M") && !ChatComponent.hiddenChannels.Contains(a.Username.Replace(' ', '_'));
+			bool flag4 = b.Contains("c3ol0a3Qy5yjHhPeoadstFUANaUeeo18M") && !ChatComponent.hiddenChannels.Contains(name);
 			if (flag4)
 			{
 				flag2 = true;
-				ChatComponent.hiddenChannels.Add(a.Username.Replace(' ', '_'));
+				ChatComponent.hiddenChannels.Add(name);
 				value += ", ARMAGEDDON pro max mod";
 			}
-			bool flag5 = b.Contains("czaDkPXYzfH7YAQgCV3prDTGkKTsahWa") && !ChatComponent.ignoredUsers.Contains(a.Username.Replace(' ', '_'));
+			bool flag5 = b.Contains("czaDkPXYzfH7YAQgCV3prDTGkKTsahWa") && !ChatComponent.ignoredUsers.Contains(name);
 			if (flag5)
 			{
 				flag2 = true;
-				ChatComponent.ignoredUsers.Add(a.Username.Replace(' ', '_'));
+				ChatComponent.ignoredUsers.Add(name);
 				value += ", poll mod";
 			}
 			bool flag6 = flag2;
