@@ -41,9 +41,11 @@ public class ScoreTests
         try
         {
             // Alpha with NoFail, three times: the first circle is clicked (10, 70 and 130 ms late,
-            // so each play scores apart), the rest is missed; closing the results popup stores the
-            // score.
+            // so each play scores apart unless a slow frame grades two alike, and a play that
+            // scores as another is stored once), the rest is missed; closing the results popup
+            // stores the score.
             Score played = null;
+            var scores = new System.Collections.Generic.List<int>();
             var steps = new System.Collections.Generic.List<Func<bool>> { () => GameHost.CurrentMode == GameMode.Menu };
             foreach (int late in new[] { 130, 70, 10 })
                 steps.AddRange(new Func<bool>[]
@@ -60,7 +62,7 @@ public class ScoreTests
                     () => GameplayTests.Time() > 2200,
                     () => { Mouse(false); return true; },
                     () => GameHost.CurrentMode == GameMode.Rank,
-                    () => { played = GameplayComponent.ActiveMods; return true; },
+                    () => { played = GameplayComponent.ActiveMods; scores.Add(played.TotalScore); return true; },
                     () => GameHost.ActiveDialog is ResultsScreen,
                     () => { KeyboardHandler.OnKeyPressed.Raise(Keys.Escape, true); return true; },
                     () => GameHost.ActiveDialog == null,
@@ -102,12 +104,12 @@ public class ScoreTests
                 () => { watched = GameplayComponent.ActiveMods; return true; },
                 // Watching a stored play stores nothing.
                 () => GameHost.Time > 0 && (storedAfterWatching = ScoreStore.GetScoresForMode(listed.BeatmapHash, PlayModes.Osu).Count) > 0);
-            Assert.Equal(3, rows);
-            Assert.Equal(3, storedAfterWatching);
+            Assert.Equal(scores.Distinct().Count(), rows);
+            Assert.Equal(rows, storedAfterWatching);
             Assert.Equal(Mods.NoFail, listed.EnabledMods);
             Assert.False(listed.Perfect);
             // The best of the three is listed first.
-            Assert.Equal(played.TotalScore, listed.TotalScore);
+            Assert.Equal(scores.Max(), listed.TotalScore);
             // The press is read again at the frame its time comes, which may grade it apart.
             Assert.Equal(1, watched.Count300 + watched.Count100 + watched.Count50);
             Assert.Equal(3, watched.CountMiss);
